@@ -1,0 +1,11 @@
+namespace Torritix.QuickConnect.Connectors.ArsConnector
+{
+    /// <summary>
+    /// ARS Server Connector type
+    /// </summary>
+    public enum ARSServerType
+    {
+        ServerAddress,
+        ReplicationGroupName
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+
+namespace Torritix.QuickConnect.Connectors.ArsConnector
+{
+    internal interface IAdsiSearcher : IDisposable
+    {
+        IAdsiSearchResults FindAll();
+    }
+}

@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+
+namespace Torritix.QuickConnect.Connectors.ArsConnector
+{
+    internal interface ISchemaReader
+    {
+        IList<ArsAttributeSchemaDefinition> GetAttributes();
+
+        IList<ArsAttributeSchemaDefinition> GetLinkAttributes();
+
+    }
+}

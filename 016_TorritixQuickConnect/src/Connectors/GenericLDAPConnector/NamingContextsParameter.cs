@@ -1,0 +1,5 @@
+using Torritix.QuickConnect.UnifiedConnectorModel;
+
+namespace Torritix.QuickConnect.Connectors.GenericLDAPConnector
+{
+}

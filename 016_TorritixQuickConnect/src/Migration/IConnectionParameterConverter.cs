@@ -1,0 +1,10 @@
+namespace Torritix.QuickConnect.Migration
+{
+    /// <summary>
+    /// A converter that takes no arguments.
+    /// </summary>
+    internal interface IConnectionParameterConverter
+    {
+        void Convert();
+    }
+}

@@ -1,0 +1,15 @@
+using Torritix.QuickConnect.ServiceModel;
+
+namespace Torritix.QuickConnect.MappingStorage
+{
+    /// <summary>
+    /// Defines shared mapping storage
+    /// </summary>
+    public interface ISharedMappingSubStorage
+    {
+        /// <summary>
+        /// Sharing snap-in that storage is for
+        /// </summary>
+        SharedMappingSettings SharedMappingRule { get; }
+    }
+}

@@ -1,0 +1,27 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+using System.Reflection;
+
+namespace Torritix.QuickConnect
+{
+    [ExcludeFromCodeCoverage]
+    internal static class SolutionWideGlobals
+    {
+        /// <summary>
+        /// Reads the first AssemblyFileVersionAttribute of this assembly; if none is present the
+        /// indexer throws during type initialization, so every member of this class becomes
+        /// unusable.
+        /// </summary>
+        private static readonly Version fileVersion = new Version(((AssemblyFileVersionAttribute)Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyFileVersionAttribute), true)[0]).Version);
+
+        public static readonly string ProductVersion = fileVersion.ToString(2);
+
+        public static readonly string ProductVersionWithBuildNumber = fileVersion.ToString(3);
+
+        public static readonly string ProductVersionWithBuildAndRevisionNumber = fileVersion.ToString(4);
+
+        public static readonly string InternalProductNameWithoutVersion = "Fabrikam Quick Connect";
+
+        public static readonly string ManufacturerName = "Torritix Inc.";
+    }
+}

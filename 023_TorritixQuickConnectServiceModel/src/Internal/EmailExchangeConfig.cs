@@ -1,0 +1,6 @@
+namespace Torritix.QuickConnect.ServiceModel.Internal
+{
+    public partial class EmailExchangeConfig : IEmailConfigBase
+    {
+    }
+}

@@ -1,0 +1,3 @@
+namespace Torritix.QuickConnect.ServiceModel.Internal
+{
+}

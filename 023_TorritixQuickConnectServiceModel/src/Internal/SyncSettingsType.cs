@@ -1,0 +1,12 @@
+namespace Torritix.QuickConnect.ServiceModel.Internal
+{
+   /// <summary>
+   /// Kinds of sync settings.
+   /// </summary>
+   public enum SyncSettingsType
+   {
+      Provision,
+      Update,
+      Deprovision
+   }
+}

@@ -1,0 +1,4 @@
+namespace Torritix.QuickConnect.ServiceModel
+{
+    using UnifiedConnectorModel;
+}

@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using JalneBex.Common.Configuration;
+using JalneBex.Common.Serialization;
+
+namespace JalneBex.Common.Cryptography
+{
+    /// <summary>
+    /// Wraps one IEncryptionManager and exposes string, Base64 and connection-parameter encryption
+    /// over it. Disposing releases the manager, after which every encrypt or decrypt call fails.
+    /// </summary>
+    public class Encryption : IDisposable
+    {
+        private IEncryptionManager encryptionManager;
+        private static Encryption localEncryption;
+        private static Encryption sharedEncryption;
+
+        private Encryption(IEncryptionManager encryptionManager)
+        {
+            this.encryptionManager = encryptionManager;
+        }
+
+        /// <summary>
+        /// Lazily created once per process with double-checked locking; it uses machine-scope data
+        /// protection, so its output can be read only on the same machine.
+        /// </summary>
+        public static Encryption LocalEncryption
+        {
+            get
+            {
+                if (localEncryption == null)
+                {
+                    lock (typeof(Encryption))
+                    {
+                        if (localEncryption == null)
+                            localEncryption = new Encryption(new ProtectedDataEncryption());
+                    }
+                }
+                return localEncryption;
+            }
+        }
+
+        /// <summary>
+        /// Throws until ResetSharedEncryption has been called. After ResetSharedEncryption(null) it
+        /// keeps throwing, because CreateNewEncryption returns null.
+        /// </summary>
+        public static Encryption SharedEncryption
+        {
+            get
+            {
+                if (sharedEncryption == null)
+                    throw new ApplicationException("Shared Encryption is not configured");
+                return sharedEncryption;
+            }
+        }
+
+        /// <summary>
+        /// Disposes the previous manager before replacing it, so an instance obtained earlier from
+        /// SharedEncryption stops working.
+        /// </summary>
+        public static void ResetSharedEncryption(AlgorithmWrapper algorithmWrapper)
+        {
+            lock (typeof(Encryption))
+            {
+                if (sharedEncryption != null)
+                {
+                    sharedEncryption.encryptionManager.Dispose();
+                }
+
+                sharedEncryption = CreateNewEncryption(algorithmWrapper);
+            }
+        }
+
+        /// <summary>
+        /// Returns null for a null wrapper instead of throwing. It throws only for an algorithm
+        /// type other than Aes, RSA or Rijndael.
+        /// </summary>
+        public static Encryption CreateNewEncryption(AlgorithmWrapper algorithmWrapper)
+        {
+            Encryption newEncryption = null;
+            if (algorithmWrapper != null)
+            {
+                if (algorithmWrapper.AlgorithmType == AlgorithmTypes.Aes)
+                {
+                    newEncryption = new Encryption(new SymmetricEncryptionManager(algorithmWrapper.AesAlgorithm));
+                }
+                else if (algorithmWrapper.AlgorithmType == AlgorithmTypes.RSA)
+                {
+                    newEncryption = new Encryption(new RsaEncryptionManager(algorithmWrapper.RSAAlgorithm));
+                }
+                else if (algorithmWrapper.AlgorithmType == AlgorithmTypes.Rijndael)
+                {
+                    newEncryption = new Encryption(new SymmetricEncryptionManager(algorithmWrapper.RijndaelAlgorithm));
+                }
+                else
+                {
+                    throw new ArgumentException("Can't make Encryption for this algorithm");
+                }
+            }
+
+            return newEncryption;
+        }
+
+        public byte[] EncryptString(string str)
+        {
+            return encryptionManager.EncryptString(str);
+        }
+
+        public string DecryptString(byte[] bytes)
+        {
+            return encryptionManager.DecryptToString(bytes);
+        }
+
+        /// <summary>
+        /// Skips parameters that are already encrypted or have an empty value, so calling this
+        /// twice does not encrypt a value twice.
+        /// </summary>
+        public void EncryptConnectionParameters(IEnumerable<ConnectionParameter> connectionParameters)
+        {
+            foreach (ConnectionParameter cp in connectionParameters)
+            {
+                if (cp.MustBeEncrypted && !cp.IsEncrypted && !String.IsNullOrEmpty(cp.Value))
+                    cp.EncryptedValue = encryptionManager.EncryptString(cp.Value);
+            }
+        }
+
+        /// <summary>
+        /// Decrypts only parameters flagged as encrypted. EncryptedValue is left in place beside
+        /// the restored Value.
+        /// </summary>
+        public void DecryptConnectionParameters(IEnumerable<ConnectionParameter> connectionParameters)
+        {
+            foreach (ConnectionParameter cp in connectionParameters)
+            {
+                if (cp.IsEncrypted)
+                    cp.Value = encryptionManager.DecryptToString(cp.EncryptedValue);
+            }
+        }
+
+        public string EncryptToBase64String(string str)
+        {
+            return Convert.ToBase64String(EncryptString(str));
+        }
+
+        public string DecryptFromBase64String(string base64Str)
+        {
+            return DecryptString(Convert.FromBase64String(base64Str));
+        }
+
+
+        #region IDisposable Members
+
+        public void Dispose()
+        {
+            if (encryptionManager != null)
+            {
+                encryptionManager.Dispose();
+                encryptionManager = null;
+            }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,7 @@
+namespace JalneBex.Common
+{
+    public static class EmptyArray<T>
+    {
+        public static readonly T[] Instance = new T[0];
+    }
+}

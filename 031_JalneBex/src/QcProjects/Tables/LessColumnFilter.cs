@@ -1,0 +1,15 @@
+using System.Data.SqlClient;
+
+namespace JalneBex.QcProjects.Tables
+{
+	/// <summary>
+	/// Builds "column &lt; parameter" for one column value.
+	/// </summary>
+	public class LessColumnFilter : ColumnValueFilter
+	{
+		public LessColumnFilter(TableColumn column, object value) :
+			base(column, value, FilterOperator.Less)
+		{
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace JalneBex.Scheduling
+{
+	/// <summary>
+	/// Called on every tick of the schedule.
+	/// </summary>
+	public interface IScheduleEntry
+	{
+		void Execute();
+	}
+}

@@ -1,0 +1,18 @@
+using System;
+using Torritix.QuickConnect.ServiceModel.Internal;
+using Torritix.QuickConnect.UnifiedConnectorModel;
+using Tuple = Torritix.QuickConnect.UI.UICommon.Tuple;
+
+namespace Torritix.QuickConnect.UI
+{
+    /// <summary>
+    /// Pairs a source item with its view. GetValue reads one property by its descriptor.
+    /// </summary>
+    public interface IItemWithView<TItem>
+    {
+        QcPropertyViewCollection ItemView { get; }
+        TItem SourceItem { get; }
+
+        object GetValue(QcPropertyDescriptor descr);
+    }
+}

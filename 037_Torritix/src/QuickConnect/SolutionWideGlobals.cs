@@ -1,0 +1,21 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+using System.Reflection;
+
+namespace Torritix.QuickConnect
+{
+    [ExcludeFromCodeCoverage]
+    internal static class SolutionWideGlobals
+    {
+        /// <summary>
+        /// Reads the file version attribute once at type load; the index [0] throws if the assembly
+        /// carries no AssemblyFileVersionAttribute, failing every use of this class.
+        /// </summary>
+        private static readonly Version fileVersion = new Version(((AssemblyFileVersionAttribute)Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyFileVersionAttribute), true)[0]).Version);
+        public static readonly string ProductVersion = fileVersion.ToString(2);
+        public static readonly string ProductVersionWithBuildNumber = fileVersion.ToString(3);
+        public static readonly string ProductVersionWithBuildAndRevisionNumber = fileVersion.ToString(4);
+        public static readonly string InternalProductNameWithoutVersion = "Example Vendor Quick Connect";
+        public static readonly string ManufacturerName = "Torritix Inc.";
+    }
+}
