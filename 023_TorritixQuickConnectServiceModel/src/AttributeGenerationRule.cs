@@ -115,7 +115,7 @@ namespace Torritix.QuickConnect.ServiceModel
 		/// This is readonly and never null. ReadXml fills it in place instead of replacing it.
 		/// </summary>
 		private readonly ReferencesSyncOptions referencesSyncOptions = new ReferencesSyncOptions();
-		private QcAttributeOperation attributeOperation = QcAttributeOperation.Modify;
+		private QcAttributeOperation attributeOperation = QcAttributeOperation.Replace;
 		private bool isBackSyncRule = false;
 		private const string attrRuleTag = "attrRule";
 		private const string valueRuleTag = "valueRule";
@@ -150,7 +150,7 @@ namespace Torritix.QuickConnect.ServiceModel
 				{
 					case attrRuleTag:
 						// Attributes missing from the XML keep the field's current value. On a new
-						// instance the operation stays Modify and reverse sync stays false.
+						// instance the operation stays Replace and reverse sync stays false.
 						if (reader.MoveToAttribute(targetAttrAttributeName))
 							targetAttributeName = reader.ReadContentAsString();
 						if (reader.MoveToAttribute(attrOperationAttributeName))
@@ -240,9 +240,9 @@ namespace Torritix.QuickConnect.ServiceModel
 			writer.WriteStartElement(attrRuleTag);
 
 			writer.WriteAttributeString(targetAttrAttributeName, targetAttributeName);
-			// Modify and a false reverse-sync flag are omitted. This relies on the reader keeping
+			// The default Replace and a false reverse-sync flag are omitted. This relies on the reader keeping
 			// those defaults when the attribute is absent.
-			if (attributeOperation != QcAttributeOperation.Modify)
+			if (attributeOperation != QcAttributeOperation.Replace)
 				writer.WriteAttributeString(attrOperationAttributeName, attributeOperation.ToString());
 			if (isBackSyncRule)
 				writer.WriteAttributeString(isBackSyncAttributeName, XmlConvert.ToString(isBackSyncRule));

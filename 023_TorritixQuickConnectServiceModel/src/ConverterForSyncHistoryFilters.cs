@@ -7,8 +7,8 @@ namespace Torritix.QuickConnect.ServiceModel
 	/// Maps public history query filters to internal ones; each Convert passes null through as null
 	/// instead of throwing.
 	/// </summary>
-	public class ConverterForSyncHistoryFilters : IConverter<QcWorkflowSyncHistoryQueryFilter, WorkflowSyncHistoryQueryFilter>, 
-		IConverter<QcMappingSyncHistoryQueryFilter, MappingSyncHistoryQueryFilter>
+	public class ConverterForSyncHistoryFilters : IConverter<WorkflowSyncHistoryQueryFilter, QcWorkflowSyncHistoryQueryFilter>, 
+		IConverter<MappingSyncHistoryQueryFilter, QcMappingSyncHistoryQueryFilter>
 	{
 		/// <summary>
 		/// Builds a workflow run summary from a run record, and a null run gives a null summary.

@@ -38,12 +38,12 @@ namespace Torritix.QuickConnect.ServiceModel
         /// <summary>
         /// Collection properties have no setter; callers edit the returned collection in place.
         /// </summary>
-        public UnifiedConnectorModel.ContainerNodeCollection DeprovisionFromContainers
+        public ContainerNodeCollection DeprovisionFromContainers
         {
             get { return this.syncSettings.DeprovisionFromContainers; }
         }
 
-        public UnifiedConnectorModel.Filter DeprovisionCondition
+        public Filter DeprovisionCondition
         {
             get { return this.syncSettings.DeprovisionCondition; }
         }
@@ -54,18 +54,18 @@ namespace Torritix.QuickConnect.ServiceModel
             set { this.syncSettings.Action = value; }
         }
 
-        public UnifiedConnectorModel.AttributeGenerationRuleCollection DeprovisionRules
+        public AttributeGenerationRuleCollection DeprovisionRules
         {
             get { return this.syncSettings.DeprovisionRules; }
         }
 
-        public UnifiedConnectorModel.ContainerRule TargetContainer
+        public ContainerRule TargetContainer
         {
             get { return this.syncSettings.TargetContainer; }
             set { this.syncSettings.TargetContainer = value; }
         }
 
-        public UnifiedConnectorModel.ValueGenerationRuleCollection NameGenerationRules
+        public ValueGenerationRuleCollection NameGenerationRules
         {
             get { return this.syncSettings.NameGenerationRules; }
         }

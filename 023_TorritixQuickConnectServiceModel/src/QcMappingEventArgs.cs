@@ -34,7 +34,7 @@ namespace Torritix.QuickConnect.ServiceModel
                 var stage = mappingStatusEventArgs.Status.Stage;
                 var mode = mappingStatusEventArgs.Status.Mode;
 
-                if (stage == ExecutionStage.Finished && mode == ExecutionMode.TestModeFinished)
+                if (stage == ExecutionStage.Finished && mode == ExecutionMode.TestMode)
                 {
                     return QcExecutionStatus.ReadyToCommitChanges;
                 }

@@ -55,7 +55,7 @@ namespace Torritix.QuickConnect.ServiceModel
         /// <summary>
         /// Gets the mapping rules for the object type.
         /// </summary>
-        public UnifiedConnectorModel.MappingRuleCollection MappingRules
+        public MappingRuleCollection MappingRules
         {
             get { return this.linkedObjectTypesPair.MappingRules; }
         }
@@ -96,18 +96,18 @@ namespace Torritix.QuickConnect.ServiceModel
         /// Creates a new mapping rule with no values set.
         /// </summary>
         /// <returns>Newly created mapping rule.</returns>
-        public UnifiedConnectorModel.MappingRule CreateNewMappingRule()
+        public MappingRule CreateNewMappingRule()
         {
-            return new UnifiedConnectorModel.MappingRule(this.linkedObjectTypesPair);
+            return new MappingRule(this.linkedObjectTypesPair);
         }
 
         /// <summary>
         /// Creates a new mapping condition with no values set.
         /// </summary>
         /// <returns>Newly created mapping condition.</returns>
-        public UnifiedConnectorModel.MappingCondition CreateNewMappingCondition()
+        public MappingCondition CreateNewMappingCondition()
         {
-            return new UnifiedConnectorModel.MappingCondition(this.linkedObjectTypesPair);
+            return new MappingCondition(this.linkedObjectTypesPair);
         }
 
         /// <summary>

@@ -1,10 +1,5 @@
 using System.Collections.Generic;
-using Document = Torritix.QuickConnect.UnifiedConnectorModel.Document;
-using DocumentCollection = Torritix.QuickConnect.UnifiedConnectorModel.DocumentCollection;
-using ISystemEntryCollection = Torritix.QuickConnect.UnifiedConnectorModel.ISystemEntryCollection;
 using SystemEntry = Torritix.QuickConnect.UnifiedConnectorModel.SystemEntry;
-using Record = Torritix.QuickConnect.UnifiedConnectorModel.Record;
-using RecordCollection = Torritix.QuickConnect.UnifiedConnectorModel.RecordCollection;
 using System;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.UnifiedConnectorModel.Internal;

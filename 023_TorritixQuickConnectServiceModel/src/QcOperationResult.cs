@@ -1,5 +1,4 @@
 using System;
-using Torritix.QuickConnect.ServiceModel.Extensions;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Microsoft.Win32;
 

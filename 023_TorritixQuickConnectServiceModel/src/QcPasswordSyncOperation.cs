@@ -2,7 +2,6 @@ using System;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using QCData = Torritix.QuickConnect.UnifiedConnectorModel;
 using Internal = Torritix.QuickConnect.ServiceModel.Internal;
-using Torritix.QuickConnect.ServiceModel.Extensions;
 
 namespace Torritix.QuickConnect.ServiceModel
 {
@@ -41,7 +40,7 @@ namespace Torritix.QuickConnect.ServiceModel
             }
         }
 
-        private Internal.UpdateRequest Request
+        private UpdateRequest Request
         {
             get
             {

@@ -1,5 +1,4 @@
 using System;
-using Torritix.QuickConnect.ServiceModel.Extensions;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.UnifiedConnectorModel;
 

@@ -29,17 +29,17 @@ namespace Torritix.QuickConnect.ServiceModel
             this.syncSettings = workflowStepConfig.StepSyncSettings.AsProvisionSyncSettings;
         }
 
-        public UnifiedConnectorModel.ContainerNodeCollection ProvisionFromContainers
+        public ContainerNodeCollection ProvisionFromContainers
         {
             get { return this.syncSettings.ProvisionFromContainers; }
         }
 
-        public UnifiedConnectorModel.Filter ProvisionCondition
+        public Filter ProvisionCondition
         {
             get { return this.syncSettings.ProvisionCondition; }
         }
 
-        public UnifiedConnectorModel.ContainerRule TargetContainer
+        public ContainerRule TargetContainer
         {
             get { return this.syncSettings.TargetContainer; }
             set { this.syncSettings.TargetContainer = value; }
@@ -49,7 +49,7 @@ namespace Torritix.QuickConnect.ServiceModel
         /// Collection properties have no setter; callers edit the returned collection in place,
         /// which changes the wrapped config.
         /// </summary>
-        public UnifiedConnectorModel.ValueGenerationRuleCollection NameGenerationRules
+        public ValueGenerationRuleCollection NameGenerationRules
         {
             get { return this.syncSettings.NameGenerationRules; }
         }
@@ -58,12 +58,12 @@ namespace Torritix.QuickConnect.ServiceModel
         /// The public name differs from the underlying InitialPopulationRules member, which it
         /// exposes unchanged.
         /// </summary>
-        public UnifiedConnectorModel.AttributeGenerationRuleCollection InitialAttributePopulationRules
+        public AttributeGenerationRuleCollection InitialAttributePopulationRules
         {
             get { return this.syncSettings.InitialPopulationRules; }
         }
 
-        public UnifiedConnectorModel.ValueGenerationRule InitialPasswordRule
+        public ValueGenerationRule InitialPasswordRule
         {
             get { return this.syncSettings.InitialPasswordRule; }
             set { this.syncSettings.InitialPasswordRule = value; }
@@ -73,7 +73,7 @@ namespace Torritix.QuickConnect.ServiceModel
         /// The public name differs from the underlying AccountControl member; the returned options
         /// object is edited in place since there is no setter.
         /// </summary>
-        public UnifiedConnectorModel.AccountControlOptions UserAccountOptions
+        public AccountControlOptions UserAccountOptions
         {
             get { return this.syncSettings.AccountControl; }
         }

@@ -71,6 +71,16 @@ namespace Torritix.QuickConnect.ServiceModel
         {
         }
 
+        public QcServiceConnectionParameters(String serverName)
+            : this(serverName, null, null, null, null, null)
+        {
+        }
+
+        public QcServiceConnectionParameters(String serverName, Int32? port)
+            : this(serverName, port, null, null, null, null)
+        {
+        }
+
         /// <summary>
         /// Construct a QcServiceConnectionParameters object with the provided parameters.
         /// </summary>

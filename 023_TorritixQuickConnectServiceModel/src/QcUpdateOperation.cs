@@ -1,5 +1,4 @@
 using System;
-using Torritix.QuickConnect.ServiceModel.Extensions;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.UnifiedConnectorModel;
 
@@ -84,7 +83,7 @@ namespace Torritix.QuickConnect.ServiceModel
             }
         }
 
-        private Torritix.QuickConnect.ServiceModel.Internal.UpdateRequest Request
+        private Torritix.QuickConnect.ServiceModel.UpdateRequest Request
         {
             get
             {

@@ -47,7 +47,7 @@ namespace Torritix.QuickConnect.ServiceModel
 
                 // A finished test run is reported as waiting for commit, not as finished; this
                 // check must stay ahead of the switch, which would map it to Finished.
-                if (stage == ExecutionStage.Finished && mode == ExecutionMode.Test)
+                if (stage == ExecutionStage.Finished && mode == ExecutionMode.TestMode)
                 {
                     return QcExecutionStatus.ReadyToCommitChanges;
                 }

@@ -32,7 +32,7 @@ namespace Torritix.QuickConnect.ServiceModel
         /// </summary>
         /// <param name="container">Container to specify scope of search</param>
         public ScopeNode(ContainerNode container)
-            : this(container, ScopeEntryType.Group)
+            : this(container, ScopeEntryType.Include)
         {
         }
 

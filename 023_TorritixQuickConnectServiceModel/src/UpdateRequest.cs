@@ -1,3 +1,5 @@
+using Torritix.QuickConnect.ServiceModel.Internal;
+
 namespace Torritix.QuickConnect.ServiceModel
 {
     using Torritix.QuickConnect.UnifiedConnectorModel;

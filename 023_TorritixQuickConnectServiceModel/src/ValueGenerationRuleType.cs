@@ -34,6 +34,10 @@ namespace Torritix.QuickConnect.ServiceModel
 		/// <summary>
 		/// Represents a rule that references two other rules to merge.
 		/// </summary>
-		MergeRule = 6
+		MergeRule = 6,
+		/// <summary>
+		/// The reference attribute takes the other object's current references (022 ReferenceRulesCalculator).
+		/// </summary>
+		ReferenceAttributeUpdate = 7
 	}
 }

@@ -6,12 +6,10 @@ using System.Xml.Schema;
 using JalneBex.ConnectorModel;
 using JalneBex.Common.Schema;
 using JalneBex.Common.Configuration;
-using JalneBex.ConnectorModel.Diagnostics;
 using JalneBex.ServiceModel;
 
 namespace JalneBex
 {
-    using JalneBex.ConnectorModel.Diagnostics;
     using JalneBex.Common;
     using JalneBex.ServiceModel.DataContracts;
 

@@ -373,14 +373,14 @@ namespace Torritix.QuickConnect.Calculators
         {
             // The disabled-object criterion needs the connector's deprovision attribute, which is
             // added later by the caller from the connector config.
-            needImportDeprovisionAttr = (syncSettings.Criteria & DeprovisionCriteria.ObjectIsDisabled) != 0;
+            needImportDeprovisionAttr = (syncSettings.Criteria & DeprovisionCriteria.IsDeprovisioned) != 0;
 
-            if ((syncSettings.Criteria & DeprovisionCriteria.UserSetCondition) != 0)
+            if ((syncSettings.Criteria & DeprovisionCriteria.MeetsConditions) != 0)
                 AddUsedSourceAttributesToCollection(collection, syncSettings.DeprovisionCondition, extensionsManager);
 
             // Name, container and population rules only matter when the object is moved, so other
             // actions add no attributes from them.
-            if (syncSettings.Action == DeprovisionAction.Move)
+            if (syncSettings.Action == DeprovisionAction.Modify)
             {
                 AddUsedSourceDirectAttributesToCollection(collection, syncSettings.DeprovisionRules.ExceptBackSyncRules());
                 AddUsedTargetDirectAttributesToCollection(collection, syncSettings.DeprovisionRules.BackSyncRules());
@@ -419,12 +419,12 @@ namespace Torritix.QuickConnect.Calculators
         {
             needImportDeprovisionAttr = false;
 
-            if ((syncSettings.Criteria & DeprovisionCriteria.UserSetCondition) != 0)
+            if ((syncSettings.Criteria & DeprovisionCriteria.MeetsConditions) != 0)
                 AddUsedTargetAttributesToCollection(collection, syncSettings.DeprovisionCondition);
 
             switch (syncSettings.Action)
             {
-            case DeprovisionAction.Move:
+            case DeprovisionAction.Modify:
                 {
                 AddUsedTargetDirectAttributesToCollection(collection, syncSettings.DeprovisionRules.ExceptBackSyncRules());
                 AddUsedSourceDirectAttributesToCollection(collection, syncSettings.DeprovisionRules.BackSyncRules());
@@ -437,8 +437,8 @@ namespace Torritix.QuickConnect.Calculators
                 }
                 return;
 
-            // A Get action on the target side needs the deprovision attribute to be imported.
-            case DeprovisionAction.Get:
+            // A Deprovision action on the target side needs the deprovision attribute to be imported.
+            case DeprovisionAction.Deprovision:
                 needImportDeprovisionAttr = true;
                 return;
             }
@@ -623,11 +623,11 @@ namespace Torritix.QuickConnect.Calculators
                 collection.Add(valueRule.AsAttributeValueRule.SourceAttributeName);
                 return;
 
-            case ValueGenerationRuleType.Merge:
+            case ValueGenerationRuleType.MergeRule:
                 collection.Add(valueRule.AsMergeValueRule.SourceAttributeName);
                 return;
 
-            case ValueGenerationRuleType.ByRule:
+            case ValueGenerationRuleType.Rule:
                 foreach (RuleEntry ruleEntry in valueRule.AsByRuleValueRule.RuleEntries)
                 {
                     //this is a source change's object attribute value rule

@@ -17,5 +17,25 @@ namespace Torritix.QuickConnect.EventLogging
         /// Actual message ids include workflow and mapping run ids.
         /// </remarks>
         Run = 2,
+
+        /// <summary>
+        /// Name the service's callers use for the general category.
+        /// </summary>
+        Application = General,
+
+        /// <summary>
+        /// Name the service's callers use for the run category.
+        /// </summary>
+        Ui = Run,
+
+        /// <summary>
+        /// Password capture and synchronization events of the capture agent.
+        /// </summary>
+        PasswordSyncManagement = 3,
+
+        /// <summary>
+        /// Start and stop events of the capture agent service.
+        /// </summary>
+        CaptureAgentService = 4,
     }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
-using Torritix.QuickConnect.Common.Tools.AppConfigHelper;
+using Torritix.QuickConnect.Common.Tools;
 using NLog;
 
 namespace Torritix.QuickConnect.EventLogging
@@ -30,7 +30,7 @@ namespace Torritix.QuickConnect.EventLogging
         /// This must equal the number of categories defined in the resource file, and CategoryIds
         /// values must stay within it.
         /// </summary>
-        private const int categoryCount = 2;
+        private const int categoryCount = 4;
         /// <summary>
         /// The value is in kilobytes: 128 * 1024 = 131072 KB, which is 128 MB. The event log needs
         /// a multiple of 64 KB, and 131072 is one.
@@ -130,10 +130,18 @@ namespace Torritix.QuickConnect.EventLogging
 
             // Applied on every construction, so the size and overflow policy are reset to these
             // constants even if someone changed them by hand.
-            eventLogWriter.MaximumKilobytes = MaximumKilobytes;
-            // With OverwriteAsNeeded the retention days argument is not used, so 0 here does not
-            // limit how long entries are kept.
-            eventLogWriter.ModifyOverflowPolicy(OverflowAction, RetentionDays);
+            try
+            {
+                eventLogWriter.MaximumKilobytes = MaximumKilobytes;
+                // With OverwriteAsNeeded the retention days argument is not used, so 0 here does not
+                // limit how long entries are kept.
+                eventLogWriter.ModifyOverflowPolicy(OverflowAction, RetentionDays);
+            }
+            catch (NotSupportedException ex)
+            {
+                // Mono's event logs keep no size or overflow policy and refuse both settings.
+                log.Info("Event log size and overflow policy are not applied: {0}", ex.Message);
+            }
         }
 
         #region Core Service logging methods.
@@ -754,9 +762,7 @@ namespace Torritix.QuickConnect.EventLogging
             string qcVersion, string xPlatform, string osVersion, 
             string serviceAccountName, string error)
         {
-            // The capture agent reuses the core service's critical start error message id, so both
-            // services produce the same event id for this failure.
-            EventInstance instance = CreateEventInstance(MessageIds.CriticalErrorOnServiceStartOccurred, categoryId, severity);
+            EventInstance instance = CreateEventInstance(MessageIds.CaptureAgentServiceCriticalErrorOnServiceStartOccurred, categoryId, severity);
             WriteEvent(instance, qcVersion, xPlatform, osVersion, serviceAccountName, error);
         }
 

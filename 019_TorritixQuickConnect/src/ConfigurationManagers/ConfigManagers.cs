@@ -2,9 +2,7 @@ namespace Torritix.QuickConnect.ConfigurationManagers
 {
     using Torritix.QuickConnect.QcProjects.ConfigurationVersioning;
     using Torritix.QuickConnect.QcProjects.DbConfiguration;
-    using Torritix.QuickConnect.QcProjects.DbManagers;
-    using Torritix.QuickConnect.QcProjects.SharedContracts.ConfigurationManagers;
-    using Torritix.QuickConnect.QcProjects.SharedContracts.ConfigurationVersioning;
+    using static Torritix.QuickConnect.QcProjects.DbManagers;
 
     /// <summary>
     /// Contains references to instances of services allowing to manage the configuration in the QuickConnect database

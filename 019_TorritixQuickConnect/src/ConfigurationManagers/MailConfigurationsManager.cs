@@ -5,7 +5,6 @@ namespace Torritix.QuickConnect.ConfigurationManagers
     using System.Linq;
 
     using Torritix.QuickConnect.QcDbConnection;
-    using Torritix.QuickConnect.QcProjects.SharedContracts.ConfigurationManagers;
     using Torritix.QuickConnect.QcProjects.Tables;
     using Torritix.QuickConnect.ServiceModel.Internal;
     using Torritix.QuickConnect.UnifiedConnectorModel.Internal;

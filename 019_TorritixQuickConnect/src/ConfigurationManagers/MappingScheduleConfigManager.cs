@@ -9,9 +9,6 @@ namespace Torritix.QuickConnect.ConfigurationManagers
 
     using Torritix.QuickConnect.QcDbConnection;
     using Torritix.QuickConnect.QcProjects.ConfigurationVersioning;
-    using Torritix.QuickConnect.QcProjects.ConfigurationVersioning.ConfigurationVersioningItemDataContracts;
-    using Torritix.QuickConnect.QcProjects.SharedContracts.ConfigurationManagers;
-    using Torritix.QuickConnect.QcProjects.SharedContracts.ConfigurationVersioning;
     using Torritix.QuickConnect.QcProjects.Tables;
     using Torritix.QuickConnect.ServiceModel.Internal;
     using Torritix.QuickConnect.UnifiedConnectorModel.Internal;

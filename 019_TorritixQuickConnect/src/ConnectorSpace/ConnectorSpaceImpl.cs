@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Xml.Serialization;
-using Torritix.QuickConnect.Common.Logging;
 using Torritix.QuickConnect.ExecutionStorage;
 using Torritix.QuickConnect.QcDbConnection;
 using Torritix.QuickConnect.QcProjects.TableManagers;
@@ -273,7 +272,7 @@ namespace Torritix.QuickConnect.ConnectorSpace
                     tabRecord.SetColumnValue(ConnectorSpacePwdHashTable.OriginalUtcTimeColumn, timeUtc);
                     // Upsert keyed on object id plus object type, so each pair holds at most one
                     // hash row.
-                    dbConnection.UpdateOrInsertTableRecord(pwdhashTable.TableName, tabRecord, ConnectorSpacePwdHashTable.ObjectIdColumn, ConnectorSpacePwdHashTable.ObjectTypeColumn);
+                    dbConnection.UpdateOrInsertTableRecord(pwdhashTable.TableName, tabRecord, new[] { ConnectorSpacePwdHashTable.ObjectIdColumn, ConnectorSpacePwdHashTable.ObjectTypeColumn });
                 }
             }
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using Torritix.QuickConnect.ConfigurationManagers;
-using Torritix.QuickConnect.ConnectorSpace.Operations;
 using Torritix.QuickConnect.QcDbConnection;
 using Torritix.QuickConnect.QcProjects.Tables;
 

@@ -124,9 +124,9 @@ namespace Torritix.QuickConnect.ConnectorSpace
         writer.WriteEndElement();
       }
 
-      // Automatic is left out when writing. After reading, it is therefore whatever default the
+      // Error (the default) is left out when writing. After reading, it is therefore whatever default the
       // property already holds.
-      if (DupAnchorStrategy != AnchorStrategy.Automatic)
+      if (DupAnchorStrategy != AnchorStrategy.Error)
       {
         writer.WriteStartElement(duplicateStrategyTag);
         writer.WriteAttributeString(duplicateStrategyTypeAttributeTag, DupAnchorStrategy.ToString());

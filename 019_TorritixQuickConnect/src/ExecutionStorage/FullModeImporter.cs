@@ -57,7 +57,7 @@ namespace Torritix.QuickConnect.ExecutionStorage
                 // With no subscriber, entries pass through without events.
                 if (EntryImported != null)
                 {
-                    EntryImported(this, new ImportExecutionStorage.ImportedEntriesEventArgs() { EntryCount = 1 });
+                    EntryImported(this, new Torritix.QuickConnect.QcProjects.ExecutionStorage.ImportExecutionStorage.ImportedEntriesEventArgs() { EntryCount = 1 });
                 }
                 yield return importEntry;
             }

@@ -8,7 +8,6 @@ using Torritix.QuickConnect.ConnectorSpace;
 using Torritix.QuickConnect.QcDbConnection;
 using Torritix.QuickConnect.QcProjects.BulkInsert;
 using Torritix.QuickConnect.QcProjects.ExecutionStorage.Tables;
-using Torritix.QuickConnect.QcProjects.IoHelpers;
 using Torritix.QuickConnect.QcProjects.TableManagers;
 using Torritix.QuickConnect.QcProjects.Tables;
 using Torritix.QuickConnect.ServiceModel.Internal;

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using Torritix.QuickConnect.Common.Services;
 using Torritix.QuickConnect.QcProjects.Tables;
 using Torritix.QuickConnect.ServiceModel;
 

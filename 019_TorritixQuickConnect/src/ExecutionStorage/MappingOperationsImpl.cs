@@ -159,7 +159,7 @@ namespace Torritix.QuickConnect.ExecutionStorage
                         var record = new TableRecord(this.mappedTable.Columns);
                         record.SetColumnValue(MappedTable.SourceIdColumn, sourceObjId);
                         record.SetColumnValue(MappedTable.TargetIdColumn, targetObjId);
-                        record.SetColumnValue(MappedTable.MappingTypeColumn, QcMappingType.Manual);
+                        record.SetColumnValue(MappedTable.MappingTypeColumn, QcMappingType.ManualMapping);
 
                         dbConnection.InsertTableRecord(this.mappedTable.TableName, record);
 
@@ -356,7 +356,7 @@ namespace Torritix.QuickConnect.ExecutionStorage
                     var operation = new TestModeMappingOperation(this.sourceImportStorage.ConnectionId,
                         this.targetImportStorage.ConnectionId)
                     {
-                        MappingType = QcMappingType.Clear,
+                        MappingType = QcMappingType.ClearMapping,
                         SourceObjectId = (int)record["sourceId"],
                         SourceObject = XmlTools.CreateFromXmlString<SystemEntry>((string)record["SourceObject"]),
                         TargetObjectId = (int)record["targetId"],
@@ -675,7 +675,7 @@ namespace Torritix.QuickConnect.ExecutionStorage
             unionRequest.AddParameter("$mappedTable", this.mappedTable.TableName);
             // The mapping type is written into the SQL as its byte value, so the column holds the
             // numeric code rather than the name.
-            unionRequest.AddParameter("$mappingType", ((byte)QcMappingType.Auto).ToString());
+            unionRequest.AddParameter("$mappingType", ((byte)QcMappingType.ByRule).ToString());
             unionRequest.AddParameter("$sourceIdColumn", MappedTable.SourceIdColumn.Name);
             unionRequest.AddParameter("$targetIdColumn", MappedTable.TargetIdColumn.Name);
 

@@ -1,5 +1,4 @@
 using System;
-using Torritix.QuickConnect.Common.Services;
 using Torritix.QuickConnect.QcProjects.Tables;
 using Torritix.QuickConnect.ServiceModel;
 

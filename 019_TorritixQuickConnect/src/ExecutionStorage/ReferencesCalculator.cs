@@ -33,10 +33,10 @@ namespace Torritix.QuickConnect.ExecutionStorage
 
       implementations = new Dictionary<OperationType, ReferencesCalculatorImplementation>(3);
 
-      implementations[OperationType.Provision] = new ProvisionReferencesCalculator(sourceImportStorage);
-      implementations[OperationType.Update] =
+      implementations[OperationType.Provisioning] = new ProvisionReferencesCalculator(sourceImportStorage);
+      implementations[OperationType.Updating] =
         new UpdateReferencesCalculator(sourceImportStorage, targetImportStorage, false);
-      implementations[OperationType.Deprovision] = new DeprovisionReferencesCalculator(sourceImportStorage, targetImportStorage);
+      implementations[OperationType.Deprovisioning] = new DeprovisionReferencesCalculator(sourceImportStorage, targetImportStorage);
 
       // Back sync runs the update calculator with source and target storages swapped.
       backSyncImplementation = new UpdateReferencesCalculator(targetImportStorage, sourceImportStorage, true);
@@ -90,7 +90,7 @@ namespace Torritix.QuickConnect.ExecutionStorage
         }
 
         // Not mapped references
-        if (options.NotMappedAction == NotMappedReferencesAction.Delete)
+        if (options.NotMappedAction == NotMappedReferencesAction.Remove)
         {
           // When target-type ignoring is disabled an empty list is passed, which yields no extra
           // filter.
@@ -140,7 +140,7 @@ namespace Torritix.QuickConnect.ExecutionStorage
           yield return CreateRefAttrOperationValue(refValue, QcAttributeOperation.Delete);
         }
 
-        if (options.NotMappedAction == NotMappedReferencesAction.Delete)
+        if (options.NotMappedAction == NotMappedReferencesAction.Remove)
         {
           var ignoredTargetTypes = options.IgnoredTargetTypesEnabled ? options.IgnoredTargetTypes : (ICollection<string>)EmptyArray<string>.Instance;
           foreach (SystemEntry refValue in impl.CalculateNotMappedReferencesToDelete(

@@ -1,5 +1,3 @@
-using Torritix.QuickConnect.Common.Services;
-
 namespace Torritix.QuickConnect.ExecutionStorage
 {
     /// <summary>

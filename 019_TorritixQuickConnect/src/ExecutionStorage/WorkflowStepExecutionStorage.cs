@@ -14,7 +14,6 @@ using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.SyncHistory;
 using Torritix.QuickConnect.UnifiedConnectorModel.Internal;
 using Torritix.QuickConnect.UnifiedConnectorModel;
-using Torritix.QuickConnect.Runtime.Simple;
 using NLog;
 using QcAttributeOperation = Torritix.QuickConnect.UnifiedConnectorModel.QcAttributeOperation;
 
@@ -377,8 +376,8 @@ namespace Torritix.QuickConnect.ExecutionStorage
                     }
                     break;
                 case SyncSettingsType.Deprovision:
-                    // Disable also triggers depth ordering, even when no target container is set.
-                    if (settings.AsDeprovisionSyncSettings.TargetContainer != null || settings.AsDeprovisionSyncSettings.Action == DeprovisionAction.Disable)
+                    // The Deprovision action also triggers depth ordering, even when no target container is set.
+                    if (settings.AsDeprovisionSyncSettings.TargetContainer != null || settings.AsDeprovisionSyncSettings.Action == DeprovisionAction.Deprovision)
                     {
                         orderByColumn = new TableColumn("len(t3.systemEntry.value('(/systemEntry/@Path)[1]', 'nvarchar(256)'))", "int", SqlDbType.Int, false, false);
                         orderByType = OrderBy.Desc;
@@ -646,11 +645,11 @@ namespace Torritix.QuickConnect.ExecutionStorage
             switch (runConfig.StepConfig.StepSyncSettings.Type)
             {
                 case SyncSettingsType.Provision:
-                    return OperationType.Provision;
+                    return OperationType.Provisioning;
                 case SyncSettingsType.Update:
-                    return OperationType.Update;
+                    return OperationType.Updating;
                 case SyncSettingsType.Deprovision:
-                    return OperationType.Deprovision;
+                    return OperationType.Deprovisioning;
             }
             throw new InvalidOperationException();
         }
@@ -668,7 +667,7 @@ namespace Torritix.QuickConnect.ExecutionStorage
             {
                 foreach (var record in dbConnection.Select(sourceImportStorage.ImportTable.TableName, selectColumns, filter))
                 {
-                    var operationBlank = CreateOperationBlank(OperationType.Provision);
+                    var operationBlank = CreateOperationBlank(OperationType.Provisioning);
 
                     operationBlank.SourceObjectId = (int)record[ImportDataTable.IdColumn.Name];
                     operationBlank.SourceObject = XmlTools.CreateFromXmlString<SystemEntry>((string)record[ImportDataTable.SystemEntryColumn.Name]);
@@ -691,7 +690,7 @@ namespace Torritix.QuickConnect.ExecutionStorage
             {
                 foreach (var record in dbConnection.GetQueryResult(query))
                 {
-                    var operationBlank = CreateOperationBlank(OperationType.Update);
+                    var operationBlank = CreateOperationBlank(OperationType.Updating);
                     operationBlank.SourceObjectId = (int)(record["sourceId"]);
                     operationBlank.SourceObject = XmlTools.CreateFromXmlString<SystemEntry>((string)record["SourceObject"]);
                     operationBlank.TargetObjectId = (int)(record["targetId"]);
@@ -715,12 +714,12 @@ namespace Torritix.QuickConnect.ExecutionStorage
             {
                 // Either mapped criterion is enough to include every mapped pair. The two flags
                 // are not told apart here.
-                if ((settings.Criteria & (DeprovisionCriteria.MappedObjectsNotHit | DeprovisionCriteria.MappedByNameCreatedObjectsNotHit)) > 0)
+                if ((settings.Criteria & (DeprovisionCriteria.IsDeprovisioned | DeprovisionCriteria.MeetsConditions)) > 0)
                 {
                     var query = GetMappedObjectsQuery();
                     foreach (var record in dbConnection.GetQueryResult(query))
                     {
-                        var operationBlank = CreateOperationBlank(OperationType.Deprovision);
+                        var operationBlank = CreateOperationBlank(OperationType.Deprovisioning);
                         operationBlank.SourceObjectId = (int)(record["sourceId"]);
                         operationBlank.SourceObject = XmlTools.CreateFromXmlString<SystemEntry>((string)record["SourceObject"]);
                         operationBlank.TargetObjectId = (int)record["targetId"];
@@ -733,7 +732,7 @@ namespace Torritix.QuickConnect.ExecutionStorage
 
                 // This branch yields target-only blanks. It never sets a source object or source
                 // id.
-                if ((settings.Criteria & DeprovisionCriteria.HostedByNameCreatedObjectsNotHit) > 0)
+                if ((settings.Criteria & DeprovisionCriteria.IsDeleted) > 0)
                 {
                     TableColumn[] selectColumns = new[] { ImportDataTable.IdColumn, ImportDataTable.SystemEntryColumn };
                     // Both conditions must hold: the target object is not mapped now, and it was
@@ -746,7 +745,7 @@ namespace Torritix.QuickConnect.ExecutionStorage
 
                     foreach (var record in dbConnection.Select(targetImportStorage.ImportTable.TableName, selectColumns, filter))
                     {
-                        var operationBlank = CreateOperationBlank(OperationType.Deprovision);
+                        var operationBlank = CreateOperationBlank(OperationType.Deprovisioning);
 
                         operationBlank.TargetObjectId = (int)record[ImportDataTable.IdColumn.Name];
                         operationBlank.TargetObject = XmlTools.CreateFromXmlString<SystemEntry>((string)record[ImportDataTable.SystemEntryColumn.Name]);

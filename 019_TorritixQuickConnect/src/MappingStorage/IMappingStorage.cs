@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Torritix.QuickConnect.ServiceModel;
+using Torritix.QuickConnect.ServiceModel.Internal;
 
 namespace Torritix.QuickConnect.MappingStorage
 {

@@ -1,4 +1,5 @@
 using Torritix.QuickConnect.ServiceModel;
+using Torritix.QuickConnect.ServiceModel.Internal;
 
 namespace Torritix.QuickConnect.MappingStorage
 {

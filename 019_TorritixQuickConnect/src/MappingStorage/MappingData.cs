@@ -9,7 +9,6 @@ using Torritix.QuickConnect.ServiceModel.Internal;
 using System.Collections.Generic;
 using Torritix.QuickConnect.UnifiedConnectorModel.Internal;
 using Torritix.QuickConnect.ServiceModel;
-using Torritix.QuickConnect.QcProjects.RuleScriptsType;
 using Torritix.QuickConnect.ExecutionStorage;
 using Torritix.QuickConnect.ConnectorSpace;
 

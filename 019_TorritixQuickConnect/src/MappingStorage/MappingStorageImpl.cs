@@ -108,11 +108,11 @@ namespace Torritix.QuickConnect.MappingStorage
 
     /// <summary>
     /// Replaces the links of both objects under this type pair with one new link. The checks reject
-    /// the None mapping type and empty anchors before anything is deleted.
+    /// the Unknown mapping type and empty anchors before anything is deleted.
     /// </summary>
     public void SaveMappingData(MappingData data, Guid linkedObjectTypesPairId)
     {
-      if (data.MappingType == QcMappingType.None)
+      if (data.MappingType == QcMappingType.Unknown)
         throw new InvalidOperationException("MappingType is not specified");
       if (data.Anchor[connection1Id] == Guid.Empty)
         throw new InvalidOperationException(string.Format("Anchor for connection with id '{0}' is not specified", connection1Id));
@@ -379,7 +379,7 @@ namespace Torritix.QuickConnect.MappingStorage
       builder.AddParameter("$targetAnchorColumn", storageTable.GetAnchorColumn(GetMatchedConnectionId(sharedMappingRule, sharedTargetImportStorage.ConnectionId)).Name);
       // The mapping type is written as a number in the query text, not as a parameter. It is the
       // byte value of the enum, the same encoding CreateTableRecord stores.
-      builder.AddParameter("$mappingType", ((byte)QcMappingType.AssociatedByClone).ToString());
+      builder.AddParameter("$mappingType", ((byte)QcMappingType.SharedMapping).ToString());
 
       string query = builder.GetParametrizedQuery();
       // Only the shared pair id is bound here. This query has no @linkedObjectTypesPairId, because

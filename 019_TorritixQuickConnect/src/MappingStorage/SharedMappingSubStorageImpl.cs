@@ -6,7 +6,6 @@ using NLog;
 
 using Torritix.QuickConnect.Common;
 using Torritix.QuickConnect.QcDbConnection;
-using Torritix.QuickConnect.QcProjects.RuleScriptsType;
 using Torritix.QuickConnect.QcProjects.Tables;
 using Torritix.QuickConnect.QcProjects.TableManagers;
 using Torritix.QuickConnect.ExecutionStorage;

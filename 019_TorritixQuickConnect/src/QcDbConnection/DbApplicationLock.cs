@@ -93,7 +93,7 @@ namespace Torritix.QuickConnect.QcDbConnection
       lockQuery.AddParameter("$lockName", EscapeSqlLiteral(lockName));
       lockQuery.AddParameter("$lockMode", GetDbApplicationLockModeString(mode));
       lockQuery.AddParameter("$lockOwner", GetDbApplicationLockOwnerString(owner));
-      lockQuery.AddParameter("$lockTimeout", timeout.ToString());
+      lockQuery.AddParameter("$lockTimeout", (mode == DbLockMode.SharedNoWait ? 0 : timeout).ToString());
 
       var lockResult = connection.GetScalarQueryResult<Int32>(lockQuery.GetParametrizedQuery());
       // Non-negative results mean success (granted immediately or after waiting); negative ones
@@ -173,6 +173,7 @@ namespace Torritix.QuickConnect.QcDbConnection
         case DbLockMode.Exclusive:
           return "Exclusive";
         case DbLockMode.Shared:
+        case DbLockMode.SharedNoWait:
           return "Shared";
         case DbLockMode.IntentExclusive:
           return "IntentExclusive";

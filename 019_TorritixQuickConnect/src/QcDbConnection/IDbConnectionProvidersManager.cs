@@ -1,5 +1,4 @@
 using System.Data.SqlClient;
-using Torritix.QuickConnect.Common.Log;
 
 namespace Torritix.QuickConnect.QcDbConnection
 {

@@ -1,5 +1,4 @@
 using System.Data.SqlClient;
-using Torritix.QuickConnect.Common.Log;
 
 namespace Torritix.QuickConnect.QcDbConnection
 {
@@ -15,7 +14,11 @@ namespace Torritix.QuickConnect.QcDbConnection
         Exclusive,
         Update,
         IntentExclusive,
-        IntentShared
+        IntentShared,
+        /// <summary>
+        /// Shared lock that is not waited for: taken with a zero timeout, so a conflicting lock fails at once.
+        /// </summary>
+        SharedNoWait
     }
 
     /// <summary>

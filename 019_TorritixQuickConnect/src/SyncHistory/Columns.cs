@@ -1,7 +1,6 @@
 using System.Data.SqlClient;
 using System.Data;
 using Torritix.QuickConnect.QcProjects.Tables;
-using Torritix.QuickConnect.DomainObjectModel;
 using System.Xml;
 using Torritix.QuickConnect.ServiceModel;
 

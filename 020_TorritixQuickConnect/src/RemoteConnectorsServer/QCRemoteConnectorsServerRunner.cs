@@ -21,8 +21,10 @@ namespace Torritix.QuickConnect.RemoteConnectorsServer {
 
                 // Every subdirectory next to this assembly is added to the probing path, so
                 // connector assemblies placed there can be resolved. The new domain reuses the
-                // host's configuration file so that WCF and NLog settings still apply.
+                // host's configuration file so that WCF and NLog settings still apply. Its base is
+                // this assembly's folder, also where a service launcher runs from elsewhere.
                 var domainArgs = new AppDomainSetup {
+                    ApplicationBase = dirPath,
                     PrivateBinPath = string.Join(";", directories),
                     DisallowCodeDownload = true,
                     ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile

@@ -172,7 +172,7 @@ namespace Torritix.QuickConnect.RemoteConnectorsServer {
                 return ServiceHostOpeningResult.AddressAlreadyInUse;
             }
 
-            return ServiceHostOpeningResult.Fail;
+            return ServiceHostOpeningResult.OtherError;
         }
     }
 }

@@ -1,6 +1,7 @@
 using System.ServiceModel;
 using System.ServiceModel.Security;
 using Torritix.QuickConnect.ServerCommon;
+using Torritix.QuickConnect.ServiceModel.Internal.Cert;
 using NLog;
 
 namespace Torritix.QuickConnect.RemoteConnectorsServer {
@@ -23,6 +24,7 @@ namespace Torritix.QuickConnect.RemoteConnectorsServer {
 
         public static ServiceHost CreateRemoteConnectorProxyServiceHost() {
             var host = new ServiceHost(typeof(RemoteConnectorProxy));
+            KnownTypesSerializerBehavior.Apply(host);
             if(CheckCustomCertificateValidationMode(host)) {
                 MakeDefaultAuthentication(host);
             }

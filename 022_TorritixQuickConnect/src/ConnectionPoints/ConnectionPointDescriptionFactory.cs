@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Torritix.QuickConnect.Common;
 using Torritix.QuickConnect.Server.ServiceEnvironments;
 using Torritix.QuickConnect.ServiceModel.Internal;
+using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.UnifiedConnectorModel;
 
 namespace Torritix.QuickConnect.ConnectionPoints

@@ -2,9 +2,9 @@ using System.Collections.Generic;
 using System.ServiceModel;
 using Torritix.QuickConnect.Common.LongOperation;
 using Torritix.QuickConnect.Common.Tools;
-using Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using static Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
 using Torritix.QuickConnect.QcPasswordService;
-using Torritix.QuickConnect.Server.Managers;
+using static Torritix.QuickConnect.Server.Managers;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.UnifiedConnectorModel;
@@ -30,7 +30,7 @@ namespace Torritix.QuickConnect.ConnectionPoints
     /// Also published in each point as UpdatePeriod in whole minutes, so 90 seconds is truncated to
     /// 1.
     /// </summary>
-    private TimeSpan updatePeriod = PasswordSettingsManager.ConnectionPointUpdateSpreadTimeSpan;
+    private TimeSpan updatePeriod = Server.Managers.PasswordSettingsManager.ConnectionPointUpdateSpreadTimeSpan;
 
     public ConnectionPointManager()
     {
@@ -39,7 +39,7 @@ namespace Torritix.QuickConnect.ConnectionPoints
       timer = new SimpleTimer(TimerAction, updatePeriod);
       connectionPointCache = new ConnectionPointCache();
       // Subscribed for the object's lifetime; Close does not unsubscribe.
-      PasswordConfigurationManager.ConfigurationChanged += new EventHandler(PasswordConfigurationManager_ConfigurationChanged);
+      Server.Managers.PasswordConfigurationManager.ConfigurationChanged += new EventHandler(PasswordConfigurationManager_ConfigurationChanged);
     }
 
     public void UpdateConnectionPoints()
@@ -75,7 +75,7 @@ namespace Torritix.QuickConnect.ConnectionPoints
       log.Debug("{");
       try
       {
-        PasswordConfiguration passwordConfiguration = PasswordConfigurationManager.PasswordConfiguration;
+        PasswordConfiguration passwordConfiguration = Server.Managers.PasswordConfigurationManager.PasswordConfiguration;
         SupportedActionProvider supportedActionProvider = new SupportedActionProvider(passwordConfiguration);
 
         List<ConnectionPointInfo> connectionPointInfoListForUpdateCP = new List<ConnectionPointInfo>();

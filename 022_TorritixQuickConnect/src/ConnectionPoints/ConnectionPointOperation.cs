@@ -1,4 +1,3 @@
-using Torritix.QuickConnect.QcProjects.SystemEvents.Connections;
 using Torritix.QuickConnect.Server;
 using Torritix.QuickConnect.UnifiedConnectorModel;
 using Torritix.QuickConnect.ServiceModel;

@@ -1,6 +1,5 @@
 using System;
 using Torritix.QuickConnect.Server;
-using Torritix.QuickConnect.Server.LocalConnectors;
 using NLog;
 
 

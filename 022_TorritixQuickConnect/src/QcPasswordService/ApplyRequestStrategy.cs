@@ -2,8 +2,12 @@ using System;
 using System.Collections.Generic;
 using Torritix.QuickConnect.Common.LongOperation;
 using Torritix.QuickConnect.QcPasswordService.RequestAppliers;
-using Torritix.QuickConnect.QcProjects.DbManagers;
-using Torritix.QuickConnect.Server.Managers;
+using DbManagers = Torritix.QuickConnect.QcProjects.DbManagers;
+using static Torritix.QuickConnect.QcProjects.DbManagers;
+using Managers = Torritix.QuickConnect.Server.Managers;
+using Providers = Torritix.QuickConnect.Server.Providers;
+using static Torritix.QuickConnect.Server.Managers;
+using static Torritix.QuickConnect.Server.Providers;
 using NLog;
 
 namespace Torritix.QuickConnect.QcPasswordService

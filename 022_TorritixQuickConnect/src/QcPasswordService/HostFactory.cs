@@ -1,7 +1,10 @@
 using System.ServiceModel;
 using NLog;
 using Torritix.QuickConnect.QcPasswordService;
-using Torritix.QuickConnect.Server.Managers;
+using Managers = Torritix.QuickConnect.Server.Managers;
+using Providers = Torritix.QuickConnect.Server.Providers;
+using static Torritix.QuickConnect.Server.Managers;
+using static Torritix.QuickConnect.Server.Providers;
 using System.IdentityModel.Selectors;
 using System.ServiceModel.Security;
 using Torritix.QuickConnect.Common.SecurityUtils;
@@ -36,7 +39,7 @@ namespace Torritix.QuickConnect.QcPasswordService
                 log.Debug("{");
                 // A configured certificate reference switches to pinned-thumbprint validation;
                 // with none, the embedded certificates and root CA are used.
-                CertificateReference certReference = PasswordSettingsManager.CertificateReference;
+                CertificateReference certReference = Managers.PasswordSettingsManager.CertificateReference;
                 if (certReference != null)
                 {
                     log.Debug("Use Custom Certificate");

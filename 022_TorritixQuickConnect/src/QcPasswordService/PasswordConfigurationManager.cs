@@ -1,11 +1,11 @@
-using Torritix.QuickConnect.Server.Configuration;
-using Torritix.QuickConnect.Common.DataUtilities;
 using Torritix.QuickConnect.ServiceModel.Internal;
-using Torritix.QuickConnect.QcProjects.DbManagers;
+using DbManagers = Torritix.QuickConnect.QcProjects.DbManagers;
+using static Torritix.QuickConnect.QcProjects.DbManagers;
 using Torritix.QuickConnect.QcProjects.ConfigurationVersioning;
 using System;
 using System.Linq;
-using Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using ConfigManagers = Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using static Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
 
 
 namespace Torritix.QuickConnect.QcPasswordService
@@ -20,8 +20,8 @@ namespace Torritix.QuickConnect.QcPasswordService
 		{
 			// Provisioning rule changes also invalidate the cache, so the configuration depends on
 			// them too.
-			VersioningManager.RegisterHandler(VersioningItemType.ProvisioningRule, OnPasswordConfigurationChanged);
-			VersioningManager.RegisterHandler(VersioningItemType.PasswordSynchronizationRule, OnPasswordConfigurationChanged);
+			ConfigManagers.VersioningManager.RegisterHandler(VersioningItemType.Workflows, OnPasswordConfigurationChanged);
+			ConfigManagers.VersioningManager.RegisterHandler(VersioningItemType.PasswordSync, OnPasswordConfigurationChanged);
 		}
 
 		public event EventHandler ConfigurationChanged;

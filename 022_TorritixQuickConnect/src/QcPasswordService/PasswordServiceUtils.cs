@@ -1,6 +1,7 @@
 using System;
 using NLog;
-using Torritix.QuickConnect.QcProjects.DbManagers;
+using DbManagers = Torritix.QuickConnect.QcProjects.DbManagers;
+using static Torritix.QuickConnect.QcProjects.DbManagers;
 using Torritix.QuickConnect.Server.ServiceEnvironments;
 using Torritix.QuickConnect.ServiceModel.Internal;
 

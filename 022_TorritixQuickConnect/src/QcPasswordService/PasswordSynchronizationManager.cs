@@ -5,16 +5,18 @@ using Torritix.QuickConnect.QcPasswordService.RequestBuilders;
 using Torritix.QuickConnect.QcPasswordService.RequestAppliers;
 using Torritix.QuickConnect.QcPasswordService.StatusManager;
 using Torritix.QuickConnect.ServiceModel.Internal;
-using Torritix.QuickConnect.Server.Managers;
+using Managers = Torritix.QuickConnect.Server.Managers;
+using Providers = Torritix.QuickConnect.Server.Providers;
+using static Torritix.QuickConnect.Server.Managers;
+using static Torritix.QuickConnect.Server.Providers;
 using Torritix.QuickConnect.QcProjects.QcPasswordService;
 using Torritix.QuickConnect.QcProjects.Exceptions;
 using Torritix.QuickConnect.Server.OperationAppliers;
-using Torritix.QuickConnect.QcProjects.DbManagers;
+using DbManagers = Torritix.QuickConnect.QcProjects.DbManagers;
+using static Torritix.QuickConnect.QcProjects.DbManagers;
 using Torritix.QuickConnect.UnifiedConnectorModel;
 using Torritix.QuickConnect.ServerCommon.Properties;
 using Torritix.QuickConnect.ServiceModel;
-using Torritix.QuickConnect.ServiceModel.Enums;
-using Torritix.QuickConnect.ServiceModel.Enums.EventLogId;
 using Torritix.QuickConnect.Server.ServiceEnvironments;
 
 namespace Torritix.QuickConnect.QcPasswordService
@@ -86,7 +88,7 @@ namespace Torritix.QuickConnect.QcPasswordService
                 ir.Password = ServiceEnvironment.Instance.SharedEncryption.EncryptToBase64String(password);
                 // The record is saved before the event and before building is queued, so the build
                 // pass can always find it in storage.
-                PasswordStorageManager.SaveInputRecord(ir);
+                DbManagers.PasswordStorageManager.SaveInputRecord(ir);
 
                 BuildingRequestStatus status = new BuildingRequestStatus(ir, null, ErrorStrings.IncomingPasswordRequestRegistered);
                 // DateTime.Now is local time, unlike the record's UtcTime.

@@ -1,4 +1,5 @@
-using Torritix.QuickConnect.QcProjects.DbManagers;
+using DbManagers = Torritix.QuickConnect.QcProjects.DbManagers;
+using static Torritix.QuickConnect.QcProjects.DbManagers;
 using Torritix.QuickConnect.Server.ServiceEnvironments;
 using NLog;
 using System;

@@ -1,7 +1,10 @@
 using System;
 using Torritix.QuickConnect.Common.Tools;
 using Torritix.QuickConnect.QcPasswordService.RequestAppliers;
-using Torritix.QuickConnect.Server.Managers;
+using Managers = Torritix.QuickConnect.Server.Managers;
+using Providers = Torritix.QuickConnect.Server.Providers;
+using static Torritix.QuickConnect.Server.Managers;
+using static Torritix.QuickConnect.Server.Providers;
 using NLog;
 
 namespace Torritix.QuickConnect.QcPasswordService
@@ -17,7 +20,7 @@ namespace Torritix.QuickConnect.QcPasswordService
     private RequestApplierManager requestApplierManager;
     private SimpleTimer timer;
 
-    private TimeSpan applyPeriod = PasswordSettingsManager.FailedRequestSpreadTimeSpan;
+    private TimeSpan applyPeriod = Managers.PasswordSettingsManager.FailedRequestSpreadTimeSpan;
 
     public RequestApplierTimer(Guid connectionId, RequestApplierManager requestApplierManager)
     {

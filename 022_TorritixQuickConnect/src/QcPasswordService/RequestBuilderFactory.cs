@@ -1,8 +1,10 @@
-using Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using ConfigManagers = Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using static Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
 using Torritix.QuickConnect.MappingStorage;
 using Torritix.QuickConnect.QcPasswordService.RequestBuilders;
 using Torritix.QuickConnect.QcPasswordService.StatusManager;
-using Torritix.QuickConnect.QcProjects.DbManagers;
+using DbManagers = Torritix.QuickConnect.QcProjects.DbManagers;
+using static Torritix.QuickConnect.QcProjects.DbManagers;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using LogManager = NLog.LogManager;

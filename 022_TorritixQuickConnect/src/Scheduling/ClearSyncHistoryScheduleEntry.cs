@@ -1,7 +1,7 @@
 using NLog;
 using System;
-using Torritix.QuickConnect.Scheduler;
-using Torritix.QuickConnect.Server.Managers;
+using Torritix.QuickConnect.Scheduling;
+using static Torritix.QuickConnect.Server.Managers;
 
 namespace Torritix.QuickConnect.Scheduling
 {

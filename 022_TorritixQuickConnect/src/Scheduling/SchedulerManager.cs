@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Torritix.QuickConnect.Scheduler;
+using Torritix.QuickConnect.Scheduling;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.ServiceModelPublic;
 using Torritix.QuickConnect.ConfigurationManagers;
@@ -20,7 +20,7 @@ namespace Torritix.QuickConnect.Scheduling
     {
         private static readonly Logger log = LogManager.GetCurrentClassLogger();
 
-        private readonly IScheduler scheduler = new Scheduler.Scheduler();
+        private readonly IScheduler scheduler = new Scheduler();
 
         /// <summary>
         /// One lock for all three restart paths, because they share the same scheduler and each
@@ -60,7 +60,7 @@ namespace Torritix.QuickConnect.Scheduling
                 case VersioningItemType.MappingSchedule:
                     RestartMappingScheduling(currentServiceId);
                     break;
-                case VersioningItemType.ClearSyncHistory:
+                case VersioningItemType.ClearSyncHistorySchedule:
                     RestartClearSyncHistoryScheduling(currentServiceId);
                     break;
                 default:

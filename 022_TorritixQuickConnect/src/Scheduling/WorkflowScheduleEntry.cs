@@ -2,7 +2,7 @@ using NLog;
 
 namespace Torritix.QuickConnect.Scheduling {
     using System;
-    using Server.Managers;
+    using static Torritix.QuickConnect.Server.Managers;
 
     /// <summary>
     /// Schedule entry that starts one workflow; two entries with the same workflow id are equal, so

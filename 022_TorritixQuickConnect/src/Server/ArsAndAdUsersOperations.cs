@@ -5,10 +5,11 @@ using NLog;
 using Torritix.QuickConnect.Server.ServiceEnvironments;
 
 using Torritix.QuickConnect;
-using Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using static Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
 using Torritix.QuickConnect.ConnectorSpace;
-using Torritix.QuickConnect.QcProjects.DbManagers;
-using Torritix.QuickConnect.Collections;
+using static Torritix.QuickConnect.QcProjects.DbManagers;
+using Torritix.QuickConnect.QcProjects;
+using Torritix.QuickConnect.Common.Collections;
 
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
@@ -133,7 +134,7 @@ namespace Torritix.QuickConnect.Server
             ParseConnectionEntryId(connectionEntry.id, out sourceConnectionId, out connectionsPairId, out typesPairId);
 
             IConnectorSpace sourceConnectorSpace =
-                ConnectorSpaceManager.GetConnectorSpace(sourceConnectionId, false);
+                DbManagers.ConnectorSpaceManager.GetConnectorSpace(sourceConnectionId, false);
 
             if (sourceConnectorSpace == null)
             {
@@ -156,7 +157,7 @@ namespace Torritix.QuickConnect.Server
 
             IMappingSubStorage mappingSubStorage = null;
 
-            if (!MappingStorageManager.TryGetMappingSubStorage(connectionsPairId, typesPairId,
+            if (!DbManagers.MappingStorageManager.TryGetMappingSubStorage(connectionsPairId, typesPairId,
                 out mappingSubStorage))
             {
                 log.Debug("Mapping sub storage doesn't exists!");
@@ -174,7 +175,7 @@ namespace Torritix.QuickConnect.Server
             }
 
             IConnectorSpace targetConnectorSpace =
-                ConnectorSpaceManager.GetConnectorSpace(targetConnectionId, false);
+                DbManagers.ConnectorSpaceManager.GetConnectorSpace(targetConnectionId, false);
 
             if (targetConnectorSpace == null)
             {

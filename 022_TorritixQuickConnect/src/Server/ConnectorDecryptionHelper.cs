@@ -3,7 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Torritix.QuickConnect.Server.ServiceEnvironments;
 using Torritix.QuickConnect.ServiceModel.Internal;
-using Torritix.QuickConnect.ServiceModel.Internal.Encryption;
+using Torritix.QuickConnect.ServiceModel;
+using static Torritix.QuickConnect.ServiceModel.Internal.Encryption;
 using Torritix.QuickConnect.UnifiedConnectorModel;
 using Torritix.QuickConnect.UnifiedConnectorModel.Internal;
 using Properties = Torritix.QuickConnect.ServerCommon.Properties;
@@ -44,7 +45,7 @@ namespace Torritix.QuickConnect.Server {
 				ServiceEnvironment.Instance.SharedEncryption.DecryptConnectionParameters(cpc);
 			}
 			catch (Exception ex) {
-				throw new ApplicationException(string.Format(Properties.ErrorStrings.CannotDecryptConnectionParameters, Utils.BuildExceptionMessage(ex)));
+				throw new ApplicationException(string.Format(ServerCommon.Properties.ErrorStrings.CannotDecryptConnectionParameters, Utils.BuildExceptionMessage(ex)));
 			}
 		}
 

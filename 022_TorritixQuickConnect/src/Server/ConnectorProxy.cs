@@ -6,18 +6,21 @@ using Torritix.QuickConnect.Calculators;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.Server.Calculators;
 using Torritix.QuickConnect.Common.Collections;
+using Torritix.ValbeRia.Common.Collections;
 using Torritix.QuickConnect.UnifiedConnectorModel;
-using Torritix.QuickConnect.Server.Providers;
+using Torritix.QuickConnect.Server;
 using Torritix.QuickConnect.Server.QC53Compatibility;
-using ConnectionParameter = Torritix.QuickConnect.UnifiedConnectorModel.ConnectionParameter;
+using ConnectionParameter = Torritix.QuickConnect.ServiceModel.Internal.ConnectionParameter;
 using Connection = Torritix.QuickConnect.ServiceModel.Internal.Connection;
 using ContainerEntry = Torritix.QuickConnect.UnifiedConnectorModel.ContainerEntry;
 using IConnectorProxy = Torritix.QuickConnect.ServiceModel.Internal.IConnectorProxy;
 using SystemEntry = Torritix.QuickConnect.UnifiedConnectorModel.SystemEntry;
 using Filter = Torritix.QuickConnect.ServiceModel.Filter;
+#if QC53_CONTRACTS
 using QC53 = JalneBex.ServiceModel.Internal;
-using QC53Model = JalneBex.UnifiedConnectorModel;
-using QC53Filter = JalneBex.ServiceModel.Filter;
+#endif
+using QC53Model = JalneBex.ConnectorModel;
+using QC53Filter = JalneBex.Common.Configuration.Filter;
 using Torritix.QuickConnect.Server.Extensions;
 using Torritix.QuickConnect.ServerCommon;
 using Torritix.QuickConnect.Common;
@@ -31,7 +34,10 @@ namespace Torritix.QuickConnect.Server
     /// </summary>
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, 
                           ConcurrencyMode = ConcurrencyMode.Single)]
-    internal class ConnectorProxy : IConnectorProxy, QC53.IConnectorProxy
+    internal class ConnectorProxy : IConnectorProxy
+#if QC53_CONTRACTS
+        , JalneBex.ServiceModel.IConnectorProxy
+#endif
     {
         #region Private fields
 
@@ -113,7 +119,7 @@ namespace Torritix.QuickConnect.Server
                 //set new communication
                 commObj = OperationContext.Current.Channel;
                 commObj.Closing += CommObjClosing;
-                connector = LocalConnectorProvider.GetConnectorById(connectorId);
+                connector = Providers.LocalConnectorProvider.GetConnectorById(connectorId);
                 connector.Connect(connectionParameters);
             }
             finally
@@ -671,6 +677,7 @@ namespace Torritix.QuickConnect.Server
         }
         #endregion Private functions
 
+#if QC53_CONTRACTS
         #region QC 53 conversion for old clients
 
         /// <summary>
@@ -678,79 +685,79 @@ namespace Torritix.QuickConnect.Server
         /// current implementation, and convert results back. Behaviour and state are shared with
         /// current clients.
         /// </summary>
-        bool QC53.IConnectorProxy.BrowseInit(QC53Model.ContainerEntry rootContainer)
+        bool JalneBex.ServiceModel.IConnectorProxy.BrowseInit(QC53Model.ContainerEntry rootContainer)
         {
             return BrowseInit(QC53DataTransformation.ConvertFrom53(rootContainer));
         }
 
-        List<QC53Model.ContainerEntry> QC53.IConnectorProxy.BrowseNext(int count, out bool isLastPage)
+        List<QC53Model.ContainerEntry> JalneBex.ServiceModel.IConnectorProxy.BrowseNext(int count, out bool isLastPage)
         {
             // BrowseNext runs fully first, so the last-page flag is already set when the page is
             // converted.
             return BrowseNext(count, out isLastPage).Select(cont => QC53DataTransformation.ConvertTo53(cont)).ToList();
         }
 
-        void QC53.IConnectorProxy.Connect(string connectorId, QC53Model.IConnectionParameterCollection connectionParameters)
+        void JalneBex.ServiceModel.IConnectorProxy.Connect(string connectorId, QC53Model.IConnectionParameterCollection connectionParameters)
         {
             Connect(connectorId, QC53DataTransformation.ConvertFrom53(connectionParameters));
         }
 
-        void QC53.IConnectorProxy.Connect(QC53.Connection connConfig)
+        void JalneBex.ServiceModel.IConnectorProxy.Connect(JalneBex.Common.Configuration.Connection connConfig)
         {
             Connect(QC53DataTransformation.ConvertFrom53(connConfig));
         }
 
-        Guid QC53.IConnectorProxy.CreateChildrenChannel(QC53Model.ContainerEntry rootContainer)
+        Guid JalneBex.ServiceModel.IConnectorProxy.CreateChildrenChannel(QC53Model.ContainerEntry rootContainer)
         {
             return CreateChildrenChannel(QC53DataTransformation.ConvertFrom53(rootContainer));
         }
 
-        Guid QC53.IConnectorProxy.CreateImportChannel(string objectType, List<string> attributesToLoad, List<QC53Model.ScopeEntry> scope, QC53Filter filter, QC53Model.QcAttributeNameCollection uniqueIdAttributes)
+        Guid JalneBex.ServiceModel.IConnectorProxy.CreateImportChannel(string objectType, List<string> attributesToLoad, List<QC53Model.ScopeEntry> scope, QC53Filter filter, QC53Model.QcAttributeNameCollection uniqueIdAttributes)
         {
             return CreateImportChannel(objectType, attributesToLoad, QC53DataTransformation.ConvertFrom53(scope), QC53DataTransformation.ConvertFrom53(filter), QC53DataTransformation.ConvertFrom53(uniqueIdAttributes));
         }
 
-        Guid QC53.IConnectorProxy.CreateImportChannel(string objectType, List<string> attributesToLoad, List<QC53Model.ScopeEntry> scope, QC53Filter filter)
+        Guid JalneBex.ServiceModel.IConnectorProxy.CreateImportChannel(string objectType, List<string> attributesToLoad, List<QC53Model.ScopeEntry> scope, QC53Filter filter)
         {
             return CreateImportChannel(objectType, attributesToLoad, QC53DataTransformation.ConvertFrom53(scope), QC53DataTransformation.ConvertFrom53(filter));
         }
 
-        QC53Model.SystemEntry QC53.IConnectorProxy.CreateObject(QC53.Request createRequest, List<string> attributesToLoad)
+        QC53Model.SystemEntry JalneBex.ServiceModel.IConnectorProxy.CreateObject(JalneBex.Common.Requests.Request createRequest, List<string> attributesToLoad)
         {
             return QC53DataTransformation.ConvertTo53(CreateObject(QC53DataTransformation.ConvertFrom53(createRequest), attributesToLoad));
         }
 
-        void QC53.IConnectorProxy.DeleteObject(QC53Model.SystemEntry targetObject)
+        void JalneBex.ServiceModel.IConnectorProxy.DeleteObject(QC53Model.SystemEntry targetObject)
         {
             DeleteObject(QC53DataTransformation.ConvertFrom53(targetObject));
         }
 
-        QC53.AttributeSchemaCollection QC53.IConnectorProxy.GetAttributes(string className)
+        JalneBex.Common.Schema.AttributeSchemaCollection JalneBex.ServiceModel.IConnectorProxy.GetAttributes(string className)
         {
             return QC53DataTransformation.ConvertTo53(GetAttributes(className));
         }
 
-        IList<QC53Model.ContainerEntry> QC53.IConnectorProxy.GetChildren(Guid cookie, int pageSize)
+        IList<QC53Model.ContainerEntry> JalneBex.ServiceModel.IConnectorProxy.GetChildren(Guid cookie, int pageSize)
         {
             return GetChildren(cookie, pageSize).Select(cont => QC53DataTransformation.ConvertTo53(cont)).ToArray();
         }
 
-        QC53.ClassSchemaCollection QC53.IConnectorProxy.GetClasses()
+        JalneBex.Common.Schema.ClassSchemaCollection JalneBex.ServiceModel.IConnectorProxy.GetClasses()
         {
             return QC53DataTransformation.ConvertTo53(GetClasses());
         }
 
-        IEnumerable<string> QC53.IConnectorProxy.GetDatabases(QC53Model.IConnectionParameterCollection connectionParameters)
+        IEnumerable<string> JalneBex.ServiceModel.IConnectorProxy.GetDatabases(QC53Model.IConnectionParameterCollection connectionParameters)
         {
             return GetDatabases(QC53DataTransformation.ConvertFrom53(connectionParameters));
         }
 
-        IList<QC53Model.SystemEntry> QC53.IConnectorProxy.GetImportedObjects(Guid cookie, int pageSize)
+        IList<QC53Model.SystemEntry> JalneBex.ServiceModel.IConnectorProxy.GetImportedObjects(Guid cookie, int pageSize)
         {
             return GetImportedObjects(cookie, pageSize).Select(obj => QC53DataTransformation.ConvertTo53(obj)).ToArray();
         }
 
-        QC53.Schema QC53.IConnectorProxy.GetSchema()
+        JalneBex.Common.Schema.Schema JalneBex.ServiceModel.IConnectorProxy.GetSchema()
         {
             // Old clients get the whole schema in one call, built from the class list plus one
             // GetAttributes call per class.
@@ -763,59 +770,60 @@ namespace Torritix.QuickConnect.Server
                 IEnumerable<QC53Model.AttributeSchemaDefinition> attrs = GetAttributes(classSchema.Name).Select(attrSchema => QC53DataTransformation.ConvertTo53(attrSchema)).ToArray();
                 attrSchemas[classSchema.Name] = attrs;
             }
-            return QC53.SchemaBuilder.CreateSchema(classSchemas, attrSchemas);
+            return JalneBex.Common.Schema.SchemaBuilder.CreateSchema(classSchemas, attrSchemas);
         }
 
-        IEnumerable<string> QC53.IConnectorProxy.GetTables(QC53Model.IConnectionParameterCollection connectionParameters)
+        IEnumerable<string> JalneBex.ServiceModel.IConnectorProxy.GetTables(QC53Model.IConnectionParameterCollection connectionParameters)
         {
             return GetTables(QC53DataTransformation.ConvertFrom53(connectionParameters));
         }
 
-        bool QC53.IConnectorProxy.IsParent(QC53Model.ContainerEntry parentContainer, QC53Model.ContainerEntry possibleChildContainer)
+        bool JalneBex.ServiceModel.IConnectorProxy.IsParent(QC53Model.ContainerEntry parentContainer, QC53Model.ContainerEntry possibleChildContainer)
         {
             return IsParent(QC53DataTransformation.ConvertFrom53(parentContainer), QC53DataTransformation.ConvertFrom53(possibleChildContainer));
         }
 
-        bool QC53.IConnectorProxy.IsParent(QC53Model.ContainerEntry parentContainer, QC53Model.SystemEntry possibleChild)
+        bool JalneBex.ServiceModel.IConnectorProxy.IsParent(QC53Model.ContainerEntry parentContainer, QC53Model.SystemEntry possibleChild)
         {
             return IsParent(QC53DataTransformation.ConvertFrom53(parentContainer), QC53DataTransformation.ConvertFrom53(possibleChild));
         }
 
-        QC53Model.ContainerEntry QC53.IConnectorProxy.LookupContainerById(string containerId)
+        QC53Model.ContainerEntry JalneBex.ServiceModel.IConnectorProxy.LookupContainerById(string containerId)
         {
             return QC53DataTransformation.ConvertTo53(LookupContainerById(containerId));
         }
 
-        QC53Model.ContainerEntry QC53.IConnectorProxy.LookupContainerByPath(string path)
+        QC53Model.ContainerEntry JalneBex.ServiceModel.IConnectorProxy.LookupContainerByPath(string path)
         {
             return QC53DataTransformation.ConvertTo53(LookupContainerByPath(path));
         }
 
-        QC53Model.SystemEntry QC53.IConnectorProxy.ModifyObject(QC53Model.SystemEntry targetObject, QC53.Request modifyRequest, List<string> attributesToLoad)
+        QC53Model.SystemEntry JalneBex.ServiceModel.IConnectorProxy.ModifyObject(QC53Model.SystemEntry targetObject, JalneBex.Common.Requests.Request modifyRequest, List<string> attributesToLoad)
         {
             return QC53DataTransformation.ConvertTo53(ModifyObject(QC53DataTransformation.ConvertFrom53(targetObject), QC53DataTransformation.ConvertFrom53(modifyRequest), attributesToLoad));
         }
 
-        QC53Model.SystemEntry QC53.IConnectorProxy.MoveObject(QC53Model.SystemEntry targetObject, QC53.Request moveRequest, List<string> attributesToLoad)
+        QC53Model.SystemEntry JalneBex.ServiceModel.IConnectorProxy.MoveObject(QC53Model.SystemEntry targetObject, JalneBex.Common.Requests.Request moveRequest, List<string> attributesToLoad)
         {
             return QC53DataTransformation.ConvertTo53(MoveObject(QC53DataTransformation.ConvertFrom53(targetObject), QC53DataTransformation.ConvertFrom53(moveRequest), attributesToLoad));
         }
 
-        List<QC53Model.SystemEntry> QC53.IConnectorProxy.Preview(string objectType, List<string> attributesToLoad, int maxCount)
+        List<QC53Model.SystemEntry> JalneBex.ServiceModel.IConnectorProxy.Preview(string objectType, List<string> attributesToLoad, int maxCount)
         {
             return Preview(objectType, attributesToLoad, maxCount).Select(obj => QC53DataTransformation.ConvertTo53(obj)).ToList();
         }
 
-        QC53Model.SystemEntry QC53.IConnectorProxy.ReimportObject(QC53Model.SystemEntry objectToReimport, List<string> attributesToLoad)
+        QC53Model.SystemEntry JalneBex.ServiceModel.IConnectorProxy.ReimportObject(QC53Model.SystemEntry objectToReimport, List<string> attributesToLoad)
         {
             return QC53DataTransformation.ConvertTo53(ReimportObject(QC53DataTransformation.ConvertFrom53(objectToReimport), attributesToLoad));
         }
 
-        QC53Model.SystemEntry QC53.IConnectorProxy.RenameObject(QC53Model.SystemEntry targetObject, QC53.Request renameRequest, List<string> attributesToLoad)
+        QC53Model.SystemEntry JalneBex.ServiceModel.IConnectorProxy.RenameObject(QC53Model.SystemEntry targetObject, JalneBex.Common.Requests.Request renameRequest, List<string> attributesToLoad)
         {
             return QC53DataTransformation.ConvertTo53(RenameObject(QC53DataTransformation.ConvertFrom53(targetObject), QC53DataTransformation.ConvertFrom53(renameRequest), attributesToLoad));
         }
 
         #endregion QC 53 conversion for old clients
+#endif
     }
 }

@@ -6,11 +6,10 @@ using Torritix.QuickConnect.ServerCommon;
 using System.Data.SqlClient;
 using System.Data.Common;
 using Torritix.QuickConnect.EventLogging;
-using Torritix.QuickConnect.EventLogging.LogProviders;
+using static Torritix.QuickConnect.EventLogging.LogProviders;
 using Torritix.QuickConnect.QcPasswordService.StatusManager;
 using NLog;
 using Torritix.QuickConnect.QcProjects.DBConnection;
-using Torritix.QuickConnect.Common.ConfigSection;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.Server.SyncHistory;
 using Torritix.QuickConnect.UnifiedConnectorModel;
@@ -55,7 +54,7 @@ namespace Torritix.QuickConnect.Server
                     // Simulation runs write no start entry. The summary and failure cases do not
                     // check for Simulation, so simulation runs can still log those.
                     if (mode != ExecutionMode.Simulation)
-                        QCEventLog.WriteWorkflowExecutionStartedEvent(CategoryIds.Ui, EventLogEntryType.Information, workflowConfig.Name, runId, filter);
+                        LogProviders.QCEventLog.WriteWorkflowExecutionStartedEvent(CategoryIds.Ui, EventLogEntryType.Information, workflowConfig.Name, runId, filter);
                     break;
                 case ExecutionStage.ReadyToComplete:
                     // Step-by-step runs write no summary here. Failures are logged in every mode.
@@ -67,14 +66,14 @@ namespace Torritix.QuickConnect.Server
                         bool hasErrors = eventArgs.Status.StepStatuses.Any(stepStatus => QcCounterCollectionUtils.HasErrorCounters(stepStatus.Counters));
                         EventLogEntryType entryType = hasErrors ? EventLogEntryType.Warning : EventLogEntryType.SuccessAudit;
                         string stepStatuses = BuildListOfStepsParameter(workflowConfig, status.StepStatuses);
-                        QCEventLog.WriteWorkflowExecutionSummaryEvent(CategoryIds.Ui, entryType, workflowConfig.Name, runId, filter, stepStatuses);
+                        LogProviders.QCEventLog.WriteWorkflowExecutionSummaryEvent(CategoryIds.Ui, entryType, workflowConfig.Name, runId, filter, stepStatuses);
                     }
 
                     break;
                 case ExecutionStage.StartingFailed:
                 case ExecutionStage.Error:
                     string stepStatusesStr = BuildListOfStepsParameter(workflowConfig, status.StepStatuses);
-                    QCEventLog.WriteWorkflowExecutionFailedEvent(CategoryIds.Ui, EventLogEntryType.Error, workflowConfig.Name, runId, filter, stepStatusesStr, status.ErrorMessage);
+                    LogProviders.QCEventLog.WriteWorkflowExecutionFailedEvent(CategoryIds.Ui, EventLogEntryType.Error, workflowConfig.Name, runId, filter, stepStatusesStr, status.ErrorMessage);
                     break;
                 case ExecutionStage.StepCompleting:
                     // Per-step entries come only from the StepCompleting stage of the workflow,
@@ -116,7 +115,7 @@ namespace Torritix.QuickConnect.Server
                 case OperationType.Update:
                     if (isFailed)
                     {
-                        QCEventLog.WriteObjectUpdateFailedEvent(CategoryIds.Ui, EventLogEntryType.Error, runId,
+                        LogProviders.QCEventLog.WriteObjectUpdateFailedEvent(CategoryIds.Ui, EventLogEntryType.Error, runId,
                                                         sourceConnectedSystemName, sourceObjectAnchorString,
                                                         sourceObjectType, sourceDetails,
                                                         targetConnectedSystemName, targetObjectAnchorString,
@@ -124,7 +123,7 @@ namespace Torritix.QuickConnect.Server
                     }
                     else
                     {
-                        QCEventLog.WriteObjectUpdatedEvent(CategoryIds.Ui, EventLogEntryType.SuccessAudit, runId,
+                        LogProviders.QCEventLog.WriteObjectUpdatedEvent(CategoryIds.Ui, EventLogEntryType.SuccessAudit, runId,
                                                sourceConnectedSystemName, sourceObjectAnchorString,
                                                sourceObjectType, sourceDetails,
                                                targetConnectedSystemName, targetObjectAnchorString,
@@ -135,7 +134,7 @@ namespace Torritix.QuickConnect.Server
                 case OperationType.Provision:
                     if (isFailed)
                     {
-                        QCEventLog.WriteObjectProvisionFailedEvent(CategoryIds.Ui, EventLogEntryType.Error, runId,
+                        LogProviders.QCEventLog.WriteObjectProvisionFailedEvent(CategoryIds.Ui, EventLogEntryType.Error, runId,
                                                         sourceConnectedSystemName, sourceObjectAnchorString,
                                                         sourceObjectType, sourceDetails,
                                                         targetConnectedSystemName, targetObjectAnchorString,
@@ -143,7 +142,7 @@ namespace Torritix.QuickConnect.Server
                     }
                     else
                     {
-                        QCEventLog.WriteObjectProvisionedEvent(CategoryIds.Ui, EventLogEntryType.SuccessAudit, runId,
+                        LogProviders.QCEventLog.WriteObjectProvisionedEvent(CategoryIds.Ui, EventLogEntryType.SuccessAudit, runId,
                                                sourceConnectedSystemName, sourceObjectAnchorString,
                                                sourceObjectType, sourceDetails,
                                                targetConnectedSystemName, targetObjectAnchorString,
@@ -154,7 +153,7 @@ namespace Torritix.QuickConnect.Server
                 case OperationType.Deprovision:
                     if (isFailed)
                     {
-                        QCEventLog.WriteObjectDeprovisionFailedEvent(CategoryIds.Ui, EventLogEntryType.Error, runId,
+                        LogProviders.QCEventLog.WriteObjectDeprovisionFailedEvent(CategoryIds.Ui, EventLogEntryType.Error, runId,
                                                         sourceConnectedSystemName, sourceObjectAnchorString,
                                                         sourceObjectType, sourceDetails,
                                                         targetConnectedSystemName, targetObjectAnchorString,
@@ -162,7 +161,7 @@ namespace Torritix.QuickConnect.Server
                     }
                     else
                     {
-                        QCEventLog.WriteObjectDeprovisionedEvent(CategoryIds.Ui, EventLogEntryType.SuccessAudit, runId,
+                        LogProviders.QCEventLog.WriteObjectDeprovisionedEvent(CategoryIds.Ui, EventLogEntryType.SuccessAudit, runId,
                                                sourceConnectedSystemName, sourceObjectAnchorString,
                                                sourceObjectType, sourceDetails,
                                                targetConnectedSystemName, targetObjectAnchorString,
@@ -200,7 +199,7 @@ namespace Torritix.QuickConnect.Server
                 case ExecutionStage.Starting:
                     if (mode != ExecutionMode.Simulation)
                     {
-                        QCEventLog.WriteMappingExecutionStartedEvent(CategoryIds.Ui, EventLogEntryType.Information, runId,
+                        LogProviders.QCEventLog.WriteMappingExecutionStartedEvent(CategoryIds.Ui, EventLogEntryType.Information, runId,
                             mappingStatus.ConnectionName(mappingStatus.Connection1Id),
                             mappingStatus.ObjectType(mappingStatus.Connection1Id),
                             mappingStatus.ConnectionName(mappingStatus.Connection2Id),
@@ -229,7 +228,7 @@ namespace Torritix.QuickConnect.Server
                                                                                 mappingStatus.Connection2Id,
                                                                                 mappingStatus.Counters);
 
-                        QCEventLog.WriteMappingExecutionSummaryEvent(CategoryIds.Ui, entryType, runId,
+                        LogProviders.QCEventLog.WriteMappingExecutionSummaryEvent(CategoryIds.Ui, entryType, runId,
                             connection1Name, objectType1, connection2Name, objectType2,
                             executionResult.ProcessedSourceObjectsCount, executionResult.NotMeetingScopeConditionsSourceObjectsCount,
                             executionResult.ProcessedTargetObjectsCount, executionResult.NotMeetingScopeConditionsTargetObjectsCount,
@@ -257,7 +256,7 @@ namespace Torritix.QuickConnect.Server
 
                     // The failure entry carries the same counts as the summary, plus the error
                     // message.
-                    QCEventLog.WriteMappingExecutionFailedEvent(CategoryIds.Ui, EventLogEntryType.Error, runId,
+                    LogProviders.QCEventLog.WriteMappingExecutionFailedEvent(CategoryIds.Ui, EventLogEntryType.Error, runId,
                             connection1NameFailed, objectType1Failed, connection2NameFailed, objectType2Failed,
                             executionResultFailed.ProcessedSourceObjectsCount, executionResultFailed.NotMeetingScopeConditionsSourceObjectsCount,
                             executionResultFailed.ProcessedTargetObjectsCount, executionResultFailed.NotMeetingScopeConditionsTargetObjectsCount,
@@ -310,16 +309,16 @@ namespace Torritix.QuickConnect.Server
                         break;
 
                     case ServiceExecutionStage.Started:
-                        QCEventLog.WriteServiceStartedEvent(CategoryIds.Ui, EventLogEntryType.Information, productVersionStr, osVersionPlatform, osVersionString, userName);
+                        LogProviders.QCEventLog.WriteServiceStartedEvent(CategoryIds.Ui, EventLogEntryType.Information, productVersionStr, osVersionPlatform, osVersionString, userName);
                         break;
 
                     case ServiceExecutionStage.Stopped:
-                        QCEventLog.WriteServiceStoppedEvent(CategoryIds.Ui, EventLogEntryType.Information);
+                        LogProviders.QCEventLog.WriteServiceStoppedEvent(CategoryIds.Ui, EventLogEntryType.Information);
                         break;
 
                     case ServiceExecutionStage.StartingFailed:
                         string errorMessage = eventArgs.Message;
-                        QCEventLog.WriteCriticalErrorOnServiceStartOccurredEvent(CategoryIds.Ui, EventLogEntryType.Error, productVersionStr, osVersionPlatform, osVersionString, userName, errorMessage);
+                        LogProviders.QCEventLog.WriteCriticalErrorOnServiceStartOccurredEvent(CategoryIds.Ui, EventLogEntryType.Error, productVersionStr, osVersionPlatform, osVersionString, userName, errorMessage);
                         break;
                 }
             }
@@ -353,11 +352,11 @@ namespace Torritix.QuickConnect.Server
                         switch (entryType)
                         {
                             case EventLogEntryType.Error:
-                                QCEventLog.WriteUserPasswordChangeFailedEvent(CategoryIds.Application, entryType,
+                                LogProviders.QCEventLog.WriteUserPasswordChangeFailedEvent(CategoryIds.Application, entryType,
                                     targetConnectedSystem, targetObjectId, targetObjectType, processingDetails);
                                 break;
                             case EventLogEntryType.Information:
-                                QCEventLog.WriteUserPasswordChangedEvent(CategoryIds.Application, entryType,
+                                LogProviders.QCEventLog.WriteUserPasswordChangedEvent(CategoryIds.Application, entryType,
                                     targetConnectedSystem, targetObjectId, targetObjectType);
                                 break;
                         }
@@ -366,11 +365,11 @@ namespace Torritix.QuickConnect.Server
                         switch (entryType)
                         {
                             case EventLogEntryType.Error:
-                                QCEventLog.WriteUserPasswordSetFailedEvent(CategoryIds.Application, entryType,
+                                LogProviders.QCEventLog.WriteUserPasswordSetFailedEvent(CategoryIds.Application, entryType,
                                     targetConnectedSystem, targetObjectId, targetObjectType, processingDetails);
                                 break;
                             case EventLogEntryType.Information:
-                                QCEventLog.WriteUserPasswordSetEvent(CategoryIds.Application, entryType,
+                                LogProviders.QCEventLog.WriteUserPasswordSetEvent(CategoryIds.Application, entryType,
                                     targetConnectedSystem, targetObjectId, targetObjectType);
                                 break;
                         }
@@ -413,7 +412,7 @@ namespace Torritix.QuickConnect.Server
             {
                 if (entryType == EventLogEntryType.Error)
                 {
-                    QCEventLog.WriteObjectPasswordSetFailedEvent(CategoryIds.Application, entryType,
+                    LogProviders.QCEventLog.WriteObjectPasswordSetFailedEvent(CategoryIds.Application, entryType,
                                                         sourceConnectionId, sourceObjectId, sourceObjectName,
                                                         sourceObjectType, targetConnectionId, targetConnectionName,
                                                         targetObjectId, targetObjectName, targetObjectType, retryConut,
@@ -421,7 +420,7 @@ namespace Torritix.QuickConnect.Server
                 }
                 else
                 {
-                    QCEventLog.WriteObjectPasswordSetEvent(CategoryIds.Application, entryType,
+                    LogProviders.QCEventLog.WriteObjectPasswordSetEvent(CategoryIds.Application, entryType,
                                                         sourceConnectionId, sourceObjectId, sourceObjectName,
                                                         sourceObjectType, targetConnectionId, targetConnectionName,
                                                         targetObjectId, targetObjectName, targetObjectType, retryConut);
@@ -489,7 +488,7 @@ namespace Torritix.QuickConnect.Server
             {
                 if (entryType == EventLogEntryType.Warning)
                 {
-                    QCEventLog.WriteProcessingIncomingObjectPasswordWarningEvent(CategoryIds.Application, entryType, 
+                    LogProviders.QCEventLog.WriteProcessingIncomingObjectPasswordWarningEvent(CategoryIds.Application, entryType, 
                                                                                 sourceConnectionId, sourceConnectionName,
                                                                                 sourceObjectId, sourceObjectName, sourceObjectType,
                                                                                 targetConnectionId, targetConnectionName,
@@ -498,7 +497,7 @@ namespace Torritix.QuickConnect.Server
                 }
                 else
                 {
-                    QCEventLog.WriteProcessingIncomingObjectPasswordEvent(CategoryIds.Application, entryType, 
+                    LogProviders.QCEventLog.WriteProcessingIncomingObjectPasswordEvent(CategoryIds.Application, entryType, 
                                                                                 sourceConnectionId, sourceConnectionName,
                                                                                 sourceObjectId, sourceObjectName, sourceObjectType,
                                                                                 targetConnectionId, targetConnectionName,
@@ -537,15 +536,15 @@ namespace Torritix.QuickConnect.Server
                 // that is neither Started nor Finished writes nothing.
                 if (entryType == EventLogEntryType.Error)
                 {
-                    QCEventLog.WriteClearSyncHistoryFailedEvent(CategoryIds.Application, entryType, clearSettingsString, eventArgs.ErrorMessage);
+                    LogProviders.QCEventLog.WriteClearSyncHistoryFailedEvent(CategoryIds.Application, entryType, clearSettingsString, eventArgs.ErrorMessage);
                 }
-                else if (eventArgs.ExecutionStatus == SyncHistoryClearEventArgs.ExecutionStatuses.Started)
+                else if (eventArgs.ExecutionStatus == SyncHistoryClearEventArgs.ExecutionStatuses.Start)
                 {
-                    QCEventLog.WriteClearSyncHistoryStartedEvent(CategoryIds.Application, entryType, clearSettingsString);
+                    LogProviders.QCEventLog.WriteClearSyncHistoryStartedEvent(CategoryIds.Application, entryType, clearSettingsString);
                 }
                 else if (eventArgs.ExecutionStatus == SyncHistoryClearEventArgs.ExecutionStatuses.Finished)
                 {
-                    QCEventLog.WriteClearSyncHistoryFinishedEvent(CategoryIds.Application, entryType, clearSettingsString);
+                    LogProviders.QCEventLog.WriteClearSyncHistoryFinishedEvent(CategoryIds.Application, entryType, clearSettingsString);
                 }
             }
             catch (Exception ex)
@@ -647,7 +646,7 @@ namespace Torritix.QuickConnect.Server
                         ExecutionSummary executionResult = new ExecutionSummary(step.SourceConnectionId,
                                                                                 step.TargetConnectionId,
                                                                                 stepStatus.Counters);
-                        QCEventLog.WriteStepExecutionSummaryEvent(CategoryIds.Ui, entryType, workflowConfig.Name, workflowRunId, stepId, stepName, filter,
+                        LogProviders.QCEventLog.WriteStepExecutionSummaryEvent(CategoryIds.Ui, entryType, workflowConfig.Name, workflowRunId, stepId, stepName, filter,
                                                         stepStatus.SourceConnectionName, step.SourceObjectType, stepStatus.TargetConnectionName, step.TargetObjectType,
                                                         executionResult.ProcessedSourceObjectsCount, executionResult.NotMeetingScopeConditionsSourceObjectsCount,
                                                         executionResult.ProcessedTargetObjectsCount, executionResult.NotMeetingScopeConditionsTargetObjectsCount,
@@ -668,7 +667,7 @@ namespace Torritix.QuickConnect.Server
                     ExecutionSummary executionResultFailed = new ExecutionSummary(step.SourceConnectionId,
                                                                                   step.TargetConnectionId,
                                                                                   stepStatus.Counters);
-                    QCEventLog.WriteStepExecutionFailedEvent(CategoryIds.Ui, EventLogEntryType.Error, workflowConfig.Name, workflowRunId, stepId, stepName, filter,
+                    LogProviders.QCEventLog.WriteStepExecutionFailedEvent(CategoryIds.Ui, EventLogEntryType.Error, workflowConfig.Name, workflowRunId, stepId, stepName, filter,
                                                         stepStatus.SourceConnectionName, step.SourceObjectType, stepStatus.TargetConnectionName, step.TargetObjectType,
                                                         executionResultFailed.ProcessedSourceObjectsCount, executionResultFailed.NotMeetingScopeConditionsSourceObjectsCount,
                                                         executionResultFailed.ProcessedTargetObjectsCount, executionResultFailed.NotMeetingScopeConditionsTargetObjectsCount,
@@ -706,19 +705,19 @@ namespace Torritix.QuickConnect.Server
                 // Explicit mapping and unmapping entries carry no run id. Unmapping entries carry
                 // no object details either.
                 case QcMappingType.ExplicitMapping:
-                    QCEventLog.WriteObjectMappedManuallyEvent(CategoryIds.Ui, EventLogEntryType.SuccessAudit,
+                    LogProviders.QCEventLog.WriteObjectMappedManuallyEvent(CategoryIds.Ui, EventLogEntryType.SuccessAudit,
                         targetConnectedSystemName, targetObjectAnchor, targetObjectType, targetDetails,
                         sourceConnectedSystemName, sourceObjectAnchor, sourceObjectType, sourceDetails);
                     break;
                 // Automatic and rule-based mappings share one event type and include the run id.
                 case QcMappingType.AutomaticMapping:
                 case QcMappingType.RuleMapping:
-                    QCEventLog.WriteObjectMappedEvent(CategoryIds.Ui, EventLogEntryType.SuccessAudit, runId,
+                    LogProviders.QCEventLog.WriteObjectMappedEvent(CategoryIds.Ui, EventLogEntryType.SuccessAudit, runId,
                         targetConnectedSystemName, targetObjectAnchor, targetObjectType, targetDetails,
                         sourceConnectedSystemName, sourceObjectAnchor, sourceObjectType, sourceDetails);
                     break;
                 case QcMappingType.ExplicitUnMapping:
-                    QCEventLog.WriteObjectUnmappedManuallyEvent(CategoryIds.Ui, EventLogEntryType.SuccessAudit,
+                    LogProviders.QCEventLog.WriteObjectUnmappedManuallyEvent(CategoryIds.Ui, EventLogEntryType.SuccessAudit,
                         targetConnectedSystemName, targetObjectAnchor, targetObjectType, 
                         sourceConnectedSystemName, sourceObjectAnchor, sourceObjectType);
                     break;
@@ -852,7 +851,7 @@ namespace Torritix.QuickConnect.Server
             string integratedSecurity = dbConnectionStringBuilder.ContainsKey("Integrated Security") ? (string)dbConnectionStringBuilder["Integrated Security"] : "False";
             string userId = dbConnectionStringBuilder.ContainsKey("User ID") ? (string)dbConnectionStringBuilder["User ID"] : string.Empty;
 
-            QCEventLog.WriteServiceConnectedToSQLEvent(CategoryIds.Application,
+            LogProviders.QCEventLog.WriteServiceConnectedToSQLEvent(CategoryIds.Application,
                                 EventLogEntryType.Information,
                                 dataSource,
                                 initialCatalog,
@@ -869,7 +868,7 @@ namespace Torritix.QuickConnect.Server
             string integratedSecurity = dbConnectionStringBuilder.ContainsKey("Integrated Security") ? (string)dbConnectionStringBuilder["Integrated Security"] : "False";
             string userId = dbConnectionStringBuilder.ContainsKey("User ID") ? (string)dbConnectionStringBuilder["User ID"] : string.Empty;
 
-            QCEventLog.WriteServiceFailedToConnectToSQLEvent(CategoryIds.Application,
+            LogProviders.QCEventLog.WriteServiceFailedToConnectToSQLEvent(CategoryIds.Application,
                                 EventLogEntryType.Error,
                                 dataSource,
                                 initialCatalog,

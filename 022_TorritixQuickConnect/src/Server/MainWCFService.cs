@@ -2,34 +2,31 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Torritix.QuickConnect.ServiceModel.Internal;
+using IQcService = Torritix.QuickConnect.ServiceModel.Internal.IQcService;
 using Torritix.QuickConnect.ServiceModel;
-using Torritix.QuickConnect.Server.Managers;
+using static Torritix.QuickConnect.Server.Managers;
 using Torritix.QuickConnect.ServerCommon.Exceptions;
 using Torritix.QuickConnect.ServerCommon.Properties;
 using Torritix.QuickConnect.UnifiedConnectorModel;
 using Torritix.QuickConnect.UnifiedConnectorModel.Internal;
 using Torritix.QuickConnect.Server.Execution;
-using Torritix.QuickConnect.WorkflowEngine;
 using Torritix.QuickConnect.ConnectorSpace;
 using Torritix.QuickConnect.Calculators;
 using Torritix.QuickConnect.Server.Calculators;
-using Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using Torritix.QuickConnect.ConfigurationManagers;
 using Torritix.QuickConnect.Server.Extensions;
 using Torritix.QuickConnect.Server.SingleObjectOperations;
 using System.ServiceModel;
 using System.Diagnostics;
 using Torritix.QuickConnect.MappingStorage;
-using Torritix.QuickConnect.QcProjects.DbManagers;
+using static Torritix.QuickConnect.QcProjects.DbManagers;
+using Torritix.QuickConnect.QcProjects;
 using Torritix.QuickConnect.Server.OperationAppliers;
-using Torritix.QuickConnect.Server.Workflows;
 using NLog;
 using Torritix.QuickConnect.ServerCommon;
-using Torritix.QuickConnect.Common.Logging;
-using Torritix.QuickConnect.ServerCommon.LogEventIDs;
 using Torritix.QuickConnect.ServiceModelPublic;
 using System.IdentityModel.Policy;
 using System.IdentityModel.Selectors;
-using Torritix.QuickConnect.ServerCommon.DfsDiscovery;
 using Torritix.QuickConnect.Server.ServiceEnvironments;
 
 namespace Torritix.QuickConnect.Server
@@ -39,7 +36,10 @@ namespace Torritix.QuickConnect.Server
     /// locals rather than in fields.
     /// </summary>
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
-    internal class MainWCFService : IQcService, JalneBex.ServiceModel.Internal.IQcService
+    internal class MainWCFService : IQcService
+#if QC53_CONTRACTS
+        , JalneBex.ServiceModel.IQcService
+#endif
     {
         /// <summary>
         /// The "{" and "}" debug lines mark the entry and exit of each call. The exit line is in
@@ -414,7 +414,7 @@ namespace Torritix.QuickConnect.Server
             log.Debug("{");
             try
             {
-                return ExecutionManager.StartWorkflow(workflowId, stepsFilter, commitChanges);
+                return Managers.ExecutionManager.StartWorkflow(workflowId, stepsFilter, commitChanges);
             }
             finally
             {
@@ -427,7 +427,7 @@ namespace Torritix.QuickConnect.Server
             log.Debug("{");
             try
             {
-                return ExecutionManager.StartWorkflowQuick(workflowId, stepsFilter, commitChanges);
+                return Managers.ExecutionManager.StartWorkflowQuick(workflowId, stepsFilter, commitChanges);
             }
             finally
             {
@@ -440,7 +440,7 @@ namespace Torritix.QuickConnect.Server
             log.Debug("{");
             try
             {
-                ExecutionManager.StopWorkflowRun(runId);
+                Managers.ExecutionManager.StopWorkflowRun(runId);
             }
             finally
             {
@@ -453,7 +453,7 @@ namespace Torritix.QuickConnect.Server
             log.Debug("{");
             try
             {
-                ExecutionManager.CommitWorkflowRun(runId);
+                Managers.ExecutionManager.CommitWorkflowRun(runId);
             }
             finally
             {
@@ -530,10 +530,10 @@ namespace Torritix.QuickConnect.Server
                 // true is passed here so that the connector spaces and mapping storage are
                 // obtained even if they do not exist yet. GetMappedObject passes false instead and
                 // treats a missing space as "no mapping".
-                IConnectorSpace sourceConnectorSpace = ConnectorSpaceManager.GetConnectorSpace(sourceConnection.Id, true);
+                IConnectorSpace sourceConnectorSpace = DbManagers.ConnectorSpaceManager.GetConnectorSpace(sourceConnection.Id, true);
                 IConnectorSubSpace sourceConnectorSubSpace = sourceConnectorSpace.GetSubSpace(step.SourceObjectType);
 
-                IConnectorSpace targetConnectorSpace = ConnectorSpaceManager.GetConnectorSpace(targetConnection.Id, true);
+                IConnectorSpace targetConnectorSpace = DbManagers.ConnectorSpaceManager.GetConnectorSpace(targetConnection.Id, true);
                 IConnectorSubSpace targetConnectorSubSpace = targetConnectorSpace.GetSubSpace(step.TargetObjectType);
 
                 LinkedConnectionsPair connectionsPair = GetLinkedConnectionsPairById(step.LinkedConnectionsPairId);
@@ -544,7 +544,7 @@ namespace Torritix.QuickConnect.Server
                     throw new QcServiceException(ErrorStrings.CanNotObtainLinkedConnectionPair);
                 }
 
-                IMappingStorage mappingStorage = MappingStorageManager.GetMappingStorage(connectionsPair, true);
+                IMappingStorage mappingStorage = DbManagers.MappingStorageManager.GetMappingStorage(connectionsPair, true);
                 IMappingSubStorage mappingSubStorage = mappingStorage.GetSubStorage(step.LinkedObjectTypesPairId);
 
                 var sourceConnector = connectorCache.GetConnector(sourceConnection, sourceConnectorInfo);
@@ -838,7 +838,7 @@ namespace Torritix.QuickConnect.Server
             log.Debug("{");
             try
             {
-                return ExecutionManager.StartMapping(connectionsPairId, typesPairId, commitChanges);
+                return Managers.ExecutionManager.StartMapping(connectionsPairId, typesPairId, commitChanges);
             }
             finally
             {
@@ -851,7 +851,7 @@ namespace Torritix.QuickConnect.Server
             log.Debug("{");
             try
             {
-                return ExecutionManager.StartQuickMapping(connectionsPairId, typesPairId, commitChanges);
+                return Managers.ExecutionManager.StartQuickMapping(connectionsPairId, typesPairId, commitChanges);
             }
             finally
             {
@@ -877,7 +877,7 @@ namespace Torritix.QuickConnect.Server
             log.Debug("{");
             try
             {
-                return ExecutionManager.StartUnmapping(connectionsPairId, typesPairId);
+                return Managers.ExecutionManager.StartUnmapping(connectionsPairId, typesPairId);
             }
             finally
             {
@@ -890,7 +890,7 @@ namespace Torritix.QuickConnect.Server
             log.Debug("{");
             try
             {
-                ExecutionManager.StopMappingRun(runId);
+                Managers.ExecutionManager.StopMappingRun(runId);
             }
             finally
             {
@@ -903,7 +903,7 @@ namespace Torritix.QuickConnect.Server
             log.Debug("{");
             try
             {
-                ExecutionManager.CommitMappingRun(runId);
+                Managers.ExecutionManager.CommitMappingRun(runId);
             }
             finally
             {
@@ -916,7 +916,7 @@ namespace Torritix.QuickConnect.Server
             log.Debug("{");
             try
             {
-                ManualMappingManager.SaveManualMappingOperation(mappingRunId, operation);
+                Managers.ManualMappingManager.SaveManualMappingOperation(mappingRunId, operation);
             }
             finally
             {
@@ -929,7 +929,7 @@ namespace Torritix.QuickConnect.Server
             log.Debug("{");
             try
             {
-                ManualMappingManager.UndoMappingOperation(mappingRunId, operation);
+                Managers.ManualMappingManager.UndoMappingOperation(mappingRunId, operation);
             }
             finally
             {
@@ -983,13 +983,13 @@ namespace Torritix.QuickConnect.Server
                 Guid sourceAnchor = AnchorBuilder.CreateAnchor(sourceObject, sourceConnection.UniqueIdAttributes);
 
                 IMappingSubStorage mappingSubStorage;
-                if (!MappingStorageManager.TryGetMappingSubStorage(connectionsPairId, typesPairId, out mappingSubStorage))
+                if (!DbManagers.MappingStorageManager.TryGetMappingSubStorage(connectionsPairId, typesPairId, out mappingSubStorage))
                 {
                     log.Debug("Mapping sub storage not exists.");
                     return null;
                 }
 
-                IConnectorSpace sourceConnectorSpace = ConnectorSpaceManager.GetConnectorSpace(sourceConnectionId, false);
+                IConnectorSpace sourceConnectorSpace = DbManagers.ConnectorSpaceManager.GetConnectorSpace(sourceConnectionId, false);
 
                 if (sourceConnectorSpace == null)
                 {
@@ -1005,7 +1005,7 @@ namespace Torritix.QuickConnect.Server
                     return null;
                 }
 
-                IConnectorSpace targetConnectorSpace = ConnectorSpaceManager.GetConnectorSpace(targetConnectionId, false);
+                IConnectorSpace targetConnectorSpace = DbManagers.ConnectorSpaceManager.GetConnectorSpace(targetConnectionId, false);
                 if (targetConnectorSpace == null)
                 {
                     log.Debug("Traget connector space not exists.");
@@ -1134,6 +1134,7 @@ namespace Torritix.QuickConnect.Server
             return String.Empty;
         }
 
+#if QC53_CONTRACTS
         #region QC53CompatibleServices
 
         /// <summary>
@@ -1141,77 +1142,77 @@ namespace Torritix.QuickConnect.Server
         /// data to the current model, calls the matching public method and converts the result back
         /// to the older format.
         /// </summary>
-        string JalneBex.ServiceModel.Internal.IQcService.CheckRemoteConnectorSettings(JalneBex.ServiceModel.Internal.Connection connection)
+        string JalneBex.ServiceModel.IQcService.CheckRemoteConnectorSettings(JalneBex.Common.Configuration.Connection connection)
         {
             return this.CheckRemoteConnectorSettings(
                 QC53Compatibility.QC53DataTransformation.ConvertFrom53(connection));
         }
 
-        JalneBex.ServiceModel.Internal.Connection[] JalneBex.ServiceModel.Internal.IQcService.EnumerateConnections()
+        JalneBex.Common.Configuration.Connection[] JalneBex.ServiceModel.IQcService.EnumerateConnections()
         {
             return this.EnumerateConnections().Select(
                 con => QC53Compatibility.QC53DataTransformation.ConvertTo53(con)
                 ).ToArray();
         }
 
-        List<JalneBex.ServiceModel.QcConnectorInfo> JalneBex.ServiceModel.Internal.IQcService.EnumerateConnectors()
+        List<JalneBex.ServiceModel.ConnectorInfo> JalneBex.ServiceModel.IQcService.EnumerateConnectors()
         {
             return this.EnumerateConnectors().Select(
                 con => QC53Compatibility.QC53DataTransformation.ConvertTo53(con)
                 ).ToList();
         }
 
-        JalneBex.ServiceModel.ExtensionInfo[] JalneBex.ServiceModel.Internal.IQcService.EnumerateExtensions()
+        JalneBex.ServiceModel.ExtensionInfo[] JalneBex.ServiceModel.IQcService.EnumerateExtensions()
         {
             throw new NotImplementedException();
         }
 
-        JalneBex.ServiceModel.Internal.LinkedConnectionsPair[] JalneBex.ServiceModel.Internal.IQcService.EnumerateLinkedConnectionsPairs()
+        JalneBex.Common.Configuration.LinkedConnectionsPair[] JalneBex.ServiceModel.IQcService.EnumerateLinkedConnectionsPairs()
         {
             return this.EnumerateLinkedConnectionsPairs().Select(
                 con => QC53Compatibility.QC53DataTransformation.ConvertTo53(con)
                 ).ToArray();
         }
 
-        JalneBex.ServiceModel.Internal.EmailConfig[] JalneBex.ServiceModel.Internal.IQcService.EnumerateMailConfigs()
+        JalneBex.ServiceModel.Internal.EmailConfig[] JalneBex.ServiceModel.IQcService.EnumerateMailConfigs()
         {
             return this.EnumerateMailConfigs().Select(
                 con => QC53Compatibility.QC53DataTransformation.ConvertTo53(con)
                 ).ToArray();
         }
 
-        JalneBex.ServiceModel.Internal.Workflow[] JalneBex.ServiceModel.Internal.IQcService.EnumerateWorkflows()
+        JalneBex.Common.Configuration.Workflow[] JalneBex.ServiceModel.IQcService.EnumerateWorkflows()
         {
             return this.EnumerateWorkflows().Select(
                 w => QC53Compatibility.QC53DataTransformation.ConvertTo53(w)
                 ).ToArray();
         }
 
-        JalneBex.ServiceModel.Internal.MappingScheduleConfiguration[] JalneBex.ServiceModel.Internal.IQcService.GetAllMappingSchedules()
+        JalneBex.Scheduling.MappingScheduleConfiguration[] JalneBex.ServiceModel.IQcService.GetAllMappingSchedules()
         {
             return this.GetAllMappingSchedules().Select(
                 o => QC53Compatibility.QC53DataTransformation.ConvertTo53(o)).ToArray();
         }
 
-        JalneBex.ServiceModel.Internal.WorkflowScheduleConfiguration[] JalneBex.ServiceModel.Internal.IQcService.GetAllWorkflowSchedules()
+        JalneBex.Scheduling.WorkflowScheduleConfiguration[] JalneBex.ServiceModel.IQcService.GetAllWorkflowSchedules()
         {
             return this.GetAllWorkflowSchedules().Select(
                 o => QC53Compatibility.QC53DataTransformation.ConvertTo53(o)).ToArray();
         }
 
-        JalneBex.ServiceModel.Internal.Connection JalneBex.ServiceModel.Internal.IQcService.GetConnectionById(Guid id)
+        JalneBex.Common.Configuration.Connection JalneBex.ServiceModel.IQcService.GetConnectionById(Guid id)
         {
             return QC53Compatibility.QC53DataTransformation.ConvertTo53(this.GetConnectionById(id));
         }
 
-        JalneBex.ServiceModel.Internal.Connection[] JalneBex.ServiceModel.Internal.IQcService.GetConnectionsByNameFilter(string nameFilter)
+        JalneBex.Common.Configuration.Connection[] JalneBex.ServiceModel.IQcService.GetConnectionsByNameFilter(string nameFilter)
         {
             return this.GetConnectionsByNameFilter(nameFilter).Select(
                 con => QC53Compatibility.QC53DataTransformation.ConvertTo53(con)
                 ).ToArray();
         }
 
-        IEnumerable<JalneBex.ServiceModel.Internal.ConnectionLicenseInformation> JalneBex.ServiceModel.Internal.IQcService.GetLicenseInformation()
+        IEnumerable<JalneBex.ServiceModel.Internal.ConnectionLicenseInformation> JalneBex.ServiceModel.IQcService.GetLicenseInformation()
         {
             // Each item is converted as the caller enumerates it. The inner call has already made
             // an array.
@@ -1220,12 +1221,12 @@ namespace Torritix.QuickConnect.Server
                 );
         }
 
-        JalneBex.ServiceModel.Internal.LinkedConnectionsPair JalneBex.ServiceModel.Internal.IQcService.GetLinkedConnectionsPairById(Guid id)
+        JalneBex.Common.Configuration.LinkedConnectionsPair JalneBex.ServiceModel.IQcService.GetLinkedConnectionsPairById(Guid id)
         {
             return QC53Compatibility.QC53DataTransformation.ConvertTo53(this.GetLinkedConnectionsPairById(id));
         }
 
-        JalneBex.UnifiedConnectorModel.SystemEntry JalneBex.ServiceModel.Internal.IQcService.GetMappedObject(Guid connectionsPairId, Guid typesPairId, JalneBex.UnifiedConnectorModel.SystemEntry sourceObject, Guid sourceConnectionId)
+        JalneBex.ConnectorModel.SystemEntry JalneBex.ServiceModel.IQcService.GetMappedObject(Guid connectionsPairId, Guid typesPairId, JalneBex.ConnectorModel.SystemEntry sourceObject, Guid sourceConnectionId)
         {
             return QC53Compatibility.QC53DataTransformation.ConvertTo53(
                 this.GetMappedObject(
@@ -1235,12 +1236,12 @@ namespace Torritix.QuickConnect.Server
                     sourceConnectionId));
         }
 
-        JalneBex.ServiceModel.Internal.MappingScheduleConfiguration JalneBex.ServiceModel.Internal.IQcService.GetMappingSchedule(Guid connectionsPairId, Guid typesPairId)
+        JalneBex.Scheduling.MappingScheduleConfiguration JalneBex.ServiceModel.IQcService.GetMappingSchedule(Guid connectionsPairId, Guid typesPairId)
         {
             return QC53Compatibility.QC53DataTransformation.ConvertTo53(this.GetMappingSchedule(connectionsPairId, typesPairId));
         }
 
-        Dictionary<Guid, JalneBex.ServiceModel.Internal.PasswordSynchronizationRule> JalneBex.ServiceModel.Internal.IQcService.GetPasswordSynchronizationRules()
+        Dictionary<Guid, JalneBex.Common.Configuration.PasswordSynchronizationRule> JalneBex.ServiceModel.IQcService.GetPasswordSynchronizationRules()
         {
             // The dictionary is rebuilt from the converted rules, keyed by each converted rule's
             // Id.
@@ -1249,29 +1250,29 @@ namespace Torritix.QuickConnect.Server
                 .ToDictionary(rule => rule.Id);
         }
 
-        JalneBex.ServiceModel.Internal.ClearSyncHistoryConfiguration JalneBex.ServiceModel.Internal.IQcService.GetScheduleClearSyncHistoryConfig()
+        JalneBex.Scheduling.ClearSyncHistoryConfiguration JalneBex.ServiceModel.IQcService.GetScheduleClearSyncHistoryConfig()
         {
             return QC53Compatibility.QC53DataTransformation.ConvertTo53(this.GetScheduleClearSyncHistoryConfig());
         }
 
-        JalneBex.ServiceModel.Internal.Workflow JalneBex.ServiceModel.Internal.IQcService.GetWorkflowById(Guid id)
+        JalneBex.Common.Configuration.Workflow JalneBex.ServiceModel.IQcService.GetWorkflowById(Guid id)
         {
             return QC53Compatibility.QC53DataTransformation.ConvertTo53(this.GetWorkflowById(id));
         }
 
-        JalneBex.ServiceModel.Internal.WorkflowScheduleConfiguration JalneBex.ServiceModel.Internal.IQcService.GetWorkflowSchedule(Guid workflowId)
+        JalneBex.Scheduling.WorkflowScheduleConfiguration JalneBex.ServiceModel.IQcService.GetWorkflowSchedule(Guid workflowId)
         {
             return QC53Compatibility.QC53DataTransformation.ConvertTo53(this.GetWorkflowSchedule(workflowId));
         }
 
-        JalneBex.ServiceModel.Internal.Workflow[] JalneBex.ServiceModel.Internal.IQcService.GetWorkflowsByNameFilter(string nameFilter)
+        JalneBex.Common.Configuration.Workflow[] JalneBex.ServiceModel.IQcService.GetWorkflowsByNameFilter(string nameFilter)
         {
             return this.GetWorkflowsByNameFilter(nameFilter).Select(
                 con => QC53Compatibility.QC53DataTransformation.ConvertTo53(con)
                 ).ToArray();
         }
 
-        JalneBex.UnifiedConnectorModel.SystemEntry JalneBex.ServiceModel.Internal.IQcService.RunWorkflowStepWithObject(Guid workflowId, Guid workflowStepId, JalneBex.UnifiedConnectorModel.SystemEntry sourceObject)
+        JalneBex.ConnectorModel.SystemEntry JalneBex.ServiceModel.IQcService.RunWorkflowStepWithObject(Guid workflowId, Guid workflowStepId, JalneBex.ConnectorModel.SystemEntry sourceObject)
         {
             return QC53Compatibility.QC53DataTransformation.ConvertTo53(
                 this.RunWorkflowStepWithObject(
@@ -1280,59 +1281,60 @@ namespace Torritix.QuickConnect.Server
                     QC53Compatibility.QC53DataTransformation.ConvertFrom53(sourceObject)));
         }
 
-        void JalneBex.ServiceModel.Internal.IQcService.SaveConnection(JalneBex.ServiceModel.Internal.Connection connection)
+        void JalneBex.ServiceModel.IQcService.SaveConnection(JalneBex.Common.Configuration.Connection connection)
         {
             this.SaveConnection(QC53Compatibility.QC53DataTransformation.ConvertFrom53(connection));
         }
 
-        void JalneBex.ServiceModel.Internal.IQcService.SaveLinkedConnectionsPair(JalneBex.ServiceModel.Internal.LinkedConnectionsPair mappingConfig)
+        void JalneBex.ServiceModel.IQcService.SaveLinkedConnectionsPair(JalneBex.Common.Configuration.LinkedConnectionsPair mappingConfig)
         {
             this.SaveLinkedConnectionsPair(QC53Compatibility.QC53DataTransformation.ConvertFrom53(mappingConfig));
         }
 
-        void JalneBex.ServiceModel.Internal.IQcService.SaveMailConfig(JalneBex.ServiceModel.Internal.EmailConfig config)
+        void JalneBex.ServiceModel.IQcService.SaveMailConfig(JalneBex.ServiceModel.Internal.EmailConfig config)
         {
             this.SaveMailConfig(QC53Compatibility.QC53DataTransformation.ConvertFrom53(config));
         }
 
-        void JalneBex.ServiceModel.Internal.IQcService.SaveManualMappingOperation(long mappingRunId, JalneBex.ServiceModel.Internal.IMappingOperation operation)
+        void JalneBex.ServiceModel.IQcService.SaveManualMappingOperation(long mappingRunId, JalneBex.Common.Operations.IMappingOperation operation)
         {
             this.SaveManualMappingOperation(mappingRunId,
                 QC53Compatibility.QC53DataTransformation.ConvertFrom53(operation));
         }
 
-        void JalneBex.ServiceModel.Internal.IQcService.SaveMappingSchedule(JalneBex.ServiceModel.Internal.MappingScheduleConfiguration scheduleConfig)
+        void JalneBex.ServiceModel.IQcService.SaveMappingSchedule(JalneBex.Scheduling.MappingScheduleConfiguration scheduleConfig)
         {
             this.SaveMappingSchedule(QC53Compatibility.QC53DataTransformation.ConvertFrom53(scheduleConfig));
         }
 
-        void JalneBex.ServiceModel.Internal.IQcService.SavePasswordSynchronizationRule(JalneBex.ServiceModel.Internal.PasswordSynchronizationRule rule)
+        void JalneBex.ServiceModel.IQcService.SavePasswordSynchronizationRule(JalneBex.Common.Configuration.PasswordSynchronizationRule rule)
         {
             this.SavePasswordSynchronizationRule(QC53Compatibility.QC53DataTransformation.ConvertFrom53(rule));
         }
 
-        void JalneBex.ServiceModel.Internal.IQcService.SaveScheduleClearSyncHistoryConfig(JalneBex.ServiceModel.Internal.ClearSyncHistoryConfiguration configuration)
+        void JalneBex.ServiceModel.IQcService.SaveScheduleClearSyncHistoryConfig(JalneBex.Scheduling.ClearSyncHistoryConfiguration configuration)
         {
             this.SaveScheduleClearSyncHistoryConfig(QC53Compatibility.QC53DataTransformation.ConvertFrom53(configuration));
         }
 
-        void JalneBex.ServiceModel.Internal.IQcService.SaveWorkflow(JalneBex.ServiceModel.Internal.Workflow workflow)
+        void JalneBex.ServiceModel.IQcService.SaveWorkflow(JalneBex.Common.Configuration.Workflow workflow)
         {
             this.SaveWorkflow(QC53Compatibility.QC53DataTransformation.ConvertFrom53(workflow));
         }
 
-        void JalneBex.ServiceModel.Internal.IQcService.SaveWorkflowSchedule(JalneBex.ServiceModel.Internal.WorkflowScheduleConfiguration scheduleConfig)
+        void JalneBex.ServiceModel.IQcService.SaveWorkflowSchedule(JalneBex.Scheduling.WorkflowScheduleConfiguration scheduleConfig)
         {
             this.SaveWorkflowSchedule(QC53Compatibility.QC53DataTransformation.ConvertFrom53(scheduleConfig));
         }
 
-        void JalneBex.ServiceModel.Internal.IQcService.UndoMappingOperation(long mappingRunId, JalneBex.ServiceModel.Internal.IMappingOperation operation)
+        void JalneBex.ServiceModel.IQcService.UndoMappingOperation(long mappingRunId, JalneBex.Common.Operations.IMappingOperation operation)
         {
             this.UndoMappingOperation(mappingRunId,
                 QC53Compatibility.QC53DataTransformation.ConvertFrom53(operation));
         }
 
         #endregion
+#endif
 
         /// <summary>
         /// Gives the calculator contexts a view limited to the attributes that the configuration

@@ -1,5 +1,3 @@
-using Torritix.QuickConnect.Server.ConfigurationManagers;
-using Torritix.QuickConnect.Server.ConfigurationManagers.Configurations;
 using Torritix.QuickConnect.Server.Execution;
 using Torritix.QuickConnect.Server.License;
 using Torritix.QuickConnect.Server.PasswordSync;
@@ -7,7 +5,6 @@ using Torritix.QuickConnect.Server.ServiceEnvironments;
 using Torritix.QuickConnect.Server.StorageCollector;
 using Torritix.QuickConnect.Server.SyncHistory;
 using Torritix.QuickConnect.Scheduling;
-using Torritix.QuickConnect.Server.ServiceEnvironments.RegistrySettings;
 using Torritix.QuickConnect.Server.Properties;
 using Torritix.QuickConnect.QcPasswordService;
 using Torritix.QuickConnect.ConnectionPoints;
@@ -16,7 +13,6 @@ using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.ConfigurationManagers;
 using Torritix.QuickConnect.QcProjects;
 using Torritix.QuickConnect.ServiceModel;
-using Torritix.QuickConnect.Server.Services;
 
 namespace Torritix.QuickConnect.Server
 {

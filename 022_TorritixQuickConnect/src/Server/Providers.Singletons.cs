@@ -1,6 +1,3 @@
-using Torritix.QuickConnect.Server.ConfigurationManagers.Configurations;
-using Torritix.QuickConnect.Server.ConnectorProviders;
-using Torritix.QuickConnect.Server.ConnectorProviders.QcConnectorConnections;
 using Torritix.QuickConnect.Server.Execution;
 
 namespace Torritix.QuickConnect.Server

@@ -6,7 +6,7 @@ using System.ServiceModel;
 
 using ServiceModel = Torritix.QuickConnect.ServiceModel;
 using ServiceModelInternal = Torritix.QuickConnect.ServiceModel.Internal;
-using Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using static Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
 using Torritix.QuickConnect.ServiceModelPublic;
 
 namespace Torritix.QuickConnect.Server

@@ -1,10 +1,7 @@
 using System.Collections.Generic;
-using Torritix.QuickConnect.Server.Common.Logging;
-using Torritix.QuickConnect.Server.ExecutionManagerService.Inteface;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using System.ServiceModel;
 using Torritix.QuickConnect.ConfigurationManagers;
-using Torritix.QuickConnect.Public.QcProjects;
 using Torritix.QuickConnect.ServiceModelPublic;
 using NLog;
 

@@ -1,4 +1,5 @@
 using Torritix.QuickConnect.ServiceModel.Internal;
+using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.UnifiedConnectorModel;
 
 namespace Torritix.QuickConnect.Server
@@ -38,7 +39,7 @@ namespace Torritix.QuickConnect.Server
             // configuration.
             IConnectorProvider internalProvider = connectorProvidersFactory.CreateConnectorProvider( connConfig );
 
-            IConnectorInfo connector1Info = internalProvider.GetConnectorInfoById( connConfig.ConnectorId );
+            QcConnectorInfo connector1Info = internalProvider.GetConnectorInfoById( connConfig.ConnectorId );
 
             // Only shared configurations get the cached pool, and passing a non-null pool is what
             // turns sharing on in the connection.

@@ -1,5 +1,4 @@
 using NLog;
-using JalneBex.ServiceModel.Internal;
 using JalneBex.ServiceModel;
 using System;
 using System.Collections.Generic;
@@ -15,7 +14,7 @@ namespace Torritix.QuickConnect.Server
     public class QcConnectorsEnumeratorCompatibility53 : IQcConnectorsEnumeratorService
     {
         static Logger log = LogManager.GetCurrentClassLogger();
-        public List<QcConnectorInfo> EnumerateConnectors()
+        public List<ConnectorInfo> EnumerateConnectors()
         {
             log.Debug("{");
             log.Debug("EnumerateConnectors()");

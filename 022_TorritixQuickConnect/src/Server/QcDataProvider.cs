@@ -7,14 +7,14 @@ using NLog;
 using Torritix.QuickConnect.Server;
 using Torritix.QuickConnect.Server.QC53Compatibility;
 
-using Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using static Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
 
 using ServiceModel = Torritix.QuickConnect.ServiceModel;
 using ServiceModelInternal = Torritix.QuickConnect.ServiceModel.Internal;
 using ServiceContracts = JalneBex.ServiceModel;
 
 using UnifiedConnectorModel = Torritix.QuickConnect.UnifiedConnectorModel;
-using QuestUnifiedConnectorModel = JalneBex.UnifiedConnectorModel;
+using QuestUnifiedConnectorModel = JalneBex.ConnectorModel;
 
 namespace Torritix.QuickConnect.Server
 {
@@ -57,7 +57,7 @@ namespace Torritix.QuickConnect.Server
 
         #region IQcDataProvider Members
 
-        IEnumerable<ServiceContracts.ConnectionEntry> ServiceContracts.IQcDataProvider.GetAllAvailableConnections()
+        IEnumerable<JalneBex.ServiceModel.DataContracts.PasswordManagerContracts.ConnectionEntry> ServiceContracts.IQcDataProvider.GetAllAvailableConnections()
         {
             // ToArray forces conversion now so the compatibility result does not depend on
             // deferred enumeration.
@@ -67,7 +67,7 @@ namespace Torritix.QuickConnect.Server
         }
 
         QuestUnifiedConnectorModel.SystemEntry ServiceContracts.IQcDataProvider.GetMappedObject(
-            Guid objectGuid, ServiceContracts.ConnectionEntry connectedSystem)
+            Guid objectGuid, JalneBex.ServiceModel.DataContracts.PasswordManagerContracts.ConnectionEntry connectedSystem)
         {
             // The entry is converted to the current model, looked up, and the result converted
             // back; a null result is passed to ConvertTo53 as is.

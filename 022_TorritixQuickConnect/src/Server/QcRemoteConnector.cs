@@ -6,6 +6,7 @@ using NLog;
 using Torritix.QuickConnect.ServerCommon.Properties;
 using Torritix.QuickConnect.UnifiedConnectorModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
+using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServerCommon;
 using Torritix.QuickConnect.Server.ServiceEnvironments;
 

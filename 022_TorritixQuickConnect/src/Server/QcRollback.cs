@@ -5,11 +5,11 @@ namespace Torritix.QuickConnect.Server
     using System.Collections.Generic;
     using System.Linq;
 
-    using Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+    using Torritix.QuickConnect.ConfigurationManagers;
     using Torritix.QuickConnect.Server.Calculators;
     using Torritix.QuickConnect.Server.Execution;
     using Torritix.QuickConnect.Server.Extensions;
-    using Torritix.QuickConnect.Server.Managers;
+    using static Torritix.QuickConnect.Server.Managers;
     using Torritix.QuickConnect.Server.OperationAppliers;
     using Torritix.QuickConnect.Server.QC53Compatibility;
     using Torritix.QuickConnect.Server.ServiceEnvironments;
@@ -23,7 +23,10 @@ namespace Torritix.QuickConnect.Server
     /// Provides rollback operation implementation.
     /// </summary>
     [System.ServiceModel.ServiceBehavior(IncludeExceptionDetailInFaults = true, InstanceContextMode = System.ServiceModel.InstanceContextMode.PerSession, ConcurrencyMode = System.ServiceModel.ConcurrencyMode.Single)]
-    internal class QcRollback : ServiceModel.Internal.IQcRollback, JalneBex.ServiceModel.Internal.IQcRollback
+    internal class QcRollback : ServiceModel.Internal.IQcRollback
+#if QC53_CONTRACTS
+        , JalneBex.ServiceModel.IQcRollback
+#endif
     {
         /// <summary>
         /// Encapsulates the used attributes caching logic.
@@ -349,7 +352,7 @@ namespace Torritix.QuickConnect.Server
             };
 
             UnifiedModel.QcAttributeNameCollection updatedRefAttributes = null;
-            IList<ServiceModel.Internal.NestedOperationsDescriptor> nestedOperations = new List<ServiceModel.Internal.NestedOperationsDescriptor>();
+            IList<ServiceModel.NestedOperationsDescriptor> nestedOperations = new List<ServiceModel.NestedOperationsDescriptor>();
 
             if (originalOperation.OperationRequest != null)
             {
@@ -434,12 +437,12 @@ namespace Torritix.QuickConnect.Server
         /// <param name="targetObject">The target object.</param>
         /// <param name="reimportedTargetObject">The reimported target object.</param>
         /// <returns> Update request</returns>
-        private ServiceModel.Internal.UpdateRequest CreateUpdateRequestFromAttributes(
+        private ServiceModel.UpdateRequest CreateUpdateRequestFromAttributes(
             UnifiedModel.QcAttributeModificationCollection attributes,
             UnifiedModel.SystemEntry targetObject,
             UnifiedModel.SystemEntry reimportedTargetObject)
         {
-            var updateRequest = new ServiceModel.Internal.UpdateRequest();
+            var updateRequest = new ServiceModel.UpdateRequest();
 
             foreach (var attribute in attributes)
             {
@@ -593,12 +596,14 @@ namespace Torritix.QuickConnect.Server
             return refAttributeOperationValues;
         }
 
+#if QC53_CONTRACTS
         /// <summary>
         /// Older-format operations are converted and then sent through the same rollback path.
         /// </summary>
-        void JalneBex.ServiceModel.Internal.IQcRollback.Rollback(JalneBex.ServiceModel.Internal.SyncHistoryOperation operation)
+        void JalneBex.ServiceModel.IQcRollback.Rollback(JalneBex.SyncHistory.SyncHistoryOperation operation)
         {
             this.Rollback(QC53DataTransformation.ConvertFrom53(operation));
         }
+#endif
     }
 }

@@ -16,7 +16,10 @@ namespace Torritix.QuickConnect.Server
     [ServiceBehavior(IncludeExceptionDetailInFaults = true,
         InstanceContextMode = InstanceContextMode.PerSession,
         ConcurrencyMode = ConcurrencyMode.Single)]
-    class QcServiceMonitor : NewServiceInternal.IQcServiceMonitor, JalneBex.ServiceModel.Internal.IQcServiceMonitor
+    class QcServiceMonitor : NewServiceInternal.IQcServiceMonitor
+#if QC53_CONTRACTS
+        , JalneBex.ServiceModel.IQcServiceMonitor
+#endif
     {
         #region Fields
 
@@ -221,8 +224,9 @@ namespace Torritix.QuickConnect.Server
         #endregion
 
 
+#if QC53_CONTRACTS
         #region  QC 5.3 compatibility
-        void JalneBex.ServiceModel.Internal.IQcServiceMonitor.StartMonitoring()
+        void JalneBex.ServiceModel.IQcServiceMonitor.StartMonitoring()
         {
             log.Debug("{");
 
@@ -240,7 +244,7 @@ namespace Torritix.QuickConnect.Server
                 {
                     // The channel is requested with the 5.3 callback contract, so
                     // GetCallbackCommObj53 can cast it back to that contract.
-                    commObj = (ICommunicationObject)OperationContext.Current.GetCallbackChannel<JalneBex.ServiceModel.Internal.IQcServiceMonitorCallback>();
+                    commObj = (ICommunicationObject)OperationContext.Current.GetCallbackChannel<JalneBex.ServiceModel.IQcServiceMonitorCallback>();
                     commObj.Closing += CommObjClosing;
                 }
 
@@ -256,15 +260,15 @@ namespace Torritix.QuickConnect.Server
 
 
 
-        private JalneBex.ServiceModel.Internal.IQcServiceMonitorCallback GetCallbackCommObj53()
+        private JalneBex.ServiceModel.IQcServiceMonitorCallback GetCallbackCommObj53()
         {
-            JalneBex.ServiceModel.Internal.IQcServiceMonitorCallback res = null;
+            JalneBex.ServiceModel.IQcServiceMonitorCallback res = null;
 
             lock (this)
             {
                 if (commObj != null)
                 {
-                    res = (JalneBex.ServiceModel.Internal.IQcServiceMonitorCallback)commObj;
+                    res = (JalneBex.ServiceModel.IQcServiceMonitorCallback)commObj;
                 }
             }
             return res;
@@ -324,5 +328,6 @@ namespace Torritix.QuickConnect.Server
             }
         }
         #endregion
+#endif
     }
 }

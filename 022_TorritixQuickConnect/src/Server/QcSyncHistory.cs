@@ -21,8 +21,10 @@ using IWorkflowStepSyncHistoryRun = Torritix.QuickConnect.ServiceModel.Internal.
 using MappingSyncHistoryQueryFilter = Torritix.QuickConnect.ServiceModel.Internal.MappingSyncHistoryQueryFilter;
 using OperationResultsQueryFilter = Torritix.QuickConnect.ServiceModel.Internal.OperationResultsQueryFilter;
 using ObjectPropertyFilter = Torritix.QuickConnect.ServiceModel.Internal.PropertyFilter;
+#if QC53_CONTRACTS
 using Qc53 = JalneBex.ServiceModel.Internal;
-using Qc53Model = JalneBex.UnifiedConnectorModel;
+#endif
+using Qc53Model = JalneBex.ConnectorModel;
 
 namespace Torritix.QuickConnect.Server
 {
@@ -32,7 +34,10 @@ namespace Torritix.QuickConnect.Server
     /// </summary>
     [ServiceBehavior(IncludeExceptionDetailInFaults = true, InstanceContextMode = InstanceContextMode.PerSession,
         ConcurrencyMode = ConcurrencyMode.Single)]
-    internal class QcSyncHistory : IQcSyncHistory, Qc53.IQcSyncHistory
+    internal class QcSyncHistory : IQcSyncHistory
+#if QC53_CONTRACTS
+        , JalneBex.ServiceModel.IQcSyncHistory
+#endif
     {
         #region вспомогательные поля
 
@@ -457,10 +462,16 @@ namespace Torritix.QuickConnect.Server
             return channelManager.CreateChannel(src, topNumber);
         }
 
+        private Guid CreateChannel(EnumerableDescriptor src)
+        {
+            return channelManager.CreateChannel(src, topNumber);
+        }
+
         #endregion вспомогательные функции
 
         #endregion интерфейс IQcSyncHistory
 
+#if QC53_CONTRACTS
         #region интерфейс IQcSyncHistory 5.3
 
         /// <summary>
@@ -469,18 +480,18 @@ namespace Torritix.QuickConnect.Server
         /// for old clients. Explicit implementation keeps these members from clashing with the
         /// current overloads of the same name.
         /// </summary>
-        Guid Qc53.IQcSyncHistory.CreateBackSyncReferenceOperationValuesChannel(Qc53.IOperation rootOperation,
+        Guid JalneBex.ServiceModel.IQcSyncHistory.CreateBackSyncReferenceOperationValuesChannel(JalneBex.Common.Operations.IOperation rootOperation,
                                                                                string attributeName,
-                                                                               Qc53.PropertyFilter[] filters)
+                                                                               JalneBex.ServiceModel.PropertyFilter[] filters)
         {
             return CreateBackSyncReferenceOperationValuesChannel(QC53DataTransformation.ConvertFrom53(rootOperation),
                                                                  attributeName,
                                                                  QC53DataTransformation.ConvertFrom53(filters));
         }
 
-        Guid Qc53.IQcSyncHistory.CreateCounterResultsChannel(long mappingRunId,
-                                                             Qc53.ObjectsCounterDescriptor counterDescriptor,
-                                                             Qc53.PropertyFilter[] filter,
+        Guid JalneBex.ServiceModel.IQcSyncHistory.CreateCounterResultsChannel(long mappingRunId,
+                                                             JalneBex.Counters.ObjectsCounterDescriptor counterDescriptor,
+                                                             JalneBex.ServiceModel.PropertyFilter[] filter,
                                                              Qc53.IMappingOperationResult internalOperationResult)
         {
             return CreateCounterResultsChannel(mappingRunId, QC53DataTransformation.ConvertFrom53(counterDescriptor),
@@ -488,19 +499,19 @@ namespace Torritix.QuickConnect.Server
                                                QC53DataTransformation.ConvertFrom53(internalOperationResult));
         }
 
-        Guid Qc53.IQcSyncHistory.CreateCounterResultsChannel(long mappingRunId,
-                                                             Qc53.ObjectsCounterDescriptor counterDescriptor,
-                                                             Qc53.PropertyFilter[] filter)
+        Guid JalneBex.ServiceModel.IQcSyncHistory.CreateCounterResultsChannel(long mappingRunId,
+                                                             JalneBex.Counters.ObjectsCounterDescriptor counterDescriptor,
+                                                             JalneBex.ServiceModel.PropertyFilter[] filter)
         {
             return CreateCounterResultsChannel(mappingRunId, QC53DataTransformation.ConvertFrom53(counterDescriptor),
                                                QC53DataTransformation.ConvertFrom53(filter));
         }
 
-        Guid Qc53.IQcSyncHistory.CreateCounterResultsChannel(long workflowRunId, long workflowStepRunId,
-                                                             Qc53.OperationsCounterDescriptor counterDescriptor,
-                                                             Qc53.OperationPropertyFilter[] filter, DateTime? timeFrom,
+        Guid JalneBex.ServiceModel.IQcSyncHistory.CreateCounterResultsChannel(long workflowRunId, long workflowStepRunId,
+                                                             JalneBex.Counters.OperationsCounterDescriptor counterDescriptor,
+                                                             JalneBex.ServiceModel.OperationPropertyFilter[] filter, DateTime? timeFrom,
                                                              DateTime? timeUpto,
-                                                             Qc53.IOperationResult operationResultToStart)
+                                                             JalneBex.Common.Operations.IOperationResult operationResultToStart)
         {
             return CreateCounterResultsChannel(workflowRunId, workflowStepRunId,
                                                QC53DataTransformation.ConvertFrom53(counterDescriptor),
@@ -508,18 +519,18 @@ namespace Torritix.QuickConnect.Server
                                                QC53DataTransformation.ConvertFrom53(operationResultToStart));
         }
 
-        Guid Qc53.IQcSyncHistory.CreateCounterResultsChannel(long workflowRunId, long workflowStepRunId,
-                                                             Qc53.OperationsCounterDescriptor counterDescriptor,
-                                                             Qc53.OperationPropertyFilter[] filter)
+        Guid JalneBex.ServiceModel.IQcSyncHistory.CreateCounterResultsChannel(long workflowRunId, long workflowStepRunId,
+                                                             JalneBex.Counters.OperationsCounterDescriptor counterDescriptor,
+                                                             JalneBex.ServiceModel.OperationPropertyFilter[] filter)
         {
             return CreateCounterResultsChannel(workflowRunId, workflowStepRunId,
                                                QC53DataTransformation.ConvertFrom53(counterDescriptor),
                                                QC53DataTransformation.ConvertFrom53(filter));
         }
 
-        Guid Qc53.IQcSyncHistory.CreateCounterResultsChannel(long workflowRunId, long workflowStepRunId,
-                                                             Qc53.ObjectsCounterDescriptor counterDescriptor,
-                                                             Qc53.PropertyFilter[] filter, DateTime? timeFrom,
+        Guid JalneBex.ServiceModel.IQcSyncHistory.CreateCounterResultsChannel(long workflowRunId, long workflowStepRunId,
+                                                             JalneBex.Counters.ObjectsCounterDescriptor counterDescriptor,
+                                                             JalneBex.ServiceModel.PropertyFilter[] filter, DateTime? timeFrom,
                                                              DateTime? timeUpto,
                                                              Qc53.IMappingOperationResult mappingOperationResultToStart)
         {
@@ -529,29 +540,29 @@ namespace Torritix.QuickConnect.Server
                                                QC53DataTransformation.ConvertFrom53(mappingOperationResultToStart));
         }
 
-        Guid Qc53.IQcSyncHistory.CreateCounterResultsChannel(long workflowRunId, long workflowStepRunId,
-                                                             Qc53.ObjectsCounterDescriptor counterDescriptor,
-                                                             Qc53.PropertyFilter[] filter)
+        Guid JalneBex.ServiceModel.IQcSyncHistory.CreateCounterResultsChannel(long workflowRunId, long workflowStepRunId,
+                                                             JalneBex.Counters.ObjectsCounterDescriptor counterDescriptor,
+                                                             JalneBex.ServiceModel.PropertyFilter[] filter)
         {
             return CreateCounterResultsChannel(workflowRunId, workflowStepRunId,
                                                QC53DataTransformation.ConvertFrom53(counterDescriptor),
                                                QC53DataTransformation.ConvertFrom53(filter));
         }
 
-        Guid Qc53.IQcSyncHistory.CreateDuplicateAnchorSourceValuesChannel(long mappingRunId,
+        Guid JalneBex.ServiceModel.IQcSyncHistory.CreateDuplicateAnchorSourceValuesChannel(long mappingRunId,
                                                                           Qc53Model.SystemEntry sourceEntry,
                                                                           Guid connectionId,
-                                                                          Qc53.PropertyFilter[] propertyFilters)
+                                                                          JalneBex.ServiceModel.PropertyFilter[] propertyFilters)
         {
             return CreateDuplicateAnchorSourceValuesChannel(mappingRunId, QC53DataTransformation.ConvertFrom53(sourceEntry),
                                                             connectionId,
                                                             QC53DataTransformation.ConvertFrom53(propertyFilters));
         }
 
-        Guid Qc53.IQcSyncHistory.CreateDuplicateAnchorSourceValuesChannel(long workflowRunId, long workflowStepRunId,
+        Guid JalneBex.ServiceModel.IQcSyncHistory.CreateDuplicateAnchorSourceValuesChannel(long workflowRunId, long workflowStepRunId,
                                                                           Qc53Model.SystemEntry sourceEntry,
                                                                           Guid connectionId,
-                                                                          Qc53.PropertyFilter[] propertyFilters)
+                                                                          JalneBex.ServiceModel.PropertyFilter[] propertyFilters)
         {
             return CreateDuplicateAnchorSourceValuesChannel(workflowRunId, workflowStepRunId,
                                                             QC53DataTransformation.ConvertFrom53(sourceEntry),
@@ -559,33 +570,33 @@ namespace Torritix.QuickConnect.Server
                                                             QC53DataTransformation.ConvertFrom53(propertyFilters));
         }
 
-        Guid Qc53.IQcSyncHistory.CreateFinishedMappingRunsChannelByFilter(Qc53.MappingSyncHistoryQueryFilter filters)
+        Guid JalneBex.ServiceModel.IQcSyncHistory.CreateFinishedMappingRunsChannelByFilter(Qc53.MappingSyncHistoryQueryFilter filters)
         {
             return CreateFinishedMappingRunsChannelByFilter(QC53DataTransformation.ConvertFrom53(filters));
         }
 
-        Guid Qc53.IQcSyncHistory.CreateFinishedWorkflowRunsChannelByFilter(Qc53.WorkflowSyncHistoryQueryFilter filters)
+        Guid JalneBex.ServiceModel.IQcSyncHistory.CreateFinishedWorkflowRunsChannelByFilter(Qc53.WorkflowSyncHistoryQueryFilter filters)
         {
             return CreateFinishedWorkflowRunsChannelByFilter(QC53DataTransformation.ConvertFrom53(filters));
         }
 
-        Guid Qc53.IQcSyncHistory.CreateNestedOperationValuesChannel(Qc53.IOperation rootOperation, string cookie,
-                                                                    Qc53.OperationPropertyFilter[] filters)
+        Guid JalneBex.ServiceModel.IQcSyncHistory.CreateNestedOperationValuesChannel(JalneBex.Common.Operations.IOperation rootOperation, string cookie,
+                                                                    JalneBex.ServiceModel.OperationPropertyFilter[] filters)
         {
             return CreateNestedOperationValuesChannel(QC53DataTransformation.ConvertFrom53(rootOperation), cookie,
                                                       QC53DataTransformation.ConvertFrom53(filters));
         }
 
-        Guid Qc53.IQcSyncHistory.CreateOperationResultsChannel(Qc53.OperationResultsQueryFilter queryFilter)
+        Guid JalneBex.ServiceModel.IQcSyncHistory.CreateOperationResultsChannel(JalneBex.SyncHistory.OperationResultsQueryFilter queryFilter)
         {
             return CreateOperationResultsChannel(QC53DataTransformation.ConvertFrom53(queryFilter));
         }
 
-        Guid Qc53.IQcSyncHistory.CreateOperationResultsChannel(string serviceName, Guid? sourceConnectionId,
+        Guid JalneBex.ServiceModel.IQcSyncHistory.CreateOperationResultsChannel(string serviceName, Guid? sourceConnectionId,
                                                                Guid? targetConnectionId, string sourceObjectType,
                                                                string targetObjectType, DateTime? timeFrom,
                                                                DateTime? timeUpto,
-                                                               Qc53.OperationPropertyFilter[] filters)
+                                                               JalneBex.ServiceModel.OperationPropertyFilter[] filters)
         {
             // Only the filters need converting. The ids, names and time bounds are the same types
             // in both contracts.
@@ -594,49 +605,49 @@ namespace Torritix.QuickConnect.Server
                                                  QC53DataTransformation.ConvertFrom53(filters));
         }
 
-        Guid Qc53.IQcSyncHistory.CreateReferenceAttributeValuesChannel(long mappingRunId, Guid connectionId,
+        Guid JalneBex.ServiceModel.IQcSyncHistory.CreateReferenceAttributeValuesChannel(long mappingRunId, Guid connectionId,
                                                                        Qc53Model.SystemEntry entry, string refAttrName,
-                                                                       Qc53.PropertyFilter[] filter)
+                                                                       JalneBex.ServiceModel.PropertyFilter[] filter)
         {
             return CreateReferenceAttributeValuesChannel(mappingRunId, connectionId,
                                                          QC53DataTransformation.ConvertFrom53(entry), refAttrName,
                                                          QC53DataTransformation.ConvertFrom53(filter));
         }
 
-        Guid Qc53.IQcSyncHistory.CreateReferenceAttributeValuesChannel(long workflowRunId, long stepRunId,
+        Guid JalneBex.ServiceModel.IQcSyncHistory.CreateReferenceAttributeValuesChannel(long workflowRunId, long stepRunId,
                                                                        Guid connectionId, Qc53Model.SystemEntry entry,
-                                                                       string refAttrName, Qc53.PropertyFilter[] filter)
+                                                                       string refAttrName, JalneBex.ServiceModel.PropertyFilter[] filter)
         {
             return CreateReferenceAttributeValuesChannel(workflowRunId, stepRunId, connectionId,
                                                          QC53DataTransformation.ConvertFrom53(entry), refAttrName,
                                                          QC53DataTransformation.ConvertFrom53(filter));
         }
 
-        Guid Qc53.IQcSyncHistory.CreateReferenceOperationValuesChannel(Qc53.IOperation rootOperation,
+        Guid JalneBex.ServiceModel.IQcSyncHistory.CreateReferenceOperationValuesChannel(JalneBex.Common.Operations.IOperation rootOperation,
                                                                        string attributeName,
-                                                                       Qc53.PropertyFilter[] filters)
+                                                                       JalneBex.ServiceModel.PropertyFilter[] filters)
         {
             return CreateReferenceOperationValuesChannel(QC53DataTransformation.ConvertFrom53(rootOperation),
                                                          attributeName, QC53DataTransformation.ConvertFrom53(filters));
         }
 
-        Guid Qc53.IQcSyncHistory.CreateRelatedObjectsChannel(long workflowRunId, long workflowStepRunId,
+        Guid JalneBex.ServiceModel.IQcSyncHistory.CreateRelatedObjectsChannel(long workflowRunId, long workflowStepRunId,
                                                              Guid connectionId, Qc53Model.SystemEntry entry)
         {
             return CreateRelatedObjectsChannel(workflowRunId, workflowStepRunId, connectionId,
                                                QC53DataTransformation.ConvertFrom53(entry));
         }
 
-        Guid Qc53.IQcSyncHistory.CreateRelatedObjectsChannel(long mappingRunId, Guid connectionId,
+        Guid JalneBex.ServiceModel.IQcSyncHistory.CreateRelatedObjectsChannel(long mappingRunId, Guid connectionId,
                                                              Qc53Model.SystemEntry entry)
         {
             return CreateRelatedObjectsChannel(mappingRunId, connectionId, QC53DataTransformation.ConvertFrom53(entry));
         }
 
-        Guid Qc53.IQcSyncHistory.CreateSourceNotMappedReferenceAttributeValuesChannel(long workflowRunId, long stepRunId,
+        Guid JalneBex.ServiceModel.IQcSyncHistory.CreateSourceNotMappedReferenceAttributeValuesChannel(long workflowRunId, long stepRunId,
                                                                                       Qc53Model.SystemEntry entry,
                                                                                       string refAttrName,
-                                                                                      Qc53.PropertyFilter[] filter)
+                                                                                      JalneBex.ServiceModel.PropertyFilter[] filter)
         {
             return CreateSourceNotMappedReferenceAttributeValuesChannel(workflowRunId, stepRunId,
                                                                         QC53DataTransformation.ConvertFrom53(entry),
@@ -644,7 +655,7 @@ namespace Torritix.QuickConnect.Server
                                                                         QC53DataTransformation.ConvertFrom53(filter));
         }
 
-        Qc53.InfoObjectType Qc53.IQcSyncHistory.GetInfoMessageType(long mappingRunId, Qc53Model.SystemEntry sourceEntry,
+        Qc53.InfoObjectType JalneBex.ServiceModel.IQcSyncHistory.GetInfoMessageType(long mappingRunId, Qc53Model.SystemEntry sourceEntry,
                                                                     Guid connectionId)
         {
             // The current InfoObjectType result is returned as Qc53.InfoObjectType with no
@@ -652,14 +663,14 @@ namespace Torritix.QuickConnect.Server
             return GetInfoMessageType(mappingRunId, QC53DataTransformation.ConvertFrom53(sourceEntry), connectionId);
         }
 
-        Qc53.InfoObjectType Qc53.IQcSyncHistory.GetInfoMessageType(long workflowRunId, long workflowStepRunId,
+        Qc53.InfoObjectType JalneBex.ServiceModel.IQcSyncHistory.GetInfoMessageType(long workflowRunId, long workflowStepRunId,
                                                                     Qc53Model.SystemEntry sourceEntry, Guid connectionId)
         {
             return GetInfoMessageType(workflowRunId, workflowStepRunId, QC53DataTransformation.ConvertFrom53(sourceEntry),
                                       connectionId);
         }
 
-        Qc53Model.SystemEntry Qc53.IQcSyncHistory.GetLoadedParent(long mappingRunId, Guid connectionId,
+        Qc53Model.SystemEntry JalneBex.ServiceModel.IQcSyncHistory.GetLoadedParent(long mappingRunId, Guid connectionId,
                                                                   Qc53Model.SystemEntry entry)
         {
             // A round trip: the entry is converted from 5.3, looked up, and the parent is
@@ -668,20 +679,20 @@ namespace Torritix.QuickConnect.Server
                                                                       QC53DataTransformation.ConvertFrom53(entry)));
         }
 
-        Qc53Model.SystemEntry Qc53.IQcSyncHistory.GetLoadedParent(long workflowRunId, long stepRunId, Guid connectionId,
+        Qc53Model.SystemEntry JalneBex.ServiceModel.IQcSyncHistory.GetLoadedParent(long workflowRunId, long stepRunId, Guid connectionId,
                                                                   Qc53Model.SystemEntry entry)
         {
             return QC53DataTransformation.ConvertTo53(GetLoadedParent(workflowRunId, stepRunId, connectionId,
                                                                       QC53DataTransformation.ConvertFrom53(entry)));
         }
 
-        IEnumerable<string> Qc53.IQcSyncHistory.GetLoadedReferenceAttributes(long mappingRunId, Guid connectionId,
+        IEnumerable<string> JalneBex.ServiceModel.IQcSyncHistory.GetLoadedReferenceAttributes(long mappingRunId, Guid connectionId,
                                                                              Qc53Model.SystemEntry entry)
         {
             return GetLoadedReferenceAttributes(mappingRunId, connectionId, QC53DataTransformation.ConvertFrom53(entry));
         }
 
-        IEnumerable<string> Qc53.IQcSyncHistory.GetLoadedReferenceAttributes(long workflowRunId, long stepRunId,
+        IEnumerable<string> JalneBex.ServiceModel.IQcSyncHistory.GetLoadedReferenceAttributes(long workflowRunId, long stepRunId,
                                                                              Guid connectionId,
                                                                              Qc53Model.SystemEntry entry)
         {
@@ -689,7 +700,7 @@ namespace Torritix.QuickConnect.Server
                                                 QC53DataTransformation.ConvertFrom53(entry));
         }
 
-        Qc53.ClearSyncHistorySettings Qc53.IQcSyncHistory.GetManualClearSyncHistorySettings()
+        JalneBex.Common.Configuration.ClearSyncHistorySettings JalneBex.ServiceModel.IQcSyncHistory.GetManualClearSyncHistorySettings()
         {
             return QC53DataTransformation.ConvertTo53(GetManualClearSyncHistorySettings());
         }
@@ -699,108 +710,109 @@ namespace Torritix.QuickConnect.Server
         /// conversion happen here and not after the call has returned. The channel itself keeps the
         /// current types, so one cookie can be paged through either contract.
         /// </summary>
-        IList<Qc53.IMappingOperationResult> Qc53.IQcSyncHistory.GetMappingOperationResults(Guid cookie, int pageSize)
+        IList<Qc53.IMappingOperationResult> JalneBex.ServiceModel.IQcSyncHistory.GetMappingOperationResults(Guid cookie, int pageSize)
         {
             return GetMappingOperationResults(cookie, pageSize)
                 .Select<IMappingOperationResult, Qc53.IMappingOperationResult>(op => QC53DataTransformation.ConvertTo53(op))
                 .ToArray();
         }
 
-        IList<Qc53.IMappingOperation> Qc53.IQcSyncHistory.GetMappingOperations(Guid cookie, int pageSize)
+        IList<JalneBex.Common.Operations.IMappingOperation> JalneBex.ServiceModel.IQcSyncHistory.GetMappingOperations(Guid cookie, int pageSize)
         {
             return GetMappingOperations(cookie, pageSize)
-                .Select<IMappingOperation, Qc53.IMappingOperation>(op => QC53DataTransformation.ConvertTo53(op))
+                .Select<IMappingOperation, JalneBex.Common.Operations.IMappingOperation>(op => QC53DataTransformation.ConvertTo53(op))
                 .ToArray();
         }
 
-        Qc53.IMappingSyncHistoryRun Qc53.IQcSyncHistory.GetMappingRun(long mappingRunId)
+        JalneBex.SyncHistory.IMappingSyncHistoryRun JalneBex.ServiceModel.IQcSyncHistory.GetMappingRun(long mappingRunId)
         {
             return QC53DataTransformation.ConvertTo53(GetMappingRun(mappingRunId));
         }
 
-        Qc53.IMappingRunConfiguration Qc53.IQcSyncHistory.GetMappingRunConfiguration(long runId)
+        JalneBex.SyncHistory.IMappingRunConfiguration JalneBex.ServiceModel.IQcSyncHistory.GetMappingRunConfiguration(long runId)
         {
             return QC53DataTransformation.ConvertTo53(GetMappingRunConfiguration(runId));
         }
 
-        IList<Qc53.IMappingSyncHistoryRun> Qc53.IQcSyncHistory.GetMappingRuns(Guid cookie, int pageSize)
+        IList<JalneBex.SyncHistory.IMappingSyncHistoryRun> JalneBex.ServiceModel.IQcSyncHistory.GetMappingRuns(Guid cookie, int pageSize)
         {
             return GetMappingRuns(cookie, pageSize)
-                .Select<IMappingSyncHistoryRun, Qc53.IMappingSyncHistoryRun>(run => QC53DataTransformation.ConvertTo53(run))
+                .Select<IMappingSyncHistoryRun, JalneBex.SyncHistory.IMappingSyncHistoryRun>(run => QC53DataTransformation.ConvertTo53(run))
                 .ToArray();
         }
 
-        IList<Qc53.IOperationResult> Qc53.IQcSyncHistory.GetNestedOperationValues(Guid cookie, int pageSize)
+        IList<JalneBex.Common.Operations.IOperationResult> JalneBex.ServiceModel.IQcSyncHistory.GetNestedOperationValues(Guid cookie, int pageSize)
         {
             return GetNestedOperationValues(cookie, pageSize)
-                .Select<IOperationResult, Qc53.IOperationResult>(op => QC53DataTransformation.ConvertTo53(op))
+                .Select<IOperationResult, JalneBex.Common.Operations.IOperationResult>(op => QC53DataTransformation.ConvertTo53(op))
                 .ToArray();
         }
 
-        IList<Qc53.IOperationResult> Qc53.IQcSyncHistory.GetOperationResults(Guid cookie, int pageSize)
+        IList<JalneBex.Common.Operations.IOperationResult> JalneBex.ServiceModel.IQcSyncHistory.GetOperationResults(Guid cookie, int pageSize)
         {
             return GetOperationResults(cookie, pageSize)
-                .Select<IOperationResult, Qc53.IOperationResult>(op => QC53DataTransformation.ConvertTo53(op))
+                .Select<IOperationResult, JalneBex.Common.Operations.IOperationResult>(op => QC53DataTransformation.ConvertTo53(op))
                 .ToArray();
         }
 
-        IList<Qc53.IOperation> Qc53.IQcSyncHistory.GetOperations(Guid cookie, int pageSize)
+        IList<JalneBex.Common.Operations.IOperation> JalneBex.ServiceModel.IQcSyncHistory.GetOperations(Guid cookie, int pageSize)
         {
             return GetOperations(cookie, pageSize)
-                .Select<IOperation, Qc53.IOperation>(op => QC53DataTransformation.ConvertTo53(op))
+                .Select<IOperation, JalneBex.Common.Operations.IOperation>(op => QC53DataTransformation.ConvertTo53(op))
                 .ToArray();
         }
 
-        IList<Qc53.IRefAttributeOperationValue> Qc53.IQcSyncHistory.GetReferenceOperationValues(Guid cookie, int pageSize)
+        IList<JalneBex.Common.Operations.IRefAttributeOperationValue> JalneBex.ServiceModel.IQcSyncHistory.GetReferenceOperationValues(Guid cookie, int pageSize)
         {
             return GetReferenceOperationValues(cookie, pageSize)
-                .Select<IRefAttributeOperationValue, Qc53.IRefAttributeOperationValue>(op => QC53DataTransformation.ConvertTo53(op))
+                .Select<IRefAttributeOperationValue, JalneBex.Common.Operations.IRefAttributeOperationValue>(op => QC53DataTransformation.ConvertTo53(op))
                 .ToArray();
         }
 
-        IList<Qc53Model.SystemEntry> Qc53.IQcSyncHistory.GetSystemEntries(Guid cookie, int pageSize)
+        IList<Qc53Model.SystemEntry> JalneBex.ServiceModel.IQcSyncHistory.GetSystemEntries(Guid cookie, int pageSize)
         {
             return GetSystemEntries(cookie, pageSize)
                 .Select<SystemEntry, Qc53Model.SystemEntry>(se => QC53DataTransformation.ConvertTo53(se))
                 .ToArray();
         }
 
-        Qc53.IWorkflowSyncHistoryRun Qc53.IQcSyncHistory.GetWorkflowRun(long workflowRunId)
+        JalneBex.SyncHistory.IWorkflowSyncHistoryRun JalneBex.ServiceModel.IQcSyncHistory.GetWorkflowRun(long workflowRunId)
         {
             return QC53DataTransformation.ConvertTo53(GetWorkflowRun(workflowRunId));
         }
 
-        Qc53.Workflow Qc53.IQcSyncHistory.GetWorkflowRunConfiguration(long runId)
+        JalneBex.Common.Configuration.Workflow JalneBex.ServiceModel.IQcSyncHistory.GetWorkflowRunConfiguration(long runId)
         {
             return QC53DataTransformation.ConvertTo53(GetWorkflowRunConfiguration(runId));
         }
 
-        IList<Qc53.IWorkflowSyncHistoryRun> Qc53.IQcSyncHistory.GetWorkflowRuns(Guid cookie, int pageSize)
+        IList<JalneBex.SyncHistory.IWorkflowSyncHistoryRun> JalneBex.ServiceModel.IQcSyncHistory.GetWorkflowRuns(Guid cookie, int pageSize)
         {
             return GetWorkflowRuns(cookie, pageSize)
-                .Select<IWorkflowSyncHistoryRun, Qc53.IWorkflowSyncHistoryRun>(run => QC53DataTransformation.ConvertTo53(run))
+                .Select<IWorkflowSyncHistoryRun, JalneBex.SyncHistory.IWorkflowSyncHistoryRun>(run => QC53DataTransformation.ConvertTo53(run))
                 .ToArray();
         }
 
-        Qc53.IWorkflowStepRunConfiguration Qc53.IQcSyncHistory.GetWorkflowStepRunConfiguration(long workflowRunId,
+        JalneBex.SyncHistory.IWorkflowStepRunConfiguration JalneBex.ServiceModel.IQcSyncHistory.GetWorkflowStepRunConfiguration(long workflowRunId,
                                                                                                 long stepRunId)
         {
             return QC53DataTransformation.ConvertTo53(GetWorkflowStepRunConfiguration(workflowRunId, stepRunId));
         }
 
-        IList<Qc53.IWorkflowStepSyncHistoryRun> Qc53.IQcSyncHistory.GetWorkflowStepRuns(long workflowRunId)
+        IList<JalneBex.SyncHistory.IWorkflowStepSyncHistoryRun> JalneBex.ServiceModel.IQcSyncHistory.GetWorkflowStepRuns(long workflowRunId)
         {
             return GetWorkflowStepRuns(workflowRunId)
-                .Select<IWorkflowStepSyncHistoryRun, Qc53.IWorkflowStepSyncHistoryRun>(run => QC53DataTransformation.ConvertTo53(run))
+                .Select<IWorkflowStepSyncHistoryRun, JalneBex.SyncHistory.IWorkflowStepSyncHistoryRun>(run => QC53DataTransformation.ConvertTo53(run))
                 .ToArray();
         }
 
-        void Qc53.IQcSyncHistory.SaveManualClearSyncHistorySettings(Qc53.ClearSyncHistorySettings settings,
+        void JalneBex.ServiceModel.IQcSyncHistory.SaveManualClearSyncHistorySettings(JalneBex.Common.Configuration.ClearSyncHistorySettings settings,
                                                                     bool startClear)
         {
             SaveManualClearSyncHistorySettings(QC53DataTransformation.ConvertFrom53(settings), startClear);
         }
 
         #endregion интерфейс IQcSyncHistory 5.3
+#endif
     }
 }

@@ -5,21 +5,18 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 
-using Torritix.QuickConnect.Common.WcfClient;
 using Torritix.QuickConnect.ConfigurationManagers;
 using Torritix.QuickConnect.QcProjects.ConfigurationVersioning;
 using Torritix.QuickConnect.Server.Execution;
-using Torritix.QuickConnect.Server.Providers;
+using static Torritix.QuickConnect.Server.Providers;
 using Torritix.QuickConnect.Server.ServiceEnvironments;
 using Torritix.QuickConnect.Server.SyncHistory;
 using Torritix.QuickConnect.ServerCommon;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModelPublic;
-using Torritix.QuickConnect.QcQouWebService.Shared.WebConfigurationManager;
 using NLog;
 
 using File = System.IO.File;
-using Torritix.QuickConnect.MappingManagers;
 using Torritix.QuickConnect.QcPasswordService;
 
 namespace Torritix.QuickConnect.Server
@@ -149,7 +146,7 @@ namespace Torritix.QuickConnect.Server
       }
 
       /// <summary>
-      /// The same scheduler handler is registered for Mapping, Workflow and Schedule changes, so an
+      /// The same scheduler handler is registered for mapping, workflow and sync-history-clearing schedule changes, so an
       /// edit to any of the three reschedules.
       /// </summary>
       private void StartScheduling()
@@ -157,11 +154,11 @@ namespace Torritix.QuickConnect.Server
 	log.Debug("{");
 	try
             {
-	ConfigManagers.VersioningManager.RegisterHandler(VersioningItemType.Mapping,
+	ConfigManagers.VersioningManager.RegisterHandler(VersioningItemType.MappingSchedule,
 												new EventHandler<VersioningManagerEventArgs>(Managers.SchedulerManager.OnScheduleConfigurationChanged));
-         ConfigManagers.VersioningManager.RegisterHandler(VersioningItemType.Workflow,
+         ConfigManagers.VersioningManager.RegisterHandler(VersioningItemType.WorkflowSchedule,
                                               new EventHandler<VersioningManagerEventArgs>(Managers.SchedulerManager.OnScheduleConfigurationChanged));
-         ConfigManagers.VersioningManager.RegisterHandler(VersioningItemType.Schedule,
+         ConfigManagers.VersioningManager.RegisterHandler(VersioningItemType.ClearSyncHistorySchedule,
                                               new EventHandler<VersioningManagerEventArgs>(Managers.SchedulerManager.OnScheduleConfigurationChanged));
 	}
 	finally

@@ -4,7 +4,7 @@ using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Description;
 using Torritix.QuickConnect.QcPasswordService;
-using Torritix.QuickConnect.Server.ServiceHostFactories.ServiceHostFactoryProvider;
+using static Torritix.QuickConnect.Server.ServiceHostFactories.ServiceHostFactoryProvider;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using ServerCommon.ServiceHostConfiguration;
 using NLog;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Torritix.QuickConnect.Server.Managers;
+using static Torritix.QuickConnect.Server.Managers;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.Common;
 using NLog;
@@ -42,13 +42,13 @@ namespace Torritix.QuickConnect.Server
                         {
                             // The value must be a DbConfig built by the parser; any other type
                             // makes this cast throw and stops processing of later keys.
-                            RegistrySettingsManager.SaveConfigurationDbConfig((DbConfig)wrapper[key]);
+                            Managers.RegistrySettingsManager.SaveConfigurationDbConfig((DbConfig)wrapper[key]);
                         }
                         break;
 
                     case ECmdLineParameters.DBInfoQCExecutionData:
                         {
-                            RegistrySettingsManager.SaveExecutionDbConfig((DbConfig)wrapper[key]);
+                            Managers.RegistrySettingsManager.SaveExecutionDbConfig((DbConfig)wrapper[key]);
                         }
                         break;
                 }
@@ -64,7 +64,7 @@ namespace Torritix.QuickConnect.Server
         /// <param name="useThreadPool">A value indicating whether to the thread pool for iterating.</param>
         /// <param name="bufferSize">The buffer size if <paramref name="useThreadPool"/> is true.</param>
         /// <returns>The asynchronous iterator.</returns>
-        public static System.Collections.Generic.IEnumerable<T> WrapWithAsyncIterator<T>(this System.Collections.Generic.IEnumerable<T> src, bool useThreadPool, int bufferSize) where T : class
+        public static System.Collections.Generic.IEnumerable<T> WrapWithAsyncIterator<T>(this System.Collections.Generic.IEnumerable<T> src, bool useThreadPool, int bufferSize = 1000) where T : class
         {
             // Iteration is deferred to the returned iterator; bufferSize only matters when
             // useThreadPool is true.

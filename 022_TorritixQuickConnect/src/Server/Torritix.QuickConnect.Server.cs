@@ -5,19 +5,15 @@ using System.Xml.Serialization;
 using System.ServiceModel;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
-using Torritix.QuickConnect.ServiceModel.Internal.Encryption;
+using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.ServiceModelPublic;
-using Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
-using Torritix.QuickConnect.SchedulerLib;
-using Torritix.QuickConnect.QCObjectMapping;
-using Torritix.QuickConnect.QCObjectMapping.Storage;
+using static Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
 using Torritix.QuickConnect.Common;
 using NLog;
 using Torritix.QuickConnect.EventLogging;
 using Torritix.QuickConnect.UnifiedConnectorModel.Internal;
 using Torritix.QuickConnect.QcProjects;
-using Torritix.QuickConnect.Server.Managers;
-using Torritix.QuickConnect.Server.Managers.EventsProcessing;
+using static Torritix.QuickConnect.Server.Managers;
 using Torritix.QuickConnect.Server.QC53Compatibility;
 using Torritix.QuickConnect.Server.ServiceEnvironments;
 using Torritix.QuickConnect.ServerCommon.Exceptions;
@@ -120,7 +116,7 @@ namespace Torritix.QuickConnect.Server
 namespace Torritix.QuickConnect.Server
 {
     using System.Linq;
-    using Torritix.QuickConnect.Server.Managers;
+    using static Torritix.QuickConnect.Server.Managers;
 
     /// <summary>
     /// Implementation of QuickConnect service
@@ -192,7 +188,7 @@ namespace Torritix.QuickConnect.Server
         /// Sync password from one connection to the list of connections.
         /// DateTime should be UTC.
         /// </summary>
-        void JalneBex.ServiceModel.IQcPasswordService.SyncPasswords(IList<JalneBex.ServiceModel.ChangePasswordEntry> entries, IList<Guid> connectionIds)
+        void JalneBex.ServiceModel.IQcPasswordService.SyncPasswords(IList<JalneBex.ServiceModel.DataContracts.QcPasswordService.ChangePasswordEntry> entries, IList<Guid> connectionIds)
         {
             // Entries from the older contract are converted first and then go through the same
             // path as current clients.
@@ -209,9 +205,11 @@ namespace Torritix.QuickConnect.Server
     using Torritix.QuickConnect.UnifiedConnectorModel.Internal;
     using ConfigManagers = Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
     using ServiceModel = Torritix.QuickConnect.ServiceModel.Internal;
+#if QC53_CONTRACTS
     using QC53Service = JalneBex.ServiceModel.Internal;
+#endif
     using QcProjects = Torritix.QuickConnect.QcProjects;
-    using Torritix.QuickConnect.Server.Managers;
+    using static Torritix.QuickConnect.Server.Managers;
     using Torritix.QuickConnect.ServerCommon.Exceptions;
     using Torritix.QuickConnect.ServerCommon.Properties;
     using Torritix.QuickConnect.Server.ServiceEnvironments;
@@ -223,7 +221,7 @@ namespace Torritix.QuickConnect.Server
     [ServiceBehavior(
         InstanceContextMode = InstanceContextMode.Single,
         ConcurrencyMode = ConcurrencyMode.Single)]
-    internal class QcServiceConfiguration : ServiceModel.IQcServiceConfiguration, QC53Service.IQcServiceConfiguration
+    internal class QcServiceConfiguration : ServiceModel.IQcServiceConfiguration, JalneBex.ServiceModel.IQcServiceConfiguration
     {
         private static readonly NLog.Logger log = LogManager.GetCurrentClassLogger();
 
@@ -234,7 +232,7 @@ namespace Torritix.QuickConnect.Server
             {
                 // With no key given, a new key is generated, and its XML form serves as the shared
                 // key for both databases.
-                CreateDbsWithSharedKey(configurationDbConfig, executionDbConfig, ServiceEnvironmentConfigurator.CreateEncryptionAlgorithm().GetXmlRepresentation());
+                CreateDbsWithSharedKey(configurationDbConfig, executionDbConfig, Managers.ServiceEnvironmentConfigurator.CreateEncryptionAlgorithm().GetXmlRepresentation());
             }
             finally
             {
@@ -310,7 +308,7 @@ namespace Torritix.QuickConnect.Server
                 // settings apply when that environment is next set up.
                 if (!ServiceEnvironment.Instance.DbIsAvailable)
                 {
-                    ServiceEnvironmentConfigurator.ConfigurateDb();
+                    Managers.ServiceEnvironmentConfigurator.ConfigurateDb();
                 }
             }
             finally
@@ -356,7 +354,7 @@ namespace Torritix.QuickConnect.Server
 
                 if (!ServiceEnvironment.Instance.DbIsAvailable)
                 {
-                    ServiceEnvironmentConfigurator.ConfigurateDb();
+                    Managers.ServiceEnvironmentConfigurator.ConfigurateDb();
                 }
             }
             finally
@@ -407,7 +405,7 @@ namespace Torritix.QuickConnect.Server
 
                 if (!ServiceEnvironment.Instance.DbIsAvailable)
                 {
-                    ServiceEnvironmentConfigurator.ConfigurateDb();
+                    Managers.ServiceEnvironmentConfigurator.ConfigurateDb();
                 }
             }
             finally
@@ -449,7 +447,7 @@ namespace Torritix.QuickConnect.Server
             {
                 // The stored key is kept encrypted and is decrypted only on request, so the caller
                 // receives the plain shared key.
-                return ServiceEnvironment.Instance.EncryptedSharedKey.DecryptFromBase64String();
+                return Torritix.QuickConnect.ServiceModel.Internal.Encryption.LocalEncryption.DecryptFromBase64String(ServiceEnvironment.Instance.EncryptedSharedKey);
             }
             finally
             {
@@ -595,52 +593,56 @@ namespace Torritix.QuickConnect.Server
         /// The older contract maps each call onto the current implementation after converting its
         /// data, so both contracts share the same checks and steps.
         /// </summary>
-        void QC53Service.IQcServiceConfiguration.CreateDbs(QC53Service.DbConfig configurationDbConfig, QC53Service.DbConfig executionDbConfig)
+        void JalneBex.ServiceModel.IQcServiceConfiguration.CreateDbs(JalneBex.ServiceModel.DataContracts.ServiceDb.DbConfig configurationDbConfig, JalneBex.ServiceModel.DataContracts.ServiceDb.DbConfig executionDbConfig)
         {
             CreateDbs(configurationDbConfig.ConvertFrom53(), executionDbConfig.ConvertFrom53());
         }
 
-        void QC53Service.IQcServiceConfiguration.CreateDbsWithSharedKey(QC53Service.DbConfig configurationDbConfig, QC53Service.DbConfig executionDbConfig, string sharedKey)
+        void JalneBex.ServiceModel.IQcServiceConfiguration.CreateDbsWithSharedKey(JalneBex.ServiceModel.DataContracts.ServiceDb.DbConfig configurationDbConfig, JalneBex.ServiceModel.DataContracts.ServiceDb.DbConfig executionDbConfig, string sharedKey)
         {
             CreateDbsWithSharedKey(configurationDbConfig.ConvertFrom53(), executionDbConfig.ConvertFrom53(), sharedKey);
         }
 
-        QC53Service.ServiceInstanceInfo[] QC53Service.IQcServiceConfiguration.EnumerateServiceInstances()
+        JalneBex.ServiceModel.DataContracts.ServiceDb.ServiceInstanceInfo[] JalneBex.ServiceModel.IQcServiceConfiguration.EnumerateServiceInstances()
         {
             return EnumerateServiceInstances().Select(info => info.ConvertTo53()).ToArray();
         }
 
-        QC53Service.DbConfig QC53Service.IQcServiceConfiguration.GetCurrentConfigurationDb()
+        JalneBex.ServiceModel.DataContracts.ServiceDb.DbConfig JalneBex.ServiceModel.IQcServiceConfiguration.GetCurrentConfigurationDb()
         {
             return GetCurrentConfigurationDb().ConvertTo53();
         }
 
-        QC53Service.DbConfig QC53Service.IQcServiceConfiguration.GetCurrentExecutionDb()
+        JalneBex.ServiceModel.DataContracts.ServiceDb.DbConfig JalneBex.ServiceModel.IQcServiceConfiguration.GetCurrentExecutionDb()
         {
             return GetCurrentExecutionDb().ConvertTo53();
         }
 
-        QC53Service.ServiceLoggingConfigurationInfo QC53Service.IQcServiceConfiguration.GetServiceConfigurationInfo()
+#if QC53_CONTRACTS
+        QC53Service.ServiceLoggingConfigurationInfo JalneBex.ServiceModel.IQcServiceConfiguration.GetServiceConfigurationInfo()
         {
             return GetServiceConfigurationInfo().ConvertTo53();
         }
+#endif
 
-        QC53Service.ServiceInstanceInfo QC53Service.IQcServiceConfiguration.GetServiceInstanceInfo()
+        JalneBex.ServiceModel.DataContracts.ServiceDb.ServiceInstanceInfo JalneBex.ServiceModel.IQcServiceConfiguration.GetServiceInstanceInfo()
         {
             return GetServiceInstanceInfo().ConvertTo53();
         }
 
-        void QC53Service.IQcServiceConfiguration.SaveServiceConfigurationInfo(QC53Service.ServiceLoggingConfigurationInfo config)
+#if QC53_CONTRACTS
+        void JalneBex.ServiceModel.IQcServiceConfiguration.SaveServiceConfigurationInfo(QC53Service.ServiceLoggingConfigurationInfo config)
         {
             SaveServiceConfigurationInfo(config.ConvertFrom53());
         }
+#endif
 
-        void QC53Service.IQcServiceConfiguration.ShareExistingDbs(QC53Service.DbConfig configurationDbConfig, QC53Service.DbConfig executionDbConfig, string sharedKey)
+        void JalneBex.ServiceModel.IQcServiceConfiguration.ShareExistingDbs(JalneBex.ServiceModel.DataContracts.ServiceDb.DbConfig configurationDbConfig, JalneBex.ServiceModel.DataContracts.ServiceDb.DbConfig executionDbConfig, string sharedKey)
         {
             ShareExistingDbs(configurationDbConfig.ConvertFrom53(), executionDbConfig.ConvertFrom53(), sharedKey);
         }
 
-        void QC53Service.IQcServiceConfiguration.TakeExistingDbs(QC53Service.DbConfig configurationDbConfig, QC53Service.DbConfig executionDbConfig, string sharedKey, bool overrideSharedKey)
+        void JalneBex.ServiceModel.IQcServiceConfiguration.TakeExistingDbs(JalneBex.ServiceModel.DataContracts.ServiceDb.DbConfig configurationDbConfig, JalneBex.ServiceModel.DataContracts.ServiceDb.DbConfig executionDbConfig, string sharedKey, bool overrideSharedKey)
         {
             TakeExistingDbs(configurationDbConfig.ConvertFrom53(), executionDbConfig.ConvertFrom53(), sharedKey, overrideSharedKey);
         }

@@ -5,6 +5,7 @@ using Torritix.QuickConnect.Server.Execution.MappingExecution;
 using Torritix.QuickConnect.Server.Execution.WorkflowExecution;
 using Torritix.QuickConnect.Server.OperationAppliers;
 using Torritix.QuickConnect.ServiceModel.Internal;
+using Torritix.QuickConnect.ServiceModel;
 using NLog;
 
 namespace Torritix.QuickConnect.SyncHistory {

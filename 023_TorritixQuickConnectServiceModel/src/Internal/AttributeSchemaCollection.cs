@@ -102,6 +102,18 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
         }
 
 
+        /// <summary>
+        /// Adds each definition in turn, so a duplicate name throws as Add does.
+        /// </summary>
+        public void AddRange(IEnumerable<AttributeSchemaDefinition> items)
+        {
+            foreach (var item in items)
+            {
+                Add(item);
+            }
+        }
+
+
         public string XmlRepresentation
         {
             get { return XmlTools.GetXmlRepresentation(this); }

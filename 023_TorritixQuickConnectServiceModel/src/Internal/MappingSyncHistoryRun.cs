@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Runtime.Serialization;
-using Torritix.QuickConnect.Utilities;
 
 namespace Torritix.QuickConnect.ServiceModel.Internal
 {

@@ -1,4 +1,3 @@
-using Torritix.QuickConnect.UnifiedConnectorModel.Diagnostics;
 
 namespace Torritix.QuickConnect.ServiceModel.Internal
 {

@@ -60,7 +60,7 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
         /// <returns>
         /// Channel guid
         /// </returns>
-        public Guid CreateGetObjectsChannel(string objectType, Internal.QcEntryFilter filter)
+        public Guid CreateGetObjectsChannel(string objectType, QcEntryFilter filter)
         {
             // Returns a cookie for paged reads with GetObjects(Guid, int); pass it to
             // DisposeChannel when done.
@@ -97,7 +97,7 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
         /// <returns>
         /// List of <see cref="SystemEntry"/>'s
         /// </returns>
-        public System.Collections.Generic.IList<UnifiedConnectorModel.SystemEntry> GetObjects(string objectType, Internal.QcEntryFilter filter, int maxLimit)
+        public System.Collections.Generic.IList<UnifiedConnectorModel.SystemEntry> GetObjects(string objectType, QcEntryFilter filter, int maxLimit)
         {
             // Reads a whole result in one call, capped by maxLimit, instead of paging through a
             // channel.

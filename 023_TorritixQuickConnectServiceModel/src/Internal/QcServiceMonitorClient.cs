@@ -1,8 +1,6 @@
 using System;
 using System.Security.Cryptography;
 using System.ServiceModel;
-using Torritix.QuickConnect.UnifiedConnectorModel.Common;
-using Torritix.QuickConnect.UnifiedConnectorModel.Interface;
 
 namespace Torritix.QuickConnect.ServiceModel.Internal
 {

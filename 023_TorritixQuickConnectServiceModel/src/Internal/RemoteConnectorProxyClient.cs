@@ -5,7 +5,6 @@ using Torritix.QuickConnect.UnifiedConnectorModel;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
-using Torritix.QuickConnect.UnifiedConnectorModel.Schema;
 
 namespace Torritix.QuickConnect.ServiceModel.Internal
 {

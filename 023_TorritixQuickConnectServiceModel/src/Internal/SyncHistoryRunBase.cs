@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using Torritix.QuickConnect.Utilities;
 
 namespace Torritix.QuickConnect.ServiceModel.Internal
 {

@@ -4,7 +4,6 @@ namespace Torritix.QuickConnect.UI.UICommon.CommonControls
     using System.Windows.Controls;
     using System.Windows.Markup;
 
-    using Torritix.QuickConnect.UnifiedConnectorModel.Library;
     using Torritix.QuickConnect.UnifiedConnectorModel.UI;
 
     using Button = System.Windows.Controls.Button;

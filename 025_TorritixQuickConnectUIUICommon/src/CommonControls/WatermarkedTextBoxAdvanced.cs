@@ -46,7 +46,7 @@ namespace Torritix.QuickConnect.UI.UICommon.CommonControls
         public WatermarkedTextBoxAdvanced()
         {
             // FindResource throws if no resource has this key.
-            Style = FindResource("{x:Type TextBox}") as Style;
+            Style = FindResource(typeof(TextBox)) as Style;
         }
 
         #endregion Ctors

@@ -39,7 +39,7 @@ namespace Torritix.QuickConnect.UI.UICommon.MVVMCommon
         /// Null when there are no errors; otherwise every entry is joined, separated by a line
         /// holding "&amp;&amp;".
         /// </summary>
-        public string Error { get { return Errors.Count > 0 ? string.Join("\r\n&&\r\n", Errors.Select(e => e.ToString()).ToArray()) : null; } }
+        public string Error { get { return Errors.Count > 0 ? string.Join("\r\n&&\r\n", Errors.Select(e => e.Value.ToString()).ToArray()) : null; } }
 
         public Dictionary<string, ValidationErrorMessage> Errors
         {

@@ -10,7 +10,7 @@ namespace JalneBex.Common
     {
         private static readonly Logger log = LogManager.GetCurrentClassLogger();
 
-        public static bool TryDispose(IDisposable disposable)
+        public static bool TryDispose(this IDisposable disposable)
         {
             // Failure is logged as a warning and reported as false instead of thrown.
             return TryExecute(disposable.Dispose, ex => log.WarnException("Can't Dispose() object", ex));

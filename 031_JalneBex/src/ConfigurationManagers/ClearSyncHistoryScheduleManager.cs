@@ -2,10 +2,9 @@ using System;
 using System.Data;
 using System.Linq;
 using JalneBex.Common;
-using JalneBex.Common.Communication;
 using JalneBex.QcDbConnection;
 using JalneBex.QcProjects.ConfigurationVersioning;
-using JalneBex.QcProjects.DbManagers;
+using static JalneBex.QcProjects.DbManagers;
 using JalneBex.QcProjects.Tables;
 using JalneBex.Scheduling;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Xml;
 using JalneBex.Common;
 using JalneBex.Common.Configuration;
-using JalneBex.Common.Storage;
 using JalneBex.QcDbConnection;
 using JalneBex.QcProjects.Tables;
 using JalneBex.Scheduling;

@@ -1,7 +1,7 @@
 using JalneBex.Common;
 using JalneBex.QcProjects.ConfigurationVersioning;
 using JalneBex.QcProjects.DbConfiguration;
-using JalneBex.QcProjects.DbManagers;
+using static JalneBex.QcProjects.DbManagers;
 using JalneBex.Scheduling;
 using Object = System.Object;
 
@@ -34,7 +34,7 @@ namespace JalneBex.ConfigurationManagers
 							workflowConfigManager = new WorkflowConfigManager(DbConnectionProvidersManager.ConfigurationDbConnectionProvider, WorkflowScheduleConfigManager as WorkflowScheduleConfigManager);
 							// Registration happens inside the lock, so each manager is registered
 							// with versioning only once.
-							VersioningManager.RegisterItem(VersioningItemType.Workflows, workflowConfigManager);
+							((IVersioningItemRegistrator)VersioningManager).RegisterItem(VersioningItemType.Workflows, workflowConfigManager);
 						}
 				}
 				return workflowConfigManager;
@@ -53,7 +53,7 @@ namespace JalneBex.ConfigurationManagers
 						if (workflowScheduleConfigManager == null)
 						{
 							workflowScheduleConfigManager = new WorkflowScheduleConfigManager(DbConnectionProvidersManager.ConfigurationDbConnectionProvider);
-							VersioningManager.RegisterItem(VersioningItemType.WorkflowSchedule, workflowScheduleConfigManager);
+							((IVersioningItemRegistrator)VersioningManager).RegisterItem(VersioningItemType.WorkflowSchedule, workflowScheduleConfigManager);
 						}
 				}
 				return workflowScheduleConfigManager;
@@ -71,7 +71,7 @@ namespace JalneBex.ConfigurationManagers
 						if (connectionConfigManager == null)
 						{
 							connectionConfigManager = new ConnectionConfigManager(DbConnectionProvidersManager.ConfigurationDbConnectionProvider);
-							VersioningManager.RegisterItem(VersioningItemType.Connections, connectionConfigManager);
+							((IVersioningItemRegistrator)VersioningManager).RegisterItem(VersioningItemType.Connections, connectionConfigManager);
 						}
 					
 				}
@@ -109,7 +109,7 @@ namespace JalneBex.ConfigurationManagers
 						if (mappingScheduleConfigManager == null)
 						{
 							mappingScheduleConfigManager = new MappingScheduleConfigManager(DbConnectionProvidersManager.ConfigurationDbConnectionProvider);
-							VersioningManager.RegisterItem(VersioningItemType.MappingSchedule, mappingScheduleConfigManager);
+							((IVersioningItemRegistrator)VersioningManager).RegisterItem(VersioningItemType.MappingSchedule, mappingScheduleConfigManager);
 						}
 				}
 				return mappingScheduleConfigManager;
@@ -149,7 +149,7 @@ namespace JalneBex.ConfigurationManagers
 							clearSyncHistoryScheduleManager = new ClearSyncHistoryScheduleManager(DbConnectionProvidersManager.ConfigurationDbConnectionProvider);
 							// Registered so schedule saves and settings deletions reach versioning
 							// through VersionChanged.
-							VersioningManager.RegisterItem(VersioningItemType.ClearSyncHistorySchedule, clearSyncHistoryScheduleManager);
+							((IVersioningItemRegistrator)VersioningManager).RegisterItem(VersioningItemType.ClearSyncHistorySchedule, clearSyncHistoryScheduleManager);
 						}
 				}
 				return clearSyncHistoryScheduleManager;

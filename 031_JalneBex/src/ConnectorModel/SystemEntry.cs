@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
+using JalneBex.Common;
 
 namespace JalneBex.ConnectorModel
 {

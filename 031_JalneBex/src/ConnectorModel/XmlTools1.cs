@@ -67,7 +67,7 @@ namespace JalneBex.ConnectorModel
             return resultBuilder.ToString();
         }
 
-        public static TXmlSerializableType CreateFromXmlString<TXmlSerializableType>(string xmlRepresentation)
+        public static TXmlSerializableType CreateFromXmlString<TXmlSerializableType>(this string xmlRepresentation)
             where TXmlSerializableType : IXmlSerializable, new()
         {
             using (StringReader stringReader = new StringReader(xmlRepresentation))

@@ -14,7 +14,7 @@ namespace JalneBex.ConnectorSpace
     /// 1. connector space table contains properties (columns) loaded from import cube
     /// 2. references table contains reference values
     /// </summary>
-    internal class ConnectorSpaceManager : IConnectorSpaceManager
+    public class ConnectorSpaceManager : IConnectorSpaceManager
     {
         private readonly IQcDbConnectionProvider connectionProvider;
 

@@ -4,9 +4,7 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
 using JalneBex.Common.Collections;
-using JalneBex.Environment;
 using JalneBex.ServiceModel;
-using JalneBex.Common.Monitoring;
 
 namespace JalneBex.Counters
 {

@@ -1,6 +1,5 @@
 using System.Data;
 using JalneBex.QcProjects.Tables;
-using JalneBex.QcProjects.WorkflowRunner.Runners;
 
 namespace JalneBex.ExecutionStorage
 {

@@ -11,7 +11,6 @@ using JalneBex.ConnectorModel;
 using JalneBex.MappingStorage;
 using JalneBex.QcDbConnection;
 using JalneBex.QcProjects.BulkInsert;
-using JalneBex.QcProjects.ExecutionStorage;
 using JalneBex.QcProjects.TableManagers;
 using JalneBex.QcProjects.Tables;
 using JalneBex.ServiceModel;
@@ -503,7 +502,7 @@ namespace JalneBex.ExecutionStorage
                 ");
 
       qb.AddParameter("$mappedTable", mappedTable.TableName);
-      qb.AddParameter("$mappingType", ((byte)QcMappingType.MappedByRule).ToString());
+      qb.AddParameter("$mappingType", ((byte)QcMappingType.ByRule).ToString());
       qb.AddParameter("$sourceIdColumn", MappedTable.SourceIdColumn.Name);
       qb.AddParameter("$targetIdColumn", MappedTable.TargetIdColumn.Name);
 

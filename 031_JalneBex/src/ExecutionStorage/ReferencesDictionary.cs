@@ -8,8 +8,6 @@ using NLog;
 using JalneBex.MappingStorage;
 using JalneBex.ConnectorSpace;
 using JalneBex.Common.Operations;
-using JalneBex.Common.CustomTypeSubStorage;
-using JalneBex.ExecutionRunTimeCalculator;
 
 namespace JalneBex.ExecutionStorage
 {

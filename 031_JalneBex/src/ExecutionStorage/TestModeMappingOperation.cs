@@ -2,12 +2,9 @@ using System;
 using System.Runtime.Serialization;
 
 using JalneBex.Common;
-using JalneBex.Common.Messages;
 using JalneBex.Common.Operations;
-using JalneBex.Common.ProjectVersion3;
 using JalneBex.Common.Schema;
 using JalneBex.ConnectorModel;
-using JalneBex.Migration5;
 using JalneBex.SyncHistory;
 
 namespace JalneBex.ExecutionStorage

@@ -13,7 +13,6 @@ using JalneBex.ConnectorModel;
 using JalneBex.QcDbConnection;
 using JalneBex.QcProjects.BulkInsert;
 using JalneBex.QcProjects.Tables;
-using JalneBex.QcProjects.Tables.ConversionUtils;
 using JalneBex.ServiceModel;
 using JalneBex.SyncHistory;
 

@@ -1,7 +1,6 @@
 using System;
 using JalneBex.ConnectorModel;
 using JalneBex.ConnectorSpace;
-using JalneBex.Core;
 using JalneBex.ExecutionStorage;
 using JalneBex.QcDbConnection;
 

@@ -206,7 +206,7 @@ namespace JalneBex.QcDbConnection
 
 		int DeleteFrom(string tableName, ColumnFilter filter);
 
-		int DeleteFrom(string tableName, ColumnFilter[] filter);
+		int DeleteFrom(string tableName, params ColumnFilter[] filter);
 
 		IEnumerable<IDataRecord> GetQueryResult(string query);
 
@@ -227,14 +227,14 @@ namespace JalneBex.QcDbConnection
 
 		T GetScalarQueryResult<T>(string query, SqlParameter[] parameters);
 
-		T GetScalarQueryResult<T>(string query, KeyValuePair<string, object>[] parameters);
+		T GetScalarQueryResult<T>(string query, params KeyValuePair<string, object>[] parameters);
 
 		T GetScalarQueryResult<T>(string query);
 
 		// execute
 		int ExecuteNonQuery(string query, SqlParameter[] parameters);
 
-		int ExecuteNonQuery(string query, KeyValuePair<string, object>[] parameters);
+		int ExecuteNonQuery(string query, params KeyValuePair<string, object>[] parameters);
 
 		int ExecuteNonQuery(string query);
 	}

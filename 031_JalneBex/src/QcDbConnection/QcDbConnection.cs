@@ -600,7 +600,7 @@ namespace JalneBex.QcDbConnection
             return DeleteFrom (tableName, new[] { filter });
         }
 
-        public int DeleteFrom (string tableName, ColumnFilter[] filter)
+        public int DeleteFrom (string tableName, params ColumnFilter[] filter)
         {
             var sb = new StringBuilder();
             sb.AppendFormat ("delete from [{0}]", tableName);
@@ -692,7 +692,7 @@ namespace JalneBex.QcDbConnection
             }
         }
 
-        public T GetScalarQueryResult<T> (string query, KeyValuePair<string, object>[] parameters)
+        public T GetScalarQueryResult<T> (string query, params KeyValuePair<string, object>[] parameters)
         {
             return GetScalarQueryResult<T> (query, ToSqlParameters (parameters));
         }
@@ -714,7 +714,7 @@ namespace JalneBex.QcDbConnection
             }
         }
 
-        public int ExecuteNonQuery (string query, KeyValuePair<string, object>[] parameters)
+        public int ExecuteNonQuery (string query, params KeyValuePair<string, object>[] parameters)
         {
             return ExecuteNonQuery (query, ToSqlParameters (parameters));
         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
-using JalneBex.Scheduling.Design;
 
 using Logger = NLog.Logger;
 

@@ -1,5 +1,4 @@
 using System;
-using JalneBex.Scheduling.Design;
 
 using Logger = NLog.Logger;
 

@@ -70,7 +70,7 @@ namespace JalneBex.ServiceModel
 		/// This is an explicit version if one was set. Otherwise a sync engine connector reports
 		/// the product build, and any other connector reports an empty string.
 		/// </summary>
-		public string Version { get { return IsVersionExplicitlySpecified ? version : (IsSyncEngineConnector ? QuestEnvironment.ProductVersionWithBuildNumber : String.Empty); } }
+		public string Version { get { return IsVersionExplicitlySpecified ? version : (IsSyncEngineConnector ? SolutionWideGlobals.ProductVersionWithBuildNumber : String.Empty); } }
 		public bool IsVersionExplicitlySpecified { get { return !String.IsNullOrEmpty(version); } }
 		/// <summary>
 		/// Example: a connector with no pack and isSyncEngineConnector false reports "Other
@@ -79,7 +79,7 @@ namespace JalneBex.ServiceModel
 		public string ConnectorPack { get { return IsConnectorPackExplicitlySpecified ? connectorPack : (IsSyncEngineConnector ? SyncEngineConnectorPack : NotSpecifiedConnectorPack); } }
 		public bool IsConnectorPackExplicitlySpecified { get { return !String.IsNullOrEmpty(connectorPack); } }
 		public bool IsSyncEngineConnector { get { return isSyncEngineConnector; } }
-		public string ConnectorPackVersion { get { return IsConnectorPackVersionExplicitlySpecified? connectorPackVersion : (IsSyncEngineConnector ? QuestEnvironment.ProductVersionWithBuildNumber : String.Empty);  } }
+		public string ConnectorPackVersion { get { return IsConnectorPackVersionExplicitlySpecified? connectorPackVersion : (IsSyncEngineConnector ? SolutionWideGlobals.ProductVersionWithBuildNumber : String.Empty);  } }
 		public bool IsConnectorPackVersionExplicitlySpecified { get { return !String.IsNullOrEmpty(connectorPackVersion); } }
 		public string ImplementationDll { get { return implementationDll; } }
 		public string ImplementationType { get { return implementationType; } }

@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 
 using JalneBex.Common.Collections;
-using JalneBex.Common.Services;
 
 namespace JalneBex.ServiceModel
 {

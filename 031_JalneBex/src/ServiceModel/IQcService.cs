@@ -5,7 +5,6 @@ using JalneBex.Common.Configuration;
 using JalneBex.ExecutionStorage;
 using JalneBex.Scheduling;
 using JalneBex.ServiceModel.DataContracts;
-using JalneBex.Common.Configuration.MetadataModel;
 using JalneBex.Common.Operations;
 
 namespace JalneBex.ServiceModel

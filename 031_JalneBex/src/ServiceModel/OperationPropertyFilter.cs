@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
-using JalneBex.Connector.Objects;
 
 namespace JalneBex.ServiceModel
 {

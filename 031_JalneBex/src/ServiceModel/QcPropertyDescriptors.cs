@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 using System.Xml.Serialization;
 
 using JalneBex.Common;
-using JalneBex.Common.Attributes;
 
 namespace JalneBex.ServiceModel
 {

@@ -19,6 +19,13 @@ namespace JalneBex.SyncHistory
     }
 
     /// <summary>
+    /// The configuration a mapping run used: both sides of one linked object types pair.
+    /// </summary>
+    public interface IMappingRunConfiguration : ISyncRunConfiguration
+    {
+    }
+
+    /// <summary>
     /// Gives named source and target shortcuts for the two connections in the step's connection
     /// pair.
     /// </summary>

@@ -10,7 +10,6 @@ using JalneBex.Common;
 using JalneBex.Common.Configuration;
 using JalneBex.Common.Operations;
 using JalneBex.Common.Requests;
-using JalneBex.Connectors.Configuration;
 using JalneBex.Counters;
 using JalneBex.QcDbConnection;
 using JalneBex.QcProjects.BulkInsert;
@@ -352,13 +351,13 @@ namespace JalneBex.SyncHistory
         {
             WorkflowNameColumnFilter workflowNameFilter = new WorkflowNameColumnFilter(WorkflowRunsTable.WorkflowConfigColumn, workflowName);
             GreaterOrEqualColumnFilter startFrom = new GreaterOrEqualColumnFilter(
-                WorkflowRunsTable.StartTimeColumn, DateTimeLimitsCorrector.GetCorrectedValue(filterForRuns.StartedAfter));
+                WorkflowRunsTable.StartTimeColumn, DateTimeLimitsCorrector.GetCorrectedValue(filterForRuns.StartedAfter ?? DateTime.MinValue));
             LessOrEqualColumnFilter startUntil = new LessOrEqualColumnFilter(
-                WorkflowRunsTable.StartTimeColumn, DateTimeLimitsCorrector.GetCorrectedValue(filterForRuns.StartedBefore));
+                WorkflowRunsTable.StartTimeColumn, DateTimeLimitsCorrector.GetCorrectedValue(filterForRuns.StartedBefore ?? DateTime.MaxValue));
             GreaterOrEqualColumnFilter finishFrom = new GreaterOrEqualColumnFilter(
-                WorkflowRunsTable.EndTimeColumn, DateTimeLimitsCorrector.GetCorrectedValue(filterForRuns.EndedAfter));
+                WorkflowRunsTable.EndTimeColumn, DateTimeLimitsCorrector.GetCorrectedValue(filterForRuns.EndedAfter ?? DateTime.MinValue));
             LessOrEqualColumnFilter finishUntil = new LessOrEqualColumnFilter(
-                WorkflowRunsTable.EndTimeColumn, DateTimeLimitsCorrector.GetCorrectedValue(filterForRuns.EndedBefore));
+                WorkflowRunsTable.EndTimeColumn, DateTimeLimitsCorrector.GetCorrectedValue(filterForRuns.EndedBefore ?? DateTime.MaxValue));
             ColumnFilter[] filters = { workflowNameFilter, startFrom, startUntil, finishFrom, finishUntil };
             int resultsLimit = filterForRuns.LastN;
             return GetWorkflowRuns(filters, resultsLimit);
@@ -411,13 +410,13 @@ namespace JalneBex.SyncHistory
                 // table. This relies on both tables sharing the startTime and endTime column
                 // names.
                 GreaterOrEqualColumnFilter startFrom = new GreaterOrEqualColumnFilter(
-                    WorkflowRunsTable.StartTimeColumn, DateTimeLimitsCorrector.GetCorrectedValue(filterForRuns.StartedAfter));
+                    WorkflowRunsTable.StartTimeColumn, DateTimeLimitsCorrector.GetCorrectedValue(filterForRuns.StartedAfter ?? DateTime.MinValue));
                 LessOrEqualColumnFilter startUntil = new LessOrEqualColumnFilter(
-                    WorkflowRunsTable.StartTimeColumn, DateTimeLimitsCorrector.GetCorrectedValue(filterForRuns.StartedBefore));
+                    WorkflowRunsTable.StartTimeColumn, DateTimeLimitsCorrector.GetCorrectedValue(filterForRuns.StartedBefore ?? DateTime.MaxValue));
                 GreaterOrEqualColumnFilter finishFrom = new GreaterOrEqualColumnFilter(
-                    WorkflowRunsTable.EndTimeColumn, DateTimeLimitsCorrector.GetCorrectedValue(filterForRuns.EndedAfter));
+                    WorkflowRunsTable.EndTimeColumn, DateTimeLimitsCorrector.GetCorrectedValue(filterForRuns.EndedAfter ?? DateTime.MinValue));
                 LessOrEqualColumnFilter finishUntil = new LessOrEqualColumnFilter(
-                    WorkflowRunsTable.EndTimeColumn, DateTimeLimitsCorrector.GetCorrectedValue(filterForRuns.EndedBefore));
+                    WorkflowRunsTable.EndTimeColumn, DateTimeLimitsCorrector.GetCorrectedValue(filterForRuns.EndedBefore ?? DateTime.MaxValue));
                 ColumnFilter[] filters = { forWorkflowId, startFrom, startUntil, finishFrom, finishUntil };
                 int resultsLimit = filterForRuns.LastN;
                 // The returned sequence opens its own connection when it is enumerated. The
@@ -813,11 +812,11 @@ namespace JalneBex.SyncHistory
         public IEnumerable<IOperationResult<IMappingOperation>> GetMappingOperationResults(long mappingRunId,
 			PropertyFilter[] filters, Guid filteredConnectionId, int topNumber)
         {
-            // The mapping results are every type except Unmapped. Unmapped rows are returned only
+            // The mapping results are every type except ClearMapping. ClearMapping rows are returned only
             // by GetUnmappingOperationResults.
             NotEqualColumnFilter[] operationsFilter =
             {
-                new NotEqualColumnFilter(MappingOperationsTable.MappingTypeColumn, (byte)QcMappingType.Unmapped),
+                new NotEqualColumnFilter(MappingOperationsTable.MappingTypeColumn, (byte)QcMappingType.ClearMapping),
             };
             return GetOneMappingRunMappingOperationResults(mappingRunId, operationsFilter, filters, filteredConnectionId, topNumber);
         }
@@ -827,7 +826,7 @@ namespace JalneBex.SyncHistory
         {
             EqualColumnFilter[] operationsFilter =
             {
-                new EqualColumnFilter(MappingOperationsTable.MappingTypeColumn, (byte)QcMappingType.Unmapped),
+                new EqualColumnFilter(MappingOperationsTable.MappingTypeColumn, (byte)QcMappingType.ClearMapping),
             };
             return GetOneMappingRunMappingOperationResults(mappingRunId, operationsFilter, filters, filteredConnectionId, topNumber);
         }

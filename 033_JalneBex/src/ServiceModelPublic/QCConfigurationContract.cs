@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
-using JalneBex.ServiceModel.Internal;
+using JalneBex.Common.Configuration;
 
 
 namespace JalneBex.ServiceModelPublic

@@ -4,8 +4,7 @@ using System.Collections.Generic;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Runtime.Serialization;
-using JalneBex.ServiceModel.Internal;
-using JalneBex.UnifiedConnectorModel;
+using JalneBex.ConnectorModel;
 
 namespace JalneBex.ServiceModelPublic
 {

@@ -4,7 +4,9 @@ using System.Collections.Generic;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Runtime.Serialization;
-using JalneBex.ServiceModel.Internal;
+using JalneBex.Common.Configuration;
+using JalneBex.Counters;
+using JalneBex.SyncHistory;
 
 namespace JalneBex.ServiceModelPublic
 {

@@ -1,8 +1,10 @@
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Runtime.Serialization;
-using JalneBex.ServiceModel.Internal;
-using JalneBex.UnifiedConnectorModel;
+using JalneBex.Common.Configuration;
+using JalneBex.Common.Requests;
+using JalneBex.ConnectorModel;
+using JalneBex.Counters;
 
 namespace JalneBex.ServiceModelPublic
 {

@@ -1,7 +1,6 @@
 using System;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
-using JalneBex.ServiceModel.Internal;
 
 namespace JalneBex.ServiceModelPublic
 {

@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using Torritix.QuickConnect.Diagnostics.Logging;
-using Torritix.QuickConnect.Threading;
-using Torritix.QuickConnect.Logging.Common;
-using ObjectNotFoundException = Torritix.QuickConnect.ServiceModel.ObjectNotFoundException;
 
 namespace Torritix.QuickConnect.Common.Collections
 {

@@ -2,7 +2,6 @@ using System;
 using Torritix.QuickConnect.Common;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
-using Torritix.QuickConnect.ServiceModel.Package;
 using Torritix.QuickConnect.UnifiedConnectorModel;
 
 

@@ -26,7 +26,7 @@ namespace Torritix.QuickConnect.Common.QcAttributeConverters {
                     return QcBinaryAttributeConverter.CreateAttributeFromSingleString(name, value, operation);
                 case QcAttributeType.Boolean:
                     return QcBooleanAttributeConverter.CreateAttributeFromSingleString(name, value, operation);
-                case QcAttributeType.Date:
+                case QcAttributeType.DateTime:
                     return QcDataTimeAttributeConverter.CreateAttributeFromSingleString(name, value, operation);
                 case QcAttributeType.Integer:
                     return QcIntegerAttributeConverter.CreateAttributeFromSingleString(name, value, operation);
@@ -57,7 +57,7 @@ namespace Torritix.QuickConnect.Common.QcAttributeConverters {
                     return QcBinaryAttributeConverter.CreateAttributeFromString(name, values, operation);
                 case QcAttributeType.Boolean:
                     return QcBooleanAttributeConverter.CreateAttributeFromString(name, values, operation);
-                case QcAttributeType.Date:
+                case QcAttributeType.DateTime:
                     return QcDataTimeAttributeConverter.CreateAttributeFromString(name, values, operation);
                 case QcAttributeType.Integer:
                     return QcIntegerAttributeConverter.CreateAttributeFromString(name, values, operation);
@@ -91,7 +91,7 @@ namespace Torritix.QuickConnect.Common.QcAttributeConverters {
                     return QcBinaryAttributeConverter.CreateAttributeFromString(name, sourceAttributeName, values, operation);
                 case QcAttributeType.Boolean:
                     return QcBooleanAttributeConverter.CreateAttributeFromString(name, sourceAttributeName, values, operation);
-                case QcAttributeType.Date:
+                case QcAttributeType.DateTime:
                     return QcDataTimeAttributeConverter.CreateAttributeFromString(name, sourceAttributeName, values, operation);
                 case QcAttributeType.Integer:
                     return QcIntegerAttributeConverter.CreateAttributeFromString(name, sourceAttributeName, values, operation);
@@ -115,7 +115,7 @@ namespace Torritix.QuickConnect.Common.QcAttributeConverters {
                     return QcBinaryAttributeConverter.ConvertToString(attr);
                 case QcAttributeType.Boolean:
                     return QcBooleanAttributeConverter.ConvertToString(attr);
-                case QcAttributeType.Date:
+                case QcAttributeType.DateTime:
                     return QcDataTimeAttributeConverter.ConvertToString(attr);
                 case QcAttributeType.Integer:
                     return QcIntegerAttributeConverter.ConvertToString(attr);
@@ -138,7 +138,7 @@ namespace Torritix.QuickConnect.Common.QcAttributeConverters {
                     return QcBinaryAttributeConverter.ConvertToSingleString(attr);
                 case QcAttributeType.Boolean:
                     return QcBooleanAttributeConverter.ConvertToSingleString(attr);
-                case QcAttributeType.Date:
+                case QcAttributeType.DateTime:
                     return QcDataTimeAttributeConverter.ConvertToSingleString(attr);
                 case QcAttributeType.Integer:
                     return QcIntegerAttributeConverter.ConvertToSingleString(attr);

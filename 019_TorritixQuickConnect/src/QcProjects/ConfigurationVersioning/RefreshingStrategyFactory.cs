@@ -1,4 +1,3 @@
-using Torritix.QuickConnect.ServiceModel.Public;
 using Microsoft.Win32;
 using NLog;
 using Torritix.QuickConnect.Common;

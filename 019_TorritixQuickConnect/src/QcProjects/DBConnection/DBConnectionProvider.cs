@@ -2,7 +2,7 @@ using System.Data.SqlClient;
 using Torritix.QuickConnect.QcProjects.Exceptions;
 using System.Diagnostics;
 using Torritix.QuickConnect.ServiceModel.Internal;
-using Torritix.QuickConnect.ServiceModel.Internal.Encryption;
+using static Torritix.QuickConnect.ServiceModel.Internal.Encryption;
 
 namespace Torritix.QuickConnect.QcProjects.DBConnection
 {

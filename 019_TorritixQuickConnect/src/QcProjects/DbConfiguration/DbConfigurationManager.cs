@@ -6,19 +6,20 @@ using System.Data;
 
 using Torritix.QuickConnect.QcDbConnection;
 
-using Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using static Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
 using Torritix.QuickConnect.QcProjects.DbConfiguration.Tables;
-using Torritix.QuickConnect.QcProjects.DbManagers;
 using Torritix.QuickConnect.QcProjects.TableManagers;
 using Torritix.QuickConnect.QcProjects.Tables;
 using Torritix.QuickConnect.ServiceModel.Internal;
-using Torritix.QuickConnect.ServiceModel.Internal.Encryption;
+using static Torritix.QuickConnect.ServiceModel.Internal.Encryption;
 using System.Data.SqlClient;
 using System.Text.RegularExpressions;
 using System.Text;
 
 namespace Torritix.QuickConnect.QcProjects.DbConfiguration
 {
+   using static Torritix.QuickConnect.QcProjects.DbManagers;
+
    /// <summary>
    /// Creates, checks and drops the configuration and execution databases, fills in their schema
    /// and keeps the service instance rows and the shared key hash stored in them.

@@ -286,7 +286,7 @@ namespace Torritix.QuickConnect.QcProjects.QcPasswordService
 					bulder.AddParameter("$serviceId",Utils.SingleQuote(serviceId.ToString("B")));
 					// New operations include those with a NULL isFailed, not only those with 0.
 					if (includeNew && includeFailed)
-						bulder.AddParameter("$isFailedPredicate", "TRUE");
+						bulder.AddParameter("$isFailedPredicate", "1 = 1");
 					else if (includeNew)
 						bulder.AddParameter("$isFailedPredicate", "(isFailed is NULL or isFailed = 0)");
 					else if (includeFailed)
@@ -353,7 +353,7 @@ namespace Torritix.QuickConnect.QcProjects.QcPasswordService
 				bulder.AddParameter("$top", " ");
 
 				if (includeNew && includeFailed)
-					bulder.AddParameter("$isFailedPredicate", "TRUE");
+					bulder.AddParameter("$isFailedPredicate", "1 = 1");
 				else if (includeNew)
 					bulder.AddParameter("$isFailedPredicate", "(isFailed is NULL or isFailed = 0)");
 				else if (includeFailed)
@@ -378,7 +378,7 @@ namespace Torritix.QuickConnect.QcProjects.QcPasswordService
 				bulder.AddParameter("$operationTable", operationTable.TableName);
 
 				if (includeNew && includeFailed)
-					bulder.AddParameter("$isFailedPredicate", "TRUE");
+					bulder.AddParameter("$isFailedPredicate", "1 = 1");
 				else if (includeNew)
 					bulder.AddParameter("$isFailedPredicate", "(isFailed is NULL or isFailed = 0)");
 				else if (includeFailed)

@@ -249,16 +249,16 @@ namespace Torritix.QuickConnect.QcProjects.Tables
         private static IEnumerable<ColumnFilter> CreateAndColumnFilters(this OperationPropertyFilter propertyFilter,
             string srcObjColumnName, string dstObjColumnName, string requestColumnName, string backSyncRequestColumnName)
         {
-            if (srcObjColumnName != null && (propertyFilter.FilteredSide & QcFilteredSide.SourceObject) != 0)
+            if (srcObjColumnName != null && (propertyFilter.FilteredSide & OperationSide.SourceObject) != 0)
                 yield return CreateSystemEntryColumnFilter(propertyFilter.Filter, srcObjColumnName);
 
-            if (dstObjColumnName != null && (propertyFilter.FilteredSide & QcFilteredSide.DestinationObject) != 0)
+            if (dstObjColumnName != null && (propertyFilter.FilteredSide & OperationSide.TargetObject) != 0)
                 yield return CreateSystemEntryColumnFilter(propertyFilter.Filter, dstObjColumnName);
 
-            if (requestColumnName != null && (propertyFilter.FilteredSide & QcFilteredSide.Request) != 0)
+            if (requestColumnName != null && (propertyFilter.FilteredSide & OperationSide.Request) != 0)
                 yield return CreateRequestColumnFilter(propertyFilter.Filter, requestColumnName);
 
-            if (backSyncRequestColumnName != null && (propertyFilter.FilteredSide & QcFilteredSide.BackSyncRequest) != 0)
+            if (backSyncRequestColumnName != null && (propertyFilter.FilteredSide & OperationSide.BackSyncRequest) != 0)
                 yield return CreateRequestColumnFilter(propertyFilter.Filter, backSyncRequestColumnName);
         }
 

@@ -16,7 +16,7 @@ namespace Torritix.QuickConnect.QcProjects.Tables
         /// <summary>
         /// The array is kept, not copied, so later changes to it alter the expression.
         /// </summary>
-        public OrColumnFilter(ColumnFilter[] andColumnFilters)
+        public OrColumnFilter(params ColumnFilter[] andColumnFilters)
         {
             this.andColumnFilters = andColumnFilters;
         }

@@ -1,5 +1,6 @@
 using System;
-using Torritix.QuickConnect.QcProjects.DbManagers;
+using DbManagers = Torritix.QuickConnect.QcProjects.DbManagers;
+using static Torritix.QuickConnect.QcProjects.DbManagers;
 using Torritix.QuickConnect.Server.ServiceEnvironments;
 using Torritix.QuickConnect.QcProjects.QcPasswordService;
 
@@ -21,12 +22,12 @@ namespace Torritix.QuickConnect.QcPasswordService.RequestAppliers
         {
             // Like the new-operation provider but for failed items; a null result ends the
             // applier's loop.
-            return PasswordStorageManager.GetPendingFailedOperationForTargetConnectionProcessor(connectionId, ServiceEnvironment.Instance.ServiceId);
+            return DbManagers.PasswordStorageManager.GetPendingFailedOperationForTargetConnectionProcessor(connectionId, ServiceEnvironment.Instance.ServiceId);
         }
 
         public Int64 PendingOperationsCount
         {
-            get { return PasswordStorageManager.GetFailedOperationsForTargetConnectionCount(connectionId); }
+            get { return DbManagers.PasswordStorageManager.GetFailedOperationsForTargetConnectionCount(connectionId); }
         }
     }
 }

@@ -1,5 +1,4 @@
 using Torritix.QuickConnect.ConnectorSpace;
-using Torritix.QuickConnect.ConnectorSpace.Common;
 using Torritix.QuickConnect.MappingStorage;
 using Torritix.QuickConnect.QcProjects.QcPasswordService;
 using Torritix.QuickConnect.ServiceModel.Internal;

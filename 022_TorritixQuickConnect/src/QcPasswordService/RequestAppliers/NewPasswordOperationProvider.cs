@@ -1,5 +1,6 @@
 using System;
-using Torritix.QuickConnect.QcProjects.DbManagers;
+using DbManagers = Torritix.QuickConnect.QcProjects.DbManagers;
+using static Torritix.QuickConnect.QcProjects.DbManagers;
 using Torritix.QuickConnect.Server.ServiceEnvironments;
 using Torritix.QuickConnect.QcProjects.QcPasswordService;
 
@@ -21,14 +22,14 @@ namespace Torritix.QuickConnect.QcPasswordService.RequestAppliers
         {
             // Fetches the next pending new operation for this connection and this service
             // instance; a null result ends the applier's loop.
-            return PasswordStorageManager.GetPendingNewOperationForTargetConnectionProcessor(connectionId, ServiceEnvironment.Instance.ServiceId);
+            return DbManagers.PasswordStorageManager.GetPendingNewOperationForTargetConnectionProcessor(connectionId, ServiceEnvironment.Instance.ServiceId);
         }
 
         public Int64 PendingOperationsCount
         {
             get
             {
-                return PasswordStorageManager.GetNewOperationsForTargetConnectionCount(connectionId);
+                return DbManagers.PasswordStorageManager.GetNewOperationsForTargetConnectionCount(connectionId);
             }
         }
     }

@@ -11,6 +11,7 @@ using Torritix.QuickConnect.Server.Extensions;
 using Torritix.QuickConnect.Server.PasswordService.RequestAppliers;
 using Torritix.QuickConnect.Server.ServiceEnvironments;
 using Torritix.QuickConnect.ServerCommon;
+using Utils = Torritix.QuickConnect.ServerCommon.Utils;
 using Torritix.QuickConnect.ServerCommon.Properties;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
@@ -243,7 +244,7 @@ namespace Torritix.QuickConnect.QcPasswordService.RequestAppliers
             try
             {
                 var commands = (from o in Context.TargetConnection.ExtensionHandlers
-                                where o.HandlingMethod == HandlingMethods.PassFilter
+                                where o.HandlingMethod == HandlingMethods.PasswordSync
                                 where o.HandlingMethodSeq == HandlingMethodsSeq.Pre
                                 where o.IsEnabled
                                 select o.ExtensionCommand).ToArray();
@@ -273,7 +274,7 @@ namespace Torritix.QuickConnect.QcPasswordService.RequestAppliers
             try
             {
                 var commands = (from o in Context.TargetConnection.ExtensionHandlers
-                                where o.HandlingMethod == HandlingMethods.PassFilter
+                                where o.HandlingMethod == HandlingMethods.PasswordSync
                                 where o.HandlingMethodSeq == HandlingMethodsSeq.Post
                                 where o.IsEnabled
                                 select o.ExtensionCommand).ToArray();
@@ -303,7 +304,7 @@ namespace Torritix.QuickConnect.QcPasswordService.RequestAppliers
             try
             {
                 var commands = (from o in Context.TargetConnection.ExtensionHandlers
-                                where o.HandlingMethod == HandlingMethods.PassFilter
+                                where o.HandlingMethod == HandlingMethods.PasswordSync
                                 where o.HandlingMethodSeq == HandlingMethodsSeq.Override
                                 where o.IsEnabled
                                 select o.ExtensionCommand).ToArray();

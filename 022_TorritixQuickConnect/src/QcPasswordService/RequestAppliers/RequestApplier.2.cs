@@ -1,24 +1,24 @@
 using System;
 using System.Linq;
 using Torritix.QuickConnect.ServiceModel;
-using Torritix.QuickConnect.QcProjects;
+using DbManagers = Torritix.QuickConnect.QcProjects.DbManagers;
+using static Torritix.QuickConnect.QcProjects.DbManagers;
 using Torritix.QuickConnect.UnifiedConnectorModel;
-using Torritix.QuickConnect.QcProjects.Cache.ConnectedConnectorsCache;
-using Torritix.QuickConnect.Server.ConnectorDataTypeResolvers;
-using Torritix.QuickConnect.Utils;
 using Torritix.QuickConnect.QcPasswordService.StatusManager;
-using Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using ConfigManagers = Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using static Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
 using Torritix.QuickConnect.MappingStorage;
-using Torritix.QuickConnect.QcProjects.DbManagers;
+using Torritix.QuickConnect.QcProjects;
 using Torritix.QuickConnect.ConnectorSpace;
-using Torritix.QuickConnect.Server.PasswordSynchronization;
 using Torritix.QuickConnect.ServerCommon;
+using Utils = Torritix.QuickConnect.ServerCommon.Utils;
 using Torritix.QuickConnect.ServerCommon.Properties;
-using Torritix.QuickConnect.Converters;
 using Torritix.QuickConnect.QcProjects.QcPasswordService;
 using Torritix.QuickConnect.ServiceModel.Internal;
-using Torritix.QuickConnect.Server.Managers;
-using Torritix.QuickConnect.Server.Providers;
+using Managers = Torritix.QuickConnect.Server.Managers;
+using Providers = Torritix.QuickConnect.Server.Providers;
+using static Torritix.QuickConnect.Server.Managers;
+using static Torritix.QuickConnect.Server.Providers;
 using Torritix.QuickConnect.Server.ServiceEnvironments;
 using Torritix.QuickConnect.Server.Extensions;
 using System.Diagnostics;
@@ -118,7 +118,7 @@ namespace Torritix.QuickConnect.QcPasswordService.RequestAppliers
                     context.StatusManager = new ItemStatusManager<ApplyRequestStatus>(new Action<StatusEventArgs<ItemStatus<ApplyRequestStatus>>>(this.RaiseEvent));
 
                     // obtaining password configuration
-                    context.PasswordConfiguration = PasswordConfigurationManager.PasswordConfiguration;
+                    context.PasswordConfiguration = Managers.PasswordConfigurationManager.PasswordConfiguration;
 
                     // A missing connection is not fatal here: every item is then routed to
                     // NoConnectionApplyMode and still gets a status.
@@ -357,7 +357,7 @@ namespace Torritix.QuickConnect.QcPasswordService.RequestAppliers
                 }
 
                 IMappingSubStorage mappingSubStorage;
-                if (!MappingStorageManager.TryGetMappingSubStorage(linkedType.LinkedConnectionsPairId, linkedType.Id, out mappingSubStorage))
+                if (!DbManagers.MappingStorageManager.TryGetMappingSubStorage(linkedType.LinkedConnectionsPairId, linkedType.Id, out mappingSubStorage))
                 {
                     context.StatusManager.OnItem(new ApplyRequestStatus(operation,
                         context,
@@ -368,7 +368,7 @@ namespace Torritix.QuickConnect.QcPasswordService.RequestAppliers
 
                 // connector space для объекта-источника
 
-                IConnectorSpace sourceConnectorSpace = ConnectorSpaceManager.GetConnectorSpace(operation.SourceConnectionId, false);
+                IConnectorSpace sourceConnectorSpace = DbManagers.ConnectorSpaceManager.GetConnectorSpace(operation.SourceConnectionId, false);
 
                 if (sourceConnectorSpace == null)
                 {
@@ -380,7 +380,7 @@ namespace Torritix.QuickConnect.QcPasswordService.RequestAppliers
 
                 // connector space для объекта-цели
 
-                IConnectorSpace targetConnectorSpace = ConnectorSpaceManager.GetConnectorSpace(operation.TargetConnectionId, false);
+                IConnectorSpace targetConnectorSpace = DbManagers.ConnectorSpaceManager.GetConnectorSpace(operation.TargetConnectionId, false);
 
                 if (targetConnectorSpace == null)
                 {

@@ -21,6 +21,17 @@ namespace Torritix.QuickConnect.QcPasswordService.RequestAppliers
 
         public ConnectedConnectorsCache ConnectedConnectorsCache { get; private set; }
 
+        /// <summary>
+        /// The source connection of the current rule, read once per connection id and reused.
+        /// </summary>
+        public Connection SourceConnection
+        {
+            get
+            {
+                return FindOrCreateNew(this.connectionCache, this.Rule.SourceConnectionId, ConfigurationManagers.ConfigManagers.ConnectionConfigManager.GetConnectionById);
+            }
+        }
+
         public QcConnectorInfo SourceConnectorInfo
         {
             get

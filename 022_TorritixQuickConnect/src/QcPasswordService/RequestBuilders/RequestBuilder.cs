@@ -5,7 +5,8 @@ using Torritix.QuickConnect.ConnectorSpace;
 using Torritix.QuickConnect.MappingStorage;
 using Torritix.QuickConnect.QcPasswordService.StatusManager;
 using Torritix.QuickConnect.ServerCommon.Properties;
-using Torritix.QuickConnect.QcProjects.DbManagers;
+using DbManagers = Torritix.QuickConnect.QcProjects.DbManagers;
+using static Torritix.QuickConnect.QcProjects.DbManagers;
 using Torritix.QuickConnect.QcProjects.QcPasswordService;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
@@ -81,7 +82,7 @@ namespace Torritix.QuickConnect.QcPasswordService.RequestBuilders
             Guid objectId = new Guid(inputRecord.ObjectId);
 
             IMappingSubStorage mappingSubStorage;
-            if (!MappingStorageManager.TryGetMappingSubStorage(context.LinkedObjectTypesPair.LinkedConnectionsPairId,
+            if (!DbManagers.MappingStorageManager.TryGetMappingSubStorage(context.LinkedObjectTypesPair.LinkedConnectionsPairId,
                 context.LinkedObjectTypesPair.Id, out mappingSubStorage))
             {
                 // mapping storage not available or storage not initialized
@@ -101,7 +102,7 @@ namespace Torritix.QuickConnect.QcPasswordService.RequestBuilders
             }
 
             // get system entries
-            IConnectorSpace sourceConnectorSpace = ConnectorSpaceManager.GetConnectorSpace(context.SourceConnection.Id, false);
+            IConnectorSpace sourceConnectorSpace = DbManagers.ConnectorSpaceManager.GetConnectorSpace(context.SourceConnection.Id, false);
             if (sourceConnectorSpace == null)
             {
                 statusManager.RaiseEvent(new BuildingRequestStatus(
@@ -109,7 +110,7 @@ namespace Torritix.QuickConnect.QcPasswordService.RequestBuilders
                 return null;
             }
 
-            IConnectorSpace targetConnectorSpace = ConnectorSpaceManager.GetConnectorSpace(context.TargetConnection.Id, false);
+            IConnectorSpace targetConnectorSpace = DbManagers.ConnectorSpaceManager.GetConnectorSpace(context.TargetConnection.Id, false);
             if (targetConnectorSpace == null)
             {
                 statusManager.RaiseEvent(new BuildingRequestStatus(

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Torritix.QuickConnect.QcPasswordService.RequestBuilders;
 using Torritix.QuickConnect.QcProjects.QcPasswordService;
-using JalneBex.UnifiedConnectorModel;
 
 namespace Torritix.QuickConnect.QcPasswordService.StatusManager
 {

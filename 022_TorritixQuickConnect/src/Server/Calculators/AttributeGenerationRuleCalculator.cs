@@ -61,14 +61,14 @@ namespace Torritix.QuickConnect.Server.Calculators
 		{
 			switch (valueRule.RuleType)
 			{
-				case ValueGenerationRuleType.CopyAttributeValuesFromRequestSource:
+				case ValueGenerationRuleType.AttributeValue:
 					// An override source object, when given, takes precedence over the operation's
 					// own source object.
 					var sourceEntry = overridedSourceObject ?? operation.SourceObject;
 					return CreateAttribute(valueRule, attrName, attrType, attrOperation, sourceEntry);
 
-				case ValueGenerationRuleType.OptionsFromRequestSource:
-				case ValueGenerationRuleType.SRC:
+				case ValueGenerationRuleType.Rule:
+				case ValueGenerationRuleType.StringValue:
 					var value = valueCalculator.CalcRuleSingleStringValue(valueRule, operation);
 					return CreateAttribute(value, attrName, attrType, attrOperation);
 
@@ -77,7 +77,7 @@ namespace Torritix.QuickConnect.Server.Calculators
 
 				// A rule of type None yields no attribute here, so the caller substitutes an empty
 				// one.
-				case ValueGenerationRuleType.None:
+				case ValueGenerationRuleType.NullValue:
 					return null;
 
 				default:
@@ -105,7 +105,7 @@ namespace Torritix.QuickConnect.Server.Calculators
 			// conversion.
 			if (sourceAttr.Type == attrType && // if attrs have the same type
 				!valueRule.AsAttributeValueRule.HaveOptions() && // if rule has no options
-				valueRule.AsAttributeValueRule.UseMVAttributeValues == UseMVAttributeValues.UseSourceValues) // if we don't need to use mv attr values
+				valueRule.AsAttributeValueRule.UseMVAttributeValues == UseMVAttributeValues.AllValues) // if we don't need to use mv attr values
 			{
 				// create fast copy
 				return sourceAttr.Encrypted ? 

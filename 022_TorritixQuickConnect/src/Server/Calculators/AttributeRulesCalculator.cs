@@ -62,6 +62,15 @@ namespace Torritix.QuickConnect.Server.Calculators
 			this.mergeStorage = mergeStorage;
 		}
 
+		/// <summary>
+		/// For rules that need no references, connections or merge storage, as the password
+		/// synchronisation rules.
+		/// </summary>
+		public AttributeRulesCalculator(AttributeGenerationRuleCollection rules, ServiceModel.Internal.AttributeSchemaCollection sourceSchema, ServiceModel.Internal.AttributeSchemaCollection targetSchema, QcExtensionCommandProcessor extensionCommandProcessor)
+			: this(rules, sourceSchema, targetSchema, extensionCommandProcessor, null, null, null, null, null)
+		{
+		}
+
 		public void CalcAttributeRules(IOperation operation)
 		{
 			if (operation == null)
@@ -80,7 +89,7 @@ namespace Torritix.QuickConnect.Server.Calculators
 			{
 				// Two-way merge rules need both objects and the merge storage; when any is missing
 				// the rule is skipped rather than falling through to the one-way paths.
-				if (rule.ValueRule.RuleType == ValueGenerationRuleType.MergeTwoWayRule)
+				if (rule.ValueRule.RuleType == ValueGenerationRuleType.MergeRule)
 				{
 					if (mergeStorage != null && operation.SourceObject != null && operation.TargetObject != null)
 					{
@@ -127,20 +136,20 @@ namespace Torritix.QuickConnect.Server.Calculators
 								mergeStorage.SaveMergingData(mergingKey, new QcMergedAttributeValues(sourceAttrValues));
 							}
 						}
-						else if (mergeRule.MethodToMerge == MergeMethod.TakeNew)
+						else if (mergeRule.MethodToMerge == MergeMethod.OneWayMerge)
 						{
 							if (lastSyncedValues == null || !StringCollectionComparer.CompareUnordered(lastSyncedAttrValues, sourceAttrValues, StringComparer.Ordinal))
 							{
 								targetAttributeResultSetter.SetNewRuleResult(QcAttributeConverter.CreateAttributeFromString(
-									targetAttrName, sourceAttrName, sourceAttrValues, targetFlatAttr.Type, QcAttributeOperation.Update, false, false));
+									targetAttrName, sourceAttrName, sourceAttrValues, targetFlatAttr.Type, QcAttributeOperation.Replace, false, false));
 							}
 							else if (!StringCollectionComparer.CompareUnordered(lastSyncedAttrValues, targetAttrValues, StringComparer.Ordinal))
 							{
 								sourceAttributeResultSetter.SetNewRuleResult(QcAttributeConverter.CreateAttributeFromString(
-									sourceAttrName, targetAttrName, targetAttrValues, sourceFlatAttr.Type, QcAttributeOperation.Update, false, false));
+									sourceAttrName, targetAttrName, targetAttrValues, sourceFlatAttr.Type, QcAttributeOperation.Replace, false, false));
 							}
 						}
-						else if (mergeRule.MethodToMerge == MergeMethod.AddAndRemove)
+						else if (mergeRule.MethodToMerge == MergeMethod.TwoWayMerge)
 						{
 							var resultValues =
 								sourceAttrValues
@@ -149,9 +158,9 @@ namespace Torritix.QuickConnect.Server.Calculators
 									.ToList();
 
 							targetAttributeResultSetter.SetNewRuleResult(QcAttributeConverter.CreateAttributeFromString(
-								targetAttrName, sourceAttrName, resultValues, targetFlatAttr.Type, QcAttributeOperation.Update, false, false));
+								targetAttrName, sourceAttrName, resultValues, targetFlatAttr.Type, QcAttributeOperation.Replace, false, false));
 							sourceAttributeResultSetter.SetNewRuleResult(QcAttributeConverter.CreateAttributeFromString(
-								sourceAttrName, targetAttrName, resultValues, sourceFlatAttr.Type, QcAttributeOperation.Update, false, false));
+								sourceAttrName, targetAttrName, resultValues, sourceFlatAttr.Type, QcAttributeOperation.Replace, false, false));
 						}
 						else
 						{
@@ -205,7 +214,7 @@ namespace Torritix.QuickConnect.Server.Calculators
 
 			public OperationType Type
 			{
-				get { return OperationType.Backsync; }
+				get { return OperationType.Updating; }
 			}
 
 			public Guid SourceConnectionId
@@ -373,10 +382,10 @@ namespace Torritix.QuickConnect.Server.Calculators
 					case QcAttributeOperation.Add:
 						return CalcAttributeToAdd(newAttr, oldAttr);
 
-					case QcAttributeOperation.Remove:
+					case QcAttributeOperation.Delete:
 						return CalcAttributeToDelete(newAttr, oldAttr);
 
-					case QcAttributeOperation.Update:
+					case QcAttributeOperation.Replace:
 						return CalcAttributeToReplace(newAttr, oldAttr);
 				}
 				// default case - unknown operation, just ignore modification. 
@@ -527,7 +536,7 @@ namespace Torritix.QuickConnect.Server.Calculators
 					.Concat(QcAttributeConverter.ConvertToString(attr2))
 					.Distinct();
 
-				return QcAttributeConverter.CreateAttributeFromString(attr2.Name, mergedValues.ToList(), attr2.Type, QcAttributeOperation.Update, false, false);
+				return QcAttributeConverter.CreateAttributeFromString(attr2.Name, mergedValues.ToList(), attr2.Type, QcAttributeOperation.Replace, false, false);
 			}
 		}
 	}

@@ -52,7 +52,7 @@ namespace Torritix.QuickConnect.Server.Calculators
                 // target objects and back sync rules write to source objects.
                 if (attributeRule.TargetObjectRule != null)
                 {
-                    if (attributeRule.TargetObjectRule.RuleType == ObjectRuleType.Reference)
+                    if (attributeRule.TargetObjectRule.RuleType == ObjectRuleType.ReferencedObject)
                     {
                         if (isBackSyncRule)
                         {
@@ -63,7 +63,7 @@ namespace Torritix.QuickConnect.Server.Calculators
                             AddReferencesAttrsToLoad(targetReferencesAttrsToLoad, attributeRule.TargetObjectRule.AsReferencedObjectRule, targetConnectionContext.UsedSchemaProvider);
                         }
                     }
-                    else if (attributeRule.TargetObjectRule.RuleType == ObjectRuleType.Parent)
+                    else if (attributeRule.TargetObjectRule.RuleType == ObjectRuleType.ParentContainer)
                     {
                         if (isBackSyncRule)
                         {
@@ -85,7 +85,7 @@ namespace Torritix.QuickConnect.Server.Calculators
 
                     if (attributeValueRule.ObjectRule != null)
                     {
-                        if (attributeValueRule.ObjectRule.RuleType == ObjectRuleType.Reference)
+                        if (attributeValueRule.ObjectRule.RuleType == ObjectRuleType.ReferencedObject)
                         {
                             if (isBackSyncRule)
                             {
@@ -96,7 +96,7 @@ namespace Torritix.QuickConnect.Server.Calculators
                                 AddReferencesAttrsToLoad(sourceReferencesAttrsToLoad, attributeValueRule.ObjectRule.AsReferencedObjectRule, sourceConnectionContext.UsedSchemaProvider);
                             }
                         }
-                        else if (attributeValueRule.ObjectRule.RuleType == ObjectRuleType.Parent)
+                        else if (attributeValueRule.ObjectRule.RuleType == ObjectRuleType.ParentContainer)
                         {
                             if (isBackSyncRule)
                             {

@@ -38,7 +38,7 @@ namespace Torritix.QuickConnect.Server.Calculators
                                                        rootOperation.TargetObject,
                                                        null,
                                                        RequestFactory.CreateUpdateRequest(),
-                                                       OperationType.Update);
+                                                       OperationType.Updating);
             }
         }
     }

@@ -50,7 +50,7 @@ namespace Torritix.QuickConnect.Server.Calculators
 					deprovisionAttribute.DeprovisionAttr,
 					UnifiedConnectorModel.QcAttributeType.String,
 					new bool[] { true },
-					UnifiedConnectorModel.QcAttributeOperation.Update));
+					UnifiedConnectorModel.QcAttributeOperation.Replace));
 			}
 		}
 	}

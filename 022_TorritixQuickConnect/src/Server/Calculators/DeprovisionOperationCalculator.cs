@@ -5,7 +5,7 @@ namespace Torritix.QuickConnect.Server.Calculators
     using Torritix.QuickConnect.ServiceModel;
     using Torritix.QuickConnect.ServiceModel.Internal;
     using JalneBex.ServiceModel;
-    using ServiceModelAttributeGenerationRuleUtils = Torritix.QuickConnect.ServiceModel.Internal.AttributeGenerationRuleUtils;
+    using ServiceModelAttributeGenerationRuleUtils = Torritix.QuickConnect.ServiceModel.AttributeGenerationRuleUtils;
     using Torritix.QuickConnect.Server.Extensions;
     using Torritix.QuickConnect.UnifiedConnectorModel;
 
@@ -61,20 +61,20 @@ namespace Torritix.QuickConnect.Server.Calculators
 
                 // The scope and filter calculators exist only when the Scope criterion is set, and
                 // MeetCriteria relies on this through the same flag check.
-                if ((syncSettings.Criteria & DeprovisionCriteria.Scope) != 0) {
+                if ((syncSettings.Criteria & DeprovisionCriteria.MeetsConditions) != 0) {
                     this.scopeCalculator = new ScopeCalculator(syncSettings.DeprovisionFromContainers, sourceConnectionContext.Connector);
                     this.filterCalculator = new FilterCalculator(syncSettings.DeprovisionCondition, ruleCalculator, sourceConnectionContext.Connection.UniqueIdAttributes);
                 }
 
                 // The status calculator is created only under the Status criterion, and it is read
                 // only under that flag.
-                if ((syncSettings.Criteria & DeprovisionCriteria.Status) != 0) {
+                if ((syncSettings.Criteria & DeprovisionCriteria.IsDeprovisioned) != 0) {
                     this.deprovisionStatusCalculator = new DeprovisionStatusCalculator(sourceConnectionContext.ConnectorConfig.DeprovisionConfiguration);
                 }
 
                 // Only the calculators for the configured action are built; the others stay null
                 // and are skipped in InternalCalculateOperation.
-                if (syncSettings.Action == DeprovisionAction.Update) {
+                if (syncSettings.Action == DeprovisionAction.Modify) {
                     if (syncSettings.TargetContainer != null) {
                         this.parentPathCalculator = new DeprovisionParentPathCalculator(
                             syncSettings.TargetContainer,
@@ -149,18 +149,18 @@ namespace Torritix.QuickConnect.Server.Calculators
         {
             // A source object that no longer exists meets the criteria only when MissingFromSource
             // is set; the other criteria need a source object.
-            if ((operation.SourceObject == null) && ((this.syncSettings.Criteria & DeprovisionCriteria.MissingFromSource) != 0)) {
+            if ((operation.SourceObject == null) && ((this.syncSettings.Criteria & DeprovisionCriteria.IsDeleted) != 0)) {
                 return true;
             }
 
             if (operation.SourceObject != null) {
                 // ReSharper disable once PossibleNullReferenceException
-                if ((this.syncSettings.Criteria & DeprovisionCriteria.Status) != 0 && this.deprovisionStatusCalculator.IsDeprovisioned(operation.SourceObject)) {
+                if ((this.syncSettings.Criteria & DeprovisionCriteria.IsDeprovisioned) != 0 && this.deprovisionStatusCalculator.IsDeprovisioned(operation.SourceObject)) {
                     return true;
                 }
 
                 // The scope criterion requires both a container scope match and a filter match.
-                if ((this.syncSettings.Criteria & DeprovisionCriteria.Scope) != 0 && this.scopeCalculator.MeetScope(operation.SourceObject) && this.filterCalculator.MeetFilter(operation)) {
+                if ((this.syncSettings.Criteria & DeprovisionCriteria.MeetsConditions) != 0 && this.scopeCalculator.MeetScope(operation.SourceObject) && this.filterCalculator.MeetFilter(operation)) {
                     return true;
                 }
             }
@@ -182,7 +182,7 @@ namespace Torritix.QuickConnect.Server.Calculators
             requestTyped.DeprovisionActionType = this.syncSettings.Action;
 
             switch (requestTyped.DeprovisionActionType) {
-                case DeprovisionAction.Update:
+                case DeprovisionAction.Modify:
                 
                     // The steps run in this order: parent path, name, attributes, references,
                     // nested operations.
@@ -217,7 +217,7 @@ namespace Torritix.QuickConnect.Server.Calculators
                     // ReSharper disable once ConditionIsAlwaysTrueOrFalse
                     return requestTyped.Attributes.Count != 0;
 
-                case DeprovisionAction.Persist:
+                case DeprovisionAction.Delete:
                     // Persist is always reported, even though nothing is calculated for it.
                     return true;
 

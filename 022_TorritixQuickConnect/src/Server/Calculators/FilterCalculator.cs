@@ -35,6 +35,18 @@ namespace Torritix.QuickConnect.Server.Calculators
         }
 
 
+        /// <summary>
+        /// For filters of one connection, without source or target connection contexts.
+        /// </summary>
+        public FilterCalculator(
+            Filter filter,
+            QcExtensionCommandProcessor extensionCommandProcessor,
+            QcAttributeNameCollection uniqueIdAttributes)
+            : this(filter, extensionCommandProcessor, uniqueIdAttributes, null, null)
+        {
+        }
+
+
         public FilterCalculator(
             Filter filter,
             ValueGenerationRuleCalculator ruleCalculator,
@@ -168,11 +180,11 @@ namespace Torritix.QuickConnect.Server.Calculators
         bool IsNegativeCondition(Condition condition)
         {
             switch (condition.Operator) {
-                case ConditionOperator.DoesNotContain:
-                case ConditionOperator.DoesNotBeginWith:
-                case ConditionOperator.DoesNotEndWith:
-                case ConditionOperator.DoesNotEqual:
-                case ConditionOperator.Null:
+                case ConditionOperator.NotContain:
+                case ConditionOperator.NotBeginWith:
+                case ConditionOperator.NotEndWith:
+                case ConditionOperator.NotEqual:
+                case ConditionOperator.IsNotPresent:
                     return true;
                 default:
                     return false;
@@ -192,11 +204,11 @@ namespace Torritix.QuickConnect.Server.Calculators
 
             // Operators not listed here leave the result false.
             switch (condition.Operator) {
-                case ConditionOperator.NotNull:
+                case ConditionOperator.IsPresent:
                     result = true; // "The attribute value may not be null" regardless of value!
                     break;
 
-                case ConditionOperator.Null:
+                case ConditionOperator.IsNotPresent:
                     result = false; // "The attribute value must be null" regardless of value!
                     break;
 
@@ -218,19 +230,19 @@ namespace Torritix.QuickConnect.Server.Calculators
                     result = ruleResult.Equals(condition.Value, StringComparison.OrdinalIgnoreCase); // Case insensitive ("ANSI range") compare
                     break;
 
-                case ConditionOperator.DoesNotBeginWith:
+                case ConditionOperator.NotBeginWith:
                     result = !ruleResult.StartsWith(condition.Value, StringComparison.OrdinalIgnoreCase);
                     break;
 
-                case ConditionOperator.DoesNotContain:
+                case ConditionOperator.NotContain:
                     result = !ruleResult.ToUpper().Contains(condition.Value.ToUpper());
                     break;
 
-                case ConditionOperator.DoesNotEndWith:
+                case ConditionOperator.NotEndWith:
                     result = !ruleResult.EndsWith(condition.Value, StringComparison.OrdinalIgnoreCase);
                     break;
 
-                case ConditionOperator.DoesNotEqual:
+                case ConditionOperator.NotEqual:
                     result = !ruleResult.Equals(condition.Value, StringComparison.OrdinalIgnoreCase);
                     break;
             }

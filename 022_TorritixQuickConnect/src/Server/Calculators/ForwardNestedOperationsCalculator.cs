@@ -39,7 +39,7 @@ namespace Torritix.QuickConnect.Server.Calculators
                     targetObject,
                     RequestFactory.CreateUpdateRequest(),
                     null,
-                    OperationType.Update);
+                    OperationType.Updating);
             }
         }
     }

@@ -4,7 +4,7 @@ namespace Torritix.QuickConnect.Server.Calculators
 
     using Torritix.QuickConnect.ServiceModel;
     using Torritix.QuickConnect.ServiceModel.Internal;
-    using Torritix.QuickConnect.ServiceModel.Internal.Encryption;
+    using static Torritix.QuickConnect.ServiceModel.Internal.Encryption;
     using Torritix.QuickConnect.UnifiedConnectorModel;
     using RequestType = Torritix.QuickConnect.ServiceModel.Internal.RequestType;
 

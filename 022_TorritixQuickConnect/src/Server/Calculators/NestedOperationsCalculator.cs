@@ -163,14 +163,14 @@ namespace Torritix.QuickConnect.Server.Calculators
             descriptor.TargetObjectsType = targetObjectType;
             descriptor.SourceObjectsType = sourceObjectType;
 
-            if (objectRule.RuleType == ObjectRuleType.Reference)
+            if (objectRule.RuleType == ObjectRuleType.ReferencedObject)
             {
                 ReferencedObjectRule referencedObjectRule = objectRule.AsReferencedObjectRule;
-                descriptor.Cookie = String.Format("{0}.{1}.{2}", ObjectRuleType.Reference.ToString(), referencedObjectRule.ReferenceAttribute, referencedObjectRule.ReferencedObjectType);
+                descriptor.Cookie = String.Format("{0}.{1}.{2}", ObjectRuleType.ReferencedObject.ToString(), referencedObjectRule.ReferenceAttribute, referencedObjectRule.ReferencedObjectType);
             }
-            else if (objectRule.RuleType == ObjectRuleType.Parent)
+            else if (objectRule.RuleType == ObjectRuleType.ParentContainer)
             {
-                descriptor.Cookie = String.Format("{0}.{1}", ObjectRuleType.Parent.ToString(), objectRule.AsParentContainerRule.ParentContainerType);
+                descriptor.Cookie = String.Format("{0}.{1}", ObjectRuleType.ParentContainer.ToString(), objectRule.AsParentContainerRule.ParentContainerType);
             }
             else
             {

@@ -95,7 +95,7 @@ namespace Torritix.QuickConnect.Server.Calculators
             {
                 // The mapping rule type takes its path from the helper's mapping of the source
                 // object and never evaluates the rule itself.
-                if (valueRule.RuleType == ValueGenerationRuleType.UseMappingToGetTargetContainer)
+                if (valueRule.RuleType == ValueGenerationRuleType.ParentObject)
                 {
                     SetParentPathIfNeeded(operationCalculatorHelper.GetMappingBasedTargetParentPath(operation.SourceObject), operation);
                 }

@@ -26,7 +26,7 @@ namespace Torritix.QuickConnect.Server.Calculators
             // rule, the empty path is stored as is.
             if (string.IsNullOrEmpty(parentPath))
             {
-                if (valueRule!=null && valueRule.RuleType==ValueGenerationRuleType.Constant)
+                if (valueRule!=null && valueRule.RuleType==ValueGenerationRuleType.StringValue)
                 {
                     throw new QcServiceException(Strings.ObjectTypeNotMappedToAnyConnectorContainer);
                 }

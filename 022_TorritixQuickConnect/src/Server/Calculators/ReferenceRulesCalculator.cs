@@ -294,7 +294,7 @@ namespace Torritix.QuickConnect.Server.Calculators
                             targetAttrName,
                             operation.SourceObject,
                             sourceAttributeName,
-                            OperationType.BackwardSync,
+                            OperationType.Updating,
                             rule.ReferencesSyncOptions);
 
                         if (opValue != null)
@@ -312,7 +312,7 @@ namespace Torritix.QuickConnect.Server.Calculators
                             targetAttrName,
                             operation.SourceObject,
                             sourceAttributeName,
-                            OperationType.BackwardSync,
+                            OperationType.Updating,
                             rule.ReferencesSyncOptions);
 
                         using (var refAttrOpEnumerable = new EmptyCheckEnumerable<IRefAttributeOperationValue>(refAttrOpValues))
@@ -352,7 +352,7 @@ namespace Torritix.QuickConnect.Server.Calculators
                         var deprovisionRequest = request.AsDeprovisionRequest();
                         return deprovisionRequest.UpdatedRefAttributes;
                     }
-                case RequestType.UpdateState:
+                case RequestType.Update:
                     {
                         var updateRequest = request.AsUpdateRequest();
                         return updateRequest.UpdatedRefAttributes;

@@ -97,7 +97,7 @@ namespace Torritix.QuickConnect.Server.Calculators
             return this.calculatorHelper.GetReferenceOperationValues(
                 targetObject, targetAttrName, sourceAttributesToLoad,
                 sourceObject, sourceAttrName, targetAttributesToLoad,
-                opType, options, isReferenceFromTarget: true);
+                opType, options, backSync: true);
         }
 
         /// <summary>
@@ -128,7 +128,7 @@ namespace Torritix.QuickConnect.Server.Calculators
             return this.calculatorHelper.GetSingleValuedRefAttrOperationValue(
                 targetObject, targetAttrName, sourceAttributesToLoad,
                 sourceObject, sourceAttrName, targetAttributesToLoad,
-                opType, options, isReferenceFromTarget: true);
+                opType, options, backSync: true);
         }
     }
 }

@@ -74,14 +74,14 @@ namespace Torritix.QuickConnect.Server.Calculators
 
         private void CreateNestedOperationsDescriptorDisplayName(NestedOperationsDescriptor descriptor)
         {
-            if (targetObjectRule.RuleType == ObjectRuleType.Reference)
+            if (targetObjectRule.RuleType == ObjectRuleType.ReferencedObject)
             {
                 ReferencedObjectRule referencedObjectRule = targetObjectRule.AsReferencedObjectRule;
 
                 // Uses the plural "objects" only when more than one operation was kept.
                 descriptor.DisplayName = string.Format("Updated {0} {1}", referencedObjectRule.ReferenceAttribute, descriptor.OperationsCount > 1 ? "objects" : "object");
             }
-            else if (targetObjectRule.RuleType == ObjectRuleType.Parent)
+            else if (targetObjectRule.RuleType == ObjectRuleType.ParentContainer)
             {
                 descriptor.DisplayName = "Updated parent object";
             }

@@ -91,7 +91,7 @@ namespace Torritix.QuickConnect.Server.Calculators
             return this.calculatorHelper.GetReferenceOperationValues(
                 sourceObject, sourceAttrName, sourceAttributesToLoad,
                 targetObject, targetAttrName, targetAttributesToLoad,
-                opType, options, isReferenceFromTarget: false);
+                opType, options, backSync: false);
         }
 
         /// <summary>
@@ -120,7 +120,7 @@ namespace Torritix.QuickConnect.Server.Calculators
             return this.calculatorHelper.GetSingleValuedRefAttrOperationValue(
                 sourceObject, sourceAttrName, sourceAttributesToLoad,
                 targetObject, targetAttrName, targetAttributesToLoad,
-                opType, options, isReferenceFromTarget: false);
+                opType, options, backSync: false);
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using Torritix.QuickConnect.QcProjects.Server.Extensions;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.Server.Extensions;

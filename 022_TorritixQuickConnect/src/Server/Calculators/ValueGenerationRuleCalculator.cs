@@ -87,9 +87,9 @@ namespace Torritix.QuickConnect.Server.Calculators
             // rule type throws.
             switch (rule.RuleType)
             {
-                case ValueGenerationRuleType.Plain:
+                case ValueGenerationRuleType.AttributeValue:
                     return ValueGenerationRuleCalculator.CalcRuleSingleStringValue(rule.AsAttributeValueRule, sourceEntry);
-                case ValueGenerationRuleType.RuleBased:
+                case ValueGenerationRuleType.Rule:
                     return ValueGenerationRuleCalculator.CalcRuleSingleStringValue(rule.AsByRuleValueRule, sourceEntry);
                 case ValueGenerationRuleType.Extension:
                     // Here the extension only gets variables built from the entry, so it has no
@@ -97,9 +97,9 @@ namespace Torritix.QuickConnect.Server.Calculators
                     return this.CalcRuleSingleStringValue(rule.AsExtensionRule, new WellKnownExtensionVars(new SystemEntryExtensionVars(sourceEntry)));
                 case ValueGenerationRuleType.StringValue:
                     return rule.AsStringValueRule.Value;
-                case ValueGenerationRuleType.NoValue:
+                case ValueGenerationRuleType.NullValue:
                     return null;
-                case ValueGenerationRuleType.Parent:
+                case ValueGenerationRuleType.ParentObject:
                     return sourceEntry.ParentPath;
                 default:
                     throw new NotImplementedException();
@@ -137,9 +137,9 @@ namespace Torritix.QuickConnect.Server.Calculators
         {
             switch (rule.RuleType)
             {
-                case ValueGenerationRuleType.Plain:
+                case ValueGenerationRuleType.AttributeValue:
                     return ValueGenerationRuleCalculator.CalcRuleStringValue(rule.AsAttributeValueRule, sourceEntry);
-                case ValueGenerationRuleType.RuleBased:
+                case ValueGenerationRuleType.Rule:
                     // A RuleBased rule always concatenates into one string, so its multi-value
                     // form is that string as a one-element array, or null when nothing was
                     // produced.
@@ -150,11 +150,11 @@ namespace Torritix.QuickConnect.Server.Calculators
                     return this.CalcRuleStringValue(rule.AsExtensionRule, new WellKnownExtensionVars(new SystemEntryExtensionVars(sourceEntry)));
                 case ValueGenerationRuleType.StringValue:
                     return ValueGenerationRuleCalculator.ReturnAsArrayIfNotNull<string>(rule.AsStringValueRule.Value);
-                case ValueGenerationRuleType.NoValue:
+                case ValueGenerationRuleType.NullValue:
                     // Null, not an empty list, means no value; callers must tell this apart from
                     // the empty array a present but empty attribute gives.
                     return null;
-                case ValueGenerationRuleType.Parent:
+                case ValueGenerationRuleType.ParentObject:
                     return ValueGenerationRuleCalculator.ReturnAsArrayIfNotNull<string>(sourceEntry.ParentPath);
                 default:
                     throw new NotImplementedException();
@@ -172,7 +172,7 @@ namespace Torritix.QuickConnect.Server.Calculators
                 QcAttribute sourceAttribute = sourceEntry.Attributes[rule.SourceAttributeName];
                 if (sourceAttribute != null)
                 {
-                    return ValueGenerationRuleCalculator.CalcAttributeValueRuleOptions(rule, sourceAttribute.ConvertToSingleString());
+                    return ValueGenerationRuleCalculator.CalcAttributeValueRuleOptions(rule, QcAttributeConverter.ConvertToSingleString(sourceAttribute));
                 }
             }
 
@@ -186,7 +186,7 @@ namespace Torritix.QuickConnect.Server.Calculators
                 QcAttribute sourceAttribute = sourceEntry.Attributes[rule.SourceAttributeName];
                 if (sourceAttribute != null)
                 {
-                    IList<string> values = sourceAttribute.ConvertToString();
+                    IList<string> values = QcAttributeConverter.ConvertToString(sourceAttribute);
                     // An attribute that exists but has no values yields an empty array rather than
                     // null.
                     if (values.Count == 0)
@@ -309,7 +309,7 @@ namespace Torritix.QuickConnect.Server.Calculators
             {
                 // A single-string form that is null would make the cutting and trimming below
                 // throw, because this path, unlike the value-rule path, has no empty check.
-                string result = sourceAttribute.ConvertToSingleString();
+                string result = QcAttributeConverter.ConvertToSingleString(sourceAttribute);
 
                 if (ruleEntry.CutAttributeValue)
                 {
@@ -343,11 +343,11 @@ namespace Torritix.QuickConnect.Server.Calculators
                 {
                     switch (ruleEntry.ChangeCapitalizationTo)
                     {
-                        case Case.Upper:
+                        case Case.Uppercase:
                             // ToUpper and ToLower follow the current culture.
                             result = result.ToUpper();
                             break;
-                        case Case.Lower:
+                        case Case.Lowercase:
                             result = result.ToLower();
                             break;
                     }
@@ -400,10 +400,10 @@ namespace Torritix.QuickConnect.Server.Calculators
             {
                 switch (ruleEntry.ChangeCapitalizationTo)
                 {
-                    case Case.Upper:
+                    case Case.Uppercase:
                         result = result.ToUpper();
                         break;
-                    case Case.Lower:
+                    case Case.Lowercase:
                         result = result.ToLower();
                         break;
                 }

@@ -1,9 +1,7 @@
-using Torritix.QuickConnect.Server.Configuration;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using System;
 using System.Collections.Generic;
 using Torritix.QuickConnect.ServiceModel;
-using Torritix.QuickConnect.ServiceModel.Internal.LogMessages;
 using Torritix.QuickConnect.Common;
 using Torritix.QuickConnect.UnifiedConnectorModel;
 

@@ -26,7 +26,7 @@ namespace Torritix.QuickConnect.Server.Execution
             // half with quick run off.
             switch (stepRunContext.Mode)
             {
-                case ExecutionMode.Test:
+                case ExecutionMode.TestMode:
                     return new TestModeWorkflowStepExecutionPlanBuilder(
                         workflowRunContext, 
                         stepRunContext, 
@@ -34,7 +34,7 @@ namespace Torritix.QuickConnect.Server.Execution
                         previouslyExecutedStepsStorages,
                         isQuickRun);
                     
-                case ExecutionMode.Apply:
+                case ExecutionMode.ApplyChanges:
                     return new ApplyModeWorkflowStepExecutionPlanBuilder(workflowRunContext, stepRunContext);
 
                 case ExecutionMode.Full:
@@ -50,13 +50,13 @@ namespace Torritix.QuickConnect.Server.Execution
         {
             switch (runContext.Mode)
             {
-                case ExecutionMode.Test:
+                case ExecutionMode.TestMode:
                     // The cast gives both branches of the conditional one common type so it
                     // compiles.
                     return runContext.IsUnmappingRun ? new TestModeUnmappingExecutionPlanBuilder(runContext) :
                                                        new TestModeMappingExecutionPlanBuilder(runContext) as IExecutionPlanBuilder;
 
-                case ExecutionMode.Apply:
+                case ExecutionMode.ApplyChanges:
                     return runContext.IsUnmappingRun ? new ApplyModeUnmappingExecutionPlanBuilder(runContext) :
                                                        new ApplyModeMappingExecutionPlanBuilder(runContext) as IExecutionPlanBuilder;
 

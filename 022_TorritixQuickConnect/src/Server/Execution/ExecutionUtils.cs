@@ -5,17 +5,17 @@ namespace Torritix.QuickConnect.Server.Execution
     static class ExecutionUtils
     {
         /// <summary>
-        /// A completed run is not finished in UntilCommit mode; errors and aborts always finish it,
-        /// and any other stage does not.
+        /// A finished test-mode run is not over, as it waits for its commit; failed and stopped runs
+        /// always are, and any other stage is not.
         /// </summary>
         public static bool IsRunFinished(ExecutionStage executionStage, ExecutionMode mode)
         {
             switch (executionStage)
             {
-                case ExecutionStage.ExecutionCompleted:
-                    return mode != ExecutionMode.UntilCommit;
-                case ExecutionStage.SystemError:
-                case ExecutionStage.Aborted:
+                case ExecutionStage.Finished:
+                    return mode != ExecutionMode.TestMode;
+                case ExecutionStage.Failed:
+                case ExecutionStage.Stopped:
                     return true;
             }
 

@@ -61,7 +61,7 @@ namespace Torritix.QuickConnect.Server.Execution
 			Func<WorkflowStep, bool> stepFilter = step => StepFilterForClientRun(stepsFilter, step);
 			// Without commit, the run only produces a delta view. The stored run can later be
 			// committed through CreateWorkflowRunContextForApply.
-			ExecutionMode mode = commitChanges ? ExecutionMode.CommitChanges : ExecutionMode.DeltaView;
+			ExecutionMode mode = commitChanges ? ExecutionMode.Full : ExecutionMode.TestMode;
 
 			// Client runs are never marked as scheduled. The quick flag is the only difference
 			// from CreateWorkflowRunContextForNewClientQuickRun.
@@ -74,7 +74,7 @@ namespace Torritix.QuickConnect.Server.Execution
 			bool commitChanges)
 		{
 			Func<WorkflowStep, bool> stepFilter = step => StepFilterForClientRun(stepsFilter, step);
-			ExecutionMode mode = commitChanges ? ExecutionMode.CommitChanges : ExecutionMode.DeltaView;
+			ExecutionMode mode = commitChanges ? ExecutionMode.Full : ExecutionMode.TestMode;
 
 			return this.CreateWorkflowRunContextForNewRun(workflowId, false, true, stepFilter, mode);
 		}
@@ -83,7 +83,7 @@ namespace Torritix.QuickConnect.Server.Execution
 		{
 			// Scheduled runs always commit and only run steps with RunByScheduler set, whatever
 			// client filter exists.
-			return this.CreateWorkflowRunContextForNewRun(workflowId, true, false, StepFilterForScheduledRun, ExecutionMode.CommitChanges);
+			return this.CreateWorkflowRunContextForNewRun(workflowId, true, false, StepFilterForScheduledRun, ExecutionMode.Full);
 		}
 
 		/// <summary>
@@ -110,7 +110,7 @@ namespace Torritix.QuickConnect.Server.Execution
 
 		public IMappingRunContext CreateMappingRunContextForNewClentRun(Guid connectionsPairId, Guid typesPairId, bool isUnmappingRun, bool commitChanges)
 		{
-			ExecutionMode mode = commitChanges ? ExecutionMode.CommitChanges : ExecutionMode.DeltaView;
+			ExecutionMode mode = commitChanges ? ExecutionMode.Full : ExecutionMode.TestMode;
 
 			// Argument order is isScheduledRun, isUnmappingRun, isQuickRun. Client runs pass false
 			// for scheduled and quick here.
@@ -119,7 +119,7 @@ namespace Torritix.QuickConnect.Server.Execution
 
 		public IMappingRunContext CreateMappingQuickRunContextForNewClentRun(Guid connectionsPairId, Guid typesPairId, bool isUnmappingRun, bool commitChanges)
 		{
-			ExecutionMode mode = commitChanges ? ExecutionMode.CommitChanges : ExecutionMode.DeltaView;
+			ExecutionMode mode = commitChanges ? ExecutionMode.Full : ExecutionMode.TestMode;
 
 			return this.CreateMappingRunContextForNewRun(connectionsPairId, typesPairId, false, isUnmappingRun, true, mode);
 		}
@@ -127,7 +127,7 @@ namespace Torritix.QuickConnect.Server.Execution
 		public IMappingRunContext CreateMappingRunContextForScheduledRun(Guid connectionsPairId, Guid typesPairId)
 		{
 			// Scheduled mapping runs always commit and are never unmapping or quick runs.
-			return this.CreateMappingRunContextForNewRun(connectionsPairId, typesPairId, true, false, false, ExecutionMode.CommitChanges);
+			return this.CreateMappingRunContextForNewRun(connectionsPairId, typesPairId, true, false, false, ExecutionMode.Full);
 		}
 		
 		/// <summary>

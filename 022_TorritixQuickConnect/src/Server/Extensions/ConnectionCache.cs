@@ -53,7 +53,7 @@ namespace Torritix.QuickConnect.Server.Extensions
             IImportExecutionStorage importStorageToLoadFrom = this.FindPreviouslyExecutedImportStorge(this.ConnectorSpace.ConnectionId, objectType);
             if (importStorageToLoadFrom != null)
             {
-                ICollection<PropertyFilter> propertiesFilter = ToolsForPropertyFilters.GetPropertyFilters(filter);
+                PropertyFilter[] propertiesFilter = ToolsForPropertyFilters.GetPropertyFilters(filter);
 
                 // Objects marked filtered during import are left out.
                 return importStorageToLoadFrom.GetAllNotFilteredObjects(propertiesFilter, MaxLimit);

@@ -4,7 +4,7 @@ using Torritix.QuickConnect.ServerCommon;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.UnifiedConnectorModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
-using Torritix.QuickConnect.ServiceModel.Converters1;
+using static Torritix.QuickConnect.ServiceModel.Converters1;
 
 namespace Torritix.QuickConnect.Server.Extensions
 {

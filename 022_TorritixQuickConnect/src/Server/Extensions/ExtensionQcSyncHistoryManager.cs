@@ -9,8 +9,8 @@ using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.UnifiedConnectorModel;
 using Torritix.QuickConnect.UnifiedConnectorModel.Internal;
 using Torritix.QuickConnect.ServiceModel;
-using Torritix.QuickConnect.ServiceModel.Converters1;
-using Torritix.QuickConnect.ServiceModel.Converters2;
+using static Torritix.QuickConnect.ServiceModel.Converters1;
+using static Torritix.QuickConnect.ServiceModel.Converters2;
 
 namespace Torritix.QuickConnect.Server.Extensions
 {
@@ -32,14 +32,14 @@ namespace Torritix.QuickConnect.Server.Extensions
         public override QcWorkflowRunSummary GetWorkflowRunSummary( long workflowRunId )
         {
             var workflowRunSummary = this.extensionSyncHistory.GetWorkflowRun( workflowRunId );
-            var qcWorkflowRunSummary = ConverterForSyncHistoryObjects.Convert( workflowRunSummary );
+            var qcWorkflowRunSummary = Converters1.ConverterForSyncHistoryObjects.Convert( workflowRunSummary );
             return qcWorkflowRunSummary;
         }
 
         public override QcMappingRunSummary GetMappingRunSummary( long mappingRunId )
         {
             var mappingRunSummary = this.extensionSyncHistory.GetMappingRun( mappingRunId );
-            var qcMappingRunSummary = ConverterForSyncHistoryObjects.Convert( mappingRunSummary );
+            var qcMappingRunSummary = Converters1.ConverterForSyncHistoryObjects.Convert( mappingRunSummary );
             return qcMappingRunSummary;
         }
 
@@ -47,23 +47,23 @@ namespace Torritix.QuickConnect.Server.Extensions
         {
             // The public filter is converted to the internal query form first, because the history
             // only accepts MappingSyncHistoryQueryFilter.
-            MappingSyncHistoryQueryFilter filter = ConverterForSyncHistoryFilters.Convert( qcFilter );
+            MappingSyncHistoryQueryFilter filter = Converters2.ConverterForSyncHistoryFilters.Convert( qcFilter );
             // Only finished runs are returned. Select is lazy, so each run is converted only while
             // the caller enumerates.
-            return this.extensionSyncHistory.GetFinishedMappingRunsByFilter( filter ).Select( ConverterForSyncHistoryObjects.Convert );
+            return this.extensionSyncHistory.GetFinishedMappingRunsByFilter( filter ).Select( Converters1.ConverterForSyncHistoryObjects.Convert );
         }
 
         public override IEnumerable<QcWorkflowRunSummary> GetWorkflowRunSummaries( QcWorkflowSyncHistoryQueryFilter qcFilter )
         {
-            WorkflowSyncHistoryQueryFilter filter = ConverterForSyncHistoryFilters.Convert( qcFilter );
+            WorkflowSyncHistoryQueryFilter filter = Converters2.ConverterForSyncHistoryFilters.Convert( qcFilter );
             // Same as for mapping runs: only finished workflow runs are returned, and they are
             // converted lazily.
-            return this.extensionSyncHistory.GetFinishedWorkflowRunsByFilter( filter ).Select( ConverterForSyncHistoryObjects.Convert );
+            return this.extensionSyncHistory.GetFinishedWorkflowRunsByFilter( filter ).Select( Converters1.ConverterForSyncHistoryObjects.Convert );
         }
 
         public override IEnumerable<QcWorkflowStepRunSummary> GetWorkflowStepRunSummaries( long workflowRunId )
         {
-            return this.extensionSyncHistory.GetWorkflowStepRuns( workflowRunId ).Select( ConverterForSyncHistoryObjects.Convert );
+            return this.extensionSyncHistory.GetWorkflowStepRuns( workflowRunId ).Select( Converters1.ConverterForSyncHistoryObjects.Convert );
         }
 
         public override IEnumerable<QcWorkflowStepRunSummary> GetWorkflowStepRunSummaries( QcWorkflowRunSummary runSummary )
@@ -317,12 +317,12 @@ namespace Torritix.QuickConnect.Server.Extensions
 
             var entryFilter = filter.SrcFilter;
             // A source criterion applies to the source object both before and after the operation.
-            OperationSide filteredSide = OperationSide.SourceBefore | OperationSide.SourceAfter;
+            OperationSide filteredSide = OperationSide.SourceObject;
             FillOperationPropertyFilterList( entryFilter, filteredSide, result );
 
             entryFilter = filter.DstFilter;
             // Target criteria likewise cover the target state both before and after.
-            filteredSide = OperationSide.TargetBefore | OperationSide.TargetAfter;
+            filteredSide = OperationSide.TargetObject;
             FillOperationPropertyFilterList( entryFilter, filteredSide, result );
 
             var resultArray = result.ToArray();

@@ -1,11 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using ConfigManagers = Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using static Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
 using Torritix.QuickConnect.Common;
 using Torritix.QuickConnect.ExecutionStorage;
-using Torritix.QuickConnect.QcProjects.DbManagers;
-using Torritix.QuickConnect.Server.Managers;
+using DbManagers = Torritix.QuickConnect.QcProjects.DbManagers;
+using static Torritix.QuickConnect.QcProjects.DbManagers;
+using Managers = Torritix.QuickConnect.Server.Managers;
+using Providers = Torritix.QuickConnect.Server.Providers;
+using static Torritix.QuickConnect.Server.Managers;
+using static Torritix.QuickConnect.Server.Providers;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.UnifiedConnectorModel;
 using Torritix.QuickConnect.UnifiedConnectorModel.Internal;
@@ -150,24 +155,24 @@ namespace Torritix.QuickConnect.Server.Extensions
         {
             switch (counterDescriptor.CounterType)
             {
-                case QcCounterType.AllObjectsFromEndCount:
-                case QcCounterType.InformationMessagesCount:
-                case QcCounterType.FilteredObjectsCount:
-                case QcCounterType.NotFilteredObjectsCount:
+                case QcCounterType.ImportedObjects:
+                case QcCounterType.ImportObjectsArrangedFromDuplicates:
+                case QcCounterType.FilteredObjects:
+                case QcCounterType.NotFilteredObjects:
                     IImportExecutionStorage dataImportStorageObjects = TryGetImportExecutionStorage(workflowRunId, workflowStepRunId, counterDescriptor.ConnectionId);
                     return GetImportCounterResults(dataImportStorageObjects, counterDescriptor, filter);
 
-                case QcCounterType.AlreadyMappedCount:
-                case QcCounterType.AmbiguityObjectCount:
-                case QcCounterType.NotMappedCount:
-                case QcCounterType.NotMappedOrAmbiguityObjectCount:
-                case QcCounterType.NewMappingsCount:
-                case QcCounterType.ClearMappingsCount:
+                case QcCounterType.AlreadyMappedObjects:
+                case QcCounterType.AmbiguityObjects:
+                case QcCounterType.NotMappedObjects:
+                case QcCounterType.NotMappedAndAmbiguityObjects:
+                case QcCounterType.ObjectsToMap:
+                case QcCounterType.ObjectsToUnmap:
                     IMappingOperations dataMappingOperations = TryGetWorkflowStepExecutionStorageMappingOperations(workflowRunId, workflowStepRunId);
                     return GetMappingCounterResults(dataMappingOperations, counterDescriptor, filter);
-                case QcCounterType.MappingsOperationCount:
+                case QcCounterType.MappedObjects:
                     return EnumerableDescriptor.Create<IMappingOperationResult>(SyncHistoryManager.GetMappingOperationResults1(workflowRunId, workflowStepRunId, filter, counterDescriptor.ConnectionId, topNumber, timeFrom, timeUpto, mappingOperationResult));
-                case QcCounterType.UnmappingsOperationCount:
+                case QcCounterType.UnmappedObjects:
                     // Unmapping results are only served for mapping runs, so this counter is
                     // rejected for workflow steps.
                     throw new InvalidOperationException("Invalid counter type.");
@@ -184,24 +189,24 @@ namespace Torritix.QuickConnect.Server.Extensions
         {
             switch (counterDescriptor.CounterType)
             {
-                case QcCounterType.AllObjectsFromEndCount:
-                case QcCounterType.InformationMessagesCount:
-                case QcCounterType.FilteredObjectsCount:
-                case QcCounterType.NotFilteredObjectsCount:
+                case QcCounterType.ImportedObjects:
+                case QcCounterType.ImportObjectsArrangedFromDuplicates:
+                case QcCounterType.FilteredObjects:
+                case QcCounterType.NotFilteredObjects:
                     IImportExecutionStorage dataImportStorageObjects = TryGetImportExecutionStorage(workflowRunId, workflowStepRunId, counterDescriptor.ConnectionId);
                     return GetImportCounterResults(dataImportStorageObjects, counterDescriptor, filter);
 
-                case QcCounterType.AlreadyMappedCount:
-                case QcCounterType.AmbiguityObjectCount:
-                case QcCounterType.NotMappedCount:
-                case QcCounterType.NotMappedOrAmbiguityObjectCount:
-                case QcCounterType.NewMappingsCount:
-                case QcCounterType.ClearMappingsCount:
+                case QcCounterType.AlreadyMappedObjects:
+                case QcCounterType.AmbiguityObjects:
+                case QcCounterType.NotMappedObjects:
+                case QcCounterType.NotMappedAndAmbiguityObjects:
+                case QcCounterType.ObjectsToMap:
+                case QcCounterType.ObjectsToUnmap:
                     IMappingOperations dataMappingOperations = TryGetWorkflowStepExecutionStorageMappingOperations(workflowRunId, workflowStepRunId);
                     return GetMappingCounterResults(dataMappingOperations, counterDescriptor, filter);
-                case QcCounterType.MappingsOperationCount:
+                case QcCounterType.MappedObjects:
                     return EnumerableDescriptor.Create<IMappingOperationResult>(SyncHistoryManager.GetMappingOperationResults(workflowRunId, workflowStepRunId, filter, counterDescriptor.ConnectionId, topNumber));
-                case QcCounterType.UnmappingsOperationCount:
+                case QcCounterType.UnmappedObjects:
                     throw new InvalidOperationException("Invalid counter type.");
                 default:
                     throw new InvalidOperationException("Unknown counter type.");
@@ -216,20 +221,20 @@ namespace Torritix.QuickConnect.Server.Extensions
         {
             switch (counterDescriptor.CounterType)
             {
-                case QcCounterType.OperationCount:
+                case QcCounterType.TestModeOperations:
                     IWorkflowStepOperations dataOperations = TryGetWorkflowStepExecutionStorageOperations(workflowRunId, workflowStepRunId);
                     // Null tells the caller the step storage is gone; it is not reported as an
                     // empty list.
                     if (dataOperations == null) { return null; }
                     return EnumerableDescriptor.Create<IOperation>(dataOperations.GetOperations(filter, topNumber));
 
-                case QcCounterType.SucceededOperationResultsCount:
+                case QcCounterType.SuccessOperations:
                     return EnumerableDescriptor.Create<IOperationResult>(SyncHistoryManager.GetSuccessOperationResults(workflowRunId, workflowStepRunId, filter, topNumber));
 
-                case QcCounterType.FailedOperationResultsCount:
+                case QcCounterType.FailedOperations:
                     return EnumerableDescriptor.Create<IOperationResult>(SyncHistoryManager.GetFailedOperationResults(workflowRunId, workflowStepRunId, filter, topNumber));
 
-                case QcCounterType.OperationCreationErrorsCount:
+                case QcCounterType.OperationCreationErrors:
                     return EnumerableDescriptor.Create<IOperationResult>(SyncHistoryManager.GetOperationCreationErrors(workflowRunId, workflowStepRunId, filter, topNumber));
 
                 default:
@@ -245,18 +250,18 @@ namespace Torritix.QuickConnect.Server.Extensions
         {
             switch (counterDescriptor.CounterType)
             {
-                case QcCounterType.OperationCount:
+                case QcCounterType.TestModeOperations:
                     IWorkflowStepOperations dataOperations = TryGetWorkflowStepExecutionStorageOperations(workflowRunId, workflowStepRunId);
                     if (dataOperations == null) { return null; }
                     return EnumerableDescriptor.Create<IOperation>(dataOperations.GetOperations(filter, topNumber));
 
-                case QcCounterType.SucceededOperationResultsCount:
+                case QcCounterType.SuccessOperations:
                     return EnumerableDescriptor.Create<IOperationResult>(SyncHistoryManager.GetSuccessOperationResults1(workflowRunId, workflowStepRunId, filter, topNumber, timeFrom, timeUpto, operationResultToStart));
 
-                case QcCounterType.FailedOperationResultsCount:
+                case QcCounterType.FailedOperations:
                     return EnumerableDescriptor.Create<IOperationResult>(SyncHistoryManager.GetFailedOperationResults(workflowRunId, workflowStepRunId, filter, topNumber, operationResultToStart));
 
-                case QcCounterType.OperationCreationErrorsCount:
+                case QcCounterType.OperationCreationErrors:
                     return EnumerableDescriptor.Create<IOperationResult>(SyncHistoryManager.GetOperationCreationErrors(workflowRunId, workflowStepRunId, filter, topNumber, operationResultToStart));
 
                 default:
@@ -282,26 +287,26 @@ namespace Torritix.QuickConnect.Server.Extensions
         {
             switch (counterDescriptor.CounterType)
             {
-                case QcCounterType.AllObjectsFromEndCount:
-                case QcCounterType.InformationMessagesCount:
-                case QcCounterType.FilteredObjectsCount:
-                case QcCounterType.NotFilteredObjectsCount:
+                case QcCounterType.ImportedObjects:
+                case QcCounterType.ImportObjectsArrangedFromDuplicates:
+                case QcCounterType.FilteredObjects:
+                case QcCounterType.NotFilteredObjects:
                     var dataImportStorageObjects = TryGetImportExecutionStorage(mappingRunId, counterDescriptor.ConnectionId);
                     return GetImportCounterResults(dataImportStorageObjects, counterDescriptor, filter);
 
-                case QcCounterType.AlreadyMappedCount:
-                case QcCounterType.AmbiguityObjectCount:
-                case QcCounterType.NotMappedCount:
-                case QcCounterType.NotMappedOrAmbiguityObjectCount:
-                case QcCounterType.NewMappingsCount:
-                case QcCounterType.ClearMappingsCount:
+                case QcCounterType.AlreadyMappedObjects:
+                case QcCounterType.AmbiguityObjects:
+                case QcCounterType.NotMappedObjects:
+                case QcCounterType.NotMappedAndAmbiguityObjects:
+                case QcCounterType.ObjectsToMap:
+                case QcCounterType.ObjectsToUnmap:
                     var dataMappingOperations = TryGetMappingExecutionStorageMappingOperations(mappingRunId);
                     return GetMappingCounterResults(dataMappingOperations, counterDescriptor, filter);
 
-                case QcCounterType.MappingsOperationCount:
+                case QcCounterType.MappedObjects:
                     return EnumerableDescriptor.Create<IMappingOperationResult>(SyncHistoryManager.GetMappingOperationResults(mappingRunId, filter, counterDescriptor.ConnectionId, topNumber));
 
-                case QcCounterType.UnmappingsOperationCount:
+                case QcCounterType.UnmappedObjects:
                     return EnumerableDescriptor.Create<IMappingOperationResult>(SyncHistoryManager.GetUnmappingOperationResults(mappingRunId, filter, counterDescriptor.ConnectionId, topNumber));
                 default:
                     throw new InvalidOperationException("Unknown counter type.");
@@ -317,26 +322,26 @@ namespace Torritix.QuickConnect.Server.Extensions
 
             switch (counterDescriptor.CounterType)
             {
-                case QcCounterType.AllObjectsFromEndCount:
-                case QcCounterType.InformationMessagesCount:
-                case QcCounterType.FilteredObjectsCount:
-                case QcCounterType.NotFilteredObjectsCount:
+                case QcCounterType.ImportedObjects:
+                case QcCounterType.ImportObjectsArrangedFromDuplicates:
+                case QcCounterType.FilteredObjects:
+                case QcCounterType.NotFilteredObjects:
                     var dataImportStorageObjects = TryGetImportExecutionStorage(mappingRunId, counterDescriptor.ConnectionId);
                     return GetImportCounterResults(dataImportStorageObjects, counterDescriptor, filter);
 
-                case QcCounterType.AlreadyMappedCount:
-                case QcCounterType.AmbiguityObjectCount:
-                case QcCounterType.NotMappedCount:
-                case QcCounterType.NotMappedOrAmbiguityObjectCount:
-                case QcCounterType.NewMappingsCount:
-                case QcCounterType.ClearMappingsCount:
+                case QcCounterType.AlreadyMappedObjects:
+                case QcCounterType.AmbiguityObjects:
+                case QcCounterType.NotMappedObjects:
+                case QcCounterType.NotMappedAndAmbiguityObjects:
+                case QcCounterType.ObjectsToMap:
+                case QcCounterType.ObjectsToUnmap:
                     var dataMappingOperations = TryGetMappingExecutionStorageMappingOperations(mappingRunId);
                     return GetMappingCounterResults(dataMappingOperations, counterDescriptor, filter);
 
-                case QcCounterType.MappingsOperationCount:
+                case QcCounterType.MappedObjects:
                     return EnumerableDescriptor.Create<IMappingOperationResult>(SyncHistoryManager.GetMappingOperationResults(mappingRunId, filter, counterDescriptor.ConnectionId, topNumber, internalOperationResult));
 
-                case QcCounterType.UnmappingsOperationCount:
+                case QcCounterType.UnmappedObjects:
                     return EnumerableDescriptor.Create<IMappingOperationResult>(SyncHistoryManager.GetUnmappingOperationResults(mappingRunId, filter, counterDescriptor.ConnectionId, topNumber, internalOperationResult));
                 default:
                     throw new InvalidOperationException("Unknown counter type.");
@@ -604,7 +609,7 @@ namespace Torritix.QuickConnect.Server.Extensions
 
         private IWorkflowStepExecutionStorage TryGetWorkflowStepExecutionStorage(long workflowRunId, long stepRunId)
         {
-            return ExecutionStorageManager.GetWorkflowStepExecutionStorage(workflowRunId, stepRunId);
+            return DbManagers.ExecutionStorageManager.GetWorkflowStepExecutionStorage(workflowRunId, stepRunId);
         }
 
         private IWorkflowStepOperations TryGetWorkflowStepExecutionStorageOperations(long workflowRunId, long stepRunId)
@@ -640,7 +645,7 @@ namespace Torritix.QuickConnect.Server.Extensions
 
         private IMappingExecutionStorage TryGetMappingExecutionStorage(long mappingRunId)
         {
-            return ExecutionStorageManager.GetMappingExecutionStorage(mappingRunId);
+            return DbManagers.ExecutionStorageManager.GetMappingExecutionStorage(mappingRunId);
         }
 
         private IMappingOperations TryGetMappingExecutionStorageMappingOperations(long mappingRunId)
@@ -668,16 +673,16 @@ namespace Torritix.QuickConnect.Server.Extensions
             if (dataSource == null) { return null; }
             switch (counterDescriptor.CounterType)
             {
-                case QcCounterType.AllObjectsFromEndCount:
+                case QcCounterType.ImportedObjects:
                     return EnumerableDescriptor.Create<SystemEntry>(dataSource.GetImportedObjects(filter, topNumber));
 
-                case QcCounterType.FilteredObjectsCount:
+                case QcCounterType.FilteredObjects:
                     return EnumerableDescriptor.Create<SystemEntry>(dataSource.GetImportedFilteredObjects(filter, topNumber));
 
-                case QcCounterType.NotFilteredObjectsCount:
+                case QcCounterType.NotFilteredObjects:
                     return EnumerableDescriptor.Create<SystemEntry>(dataSource.GetImportedNotFilteredObjects(filter, topNumber));
 
-                case QcCounterType.InformationMessagesCount:
+                case QcCounterType.ImportObjectsArrangedFromDuplicates:
                     return EnumerableDescriptor.Create<SystemEntry>(dataSource.GetImportInfoObjects(filter, topNumber));
                 default:
                     throw new InvalidOperationException("Invalid counter type.");
@@ -689,17 +694,17 @@ namespace Torritix.QuickConnect.Server.Extensions
             if (dataSource == null) { return null; }
             switch (counterDescriptor.CounterType)
             {
-                case QcCounterType.AlreadyMappedCount:
+                case QcCounterType.AlreadyMappedObjects:
                     return EnumerableDescriptor.Create<IMappingOperation>(dataSource.GetAlreadyMappedOperations(filter, counterDescriptor.ConnectionId, topNumber));
-                case QcCounterType.AmbiguityObjectCount:
+                case QcCounterType.AmbiguityObjects:
                     return EnumerableDescriptor.Create<SystemEntry>(dataSource.GetAmbiguityObjects(counterDescriptor.ConnectionId, filter, topNumber));
-                case QcCounterType.NotMappedCount:
+                case QcCounterType.NotMappedObjects:
                     return EnumerableDescriptor.Create<SystemEntry>(dataSource.GetNotMappedObjects(counterDescriptor.ConnectionId, filter, topNumber));
-                case QcCounterType.NotMappedOrAmbiguityObjectCount:
+                case QcCounterType.NotMappedAndAmbiguityObjects:
                     return EnumerableDescriptor.Create<SystemEntry>(dataSource.GetNotMappedAndAmbiguityObjects(counterDescriptor.ConnectionId, filter, topNumber));
-                case QcCounterType.NewMappingsCount:
+                case QcCounterType.ObjectsToMap:
                     return EnumerableDescriptor.Create<IMappingOperation>(dataSource.GetNewMappingOperations(filter, counterDescriptor.ConnectionId, topNumber));
-                case QcCounterType.ClearMappingsCount:
+                case QcCounterType.ObjectsToUnmap:
                     return EnumerableDescriptor.Create<IMappingOperation>(dataSource.GetClearMappingOperations(filter, counterDescriptor.ConnectionId, topNumber));
 
                 default:
@@ -757,7 +762,7 @@ namespace Torritix.QuickConnect.Server.Extensions
             var anchorGuid = AnchorBuilder.CreateAnchor(sourceEntry, connection.UniqueIdAttributes);
             if (importStorage.GetDuplicateAnchorSourceObjectsCount(anchorGuid) > 0)
             {
-                return InfoObjectType.DuplicateObjectInfo;
+                return InfoObjectType.DuplicateAnchor;
             }
             return InfoObjectType.None;
         }

@@ -1,8 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
-using Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using static Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
 using Torritix.QuickConnect.ConnectorSpace;
-using Torritix.QuickConnect.QcProjects.DbManagers;
+using static Torritix.QuickConnect.QcProjects.DbManagers;
+using Torritix.QuickConnect.QcProjects;
 using Torritix.QuickConnect.ServiceModel;
 using NLog;
 
@@ -58,7 +59,7 @@ namespace Torritix.QuickConnect.Server.License
       {
         // The false argument is passed through unchanged; a null space means there is nothing to
         // count and the stats stay empty.
-        IConnectorSpace connSpace = ConnectorSpaceManager.GetConnectorSpace(connection.Id, false);
+        IConnectorSpace connSpace = DbManagers.ConnectorSpaceManager.GetConnectorSpace(connection.Id, false);
 
         if (connSpace != null)
         {

@@ -5,7 +5,7 @@ using Torritix.QuickConnect.Server.Calculators;
 using Torritix.QuickConnect.Server.Extensions;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
-using Torritix.QuickConnect.ServerCommon.Utils;
+using Torritix.QuickConnect.ServerCommon;
 using Torritix.QuickConnect.UnifiedConnectorModel;
 using Torritix.QuickConnect.EventLogging;
 
@@ -107,14 +107,14 @@ namespace Torritix.QuickConnect.Server.OperationAppliers
         {
             var request = operation.OperationRequest.AsProvisionRequest();
 
-            ApplyHandlersExtensions(HandlingMethods.Provision, HandlingMethodsSeq.Before,
+            ApplyHandlersExtensions(HandlingMethods.Create, HandlingMethodsSeq.Pre,
                 sourceConnectionContext, targetConnectionContext, operation, extensionCommandProcessor);
 
             var consumer = new LastValueResultConsumer();
             // When any enabled Replacing handler exists it fully replaces Create; the created
             // entry is whatever the last handler value was, and a value that is not a SystemEntry
             // becomes null and fails the check below.
-            if (ApplyHandlersExtensions(HandlingMethods.Provision, HandlingMethodsSeq.Replacing,
+            if (ApplyHandlersExtensions(HandlingMethods.Create, HandlingMethodsSeq.Override,
                 sourceConnectionContext, targetConnectionContext, operation, extensionCommandProcessor, consumer))
             {
                 result = consumer.Value as SystemEntry;
@@ -132,7 +132,7 @@ namespace Torritix.QuickConnect.Server.OperationAppliers
                 throw new ApplicationException("Created SystemEntry was not found");
             }
 
-            ApplyHandlersExtensions(HandlingMethods.Provision, HandlingMethodsSeq.After,
+            ApplyHandlersExtensions(HandlingMethods.Create, HandlingMethodsSeq.Post,
                 sourceConnectionContext, targetConnectionContext, operation, extensionCommandProcessor);
 
             // A new object has no existing values, so only Add is sent here and an empty value set
@@ -166,8 +166,8 @@ namespace Torritix.QuickConnect.Server.OperationAppliers
                                             extensionCommandProcessor);
                     result = null;
                     break;
-                case DeprovisionAction.Disable:
-                case DeprovisionAction.MoveToOu:
+                case DeprovisionAction.Deprovision:
+                case DeprovisionAction.Modify:
                     ApplyUpdate(request, operation, operationDetailsProvider, sourceConnectionContext, targetConnectionContext,
                                 helper, extensionCommandProcessor, out result);
                     break;
@@ -272,11 +272,11 @@ namespace Torritix.QuickConnect.Server.OperationAppliers
             result = operation.TargetObject;
             if (request.Attributes.Count > 0)
             {
-                ApplyHandlersExtensions(HandlingMethods.Modify, HandlingMethodsSeq.Before,
+                ApplyHandlersExtensions(HandlingMethods.Modify, HandlingMethodsSeq.Pre,
                     sourceConnectionContext, targetConnectionContext, operation, extensionCommandProcessor);
 
                 var consumer = new LastValueResultConsumer();
-                if (ApplyHandlersExtensions(HandlingMethods.Modify, HandlingMethodsSeq.Replacing,
+                if (ApplyHandlersExtensions(HandlingMethods.Modify, HandlingMethodsSeq.Override,
                     sourceConnectionContext, targetConnectionContext, operation, extensionCommandProcessor, consumer))
                 {
                     result = consumer.Value as SystemEntry;
@@ -293,17 +293,17 @@ namespace Torritix.QuickConnect.Server.OperationAppliers
                     throw new ApplicationException("Updated SystemEntry was not found");
                 }
 
-                ApplyHandlersExtensions(HandlingMethods.Modify, HandlingMethodsSeq.After,
+                ApplyHandlersExtensions(HandlingMethods.Modify, HandlingMethodsSeq.Post,
                     sourceConnectionContext, targetConnectionContext, operation, extensionCommandProcessor);
             }
 
             if (!String.IsNullOrEmpty(request.ParentPath))
             {
-                ApplyHandlersExtensions(HandlingMethods.Move, HandlingMethodsSeq.Before,
+                ApplyHandlersExtensions(HandlingMethods.Move, HandlingMethodsSeq.Pre,
                     sourceConnectionContext, targetConnectionContext, operation, extensionCommandProcessor);
 
                 var consumer = new LastValueResultConsumer();
-                if (ApplyHandlersExtensions(HandlingMethods.Move, HandlingMethodsSeq.Replacing,
+                if (ApplyHandlersExtensions(HandlingMethods.Move, HandlingMethodsSeq.Override,
                     sourceConnectionContext, targetConnectionContext, operation, extensionCommandProcessor, consumer))
                 {
                     result = consumer.Value as SystemEntry;
@@ -318,17 +318,17 @@ namespace Torritix.QuickConnect.Server.OperationAppliers
                     throw new ApplicationException("Moved SystemEntry was not found");
                 }
 
-                ApplyHandlersExtensions(HandlingMethods.Move, HandlingMethodsSeq.After,
+                ApplyHandlersExtensions(HandlingMethods.Move, HandlingMethodsSeq.Post,
                     sourceConnectionContext, targetConnectionContext, operation, extensionCommandProcessor);
             }
 
             if (!String.IsNullOrEmpty(request.Name))
             {
-                ApplyHandlersExtensions(HandlingMethods.Rename, HandlingMethodsSeq.Before,
+                ApplyHandlersExtensions(HandlingMethods.Rename, HandlingMethodsSeq.Pre,
                     sourceConnectionContext, targetConnectionContext, operation, extensionCommandProcessor);
 
                 var consumer = new LastValueResultConsumer();
-                if (ApplyHandlersExtensions(HandlingMethods.Rename, HandlingMethodsSeq.Replacing,
+                if (ApplyHandlersExtensions(HandlingMethods.Rename, HandlingMethodsSeq.Override,
                     sourceConnectionContext, targetConnectionContext, operation, extensionCommandProcessor, consumer))
                 {
                     result = consumer.Value as SystemEntry;
@@ -343,7 +343,7 @@ namespace Torritix.QuickConnect.Server.OperationAppliers
                     throw new ApplicationException("Renamed SystemEntry was not found");
                 }
 
-                ApplyHandlersExtensions(HandlingMethods.Rename, HandlingMethodsSeq.After,
+                ApplyHandlersExtensions(HandlingMethods.Rename, HandlingMethodsSeq.Post,
                     sourceConnectionContext, targetConnectionContext, operation, extensionCommandProcessor);
             }
         }
@@ -417,14 +417,14 @@ namespace Torritix.QuickConnect.Server.OperationAppliers
             ConnectionContext sourceConnectionContext, ConnectionContext targetConnectionContext, 
             IOperation operation, QcExtensionCommandProcessor extensionCommandProcessor)
         {
-            ApplyHandlersExtensions(HandlingMethods.Delete, HandlingMethodsSeq.Before,
+            ApplyHandlersExtensions(HandlingMethods.Delete, HandlingMethodsSeq.Pre,
                 sourceConnectionContext, targetConnectionContext, operation, extensionCommandProcessor);
-            if (!ApplyHandlersExtensions(HandlingMethods.Delete, HandlingMethodsSeq.Replacing,
+            if (!ApplyHandlersExtensions(HandlingMethods.Delete, HandlingMethodsSeq.Override,
                 sourceConnectionContext, targetConnectionContext, operation, extensionCommandProcessor))
             {
                 targetConnectionContext.Connector.Delete(objectToDelete);
             }
-            ApplyHandlersExtensions(HandlingMethods.Delete, HandlingMethodsSeq.After,
+            ApplyHandlersExtensions(HandlingMethods.Delete, HandlingMethodsSeq.Post,
                 sourceConnectionContext, targetConnectionContext, operation, extensionCommandProcessor);
         }
 
@@ -471,7 +471,7 @@ namespace Torritix.QuickConnect.Server.OperationAppliers
 
             public OperationType Type
             {
-                get { return OperationType.BackSync; }
+                get { return OperationType.Updating; }
             }
 
             public Guid SourceConnectionId

@@ -46,7 +46,7 @@ namespace Torritix.QuickConnect.Server.OperationAppliers
             IOperationResult operationResult = base.ApplyOperation(operation, extensionCommandProcessor);
 
             // remove unlinked object from the target connector space
-            if (request != null && request.DeprovisionActionType == DeprovisionAction.Unlink)
+            if (request != null && request.DeprovisionActionType == DeprovisionAction.Delete)
             {
                 // The anchor comes from the operation's target object, not from the apply result.
                 this.targetConnectorSubSpace.RemoveObject(AnchorBuilder.CreateAnchor(operation.TargetObject, this.targetConnectionContext.Connection.UniqueIdAttributes));

@@ -87,7 +87,7 @@ namespace Torritix.QuickConnect.Server.OperationAppliers{
                     // Provisioned mapping keyed by connection id: each side's anchor is stored
                     // under its own connection so either end can look up the other.
                     MappingData mapping = new MappingData();
-                    mapping.MappingType = QcMappingType.Provisioned;
+                    mapping.MappingType = QcMappingType.Provisioning;
                     mapping.Anchor[operation.SourceConnectionId] = sourceAnchor;
                     mapping.Anchor[operation.TargetConnectionId] = targetAnchor;
 

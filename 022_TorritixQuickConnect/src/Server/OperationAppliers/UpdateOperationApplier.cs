@@ -1,5 +1,6 @@
 using System;
 
+using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.UnifiedConnectorModel;
 using Torritix.QuickConnect.ConnectorSpace;

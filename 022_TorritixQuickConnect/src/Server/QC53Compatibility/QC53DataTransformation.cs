@@ -6,8 +6,10 @@ using System.Xml;
 using System.Xml.Schema;
 using System.Text.RegularExpressions;
 using Connector = Torritix.QuickConnect.ServiceModel.Internal;
-using Scheduler = Torritix.QuickConnect.Scheduler;
+using Scheduler = Torritix.QuickConnect.Scheduling;
+#if QC53_CONTRACTS
 using QuestModel = JalneBex.ServiceModel.Internal;
+#endif
 using QuestNew = JalneBex.ServiceModel;
 using TorritixModel = Torritix.QuickConnect.ServiceModel.Internal;
 using TorritixService = Torritix.QuickConnect.ServiceModel;
@@ -16,7 +18,7 @@ using ScheduleType = Torritix.QuickConnect.ServiceModel.Internal.ScheduleType;
 using Torritix.QuickConnect.Server;
 using Torritix.QuickConnect.UnifiedConnectorModel;
 using Torritix.QuickConnect.UnifiedConnectorModel.Internal;
-using QuestUnifiedConnectorModel = JalneBex.UnifiedConnectorModel;
+using QuestUnifiedConnectorModel = JalneBex.ConnectorModel;
 using System.Xml.Serialization;
 
 
@@ -26,7 +28,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
     {
         #region Public methods of ConvertTo53
 
-        /// <summary>Converts SystemEntry of Torritix.QuickConnect.UnifiedConnectorModel to SystemEntry of JalneBex.UnifiedConnectorModel</summary>
+        /// <summary>Converts SystemEntry of Torritix.QuickConnect.UnifiedConnectorModel to SystemEntry of JalneBex.ConnectorModel</summary>
         public static QuestUnifiedConnectorModel.SystemEntry ConvertTo53(this SystemEntry systemEntry)
         {
             // SystemEntry converts through the XML round trip, so both models must share its XML
@@ -34,7 +36,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             return XmlConvert<SystemEntry, QuestUnifiedConnectorModel.SystemEntry>(systemEntry); // it is easy to make XML round trip
         }
 
-        /// <summary>Converts ContainerEntry of Torritix.QuickConnect.UnifiedConnectorModel to ContainerEntry of JalneBex.UnifiedConnectorModel</summary>
+        /// <summary>Converts ContainerEntry of Torritix.QuickConnect.UnifiedConnectorModel to ContainerEntry of JalneBex.ConnectorModel</summary>
         public static QuestUnifiedConnectorModel.ContainerEntry ConvertTo53(this ContainerEntry containerEntry)
         {
             if (containerEntry == null) return null;
@@ -50,7 +52,8 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                        };
         }
 
-        /// <summary>Converts AttributeSchemaDefinition of Torritix.QuickConnect.UnifiedConnectorModel to AttributeSchemaDefinition of JalneBex.UnifiedConnectorModel</summary>
+#if QC53_CONTRACTS
+        /// <summary>Converts AttributeSchemaDefinition of Torritix.QuickConnect.UnifiedConnectorModel to AttributeSchemaDefinition of JalneBex.ConnectorModel</summary>
         public static QuestUnifiedConnectorModel.AttributeSchemaDefinition ConvertTo53(this AttributeSchemaDefinition attrSchema)
         {
             if (attrSchema == null) return null;
@@ -70,8 +73,10 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                 ((ICollection<KeyValuePair<string, string>>)result.MetaData).Add(pair);
             return result;
         }
+#endif
 
-        /// <summary>Converts ClassSchemaDefinition of Torritix.QuickConnect.UnifiedConnectorModel to ClassSchemaDefinition of JalneBex.UnifiedConnectorModel</summary>
+#if QC53_CONTRACTS
+        /// <summary>Converts ClassSchemaDefinition of Torritix.QuickConnect.UnifiedConnectorModel to ClassSchemaDefinition of JalneBex.ConnectorModel</summary>
         public static QuestUnifiedConnectorModel.ClassSchemaDefinition ConvertTo53(this ClassSchemaDefinition classSchema)
         {
             if (classSchema == null) return null;
@@ -86,46 +91,48 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                 ((ICollection<KeyValuePair<string, string>>)result.MetaData).Add(pair);
             return result;
         }
+#endif
 
         /// <summary>Converts Request of Torritix.QuickConnect.ServiceModel.Internal to Request of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.Request ConvertTo53(this Torritix.QuickConnect.ServiceModel.Internal.Request request)
+        public static JalneBex.Common.Requests.Request ConvertTo53(this Torritix.QuickConnect.ServiceModel.Internal.Request request)
         {
-            return XmlConvert<TorritixModel.Request, QuestModel.Request>(request); // it is easy to make XML round trip
+            return XmlConvert<TorritixModel.Request, JalneBex.Common.Requests.Request>(request); // it is easy to make XML round trip
         }
 
         /// <summary>Converts Connection of Torritix.QuickConnect.ServiceModel.Internal to Connection of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.Connection ConvertTo53(this Connector.Connection connection)
+        public static JalneBex.Common.Configuration.Connection ConvertTo53(this Connector.Connection connection)
         {
-            return XmlConvert<TorritixModel.Connection, QuestModel.Connection>(connection);
+            return XmlConvert<TorritixModel.Connection, JalneBex.Common.Configuration.Connection>(connection);
         }
 
         /// <summary>Converts Workflow of Torritix.QuickConnect.ServiceModel.Internal to Workflow of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.Workflow ConvertTo53(this Connector.Workflow workflow)
+        public static JalneBex.Common.Configuration.Workflow ConvertTo53(this Connector.Workflow workflow)
         {
-            return XmlConvert<TorritixModel.Workflow, QuestModel.Workflow>(workflow);
+            return XmlConvert<TorritixModel.Workflow, JalneBex.Common.Configuration.Workflow>(workflow);
         }
 
         /// <summary>Converts WorkflowStep of Torritix.QuickConnect.ServiceModel.Internal to WorkflowStep of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.WorkflowStep ConvertTo53(this Connector.WorkflowStep workflow)
+        public static JalneBex.Common.Configuration.WorkflowStep ConvertTo53(this Connector.WorkflowStep workflow)
         {
-            return XmlConvert<TorritixModel.WorkflowStep, QuestModel.WorkflowStep>(workflow);
+            return XmlConvert<TorritixModel.WorkflowStep, JalneBex.Common.Configuration.WorkflowStep>(workflow);
         }
 
         /// <summary>Converts LinkedConnectionsPair of Torritix.QuickConnect.ServiceModel.Internal to LinkedConnectionsPair of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.LinkedConnectionsPair ConvertTo53(this Connector.LinkedConnectionsPair connectionsPair)
+        public static JalneBex.Common.Configuration.LinkedConnectionsPair ConvertTo53(this Connector.LinkedConnectionsPair connectionsPair)
         {
-            return XmlConvert<TorritixModel.LinkedConnectionsPair, QuestModel.LinkedConnectionsPair>(connectionsPair);
+            return XmlConvert<TorritixModel.LinkedConnectionsPair, JalneBex.Common.Configuration.LinkedConnectionsPair>(connectionsPair);
         }
 
+#if QC53_CONTRACTS
 		/// <summary>Converts PasswordSynchronizationRule of Torritix.QuickConnect.ServiceModel.Internal to PasswordSynchronizationRule of JalneBex.ServiceModel.Internal</summary>
-		public static QuestModel.PasswordSynchronizationRule ConvertTo53(this TorritixModel.PasswordSynchronizationRule pwdSyncRule)
+		public static JalneBex.Common.Configuration.PasswordSynchronizationRule ConvertTo53(this TorritixModel.PasswordSynchronizationRule pwdSyncRule)
 		{
 			// This guard is needed because the result is dereferenced below. XmlConvert alone
 			// would return null and the property assignment would then throw.
 			if (pwdSyncRule == null)
 				return null;
 			
-			var result = XmlConvert<TorritixModel.PasswordSynchronizationRule, QuestModel.PasswordSynchronizationRule>(pwdSyncRule);
+			var result = XmlConvert<TorritixModel.PasswordSynchronizationRule, JalneBex.Common.Configuration.PasswordSynchronizationRule>(pwdSyncRule);
 			// The 53 rule has no separate switch for running the transformation extension.
 			// Clearing the extension when the current rule has it turned off keeps a 53 client
 			// from reading a disabled extension as active.
@@ -134,21 +141,25 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
 
 			return result;
 		}
+#endif
 
         /// <summary>Converts QcConnectorInfo of Torritix.QuickConnect.ServiceModel to QcConnectorInfo of JalneBex.ServiceModel</summary>
-        public static QuestNew.QcConnectorInfo ConvertTo53(this TorritixService.QcConnectorInfo connectorInfo)
+        public static QuestNew.ConnectorInfo ConvertTo53(this TorritixService.QcConnectorInfo connectorInfo)
         {
-            return XmlConvert<TorritixService.QcConnectorInfo, QuestNew.QcConnectorInfo>(connectorInfo);
+            return XmlConvert<TorritixService.QcConnectorInfo, QuestNew.ConnectorInfo>(connectorInfo);
         }
 
+#if QC53_CONTRACTS
         /// <summary>Converts EmailConfig of Torritix.QuickConnect.ServiceModel.Internal to EmailConfig of JalneBex.ServiceModel.Internal</summary>
         public static QuestModel.EmailConfig ConvertTo53(this TorritixModel.EmailConfig emailConfig)
         {
             return XmlConvert<TorritixModel.EmailConfig, QuestModel.EmailConfig>(emailConfig);
         }
+#endif
         
+#if QC53_CONTRACTS
         /// <summary>Converts Timetable of Torritix.QuickConnect.ServiceModel.Internal to the appropriate instance of Timetable of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.ITimetable ConvertTo53(this TorritixModel.ITimetable timetable)
+        public static JalneBex.Scheduling.ITimetable ConvertTo53(this TorritixModel.ITimetable timetable)
         {
             if (timetable == null)
                 return null;
@@ -171,11 +182,11 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             switch (@type)
             {
                 case ScheduleType.Weekly:
-                    return XmlTools.CreateFromXmlString<QuestModel.WeeklyTimetable>(xml);
+                    return XmlTools.CreateFromXmlString<JalneBex.Scheduling.Timetables.WeeklyTimetable>(xml);
                 case ScheduleType.Daily:
-                    return XmlTools.CreateFromXmlString<QuestModel.DailyTimetable>(xml);
+                    return XmlTools.CreateFromXmlString<JalneBex.Scheduling.Timetables.DailyTimetable>(xml);
                 case ScheduleType.Hourly:
-                    return XmlTools.CreateFromXmlString<QuestModel.HourlyTimetable>(xml);
+                    return XmlTools.CreateFromXmlString<JalneBex.Scheduling.Timetables.HourlyTimetable>(xml);
                 default:
                     // Any schedule type besides Weekly, Daily and Hourly has no 53 counterpart
                     // here, so the timetable is dropped and the caller receives settings with a
@@ -183,53 +194,63 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                     return null;
             }
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts ScheduleSettings of Torritix.QuickConnect.ServiceModel.Internal to ScheduleSettings of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.ScheduleSettings ConvertTo53(this TorritixModel.ScheduleSettings settings)
+        public static JalneBex.Scheduling.ScheduleSettings ConvertTo53(this TorritixModel.ScheduleSettings settings)
         {
             if (settings == null) return null;
-            return new QuestModel.ScheduleSettings
+            return new JalneBex.Scheduling.ScheduleSettings
             {
                 IsActive = settings.IsActive,
                 ServiceIdToRun = settings.ServiceIdToRun,
                 Timetable = ConvertTo53(settings.Timetable)
             };
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts MappingScheduleConfiguration of Torritix.QuickConnect.ServiceModel.Internal to MappingScheduleConfiguration of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.MappingScheduleConfiguration ConvertTo53(this TorritixModel.MappingScheduleConfiguration config)
+        public static JalneBex.Scheduling.MappingScheduleConfiguration ConvertTo53(this TorritixModel.MappingScheduleConfiguration config)
         {
             if (config == null) return null;
-            return new QuestModel.MappingScheduleConfiguration(
+            return new JalneBex.Scheduling.MappingScheduleConfiguration(
                 config.LinkedConnectionsPairId,
                 config.LinkedObjectTypesPairId,
                 ConvertTo53(config.Settings));
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts WorkflowScheduleConfiguration of Torritix.QuickConnect.ServiceModel.Internal to WorkflowScheduleConfiguration of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.WorkflowScheduleConfiguration ConvertTo53(this TorritixModel.WorkflowScheduleConfiguration config)
+        public static JalneBex.Scheduling.WorkflowScheduleConfiguration ConvertTo53(this TorritixModel.WorkflowScheduleConfiguration config)
         {
             if (config == null) return null;
-            return new QuestModel.WorkflowScheduleConfiguration(
+            return new JalneBex.Scheduling.WorkflowScheduleConfiguration(
                 config.WorkflowId,
                 ConvertTo53(config.Settings));
         }
+#endif
 
         /// <summary>Converts ClearSyncHistorySettings of Torritix.QuickConnect.ServiceModel.Internal to ClearSyncHistorySettings of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.ClearSyncHistorySettings ConvertTo53(this TorritixModel.ClearSyncHistorySettings settings)
+        public static JalneBex.Common.Configuration.ClearSyncHistorySettings ConvertTo53(this TorritixModel.ClearSyncHistorySettings settings)
         {
-            return XmlConvert<TorritixModel.ClearSyncHistorySettings, QuestModel.ClearSyncHistorySettings>(settings);
+            return XmlConvert<TorritixModel.ClearSyncHistorySettings, JalneBex.Common.Configuration.ClearSyncHistorySettings>(settings);
         }
 
+#if QC53_CONTRACTS
         /// <summary>Converts ClearSyncHistoryConfiguration of Torritix.QuickConnect.ServiceModel.Internal to ClearSyncHistoryConfiguration of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.ClearSyncHistoryConfiguration ConvertTo53(this TorritixModel.ClearSyncHistoryConfiguration config)
+        public static JalneBex.Scheduling.ClearSyncHistoryConfiguration ConvertTo53(this TorritixModel.ClearSyncHistoryConfiguration config)
         {
             if (config == null) return null;
-            return new QuestModel.ClearSyncHistoryConfiguration(
+            return new JalneBex.Scheduling.ClearSyncHistoryConfiguration(
                 ConvertTo53(config.ScheduleSettings),
                 ConvertTo53(config.ClearSettings));
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts ImportedObjectsStats of Torritix.QuickConnect.ServiceModel.Internal to ImportedObjectsStats of JalneBex.ServiceModel.Internal</summary>
         public static QuestModel.ImportedObjectsStats ConvertTo53(this TorritixModel.ImportedObjectsStats stats)
         {
@@ -243,7 +264,9 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                 MeanValue = stats.MeanValue
             };
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts ConnectionLicenseInformation of Torritix.QuickConnect.ServiceModel.Internal to ConnectionLicenseInformation of JalneBex.ServiceModel.Internal</summary>
         public static QuestModel.ConnectionLicenseInformation ConvertTo53(this TorritixModel.ConnectionLicenseInformation licenseInfo)
         {
@@ -253,15 +276,17 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                 ConvertTo53(licenseInfo.ConnectionInfo),
                 ConvertTo53(licenseInfo.ImportedObjects));
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts SyncHistoryMappingOperation of Torritix.QuickConnect.ServiceModel.Internal to SyncHistoryMappingOperation of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.SyncHistoryMappingOperation ConvertTo53(this TorritixModel.SyncHistoryMappingOperation syncHistoryOperation)
+        public static JalneBex.SyncHistory.SyncHistoryMappingOperation ConvertTo53(this TorritixModel.SyncHistoryMappingOperation syncHistoryOperation)
         {
             if (syncHistoryOperation == null) return null;
             // The connection ids go to the constructor because the 53 type takes them there. The
             // rest is copied through the initializer, and the source and target objects are
             // converted individually.
-            var result = new QuestModel.SyncHistoryMappingOperation(syncHistoryOperation.Connection1Id, syncHistoryOperation.Connection2Id)
+            var result = new JalneBex.SyncHistory.SyncHistoryMappingOperation(syncHistoryOperation.Connection1Id, syncHistoryOperation.Connection2Id)
             {
                 SourceObject = ConvertTo53(syncHistoryOperation.SourceObject),
                 TargetObject = ConvertTo53(syncHistoryOperation.TargetObject),
@@ -276,7 +301,9 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             };
             return result;
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts IMappingOperationResult of Torritix.QuickConnect.ServiceModel.Internal to IMappingOperationResult of JalneBex.ServiceModel.Internal</summary>
         public static QuestModel.IMappingOperationResult ConvertTo53(this TorritixModel.IMappingOperationResult operation)
         {
@@ -285,16 +312,18 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             // converted to null rather than rejected.
             return ConvertTo53(operation as TorritixModel.SyncHistoryMappingOperation);
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts IMappingOperation of Torritix.QuickConnect.ServiceModel.Internal to IMappingOperation of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.IMappingOperation ConvertTo53(this TorritixModel.IMappingOperation operation)
+        public static JalneBex.Common.Operations.IMappingOperation ConvertTo53(this TorritixModel.IMappingOperation operation)
         {
             // The checks are tried in order and the first match wins. Manual, test-mode and
             // sync-history mapping operations are handled, and any other implementation, or null,
             // returns null.
             if (operation is TorritixModel.ManualMappingOperation)
             {
-                var result = new QuestModel.ManualMappingOperation(operation.Connection1Id, operation.Connection2Id);
+                var result = new JalneBex.ExecutionStorage.ManualMappingOperation(operation.Connection1Id, operation.Connection2Id);
                 // A manual operation keeps its objects in an indexer keyed by connection id.
                 // Connection1 becomes the 53 source object and Connection2 the target. Both ids
                 // must be present in that indexer.
@@ -305,7 +334,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             if (operation is TorritixModel.TestModeMappingOperation)
             {
                 var op = operation as TorritixModel.TestModeMappingOperation;
-                var result = new QuestModel.TestModeMappingOperation(op.Connection1Id, op.Connection2Id);
+                var result = new JalneBex.ExecutionStorage.TestModeMappingOperation(op.Connection1Id, op.Connection2Id);
                 result.SourceObject = ConvertTo53(op.SourceObject);
                 result.TargetObject = ConvertTo53(op.TargetObject);
                 result.MappingType = op.MappingType;
@@ -320,12 +349,14 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             }
             return null;
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts SyncHistoryOperation of Torritix.QuickConnect.ServiceModel.Internal to SyncHistoryOperation of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.SyncHistoryOperation ConvertTo53(this TorritixModel.SyncHistoryOperation syncHistoryOperation)
+        public static JalneBex.SyncHistory.SyncHistoryOperation ConvertTo53(this TorritixModel.SyncHistoryOperation syncHistoryOperation)
         {
             if(syncHistoryOperation == null) return null;
-            var result = new QuestModel.SyncHistoryOperation
+            var result = new JalneBex.SyncHistory.SyncHistoryOperation
             {
                 Id = syncHistoryOperation.Id,
                 OriginalOperationId = syncHistoryOperation.OriginalOperationId,
@@ -347,24 +378,28 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             };
             return result;
         }
+#endif
         
+#if QC53_CONTRACTS
         /// <summary>Converts IOperationResult of Torritix.QuickConnect.ServiceModel.Internal to IOperationResult of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.IOperationResult ConvertTo53(this TorritixModel.IOperationResult operation)
+        public static JalneBex.Common.Operations.IOperationResult ConvertTo53(this TorritixModel.IOperationResult operation)
         {
             // Only SyncHistoryOperation results convert. Other IOperationResult implementations
             // become null through the failed `as` cast.
             return ConvertTo53(operation as TorritixModel.SyncHistoryOperation);
         }
+#endif
         
+#if QC53_CONTRACTS
         /// <summary>Converts IOperation of Torritix.QuickConnect.ServiceModel.Internal to IOperation of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.IOperation ConvertTo53(this TorritixModel.IOperation operation)
+        public static JalneBex.Common.Operations.IOperation ConvertTo53(this TorritixModel.IOperation operation)
         {
             // Test-mode operations are built field by field. Sync-history operations reuse their
             // own overload, and every other type, or null, converts to null.
             if (operation is TorritixModel.TestModeOperation)
             {
                 var op = operation as TorritixModel.TestModeOperation;
-                return new QuestModel.TestModeOperation
+                return new JalneBex.ExecutionStorage.TestModeOperation
                 {
                     SourceObject = ConvertTo53(op.SourceObject),
                     TargetObject = ConvertTo53(op.TargetObject),
@@ -386,9 +421,11 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             }
             return null;
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts IRefAttributeOperationValue of Torritix.QuickConnect.ServiceModel.Internal to IRefAttributeOperationValue of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.IRefAttributeOperationValue ConvertTo53(this TorritixModel.IRefAttributeOperationValue operationValue)
+        public static JalneBex.Common.Operations.IRefAttributeOperationValue ConvertTo53(this TorritixModel.IRefAttributeOperationValue operationValue)
         {
             if(operationValue == null) return null;
             // The concrete 53 RefAttributeOperationValue is built whatever implementation the
@@ -400,15 +437,17 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                 AttributeOperation = operationValue.AttributeOperation
             };
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts IMappingSyncHistoryRun of Torritix.QuickConnect.ServiceModel.Internal to IMappingSyncHistoryRun of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.IMappingSyncHistoryRun ConvertTo53(this TorritixModel.IMappingSyncHistoryRun run)
+        public static JalneBex.SyncHistory.IMappingSyncHistoryRun ConvertTo53(this TorritixModel.IMappingSyncHistoryRun run)
         {
             if (run == null) return null;
-            QuestModel.MappingSyncHistoryRun result;
+            JalneBex.SyncHistory.MappingSyncHistoryRun result;
             // Values are copied field by field because the 53 run is a concrete class while the
             // source is only an interface.
-            result = new QuestModel.MappingSyncHistoryRun
+            result = new JalneBex.SyncHistory.MappingSyncHistoryRun
                 {
                     Connection1Id = run.Connection1Id,
                     Connection2Id = run.Connection2Id,
@@ -438,12 +477,14 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             XmlTools.ReadInOuterScope(xml, result.Counters, (r, col) => col.ReadXml(r));
             return result;
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts IWorkflowSyncHistoryRun of Torritix.QuickConnect.ServiceModel.Internal to IWorkflowSyncHistoryRun of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.IWorkflowSyncHistoryRun ConvertTo53(this TorritixModel.IWorkflowSyncHistoryRun run)
+        public static JalneBex.SyncHistory.IWorkflowSyncHistoryRun ConvertTo53(this TorritixModel.IWorkflowSyncHistoryRun run)
         {
             if (run == null) return null;
-            var result = new QuestModel.WorkflowSyncHistoryRun
+            var result = new JalneBex.SyncHistory.WorkflowSyncHistoryRun
                 {
                     RunId = run.RunId,
                     StartTime = run.StartTime,
@@ -459,15 +500,16 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                 };
             return result;
         }
+#endif
 
         /// <summary>Converts IWorkflowStepSyncHistoryRun of Torritix.QuickConnect.ServiceModel.Internal to IWorkflowStepSyncHistoryRun of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.IWorkflowStepSyncHistoryRun ConvertTo53(this TorritixModel.IWorkflowStepSyncHistoryRun run)
+        public static JalneBex.SyncHistory.IWorkflowStepSyncHistoryRun ConvertTo53(this TorritixModel.IWorkflowStepSyncHistoryRun run)
         {
             if (run == null) return null;
-            QuestModel.WorkflowStepSyncHistoryRun result;
+            JalneBex.SyncHistory.WorkflowStepSyncHistoryRun result;
             // StepConfig converts through the run-configuration overload, so non-Impl
             // configurations become null.
-            result = new QuestModel.WorkflowStepSyncHistoryRun
+            result = new JalneBex.SyncHistory.WorkflowStepSyncHistoryRun
                 {
                     SourceConnectionName = run.SourceConnectionName,
                     TargetConnectionName = run.TargetConnectionName,
@@ -488,85 +530,93 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             return result;
         }
 
+#if QC53_CONTRACTS
         /// <summary>Converts IMappingRunConfiguration of Torritix.QuickConnect.ServiceModel.Internal to IMappingRunConfiguration of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.IMappingRunConfiguration ConvertTo53(this TorritixModel.IMappingRunConfiguration runConfig)
+        public static JalneBex.SyncHistory.IMappingRunConfiguration ConvertTo53(this TorritixModel.IMappingRunConfiguration runConfig)
         {
             // Only MappingRunConfigurationImpl can pass through the XML round trip. Other
             // implementations of the interface fail the `as` cast and convert to null.
-            return XmlConvert<TorritixModel.MappingRunConfigurationImpl, QuestModel.MappingRunConfigurationImpl>(runConfig as TorritixModel.MappingRunConfigurationImpl);
+            return XmlConvert<TorritixModel.MappingRunConfigurationImpl, JalneBex.MappingRunConfigurationImpl>(runConfig as TorritixModel.MappingRunConfigurationImpl);
         }
+#endif
 
         /// <summary>Converts IWorkflowStepRunConfiguration of Torritix.QuickConnect.ServiceModel.Internal to IWorkflowStepRunConfiguration of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.IWorkflowStepRunConfiguration ConvertTo53(this TorritixModel.IWorkflowStepRunConfiguration runConfig)
+        public static JalneBex.SyncHistory.IWorkflowStepRunConfiguration ConvertTo53(this TorritixModel.IWorkflowStepRunConfiguration runConfig)
         {
             // As with mapping run configurations, only WorkflowStepRunConfigurationImpl converts,
             // and other implementations become null.
-            return XmlConvert<TorritixModel.WorkflowStepRunConfigurationImpl, QuestModel.WorkflowStepRunConfigurationImpl>(runConfig as TorritixModel.WorkflowStepRunConfigurationImpl);
+            return XmlConvert<TorritixModel.WorkflowStepRunConfigurationImpl, JalneBex.SyncHistory.WorkflowStepRunConfigurationImpl>(runConfig as TorritixModel.WorkflowStepRunConfigurationImpl);
         }
 
         /// <summary>Converts AttributeSchemaCollection of Torritix.QuickConnect.ServiceModel.Internal to AttributeSchemaCollection of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.AttributeSchemaCollection ConvertTo53(this TorritixModel.AttributeSchemaCollection schema)
+        public static JalneBex.Common.Schema.AttributeSchemaCollection ConvertTo53(this TorritixModel.AttributeSchemaCollection schema)
         {
-            return XmlConvert<TorritixModel.AttributeSchemaCollection, QuestModel.AttributeSchemaCollection>(schema);
+            return XmlConvert<TorritixModel.AttributeSchemaCollection, JalneBex.Common.Schema.AttributeSchemaCollection>(schema);
         }
 
         /// <summary>Converts ClassSchemaCollection of Torritix.QuickConnect.ServiceModel.Internal to ClassSchemaCollection of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.ClassSchemaCollection ConvertTo53(this TorritixModel.ClassSchemaCollection schema)
+        public static JalneBex.Common.Schema.ClassSchemaCollection ConvertTo53(this TorritixModel.ClassSchemaCollection schema)
         {
-            return XmlConvert<TorritixModel.ClassSchemaCollection, QuestModel.ClassSchemaCollection>(schema);
+            return XmlConvert<TorritixModel.ClassSchemaCollection, JalneBex.Common.Schema.ClassSchemaCollection>(schema);
         }
 
         /// <summary>Converts QcCounterCollection of Torritix.QuickConnect.ServiceModel.Internal to types of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.QcCounterCollection ConvertTo53(this TorritixModel.QcCounterCollection counters)
+        public static JalneBex.Counters.QcCounterCollection ConvertTo53(this TorritixModel.QcCounterCollection counters)
         {
-            return XmlConvert<TorritixModel.QcCounterCollection, QuestModel.QcCounterCollection>(counters);
+            return XmlConvert<TorritixModel.QcCounterCollection, JalneBex.Counters.QcCounterCollection>(counters);
         }
 
+#if QC53_CONTRACTS
         /// <summary>Converts WorkflowStatus of Torritix.QuickConnect.ServiceModel.Internal to type of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.WorkflowStatus ConvertTo53(this TorritixModel.WorkflowStatus status)
+        public static JalneBex.Execution.Statuses.WorkflowStatus ConvertTo53(this TorritixModel.WorkflowStatus status)
         {
             if(status == null) return null;
             // Step statuses are projected lazily with a LINQ query. Each conversion runs whenever
             // the 53 constructor, or later code, enumerates the sequence, and never runs if
             // nothing enumerates it. StepStatuses must be non-null or enumeration throws.
-            return new QuestModel.WorkflowStatus(status.RunId, status.WorkflowId, status.WorkflowName, status.Mode, status.Stage, ConvertTo53(status.CurrentStepStatus),
+            return new JalneBex.Execution.Statuses.WorkflowStatus(status.RunId, status.WorkflowId, status.WorkflowName, status.Mode, status.Stage, ConvertTo53(status.CurrentStepStatus),
                                                  from stepStatus in status.StepStatuses select ConvertTo53(stepStatus), status.ErrorMessage,
                                                  status.ServiceId, status.ServiceName, status.IsScheduled, status.StartTime, status.EndTime);
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts WorkflowStepStatus of Torritix.QuickConnect.ServiceModel.Internal to type of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.WorkflowStepStatus ConvertTo53(this TorritixModel.WorkflowStepStatus status)
+        public static JalneBex.Execution.Statuses.WorkflowStepStatus ConvertTo53(this TorritixModel.WorkflowStepStatus status)
         {
             if (status == null) return null;
             // The constructor arguments are positional, so swapping two same-typed values, such as
             // the source and target connection ids, would compile and convert wrongly.
-            return new QuestModel.WorkflowStepStatus(status.StepRunId, status.StepId, status.StepName, status.StepType,
+            return new JalneBex.Execution.Statuses.WorkflowStepStatus(status.StepRunId, status.StepId, status.StepName, status.StepType,
                                                      status.SourceConnectionId, status.SourceConnectionName, status.TargetConnectionId, status.TargetConnectionName, status.Stage,
                                                      ConvertTo53(status.Counters), status.ErrorMessage, status.StartTime, status.EndTime);
         }
+#endif
 
+#if QC53_CONTRACTS
 		/// <summary>Converts MappingStatus of Torritix.QuickConnect.ServiceModel.Internal to type of JalneBex.ServiceModel.Internal</summary>
-		public static QuestModel.MappingStatus ConvertTo53(this TorritixModel.MappingStatus status)
+		public static JalneBex.Execution.Statuses.MappingStatus ConvertTo53(this TorritixModel.MappingStatus status)
 		{
 			if (status == null) return null;
 			// The 53 status takes flat names and object types, so each is looked up on the current
 			// status by the matching connection id. The argument order must follow the 53
 			// constructor's parameter order exactly.
-			return new QuestModel.MappingStatus(status.RunId, status.IsUnmappingRun, status.LinkedConnectionsPairId, status.LinkedObjectTypesPairId,
+			return new JalneBex.Execution.Statuses.MappingStatus(status.RunId, status.IsUnmappingRun, status.LinkedConnectionsPairId, status.LinkedObjectTypesPairId,
 												status.Connection1Id, status.Connection2Id, status.ConnectionName(status.Connection1Id), status.ConnectionName(status.Connection2Id),
 												status.ObjectType(status.Connection1Id), status.ObjectType(status.Connection2Id), status.Mode, status.Stage,
 												ConvertTo53(status.Counters), status.ErrorMessage, status.ServiceId, status.ServiceName, status.IsScheduled, status.StartTime, status.EndTime);
 		}
+#endif
 
         #endregion Public methods
 
         /// <summary>Converts ConnectionEntry of Torritix.QuickConnect.ServiceModel.Internal to ConnectionEntry of JalneBex.ServiceModel</summary>
-        public static QuestNew.ConnectionEntry ConvertTo53(this Torritix.QuickConnect.ServiceModel.Internal.ConnectionEntry entry)
+        public static JalneBex.ServiceModel.DataContracts.PasswordManagerContracts.ConnectionEntry ConvertTo53(this Torritix.QuickConnect.ServiceModel.Internal.ConnectionEntry entry)
         {
             if (entry == null) return null;
             
             // Field names are lower case in both models and are copied one to one.
-            return new QuestNew.ConnectionEntry
+            return new JalneBex.ServiceModel.DataContracts.PasswordManagerContracts.ConnectionEntry
             {
                 id = entry.id,
                 name = entry.name,
@@ -581,14 +631,14 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
         }
 
         /// <summary>Converts DbConfig of Torritix.QuickConnect.ServiceModel.Internal to DbConfig of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.DbConfig ConvertTo53(this TorritixModel.DbConfig config)
+        public static JalneBex.ServiceModel.DataContracts.ServiceDb.DbConfig ConvertTo53(this TorritixModel.DbConfig config)
         {
             if (config == null)
                 return null;
 
             // Both the clear-text and the encrypted password values are copied as given. Neither
             // is derived from the other here.
-            return new QuestModel.DbConfig
+            return new JalneBex.ServiceModel.DataContracts.ServiceDb.DbConfig
                 {
                     Database = config.Database,
                     DataSource = config.DataSource,
@@ -600,12 +650,12 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
         }
 
         /// <summary>Converts ServiceInstanceInfo of Torritix.QuickConnect.ServiceModel.Internal to ServiceInstanceInfo of JalneBex.ServiceModel.Internal</summary>
-        public static QuestModel.ServiceInstanceInfo ConvertTo53(this TorritixModel.ServiceInstanceInfo info)
+        public static JalneBex.ServiceModel.DataContracts.ServiceDb.ServiceInstanceInfo ConvertTo53(this TorritixModel.ServiceInstanceInfo info)
         {
             if (info == null)
                 return null;
 
-            return new QuestModel.ServiceInstanceInfo
+            return new JalneBex.ServiceModel.DataContracts.ServiceDb.ServiceInstanceInfo
                        {
                            ComputerName = info.ComputerName,
                            ServiceId = info.ServiceId,
@@ -613,6 +663,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                        };
         }
 
+#if QC53_CONTRACTS
         /// <summary>Converts ServiceLoggingConfigurationInfo of Torritix.QuickConnect.ServiceModel.Internal to ServiceLoggingConfigurationInfo of JalneBex.ServiceModel.Internal</summary>
         public static QuestModel.ServiceLoggingConfigurationInfo ConvertTo53(this TorritixModel.ServiceLoggingConfigurationInfo info)
         {
@@ -626,7 +677,9 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                            LogPath = info.LogPath
                        };
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts ServiceHostOpeningStatus of Torritix.QuickConnect.ServiceModel.Internal to ServiceHostOpeningStatus of JalneBex.ServiceModel.Internal</summary>
         public static QuestModel.ServiceHostOpeningStatus ConvertTo53(this TorritixModel.ServiceHostOpeningStatus status)
         {
@@ -640,17 +693,18 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                 Result = status.Result
             };
         }
+#endif
 
         #region Public methods of ConvertFrom53
 
-        /// <summary>Converts SystemEntry of JalneBex.UnifiedConnectorModel to SystemEntry of Torritix.QuickConnect.UnifiedConnectorModel</summary>
+        /// <summary>Converts SystemEntry of JalneBex.ConnectorModel to SystemEntry of Torritix.QuickConnect.UnifiedConnectorModel</summary>
         public static SystemEntry ConvertFrom53(this QuestUnifiedConnectorModel.SystemEntry systemEntry53)
         {
             // The reverse XML round trip also returns null for null.
             return XmlConvert<QuestUnifiedConnectorModel.SystemEntry, SystemEntry>(systemEntry53); // it is easy to make XML round trip
         }
 
-        /// <summary>Converts ContainerEntry of JalneBex.UnifiedConnectorModel to ContainerEntry of Torritix.QuickConnect.UnifiedConnectorModel</summary>
+        /// <summary>Converts ContainerEntry of JalneBex.ConnectorModel to ContainerEntry of Torritix.QuickConnect.UnifiedConnectorModel</summary>
         public static ContainerEntry ConvertFrom53(this QuestUnifiedConnectorModel.ContainerEntry containerEntry53)
         {
             if (containerEntry53 == null) return null;
@@ -665,7 +719,8 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             };
         }
 
-        /// <summary>Converts ScopeEntry of JalneBex.UnifiedConnectorModel to ScopeEntry of Torritix.QuickConnect.UnifiedConnectorModel</summary>
+#if QC53_CONTRACTS
+        /// <summary>Converts ScopeEntry of JalneBex.ConnectorModel to ScopeEntry of Torritix.QuickConnect.UnifiedConnectorModel</summary>
         public static ScopeEntry ConvertFrom53(this QuestUnifiedConnectorModel.ScopeEntry scopeEntry53)
         {
             if (scopeEntry53 == null) return null;
@@ -674,8 +729,10 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             return new ScopeEntry(scopeEntry53.Container.ConvertFrom53(),
                                   scopeEntry53.Type);
         }
+#endif
 
-        /// <summary>Converts list of ScopeEntry of JalneBex.UnifiedConnectorModel to list of ScopeEntry of Torritix.QuickConnect.UnifiedConnectorModel</summary>
+#if QC53_CONTRACTS
+        /// <summary>Converts list of ScopeEntry of JalneBex.ConnectorModel to list of ScopeEntry of Torritix.QuickConnect.UnifiedConnectorModel</summary>
         public static List<ScopeEntry> ConvertFrom53(this List<QuestUnifiedConnectorModel.ScopeEntry> scope)
         {
             if (scope == null) return null;
@@ -684,8 +741,9 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             return (from QuestUnifiedConnectorModel.ScopeEntry scopeEntry in scope
                     select ConvertFrom53(scopeEntry)).ToList();
         }
+#endif
 
-        /// <summary>Converts QcAttributeNameCollection of JalneBex.UnifiedConnectorModel to QcAttributeNameCollection of Torritix.QuickConnect.UnifiedConnectorModel</summary>
+        /// <summary>Converts QcAttributeNameCollection of JalneBex.ConnectorModel to QcAttributeNameCollection of Torritix.QuickConnect.UnifiedConnectorModel</summary>
         public static QcAttributeNameCollection ConvertFrom53(this QuestUnifiedConnectorModel.QcAttributeNameCollection collection53)
         {
             if (collection53 == null) return null;
@@ -697,38 +755,38 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
         }
 
         /// <summary>Converts Request of JalneBex.ServiceModel.Internal to Request of Torritix.QuickConnect.ServiceModel.Internal</summary>
-        public static Connector.Request ConvertFrom53(this QuestModel.Request request53)
+        public static Connector.Request ConvertFrom53(this JalneBex.Common.Requests.Request request53)
         {
-            return XmlConvert<QuestModel.Request, Connector.Request>(request53); // it is easy to make XML round trip
+            return XmlConvert<JalneBex.Common.Requests.Request, Connector.Request>(request53); // it is easy to make XML round trip
         }
 
         /// <summary>Converts Connection of JalneBex.ServiceModel.Internal to Connection of Torritix.QuickConnect.ServiceModel.Internal</summary>
-        public static Connector.Connection ConvertFrom53(this QuestModel.Connection connection53)
+        public static Connector.Connection ConvertFrom53(this JalneBex.Common.Configuration.Connection connection53)
         {
-            return XmlConvert<QuestModel.Connection, Connector.Connection>(connection53);
+            return XmlConvert<JalneBex.Common.Configuration.Connection, Connector.Connection>(connection53);
         }
 
         /// <summary>Converts Workflow of JalneBex.ServiceModel.Internal to Workflow of Torritix.QuickConnect.ServiceModel.Internal</summary>
-        public static Connector.Workflow ConvertFrom53(this QuestModel.Workflow workflow53)
+        public static Connector.Workflow ConvertFrom53(this JalneBex.Common.Configuration.Workflow workflow53)
         {
-            return XmlConvert<QuestModel.Workflow, Connector.Workflow>(workflow53);
+            return XmlConvert<JalneBex.Common.Configuration.Workflow, Connector.Workflow>(workflow53);
         }
 
         /// <summary>Converts LinkedConnectionsPair of JalneBex.ServiceModel.Internal to LinkedConnectionsPair of Torritix.QuickConnect.ServiceModel.Internal</summary>
-        public static Connector.LinkedConnectionsPair ConvertFrom53(this QuestModel.LinkedConnectionsPair connectionsPair53)
+        public static Connector.LinkedConnectionsPair ConvertFrom53(this JalneBex.Common.Configuration.LinkedConnectionsPair connectionsPair53)
         {
-            return XmlConvert<QuestModel.LinkedConnectionsPair, Connector.LinkedConnectionsPair>(connectionsPair53);
+            return XmlConvert<JalneBex.Common.Configuration.LinkedConnectionsPair, Connector.LinkedConnectionsPair>(connectionsPair53);
         }
 
 		/// <summary>Converts PasswordSynchronizationRule of JalneBex.ServiceModel.Internal to PasswordSynchronizationRule of Torritix.QuickConnect.ServiceModel.Internal</summary>
-		public static TorritixModel.PasswordSynchronizationRule ConvertFrom53(this QuestModel.PasswordSynchronizationRule pwdSyncRule53)
+		public static TorritixModel.PasswordSynchronizationRule ConvertFrom53(this JalneBex.Common.Configuration.PasswordSynchronizationRule pwdSyncRule53)
 		{
 			// The explicit null check is needed because result is dereferenced right after the
 			// conversion.
 			if (pwdSyncRule53 == null)
 				return null;
 
-			var result = XmlConvert<QuestModel.PasswordSynchronizationRule, TorritixModel.PasswordSynchronizationRule>(pwdSyncRule53);
+			var result = XmlConvert<JalneBex.Common.Configuration.PasswordSynchronizationRule, TorritixModel.PasswordSynchronizationRule>(pwdSyncRule53);
 			// This is the reverse of ConvertTo53. The 53 model has no run flag, so it is derived
 			// from the extension. The flag is true only when a "ScriptText" parameter exists and
 			// has a non-empty value. With no extension at all the flag keeps whatever the XML read
@@ -747,18 +805,21 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
 		}
 
         /// <summary>Converts Filter of JalneBex.ServiceModel to Filter of Torritix.QuickConnect.ServiceModel</summary>
-        public static TorritixService.Filter ConvertFrom53(this JalneBex.ServiceModel.Filter filter53)
+        public static TorritixService.Filter ConvertFrom53(this JalneBex.Common.Configuration.Filter filter53)
         {
-            return XmlConvert<QuestNew.Filter, TorritixService.Filter>(filter53);
+            return XmlConvert<JalneBex.Common.Configuration.Filter, TorritixService.Filter>(filter53);
         }
+#if QC53_CONTRACTS
         /// <summary>Converts EmailConfig of JalneBex.ServiceModel.Internal to EmailConfig of Torritix.QuickConnect.ServiceModel.Internal</summary>
         public static TorritixModel.EmailConfig ConvertFrom53(this QuestModel.EmailConfig emailConfig53)
         {
             return XmlConvert<QuestModel.EmailConfig, TorritixModel.EmailConfig>(emailConfig53);
         }
+#endif
         
+#if QC53_CONTRACTS
         /// <summary>Converts Timetable of JalneBex.ServiceModel.Internal to Timetable of Torritix.QuickConnect.ServiceModel.Internal</summary>
-        public static TorritixModel.ITimetable ConvertFrom53(this QuestModel.ITimetable timetable53)
+        public static TorritixModel.ITimetable ConvertFrom53(this JalneBex.Scheduling.ITimetable timetable53)
         {
             if (timetable53 == null)
                 return null;
@@ -785,9 +846,11 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                     return null;
             }
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts ScheduleSettings of JalneBex.ServiceModel.Internal to ScheduleSettings of Torritix.QuickConnect.ServiceModel.Internal</summary>
-        public static TorritixModel.ScheduleSettings ConvertFrom53(this QuestModel.ScheduleSettings settings)
+        public static TorritixModel.ScheduleSettings ConvertFrom53(this JalneBex.Scheduling.ScheduleSettings settings)
         {
             if (settings == null) return null;
             return new TorritixModel.ScheduleSettings
@@ -797,9 +860,11 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                 Timetable = ConvertFrom53(settings.Timetable)
             };
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts MappingScheduleConfiguration of JalneBex.ServiceModel.Internal to MappingScheduleConfiguration of Torritix.QuickConnect.ServiceModel.Internal</summary>
-        public static TorritixModel.MappingScheduleConfiguration ConvertFrom53(this QuestModel.MappingScheduleConfiguration config53)
+        public static TorritixModel.MappingScheduleConfiguration ConvertFrom53(this JalneBex.Scheduling.MappingScheduleConfiguration config53)
         {
             if (config53 == null) return null;
             return new TorritixModel.MappingScheduleConfiguration(
@@ -807,33 +872,39 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                     config53.LinkedObjectTypesPairId,
                     ConvertFrom53(config53.Settings));
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts WorkflowScheduleConfiguration of JalneBex.ServiceModel.Internal to WorkflowScheduleConfiguration of Torritix.QuickConnect.ServiceModel.Internal</summary>
-        public static TorritixModel.WorkflowScheduleConfiguration ConvertFrom53(this QuestModel.WorkflowScheduleConfiguration config53)
+        public static TorritixModel.WorkflowScheduleConfiguration ConvertFrom53(this JalneBex.Scheduling.WorkflowScheduleConfiguration config53)
         {
             if (config53 == null) return null;
             return new TorritixModel.WorkflowScheduleConfiguration(
                 config53.WorkflowId,
                 ConvertFrom53(config53.Settings));
         }
+#endif
 
         /// <summary>Converts ClearSyncHistorySettings of JalneBex.ServiceModel.Internal to ClearSyncHistorySettings of Torritix.QuickConnect.ServiceModel.Internal</summary>
-        public static TorritixModel.ClearSyncHistorySettings ConvertFrom53(this QuestModel.ClearSyncHistorySettings settings53)
+        public static TorritixModel.ClearSyncHistorySettings ConvertFrom53(this JalneBex.Common.Configuration.ClearSyncHistorySettings settings53)
         {
-            return XmlConvert<QuestModel.ClearSyncHistorySettings, TorritixModel.ClearSyncHistorySettings>(settings53);
+            return XmlConvert<JalneBex.Common.Configuration.ClearSyncHistorySettings, TorritixModel.ClearSyncHistorySettings>(settings53);
         }
 
+#if QC53_CONTRACTS
         /// <summary>Converts ClearSyncHistoryConfiguration of JalneBex.ServiceModel.Internal to ClearSyncHistoryConfiguration of Torritix.QuickConnect.ServiceModel.Internal</summary>
-        public static TorritixModel.ClearSyncHistoryConfiguration ConvertFrom53(this QuestModel.ClearSyncHistoryConfiguration config53)
+        public static TorritixModel.ClearSyncHistoryConfiguration ConvertFrom53(this JalneBex.Scheduling.ClearSyncHistoryConfiguration config53)
         {
             if (config53 == null) return null;
             return new TorritixModel.ClearSyncHistoryConfiguration(
                 ConvertFrom53(config53.ScheduleSettings),
                 ConvertFrom53(config53.ClearSettings));
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts SyncHistoryMappingOperation of JalneBex.ServiceModel.Internal to SyncHistoryMappingOperation of Torritix.QuickConnect.ServiceModel.Internal</summary>
-        public static TorritixModel.SyncHistoryMappingOperation ConvertFrom53(this QuestModel.SyncHistoryMappingOperation syncHistoryOperation)
+        public static TorritixModel.SyncHistoryMappingOperation ConvertFrom53(this JalneBex.SyncHistory.SyncHistoryMappingOperation syncHistoryOperation)
         {
             if (syncHistoryOperation == null) return null;
             // The connection ids go to the constructor as in ConvertTo53. The remaining fields are
@@ -853,20 +924,24 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             };
             return result;
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts IMappingOperationResult of JalneBex.ServiceModel.Internal to IMappingOperationResult of Torritix.QuickConnect.ServiceModel.Internal</summary>
         public static TorritixModel.IMappingOperationResult ConvertFrom53(this QuestModel.IMappingOperationResult operation)
         {
             // Results that are not SyncHistoryMappingOperation become null through the `as` cast.
-            return ConvertFrom53(operation as QuestModel.SyncHistoryMappingOperation);
+            return ConvertFrom53(operation as JalneBex.SyncHistory.SyncHistoryMappingOperation);
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts IMappingOperation of JalneBex.ServiceModel.Internal to IMappingOperation of Torritix.QuickConnect.ServiceModel.Internal</summary>
-        public static TorritixModel.IMappingOperation ConvertFrom53(this QuestModel.IMappingOperation operation)
+        public static TorritixModel.IMappingOperation ConvertFrom53(this JalneBex.Common.Operations.IMappingOperation operation)
         {
             // This mirrors ConvertTo53(IMappingOperation): same order and same null fallback for
             // unknown kinds.
-            if (operation is QuestModel.ManualMappingOperation)
+            if (operation is JalneBex.ExecutionStorage.ManualMappingOperation)
             {
                 var result = new TorritixModel.ManualMappingOperation(operation.Connection1Id, operation.Connection2Id);
                 // Connection1's object becomes the source object and Connection2's the target.
@@ -875,9 +950,9 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                 result.TargetObject = ConvertFrom53(operation.Object[operation.Connection2Id]);
                 return result;
             }
-            if (operation is QuestModel.TestModeMappingOperation)
+            if (operation is JalneBex.ExecutionStorage.TestModeMappingOperation)
             {
-                var op = operation as QuestModel.TestModeMappingOperation;
+                var op = operation as JalneBex.ExecutionStorage.TestModeMappingOperation;
                 var result = new TorritixModel.TestModeMappingOperation(op.Connection1Id, op.Connection2Id);
                 result.SourceObject = ConvertFrom53(op.SourceObject);
                 result.TargetObject = ConvertFrom53(op.TargetObject);
@@ -887,15 +962,17 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                 result.TargetObjectId = op.TargetObjectId;
                 return result;
             }
-            if (operation is QuestModel.SyncHistoryMappingOperation)
+            if (operation is JalneBex.SyncHistory.SyncHistoryMappingOperation)
             {
-                return ConvertFrom53(operation as QuestModel.SyncHistoryMappingOperation);
+                return ConvertFrom53(operation as JalneBex.SyncHistory.SyncHistoryMappingOperation);
             }
             return null;
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts SyncHistoryOperation of JalneBex.ServiceModel.Internal to SyncHistoryOperation of Torritix.QuickConnect.ServiceModel.Internal</summary>
-        public static TorritixModel.SyncHistoryOperation ConvertFrom53(this QuestModel.SyncHistoryOperation syncHistoryOperation)
+        public static TorritixModel.SyncHistoryOperation ConvertFrom53(this JalneBex.SyncHistory.SyncHistoryOperation syncHistoryOperation)
         {
             if(syncHistoryOperation == null) return null;
             // Requests and result objects convert through XML round trips, and null members stay
@@ -922,15 +999,17 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             };
             return result;
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts IOperation of JalneBex.ServiceModel.Internal to IOperation of Torritix.QuickConnect.ServiceModel.Internal</summary>
-        public static TorritixModel.IOperation ConvertFrom53(this QuestModel.IOperation operation)
+        public static TorritixModel.IOperation ConvertFrom53(this JalneBex.Common.Operations.IOperation operation)
         {
             // Only test-mode and sync-history operations convert. Anything else, including null,
             // becomes null.
-            if (operation is QuestModel.TestModeOperation)
+            if (operation is JalneBex.ExecutionStorage.TestModeOperation)
             {
-                var op = operation as QuestModel.TestModeOperation;
+                var op = operation as JalneBex.ExecutionStorage.TestModeOperation;
                 return new TorritixModel.TestModeOperation
                 {
                     SourceObject = ConvertFrom53(op.SourceObject),
@@ -947,23 +1026,27 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                     BackSyncRequest = ConvertFrom53(op.BackSyncRequest)
                 };
             }
-            if (operation is QuestModel.SyncHistoryOperation)
+            if (operation is JalneBex.SyncHistory.SyncHistoryOperation)
             {
-                return ConvertFrom53(operation as QuestModel.SyncHistoryOperation);
+                return ConvertFrom53(operation as JalneBex.SyncHistory.SyncHistoryOperation);
             }
             return null;
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts IOperationResult of JalneBex.ServiceModel.Internal to IOperationResult of Torritix.QuickConnect.ServiceModel.Internal</summary>
-        public static TorritixModel.IOperationResult ConvertFrom53(this QuestModel.IOperationResult operation)
+        public static TorritixModel.IOperationResult ConvertFrom53(this JalneBex.Common.Operations.IOperationResult operation)
         {
             // Non-SyncHistoryOperation results become null.
-            return ConvertFrom53(operation as QuestModel.SyncHistoryOperation);
+            return ConvertFrom53(operation as JalneBex.SyncHistory.SyncHistoryOperation);
         }
+#endif
         #endregion Public methods of ConvertFrom53
 
+#if QC53_CONTRACTS
         /// <summary>Converts PropertyFilter of JalneBex.ServiceModel.Internal to PropertyFilter of Torritix.QuickConnect.ServiceModel.Internal</summary>
-        public static TorritixModel.PropertyFilter ConvertFrom53(this QuestModel.PropertyFilter filter)
+        public static TorritixModel.PropertyFilter ConvertFrom53(this JalneBex.ServiceModel.PropertyFilter filter)
         {
             if (filter == null) return null;
             // The descriptor converts through the type-switch overload below. A descriptor of an
@@ -971,31 +1054,39 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             // copied as is.
             return new TorritixModel.PropertyFilter(filter.PropertyDescriptor.ConvertFrom53(), filter.FilterValue);
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts array of PropertyFilter of JalneBex.ServiceModel.Internal to array of PropertyFilter of Torritix.QuickConnect.ServiceModel.Internal</summary>
-        public static TorritixModel.PropertyFilter[] ConvertFrom53(this QuestModel.PropertyFilter[] filter)
+        public static TorritixModel.PropertyFilter[] ConvertFrom53(this JalneBex.ServiceModel.PropertyFilter[] filter)
         {
             if (filter == null) return null;
             // Order and length are preserved. Null array elements become null.
-            return (from QuestModel.PropertyFilter f in filter select ConvertFrom53(f)).ToArray();
+            return (from JalneBex.ServiceModel.PropertyFilter f in filter select ConvertFrom53(f)).ToArray();
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts OperationPropertyFilter of JalneBex.ServiceModel.Internal to OperationPropertyFilter of Torritix.QuickConnect.ServiceModel.Internal</summary>
-        public static TorritixModel.OperationPropertyFilter ConvertFrom53(this QuestModel.OperationPropertyFilter filter)
+        public static TorritixModel.OperationPropertyFilter ConvertFrom53(this JalneBex.ServiceModel.OperationPropertyFilter filter)
         {
             if (filter == null) return null;
             // The nested filter converts with the PropertyFilter overload, so a null inner filter
             // becomes null.
             return new TorritixModel.OperationPropertyFilter(filter.Filter.ConvertFrom53(), filter.FilteredSide);
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts list of OperationPropertyFilter of JalneBex.ServiceModel.Internal to list of OperationPropertyFilter of Torritix.QuickConnect.ServiceModel.Internal</summary>
-        public static TorritixModel.OperationPropertyFilter[] ConvertFrom53(this QuestModel.OperationPropertyFilter[] filter)
+        public static TorritixModel.OperationPropertyFilter[] ConvertFrom53(this JalneBex.ServiceModel.OperationPropertyFilter[] filter)
         {
             if (filter == null) return null;
-            return (from QuestModel.OperationPropertyFilter f in filter select ConvertFrom53(f)).ToArray();
+            return (from JalneBex.ServiceModel.OperationPropertyFilter f in filter select ConvertFrom53(f)).ToArray();
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts MappingSyncHistoryQueryFilter of JalneBex.ServiceModel.Internal to MappingSyncHistoryQueryFilter of Torritix.QuickConnect.ServiceModel.Internal</summary>
         public static TorritixModel.MappingSyncHistoryQueryFilter ConvertFrom53(this QuestModel.MappingSyncHistoryQueryFilter filter)
         {
@@ -1015,7 +1106,9 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                 };
             return result;
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts WorkflowSyncHistoryQueryFilter of JalneBex.ServiceModel.Internal to WorkflowSyncHistoryQueryFilter of Torritix.QuickConnect.ServiceModel.Internal</summary>
         public static TorritixModel.WorkflowSyncHistoryQueryFilter ConvertFrom53(this QuestModel.WorkflowSyncHistoryQueryFilter filter)
         {
@@ -1029,9 +1122,11 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                 };
             return result;
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts OperationResultsQueryFilter of JalneBex.ServiceModel.Internal to OperationResultsQueryFilter of Torritix.QuickConnect.ServiceModel.Internal</summary>
-        public static TorritixModel.OperationResultsQueryFilter ConvertFrom53(this QuestModel.OperationResultsQueryFilter filter)
+        public static TorritixModel.OperationResultsQueryFilter ConvertFrom53(this JalneBex.SyncHistory.OperationResultsQueryFilter filter)
         {
             if (filter == null) return null;
             return new TorritixModel.OperationResultsQueryFilter
@@ -1044,20 +1139,22 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                     Filter = ConvertFrom53(filter.Filter)
                 };
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts QcPropertyDescriptor of JalneBex.ServiceModel.Internal to QcPropertyDescriptor of Torritix.QuickConnect.ServiceModel.Internal</summary>
-        public static TorritixModel.QcPropertyDescriptor ConvertFrom53(this QuestModel.QcPropertyDescriptor descriptor)
+        public static TorritixModel.QcPropertyDescriptor ConvertFrom53(this JalneBex.ServiceModel.QcPropertyDescriptor descriptor)
         {
             // Descriptor kinds are matched one by one and each is rebuilt with its own
             // constructor. IsSearchable is copied every time, and only nested-operation
             // descriptors carry a display name. Any unlisted kind, or null, returns null.
-            if (descriptor is QuestModel.QcAttributePropertyDescriptor)
+            if (descriptor is JalneBex.ServiceModel.QcAttributePropertyDescriptor)
             {
                 var result = new TorritixModel.QcAttributePropertyDescriptor(descriptor.PropertyName);
                 result.IsSearchable = descriptor.IsSearchable;
                 return result;
             }
-            if(descriptor is QuestModel.QcPropertyPropertyDescriptor)
+            if(descriptor is JalneBex.ServiceModel.QcPropertyPropertyDescriptor)
             {
                 var result = new TorritixModel.QcPropertyPropertyDescriptor(descriptor.PropertyName);
                 result.IsSearchable = descriptor.IsSearchable;
@@ -1075,13 +1172,13 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                 result.IsSearchable = descriptor.IsSearchable;
                 return result;
             }
-            if (descriptor is QuestModel.QcCustomPropertyDescriptor)
+            if (descriptor is JalneBex.ServiceModel.QcCustomPropertyDescriptor)
             {
                 var result = new TorritixModel.QcCustomPropertyDescriptor(descriptor.PropertyName);
                 result.IsSearchable = descriptor.IsSearchable;
                 return result;
             }
-            if (descriptor is QuestModel.QcImagePropertyDescriptor)
+            if (descriptor is JalneBex.ServiceModel.QcImagePropertyDescriptor)
             {
                 var result = new TorritixModel.QcImagePropertyDescriptor(descriptor.PropertyName);
                 result.IsSearchable = descriptor.IsSearchable;
@@ -1100,23 +1197,28 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             }
             return null;
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts ObjectsCounterDescriptor of JalneBex.ServiceModel.Internal to ObjectsCounterDescriptor of Torritix.QuickConnect.ServiceModel.Internal</summary>
-        public static TorritixModel.ObjectsCounterDescriptor ConvertFrom53(this QuestModel.ObjectsCounterDescriptor descriptor)
+        public static TorritixModel.ObjectsCounterDescriptor ConvertFrom53(this JalneBex.Counters.ObjectsCounterDescriptor descriptor)
         {
             if(descriptor == null) return null;
             return new TorritixModel.ObjectsCounterDescriptor(descriptor.CounterType, descriptor.ConnectionId);
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts OperationsCounterDescriptor of JalneBex.ServiceModel.Internal to OperationsCounterDescriptor of Torritix.QuickConnect.ServiceModel.Internal</summary>
-        public static TorritixModel.OperationsCounterDescriptor ConvertFrom53(this QuestModel.OperationsCounterDescriptor descriptor)
+        public static TorritixModel.OperationsCounterDescriptor ConvertFrom53(this JalneBex.Counters.OperationsCounterDescriptor descriptor)
         {
             if (descriptor == null) return null;
             return new TorritixModel.OperationsCounterDescriptor(descriptor.CounterType);
         }
+#endif
 
         /// <summary>Converts ConnectionEntry of JalneBex.ServiceModel to ConnectionEntry of Torritix.QuickConnect.ServiceModel.Internal</summary>
-        public static TorritixModel.ConnectionEntry ConvertFrom53(this QuestNew.ConnectionEntry entry)
+        public static TorritixModel.ConnectionEntry ConvertFrom53(this JalneBex.ServiceModel.DataContracts.PasswordManagerContracts.ConnectionEntry entry)
         {
             if (entry == null) return null;
             return new TorritixModel.ConnectionEntry
@@ -1134,7 +1236,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
         }
 
         /// <summary>Converts ChangePasswordEntry of JalneBex.ServiceModel to ChangePasswordEntry of Torritix.QuickConnect.ServiceModel.Internal</summary>
-        public static TorritixModel.ChangePasswordEntry ConvertFrom53(this QuestNew.ChangePasswordEntry entry)
+        public static TorritixModel.ChangePasswordEntry ConvertFrom53(this JalneBex.ServiceModel.DataContracts.QcPasswordService.ChangePasswordEntry entry)
         {
             if (entry == null) return null;
             // The password and UtcTime pass through unchanged.
@@ -1148,7 +1250,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
         }
 
         /// <summary>Converts DbConfig of JalneBex.ServiceModel.Internal to DbConfig of Torritix.QuickConnect.ServiceModel.Internal</summary>
-        public static TorritixModel.DbConfig ConvertFrom53(this QuestModel.DbConfig config)
+        public static TorritixModel.DbConfig ConvertFrom53(this JalneBex.ServiceModel.DataContracts.ServiceDb.DbConfig config)
         {
             if (config == null)
                 return null;
@@ -1165,6 +1267,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             };
         }
 
+#if QC53_CONTRACTS
         /// <summary>Converts ServiceLoggingConfigurationInfo of JalneBex.ServiceModel.Internal to ServiceLoggingConfigurationInfo of Torritix.QuickConnect.ServiceModel.Internal</summary>
         public static TorritixModel.ServiceLoggingConfigurationInfo ConvertFrom53(this QuestModel.ServiceLoggingConfigurationInfo info)
         {
@@ -1178,7 +1281,9 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                 LogPath = info.LogPath
             };
         }
+#endif
 
+#if QC53_CONTRACTS
         /// <summary>Converts QcEntryFilter of JalneBex.ServiceModel to QcEntryFilter in Torritix.QuickConnect.ServiceModel</summary>
         public static TorritixService.QcEntryFilter ConvertFrom53(this QuestNew.QcEntryFilter filter)
         {
@@ -1197,6 +1302,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             }
             return result;
         }
+#endif
 
         #region Internal service method
 

@@ -1,7 +1,7 @@
 using System.Data.OleDb;
 using System.Data.SqlClient;
-using Torritix.QuickConnect.ConfigurationManagers;
-using Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using static Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using static Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.QcProjects.DBConnection;
 using Torritix.QuickConnect.ServerCommon.Properties;

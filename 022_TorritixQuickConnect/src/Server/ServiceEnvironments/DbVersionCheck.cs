@@ -1,11 +1,11 @@
 using System;
 using System.Data.OleDb;
 using System.Data.SqlClient;
-using Torritix.QuickConnect.ConfigurationManagers;
-using Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using static Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using static Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.ServerCommon.Properties;
-using Torritix.QuickConnect.Common.EventLogging;
+using Torritix.QuickConnect.EventLogging;
 using Torritix.QuickConnect.QcProjects.DBConnection;
 
 namespace Torritix.QuickConnect.Server.ServiceEnvironments

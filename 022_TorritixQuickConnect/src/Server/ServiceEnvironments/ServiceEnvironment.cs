@@ -2,7 +2,6 @@ using System;
 using System.ServiceModel;
 
 using Torritix.QuickConnect.ConfigurationManagers;
-using Torritix.QuickConnect.Server.ServiceEnvironments.Managers;
 using Torritix.QuickConnect.Server;
 using NLog;
 using Torritix.QuickConnect.ServiceModel;
@@ -38,7 +37,7 @@ namespace Torritix.QuickConnect.Server.ServiceEnvironments
             // target; DB state starts unavailable until the configurator calls it.
             Instance = new ServiceEnvironment();
 
-            ServiceEnvironmentConfigurator.DbAvailableSetter = Instance.SetDbIsAvailable;
+            Managers.ServiceEnvironmentConfigurator.DbAvailableSetter = Instance.SetDbIsAvailable;
         }
 
         /// <summary>
@@ -165,13 +164,13 @@ namespace Torritix.QuickConnect.Server.ServiceEnvironments
 
         private Guid GetOrCreateCurrentInstanceId()
         {
-            var result = RegistrySettingsManager.ReadServiceInstanceId();
+            var result = Managers.RegistrySettingsManager.ReadServiceInstanceId();
             // An empty id in the registry means none was saved yet; the new id is persisted so the
             // instance keeps the same identity across restarts.
             if (result == Guid.Empty)
             {
                 result = Guid.NewGuid();
-                RegistrySettingsManager.SaveServiceInstanceId(result);
+                Managers.RegistrySettingsManager.SaveServiceInstanceId(result);
             }
             return result;
         }

@@ -1,12 +1,11 @@
 using System;
-using Torritix.QuickConnect.Server.Managers;
+using static Torritix.QuickConnect.Server.Managers;
 using Torritix.QuickConnect.ServiceModel.Internal;
-using Torritix.QuickConnect.ConfigurationManagers;
-using Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using static Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using static Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
 using Torritix.QuickConnect.ServiceModelPublic;
 using Torritix.QuickConnect.ServerCommon.Properties;
-using Torritix.QuickConnect.Server.Common;
-using Torritix.QuickConnect.Common.EventLogging;
+using Torritix.QuickConnect.EventLogging;
 using Torritix.QuickConnect.QcProjects.DBConnection;
 
 namespace Torritix.QuickConnect.Server.ServiceEnvironments
@@ -34,8 +33,8 @@ namespace Torritix.QuickConnect.Server.ServiceEnvironments
                 bool dbAvailable = true;
                 string errorMessage = String.Empty;
 
-                DbConfig configurationDbConfig = RegistrySettingsManager.ReadConfigurationDbConfig();
-                DbConfig executionDbConfig = RegistrySettingsManager.ReadExecutionDbConfig();
+                DbConfig configurationDbConfig = Managers.RegistrySettingsManager.ReadConfigurationDbConfig();
+                DbConfig executionDbConfig = Managers.RegistrySettingsManager.ReadExecutionDbConfig();
 
                 // Checks run in order and stop at the first failure, so the message always names
                 // the first failing database.
@@ -75,7 +74,7 @@ namespace Torritix.QuickConnect.Server.ServiceEnvironments
         public AlgorithmWrapper CreateEncryptionAlgorithm()
         {
             AlgorithmWrapper algorithm = null;
-            EncryptionAlgorithm encryptionAlgorithm = RegistrySettingsManager.ReadEncryptionAlgorithm();
+            EncryptionAlgorithm encryptionAlgorithm = Managers.RegistrySettingsManager.ReadEncryptionAlgorithm();
 
             if (encryptionAlgorithm != null)
             {

@@ -1,8 +1,8 @@
 using System;
 using System.Data.OleDb;
 using System.Data.SqlClient;
-using Torritix.QuickConnect.ConfigurationManagers;
-using Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using static Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using static Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.ServerCommon.Properties;
 

@@ -5,7 +5,6 @@ using System.Runtime.ConstrainedExecution;
 using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
 using Torritix.QuickConnect.EventLogging;
-using Torritix.QuickConnect.ServiceModel.Internal.Execution;
 using Torritix.QuickConnect.Server.ServiceEnvironments;
 using NLog;
 

@@ -49,9 +49,9 @@ namespace Torritix.QuickConnect.Server.SingleObjectOperations
 			// Capacity 3 matches the three operation types registered below; any other type makes
 			// GetImplementation throw.
 			implementations = new Dictionary<OperationType, ReferencesCalculatorImplementation>(3);
-			implementations[OperationType.Provision] = new ProvisionReferencesCalculator(connectionsPairConfig, mappingStorage, sourceConnectorSpace, targetConnectorSpace, sourceConnection, targetConnection);
-			implementations[OperationType.Update] = new UpdateReferencesCalculator(connectionsPairConfig, mappingStorage, sourceConnectorSpace, targetConnectorSpace, sourceConnection, targetConnection);
-			implementations[OperationType.Deprovision] = new DeprovisionReferencesCalculator(connectionsPairConfig, mappingStorage, sourceConnectorSpace, targetConnectorSpace, sourceConnection, targetConnection);
+			implementations[OperationType.Provisioning] = new ProvisionReferencesCalculator(connectionsPairConfig, mappingStorage, sourceConnectorSpace, targetConnectorSpace, sourceConnection, targetConnection);
+			implementations[OperationType.Updating] = new UpdateReferencesCalculator(connectionsPairConfig, mappingStorage, sourceConnectorSpace, targetConnectorSpace, sourceConnection, targetConnection);
+			implementations[OperationType.Deprovisioning] = new DeprovisionReferencesCalculator(connectionsPairConfig, mappingStorage, sourceConnectorSpace, targetConnectorSpace, sourceConnection, targetConnection);
 		}
 
 		/// <summary>

@@ -1,7 +1,9 @@
 using System.Linq;
-using Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using ConfigManagers = Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using static Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
 using Torritix.QuickConnect.ConnectorSpace;
-using Torritix.QuickConnect.QcProjects.DbManagers;
+using DbManagers = Torritix.QuickConnect.QcProjects.DbManagers;
+using static Torritix.QuickConnect.QcProjects.DbManagers;
 using NLog;
 
 namespace Torritix.QuickConnect.Server.StorageCollector
@@ -21,12 +23,12 @@ namespace Torritix.QuickConnect.Server.StorageCollector
             {
                 // Materialized before the loop so that removals do not change the sequence being
                 // enumerated.
-                var existingCs = ConnectorSpaceManager.EnumerateExistingConnectorSpaces().ToArray();
+                var existingCs = DbManagers.ConnectorSpaceManager.EnumerateExistingConnectorSpaces().ToArray();
                 // ToDictionary throws if two connections share an Id, and then nothing is removed.
                 var connections = ConnectionConfigManager.EnumerateConnections().ToDictionary(c => c.Id);
                 foreach (var cs in existingCs)
                     if (!connections.ContainsKey(cs.ConnectionId))
-                        ConnectorSpaceManager.RemoveConnectorSpace(cs.ConnectionId);
+                        DbManagers.ConnectorSpaceManager.RemoveConnectorSpace(cs.ConnectionId);
             }
             finally
             {

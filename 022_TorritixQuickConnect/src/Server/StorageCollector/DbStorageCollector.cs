@@ -2,7 +2,7 @@
 
 using System;
 
-using Managers = Torritix.QuickConnect.QcProjects.Managers;
+using Managers = Torritix.QuickConnect.Server.Managers;
 
 using Torritix.QuickConnect.Common.Tools;
 

@@ -2,12 +2,11 @@
 
 using System.Linq;
 
-using Managers = Torritix.QuickConnect.QcProjects.Managers;
+using Managers = Torritix.QuickConnect.Server.Managers;
 
-using Torritix.Collections;
-using Torritix.QuickConnect.Common.Helpers.TypeConversion;
 using Torritix.QuickConnect.Common.Tools;
-using Torritix.QuickConnect.QcProjects.DbManagers;
+using DbManagers = Torritix.QuickConnect.QcProjects.DbManagers;
+using static Torritix.QuickConnect.QcProjects.DbManagers;
 using Torritix.QuickConnect.ServiceModel.Internal;
 
 using NLog;

@@ -3,15 +3,16 @@
 using System;
 using System.Linq;
 
-using Torritix.Collections;
 using Torritix.QuickConnect.Common.Tools;
-using Torritix.QuickConnect.QcProjects.DbManagers;
+using DbManagers = Torritix.QuickConnect.QcProjects.DbManagers;
+using static Torritix.QuickConnect.QcProjects.DbManagers;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.MappingStorage;
 
 using NLog;
 
-using Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using ConfigManagers = Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using static Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
 
 #endregion
 
@@ -34,7 +35,7 @@ namespace Torritix.QuickConnect.Server.StorageCollector
             {
                 // Both sources are materialized up front so removals below do not run while the
                 // storage enumeration is still open.
-                var mappingStorages = MappingStorageManager.EnumerateExistingMappingStorages().ToArray();
+                var mappingStorages = DbManagers.MappingStorageManager.EnumerateExistingMappingStorages().ToArray();
                 var connectionsPairs = LinkedConnectionsPairConfigManager.EnumerateLinkedConnectionsPairs().ToDictionary(lcp => lcp.Id);
 
                 foreach (var mappingStorage in mappingStorages)
@@ -44,7 +45,7 @@ namespace Torritix.QuickConnect.Server.StorageCollector
                     // entirely, and its substorages are not inspected.
                     if (!connectionsPairs.TryGetValue(mappingStorage.LinkedConnectionsPairId, out connectionsPair))
                     {
-                        MappingStorageManager.RemoveMappingStorage(mappingStorage.LinkedConnectionsPairId);
+                        DbManagers.MappingStorageManager.RemoveMappingStorage(mappingStorage.LinkedConnectionsPairId);
                         continue;
                     }
 

@@ -3,12 +3,11 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using Managers = Torritix.QuickConnect.QcProjects.Managers;
+using Managers = Torritix.QuickConnect.Server.Managers;
 
-using Torritix.Collections;
-using Torritix.QuickConnect.Common.Helpers.TypeConversion;
 using Torritix.QuickConnect.Common.Tools;
-using Torritix.QuickConnect.QcProjects.DbManagers;
+using DbManagers = Torritix.QuickConnect.QcProjects.DbManagers;
+using static Torritix.QuickConnect.QcProjects.DbManagers;
 using Torritix.QuickConnect.ServiceModel.Internal;
 
 using NLog;
@@ -34,7 +33,7 @@ namespace Torritix.QuickConnect.Server.StorageCollector
 
                 var keepCount = Managers.RegistrySettingsManager.ReadKeepFinishedExecutionStorageCount();
 
-                var storages = ExecutionStorageManager.EnumerateAllWorkflowStepExecutionStorages().ToArray();
+                var storages = DbManagers.ExecutionStorageManager.EnumerateAllWorkflowStepExecutionStorages().ToArray();
                 // Storages are grouped per workflow first, so the keepCount quota applies to each
                 // workflow separately.
                 var groupsByWorkflow = storages.GroupBy(s => s.RunConfiguration.StepConfig.WorkflowId);
@@ -108,7 +107,7 @@ namespace Torritix.QuickConnect.Server.StorageCollector
             try
             {
                 log.Debug("Remove storage WorkflowRunId={0}, StepRunId={1}", stepStorage.WorkflowRunId, stepStorage.StepRunId);
-                ExecutionStorageManager.RemoveWorkflowStepExecutionStorage(stepStorage.WorkflowRunId, stepStorage.StepRunId);
+                DbManagers.ExecutionStorageManager.RemoveWorkflowStepExecutionStorage(stepStorage.WorkflowRunId, stepStorage.StepRunId);
             }
             finally
             {

@@ -2,9 +2,10 @@ using System;
 using System.Collections.Generic;
 
 using Torritix.QuickConnect.ConnectorSpace;
-using Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using static Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
 using Torritix.QuickConnect.MappingStorage;
-using Torritix.QuickConnect.QcProjects.DbManagers;
+using static Torritix.QuickConnect.QcProjects.DbManagers;
+using Torritix.QuickConnect.QcProjects;
 using Torritix.QuickConnect.ServerCommon;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.ServiceModelPublic;
@@ -110,7 +111,7 @@ namespace Torritix.QuickConnect.Server.SyncHistory
 
                 // Passing true lets the sub-storage be created when this type pair has no mapping
                 // yet.
-                IMappingSubStorage mappingSubStorage = MappingStorageManager.GetMappingSubStorage(item, true);
+                IMappingSubStorage mappingSubStorage = DbManagers.MappingStorageManager.GetMappingSubStorage(item, true);
 
                 Connection connection1 = ConnectionConfigManager.GetConnectionById(obj1.ConnectionId);
                 Connection connection2 = ConnectionConfigManager.GetConnectionById(obj2.ConnectionId);
@@ -172,7 +173,7 @@ namespace Torritix.QuickConnect.Server.SyncHistory
 
                 // Passing false avoids creating an empty sub-storage just to remove a mapping from
                 // it.
-                IMappingSubStorage mappingSubStorage = MappingStorageManager.GetMappingSubStorage(item, false);
+                IMappingSubStorage mappingSubStorage = DbManagers.MappingStorageManager.GetMappingSubStorage(item, false);
                 if (mappingSubStorage == null)
                 {
                     errorMessage = "Objects were not mapped!";
@@ -224,13 +225,13 @@ namespace Torritix.QuickConnect.Server.SyncHistory
             Guid connectionId2 = linkedConnectionsPair.Connection1Id == connectionId1 ? linkedConnectionsPair.Connection2Id : linkedConnectionsPair.Connection1Id;
             // A connection with no connector space yields nothing; passing false means a missing
             // space is not created here.
-            IConnectorSpace connectorSpace2 = ConnectorSpaceManager.GetConnectorSpace(connectionId2, false);
+            IConnectorSpace connectorSpace2 = DbManagers.ConnectorSpaceManager.GetConnectorSpace(connectionId2, false);
             if (connectorSpace2 != null)
             {
                 Connection connection2 = ConnectionConfigManager.GetConnectionById(connectionId2);
                 string connectionName2 = connection2.Name;
 
-                IMappingStorage mappingStorage = MappingStorageManager.GetMappingStorage(linkedConnectionsPair, false);
+                IMappingStorage mappingStorage = DbManagers.MappingStorageManager.GetMappingStorage(linkedConnectionsPair, false);
 
                 if (mappingStorage != null)
                 {

@@ -50,7 +50,7 @@ namespace Torritix.QuickConnect.UI.UICommon.CommonControls.ViewModels
                 {
                     case DateTimeIntervalType.Day:
                         // Midnight today, e.g. 14:30 on a given day gives 00:00 that day.
-                        return DateTime.Now.Subtract(DateTime.Now.TimeOfDay);
+                        return DateTime.Today;
 
                     case DateTimeIntervalType.TwentyFourHours:
                         return DateTime.Now.AddDays(-1);

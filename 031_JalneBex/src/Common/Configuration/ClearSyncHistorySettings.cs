@@ -133,11 +133,4 @@ namespace JalneBex.Common.Configuration
         //logger
         private static readonly NLog.Logger log = NLog.LogManager.GetCurrentClassLogger();
     }
-    #region ClearSyncHistorySettingsType enum
-    public enum ClearSyncHistorySettingsType
-    {
-        AllRecords,
-        AllRecordsOlderThan
-    }
-    #endregion
 }

@@ -3,7 +3,7 @@ namespace JalneBex.Common.Configuration {
 	using System.Collections.Generic;
 	using System.Xml;
 	using NLog;
-	using QuickConnect.Common.Collections;
+	using JalneBex.Common.Collections;
 
 	/// <summary>
 	/// Represents a filter, which is used to filter objects from the connected directories.

@@ -1,6 +1,6 @@
 namespace JalneBex.Common.Configuration {
 	using System;
-	using QuickConnect.Common.Collections;
+	using JalneBex.Common.Collections;
 
 	/// <summary>
 	/// Represents a mapping rule, which holds several condition objects. They act as OR operators.

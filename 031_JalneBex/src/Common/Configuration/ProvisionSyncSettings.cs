@@ -1,5 +1,4 @@
 using System;
-using JalneBex.ADSyncCommon.Configuration;
 
 namespace JalneBex.Common.Configuration
 {

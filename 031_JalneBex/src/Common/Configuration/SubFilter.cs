@@ -5,7 +5,7 @@ namespace JalneBex.Common.Configuration {
     using System.Linq;
     using System.Xml;
     using NLog;
-    using QuickConnect.Common.Collections;
+    using JalneBex.Common.Collections;
 
     /// <summary>
     /// Represents a sub filter, which is used to create AND connected filters.

@@ -1,4 +1,3 @@
-using JalneBex.Common.Configuration.Serialization;
 using System;
 using System.Xml;
 

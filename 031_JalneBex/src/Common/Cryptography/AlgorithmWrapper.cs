@@ -184,7 +184,11 @@ namespace JalneBex.Common.Cryptography
                             break;
 
                         case "iv":
-                            alg.IV = Convert.FromBase64String( reader.ReadString() );
+                            // The block size is not written; it is the IV's length (Rijndael256
+                            // keys use 256-bit blocks, where the default is 128).
+                            var iv = Convert.FromBase64String( reader.ReadString() );
+                            alg.BlockSize = iv.Length * 8;
+                            alg.IV = iv;
                             break;
 
                         default:

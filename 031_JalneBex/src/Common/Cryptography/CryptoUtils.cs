@@ -27,7 +27,9 @@ namespace JalneBex.Common.Cryptography
             if ( str == null )
                 return null;
 
-            return algorithm.EncryptValue( System.Text.Encoding.Unicode.GetBytes( str ) );
+            // EncryptValue/DecryptValue are raw RSA (unsupported by RSACryptoServiceProvider, and the
+            // decrypted block keeps its zero padding), so the padded Encrypt/Decrypt are used.
+            return algorithm.Encrypt( System.Text.Encoding.Unicode.GetBytes( str ), RSAEncryptionPadding.OaepSHA1 );
         }
 
         public string DecryptToString( byte[] bytes )
@@ -35,7 +37,7 @@ namespace JalneBex.Common.Cryptography
             if ( bytes == null )
                 return null;
 
-            return System.Text.Encoding.Unicode.GetString( algorithm.DecryptValue( bytes ) );
+            return System.Text.Encoding.Unicode.GetString( algorithm.Decrypt( bytes, RSAEncryptionPadding.OaepSHA1 ) );
         }
 
         public void Dispose()

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using JalneBex.Common.Configuration;
-using JalneBex.Common.Serialization;
 
 namespace JalneBex.Common.Cryptography
 {

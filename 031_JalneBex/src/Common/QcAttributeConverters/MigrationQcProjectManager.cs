@@ -584,5 +584,40 @@ namespace JalneBex.Common.QcAttributeConverters
         }
     }
 
+    /// <summary>
+    /// Converter for ObjectReference attribute types: the reference is kept as its text, like a
+    /// string, but the attribute is built as a reference.
+    /// </summary>
+    internal class QcObjectReferenceAttributeConverter
+    {
+        public static QcAttribute CreateAttributeFromSingleString(string name, string value, QcAttributeOperation operation)
+        {
+            return QcAttribute.CreateReference(name, value, operation);
+        }
+
+        public static QcAttribute CreateAttributeFromString(string name, IList<string> values, QcAttributeOperation operation)
+        {
+            return QcAttribute.CreateReference(name, values, operation);
+        }
+
+        public static IList<string> ConvertToString(QcAttribute attr)
+        {
+            if (attr.Type != QcAttributeType.ObjectReference)
+                throw new ArgumentException("incorrect attribute type", "attr");
+
+            string[] retVal = new string[attr.Count];
+            attr.CopyTo(retVal, 0);
+            return retVal;
+        }
+
+        public static string ConvertToSingleString(QcAttribute attr)
+        {
+            if (attr.Type != QcAttributeType.ObjectReference)
+                throw new ArgumentException("incorrect attribute type", "attr");
+
+            return attr.Count > 0 ? attr.StringValue : string.Empty;
+        }
+    }
+
     #endregion
 }

@@ -96,7 +96,7 @@ namespace JalneBex.Common.Schema
 
         public string XmlRepresentation
         {
-            get { return XmlTools.GetXmlRepresentation(this); }
+            get { return XmlTools.GetXmlRepresentation((IXmlSerializable)this); }
         }
 
         public XmlSchema GetSchema()

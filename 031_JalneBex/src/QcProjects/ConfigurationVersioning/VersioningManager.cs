@@ -1,6 +1,3 @@
-using JalneBex.Common.CacheUtil;
-using JalneBex.Common.TableChanging;
-using JalneBex.Common.TableChanging.TransactionChanges;
 using JalneBex.QcDbConnection;
 using JalneBex.QcProjects.ConfigurationVersioning.Tables;
 using NLog;

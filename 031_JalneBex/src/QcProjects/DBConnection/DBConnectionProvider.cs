@@ -2,7 +2,7 @@ using System.Data.SqlClient;
 using NLog;
 
 using JalneBex.ServiceModel.DataContracts.ServiceDb;
-using JalneBex.Common.Cryptography.Encryption;
+using static JalneBex.Common.Cryptography.Encryption;
 using JalneBex.QcProjects.Exceptions;
 
 namespace JalneBex.QcProjects.DBConnection

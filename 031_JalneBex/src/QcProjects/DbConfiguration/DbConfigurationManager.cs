@@ -5,7 +5,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Text.RegularExpressions;
 using NLog;
-using JalneBex.Common.Cryptography.Encryption;
+using static JalneBex.Common.Cryptography.Encryption;
 
 using JalneBex.ServiceModel.DataContracts.ServiceDb;
 using JalneBex.QcDbConnection;

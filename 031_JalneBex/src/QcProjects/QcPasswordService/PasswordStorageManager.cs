@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Diagnostics;
-using JalneBex.DbInfrastructure;
 using JalneBex.Common.Operations;
 using JalneBex.Common.Configuration;
 using JalneBex.QcDbConnection;
@@ -15,7 +14,6 @@ using JalneBex.QcProjects.TableManagers;
 using JalneBex.QcProjects.Properties;
 using System.Data.SqlClient;
 using System.Data.SqlTypes;
-using JalneBex.DbInfrastructure.Queries;
 
 namespace JalneBex.QcProjects.QcPasswordService
 {
@@ -424,7 +422,8 @@ namespace JalneBex.QcProjects.QcPasswordService
                         filterList.AddRange(ColumnFilterUtils.CreateOperationColumnFilters(
                            propertyFilters,
                            PasswordOperationHistoryTable.SourceObjectColumn,
-                           PasswordOperationHistoryTable.TargetObjectColumn));
+                           PasswordOperationHistoryTable.TargetObjectColumn,
+                           null));
                      }
                      var converter = TableConverters.GetTableRecordToPasswordOperationHistoryConverter();
                      // Set on the connection before Select, so the cap applies to this query.

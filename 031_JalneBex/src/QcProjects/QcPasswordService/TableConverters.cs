@@ -6,6 +6,7 @@ namespace JalneBex.QcProjects.QcPasswordService
     using JalneBex.Common;
     using JalneBex.Common.Configuration;
     using JalneBex.Common.Operations;
+    using JalneBex.ConnectorModel;
     using JalneBex.PasswordService.Entries;
     using JalneBex.QcProjects.QcPasswordService.Tables;
     using JalneBex.QcProjects.Tables;

@@ -24,12 +24,12 @@ namespace JalneBex.QcProjects.Tables {
 		/// <para>SqlType.String -> "nvarchar(255)", autoGenrate = false</para>
 		/// <para>SqlType.String -> "int identity(1,1) primary key", autoGenrate = true</para></param>
 		/// <param name="dbType">Simple database type</param>
-		/// <param name="autoGenerate">Whether data for this column is generated automatically</param>
-		public TableColumn(string name, string type, SqlDbType dbType, bool autoGenerate) {
+		/// <param name="isIdentity">Whether data for this column is generated automatically</param>
+		public TableColumn(string name, string type, SqlDbType dbType, bool isIdentity) {
 			Name = name;
 			Type = type;
 			DbType = dbType;
-			AutoGenerate = autoGenerate;
+			AutoGenerate = isIdentity;
 		}
 
 		public string Name;

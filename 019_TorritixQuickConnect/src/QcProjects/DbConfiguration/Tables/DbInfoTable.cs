@@ -10,7 +10,7 @@ namespace Torritix.QuickConnect.QcProjects.DbConfiguration.Tables
     /// </summary>
     internal class DbInfoTable : StorageTable
     {
-        public static TableColumn IdColumn = new TableColumn("id", "bigint identity(1,1) primary key", SqlDbType.BigInt, identity: true);
+        public static TableColumn IdColumn = new TableColumn("id", "bigint identity(1,1) primary key", SqlDbType.BigInt, autoGenerate: true);
         public static TableColumn VersionColumn = new TableColumn("version", "bigint not null", SqlDbType.BigInt);
         public static TableColumn ReplicationGroupIdColumn = new TableColumn("replicationGroupId", "uniqueidentifier not null", SqlDbType.UniqueIdentifier);
         /// <summary>

@@ -9,7 +9,7 @@ namespace Torritix.QuickConnect.QcProjects.DbConfiguration.Tables
     /// </summary>
     internal class ServiceInstancesTable : StorageTable
     {
-        public static TableColumn IdColumn = new TableColumn("id", "bigint identity(1,1) primary key", SqlDbType.BigInt, identity: true);
+        public static TableColumn IdColumn = new TableColumn("id", "bigint identity(1,1) primary key", SqlDbType.BigInt, autoGenerate: true);
         public static TableColumn ServiceIdColumn = new TableColumn("serviceId", "uniqueidentifier not null", SqlDbType.UniqueIdentifier);
         public static TableColumn ComputerNameColumn = new TableColumn("computerName", "nvarchar(4000) not null", SqlDbType.NVarChar);
         public static TableColumn ServiceVersionColumn = new TableColumn("serviceVersion", "nvarchar(4000) not null", SqlDbType.NVarChar);

@@ -76,7 +76,7 @@ namespace Torritix.QuickConnect.QcProjects.ExecutionStorage.ImportExecutionStora
                             dbConnection.InsertTableRecord(_targetStorage.ImportedDuplicatesTable.TableName, dbEntry);
                             
                             // update importEntry with the attributes of the stored original
-                            if (_supportsCascadeImport || _anchorStrategy == AnchorStrategy.CreateOrUpdateAnchor)
+                            if (_supportsCascadeImport || _anchorStrategy == AnchorStrategy.Merge)
                             {
                                 // The original is reread before the delete below removes it from
                                 // the import table.

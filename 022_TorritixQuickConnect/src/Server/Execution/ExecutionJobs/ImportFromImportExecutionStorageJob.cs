@@ -31,6 +31,26 @@ namespace Torritix.QuickConnect.Server.Execution.ExecutionJobs
 
         public event EventHandler<JobExecutionProgressEventArgs> ExecutionProgress;
 
+        /// <summary>
+        /// Copies the objects of the source storage into the target storage, then reports the
+        /// imported and filtered counts; the progress is sent even when the copy fails.
+        /// </summary>
+        public override void Execute()
+        {
+            try
+            {
+                IF_NOT_SHOULD_STOP(() => this.targetStorage.CopyFromStorage(this.sourceStorage, this.copyReferences));
+                IF_NOT_SHOULD_STOP(this.IncreaseProcessedObject);
+                IF_NOT_SHOULD_STOP(this.IncreaseFiltered);
+                IF_NOT_SHOULD_STOP(this.MarkComplete);
+            }
+            finally
+            {
+                this.status.ResultsAvailable = true;
+                this.OnExecutionProgress();
+            }
+        }
+
         private void OnExecutionProgress()
         {
             // The handler is copied to a local first, so a subscriber removed between the null

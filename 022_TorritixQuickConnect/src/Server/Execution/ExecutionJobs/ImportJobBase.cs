@@ -49,6 +49,8 @@ namespace Torritix.QuickConnect.Server.Execution.ExecutionJobs
 
         protected void ExecuteImport(IImporter importer)
         {
+            importer.EntryImported += this.Importer_ImportedEntries;
+            importer.EntryImportedWithInfo += this.Importer_ImportedEntriesWithInfo;
             try
             {
                 // Each step is skipped once a stop is requested, so Complete is only set when the
@@ -59,7 +61,7 @@ namespace Torritix.QuickConnect.Server.Execution.ExecutionJobs
                         ImportContext context = this.CreateImportContextForConnector(importer.ImportedDataContext);
                         // Entries are produced lazily, so the connector is actually read while the
                         // importer consumes this sequence.
-                        var entries = this.PrepareEntriesForImport(this.connector.Import(importContext: context), importer.ImportedDataContext.ObjectTypeFilter);
+                        var entries = this.PrepareEntriesForImport(this.connector.Import(context), importer.ImportedDataContext.ObjectTypeFilter);
                         importer.ImportEntries(entries);
                     });
 
@@ -71,6 +73,8 @@ namespace Torritix.QuickConnect.Server.Execution.ExecutionJobs
             }
             finally
             {
+                importer.EntryImported -= this.Importer_ImportedEntries;
+                importer.EntryImportedWithInfo -= this.Importer_ImportedEntriesWithInfo;
                 status.ResultsAvailable = true;
                 OnExecutionProgress(true);
             }

@@ -1,30 +1,20 @@
 #region using ...
 
+using System;
 using System.Collections.Generic;
 
 
-using Objects = Torritix.QuickConnect.ServerCommon.Objects;
 
 using Torritix.QuickConnect.ServerCommon.Exceptions;
 using Torritix.QuickConnect.ServerCommon.Properties;
 
-using Torritix.QuickConnect.CommonResources;
 
-using Torritix.QuickConnect.Server.Database;
 
-using Torritix.QuickConnect.ConnectorComponents.DataObjects;
-using Torritix.QuickConnect.ConnectorComponents.Exceptions;
 
-using Torritix.QuickConnect.ConnectorComponents.Search;
 
-using Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
 
-using Torritix.QuickConnect.ConnectorSchema;
-using Torritix.QuickConnect.ConnectorSchema.Containers;
 
-using Torritix.QuickConnect.Extensions;
 
-using Torritix.QuickConnect.ProvisioningEngine;
 
 using Torritix.QuickConnect.ServiceModelPublic;
 using Torritix.QuickConnect.ServiceModel.Internal;
@@ -33,18 +23,12 @@ using Torritix.QuickConnect.UnifiedConnectorModel;
 
 using Torritix.QuickConnect.Server.Execution;
 using Torritix.QuickConnect.Server.Execution.ExecutionBase;
-using Torritix.QuickConnect.ProvisioningEngine.ExecutionContext.JobAction;
 using Torritix.QuickConnect.Common.Tools;
 
-using Torritix.QuickConnect.Common.Helpers.TypeConversion;
 
 using NLog;
-using Torritix.QuickConnect.Common.Serviceable;
 
-using Managers = Torritix.QuickConnect.QcProjects.Managers;
 
-using Torritix.QuickConnect.Common.Execution.ExecutionBase;
-using Torritix.QuickConnect.Common.ExecutionStorage;
 
 #endregion
 
@@ -93,8 +77,8 @@ namespace Torritix.QuickConnect.Server.Execution.ExecutionJobs
         /// </summary>
         public ApplyMappingJobStatus(LinkedObjectTypesPair typesPair)
         {
-            this.connection1Descriptor = new ObjectsCounterDescriptor(QcCounterType.MappingOperations, typesPair.Connection1Id);
-            this.connection2Descriptor = new ObjectsCounterDescriptor(QcCounterType.MappingOperations, typesPair.Connection2Id);
+            this.connection1Descriptor = new ObjectsCounterDescriptor(QcCounterType.MappedObjects, typesPair.Connection1Id);
+            this.connection2Descriptor = new ObjectsCounterDescriptor(QcCounterType.MappedObjects, typesPair.Connection2Id);
         }
 
         public override IEnumerable<IQcCounter> Counters
@@ -140,8 +124,8 @@ namespace Torritix.QuickConnect.Server.Execution.ExecutionJobs
 
         public ApplyUnmappingJobStatus(LinkedObjectTypesPair typesPair)
         {
-            this.connection1Descriptor = new ObjectsCounterDescriptor(QcCounterType.UnmappingOperations, typesPair.Connection1Id);
-            this.connection2Descriptor = new ObjectsCounterDescriptor(QcCounterType.UnmappingOperations, typesPair.Connection2Id);
+            this.connection1Descriptor = new ObjectsCounterDescriptor(QcCounterType.UnmappedObjects, typesPair.Connection1Id);
+            this.connection2Descriptor = new ObjectsCounterDescriptor(QcCounterType.UnmappedObjects, typesPair.Connection2Id);
         }
 
         public override IEnumerable<IQcCounter> Counters
@@ -150,6 +134,141 @@ namespace Torritix.QuickConnect.Server.Execution.ExecutionJobs
             {
                 yield return new QcCounterImpl(this.connection1Descriptor, this.ClearMappingOperations, this.Complete, true);
                 yield return new QcCounterImpl(this.connection2Descriptor, this.ClearMappingOperations, this.Complete, true);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Counts of one import of a connection: imported, filtered out and not filtered objects, and
+    /// objects arranged from duplicates.
+    /// </summary>
+    public class ImportJobStatus : CompletableJobStatus
+    {
+        private readonly Guid connectionId;
+
+        public int ObjectsImported;
+
+        public int ObjectsImportedWithInfo;
+
+        public int ObjectsFiltered;
+
+        public bool ResultsAvailable;
+
+        public ImportJobStatus(Guid connectionId)
+        {
+            this.connectionId = connectionId;
+        }
+
+        public override IEnumerable<IQcCounter> Counters
+        {
+            get
+            {
+                yield return this.Counter(QcCounterType.ImportedObjects, this.ObjectsImported);
+                yield return this.Counter(QcCounterType.FilteredObjects, this.ObjectsFiltered);
+                yield return this.Counter(QcCounterType.NotFilteredObjects, this.ObjectsImported - this.ObjectsFiltered);
+                yield return this.Counter(QcCounterType.ImportObjectsArrangedFromDuplicates, this.ObjectsImportedWithInfo);
+            }
+        }
+
+        private IQcCounter Counter(QcCounterType type, int value)
+        {
+            return new QcCounterImpl(new ObjectsCounterDescriptor(type, this.connectionId), value, this.Complete, this.ResultsAvailable);
+        }
+    }
+
+    /// <summary>
+    /// Mapping calculation of a type pair: objects already mapped and objects newly mapped by the
+    /// rules, reported for both connections; each count is complete once its stage has run.
+    /// </summary>
+    public class MappingOperationsJobStatus : JobStatus
+    {
+        private readonly Guid connection1Id;
+        private readonly Guid connection2Id;
+
+        public int AlreadyMapped;
+
+        public int NewMapped;
+
+        public bool CalcAlreadyMappedComplete;
+
+        public bool CalcMappedByRulesComplete;
+
+        public MappingOperationsJobStatus(LinkedObjectTypesPair typesPair)
+        {
+            this.connection1Id = typesPair.Connection1Id;
+            this.connection2Id = typesPair.Connection2Id;
+        }
+
+        public override IEnumerable<IQcCounter> Counters
+        {
+            get
+            {
+                foreach (Guid connectionId in new[] { this.connection1Id, this.connection2Id })
+                {
+                    yield return new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.AlreadyMappedObjects, connectionId), this.AlreadyMapped, this.CalcAlreadyMappedComplete, true);
+                    yield return new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.ObjectsToMap, connectionId), this.NewMapped, this.CalcMappedByRulesComplete, true);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Objects of one connection that stay not mapped or are ambiguous after the mapping
+    /// calculation.
+    /// </summary>
+    public class MappingNotMappedAndAmbiguityJobStatus : JobStatus
+    {
+        private readonly Guid connectionId;
+
+        public int AmbiguityObjects;
+
+        public int NotMappedObjects;
+
+        public bool CalcAmbiguitiesComplete;
+
+        public bool CalcNotMappedComplete;
+
+        public MappingNotMappedAndAmbiguityJobStatus(Guid connectionId)
+        {
+            this.connectionId = connectionId;
+        }
+
+        public override IEnumerable<IQcCounter> Counters
+        {
+            get
+            {
+                yield return new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.AmbiguityObjects, this.connectionId), this.AmbiguityObjects, this.CalcAmbiguitiesComplete, true);
+                yield return new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.NotMappedObjects, this.connectionId), this.NotMappedObjects, this.CalcNotMappedComplete, true);
+                yield return new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.NotMappedAndAmbiguityObjects, this.connectionId),
+                                               this.AmbiguityObjects + this.NotMappedObjects, this.CalcAmbiguitiesComplete && this.CalcNotMappedComplete, true);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Unmapping calculation of a type pair: objects to unmap, reported for both connections.
+    /// </summary>
+    public class UnmappingOperationsJobStatus : JobStatus
+    {
+        private readonly Guid connection1Id;
+        private readonly Guid connection2Id;
+
+        public int NewUnmapped;
+
+        public bool CalcUnmappedComplete;
+
+        public UnmappingOperationsJobStatus(LinkedObjectTypesPair typesPair)
+        {
+            this.connection1Id = typesPair.Connection1Id;
+            this.connection2Id = typesPair.Connection2Id;
+        }
+
+        public override IEnumerable<IQcCounter> Counters
+        {
+            get
+            {
+                yield return new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.ObjectsToUnmap, this.connection1Id), this.NewUnmapped, this.CalcUnmappedComplete, true);
+                yield return new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.ObjectsToUnmap, this.connection2Id), this.NewUnmapped, this.CalcUnmappedComplete, true);
             }
         }
     }

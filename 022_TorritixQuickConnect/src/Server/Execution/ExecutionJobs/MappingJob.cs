@@ -3,8 +3,6 @@ using Torritix.QuickConnect.MappingStorage;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.Common;
-using Torritix.QuickConnect.ServiceModel.State.MappingContext;
-using Torritix.QuickConnect.ServiceModel.QueryHelpers;
 using Torritix.QuickConnect.ExecutionStorage;
 using Torritix.QuickConnect.Server.Execution.ExecutionBase;
 using NLog;
@@ -34,6 +32,55 @@ namespace Torritix.QuickConnect.Server.Execution.ExecutionJobs
 		}
 
 		public event EventHandler<JobExecutionProgressEventArgs> ExecutionProgress;
+
+		/// <summary>
+		/// Calculates the mapping operations of the type pair stage by stage: objects already
+		/// mapped, objects mapped through the shared storages and by the rules, then the ambiguous
+		/// and the not mapped objects of each connection. A stop request skips the stages not yet
+		/// begun.
+		/// </summary>
+		public override void Execute()
+		{
+			var operationsJobStatus = new MappingOperationsJobStatus(this.linkedTypesPair);
+			IF_NOT_SHOULD_STOP(() =>
+			{
+				this.mappingOperations.CalcAlreadyMappedObjects(this.mappingSubStorage);
+				CalcAlreadyMappedComplete(operationsJobStatus, this.mappingOperations.GetAlreadyMappedOperationsCount());
+			});
+
+			IF_NOT_SHOULD_STOP(() =>
+			{
+				if (this.sharedMappingSubStorages != null)
+				{
+					// A shared storage that could not be opened stands as null and is skipped.
+					foreach (ISharedMappingSubStorage sharedMappingSubStorage in this.sharedMappingSubStorages)
+					{
+						if (sharedMappingSubStorage != null)
+						{
+							this.mappingOperations.CalcSharedMappedObjects(sharedMappingSubStorage);
+						}
+					}
+				}
+				this.mappingOperations.CalcObjectsMappedByRules();
+				CalcMappedByRulesComplete(operationsJobStatus, this.mappingOperations.GetNewMappingOperationsCount());
+			});
+
+			var connection1Status = new MappingNotMappedAndAmbiguityJobStatus(this.linkedTypesPair.Connection1Id);
+			var connection2Status = new MappingNotMappedAndAmbiguityJobStatus(this.linkedTypesPair.Connection2Id);
+			IF_NOT_SHOULD_STOP(() =>
+			{
+				this.mappingOperations.CalcMappingAmbiguities();
+				CalcAmbiguitiesComplete(connection1Status, this.mappingOperations.GetAmbiguityObjectsCount(this.linkedTypesPair.Connection1Id));
+				CalcAmbiguitiesComplete(connection2Status, this.mappingOperations.GetAmbiguityObjectsCount(this.linkedTypesPair.Connection2Id));
+			});
+
+			IF_NOT_SHOULD_STOP(() =>
+			{
+				this.mappingOperations.CalcNotMappedObjects();
+				CalcNotMappedComplete(connection1Status, this.mappingOperations.GetNotMappedObjectsCount(this.linkedTypesPair.Connection1Id));
+				CalcNotMappedComplete(connection2Status, this.mappingOperations.GetNotMappedObjectsCount(this.linkedTypesPair.Connection2Id));
+			});
+		}
 
 		private void OnExecutionProgress(JobStatus status)
 		{

@@ -1,15 +1,14 @@
 #region using ...
 
 
-using Torritix.QuickConnect.Common.Execution.ExecutionBase;
-using Torritix.QuickConnect.Common.ExecutionStorage;
-using Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using ConfigManagers = Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using static Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
 using Torritix.QuickConnect.Server.Execution.ExecutionBase;
 using Torritix.QuickConnect.ServiceModel.Internal;
 
 using NLog;
 
-using Managers = Torritix.QuickConnect.QcProjects.Managers;
+using Managers = Torritix.QuickConnect.Server.Managers;
 #endregion
 
 namespace Torritix.QuickConnect.Server.Execution.ExecutionJobs

@@ -2,15 +2,14 @@
 
 using System;
 
-using Torritix.QuickConnect.Common.Execution.ExecutionBase;
-using Torritix.QuickConnect.Common.ExecutionStorage;
-using Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using ConfigManagers = Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
+using static Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
 using Torritix.QuickConnect.Server.Execution.ExecutionBase;
 using Torritix.QuickConnect.ServiceModel.Internal;
 
 using NLog;
 
-using Managers = Torritix.QuickConnect.QcProjects.Managers;
+using Managers = Torritix.QuickConnect.Server.Managers;
 
 #endregion
 

@@ -4,8 +4,6 @@ using Torritix.QuickConnect.MappingStorage;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.Common;
-using Torritix.QuickConnect.ServiceModel.State.MappingContext;
-using Torritix.QuickConnect.ServiceModel.QueryHelpers;
 using Torritix.QuickConnect.ExecutionStorage;
 using Torritix.QuickConnect.Server.Calculators;
 using Torritix.QuickConnect.Server.Extensions;

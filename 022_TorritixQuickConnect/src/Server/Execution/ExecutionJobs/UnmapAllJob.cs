@@ -6,8 +6,7 @@ using Torritix.QuickConnect.UnifiedConnectorModel;
 namespace Torritix.QuickConnect.Server.Execution.ExecutionJobs
 {
     /// <summary>
-    /// Holds the mapping storage for the unmap-all work; the class shows no Execute override of its
-    /// own.
+    /// Clears all the mappings held in one mapping sub-storage.
     /// </summary>
     internal class UnmapAllJob : Execution.ExecutionBase.ExecutionBaseImpl
     {
@@ -17,6 +16,14 @@ namespace Torritix.QuickConnect.Server.Execution.ExecutionJobs
         public UnmapAllJob(IMappingSubStorage mappingSubStorage)
         {
             this.mappingSubStorage = mappingSubStorage;
+        }
+
+        /// <summary>
+        /// Removes every mapping of the type pair from the mapping storage.
+        /// </summary>
+        public override void Execute()
+        {
+            IF_NOT_SHOULD_STOP(this.mappingSubStorage.UnmapAll);
         }
     }
 }

@@ -3,8 +3,6 @@ using Torritix.QuickConnect.MappingStorage;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.Common;
-using Torritix.QuickConnect.ServiceModel.State.MappingContext;
-using Torritix.QuickConnect.ServiceModel.QueryHelpers;
 using Torritix.QuickConnect.ExecutionStorage;
 using Torritix.QuickConnect.Server.Execution.ExecutionBase;
 using NLog;
@@ -31,6 +29,19 @@ namespace Torritix.QuickConnect.Server.Execution.ExecutionJobs
 		}
 
 		public event EventHandler<JobExecutionProgressEventArgs> ExecutionProgress;
+
+		/// <summary>
+		/// Calculates the unmapping operations for the objects of the type pair that are mapped now.
+		/// </summary>
+		public override void Execute()
+		{
+			var operationsJobStatus = new UnmappingOperationsJobStatus(this.linkedTypesPair);
+			IF_NOT_SHOULD_STOP(() =>
+			{
+				this.mappingOperations.UnmapAlreadyMappedObjects(this.mappingSubStorage);
+				CalcUnmappingComplete(operationsJobStatus, this.mappingOperations.GetClearMappingOperationsCount());
+			});
+		}
 
 		private void OnExecutionProgress(JobStatus status)
 		{

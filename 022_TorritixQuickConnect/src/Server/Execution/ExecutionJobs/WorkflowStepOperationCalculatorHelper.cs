@@ -311,7 +311,7 @@ namespace Torritix.QuickConnect.Server.Execution.ExecutionJobs
                     // add data about current objects
                     this.mappingDictionary.AddDataFrom(this.currentStepRunContext.ExecutionStorage, false);
                 }
-                else if (this.currentStepRunContext.Mode == ExecutionMode.Simulation)
+                else if (this.currentStepRunContext.Mode == ExecutionMode.TestMode)
                 {
                     // adding mapping data from prev executed steps
                     IWorkflowStepExecutionStorage executedStepStorage = this.FindPrevExecutedStorageWithTypesPair(typesPair);

@@ -49,12 +49,12 @@ namespace Torritix.QuickConnect.Server.Execution.MappingExecution
             {
                 // The Starting event is raised before runConfiguration is read, so its handlers
                 // receive a null configuration.
-                OnExecutionProgress(DateTime.Now, ExecutionStage.Starting, null);
+                OnExecutionProgress(DateTime.Now, ExecutionStage.Started, null);
 
                 // We need RunConfiguration for all progress events
                 runConfiguration = runContext.ExecutionStorage.RunConfiguration;
 
-                OnExecutionProgress(DateTime.Now, ExecutionStage.Started, null);
+                OnExecutionProgress(DateTime.Now, ExecutionStage.Initialized, null);
 
                 // here we execute all inner steps
                 base.Execute();
@@ -80,7 +80,7 @@ namespace Torritix.QuickConnect.Server.Execution.MappingExecution
                 string messageFormat = runContext.IsUnmappingRun ? ErrorStrings.UnmappingStoppedByError : ErrorStrings.MappingStoppedByError;
                 string message = string.Format(messageFormat, Utils.BuildExceptionMessage(ex));
 
-                OnExecutionProgress(DateTime.Now, ExecutionStage.StoppedWithError, message);
+                OnExecutionProgress(DateTime.Now, ExecutionStage.Failed, message);
             }
             finally
             {
@@ -235,7 +235,7 @@ namespace Torritix.QuickConnect.Server.Execution.MappingExecution
                 counters = QcCounterCollectionUtils.MergeWithCounters(counters, eventArgs.Status.Counters);
             }
 
-            OnExecutionProgress(eventArgs.DateTime, ExecutionStage.Executing, null);
+            OnExecutionProgress(eventArgs.DateTime, ExecutionStage.InProgress, null);
         }
 
         private void InnerJob_NewMappingOperation(object sender, MappingOperationEventArgs eventArgs)
@@ -253,7 +253,7 @@ namespace Torritix.QuickConnect.Server.Execution.MappingExecution
 
         private static IEnumerable<IExecutionBase> BuildExecutionPlan(IMappingRunContext runContext)
         {
-            IMappingExecutionPlanBuilder planBuilder = ExecutionPlanBuilderFactory.CreateMappingExecutionPlanBuilder(runContext);
+            IExecutionPlanBuilder planBuilder = ExecutionPlanBuilderFactory.CreateMappingExecutionPlanBuilder(runContext);
             return planBuilder.BuildExecutionPlan();
         }
     }

@@ -29,7 +29,7 @@ namespace Torritix.QuickConnect.Server.Execution.MappingExecution
         {
             get
             {
-                return ExecutionMode.Apply;
+                return ExecutionMode.ApplyChanges;
             }
         }
 

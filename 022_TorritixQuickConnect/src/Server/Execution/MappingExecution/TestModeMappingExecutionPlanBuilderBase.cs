@@ -38,7 +38,7 @@ namespace Torritix.QuickConnect.Server.Execution.MappingExecution
                 
             // A full import is used only when duplicate anchors are not allowed and the connector
             // lacks cascade import; otherwise duplicate anchors are handled by the other job.
-            if (conn.DupAnchorStrategy == ServiceModel.Internal.AnchorStrategy.NoDuplicatesAllowed
+            if (conn.DupAnchorStrategy == ServiceModel.Internal.AnchorStrategy.Error
                 && !connector.SupportsCascadeImport)
             {
                 importJob = new ExecutionJobs.FullImportJob(connectorConnection, importStorage);

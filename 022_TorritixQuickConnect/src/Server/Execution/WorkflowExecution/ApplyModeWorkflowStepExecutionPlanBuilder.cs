@@ -95,7 +95,7 @@ namespace Torritix.QuickConnect.Server.Execution.WorkflowExecution
             // Only enabled handlers marked AfterRunParallel run here; handlers marked
             // BeforeRunParallel belong to the test mode plan.
             var postExtensions =
-                (from o in stepConfig.ExtensionHandlers where o.IsEnabled && o.HandlingMethodSeq == ServiceModel.HandlingMethodsSeq.AfterRunParallel select o.ExtensionCommand).ToArray();
+                (from o in stepConfig.ExtensionHandlers where o.IsEnabled && o.HandlingMethodSeq == ServiceModel.HandlingMethodsSeq.Post select o.ExtensionCommand).ToArray();
 
             if (postExtensions.Length > 0)
             {

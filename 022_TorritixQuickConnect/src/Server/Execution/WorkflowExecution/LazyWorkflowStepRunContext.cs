@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Torritix.QuickConnect.ConnectorSpace;
 using Torritix.QuickConnect.ExecutionStorage;
-using Torritix.QuickConnect.ProcessEngine;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.MappingStorage;
 

@@ -60,7 +60,7 @@ namespace Torritix.QuickConnect.Server.Execution.WorkflowExecution
             var isSourceReferencedObjectRulesUsed = UsedObjectTypesCalculator.IsSourceReferencedObjectRulesUsed(stepConfig);
             var isTargetReferencedObjectRulesUsed = UsedObjectTypesCalculator.IsTargetReferencedObjectRulesUsed(stepConfig);
             var preExtensions =
-                (from o in stepConfig.ExtensionHandlers where o.IsEnabled && o.HandlingMethodSeq == ServiceModel.HandlingMethodsSeq.BeforeRunParallel select o.ExtensionCommand).ToArray();
+                (from o in stepConfig.ExtensionHandlers where o.IsEnabled && o.HandlingMethodSeq == ServiceModel.HandlingMethodsSeq.Pre select o.ExtensionCommand).ToArray();
             // Pre extensions run before any import so that they can affect the data the step
             // reads.
             if (preExtensions.Length > 0)
@@ -161,10 +161,10 @@ namespace Torritix.QuickConnect.Server.Execution.WorkflowExecution
                 }
             }
 
-            // A plain full import is chosen only for a Unique anchor strategy on a connector
+            // A plain full import is chosen only when duplicate anchors are an error, on a connector
             // without cascade import; every other case uses the import that handles duplicate
             // anchors.
-            var generalJob = connection.DupAnchorStrategy == ServiceModel.Internal.AnchorStrategy.Unique && !supportsCascadeImport ?
+            var generalJob = connection.DupAnchorStrategy == ServiceModel.Internal.AnchorStrategy.Error && !supportsCascadeImport ?
                 (IExecutionBase)new FullImportJob(connector, storage) : new ConsiderDuplicateAnchorImportJob(connector, storage);
             
             return generalJob;

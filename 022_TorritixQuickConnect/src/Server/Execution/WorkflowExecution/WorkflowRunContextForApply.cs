@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Torritix.QuickConnect.ExecutionStorage;
-using Torritix.QuickConnect.ProcessEngine;
 using Torritix.QuickConnect.ServiceModel.Internal;
 
 namespace Torritix.QuickConnect.Server.Execution.WorkflowExecution
@@ -28,7 +27,7 @@ namespace Torritix.QuickConnect.Server.Execution.WorkflowExecution
         public override ExecutionMode Mode
         {
             // Always Commit, whatever mode the earlier run used.
-            get { return ExecutionMode.Commit; }
+            get { return ExecutionMode.ApplyChanges; }
         }
 
         protected override IWorkflowSyncHistoryRun WorkflowSyncHistoryRun
@@ -44,7 +43,7 @@ namespace Torritix.QuickConnect.Server.Execution.WorkflowExecution
             {
                 // A failed step stops the apply; steps already yielded have been handed to the
                 // caller.
-                if (stepRun.Status == RunStatus.Error)
+                if (stepRun.Status == RunStatus.Failed)
                 {
                     throw new System.InvalidOperationException(string.Format("Workflow step execution has failed with error: {0}. Data can't be applied!", stepRun.ErrorMessage));
                 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Torritix.QuickConnect.ExecutionStorage;
-using Torritix.QuickConnect.ProcessEngine;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
 

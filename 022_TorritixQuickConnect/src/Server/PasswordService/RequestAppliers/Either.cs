@@ -3,6 +3,14 @@ using System;
 namespace Torritix.QuickConnect.Server.PasswordService.RequestAppliers
 {
     /// <summary>
+    /// Result of a step that either failed (Left, holding the error) or succeeded (Right, holding
+    /// the value).
+    /// </summary>
+    abstract class Either<E, T>
+    {
+    }
+
+    /// <summary>
     /// Error case of the result type; holds the error value.
     /// </summary>
     class Left<E, T> : Either<E, T>

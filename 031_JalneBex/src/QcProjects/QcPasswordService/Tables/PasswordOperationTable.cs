@@ -3,7 +3,7 @@ namespace JalneBex.QcProjects.QcPasswordService.Tables
     using System.Data;
     using JalneBex.QcProjects.Tables;
 
-    internal class PasswordOperationTable : StorageTable
+    internal partial class PasswordOperationTable : StorageTable
     {
         public PasswordOperationTable()
             : base("ps_Operation")
@@ -25,6 +25,7 @@ namespace JalneBex.QcProjects.QcPasswordService.Tables
             this.Columns.AddColumn(RetryCountColumn);
             this.Columns.AddColumn(ServiceIdColumn);
             this.Columns.AddColumn(RequestColumn);
+            this.Columns.AddColumn(LockingGuidColumn);
         }
 
         public static readonly TableColumn IdColumn = new TableColumn("id", "bigint identity(1,1) not null", SqlDbType.Int, true);

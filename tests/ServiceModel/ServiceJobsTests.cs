@@ -1,0 +1,115 @@
+using System;
+using System.IO;
+using System.Linq;
+using Torritix.QuickConnect.ServiceModel;
+using Torritix.QuickConnect.ServiceModel.Internal;
+using Torritix.QuickConnect.UnifiedConnectorModel;
+using Torritix.QuickConnect.UnifiedConnectorModel.Internal;
+using Xunit;
+
+namespace Torritix.QuickConnect.Tests.ServiceModel
+{
+    [QcExtension("test upper", "Upper", "upper-cases its input", ExtensionTargets.ValueGenerationRule | ExtensionTargets.ConnectionHandler)]
+    internal class UpperCaseExtension : QcExtension
+    {
+        [QcExtensionParameter]
+        public string Suffix { get; set; }
+    }
+
+    public class ServiceJobsTests
+    {
+        [Fact]
+        public void SecureAttributesTravelEncryptedAndComeBackPlain()
+        {
+            using (Encryption encryption = Encryption.CreateNewEncryption(AlgorithmFactory.CreateAes256Algorithm()))
+            {
+                var encrypted = encryption.EncryptQcAttribute(new QcAttribute("pwd", new[] { "s3cret", "other" }));
+
+                Assert.True(encrypted.Encrypted && encrypted.Secure);
+                Assert.Equal("*****", encrypted.GetStringValue());
+                var decrypted = encryption.DecryptQcAttribute(encrypted);
+                Assert.False(decrypted.Encrypted);
+                Assert.Equal(new[] { "s3cret", "other" }, decrypted.Values.Cast<string>().ToArray());
+            }
+        }
+
+        [Fact]
+        public void SavingAnExtensionEncryptsOnlyItsSecureParametersOnce()
+        {
+            using (Encryption encryption = Encryption.CreateNewEncryption(AlgorithmFactory.CreateAes256Algorithm()))
+            {
+                var command = new ExtensionCommand { Id = "x" };
+                command.Parameters.Add(new ExtensionParameter("user", "bob", false));
+                command.DynamicParameters.Add(new ExtensionParameter("pwd", "s3cret", true));
+
+                encryption.EncryptExtension(command);
+                byte[] first = command.DynamicParameters["pwd"].EncryptedValue;
+                encryption.EncryptExtension(command);
+
+                Assert.False(command.Parameters["user"].IsEncrypted);
+                Assert.Same(first, command.DynamicParameters["pwd"].EncryptedValue);
+                Assert.Equal("s3cret", encryption.DecryptString(first));
+            }
+        }
+
+        [Fact]
+        public void PasswordHashesMatchOnlyForTheSamePassword()
+        {
+            using (Encryption encryption = Encryption.CreateNewEncryption(AlgorithmFactory.CreateAes256Algorithm()))
+            {
+                Assert.Equal(encryption.CreateMD5Hash("pass"), encryption.CreateMD5Hash("pass"));
+                Assert.NotEqual(encryption.CreateMD5Hash("pass"), encryption.CreateMD5Hash("Pass"));
+            }
+        }
+
+        [Fact]
+        public void WorkflowKeepsItsMailNotificationsThroughXml()
+        {
+            var workflow = new Workflow { Name = "w" };
+            workflow.EmailWorkflowNotificationConfig.EMailConfigId = Guid.NewGuid();
+            workflow.EmailWorkflowNotificationConfig.EmailNotifConfigs.Add(new EmailNotificationEventConfig
+            {
+                EMailNotificationEvent = EMailNotificationEvents.WorkflowCompletedWithError,
+                EMailRecipients = "ops@example.org",
+                EMailSubject = "failed",
+                NotificationStepsIndexes = "1-2"
+            });
+            workflow.Steps.Add(new WorkflowStep { Name = "s" });
+
+            var copy = XmlTools.CreateFromXmlString<Workflow>(workflow.XmlRepresentation);
+
+            Assert.Equal(workflow.EmailWorkflowNotificationConfig.EMailConfigId, copy.EmailWorkflowNotificationConfig.EMailConfigId);
+            var config = copy.EmailWorkflowNotificationConfig.EmailNotifConfigs.Single();
+            Assert.Equal(EMailNotificationEvents.WorkflowCompletedWithError, config.EMailNotificationEvent);
+            Assert.Equal("ops@example.org", config.EMailRecipients);
+            Assert.Equal("s", copy.Steps.Single().Name);
+        }
+
+        [Fact]
+        public void ExtensionsAreFoundThroughTheConfigurationFile()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(folder);
+            try
+            {
+                string config = Path.Combine(folder, QcExtensionsManager.ConfigurationFileName);
+                File.WriteAllText(config, "<extensions><extension assembly=\"missing.dll\" /><extension assembly=\""
+                    + typeof(ServiceJobsTests).Assembly.Location + "\" /></extensions>");
+
+                var manager = new QcExtensionsManager(config);
+
+                Assert.Equal("test upper", manager.GetExtensionInfos(ExtensionTargets.ConnectionHandler).Single().Id);
+                Assert.Empty(manager.GetExtensionAdapters(ExtensionTargets.WorkflowStepHandler));
+                var command = new ExtensionCommand { Id = "TEST UPPER" };
+                command.Parameters.Add(new ExtensionParameter("Suffix", "!", false));
+                Assert.Equal("!", manager.CreateExtensionAdapter(command).GetConfiguration().Parameters["Suffix"].Value);
+                Assert.Throws<ArgumentException>(() => manager.CreateExtensionAdapter("none"));
+                Assert.Empty(new QcExtensionsManager(Path.Combine(folder, "absent.config")).ExtensionAdapters);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+}
