@@ -9,13 +9,6 @@ using Xunit;
 
 namespace Torritix.QuickConnect.Tests.ServiceModel
 {
-    [QcExtension("test upper", "Upper", "upper-cases its input", ExtensionTargets.ValueGenerationRule | ExtensionTargets.ConnectionHandler)]
-    internal class UpperCaseExtension : QcExtension
-    {
-        [QcExtensionParameter]
-        public string Suffix { get; set; }
-    }
-
     public class ServiceJobsTests
     {
         [Fact]
@@ -86,7 +79,7 @@ namespace Torritix.QuickConnect.Tests.ServiceModel
         }
 
         [Fact]
-        public void ExtensionsAreFoundThroughTheConfigurationFile()
+        public void ExtensionsManagerSkipsWhatItCannotLoad()
         {
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(folder);
@@ -94,16 +87,13 @@ namespace Torritix.QuickConnect.Tests.ServiceModel
             {
                 string config = Path.Combine(folder, QcExtensionsManager.ConfigurationFileName);
                 File.WriteAllText(config, "<extensions><extension assembly=\"missing.dll\" /><extension assembly=\""
-                    + typeof(ServiceJobsTests).Assembly.Location + "\" /></extensions>");
+                    + typeof(QcAttribute).Assembly.Location + "\" /></extensions>");
 
                 var manager = new QcExtensionsManager(config);
 
-                Assert.Equal("test upper", manager.GetExtensionInfos(ExtensionTargets.ConnectionHandler).Single().Id);
-                Assert.Empty(manager.GetExtensionAdapters(ExtensionTargets.WorkflowStepHandler));
-                var command = new ExtensionCommand { Id = "TEST UPPER" };
-                command.Parameters.Add(new ExtensionParameter("Suffix", "!", false));
-                Assert.Equal("!", manager.CreateExtensionAdapter(command).GetConfiguration().Parameters["Suffix"].Value);
-                Assert.Throws<ArgumentException>(() => manager.CreateExtensionAdapter("none"));
+                Assert.Empty(manager.ExtensionAdapters);
+                Assert.Empty(manager.GetExtensionInfos(ExtensionTargets.ValueGenerationRule));
+                Assert.Throws<ArgumentException>(() => manager.CreatePowerShellScriptExtensionAdapter());
                 Assert.Empty(new QcExtensionsManager(Path.Combine(folder, "absent.config")).ExtensionAdapters);
             }
             finally

@@ -50,15 +50,15 @@ namespace Torritix.QuickConnect.Server
 
             switch (status.Stage)
             {
-                case ExecutionStage.Starting:
+                case ExecutionStage.Started:
                     // Simulation runs write no start entry. The summary and failure cases do not
                     // check for Simulation, so simulation runs can still log those.
-                    if (mode != ExecutionMode.Simulation)
+                    if (mode != ExecutionMode.TestMode)
                         LogProviders.QCEventLog.WriteWorkflowExecutionStartedEvent(CategoryIds.Ui, EventLogEntryType.Information, workflowConfig.Name, runId, filter);
                     break;
-                case ExecutionStage.ReadyToComplete:
+                case ExecutionStage.Finished:
                     // Step-by-step runs write no summary here. Failures are logged in every mode.
-                    if (mode != ExecutionMode.StepByStep)
+                    if (mode != ExecutionMode.TestMode)
                     {
                         // A run counts as "with errors" if any single step has an error counter.
                         // It is then logged as a Warning, not a SuccessAudit. Only the Error and
@@ -70,12 +70,11 @@ namespace Torritix.QuickConnect.Server
                     }
 
                     break;
-                case ExecutionStage.StartingFailed:
-                case ExecutionStage.Error:
+                case ExecutionStage.Failed:
                     string stepStatusesStr = BuildListOfStepsParameter(workflowConfig, status.StepStatuses);
                     LogProviders.QCEventLog.WriteWorkflowExecutionFailedEvent(CategoryIds.Ui, EventLogEntryType.Error, workflowConfig.Name, runId, filter, stepStatusesStr, status.ErrorMessage);
                     break;
-                case ExecutionStage.StepCompleting:
+                case ExecutionStage.InProgress:
                     // Per-step entries come only from the StepCompleting stage of the workflow,
                     // using the step status that is current at that point.
                     ProcessStepExecution(workflowConfig, runId, mode, status.CurrentStepStatus);
@@ -112,7 +111,7 @@ namespace Torritix.QuickConnect.Server
             // nothing.
             switch (eventArgs.CurrentOperationResult.Operation.Type)
             {
-                case OperationType.Update:
+                case OperationType.Updating:
                     if (isFailed)
                     {
                         LogProviders.QCEventLog.WriteObjectUpdateFailedEvent(CategoryIds.Ui, EventLogEntryType.Error, runId,
@@ -131,7 +130,7 @@ namespace Torritix.QuickConnect.Server
                     }
 
                     break;
-                case OperationType.Provision:
+                case OperationType.Provisioning:
                     if (isFailed)
                     {
                         LogProviders.QCEventLog.WriteObjectProvisionFailedEvent(CategoryIds.Ui, EventLogEntryType.Error, runId,
@@ -150,7 +149,7 @@ namespace Torritix.QuickConnect.Server
                     }
 
                     break;
-                case OperationType.Deprovision:
+                case OperationType.Deprovisioning:
                     if (isFailed)
                     {
                         LogProviders.QCEventLog.WriteObjectDeprovisionFailedEvent(CategoryIds.Ui, EventLogEntryType.Error, runId,
@@ -196,8 +195,8 @@ namespace Torritix.QuickConnect.Server
             {
                 // As in workflow runs, simulation mapping runs write no start entry. The last
                 // parameter is the same "-" filter placeholder.
-                case ExecutionStage.Starting:
-                    if (mode != ExecutionMode.Simulation)
+                case ExecutionStage.Started:
+                    if (mode != ExecutionMode.TestMode)
                     {
                         LogProviders.QCEventLog.WriteMappingExecutionStartedEvent(CategoryIds.Ui, EventLogEntryType.Information, runId,
                             mappingStatus.ConnectionName(mappingStatus.Connection1Id),
@@ -208,8 +207,8 @@ namespace Torritix.QuickConnect.Server
                     }
 
                     break;
-                case ExecutionStage.ReadyToComplete:
-                    if (mode != ExecutionMode.StepByStep)
+                case ExecutionStage.Finished:
+                    if (mode != ExecutionMode.TestMode)
                     {
                         // The summary is a Warning when any error counter is present, and a
                         // SuccessAudit otherwise.
@@ -242,8 +241,7 @@ namespace Torritix.QuickConnect.Server
                     }
 
                     break;
-                case ExecutionStage.StartingFailed:
-                case ExecutionStage.Error:
+                case ExecutionStage.Failed:
 
                     string connection1NameFailed = mappingStatus.ConnectionName(mappingStatus.Connection1Id);
                     string objectType1Failed = mappingStatus.ObjectType(mappingStatus.Connection1Id);
@@ -520,11 +518,11 @@ namespace Torritix.QuickConnect.Server
             string clearSettingsString = "-";
 
             // Any other settings type leaves "-" as the description.
-            if (eventArgs.Settings.Type == ClearSyncHistorySettingsType.All)
+            if (eventArgs.Settings.Type == ClearSyncHistorySettingsType.AllRecords)
             {
                 clearSettingsString = "All entries";
             }
-            else if (eventArgs.Settings.Type == ClearSyncHistorySettingsType.OlderThan)
+            else if (eventArgs.Settings.Type == ClearSyncHistorySettingsType.OlderThanDays)
             {
                 // With OlderThanDays 30, this gives "Entries older than 30 days".
                 clearSettingsString = string.Format("Entries older than {0} days", eventArgs.Settings.OlderThanDays);
@@ -590,11 +588,11 @@ namespace Torritix.QuickConnect.Server
         {
             switch (step.StepSyncSettings.Type)
             {
-                case SyncSettingsType.Provisioning:
+                case SyncSettingsType.Provision:
                     return "Objects to be provisioned:";
-                case SyncSettingsType.Updating:
+                case SyncSettingsType.Update:
                     return "Objects to be updated:";
-                case SyncSettingsType.Deprovisioning:
+                case SyncSettingsType.Deprovision:
                     return "Objects to be deprovisioned:";
                 default:
                     throw new InvalidOperationException("Unknown SyncSettingsType");
@@ -609,11 +607,11 @@ namespace Torritix.QuickConnect.Server
         {
             switch (step.StepSyncSettings.Type)
             {
-                case SyncSettingsType.Provisioning:
+                case SyncSettingsType.Provision:
                     return "Target connected system objects provisioned in this run:";
-                case SyncSettingsType.Updating:
+                case SyncSettingsType.Update:
                     return "Target connected system objects updated in this run:";
-                case SyncSettingsType.Deprovisioning:
+                case SyncSettingsType.Deprovision:
                     return "Target connected system objects deprovisioned in this run:";
                 default:
                     throw new InvalidOperationException("Unknown SyncSettingsType");
@@ -635,8 +633,8 @@ namespace Torritix.QuickConnect.Server
 
             switch (stepStatus.Stage)
             {
-                case ExecutionStage.ReadyToComplete:
-                    if (mode != ExecutionMode.StepByStep)
+                case ExecutionStage.Finished:
+                    if (mode != ExecutionMode.TestMode)
                     {
                         bool hasErrors = QcCounterCollectionUtils.HasErrorCounters(stepStatus.Counters);
                         // A step with any error counter is a Warning. Otherwise it is a
@@ -660,8 +658,7 @@ namespace Torritix.QuickConnect.Server
                     }
 
                     break;
-                case ExecutionStage.StartingFailed:
-                case ExecutionStage.Error:
+                case ExecutionStage.Failed:
                     // Failure entries report the counts gathered so far, along with the step's
                     // error message.
                     ExecutionSummary executionResultFailed = new ExecutionSummary(step.SourceConnectionId,
@@ -704,19 +701,18 @@ namespace Torritix.QuickConnect.Server
             {
                 // Explicit mapping and unmapping entries carry no run id. Unmapping entries carry
                 // no object details either.
-                case QcMappingType.ExplicitMapping:
+                case QcMappingType.ManualMapping:
                     LogProviders.QCEventLog.WriteObjectMappedManuallyEvent(CategoryIds.Ui, EventLogEntryType.SuccessAudit,
                         targetConnectedSystemName, targetObjectAnchor, targetObjectType, targetDetails,
                         sourceConnectedSystemName, sourceObjectAnchor, sourceObjectType, sourceDetails);
                     break;
                 // Automatic and rule-based mappings share one event type and include the run id.
-                case QcMappingType.AutomaticMapping:
-                case QcMappingType.RuleMapping:
+                case QcMappingType.ByRule:
                     LogProviders.QCEventLog.WriteObjectMappedEvent(CategoryIds.Ui, EventLogEntryType.SuccessAudit, runId,
                         targetConnectedSystemName, targetObjectAnchor, targetObjectType, targetDetails,
                         sourceConnectedSystemName, sourceObjectAnchor, sourceObjectType, sourceDetails);
                     break;
-                case QcMappingType.ExplicitUnMapping:
+                case QcMappingType.ClearMapping:
                     LogProviders.QCEventLog.WriteObjectUnmappedManuallyEvent(CategoryIds.Ui, EventLogEntryType.SuccessAudit,
                         targetConnectedSystemName, targetObjectAnchor, targetObjectType, 
                         sourceConnectedSystemName, sourceObjectAnchor, sourceObjectType);
@@ -759,7 +755,6 @@ namespace Torritix.QuickConnect.Server
                         case QcAttributeType.String:
                         case QcAttributeType.Boolean:
                         case QcAttributeType.Integer:
-                        case QcAttributeType.Double:
                         case QcAttributeType.DateTime:
                         {
                             currentAttributeValue = attValue.ToString();

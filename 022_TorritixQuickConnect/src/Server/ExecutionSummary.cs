@@ -20,33 +20,33 @@ namespace Torritix.QuickConnect.Server
       this.counters = counters;
     }
 
-    public string ProcessedSourceObjectsCount { get { return GetSourceObjectsCounterValue(QcCounterType.ProcessedCount); } }
-    public string NotMeetingScopeConditionsSourceObjectsCount { get { return GetSourceObjectsCounterValue(QcCounterType.NotMeetingScopeConditionsCount); } }
-    public string ProcessedTargetObjectsCount { get { return GetTargetObjectsCounterValue(QcCounterType.ProcessedCount); } }
-    public string NotMeetingScopeConditionsTargetObjectsCount { get { return GetTargetObjectsCounterValue(QcCounterType.NotMeetingScopeConditionsCount); } }
+    public string ProcessedSourceObjectsCount { get { return GetSourceObjectsCounterValue(QcCounterType.ImportedObjects); } }
+    public string NotMeetingScopeConditionsSourceObjectsCount { get { return GetSourceObjectsCounterValue(QcCounterType.FilteredObjects); } }
+    public string ProcessedTargetObjectsCount { get { return GetTargetObjectsCounterValue(QcCounterType.ImportedObjects); } }
+    public string NotMeetingScopeConditionsTargetObjectsCount { get { return GetTargetObjectsCounterValue(QcCounterType.FilteredObjects); } }
 
-    public string MappedSourceObjectsCount { get { return GetSourceObjectsCounterValue(QcCounterType.PreviouslyMappedCount); } }
-    public string MappedTargetObjectsCount { get { return GetTargetObjectsCounterValue(QcCounterType.PreviouslyMappedCount); } }
+    public string MappedSourceObjectsCount { get { return GetSourceObjectsCounterValue(QcCounterType.AlreadyMappedObjects); } }
+    public string MappedTargetObjectsCount { get { return GetTargetObjectsCounterValue(QcCounterType.AlreadyMappedObjects); } }
 
-    public string ToMapSourceObjectsCount { get { return GetSourceObjectsCounterValue(QcCounterType.ToMapCount); } }
-    public string SourceAmbiguityCount { get { return GetSourceObjectsCounterValue(QcCounterType.AmbiguityCount); } }
-    public string ToMapTargetObjectsCount { get { return GetTargetObjectsCounterValue(QcCounterType.ToMapCount); } }
-    public string TargetAmbiguityCount { get { return GetTargetObjectsCounterValue(QcCounterType.AmbiguityCount); } }
+    public string ToMapSourceObjectsCount { get { return GetSourceObjectsCounterValue(QcCounterType.ObjectsToMap); } }
+    public string SourceAmbiguityCount { get { return GetSourceObjectsCounterValue(QcCounterType.AmbiguityObjects); } }
+    public string ToMapTargetObjectsCount { get { return GetTargetObjectsCounterValue(QcCounterType.ObjectsToMap); } }
+    public string TargetAmbiguityCount { get { return GetTargetObjectsCounterValue(QcCounterType.AmbiguityObjects); } }
 
-    public string ToUnmapSourceObjectsCount { get { return GetSourceObjectsCounterValue(QcCounterType.ToUnmapCount); } }
-    public string ToUnmapTargetObjectsCount { get { return GetTargetObjectsCounterValue(QcCounterType.ToUnmapCount); } }
-    public string NotMappedSourceObjectsCount { get { return GetSourceObjectsCounterValue(QcCounterType.NotMappedCount); } }
-    public string NotMappedTargetObjectsCount { get { return GetTargetObjectsCounterValue(QcCounterType.NotMappedCount); } }
+    public string ToUnmapSourceObjectsCount { get { return GetSourceObjectsCounterValue(QcCounterType.ObjectsToUnmap); } }
+    public string ToUnmapTargetObjectsCount { get { return GetTargetObjectsCounterValue(QcCounterType.ObjectsToUnmap); } }
+    public string NotMappedSourceObjectsCount { get { return GetSourceObjectsCounterValue(QcCounterType.NotMappedObjects); } }
+    public string NotMappedTargetObjectsCount { get { return GetTargetObjectsCounterValue(QcCounterType.NotMappedObjects); } }
 
-    public string MappedInThisRunSourceObjectsCount { get { return GetSourceObjectsCounterValue(QcCounterType.MappedInRunCount); } }
-    public string MappedInThisRunTargetObjectsCount { get { return GetTargetObjectsCounterValue(QcCounterType.MappedInRunCount); } }
-    public string UnmappedInThisRunSourceObjectsCount { get { return GetSourceObjectsCounterValue(QcCounterType.UnmappedInRunCount); } }
-    public string UnmappedInThisRunTargetObjectsCount { get { return GetTargetObjectsCounterValue(QcCounterType.UnmappedInRunCount); } }
+    public string MappedInThisRunSourceObjectsCount { get { return GetSourceObjectsCounterValue(QcCounterType.MappedObjects); } }
+    public string MappedInThisRunTargetObjectsCount { get { return GetTargetObjectsCounterValue(QcCounterType.MappedObjects); } }
+    public string UnmappedInThisRunSourceObjectsCount { get { return GetSourceObjectsCounterValue(QcCounterType.UnmappedObjects); } }
+    public string UnmappedInThisRunTargetObjectsCount { get { return GetTargetObjectsCounterValue(QcCounterType.UnmappedObjects); } }
 
-    public string ObjectsToBeProcessedCount { get { return GetOperationsCounterValue(QcCounterType.OperationsToExecuteCount); } }
-    public string OperationCreationErrorsCount { get { return GetOperationsCounterValue(QcCounterType.OperationsCreationErrorsCount); } }
-    public string ObjectsProcessedCount { get { return GetOperationsCounterValue(QcCounterType.ExecutedOperationsCount); } }
-    public string ObjectsProcessedErrorsCount { get { return GetOperationsCounterValue(QcCounterType.ExecutedOperationsWithErrorsCount); } }
+    public string ObjectsToBeProcessedCount { get { return GetOperationsCounterValue(QcCounterType.TestModeOperations); } }
+    public string OperationCreationErrorsCount { get { return GetOperationsCounterValue(QcCounterType.OperationCreationErrors); } }
+    public string ObjectsProcessedCount { get { return GetOperationsCounterValue(QcCounterType.SuccessOperations); } }
+    public string ObjectsProcessedErrorsCount { get { return GetOperationsCounterValue(QcCounterType.FailedOperations); } }
 
     private string GetSourceObjectsCounterValue(QcCounterType counterType)
     {

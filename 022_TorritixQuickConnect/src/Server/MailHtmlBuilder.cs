@@ -39,7 +39,7 @@ namespace Torritix.QuickConnect.Server
 
             // An error message means Failed; without one, any step with error counters gives
             // IsRunning, shown as "partially succeeded"; otherwise Successed.
-            var runStatus = String.IsNullOrEmpty(workflowStatus.ErrorMessage) ? (workflowStatus.StepStatuses.Any(stepStatus => QcCounterCollectionUtils.HasErrorCounters(stepStatus.Counters)) ? RunStatus.IsRunning : RunStatus.Successed) : RunStatus.Failed;
+            var runStatus = String.IsNullOrEmpty(workflowStatus.ErrorMessage) ? (workflowStatus.StepStatuses.Any(stepStatus => QcCounterCollectionUtils.HasErrorCounters(stepStatus.Counters)) ? RunStatus.PartialSuccess : RunStatus.Success) : RunStatus.Failed;
 
             sb.Append(GetStartPart());
             // Both start and finish show the time the mail is built, not the actual run times.
@@ -119,10 +119,10 @@ namespace Torritix.QuickConnect.Server
             sb.Append(@"<table style=""width: 700px; padding: 10px; background-color: #FFF7B4;"">" +
                     @"<tr>" +
                     @"<td width=""55""> " +
-                    (runStatus == RunStatus.IsRunning ? GetImage(IMG_PART) : runStatus == RunStatus.Successed ? GetImage(IMG_SUCC) : GetImage(IMG_FAIL))
+                    (runStatus == RunStatus.PartialSuccess ? GetImage(IMG_PART) : runStatus == RunStatus.Success ? GetImage(IMG_SUCC) : GetImage(IMG_FAIL))
                     + "</td>" +
                     @"<td style=""font-size:16;"">Synchronization steps " +
-                    (runStatus == RunStatus.IsRunning ? "partially succeeded" : runStatus == RunStatus.Successed ? "successfully completed" : "aborted")
+                    (runStatus == RunStatus.PartialSuccess ? "partially succeeded" : runStatus == RunStatus.Success ? "successfully completed" : "aborted")
                     + "</td>" +
                     "</tr>");
 
@@ -191,22 +191,22 @@ namespace Torritix.QuickConnect.Server
 
             // TryGetValue leaves the out variable null when a counter is absent, and GetVal turns
             // that into null.
-            counters.TryGetValue(new ObjectsCounterDescriptor(QcCounterType.ProcessedObjects, source), out srcValue);
-            counters.TryGetValue(new ObjectsCounterDescriptor(QcCounterType.ProcessedObjects, target), out targetValue);
+            counters.TryGetValue(new ObjectsCounterDescriptor(QcCounterType.ImportedObjects, source), out srcValue);
+            counters.TryGetValue(new ObjectsCounterDescriptor(QcCounterType.ImportedObjects, target), out targetValue);
             sb.Append(GetStepCountersLine("Processed objects:", GetVal(srcValue), GetVal(targetValue)));
 
-            counters.TryGetValue(new ObjectsCounterDescriptor(QcCounterType.ObjectsNotMeetingScopeConditions, source), out srcValue);
-            counters.TryGetValue(new ObjectsCounterDescriptor(QcCounterType.ObjectsNotMeetingScopeConditions, target), out targetValue);
+            counters.TryGetValue(new ObjectsCounterDescriptor(QcCounterType.FilteredObjects, source), out srcValue);
+            counters.TryGetValue(new ObjectsCounterDescriptor(QcCounterType.FilteredObjects, target), out targetValue);
             sb.Append(GetStepCountersLine("Objects not meeting scope conditions:", GetVal(srcValue), GetVal(targetValue)));
 
             counters.TryGetValue(new ObjectsCounterDescriptor(QcCounterType.MappedObjects, source), out srcValue);
             counters.TryGetValue(new ObjectsCounterDescriptor(QcCounterType.MappedObjects, target), out targetValue);
             sb.Append(GetStepCountersLine("Mapped objects:", GetVal(srcValue), GetVal(targetValue)));
 
-            counters.TryGetValue(new ObjectsCounterDescriptor(QcCounterType.ObjectsWithChanges, source), out srcValue);
+            counters.TryGetValue(new ObjectsCounterDescriptor(QcCounterType.NotFilteredObjects, source), out srcValue);
             // Ambiguous objects are shown as the error part of the "Objects to map" row.
             counters.TryGetValue(new ObjectsCounterDescriptor(QcCounterType.AmbiguityObjects, source), out srcPotentialError);
-            counters.TryGetValue(new ObjectsCounterDescriptor(QcCounterType.ObjectsWithChanges, target), out targetValue);
+            counters.TryGetValue(new ObjectsCounterDescriptor(QcCounterType.NotFilteredObjects, target), out targetValue);
             counters.TryGetValue(new ObjectsCounterDescriptor(QcCounterType.AmbiguityObjects, target), out targetPotentialError);
             sb.Append(GetStepCountersLine("Objects to map:", GetVal(srcValue), GetVal(targetValue), GetVal(srcPotentialError), GetVal(targetPotentialError)));
 

@@ -36,7 +36,7 @@ namespace Torritix.QuickConnect.Server
 
             // Test runs are reported only when they were rolled back; every other test stage is
             // dropped here.
-            if ((mode == ExecutionMode.Test) && (stage != ExecutionStage.RolledBack))
+            if ((mode == ExecutionMode.TestMode) && (stage != ExecutionStage.Stopped))
             {
                 return;
             }
@@ -44,9 +44,9 @@ namespace Torritix.QuickConnect.Server
             // Only terminal stages produce a report; progress updates in other stages are ignored.
             switch (stage)
             {
-                case ExecutionStage.Completed:
+                case ExecutionStage.Finished:
                 case ExecutionStage.Failed:
-                case ExecutionStage.RolledBack:
+                case ExecutionStage.Stopped:
                     CheckAndSendRunResultsNotification(eventArgs, eventArgs.Status.ServiceName);
                     break;
             }
@@ -70,7 +70,7 @@ namespace Torritix.QuickConnect.Server
             // continue or break.
             foreach (var notificationConfig in workflow.EmailWorkflowNotificationConfig.EmailNotifConfigs)
             {
-                if (notificationConfig.EMailNotificationEvent == EMailNotificationEvents.AlwaysNotify)
+                if (notificationConfig.EMailNotificationEvent == EMailNotificationEvents.WorkflowCompleted)
                 {
                     notificationConfigurations.Add(notificationConfig);
                     continue;
@@ -121,11 +121,11 @@ namespace Torritix.QuickConnect.Server
         {
             IQcCounter counter = null;
             return (stepStatus.Counters.TryGetValue(
-                         new ObjectsCounterDescriptor(QcCounterType.CreateErrors, workflow.Steps[stepStatus.StepId].SourceConnectionId),
+                         new ObjectsCounterDescriptor(QcCounterType.OperationCreationErrors, workflow.Steps[stepStatus.StepId].SourceConnectionId),
                          out counter)
                      && counter.Value > 0)
                     || (stepStatus.Counters.TryGetValue(
-                         new ObjectsCounterDescriptor(QcCounterType.CreateErrors, workflow.Steps[stepStatus.StepId].TargetConnectionId),
+                         new ObjectsCounterDescriptor(QcCounterType.OperationCreationErrors, workflow.Steps[stepStatus.StepId].TargetConnectionId),
                          out counter)
                      && counter.Value > 0);
         }
@@ -188,14 +188,14 @@ namespace Torritix.QuickConnect.Server
             {
                 switch (currentConfig.ConfigType)
                 {
-                    case EmailConfigType.SMTP:
+                    case EmailConfigType.Smtp:
                         EmailSmtpConfig smtpConfig = currentConfig.Config as EmailSmtpConfig;
                         if (smtpConfig.UserPassword.IsEncrypted)
                         {
                             smtpConfig.UserPassword.Value = ServiceEnvironment.Instance.SharedEncryption.DecryptString(smtpConfig.UserPassword.EncryptedValue);
                         }
                         break;
-                    case EmailConfigType.MAPI:
+                    case EmailConfigType.Exchange:
                     default:
                         // Only SMTP is handled; a MAPI or unknown config anywhere in the
                         // enumeration throws, even if this workflow does not use it.
@@ -254,10 +254,10 @@ namespace Torritix.QuickConnect.Server
         {
             switch (mailConfig.ConfigType)
             {
-                case EmailConfigType.SMTP:
+                case EmailConfigType.Smtp:
                     EmailSmtpConfig smtpConfig = mailConfig.Config as EmailSmtpConfig;
                     return new MailAddress(smtpConfig.SenderEmail, smtpConfig.SenderName);
-                case EmailConfigType.MAPI:
+                case EmailConfigType.Exchange:
                 default:
                     throw new NotSupportedException();
             }

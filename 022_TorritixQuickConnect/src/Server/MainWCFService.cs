@@ -719,7 +719,7 @@ namespace Torritix.QuickConnect.Server
                         calculator = new ProvisionOperationCalculator(syncSettings.AsProvisionSyncSettings,
                             sourceContext, targetContext, step.SourceObjectType, step.TargetObjectType, extensionProcessor, calculatorHelper, SingleObjectOperationDetailsKeeper.Instance);
 
-                        operation.Type = OperationType.Provision;
+                        operation.Type = OperationType.Provisioning;
                         operation.OperationRequest = RequestFactory.CreateProvisionRequest();
 
                         break;
@@ -727,7 +727,7 @@ namespace Torritix.QuickConnect.Server
                         calculator = new UpdateOperationCalculator(syncSettings.AsUpdateSyncSettings,
                             sourceContext, targetContext, step.SourceObjectType, step.TargetObjectType, extensionProcessor, calculatorHelper, SingleObjectOperationDetailsKeeper.Instance);
 
-                        operation.Type = OperationType.Update;
+                        operation.Type = OperationType.Updating;
                         operation.OperationRequest = RequestFactory.CreateUpdateRequest();
 
                         break;
@@ -735,7 +735,7 @@ namespace Torritix.QuickConnect.Server
                         calculator = new DeprovisionOperationCalculator(syncSettings.AsDeprovisionSyncSettings,
                             sourceContext, targetContext, step.SourceObjectType, step.TargetObjectType, extensionProcessor, calculatorHelper, SingleObjectOperationDetailsKeeper.Instance);
 
-                        operation.Type = OperationType.Deprovision;
+                        operation.Type = OperationType.Deprovisioning;
                         operation.OperationRequest = RequestFactory.CreateDeprovisionRequest();
 
                         break;

@@ -72,42 +72,42 @@ namespace Torritix.QuickConnect.Server
             var connection1Id = configuration.Connection1Id;
             var connection2Id = configuration.Connection2Id;
 
-            counters.Add(new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.ImportedObjectsCount, connection1Id),
+            counters.Add(new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.ImportedObjects, connection1Id),
                                    mappingExecutionStorage.GetImportStorage(connection1Id).GetImportedObjectsCount()));
-            counters.Add(new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.ImportedObjectsCount, connection2Id),
+            counters.Add(new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.ImportedObjects, connection2Id),
                                    mappingExecutionStorage.GetImportStorage(connection2Id).GetImportedObjectsCount()));
 
-            counters.Add(new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.FilteredObjectsCount, connection1Id),
+            counters.Add(new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.FilteredObjects, connection1Id),
                                    mappingExecutionStorage.GetImportStorage(connection1Id).GetImportedFilteredObjectsCount()));
-            counters.Add(new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.FilteredObjectsCount, connection2Id),
+            counters.Add(new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.FilteredObjects, connection2Id),
                                    mappingExecutionStorage.GetImportStorage(connection2Id).GetImportedFilteredObjectsCount()));
 
             var mappedObjectsCount = mappingExecutionStorage.MappingOperations.GetAlreadyMappedOperationsCount();
-            counters.Add(new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.AlreadyMappedObjectsCount, connection1Id),
+            counters.Add(new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.AlreadyMappedObjects, connection1Id),
                                    mappedObjectsCount));
-            counters.Add(new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.AlreadyMappedObjectsCount, connection2Id),
+            counters.Add(new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.AlreadyMappedObjects, connection2Id),
                                    mappedObjectsCount));
 
             var mappingOperationsCount = mappingExecutionStorage.MappingOperations.GetNewMappingOperationsCount();
-            counters.Add(new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.ReadyForMappingObjectsCount, connection1Id),
+            counters.Add(new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.ObjectsToMap, connection1Id),
                                    mappingOperationsCount));
-            counters.Add(new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.ReadyForMappingObjectsCount, connection2Id),
+            counters.Add(new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.ObjectsToMap, connection2Id),
                                    mappingOperationsCount));
 
             var clearMappingOperationsCount = mappingExecutionStorage.MappingOperations.GetClearMappingOperationsCount();
-            counters.Add(new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.ClearMappingOperationsCount, connection1Id),
+            counters.Add(new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.ObjectsToUnmap, connection1Id),
                                    clearMappingOperationsCount));
-            counters.Add(new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.ClearMappingOperationsCount, connection2Id),
+            counters.Add(new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.ObjectsToUnmap, connection2Id),
                                    clearMappingOperationsCount));
 
-            counters.Add(new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.AmbiguityObjectsCount, connection1Id),
+            counters.Add(new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.AmbiguityObjects, connection1Id),
                                    mappingExecutionStorage.MappingOperations.GetAmbiguityObjectsCount(connection1Id)));
-            counters.Add(new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.AmbiguityObjectsCount, connection2Id),
+            counters.Add(new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.AmbiguityObjects, connection2Id),
                                    mappingExecutionStorage.MappingOperations.GetAmbiguityObjectsCount(connection2Id)));
 
-            counters.Add(new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.NotMappedObjectsCount, connection1Id),
+            counters.Add(new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.NotMappedObjects, connection1Id),
                                   mappingExecutionStorage.MappingOperations.GetNotMappedObjectsCount(connection1Id)));
-            counters.Add(new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.NotMappedObjectsCount, connection2Id),
+            counters.Add(new QcCounterImpl(new ObjectsCounterDescriptor(QcCounterType.NotMappedObjects, connection2Id),
                                   mappingExecutionStorage.MappingOperations.GetNotMappedObjectsCount(connection2Id)));
 
             return new MappingCountersChangedEventArgs(DateTime.Now, mappingRunId, counters);

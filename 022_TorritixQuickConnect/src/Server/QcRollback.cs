@@ -88,9 +88,9 @@ namespace Torritix.QuickConnect.Server
         {
             // Only update, delete and provision operations can be undone; any other type is
             // rejected further down.
-            if (operation.Type == ServiceModel.Internal.OperationType.Update ||
-                operation.Type == ServiceModel.Internal.OperationType.Delete ||
-                operation.Type == ServiceModel.Internal.OperationType.Provision)
+            if (operation.Type == ServiceModel.Internal.OperationType.Updating ||
+                operation.Type == ServiceModel.Internal.OperationType.Deprovisioning ||
+                operation.Type == ServiceModel.Internal.OperationType.Provisioning)
             {
                 // The pool owns the connector connections for this call and releases them when it
                 // is disposed. The connectors obtained from it must not be used after this block
@@ -341,7 +341,7 @@ namespace Torritix.QuickConnect.Server
             // provision is a deprovision.
             var rollbackOperation = new RollbackOperation
             {
-                Type = ServiceModel.Internal.OperationType.Update,
+                Type = ServiceModel.Internal.OperationType.Updating,
                 SourceConnectionId = originalOperation.SourceConnectionId,
                 TargetConnectionId = originalOperation.TargetConnectionId,
                 SourceObject = reimportedSourceEntry,
@@ -359,16 +359,16 @@ namespace Torritix.QuickConnect.Server
                 switch (originalOperation.OperationRequest.Type)
                 {
                     case ServiceModel.Internal.RequestType.Provision:
-                        rollbackOperation.Type = ServiceModel.Internal.OperationType.Provision;
+                        rollbackOperation.Type = ServiceModel.Internal.OperationType.Provisioning;
                         nestedOperations = originalOperation.OperationRequest.AsProvisionRequest().NestedOperations;
                         break;
                     case ServiceModel.Internal.RequestType.Update:
-                        rollbackOperation.Type = ServiceModel.Internal.OperationType.Update;
+                        rollbackOperation.Type = ServiceModel.Internal.OperationType.Updating;
                         updatedRefAttributes = originalOperation.OperationRequest.AsUpdateRequest().UpdatedRefAttributes;
                         nestedOperations = originalOperation.OperationRequest.AsUpdateRequest().NestedOperations;
                         break;
                     case ServiceModel.Internal.RequestType.Deprovision:
-                        rollbackOperation.Type = ServiceModel.Internal.OperationType.Update;
+                        rollbackOperation.Type = ServiceModel.Internal.OperationType.Updating;
                         updatedRefAttributes = originalOperation.OperationRequest.AsDeprovisionRequest().UpdatedRefAttributes;
                         nestedOperations = originalOperation.OperationRequest.AsDeprovisionRequest().NestedOperations;
                         break;

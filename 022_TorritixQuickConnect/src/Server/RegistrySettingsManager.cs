@@ -316,13 +316,13 @@ namespace Torritix.QuickConnect.Server
     {
       /// <summary>
       /// The algorithm is stored as the enum member's name. The default is the name of
-      /// AlgorithmTypes.AES.
+      /// AlgorithmTypes.Aes.
       /// </summary>
       public static readonly RegistryTools.RegistryStructureItem<EncryptionAlgorithm> AlgorithmTypeItem = new RegistryTools.RegistryStructureItem<EncryptionAlgorithm>()
       {
         Name = "Encryption Algorithm",
         ItemType = typeof(string),
-        DefaultValue = AlgorithmTypes.AES.ToString(),
+        DefaultValue = AlgorithmTypes.Aes.ToString(),
         GetFunc = e => e.AlgorithmType,
         SetFunc = (e, value) => e.AlgorithmType = (AlgorithmTypes)Enum.Parse(typeof(AlgorithmTypes), (string)value)
       };

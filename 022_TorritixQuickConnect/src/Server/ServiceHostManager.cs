@@ -323,7 +323,7 @@ namespace Torritix.QuickConnect.Server
             }
             else
             {
-                return ServiceHostOpeningResult.Fail;
+                return ServiceHostOpeningResult.OtherError;
             }
         }
 

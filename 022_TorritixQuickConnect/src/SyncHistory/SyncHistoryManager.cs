@@ -278,23 +278,23 @@ namespace Torritix.QuickConnect.SyncHistory {
                 Boolean hasErrors = eventArgs.Status.StepStatuses.Any(stepStatus => QcCounterCollectionUtils.HasErrorCounters(stepStatus.Counters));
                 dbManager.UpdateWorkflowRun(runId, eventArgs.Status.EndTime, eventArgs.Status.ErrorMessage, hasErrors);
             }
-            if (eventArgs.Status.Stage == ExecutionStage.Processing) {
+            if (eventArgs.Status.Stage == ExecutionStage.InProgress) {
                 var currentStepStatus = eventArgs.Status.CurrentStepStatus;
                 long currentStepRunId = currentStepStatus.StepRunId;
                 switch (currentStepStatus.Stage)
                 {
-                    case ExecutionStage.Preparing:
+                    case ExecutionStage.Started:
                         // The step configuration is kept for every mode except QuickRun, so
                         // GetWorkflowStepRunConfiguration has no saved configuration for a quick
                         // run step.
-                        if (executionMode != ExecutionMode.QuickRun) {
+                        if (executionMode != ExecutionMode.ApplyChanges) {
                             dbManager.UpdateWorkflowStepRun(runId, currentStepRunId, eventArgs.CurrentStepRunConfiguration);
                         }
                         break;
-                    case ExecutionStage.Deleting:
+                    case ExecutionStage.InProgress:
                         // Intermediate counters during deletion are saved only in Normal mode.
                         // Other modes record counters only when the step finishes.
-                        if (executionMode == ExecutionMode.Normal)
+                        if (executionMode == ExecutionMode.Full)
                         {
                             dbManager.UpdateWorkflowStepRun(runId, currentStepRunId, currentStepStatus.Counters);
                         }
@@ -352,8 +352,8 @@ namespace Torritix.QuickConnect.SyncHistory {
             // Finished and Failed write the same end time, error message and counters; only the
             // stage value differs.
             switch (eventArgs.Status.Stage) {
-                case ExecutionStage.Preparing:
-                    if (executionMode != ExecutionMode.QuickRun) {
+                case ExecutionStage.Started:
+                    if (executionMode != ExecutionMode.ApplyChanges) {
                         dbManager.UpdateMappingRun(runId, eventArgs.RunConfiguration);
                     }
                     break;
@@ -366,8 +366,8 @@ namespace Torritix.QuickConnect.SyncHistory {
                 // In Normal mode deletion only refreshes the counters. In any other mode deletion
                 // is treated as the end of the run: the event time is saved as the end time with
                 // no error message.
-                case ExecutionStage.Deleting:
-                    if (executionMode == ExecutionMode.Normal)
+                case ExecutionStage.InProgress:
+                    if (executionMode == ExecutionMode.Full)
                     {
                         dbManager.UpdateMappingRun(runId, eventArgs.Status.Counters);
                     }

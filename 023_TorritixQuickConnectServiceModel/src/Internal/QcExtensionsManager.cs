@@ -51,26 +51,35 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
 
             foreach (Assembly assembly in LoadListedAssemblies())
             {
-                foreach (Type type in GetLoadableTypes(assembly))
+                try
                 {
-                    try
+                    foreach (Type type in GetLoadableTypes(assembly))
                     {
-                        if (!QcExtensionAdapter.IsExtensionType(type))
-                            continue;
-
-                        var adapter = new QcExtensionAdapter((QcExtension)Activator.CreateInstance(type));
-                        if (types.ContainsKey(adapter.Id))
+                        try
                         {
-                            log.Warn("Extension id '{0}' of {1} is taken by {2}; skipped.", adapter.Id, type, types[adapter.Id]);
-                            continue;
+                            IExtensionAdapter adapter = CreateAdapterIfExtension(type);
+                            if (adapter == null)
+                                continue;
+
+                            if (types.ContainsKey(adapter.Id))
+                            {
+                                log.Warn("Extension id '{0}' of {1} is taken by {2}; skipped.", adapter.Id, type, types[adapter.Id]);
+                                continue;
+                            }
+                            types.Add(adapter.Id, type);
+                            adapters.Add(adapter);
                         }
-                        types.Add(adapter.Id, type);
-                        adapters.Add(adapter);
+                        catch (Exception ex) when (!(ex is TypeLoadException))
+                        {
+                            log.Warn("Extension class {0} can't be loaded: {1}", type, ex.Message);
+                        }
                     }
-                    catch (Exception ex)
-                    {
-                        log.Warn("Extension class {0} can't be loaded: {1}", type, ex.Message);
-                    }
+                }
+                catch (TypeLoadException ex)
+                {
+                    // The extension base class itself does not load where WPF is missing (its
+                    // pages are WPF controls), and then no extension of the assembly can.
+                    log.Warn("Extensions of {0} can't be loaded: {1}", assembly, ex.Message);
                 }
             }
 
@@ -119,12 +128,24 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
             if (id == null || !extensionTypes.TryGetValue(id, out type))
                 throw new ArgumentException(string.Format("Extension '{0}' is not installed.", id), "id");
 
-            return new QcExtensionAdapter((QcExtension)Activator.CreateInstance(type));
+            return NewAdapter(type);
         }
 
         public IExtensionAdapter CreatePowerShellScriptExtensionAdapter()
         {
             return CreateExtensionAdapter(PowerShellScriptExtensionId);
+        }
+
+        // The extension classes are touched only in these two methods, so that a platform where
+        // they don't load fails here, where the callers catch it, and not in their own compiling.
+        private static IExtensionAdapter CreateAdapterIfExtension(Type type)
+        {
+            return QcExtensionAdapter.IsExtensionType(type) ? NewAdapter(type) : null;
+        }
+
+        private static IExtensionAdapter NewAdapter(Type type)
+        {
+            return new QcExtensionAdapter((QcExtension)Activator.CreateInstance(type));
         }
 
         private IEnumerable<Assembly> LoadListedAssemblies()

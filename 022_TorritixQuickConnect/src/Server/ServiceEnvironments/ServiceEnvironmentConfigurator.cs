@@ -78,21 +78,21 @@ namespace Torritix.QuickConnect.Server.ServiceEnvironments
 
             if (encryptionAlgorithm != null)
             {
-                if (encryptionAlgorithm.AlgorithmType == AlgorithmTypes.Aes256)
+                if (encryptionAlgorithm.AlgorithmType == AlgorithmTypes.Aes)
                 {
                     algorithm = AlgorithmFactory.CreateAes256Algorithm();
                     algorithm.AesAlgorithm.KeySize = encryptionAlgorithm.KeySize;
                     algorithm.AesAlgorithm.BlockSize = encryptionAlgorithm.BlockSize;
                     algorithm.AesAlgorithm.FeedbackSize = encryptionAlgorithm.FeedbackSize;
                 }
-                else if (encryptionAlgorithm.AlgorithmType == AlgorithmTypes.Rijndael256)
+                else if (encryptionAlgorithm.AlgorithmType == AlgorithmTypes.Rijndael)
                 {
                     algorithm = AlgorithmFactory.CreateRijndael256Algorithm();
                     algorithm.RijndaelAlgorithm.KeySize = encryptionAlgorithm.KeySize;
                     algorithm.RijndaelAlgorithm.BlockSize = encryptionAlgorithm.BlockSize;
                     algorithm.RijndaelAlgorithm.FeedbackSize = encryptionAlgorithm.FeedbackSize;
                 }
-                else if (encryptionAlgorithm.AlgorithmType == AlgorithmTypes.RSA1024)
+                else if (encryptionAlgorithm.AlgorithmType == AlgorithmTypes.RSA)
                 {
                     algorithm = AlgorithmFactory.CreateRSA1024Algorithm();
                     algorithm.RSAAlgorithm.KeySize = encryptionAlgorithm.KeySize;

@@ -322,7 +322,7 @@ namespace Torritix.QuickConnect.Server.SyncHistory
         {
             MappingData mappingData = new MappingData();
             // Manual matches are recorded as PreExisting.
-            mappingData.MappingType = QcMappingType.PreExisting;
+            mappingData.MappingType = QcMappingType.ManualMapping;
 
             // add the first object
             mappingData.Anchor[obj1.ConnectionId] = AnchorBuilder.CreateAnchor(obj1.ObjectEntry, connection1.UniqueIdAttributes);

@@ -92,7 +92,7 @@ namespace Torritix.QuickConnect.Server.SyncHistory
             // failures. Any other type ends the sequence with no items and no error.
             switch (counter.CounterType)
             {
-                case QcCounterType.ObjectToUpdate:
+                case QcCounterType.OperationCreationErrors:
                     foreach (
                         SyncHistoryOperation operationResult in dbManager.GetOperationCreationErrors(workflowRunId, stepRunId,
                             propertyFilters, topNumber))
@@ -100,7 +100,7 @@ namespace Torritix.QuickConnect.Server.SyncHistory
                         yield return GetConvertedOperation(operationResult, stepRun, counter);
                     }
                     break;
-                case QcCounterType.OperationFinishedSuccess:
+                case QcCounterType.SuccessOperations:
 
                     foreach (
                         SyncHistoryOperation operationResult in dbManager.GetSuccessOperationResults(workflowRunId, stepRunId,
@@ -110,7 +110,7 @@ namespace Torritix.QuickConnect.Server.SyncHistory
                     }
 
                     break;
-                case QcCounterType.ObjectToDeprovision:
+                case QcCounterType.FailedOperations:
                     foreach (
                         SyncHistoryOperation operationResult in  dbManager.GetFailedOperationResults(workflowRunId, stepRunId,
                             propertyFilters, topNumber))
@@ -177,9 +177,9 @@ namespace Torritix.QuickConnect.Server.SyncHistory
                 // any other counter always reports no results, so a client is never offered a
                 // listing that would come back empty.
                 convCounter.IsCounterResultsAvailable = counter.Value > 0 && (
-                    counter.Descriptor.CounterType == QcCounterType.OperationFinishedSuccess ||
-                    counter.Descriptor.CounterType == QcCounterType.ObjectToDeprovision ||
-                    counter.Descriptor.CounterType == QcCounterType.ObjectToUpdate)
+                    counter.Descriptor.CounterType == QcCounterType.SuccessOperations ||
+                    counter.Descriptor.CounterType == QcCounterType.FailedOperations ||
+                    counter.Descriptor.CounterType == QcCounterType.OperationCreationErrors)
                     ? counter.IsCounterResultsAvailable
                     : false;
 
@@ -219,7 +219,7 @@ namespace Torritix.QuickConnect.Server.SyncHistory
             // Guid.Empty, name stays empty and the check after the switch throws.
             switch (counter.CounterType)
             {
-                case QcCounterType.OperationCreationStarted:
+                case QcCounterType.ImportedObjects:
                     // Source is tested before target, so if both ids of a step were equal the
                     // counter would always be named as a source counter.
                     if (stepRun.StepConfig.SourceConnectionId == connId)
@@ -233,7 +233,7 @@ namespace Torritix.QuickConnect.Server.SyncHistory
                         connectionName = stepRun.TargetConnectionName;
                     }
                     break;
-                case QcCounterType.ObjectOutOfScope:
+                case QcCounterType.FilteredObjects:
                     if (stepRun.StepConfig.SourceConnectionId == connId)
                     {
                         name = QCCounterNames.SrcObjOutOfScope;
@@ -245,7 +245,7 @@ namespace Torritix.QuickConnect.Server.SyncHistory
                         connectionName = stepRun.TargetConnectionName;
                     }
                     break;
-                case QcCounterType.OperationSuccessfullyFinished:
+                case QcCounterType.AlreadyMappedObjects:
                     if (stepRun.StepConfig.SourceConnectionId == connId)
                     {
                         name = QCCounterNames.MappedSrcObj;
@@ -258,7 +258,7 @@ namespace Torritix.QuickConnect.Server.SyncHistory
                     }
 
                     break;
-                case QcCounterType.NotMapped:
+                case QcCounterType.NotMappedObjects:
                     if (stepRun.StepConfig.SourceConnectionId == connId)
                     {
                         name = QCCounterNames.NotMappedSrcObj;
@@ -270,7 +270,7 @@ namespace Torritix.QuickConnect.Server.SyncHistory
                         connectionName = stepRun.TargetConnectionName;
                     }
                     break;
-                case QcCounterType.ToMap:
+                case QcCounterType.ObjectsToMap:
                     if (stepRun.StepConfig.SourceConnectionId == connId)
                     {
                         name = QCCounterNames.SrcObjToMap;
@@ -282,7 +282,7 @@ namespace Torritix.QuickConnect.Server.SyncHistory
                         connectionName = stepRun.TargetConnectionName;
                     }
                     break;
-                case QcCounterType.MappedDuplicates:
+                case QcCounterType.AmbiguityObjects:
                     if (stepRun.StepConfig.SourceConnectionId == connId)
                     {
                         name = QCCounterNames.SrcAmbiguities;
@@ -294,7 +294,7 @@ namespace Torritix.QuickConnect.Server.SyncHistory
                         connectionName = stepRun.TargetConnectionName;
                     }
                     break;
-                case QcCounterType.ToUnmap:
+                case QcCounterType.ObjectsToUnmap:
                     if (stepRun.StepConfig.SourceConnectionId == connId)
                     {
                         name = QCCounterNames.SrcObjToUnmap;
@@ -306,7 +306,7 @@ namespace Torritix.QuickConnect.Server.SyncHistory
                         connectionName = stepRun.TargetConnectionName;
                     }
                     break;
-                case QcCounterType.OperationExecutionSuccess:
+                case QcCounterType.MappedObjects:
                     if (stepRun.StepConfig.SourceConnectionId == connId)
                     {
                         name = QCCounterNames.SrcObjMappedThisRun;
@@ -318,7 +318,7 @@ namespace Torritix.QuickConnect.Server.SyncHistory
                         connectionName = stepRun.TargetConnectionName;
                     }
                     break;
-                case QcCounterType.UnmappedThisRun:
+                case QcCounterType.UnmappedObjects:
                     if (stepRun.StepConfig.SourceConnectionId == connId)
                     {
                         name = QCCounterNames.SrcObjUnmappedThisRun;
@@ -330,7 +330,7 @@ namespace Torritix.QuickConnect.Server.SyncHistory
                         connectionName = stepRun.TargetConnectionName;
                     }
                     break;
-                case QcCounterType.DuplicateObjects:
+                case QcCounterType.ImportObjectsArrangedFromDuplicates:
                     if (stepRun.StepConfig.SourceConnectionId == connId)
                     {
                         name = QCCounterNames.SrcImportObjectsArrangedFromDuplicates;
@@ -345,11 +345,11 @@ namespace Torritix.QuickConnect.Server.SyncHistory
                 // The last four counter types always belong to the target connection, and their
                 // name depends on the step type; only ExportAdd, Update and Deprovision steps are
                 // named, any other step type throws.
-                case QcCounterType.ObjectToCreate:
+                case QcCounterType.TestModeOperations:
                     connectionName = stepRun.TargetConnectionName;
                     switch (stepType)
                     {
-                        case SyncSettingsType.ExportAdd:
+                        case SyncSettingsType.Provision:
                             name = QCCounterNames.ObjToProvision;
                             break;
                         case SyncSettingsType.Update:
@@ -364,11 +364,11 @@ namespace Torritix.QuickConnect.Server.SyncHistory
                     break;
                 // For this type the names given are request errors, matching the creation-error
                 // listing that GetSyncHistoryWorkflowStepCounterOperations returns for it.
-                case QcCounterType.ObjectToUpdate:
+                case QcCounterType.OperationCreationErrors:
                     connectionName = stepRun.TargetConnectionName;
                     switch (stepType)
                     {
-                        case SyncSettingsType.ExportAdd:
+                        case SyncSettingsType.Provision:
                             name = QCCounterNames.ProvisionRequestErrors;
                             break;
                         case SyncSettingsType.Update:
@@ -381,11 +381,11 @@ namespace Torritix.QuickConnect.Server.SyncHistory
                             throw new NotImplementedException(string.Format("StepType {0} is not implementing", stepType));
                     }
                     break;
-                case QcCounterType.OperationFinishedSuccess:
+                case QcCounterType.SuccessOperations:
                     connectionName = stepRun.TargetConnectionName;
                     switch (stepType)
                     {
-                        case SyncSettingsType.ExportAdd:
+                        case SyncSettingsType.Provision:
                             name = QCCounterNames.ProvisionedObj;
                             break;
                         case SyncSettingsType.Update:
@@ -400,11 +400,11 @@ namespace Torritix.QuickConnect.Server.SyncHistory
                     break;
                 // For this type the names given are errors, matching the failed-operation listing
                 // returned for it.
-                case QcCounterType.ObjectToDeprovision:
+                case QcCounterType.FailedOperations:
                     connectionName = stepRun.TargetConnectionName;
                     switch (stepType)
                     {
-                        case SyncSettingsType.ExportAdd:
+                        case SyncSettingsType.Provision:
                             name = QCCounterNames.ProvisionErrors;
                             break;
                         case SyncSettingsType.Update:
@@ -492,12 +492,12 @@ namespace Torritix.QuickConnect.Server.SyncHistory
             
             OperationSide filteredSide;
             Hashtable filterHashtable = filter.SrcFilter;
-            filteredSide = OperationSide.Source;
+            filteredSide = OperationSide.SourceObject;
 
             FillOperationPropertyFilterList(filterHashtable, filteredSide, ret);
 
             filterHashtable = filter.DstFilter;
-            filteredSide = OperationSide.Destination;
+            filteredSide = OperationSide.TargetObject;
 
             FillOperationPropertyFilterList(filterHashtable, filteredSide, ret);
 
