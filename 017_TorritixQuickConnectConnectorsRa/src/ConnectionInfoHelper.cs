@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Torritix.QuickConnect.Connectors.RalveLia.oimConfiguration;
 using Torritix.QuickConnect.UnifiedConnectorModel;
-using VI.DB.Entities.Extenders;
 
 namespace Torritix.QuickConnect.Connectors.RalveLia
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using NLog;
 using VI.DB;
-using VI.DB.Entities;
 
 using Torritix.QuickConnect.Connectors.RalveLia.oimImpl.oimNativeOperations;
 using Torritix.QuickConnect.UnifiedConnectorModel;

@@ -596,7 +596,7 @@ namespace Torritix.QuickConnect.Connectors.RalveLia.oimImpl
                 attr1.DisplayName = tableDef.DisplayName;
                 attr1.IsSingleValued = false;
                 attr1.IsObjectReference = true;
-                attr1.Type = QcAttributeType.Reference;
+                attr1.Type = QcAttributeType.ObjectReference;
                 this._qcSchemaAttributes[ref1Class.Name].Add(attr1);
 
                 // set 2
@@ -605,7 +605,7 @@ namespace Torritix.QuickConnect.Connectors.RalveLia.oimImpl
                 attr2.DisplayName = tableDef.DisplayName;
                 attr2.IsSingleValued = false;
                 attr2.IsObjectReference = true;
-                attr2.Type = QcAttributeType.Reference;
+                attr2.Type = QcAttributeType.ObjectReference;
                 this._qcSchemaAttributes[ref2Class.Name].Add(attr2);
             }
         }
@@ -697,9 +697,9 @@ namespace Torritix.QuickConnect.Connectors.RalveLia.oimImpl
         private QcAttributeType GetQcAttributeType(_AeColumnDef colDef)
         {
             // Reference detection wins over the declared data type. A foreign key column of any
-            // type becomes a Reference attribute.
+            // type becomes an ObjectReference attribute.
             if (this.IsObjectReferenceAttr(colDef))
-                return QcAttributeType.Reference;
+                return QcAttributeType.ObjectReference;
 
             switch (colDef.DataType)
             {
@@ -707,7 +707,7 @@ namespace Torritix.QuickConnect.Connectors.RalveLia.oimImpl
                     return QcAttributeType.Boolean;
                 case 1: //Simple text with up to 255 chars.
                 case 9: //Formatted text.
-                    return QcAttributeType.Text;
+                    return QcAttributeType.String;
                 case 2: //Arbitrary binary data in hexadecimal format.
                     return QcAttributeType.Binary;
                 case 3: //Image column with any length.
@@ -716,15 +716,15 @@ namespace Torritix.QuickConnect.Connectors.RalveLia.oimImpl
                 case 8: //Definition of a dynamic foreign key.
                 case 10: //Arbitrary data from a sub-DML query.
 
-                    return QcAttributeType.Reference;
+                    return QcAttributeType.String;
                 case 5: //Integer number.
                     return QcAttributeType.Integer;
                 case 7: //Decimal number.
-                    return QcAttributeType.Decimal;
+                    return QcAttributeType.String;
             }
 
-            // Unknown DataType values fall back to Reference, the same as the opaque types above.
-            return QcAttributeType.Reference;
+            // Unknown DataType values fall back to String (the value is read as its text), the same as the opaque types above.
+            return QcAttributeType.String;
         }
 
         private bool IsObjectReferenceAttr(_AeColumnDef colDef)

@@ -6,7 +6,6 @@ using System.Linq;
 
 
 using Torritix.QuickConnect.Connectors.RalveLia.oimConfiguration;
-using Torritix.QuickConnect.Connectors.RalveLia.oimImpl.oimLquery.nat;
 using Torritix.QuickConnect.Connectors.RalveLia.oimImpl.oimNativeOperations;
 
 using NLog;

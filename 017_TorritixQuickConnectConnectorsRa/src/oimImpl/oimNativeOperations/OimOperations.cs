@@ -163,12 +163,12 @@ namespace Torritix.QuickConnect.Connectors.RalveLia.oimImpl.oimNativeOperations
 
 			bool isLoadObjOp = false;			
 
-			// Only columns whose operation is Modify are marked for loading, so the existing value
+			// Only columns whose operation is Add are marked for loading, so the existing value
 			// is present before the new one is applied.
 			foreach (string name in attributesToUpdate)
 			{
 				var attr = context.Attributes[name];
-				if (attr != null && attr.Operation == QcAttributeOperation.Modify && dbObj.Columns.Contains(attr.Name))
+				if (attr != null && attr.Operation == QcAttributeOperation.Add && dbObj.Columns.Contains(attr.Name))
 				{
 					dbObj.Columns[attr.Name].IsDisplayItem = true;
 					isLoadObjOp = true;
@@ -519,7 +519,7 @@ namespace Torritix.QuickConnect.Connectors.RalveLia.oimImpl.oimNativeOperations
 						qcAttr = allAttributes[attrName];
 						if (qcAttr != null)
 						{
-							// Reset wins: when it matches, UpdateAttribute is short-circuited and
+							// Delete wins: when it matches, UpdateAttribute is short-circuited and
 							// not called.
 							if (DeleteAttributeIfNeed(qcAttr, pBag) || UpdateAttribute(qcAttr, pBag))
 							{
@@ -545,7 +545,7 @@ namespace Torritix.QuickConnect.Connectors.RalveLia.oimImpl.oimNativeOperations
 
 		private static bool DeleteAttributeIfNeed(QcAttributeModification qcAttr, PropertyBag pBag)
 		{
-			if (qcAttr.Operation == QcAttributeOperation.Reset)
+			if (qcAttr.Operation == QcAttributeOperation.Delete)
 			{
 				pBag.PutValue(qcAttr.Name, null);
 				return true;
@@ -628,14 +628,14 @@ namespace Torritix.QuickConnect.Connectors.RalveLia.oimImpl.oimNativeOperations
 				return false;
 			}
 
-			// An empty value list is treated the same as Reset and clears the column.
-			if (attribute.Values.Count == 0 || attribute.Operation == QcAttributeOperation.Reset)
+			// An empty value list is treated the same as Delete and clears the column.
+			if (attribute.Values.Count == 0 || attribute.Operation == QcAttributeOperation.Delete)
 			{
 				dbObj.Columns[attribute.Name].ClearValue();
 			}
 			else
 			{
-				if (attribute.Operation == QcAttributeOperation.Modify)
+				if (attribute.Operation == QcAttributeOperation.Add)
 				{
 					// Modify appends the new values to those already stored rather than replacing
 					// them.

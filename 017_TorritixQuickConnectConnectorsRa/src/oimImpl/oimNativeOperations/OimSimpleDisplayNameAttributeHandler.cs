@@ -1,6 +1,5 @@
 using Torritix.QuickConnect.UnifiedConnectorModel;
 using VI.Base;
-using VI.DB.Entities;
 
 namespace Torritix.QuickConnect.Connectors.RalveLia.oimImpl.oimNativeOperations
 {

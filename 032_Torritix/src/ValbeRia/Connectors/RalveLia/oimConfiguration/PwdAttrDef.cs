@@ -1,6 +1,6 @@
 using System.Xml.Serialization;
 
-namespace Torritix.ValbeRia.Connectors.RalveLia.oimConfiguration
+namespace Torritix.QuickConnect.Connectors.RalveLia.oimConfiguration
 {
     /// <summary>
     /// Defines an Object Type and the pasword attribute connected to it

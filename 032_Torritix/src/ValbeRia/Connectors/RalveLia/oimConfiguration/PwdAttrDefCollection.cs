@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 
-namespace Torritix.ValbeRia.Connectors.RalveLia.oimConfiguration
+namespace Torritix.QuickConnect.Connectors.RalveLia.oimConfiguration
 {
     [Serializable()]
     public class PwdAttrDefCollection : IEnumerable<PwdAttrDef>

@@ -3,7 +3,7 @@ using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
 
-namespace Torritix.ValbeRia.Connectors.RalveLia.oimConfiguration
+namespace Torritix.QuickConnect.Connectors.RalveLia.oimConfiguration
 {
     /// <summary>
     /// Element and attribute names here form the stored XML format; renaming them breaks reading
