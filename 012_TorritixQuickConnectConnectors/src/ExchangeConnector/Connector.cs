@@ -472,7 +472,7 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector
             {
                 case QcAttributeType.String:
                     objectId = attrID.GetStringValue(); break;
-                case QcAttributeType.Guid:
+                case QcAttributeType.Binary:
                     objectId = attrID.GetGuidValue().ToString(); break;
             }
             return objectId;

@@ -236,7 +236,7 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector
                 object target = null;
                 if (attribute.Values.Count == 1)
                 {
-                    // A single value is parsed by the attribute type. An Int attribute holding
+                    // A single value is parsed by the attribute type. An Integer attribute holding
                     // "42" becomes 42, while "abc" stays "abc".
                     switch (attribute.Type)
                     {
@@ -246,10 +246,10 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector
                         case QcAttributeType.Boolean:
                             target = ConverHelprer.GetBoolean(attribute.Values[0]);
                             break;
-                        case QcAttributeType.Int:
+                        case QcAttributeType.Integer:
                             target = ConverHelprer.GetInt32(attribute.Values[0]);
                             break;
-                        case QcAttributeType.Long:
+                        case QcAttributeType.LargeInteger:
                             target = ConverHelprer.GetInt64(attribute.Values[0]);
                             break;
                         default:
@@ -324,7 +324,7 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector
         /// <summary>
         /// With a null psObject, the result holds only the object type and the virtual attributes.
         /// </summary>
-        public static ExchangeObject ConverPSObjectToExchangeObject(this PSObject psObject, string anchorID, string objectType, IEnumerable<KeyValuePair<string, object>> virtualAttributes)
+        public static ExchangeObject ConverPSObjectToExchangeObject(this PSObject psObject, string anchorID, string objectType, IEnumerable<KeyValuePair<string, object>> virtualAttributes = null)
         {
             var exchangeObject = new ExchangeObject(objectType);
 

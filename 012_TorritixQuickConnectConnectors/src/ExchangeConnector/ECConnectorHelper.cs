@@ -133,7 +133,7 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector
         /// <param name="ps">the PSObject to get value</param>
         /// <param name="name">the attribute's name string to get</param>
         /// <returns>attribute's value string from the PSObject</returns>
-        public static string GetPropertyValue(PSObject ps, string name)
+        public static string GetPropertyValue(this PSObject ps, string name)
         {
             PSPropertyInfo cpi = ps.Properties[name];
 
@@ -152,7 +152,7 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector
         /// <param name="ps">PSObject</param>
         /// <param name="name">attribute's name</param>
         /// <returns>value </returns>
-        public static PSObject GetPropertyPSObjectValue(PSObject ps, string name)
+        public static PSObject GetPropertyPSObjectValue(this PSObject ps, string name)
         {
             PSPropertyInfo cpi = ps.Properties[name];
 
@@ -1590,7 +1590,7 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector
                     {
                         // Activities left at Default are checked as Set; others, such as
                         // New-MoveRequest, are checked under their own operation.
-                        OperationType type = activity.Operation == OperationType.Default ? OperationType.Set : activity.Operation;
+                        OperationType type = activity.Operation == OperationType.None ? OperationType.Set : activity.Operation;
                         isExsits = ECSchema.GetSchemaClass(workflow.Context.ObjectType, workflow.Context.Version).isAttributeExists(type, attribute.Name, cmd.Name);
                         if (isExsits)
                         {

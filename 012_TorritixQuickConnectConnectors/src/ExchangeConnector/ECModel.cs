@@ -95,12 +95,14 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector
                 workFlow[ECOperation.import].Add(ECConnectorHelper.GetImportActivity("Get-MailboxStatistics", "MailboxStatistics", false, false));
                 workFlow[ECOperation.import].Add(ECConnectorHelper.GetImportActivity("Get-UMMailbox", "UMMailbox", true, false));
                 workFlow[ECOperation.import].Add(ECConnectorHelper.GetImportUMPinActivity("Get-UMMailboxPIN", "UMMailboxPIN", true, false));
+                workFlow[ECOperation.import].Add(ECConnectorHelper.GetImportMailboxPermissionActivity("Get-MailboxPermission", "MailboxPermission", ExchangeVersion.Exchange_2007));
 
                 workFlow.GetDefaultCmdletActivity(ECOperation.reimport).Delegate_PreExecute = DelegatesHelper.ReImport2007;
                 workFlow[ECOperation.reimport].Add(ECConnectorHelper.GetImportActivity("Get-CASMailbox", "CASMailbox", true,false));
                 workFlow[ECOperation.reimport].Add(ECConnectorHelper.GetImportActivity("Get-MailboxStatistics", "MailboxStatistics", true, false));
                 workFlow[ECOperation.reimport].Add(ECConnectorHelper.GetImportActivity("Get-UMMailbox", "UMMailbox", true, true));
                 workFlow[ECOperation.reimport].Add(ECConnectorHelper.GetImportUMPinActivity("Get-UMMailboxPIN", "UMMailboxPIN", true, true));
+                workFlow[ECOperation.reimport].Add(ECConnectorHelper.GetImportMailboxPermissionActivity("Get-MailboxPermission", "MailboxPermission", ExchangeVersion.Exchange_2007));
 
                 //The default cmdlet is the first cmdlet to be executed there is no need to add it
                 workFlow[ECOperation.create].Add(ECConnectorHelper.GetPostCreateUpdateMailboxActivity(ExchangeVersion.Exchange_2007));
@@ -135,6 +137,8 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector
                 // The move step is added last, so it runs after every Set step has used the
                 // current identity.
                 workFlow[ECOperation.update].Add(ECConnectorHelper.GetMoveMailboxActivity2007());     
+                // The permission lists are written last: a custom activity ends the workflow.
+                workFlow[ECOperation.update].Add(ECConnectorHelper.GetCustomActivity("MailboxPermission"));
 
             
             //Set the delegate for other based on ParameterSpecialHandling enum
@@ -192,6 +196,7 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector
                 workFlow[ECOperation.import].Add(ECConnectorHelper.GetImportActivity("Get-UMMailbox", "UMMailbox", true, false));
                 workFlow[ECOperation.import].Add(ECConnectorHelper.GetImportUMPinActivity("Get-UMMailboxPIN", "UMMailboxPIN", true, false));
                 workFlow[ECOperation.import].Add(ECConnectorHelper.GetImportActivity("Get-MoveRequest", "MoveRequest", true, false));
+                workFlow[ECOperation.import].Add(ECConnectorHelper.GetImportMailboxPermissionActivity("Get-MailboxPermission", "MailboxPermission", ExchangeVersion.Exchange_2010));
                 // The post-step is attached to index 0, the default get. Adding activities before
                 // this line does not shift index 0.
                 workFlow[ECOperation.import][0].Delegate_PostExecute = ECConnectorHelper.GetMailboxDelegatePostExecute;
@@ -203,6 +208,7 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector
                 workFlow[ECOperation.reimport].Add(ECConnectorHelper.GetImportActivity("Get-UMMailbox", "UMMailbox", true, true));
                 workFlow[ECOperation.reimport].Add(ECConnectorHelper.GetImportUMPinActivity("Get-UMMailboxPIN", "UMMailboxPIN", true, true));
                 workFlow[ECOperation.reimport].Add(ECConnectorHelper.GetImportActivity("Get-MoveRequest", "MoveRequest", true, false));
+                workFlow[ECOperation.reimport].Add(ECConnectorHelper.GetImportMailboxPermissionActivity("Get-MailboxPermission", "MailboxPermission", ExchangeVersion.Exchange_2010));
                 workFlow[ECOperation.reimport][0].Delegate_PostExecute = ECConnectorHelper.GetMailboxDelegatePostExecute;
 
                 //The default cmdlet is the first cmdlet to be executed there is no need to add it
@@ -248,6 +254,8 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector
                 // Enabling the move request is added before the move activities, so it runs first.
                 workFlow[ECOperation.update].AddRange(ECConnectorHelper.GetEnableMoveRequestMailboxActivity(false));
                 workFlow[ECOperation.update].AddRange(ECConnectorHelper.GetMoveMailboxActivities());
+                // The permission lists are written last: a custom activity ends the workflow.
+                workFlow[ECOperation.update].Add(ECConnectorHelper.GetCustomActivity("MailboxPermission"));
             
             //Set the delegate for other based on ParameterSpecialHandling enum
             PrepareDefaultWorkflow(updatedMapping["MailUser"]);
@@ -304,6 +312,7 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector
             workFlow[ECOperation.import].Add(ECConnectorHelper.GetImportActivity("Get-UMMailbox", "UMMailbox", true, false));
             workFlow[ECOperation.import].Add(ECConnectorHelper.GetImportUMPinActivity("Get-UMMailboxPIN", "UMMailboxPIN", true, false));
             workFlow[ECOperation.import].Add(ECConnectorHelper.GetImportActivity("Get-MoveRequest", "MoveRequest", true, false));
+            workFlow[ECOperation.import].Add(ECConnectorHelper.GetImportMailboxPermissionActivity("Get-MailboxPermission", "MailboxPermission", ExchangeVersion.Exchange_2013));
             // The post-step is attached to the default get at index 0.
             workFlow[ECOperation.import][0].Delegate_PostExecute = ECConnectorHelper.GetMailboxDelegatePostExecute;
 
@@ -314,6 +323,7 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector
             workFlow[ECOperation.reimport].Add(ECConnectorHelper.GetImportActivity("Get-UMMailbox", "UMMailbox", true, true));
             workFlow[ECOperation.reimport].Add(ECConnectorHelper.GetImportUMPinActivity("Get-UMMailboxPIN", "UMMailboxPIN", true, true));
             workFlow[ECOperation.reimport].Add(ECConnectorHelper.GetImportActivity("Get-MoveRequest", "MoveRequest", true, false));
+            workFlow[ECOperation.reimport].Add(ECConnectorHelper.GetImportMailboxPermissionActivity("Get-MailboxPermission", "MailboxPermission", ExchangeVersion.Exchange_2013));
             workFlow[ECOperation.reimport][0].Delegate_PostExecute = ECConnectorHelper.GetMailboxDelegatePostExecute;
 
             //The default cmdlet is the first cmdlet to be executed there is no need to add it
@@ -353,6 +363,8 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector
             workFlow[ECOperation.update].Add(ECConnectorHelper.GetUpdateActivity("Set-UMMailboxPIN", "UMMailboxPIN", false));
             workFlow[ECOperation.update].AddRange(ECConnectorHelper.GetEnableMoveRequestMailboxActivity(false));
             workFlow[ECOperation.update].AddRange(ECConnectorHelper.GetMoveMailboxActivities());
+            // The permission lists are written last: a custom activity ends the workflow.
+            workFlow[ECOperation.update].Add(ECConnectorHelper.GetCustomActivity("MailboxPermission"));
             
             //Set the delegate for other based on ParameterSpecialHandling enum
             PrepareDefaultWorkflow(updatedMapping["MailUser"]);

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Torritix.QuickConnect.Connectors.ExchangeConnectorUI;
-using Torritix.QuickConnect.Connectors.ExchangeConnector.Exchange2010;
 
 
 namespace Torritix.QuickConnect.Connectors.ExchangeConnector
@@ -9,8 +8,7 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector
     static partial class ECSchema
     {
         /// <summary>
-        /// Nothing shown assigns this field. Every lookup dereferences it and throws while it is
-        /// still null.
+        /// Filled once by the static constructor (ECSchema.Classes.cs); every lookup reads it.
         /// </summary>
         private static List<SchemaClass> classes;
         public static List<SchemaClass> Classes
@@ -51,18 +49,10 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector
         }
         
 
-        public static IEnumerable<SchemaClass> GetClasses(ExchangeVersion version)
-        {
-            return from x in classes where x.Version == version select x;
-        }
-
         public static IEnumerable<Torritix.QuickConnect.UnifiedConnectorModel.AttributeSchemaDefinition> GetAttributesDefinition(ExchangeVersion version, string className)
         {
-            // Each matching entry adds one Definition, so a duplicate name and version gives
-            // several.
-            return from x in classes
-                   where x.Version == version && x.Name.ToLower() == className.ToLower()
-                   select x.Definition;
+            // The attribute definitions of every class of this name and version (ECSchema.2.cs).
+            return GetAttributeDefinitions(version, className);
         }
 
         public static SchemaClass GetSchemaClass(string className, ExchangeVersion version)

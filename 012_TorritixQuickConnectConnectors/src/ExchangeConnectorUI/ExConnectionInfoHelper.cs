@@ -34,7 +34,7 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnectorUI
             // The password is the only setting registered as encrypted; the others are added as
             // plain strings.
             if (!connectionParameters.Contains(ConnectorParameterNames.Password))
-                connectionParameters.Add(ConnectorParameterNames.Password, passwordDefault, isEncrypted: true);
+                connectionParameters.Add(ConnectorParameterNames.Password, passwordDefault, encryptValue: true);
 
             if (!connectionParameters.Contains(ConnectorParameterNames.UseServiceAccount))
                 connectionParameters.Add(ConnectorParameterNames.UseServiceAccount, useServiceAccountDefault);

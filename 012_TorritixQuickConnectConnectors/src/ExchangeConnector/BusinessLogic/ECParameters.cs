@@ -47,13 +47,13 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector.BusinessLogic
         {
             switch (operation)
             {
-                case QcAttributeOperation.add:
+                case QcAttributeOperation.Add:
                     this.InsertToAddParameters(key, value);
                     break;
-                case QcAttributeOperation.update:
+                case QcAttributeOperation.Replace:
                     base.Add(key, value);
                     break;
-                case QcAttributeOperation.delete:
+                case QcAttributeOperation.Delete:
                     this.InsertToDeleteParameters(key, value);
                     break;
             }

@@ -6,7 +6,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
-using Torritix.QuickConnect.Connectors.ExchangeConnector.BusinessLogic.ECWorkflowMetadata;
 using Torritix.QuickConnect.Connectors.ExchangeConnector.ManagementShell;
 using Torritix.QuickConnect.UnifiedConnectorModel;
 using NLog;
@@ -34,7 +33,7 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector.BusinessLogic
 		/// Starts the workflow with one activity built from a single command. isReturnObjectId
 		/// makes Execute take the new object's id from that command's output.
 		/// </summary>
-		public ECWorkflow(ECClassContext context, string cmd, bool isReturnObjectId)
+		public ECWorkflow(ECClassContext context, string cmd, bool isReturnObjectId = false)
 		{
 			Add(new ECActivity(cmd, isReturnObjectId));
 			Context = context;

@@ -164,7 +164,7 @@ namespace Torritix.QuickConnect.Connectors.LyncConnector
                 DisplayName = "Domain Controller",
                 IsObjectReference = false,
                 IsSingleValued = true,
-                Type = QcAttributeType.StringValue
+                Type = QcAttributeType.String
             };
 
             return result.Concat(
@@ -422,7 +422,7 @@ namespace Torritix.QuickConnect.Connectors.LyncConnector
             {
                 if (attributes.Contains(optionalValue))
                 {
-                    if (attributes[optionalValue].Type == QcAttributeType.BooleanValue)
+                    if (attributes[optionalValue].Type == QcAttributeType.Boolean)
                     {
                         parameters.Add(optionalValue, attributes[optionalValue].GetBooleanValue());
                     }
@@ -518,7 +518,7 @@ namespace Torritix.QuickConnect.Connectors.LyncConnector
             {
                 if (attributes.Contains(optionalValue))
                 {
-                    if (attributes[optionalValue].Type == QcAttributeType.BooleanValue)
+                    if (attributes[optionalValue].Type == QcAttributeType.Boolean)
                     {
                         parameters.Add(optionalValue, attributes[optionalValue].GetBooleanValue());
                     }
@@ -643,7 +643,7 @@ namespace Torritix.QuickConnect.Connectors.LyncConnector
                         psRunspace.Execute(command, new Dictionary<string, object>() { { "Identity", userIdentity }, { "PolicyName", policyIdentity } });
                     }
                     break;
-                case QcAttributeOperation.Remove:
+                case QcAttributeOperation.Delete:
                     foreach (var user in users)
                     {
                         var userIdentity = user.Attributes["Identity"].GetStringValue();

@@ -233,10 +233,10 @@ namespace Torritix.QuickConnect.Connectors.LyncConnector
                 }
 
                 string policyName = null;
-                // Clear passes a null policy name. Otherwise the loop keeps the last value's
+                // Delete (the policy taken away) passes a null policy name. Otherwise the loop keeps the last value's
                 // Identity, so with several values only the last is applied, and with none the
                 // name stays null.
-                if (operation != QcAttributeOperation.Clear)
+                if (operation != QcAttributeOperation.Delete)
                 {
                     foreach (var item in values)
                     {

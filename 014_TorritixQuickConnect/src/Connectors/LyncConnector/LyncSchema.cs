@@ -59,7 +59,7 @@ namespace Torritix.QuickConnect.Connectors.LyncConnector
                 case LyncAttributeType.Policy:
                 case LyncAttributeType.User:
                     def.IsObjectReference = true;
-                    def.Type = QcAttributeType.Object;
+                    def.Type = QcAttributeType.ObjectReference;
                     break;
                     
                 // Every other syntax, including String, is exposed as a string.
