@@ -14,6 +14,7 @@ namespace Torritix.QuickConnect.Connectors.AdConnectorBase
     using System.DirectoryServices;
     using System.Linq;
     using System.Runtime.InteropServices;
+    using Torritix.ValbeRia.Common.Collections;
     using model = Torritix.QuickConnect.UnifiedConnectorModel;
 
     /// <summary>
@@ -216,8 +217,8 @@ namespace Torritix.QuickConnect.Connectors.AdConnectorBase
 
             container.Path = dn;
             container.Id = isRootNode ?
-                Utils.MakeRootContainerEntryId(entry.Guid, dn) :
-                Utils.MakeContainerEntryId(entry.Guid, dn, this.NamingContexts);
+                Utils.MakeRootContainerEntryId(entry.GetGuid(), dn) :
+                Utils.MakeContainerEntryId(entry.GetGuid(), dn, this.NamingContexts.GetNearestNamingContext);
 
             // A null or empty DN leaves DisplayName unset instead of failing to parse.
             if (!string.IsNullOrEmpty(container.Path))
@@ -253,8 +254,8 @@ namespace Torritix.QuickConnect.Connectors.AdConnectorBase
         /// </returns>
         private IEnumerable<ContainerEntry> Search(DirectorySearcher searcher, bool returnAsRootNodes, string attributeToRetrieveDisplayName)
         {
-            // These attributes are added if missing, because the conversion below reads objectGUID
-            // unconditionally. If objectGUID were absent, reading element [0] would throw.
+            // These attributes are added if missing, because the conversion below reads objectGUID.
+            // Where the directory has none, or returns it as text (Mono), the entry's GUID is read.
             if (!searcher.PropertiesToLoad.Contains("objectClass"))
             {
                 searcher.PropertiesToLoad.Add("objectClass");
@@ -288,12 +289,13 @@ namespace Torritix.QuickConnect.Connectors.AdConnectorBase
                     ContainerEntry node = new ContainerEntry();
 
                     string nodeDn = AdParser.GetDnForAdsPathS(result.Path);
-                    Guid nodeGuid = new Guid(result.Properties["objectGUID"][0] as byte[]);
+                    byte[] guidBytes = result.Properties.Contains("objectGUID") ? result.Properties["objectGUID"][0] as byte[] : null;
+                    Guid nodeGuid = guidBytes != null ? new Guid(guidBytes) : result.GetDirectoryEntry().GetGuid();
 
                     node.Path = nodeDn;
                     node.Id = returnAsRootNodes ?
                         Utils.MakeRootContainerEntryId(nodeGuid, nodeDn) :
-                        Utils.MakeContainerEntryId(nodeGuid, nodeDn, this.NamingContexts);
+                        Utils.MakeContainerEntryId(nodeGuid, nodeDn, this.NamingContexts.GetNearestNamingContext);
 
                     // If the requested display attribute is missing on a result, the first RDN
                     // value of the DN is used instead.
@@ -518,13 +520,17 @@ namespace Torritix.QuickConnect.Connectors.AdConnectorBase
             // search is then picked up again by the next run instead of being lost.
             DcCookie currentDcCookie = this.GetDomainDcImportCookie(bindingInfo);
 
+            // Without delta import support there is no cookie: every run imports all objects.
+            if (currentDcCookie == null)
+            {
+                return result;
+            }
+
             // A naming context may be reached through several domain controllers, so its cookie
             // keeps one USN per LDAP server. USNs are local to each controller and cannot be
             // compared across servers.
             if (currentCookie.Contains(namingContext.Path))
             {
-                // The caller passes GetDomainDcImportCookie's result here unchecked, and that
-                // result can be null.
                 currentCookie[namingContext.Path].AddDcCookie(currentDcCookie);
             }
             else
@@ -532,7 +538,7 @@ namespace Torritix.QuickConnect.Connectors.AdConnectorBase
                 currentCookie.Add(new DomainImportCookie(namingContext.Path, new[] { currentDcCookie }));
             }
 
-            currentImportRunCookie = XmlTools.GetXmlRepresentation(currentCookie);
+            currentImportRunCookie = XmlTools.GetXmlRepresentation((System.Xml.Serialization.IXmlSerializable)currentCookie);
             log.Debug("currentCookie={0}", currentImportRunCookie);
 
             // Apply import cookie if any
@@ -755,7 +761,7 @@ namespace Torritix.QuickConnect.Connectors.AdConnectorBase
                     using (DirectoryEntry schemaEntry = AdsiUtility.CreateDirectoryEntry(this.CheckDefaultBinding(), "schema/" + objectType))
                     {
                         // Try to retrieve the naming attributes list
-                        IADsClass adsClass = schemaEntry.NativeObject as IADsClass;
+                        IADsClass adsClass = schemaEntry.GetNativeObject() as IADsClass;
 
                         if (adsClass != null)
                         {
@@ -1304,10 +1310,10 @@ namespace Torritix.QuickConnect.Connectors.AdConnectorBase
 
                 using (DirectoryEntry schemaEntry = AdsiUtility.CreateDirectoryEntry(this.CheckDefaultBinding(), "schema"))
                 {
-                    // Apply the filter to reduce the amount of information
-                    schemaEntry.Children.SchemaFilter.Add("class");
+                    IADsContainer schemaContainer = schemaEntry.GetNativeObject() as IADsContainer;
 
-                    IADsContainer schemaContainer = schemaEntry.NativeObject as IADsContainer;
+                    // Apply the filter to reduce the amount of information
+                    schemaContainer.Filter = new object[] { "class" };
 
                     // The enumerator is walked explicitly to release its underlying COM object
                     IEnumerator enumerator = schemaContainer.GetEnumerator();
@@ -1346,7 +1352,7 @@ namespace Torritix.QuickConnect.Connectors.AdConnectorBase
                                 // of waiting for the finalizer.
                                 if (childObject != null)
                                 {
-                                    Marshal.ReleaseComObject(childObject);
+                                    AdsMarshal.ReleaseComObject(childObject);
                                 }
                             }
                         }
@@ -1359,7 +1365,7 @@ namespace Torritix.QuickConnect.Connectors.AdConnectorBase
                         {
                             // Releasing the object behind the enumerator frees the COM enumerator
                             // as well.
-                            Marshal.ReleaseComObject(comAdapter.GetUnderlyingObject());
+                            AdsMarshal.ReleaseComObject(comAdapter.GetUnderlyingObject());
                         }
                     }
                 } // using
@@ -1451,10 +1457,10 @@ namespace Torritix.QuickConnect.Connectors.AdConnectorBase
         {
             using (DirectoryEntry schemaEntry = AdsiUtility.CreateDirectoryEntry(this.CheckDefaultBinding(), "schema"))
             {
-                // Apply the filter to reduce the amount of information
-                schemaEntry.Children.SchemaFilter.Add("property");
+                IADsContainer schemaContainer = schemaEntry.GetNativeObject() as IADsContainer;
 
-                IADsContainer schemaContainer = schemaEntry.NativeObject as IADsContainer;
+                // Apply the filter to reduce the amount of information
+                schemaContainer.Filter = new object[] { "property" };
 
                 int containerCount = 0;
 
@@ -1507,7 +1513,7 @@ namespace Torritix.QuickConnect.Connectors.AdConnectorBase
                         {
                             if (childObject != null)
                             {
-                                Marshal.ReleaseComObject(childObject);
+                                AdsMarshal.ReleaseComObject(childObject);
                             }
                         }
                     }
@@ -1518,7 +1524,7 @@ namespace Torritix.QuickConnect.Connectors.AdConnectorBase
 
                     if (comAdapter != null)
                     {
-                        Marshal.ReleaseComObject(comAdapter.GetUnderlyingObject());
+                        AdsMarshal.ReleaseComObject(comAdapter.GetUnderlyingObject());
                     }
                 }
 
@@ -1728,7 +1734,7 @@ namespace Torritix.QuickConnect.Connectors.AdConnectorBase
                         // COM errors raised while paging through results are wrapped with the
                         // scope container's DN. This way a failure in a later page still names
                         // where it happened.
-                        var results = Utils.TryEnumerate<SearchResult, COMException>(
+                        var results = ContainerUtils.TryEnumerate<SearchResult, COMException>(
                             searchResults.Cast<SearchResult>(),
                             ex => new AdConnectorBaseException(string.Format(ErrorStrings.CanNotImportFromScopeContainer, scopeContainerDn), ex));
 
@@ -1845,11 +1851,16 @@ namespace Torritix.QuickConnect.Connectors.AdConnectorBase
                 try
                 {
                     string highestCommittedUsn = (string)Utils.GetRootDseProperty(bindingInfo, "highestCommittedUSN");
-                    // long.Parse throws FormatException, not COMException, on a malformed value,
-                    // and that exception escapes this method.
-                    DcCookie cookie = new DcCookie(bindingInfo.ServerName, long.Parse(highestCommittedUsn));
-                    this.supportsDeltaImport = true;
-                    return cookie;
+
+                    // A directory without update sequence numbers (e.g. OpenLDAP) has no delta import
+                    if (highestCommittedUsn != null)
+                    {
+                        // long.Parse throws FormatException, not COMException, on a malformed value,
+                        // and that exception escapes this method.
+                        DcCookie cookie = new DcCookie(bindingInfo.ServerName, long.Parse(highestCommittedUsn));
+                        this.supportsDeltaImport = true;
+                        return cookie;
+                    }
                 }
                 catch (COMException ex)
                 {
@@ -1857,8 +1868,9 @@ namespace Torritix.QuickConnect.Connectors.AdConnectorBase
                 }
             }
 
-            // This line is reached only after a COMException or when the cached value is already
-            // false. The cached flag is then set to false for the lifetime of the instance.
+            // This line is reached only after a COMException, without a USN, or when the cached
+            // value is already false. The cached flag is then set to false for the lifetime of the
+            // instance.
             this.supportsDeltaImport = false;
             return null;
         }

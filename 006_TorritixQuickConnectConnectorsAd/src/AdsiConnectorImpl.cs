@@ -83,7 +83,7 @@ namespace Torritix.QuickConnect.Connectors.AdsiConnector
         {
             ContainerEntry result = new ContainerEntry();
             result.Path = entry.Properties["distinguishedName"].Value as string;
-            result.Id = entry.Guid.ToString();
+            result.Id = Interop.ActiveDs.AdsMarshal.GetGuid(entry).ToString();
             if (!string.IsNullOrEmpty(result.Path))
             {
                 result.DisplayName = AdParser.GetNameForDnS(result.Path);
@@ -155,7 +155,9 @@ namespace Torritix.QuickConnect.Connectors.AdsiConnector
                 {
                     ContainerEntry node = new ContainerEntry();
                     node.Path = AdParser.GetDnForAdsPathS(result.Path);
-                    node.Id = new Guid(result.Properties["objectGUID"][0] as byte[]).ToString();
+                    // Where the directory has no objectGUID, or returns it as text (Mono), the entry's GUID is read
+                    var guidBytes = result.Properties.Contains("objectGUID") ? result.Properties["objectGUID"][0] as byte[] : null;
+                    node.Id = (guidBytes != null ? new Guid(guidBytes) : Interop.ActiveDs.AdsMarshal.GetGuid(result.GetDirectoryEntry())).ToString();
 
                     if (attributeToRetrieveDisplayName != null && result.Properties.Contains(attributeToRetrieveDisplayName))
                     {
@@ -381,7 +383,7 @@ namespace Torritix.QuickConnect.Connectors.AdsiConnector
                     {
                         Func<COMException, Exception> exceptionProcessor = ex => new AdsiConnectorBaseException(string.Format(ErrorStrings.CanNotImportFromScopeContainer, scopeContainerDn), ex);
 
-                        foreach (var searchResult in Utils.TryEnumerate<SearchResult, COMException>(searchResults.Cast<SearchResult>(), exceptionProcessor))
+                        foreach (var searchResult in Torritix.ValbeRia.Common.Collections.ContainerUtils.TryEnumerate<SearchResult, COMException>(searchResults.Cast<SearchResult>(), exceptionProcessor))
                         {
                             var dn = PrepareImportedObjectDn(AdParser.GetDnForAdsPathS(searchResult.Path));
 
@@ -564,7 +566,7 @@ namespace Torritix.QuickConnect.Connectors.AdsiConnector
                 {
                     using (var de = AdsiUtility.CreateDirectoryEntry(Binding, "schema/" + objectType))
                     {
-                        var adsiClass = de.NativeObject as Interop.ActiveDs.IADsClass;
+                        var adsiClass = Interop.ActiveDs.AdsMarshal.GetNativeObject(de) as Interop.ActiveDs.IADsClass;
                         if (adsiClass != null)
                         {
                             var namingProperties = Utils.ConvertFromStringArrayOrSingleStringToIList(adsiClass.NamingProperties);
@@ -979,8 +981,8 @@ namespace Torritix.QuickConnect.Connectors.AdsiConnector
 
                 using (var root = AdsiUtility.CreateDirectoryEntry(Binding, "schema"))
                 {
-                    root.Children.SchemaFilter.Add("class");
-                    var ctn = root.NativeObject as Interop.ActiveDs.IADsContainer;
+                    var ctn = Interop.ActiveDs.AdsMarshal.GetNativeObject(root) as Interop.ActiveDs.IADsContainer;
+                    ctn.Filter = new object[] { "class" };
                     foreach (var item in ctn)
                     {
                         try
@@ -999,7 +1001,7 @@ namespace Torritix.QuickConnect.Connectors.AdsiConnector
                         {
                             if (item != null)
                             {
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
+                                Interop.ActiveDs.AdsMarshal.ReleaseComObject(item);
                             }
                         }
                     }
@@ -1071,8 +1073,8 @@ namespace Torritix.QuickConnect.Connectors.AdsiConnector
         {
             using (var root = AdsiUtility.CreateDirectoryEntry(Binding, "schema"))
             {
-                root.Children.SchemaFilter.Add("property");
-                var ctn = root.NativeObject as Interop.ActiveDs.IADsContainer;
+                var ctn = Interop.ActiveDs.AdsMarshal.GetNativeObject(root) as Interop.ActiveDs.IADsContainer;
+                ctn.Filter = new object[] { "property" };
                 var countOfAttributes = 0;
                 try
                 {
@@ -1104,7 +1106,7 @@ namespace Torritix.QuickConnect.Connectors.AdsiConnector
                     {
                         if (item != null)
                         {
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
+                            Interop.ActiveDs.AdsMarshal.ReleaseComObject(item);
                         }
                     }
                 }
@@ -1126,9 +1128,13 @@ namespace Torritix.QuickConnect.Connectors.AdsiConnector
                 try
                 {
                     var usnString = (string)Utils.GetRootDseProperty(Binding, "highestCommittedUSN");
-                    var current = new LdapImportCookie(Binding.ServerName, Int64.Parse(usnString));
-                    supportsDeltaImport = true;
-                    return current;
+                    // A directory without update sequence numbers (e.g. OpenLDAP) has no delta import
+                    if (usnString != null)
+                    {
+                        var current = new LdapImportCookie(Binding.ServerName, Int64.Parse(usnString));
+                        supportsDeltaImport = true;
+                        return current;
+                    }
                 }
                 catch (COMException ex)
                 {

@@ -129,12 +129,11 @@ namespace Torritix.QuickConnect.AdsiHelpers {
         }
 
         public static DirectoryEntry CreateDirectoryEntry( IADs iads, string adsPath, string userName, string password, AuthenticationTypes authenticationTypes ) {
-            var entry = new DirectoryEntry( iads ) {
-                Path = adsPath,
-                AuthenticationType = authenticationTypes,
-                Username = userName,
-                Password = password
-            };
+            var entry = AdsMarshal.ToDirectoryEntry( iads );
+            entry.Path = adsPath;
+            entry.AuthenticationType = authenticationTypes;
+            entry.Username = userName;
+            entry.Password = password;
             return entry;
         }
 
@@ -146,20 +145,20 @@ namespace Torritix.QuickConnect.AdsiHelpers {
             // The provider prefix is bound as a moniker to get IADsOpenDSObject. This lets the
             // credentials and flags be checked by a real OpenDSObject call before the managed
             // DirectoryEntry is built.
-            var monikerObject = (IADsOpenDSObject)Marshal.BindToMoniker( bindingInfo.ProviderPrefix );
+            var monikerObject = (IADsOpenDSObject)AdsMarshal.BindToMoniker( bindingInfo.ProviderPrefix );
             IADs iads = null;
             try {
                 // This bind happens first so that bad credentials, flags or a bad DN throw here as
                 // a COMException. The native object is released in the finally block, and the
                 // returned DirectoryEntry binds again on its own later.
                 iads = (IADs)monikerObject.OpenDSObject( adsPathForDn, bindingInfo.UserFullName, bindingInfo.UserPassword, bindingFlags );
-                return new DirectoryEntry( adsPathForDn, bindingInfo.UserFullName, bindingInfo.UserPassword, (AuthenticationTypes)bindingFlags );
+                return new DirectoryEntry( iads.ADsPath, bindingInfo.UserFullName, bindingInfo.UserPassword, (AuthenticationTypes)bindingFlags );
             }
             finally {
                 if ( null != iads ) {
-                    Marshal.ReleaseComObject( iads );
+                    AdsMarshal.ReleaseComObject( iads );
                 }
-                Marshal.ReleaseComObject( monikerObject );
+                AdsMarshal.ReleaseComObject( monikerObject );
             }
         }
 
@@ -241,7 +240,7 @@ namespace Torritix.QuickConnect.AdsiHelpers {
         /// not in the property cache, so refresh first if the attribute might be missing.
         /// </summary>
         public static Array GetPropertyValueAsArray( DirectoryEntry dirEntry, string name ) {
-            var iads = dirEntry.NativeObject as IADs;
+            var iads = dirEntry.GetNativeObject() as IADs;
             return iads.GetEx( name ) as Array;
         }
 
@@ -257,7 +256,7 @@ namespace Torritix.QuickConnect.AdsiHelpers {
         /// attribute.
         /// </summary>
         public static object GetPropertyValue( DirectoryEntry dirEntry, string name ) {
-            var iads = dirEntry.NativeObject as IADs;
+            var iads = dirEntry.GetNativeObject() as IADs;
             return iads.Get( name );
         }
 
@@ -272,7 +271,7 @@ namespace Torritix.QuickConnect.AdsiHelpers {
         /// Call CommitChanges after finishing all modifications to the DirectoryEntry object.
         /// </summary>
         public static void SetPropertyValue( DirectoryEntry dirEntry, string name, object value ) {
-            var iads = dirEntry.NativeObject as IADs;
+            var iads = dirEntry.GetNativeObject() as IADs;
             // A boxed long is wrapped as an IADsLargeInteger before Put. Other integer types such
             // as int are passed through unchanged. The null check is redundant, because "is long"
             // is already false for null.
@@ -301,7 +300,7 @@ namespace Torritix.QuickConnect.AdsiHelpers {
         }
 
         public static void SetPropertyValues( DirectoryEntry dirEntry, string name, object[] values, ADS_PROPERTY_OPERATION_ENUM operation ) {
-            var iads = dirEntry.NativeObject as IADs;
+            var iads = dirEntry.GetNativeObject() as IADs;
             // Don't try to cast the input as List<long> or long[] because Dsget exe may pass us a long[] as an object array
             if ( values.Length > 0 && values[0] is long ) {
                 object[] valuesArray = values.Cast<long>()
@@ -316,7 +315,7 @@ namespace Torritix.QuickConnect.AdsiHelpers {
         }
 
         public static void ClearPropertyValue( DirectoryEntry dirEntry, string name ) {
-            var iads = dirEntry.NativeObject as IADs;
+            var iads = dirEntry.GetNativeObject() as IADs;
             // ADS_PROPERTY_CLEAR removes every value. Like the other setters, it is applied only
             // on CommitChanges.
             iads.PutEx( (int)ADS_PROPERTY_OPERATION_ENUM.ADS_PROPERTY_CLEAR, name, null );
@@ -328,7 +327,7 @@ namespace Torritix.QuickConnect.AdsiHelpers {
             try {
                 de = CreateDirectoryEntry( bindingInfo, dn );
                 // force actual bind attempt
-                nativeObject = de.NativeObject;
+                nativeObject = de.GetNativeObject();
             }
             catch ( COMException exc ) {
                 // These three codes mean the object is absent, so the method reports false. Any
@@ -354,7 +353,7 @@ namespace Torritix.QuickConnect.AdsiHelpers {
         public static void DeleteAdObjectWithChildrenAndLinks( DirectoryEntry dirEntry ) {
             // The tree delete removes the object and all its descendants on the server right away;
             // no CommitChanges is needed.
-            var ads = (IADsDeleteOps)dirEntry.NativeObject;
+            var ads = (IADsDeleteOps)dirEntry.GetNativeObject();
             ads.DeleteObject( (int)ADS_DELETE_FLAG_ENUM.ADS_DELETE_FLAG_TREE );
         }
 
@@ -381,7 +380,7 @@ namespace Torritix.QuickConnect.AdsiHelpers {
             using ( var dirEntryParent = CreateDirectoryEntry( bindingInfo, parentDn ) ) {
                 // Children.Add returns an entry that is not yet saved, and it stays valid after
                 // the parent is disposed. It still needs CommitChanges.
-                return dirEntryParent.Children.Add( rdn, objectClass );
+                return dirEntryParent.AddChildEntry( rdn, objectClass );
             }
         }
 
@@ -411,7 +410,7 @@ namespace Torritix.QuickConnect.AdsiHelpers {
 
             // Create now
             using ( var dirEntryParent = CreateDirectoryEntry( bindingInfo, parentDn ) ) {
-                return dirEntryParent.Children.Add( rdn, objectClass );
+                return dirEntryParent.AddChildEntry( rdn, objectClass );
             }
         }
 
@@ -461,7 +460,7 @@ namespace Torritix.QuickConnect.AdsiHelpers {
             using ( var de = CreateDirectoryEntry( bindingInfo, dn ) ) {
                 // do not catch exception, just bubble it if the 'dn' cannot be found
                 de.RefreshCacheSafely( LdapNamesOfWellKnownAdAttributes.objectGuid );
-                guid = de.Guid;
+                guid = de.GetGuid();
             }
             return guid;
         }
@@ -543,11 +542,11 @@ namespace Torritix.QuickConnect.AdsiHelpers {
                 // Both COM objects are released whether the method returns or a COMException
                 // occurs.
                 if ( null != infoList ) {
-                    Marshal.ReleaseComObject( infoList );
+                    AdsMarshal.ReleaseComObject( infoList );
                     infoList = null;
                 }
                 if ( null != lookup ) {
-                    Marshal.ReleaseComObject( lookup );
+                    AdsMarshal.ReleaseComObject( lookup );
                     lookup = null;
                 }
             }
@@ -587,11 +586,11 @@ namespace Torritix.QuickConnect.AdsiHelpers {
             }
             finally {
                 if ( null != infoList ) {
-                    Marshal.ReleaseComObject( infoList );
+                    AdsMarshal.ReleaseComObject( infoList );
                     infoList = null;
                 }
                 if ( null != lookup ) {
-                    Marshal.ReleaseComObject( lookup );
+                    AdsMarshal.ReleaseComObject( lookup );
                     lookup = null;
                 }
             }
@@ -682,7 +681,7 @@ namespace Torritix.QuickConnect.AdsiHelpers {
                 var localList = new ArrayList();
                 // Each enumerated child is disposed after use. Only children whose class is
                 // domainDns, in any letter case, are collected.
-                foreach ( DirectoryEntry de in rootEntry.Children ) {
+                foreach ( DirectoryEntry de in rootEntry.GetChildren() ) {
                     using ( de ) {
                         if ( String.Equals( de.SchemaClassName,
                                             WellKnownObjectClasses.domainDns,
@@ -707,7 +706,7 @@ namespace Torritix.QuickConnect.AdsiHelpers {
         /// </summary>
         public static string GetAdsPathOfFirstManagedDomain( BindingInfo bindingInfo ) {
             using ( DirectoryEntry rootEntry = CreateDirectoryEntry( bindingInfo, string.Empty ) ) {
-                foreach ( DirectoryEntry de in rootEntry.Children ) {
+                foreach ( DirectoryEntry de in rootEntry.GetChildren() ) {
                     using ( de ) {
                         if ( String.Equals( de.SchemaClassName, WellKnownObjectClasses.domainDns, StringComparison.OrdinalIgnoreCase ) ) {
                             return de.Path;
@@ -728,7 +727,7 @@ namespace Torritix.QuickConnect.AdsiHelpers {
             using ( DirectoryEntry rootEntry = CreateDirectoryEntry( bindingInfo, string.Empty ) ) {
                 try {
                     // This evaluation serves only as a probe.
-                    GC.KeepAlive(rootEntry.NativeGuid);
+                    GC.KeepAlive(rootEntry.GetNativeGuid());
                 }
                 catch ( Exception exc ) {
                     if ( throwException ) {
@@ -772,7 +771,7 @@ namespace Torritix.QuickConnect.AdsiHelpers {
         /// Returns a DirectoryEntry whose NativeObject is not null. Make sure to dispose of this object when finished.
         /// </summary>
         public static DirectoryEntry RenameDirectoryEntry( BindingInfo bindingInfo, DirectoryEntry dirEntryParent, string oldRdn, string newRdn ) {
-            var parentContainer = (IADsContainer)dirEntryParent.NativeObject;
+            var parentContainer = (IADsContainer)dirEntryParent.GetNativeObject();
             // Rebuilds the child's full path from the parent's DN and the old RDN. MoveHere inside
             // the same parent then acts as a rename.
             string oldname = AdParser.GetAdsPathForDnS( bindingInfo.ServerName, AdParser.BuildDnS( oldRdn, AdParser.GetDnForAdsPathS( dirEntryParent.Path ) ) );
