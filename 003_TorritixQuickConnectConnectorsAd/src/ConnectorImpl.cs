@@ -1,5 +1,6 @@
 using System;
 using System.DirectoryServices;
+using Interop.ActiveDs;
 
 using Torritix.QuickConnect.Connectors.AdConnectorBase;
 using Torritix.QuickConnect.UnifiedConnectorModel;
@@ -75,9 +76,10 @@ namespace Torritix.QuickConnect.Connectors.AdamConnector
             // them through the native object and through Properties.
             DirectoryEntryExtensions.RefreshCacheSafely(connection, new[] { "namingContexts", AdConstants.LDAP_UNIVERSAL_PROPERTIES.schemaNamingContext });
 
-            var objSearchRootDSE = (Interop.ActiveDs.IADs)connection.NativeObject;
+            var objSearchRootDSE = (Interop.ActiveDs.IADs)connection.GetNativeObject();
 
-            object[] ObjNamingContexts = (object[])objSearchRootDSE.Get("namingContexts");
+            // GetEx: Get gives a lone naming context as a plain string, not as an array.
+            object[] ObjNamingContexts = (object[])objSearchRootDSE.GetEx("namingContexts");
 
             var schemaDN = (string)connection.Properties[AdConstants.LDAP_UNIVERSAL_PROPERTIES.schemaNamingContext].Value;
 

@@ -51,7 +51,7 @@ namespace Torritix.QuickConnect.Connectors.AdConnector
             {
                 // A failed re-import is logged at debug level and the object is skipped, so one
                 // bad reference does not stop the rest.
-                var entry = Utils.TryExecute(
+                var entry = AdUtils.TryExecute(
                     () => adConnector.ReimportObject(new SystemEntry { Path = m }, attributesToLoad),
                     ex => log.DebugException(string.Format("can't resolve {0}", m), ex)
                     );

@@ -88,29 +88,29 @@ namespace Torritix.QuickConnect.Connectors.AdConnector
         /// </summary>
         private static MappedAdSyntax[] mappedSyntaxes = new MappedAdSyntax[]
         {
-            new MappedAdSyntax(new AdSyntax("2.5.5.3", 27, null), "CaseExactString", QcAttributeType.Text),
-            new MappedAdSyntax(new AdSyntax("2.5.5.4", 20, null), "CaseIgnoreString", QcAttributeType.Text),
-            new MappedAdSyntax(new AdSyntax("2.5.5.6", 18, null), "NumericString", QcAttributeType.Text),
-            new MappedAdSyntax(new AdSyntax("2.5.5.12", 64, null), "DirectoryString", QcAttributeType.Text),
+            new MappedAdSyntax(new AdSyntax("2.5.5.3", 27, null), "CaseExactString", QcAttributeType.String),
+            new MappedAdSyntax(new AdSyntax("2.5.5.4", 20, null), "CaseIgnoreString", QcAttributeType.String),
+            new MappedAdSyntax(new AdSyntax("2.5.5.6", 18, null), "NumericString", QcAttributeType.String),
+            new MappedAdSyntax(new AdSyntax("2.5.5.12", 64, null), "DirectoryString", QcAttributeType.String),
             new MappedAdSyntax(new AdSyntax("2.5.5.10", 4, null), "OctetString", QcAttributeType.Binary),
             new MappedAdSyntax(new AdSyntax("2.5.5.15", 66, null), "SecurityDescriptor", QcAttributeType.Binary),
             new MappedAdSyntax(new AdSyntax("2.5.5.9", 2, null), "Int", QcAttributeType.Integer),
-            new MappedAdSyntax(new AdSyntax("2.5.5.16", 65, null), "Int64", QcAttributeType.Integer64),
+            new MappedAdSyntax(new AdSyntax("2.5.5.16", 65, null), "Int64", QcAttributeType.LargeInteger),
             new MappedAdSyntax(new AdSyntax("2.5.5.8", 1, null), "Bool", QcAttributeType.Boolean),
-            new MappedAdSyntax(new AdSyntax("2.5.5.2", 6, null), "Oid", QcAttributeType.Text),
+            new MappedAdSyntax(new AdSyntax("2.5.5.2", 6, null), "Oid", QcAttributeType.String),
             new MappedAdSyntax(new AdSyntax("2.5.5.11", 24, null), "GeneralizedTime", QcAttributeType.DateTime),
             new MappedAdSyntax(new AdSyntax("2.5.5.11", 23, null), "UtcTime", QcAttributeType.DateTime),
-            new MappedAdSyntax(new AdSyntax("2.5.5.1", 127, dnOMObjectClass), "DN", QcAttributeType.Text),
-            new MappedAdSyntax(new AdSyntax("2.5.5.7", 127, dNWithBinaryOMObjectClass), "DNWithBinary", QcAttributeType.Text),
-            new MappedAdSyntax(new AdSyntax("2.5.5.14", 127, dNWithStringOMObjectClass), "DNWithString", QcAttributeType.Text),
+            new MappedAdSyntax(new AdSyntax("2.5.5.1", 127, dnOMObjectClass), "DN", QcAttributeType.String),
+            new MappedAdSyntax(new AdSyntax("2.5.5.7", 127, dNWithBinaryOMObjectClass), "DNWithBinary", QcAttributeType.String),
+            new MappedAdSyntax(new AdSyntax("2.5.5.14", 127, dNWithStringOMObjectClass), "DNWithString", QcAttributeType.String),
             new MappedAdSyntax(new AdSyntax("2.5.5.9", 10, null), "Enumeration", QcAttributeType.Integer),
-            new MappedAdSyntax(new AdSyntax("2.5.5.5", 22, null), "IA5String", QcAttributeType.Text),
-            new MappedAdSyntax(new AdSyntax("2.5.5.5", 19, null), "PrintableString", QcAttributeType.Text),
+            new MappedAdSyntax(new AdSyntax("2.5.5.5", 22, null), "IA5String", QcAttributeType.String),
+            new MappedAdSyntax(new AdSyntax("2.5.5.5", 19, null), "PrintableString", QcAttributeType.String),
             new MappedAdSyntax(new AdSyntax("2.5.5.17", 4, null), "Sid", QcAttributeType.Binary),
-            new MappedAdSyntax(new AdSyntax("2.5.5.14", 127, accessPointDnOMObjectClass), "AccessPointDN", QcAttributeType.Text),
-            new MappedAdSyntax(new AdSyntax("2.5.5.7", 127, oRNameOMObjectClass), "ORName", QcAttributeType.Text),
-            new MappedAdSyntax(new AdSyntax("2.5.5.13", 127, presentationAddressOMObjectClass), "PresentationAddress", QcAttributeType.Text),
-            new MappedAdSyntax(new AdSyntax("2.5.5.10", 127, replicaLinkOMObjectClass), "ReplicaLink", QcAttributeType.Text)
+            new MappedAdSyntax(new AdSyntax("2.5.5.14", 127, accessPointDnOMObjectClass), "AccessPointDN", QcAttributeType.String),
+            new MappedAdSyntax(new AdSyntax("2.5.5.7", 127, oRNameOMObjectClass), "ORName", QcAttributeType.String),
+            new MappedAdSyntax(new AdSyntax("2.5.5.13", 127, presentationAddressOMObjectClass), "PresentationAddress", QcAttributeType.String),
+            new MappedAdSyntax(new AdSyntax("2.5.5.10", 127, replicaLinkOMObjectClass), "ReplicaLink", QcAttributeType.String)
         };
 
         /// <summary>

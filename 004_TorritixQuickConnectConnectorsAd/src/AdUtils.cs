@@ -133,6 +133,22 @@ namespace Torritix.QuickConnect.Connectors.AdConnector
         }
 
         /// <summary>
+        /// Returns func's result, or default(T) after handing a thrown exception to failAction.
+        /// </summary>
+        public static T TryExecute<T>(Func<T> func, Action<Exception> failAction)
+        {
+            try
+            {
+                return func();
+            }
+            catch (Exception ex)
+            {
+                failAction(ex);
+                return default(T);
+            }
+        }
+
+        /// <summary>
         /// Each dot-separated label becomes a dc RDN, e.g. "corp.example.com" gives
         /// "dc=corp,dc=example,dc=com" if BuildRdnS yields "dc=label".
         /// </summary>

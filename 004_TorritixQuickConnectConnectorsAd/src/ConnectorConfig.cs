@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Xml;
 using Torritix.QuickConnect.Connectors.AdConnector.PasswordHashManager;
 using Torritix.QuickConnect.Connectors.AdConnectorBase;
+using Torritix.QuickConnect.AdsiHelpers;
 
 namespace Torritix.QuickConnect.Connectors.AdConnector
 {

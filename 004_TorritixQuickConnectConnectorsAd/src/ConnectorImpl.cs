@@ -6,6 +6,7 @@ using System.DirectoryServices.ActiveDirectory;
 using System.Text.RegularExpressions;
 using System.DirectoryServices;
 using NLog;
+using Interop.ActiveDs;
 
 using Torritix.QuickConnect.Connectors.AdConnector.Properties;
 using Torritix.QuickConnect.Connectors.AdConnector.PasswordHashManager;
@@ -13,7 +14,7 @@ using Torritix.QuickConnect.Connectors.AdConnectorBase;
 using Torritix.QuickConnect.Connectors.AdConnectorBase.ObjectReferenceStrategies;
 
 using Torritix.QuickConnect.UnifiedConnectorModel;
-using Torritix.QuickConnect.UnifiedConnectorModel.Exceptions.ConnectorException;
+using Torritix.QuickConnect.ServiceModel;
 
 using Torritix.QuickConnect.AdsiHelpers;
 
@@ -80,7 +81,7 @@ namespace Torritix.QuickConnect.Connectors.AdConnector
                     Tuple<DirectoryEntry, BindingInfo> result = null;
                     var bindingInfo = new BindingInfo(bindingInfoStub);
                     // Test connection
-                    var ldapPort = ((ConnectorImpl.connectionInfo.SSLUsage == SSLOptions.NotUse) ? ConnectorImpl.ldapPort : ConnectorImpl.ldapSSLPort);
+                    var ldapPort = ((ConnectorImpl.connectionInfo.SSLUsage == SSLOptions.None) ? ConnectorImpl.ldapPort : ConnectorImpl.ldapSSLPort);
                     try
                     {
                         // The port is appended with the keyword pattern, e.g.
@@ -89,7 +90,7 @@ namespace Torritix.QuickConnect.Connectors.AdConnector
                         var de = AdsiUtility.CreateDirectoryEntry(bindingInfo, string.Empty);
                         // DirectoryEntry binds lazily. Reading NativeGuid forces the actual bind,
                         // so connection errors surface here and not on first use.
-                        var testRead = de.NativeGuid;
+                        var testRead = de.GetNativeGuid();
                         result = Tuple.Create<DirectoryEntry, BindingInfo>(de, bindingInfo);
                     }
                     catch (Exception)
@@ -100,7 +101,7 @@ namespace Torritix.QuickConnect.Connectors.AdConnector
                         {
                             bindingInfo.ServerName = string.Format(ConnectorImpl.keywordPattern, bindingInfoStub.ServerName, ConnectorImpl.ldapPort.ToString());
                             var de = AdsiUtility.CreateDirectoryEntry(bindingInfo, string.Empty);
-                            var testRead = de.NativeGuid;
+                            var testRead = de.GetNativeGuid();
                             result = Tuple.Create<DirectoryEntry, BindingInfo>(de, bindingInfo); 
                         }
                         else
@@ -265,7 +266,7 @@ namespace Torritix.QuickConnect.Connectors.AdConnector
                             using (d)
                             {
                                 var namingContext = new ContainerEntry();
-                                namingContext.Path = Utils.BuildDomainDn(d.Name);
+                                namingContext.Path = AdUtils.BuildDomainDn(d.Name);
                                 namingContext.DisplayName = d.Name;
                                 namingContext.ObjectType = "domainDNS";
                                 // Ids are built from Guid.Empty and the domain DN, so they depend
@@ -593,7 +594,7 @@ namespace Torritix.QuickConnect.Connectors.AdConnector
                                 IsObjectReference = false,
                                 IsSingleValued = true,
                                 Name = pwdHashAttribute,
-                                Type = QcAttributeType.StringType
+                                Type = QcAttributeType.String
                             }});
                 }
             }

@@ -3,6 +3,7 @@ namespace Torritix.QuickConnect.Connectors.ArsConnector
     using System.Collections.Generic;
 
     using Connectors.AdsiConnector;
+    using Torritix.QuickConnect.AdsiHelpers;
 
     public class ArsConnectorConfig
     {

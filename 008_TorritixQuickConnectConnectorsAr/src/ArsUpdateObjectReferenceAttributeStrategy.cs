@@ -76,7 +76,7 @@ namespace Torritix.QuickConnect.Connectors.ArsConnector
                     // not sure that we'll ever get this operation in their current shape.
                     toAdd.AddRange(newRefs);
                 }
-                else if (operation == QcAttributeOperation.Remove)
+                else if (operation == QcAttributeOperation.Delete)
                 {
                     // as we removing references to rootEntry we need remove rootEntry from each referenced object.
                     toRemove.AddRange(newRefs);

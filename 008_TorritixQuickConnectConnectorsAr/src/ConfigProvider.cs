@@ -6,6 +6,7 @@ namespace Torritix.QuickConnect.Connectors.ArsConnector
     using System.Reflection;
 
     using Connectors.AdsiConnector;
+    using Torritix.QuickConnect.AdsiHelpers;
 
     public static class ArsConfigProviders
     {

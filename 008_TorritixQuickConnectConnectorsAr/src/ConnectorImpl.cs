@@ -19,6 +19,7 @@ namespace Torritix.QuickConnect.Connectors.ArsConnector
     using Torritix.QuickConnect.Connectors.AdsiConnector.ObjectCreationStrategies;
     using Torritix.QuickConnect.Connectors.AdsiConnector.ObjectReferenceStrategies;
     using Torritix.QuickConnect.Connectors.AdsiConnector.ModificationObjectStrategies;
+    using Torritix.QuickConnect.ServiceModel;
     using Torritix.QuickConnect.ServiceModel.Internal;
     using Torritix.QuickConnect.UnifiedConnectorModel;
     using Torritix.QuickConnect.UnifiedConnectorModel.Internal;
@@ -123,17 +124,9 @@ namespace Torritix.QuickConnect.Connectors.ArsConnector
                     // Attribute-scoped queries require base scope. The search returns the objects
                     // listed in edsaMember of the directory node, and the filter keeps only
                     // domains among them.
-                    using (DirectorySearcher searcher = new DirectorySearcher(activeDirectoryEntry))
-                    {
-                        searcher.Filter = LdapFilter.CreateComparison(
-                            "objectCategory",
-                            LdapFilterOperator.Equals,
-                            "domainDNS").ToString();
-                        searcher.SearchScope = SearchScope.Base;
-                        searcher.AttributeScopeQuery = "edsaMember";
-
-                        this.namingContexts.ManagedDomains = this.SearchRootContainers(searcher, "edsvaPrintableName");
-                    }
+                    this.namingContexts.ManagedDomains = this.SearchMembers(
+                        activeDirectoryEntry,
+                        LdapFilter.CreateComparison("objectCategory", LdapFilterOperator.Equals, "domainDNS").ToString());
                 }
 
                 using (DirectoryEntry adamEntry = AdsiUtility.CreateDirectoryEntry(this.Binding, rootDseEntry.Properties["edsaADAMDN"].Value as string))
@@ -141,14 +134,61 @@ namespace Torritix.QuickConnect.Connectors.ArsConnector
                     this.namingContexts.AdamNode = this.RootDirectoryEntryAsContainerEntry(adamEntry);
                     // With no filter, every member of the ADAM node is taken as a managed
                     // partition.
-                    using (DirectorySearcher searcher = new DirectorySearcher(adamEntry))
-                    {
-                        searcher.SearchScope = SearchScope.Base;
-                        searcher.AttributeScopeQuery = "edsaMember";
-
-                        this.namingContexts.ManagedAdamPartitions = this.SearchRootContainers(searcher, "edsvaPrintableName");
-                    }
+                    this.namingContexts.ManagedAdamPartitions = this.SearchMembers(adamEntry, null);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Mono's System.DirectoryServices has no attribute scoped query (nor has OpenLDAP the
+        /// control); there the members are read from edsaMember and searched one by one.
+        /// </summary>
+        private static readonly bool IsAttributeScopeQuerySupported =
+            typeof(DirectorySearcher).GetProperty("AttributeScopeQuery") != null;
+
+        /// <summary>
+        /// The objects listed in edsaMember of the node that match the filter (all of them for a null filter).
+        /// </summary>
+        private IList<ContainerEntry> SearchMembers(DirectoryEntry node, string filter)
+        {
+            if (IsAttributeScopeQuerySupported)
+            {
+                return this.SearchMembersByAttributeScopeQuery(node, filter);
+            }
+
+            var result = new List<ContainerEntry>();
+            node.RefreshCacheSafely(AttributeNames.edsaMember);
+            foreach (object memberDn in node.Properties[AttributeNames.edsaMember])
+            {
+                using (DirectoryEntry member = AdsiUtility.CreateDirectoryEntry(this.Binding, memberDn.ToString()))
+                using (DirectorySearcher searcher = new DirectorySearcher(member))
+                {
+                    searcher.SearchScope = SearchScope.Base;
+                    if (filter != null)
+                    {
+                        searcher.Filter = filter;
+                    }
+
+                    result.AddRange(this.SearchRootContainers(searcher, "edsvaPrintableName"));
+                }
+            }
+
+            return result;
+        }
+
+        private IList<ContainerEntry> SearchMembersByAttributeScopeQuery(DirectoryEntry node, string filter)
+        {
+            using (DirectorySearcher searcher = new DirectorySearcher(node))
+            {
+                if (filter != null)
+                {
+                    searcher.Filter = filter;
+                }
+
+                searcher.SearchScope = SearchScope.Base;
+                searcher.AttributeScopeQuery = AttributeNames.edsaMember;
+
+                return this.SearchRootContainers(searcher, "edsvaPrintableName").ToList();
             }
         }
 
@@ -158,7 +198,7 @@ namespace Torritix.QuickConnect.Connectors.ArsConnector
             // With an empty scope configuration the directory node counts as included, so every
             // managed domain is imported. ADAM partitions default to excluded, so an empty
             // configuration imports none of them.
-            ScopeEntryType namingContextParentNodeInitialType = allScopeConfiguration.Count == 0 ? ScopeEntryType.Included : ScopeEntryType.Excluded;
+            ScopeEntryType namingContextParentNodeInitialType = allScopeConfiguration.Count == 0 ? ScopeEntryType.Include : ScopeEntryType.Exclude;
             return this.GetScopeForNamingContext(
                 allScopeConfiguration, 
                 managedDomain, 
@@ -173,7 +213,7 @@ namespace Torritix.QuickConnect.Connectors.ArsConnector
                 allScopeConfiguration, 
                 adamPartition, 
                 this.namingContexts.AdamNode,
-                ScopeEntryType.Excluded,
+                ScopeEntryType.Exclude,
                 out isImportNeeded);
         }
 
@@ -228,10 +268,10 @@ namespace Torritix.QuickConnect.Connectors.ArsConnector
 
             // An explicit entry for the naming context itself overrides the parent status, so the
             // implicit include is added only when none was given.
-            if (namingContextParentNodeStatus == ScopeEntryType.Included && !isNamingContextNodeExplicitlyPresent)
+            if (namingContextParentNodeStatus == ScopeEntryType.Include && !isNamingContextNodeExplicitlyPresent)
             {
                 // Manually create scope entry for naming context node.
-                namingContextScope.Add(new ScopeEntry(namingContext, ScopeEntryType.Included));
+                namingContextScope.Add(new ScopeEntry(namingContext, ScopeEntryType.Include));
             }
 
             // Import is needed only if at least one kept entry is Included. A scope made only of
@@ -239,7 +279,7 @@ namespace Torritix.QuickConnect.Connectors.ArsConnector
             isImportNeeded = false;
             foreach (ScopeEntry scopeEntry in namingContextScope)
             {
-                if (scopeEntry.Type == ScopeEntryType.Included)
+                if (scopeEntry.Type == ScopeEntryType.Include)
                 {
                     isImportNeeded = true;
                     break;
@@ -277,7 +317,7 @@ namespace Torritix.QuickConnect.Connectors.ArsConnector
 
         private void SetQuickConnectControlToConnection(DirectoryEntry conn)
         {
-            ((IEDM)conn.NativeObject).set_Control(
+            conn.GetEdmObject().set_Control(
                     "QuickConnect_Version",
                     true,
                     SolutionWideGlobals.ProductVersionWithBuildAndRevisionNumber);
@@ -366,7 +406,7 @@ namespace Torritix.QuickConnect.Connectors.ArsConnector
                 DomainImportCookie currentDomainCookie = this.GetDomainImportCookie(namingContext.Path);
                 curr.Add(currentDomainCookie);
 
-                currentImportRunCookie = XmlTools.GetXmlRepresentation(curr);
+                currentImportRunCookie = XmlTools.GetXmlRepresentation((System.Xml.Serialization.IXmlSerializable)curr);
 
                 // An empty or absent previous cookie, or one without this domain, leaves the full
                 // filter in place.
@@ -626,7 +666,7 @@ namespace Torritix.QuickConnect.Connectors.ArsConnector
                     // Binding to the bare provider prefix only checks that the provider is
                     // registered. Any COM error other than the one tested below is ignored, and
                     // connecting continues.
-                    var iADsOpenDSObject = (IADsOpenDSObject)System.Runtime.InteropServices.Marshal.BindToMoniker(this.bindingInfo.ProviderPrefix);
+                    var iADsOpenDSObject = (IADsOpenDSObject)AdsMarshal.BindToMoniker(this.bindingInfo.ProviderPrefix);
                 }
                 catch (System.Runtime.InteropServices.COMException ce)
                 {
@@ -643,7 +683,7 @@ namespace Torritix.QuickConnect.Connectors.ArsConnector
                 this.connection = AdsiUtility.CreateDirectoryEntry(this.Binding, string.Empty);
                 // DirectoryEntry binds lazily. Reading NativeGuid forces the real bind here, so
                 // bad server names or credentials fail inside this try.
-                var s = this.connection.NativeGuid;
+                var s = this.connection.GetNativeGuid();
  
                 // The configuration is read only after a successful bind. InternalInitialization
                 // needs both the binding and the connection.

@@ -3,6 +3,7 @@ namespace Torritix.QuickConnect.CaptureAgentService
   using System;
 
   using Torritix.QuickConnect.AdsiHelpers;
+  using Torritix.QuickConnect.Common;
 
   /// <summary>
   /// Holds environment variables / informations on the machine the service is executing on.
@@ -61,7 +62,7 @@ namespace Torritix.QuickConnect.CaptureAgentService
         // Cached the same way as DomainDn; a null site triggers a fresh lookup every time.
         if (null == this.site)
         {
-          this.site = Utils.GetSite();
+          this.site = EnvironmentInformation.GetSite();
         }
 
         return this.site;

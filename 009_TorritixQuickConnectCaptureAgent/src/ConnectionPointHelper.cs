@@ -7,6 +7,7 @@ namespace Torritix.QuickConnect.CaptureAgentService
   using System.Text.RegularExpressions;
 
   using Torritix.QuickConnect.AdsiHelpers;
+  using Torritix.QuickConnect.ServiceModel;
   using Torritix.QuickConnect.ServiceModel.Internal;
   using Torritix.QuickConnect.UnifiedConnectorModel;
 

@@ -3,8 +3,10 @@ namespace Torritix.QuickConnect.CaptureAgentService
   using System;
   using System.Diagnostics;
 
-  using Torritix.QuickConnect.EventLogging;
-  using Torritix.QuickConnect.EventLogging.LogProviders;
+  using Torritix.QuickConnect.ServerCommon;
+  using static Torritix.QuickConnect.EventLogging.LogProviders;
+
+  using CategoryIds = Torritix.QuickConnect.EventLogging.CategoryIds;
 
   using NLog;
 
@@ -54,7 +56,7 @@ namespace Torritix.QuickConnect.CaptureAgentService
               EventLogEntryType.Information
               );
             break;
-          case ServiceExecutionStage.Failed:
+          case ServiceExecutionStage.StartingFailed:
             var message = eventArgs.Message;
             QCEventLog.WriteCaptureAgentServiceCriticalErrorOnServiceStartOccurredEvent(
               CategoryIds.CaptureAgentService,

@@ -2,6 +2,8 @@ namespace Torritix.QuickConnect.CaptureAgentService
 {
   using System;
 
+  using Torritix.QuickConnect.ServerCommon;
+
   /// <summary>
   /// Represents the event that is raised if startup, shutdown or
   /// failing to startup are states of interest to ab application.

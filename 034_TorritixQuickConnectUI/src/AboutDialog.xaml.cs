@@ -1,9 +1,5 @@
-using Torritix.QuickConnect.Data;
 using Torritix.QuickConnect.UI.UICommon;
-using Torritix.QuickConnect.UI.UICommon.Listbox;
 using Torritix.QuickConnect.UI.UICommon.Wizard;
-using Torritix.QuickConnect.ManagementApplicationServerClient;
-using Torritix.QuickConnect.Security.Cryptography;
 using Torritix.QuickConnect.UI;
 namespace Torritix.QuickConnect.UI
 {

@@ -8,7 +8,6 @@ namespace Torritix.QuickConnect.UI
     using Torritix.QuickConnect.UI.UICommon.Wizard;
 
     using Torritix.QuickConnect.UnifiedConnectorModel;
-    using Torritix.QuickConnect.UnifiedConnectorModel.Transports;
 
     /// <summary>
     /// Interaction logic for AddMapping_Page2.xaml

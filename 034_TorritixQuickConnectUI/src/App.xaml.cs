@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 
-using Torritix.QuickConnect.UI.UICommon.Utils;
 using NLog;
 
 namespace Torritix.QuickConnect.UI

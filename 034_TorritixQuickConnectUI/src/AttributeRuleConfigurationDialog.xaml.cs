@@ -206,7 +206,7 @@ namespace Torritix.QuickConnect.UI
                 // Only the first ByRule rule is used; any further copied rules are ignored.
                 foreach (ValueGenerationRule r in _cachedRulesToInsert)
                 {
-                    if (r.RuleType == ValueGenerationRuleType.ByRule)
+                    if (r.RuleType == ValueGenerationRuleType.Rule)
                     {
                         SetNewRule(r);
                         UpdateControls();
@@ -270,7 +270,7 @@ namespace Torritix.QuickConnect.UI
                 if (rules != null)
                 {
                     rules = (from r in rules
-                             where r.RuleType == ValueGenerationRuleType.ByRule
+                             where r.RuleType == ValueGenerationRuleType.Rule
                              select r).ToList();
                     // The cache is set only when at least one ByRule rule is present, so a
                     // non-null cache always has a usable entry.

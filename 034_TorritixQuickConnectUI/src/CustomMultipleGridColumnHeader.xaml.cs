@@ -7,7 +7,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Media;
 using Torritix.QuickConnect.ServiceModel.Internal;
-using Torritix.QuickConnect.ServiceModel.Internal.SearchList;
 using System.Windows;
 using Torritix.QuickConnect.UI.UICommon.MVVMCommon;
 using System.Windows.Input;

@@ -1,7 +1,6 @@
 using System;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.UnifiedConnectorModel;
-using Tuple = Torritix.QuickConnect.UI.UICommon.Tuple;
 
 namespace Torritix.QuickConnect.UI
 {

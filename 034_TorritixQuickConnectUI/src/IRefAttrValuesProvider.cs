@@ -1,4 +1,5 @@
 using System;
+using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.UnifiedConnectorModel;
 using Torritix.QuickConnect.UI.UICommon;

@@ -14,32 +14,32 @@ namespace Torritix.QuickConnect.UI
     {
         #region Public Methods
 
-        public static IItemWithView<SystemEntry> CreateSystemEntryView(this IList<QcPropertyDescriptor> propertyDescriptors, SystemEntry entry, QcAttributeNameCollection loadedRefAttrs, SystemEntry parent)
+        public static IItemWithView<SystemEntry> CreateSystemEntryView(this IList<QcPropertyDescriptor> propertyDescriptors, SystemEntry entry, QcAttributeNameCollection loadedRefAttrs = null, SystemEntry parent = null)
         {
             return CreateItemView(propertyDescriptors, entry, (descriptor, se) => GetPropertyViewForSystemEntry(descriptor, se, loadedRefAttrs, parent));
         }
 
-        public static IItemWithView<IRefAttributeOperationValue> CreateRefAttrOperationValueView(this IList<QcPropertyDescriptor> propertyDescriptors, IRefAttributeOperationValue refAttrValue, QcAttributeNameCollection loadedRefAttrs, SystemEntry parent)
+        public static IItemWithView<IRefAttributeOperationValue> CreateRefAttrOperationValueView(this IList<QcPropertyDescriptor> propertyDescriptors, IRefAttributeOperationValue refAttrValue, QcAttributeNameCollection loadedRefAttrs = null, SystemEntry parent = null)
         {
             return CreateItemView(propertyDescriptors, refAttrValue, (descriptor, r) => GetPropertyViewForRefAttrOperationValue(descriptor, r, loadedRefAttrs, parent));
         }
 
-        public static IItemWithView<IOperation> CreateOperationSourceSideView(this IList<QcPropertyDescriptor> propertyDescriptors, IOperation operation, QcAttributeNameCollection sourceLoadedRefAttrs, SystemEntry parent)
+        public static IItemWithView<IOperation> CreateOperationSourceSideView(this IList<QcPropertyDescriptor> propertyDescriptors, IOperation operation, QcAttributeNameCollection sourceLoadedRefAttrs = null, SystemEntry parent = null)
         {
             return CreateItemView(propertyDescriptors, operation, (descriptor, op) => GetPropertyViewForOperation(descriptor, op, true, sourceLoadedRefAttrs, parent));
         }
 
-        public static IItemWithView<IOperation> CreateOperationTargetSideView(this IList<QcPropertyDescriptor> propertyDescriptors, IOperation operation, QcAttributeNameCollection targetLoadedRefAttrs, SystemEntry parent)
+        public static IItemWithView<IOperation> CreateOperationTargetSideView(this IList<QcPropertyDescriptor> propertyDescriptors, IOperation operation, QcAttributeNameCollection targetLoadedRefAttrs = null, SystemEntry parent = null)
         {
             return CreateItemView(propertyDescriptors, operation, (descriptor, op) => GetPropertyViewForOperation(descriptor, op, false, targetLoadedRefAttrs, parent));
         }
 
-        public static IItemWithView<IOperationResult> CreateOperationResultSourceSideView(this IList<QcPropertyDescriptor> propertyDescriptors, IOperationResult opResult, QcAttributeNameCollection sourceLoadedRefAttrs, SystemEntry parent)
+        public static IItemWithView<IOperationResult> CreateOperationResultSourceSideView(this IList<QcPropertyDescriptor> propertyDescriptors, IOperationResult opResult, QcAttributeNameCollection sourceLoadedRefAttrs = null, SystemEntry parent = null)
         {
             return CreateOperationResultView<IOperationResult, IOperation>(propertyDescriptors, opResult, (descriptor, op) => GetPropertyViewForOperation(descriptor, op, true, sourceLoadedRefAttrs, parent));
         }
 
-        public static IItemWithView<IOperationResult> CreateOperationResultTargetSideView(this IList<QcPropertyDescriptor> propertyDescriptors, IOperationResult opResult, QcAttributeNameCollection targetLoadedRefAttrs, SystemEntry parent)
+        public static IItemWithView<IOperationResult> CreateOperationResultTargetSideView(this IList<QcPropertyDescriptor> propertyDescriptors, IOperationResult opResult, QcAttributeNameCollection targetLoadedRefAttrs = null, SystemEntry parent = null)
         {
             return CreateOperationResultView<IOperationResult, IOperation>(propertyDescriptors, opResult, (descriptor, op) => GetPropertyViewForOperation(descriptor, op, false, targetLoadedRefAttrs, parent));
         }
@@ -174,7 +174,7 @@ namespace Torritix.QuickConnect.UI
         private static QcPropertyView GetPropertyViewForOperation(this QcPropertyDescriptor propertyDescriptor, IOperation operation, bool isSourceSideView, QcAttributeNameCollection loadedRefAttrs, SystemEntry parent)
         {
             // special case.
-            if (propertyDescriptor.PropertySource == QcPropertySource.OperationEntry
+            if (propertyDescriptor.PropertySource == QcPropertySource.CustomProperty
                 && propertyDescriptor.PropertyName == "Operation")
             {
                 // The operation type is shown as a plain string instead of being looked up on the
@@ -218,7 +218,7 @@ namespace Torritix.QuickConnect.UI
         {
             // Only these exact names are intercepted; any other name from these sources, and every
             // other source, is resolved from the wrapped operation.
-            if (propertyDescriptor.PropertySource == QcPropertySource.OperationEntry)
+            if (propertyDescriptor.PropertySource == QcPropertySource.CustomProperty)
             {
                 switch (propertyDescriptor.PropertyName)
                 {
@@ -228,7 +228,7 @@ namespace Torritix.QuickConnect.UI
                         return new QcPropertyView(propertyDescriptor, new QcSingleObjectValuePropertyValue(opResult.ServiceName));
                 }
             }
-            else if (propertyDescriptor.PropertySource == QcPropertySource.SyncStatus)
+            else if (propertyDescriptor.PropertySource == QcPropertySource.CustomProperty)
             {
                 switch (propertyDescriptor.PropertyName)
                 {
@@ -260,13 +260,13 @@ namespace Torritix.QuickConnect.UI
         {
             switch (opType)
             {
-                case OperationType.Provision:
+                case OperationType.Provisioning:
                     return "Provision";
-                case OperationType.Update:
+                case OperationType.Updating:
                     return "Update";
-                case OperationType.Deprovision:
+                case OperationType.Deprovisioning:
                     return "Deprovision";
-                case OperationType.SyncPasswords:
+                case OperationType.PasswordSynchronization:
                     return "Sync passwords";
                 default:
                     return opType.ToString();

@@ -10,7 +10,7 @@ using System.Reflection;
 using Torritix.QuickConnect.Common;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
-using Torritix.QuickConnect.UI.Configuration;
+using IQcService = Torritix.QuickConnect.ServiceModel.Internal.IQcService;
 using Torritix.QuickConnect.UI.ConfigurationManagers;
 using Torritix.QuickConnect.UI.Scheduler;
 using Torritix.QuickConnect.UI.Tabs.ConnectionsTab;

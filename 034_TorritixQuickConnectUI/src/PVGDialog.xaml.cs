@@ -5,7 +5,6 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
-using Torritix.QuickConnect.ServiceModel.QueryModel;
 using Torritix.QuickConnect.UI.UICommon;
 using Torritix.QuickConnect.UI.ViewModels;
 using Torritix.QuickConnect.UnifiedConnectorModel.UI;

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Torritix.QuickConnect.ServiceModel;
-using Torritix.QuickConnect.ServiceModel.QueryModel;
 
 namespace Torritix.QuickConnect.UI
 {

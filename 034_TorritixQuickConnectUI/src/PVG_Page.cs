@@ -13,7 +13,7 @@ namespace Torritix.QuickConnect.UI
             "RuleEntryType",
             typeof(RuleEntryType),
             typeof(PVG_Page), 
-            new PropertyMetadata(RuleEntryType.Predefined));
+            new PropertyMetadata(RuleEntryType.Text));
         
         public RuleEntryType RuleEntryType
         {

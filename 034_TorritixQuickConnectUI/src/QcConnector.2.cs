@@ -34,7 +34,7 @@ namespace Torritix.QuickConnect.UI
     /// BrowseInit starts at a root container. BrowseNext then pages through it, and isLastPage
     /// tells when to stop.
     /// </summary>
-    public interface IQcConnector : IConnectorProxy, IConnect, ISchema, IImport, IBrowse
+    public interface IQcConnector : UnifiedConnectorModel.UI.IConnectorProxy, IConnect, ISchema, IImport, IBrowse, System.IDisposable
     {
         ConnectionState State { get; }
 

@@ -6,12 +6,8 @@ using Torritix.QuickConnect.UnifiedConnectorModel.UI;
 using Torritix.QuickConnect.UI.UICommon.CommonControls;
 using Torritix.QuickConnect.UI.UICommon.Wizard;
 using Torritix.QuickConnect.UI.UICommon;
-using Torritix.QuickConnect.UI.Dialogs;
 using Torritix.QuickConnect.UI.DataContexts;
-using Torritix.QuickConnect.UI.Controls.Extensions;
-using Torritix.QuickConnect.UI.DataContexts.Extensions;
 using Torritix.QuickConnect.ServiceModel;
-using Torritix.QuickConnect.UI.Tabs.FindUserTab.ReferenceAttributes;
 using System.Windows;
 
 namespace Torritix.QuickConnect.UI

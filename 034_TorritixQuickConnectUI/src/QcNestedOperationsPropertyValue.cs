@@ -2,6 +2,7 @@ namespace Torritix.QuickConnect.UI
 {
     #region Using directives.
 
+    using Torritix.QuickConnect.ServiceModel;
     using Torritix.QuickConnect.ServiceModel.Internal;
 
     #endregion

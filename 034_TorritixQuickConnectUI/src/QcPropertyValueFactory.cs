@@ -5,8 +5,8 @@ namespace Torritix.QuickConnect.UI
     using System;
     using System.Linq;
 
+    using Torritix.QuickConnect.ServiceModel;
     using Torritix.QuickConnect.ServiceModel.Internal;
-    using Torritix.QuickConnect.ServiceModel.Internal.Request;
     using Torritix.QuickConnect.UnifiedConnectorModel;
 
 #pragma warning disable 1591
@@ -35,10 +35,10 @@ namespace Torritix.QuickConnect.UI
 
             switch (propertyDescriptor.PropertySource)
             {
-                case QcPropertySource.SystemEntryProperty:
+                case QcPropertySource.Property:
                     return GetPropertyValueForSystemEntryProperty(propertyDescriptor, systemEntry);
 
-                case QcPropertySource.SystemEntryAttribute:
+                case QcPropertySource.Attribute:
                     // A loaded reference attribute wins over its plain attribute values, so the
                     // console shows links instead of raw values.
                     if (loadedRefAttrs != null && loadedRefAttrs.Contains(propertyDescriptor.PropertyName))
@@ -48,7 +48,7 @@ namespace Torritix.QuickConnect.UI
 
                     return GetPropertyValueForSystemEntryAttribute(propertyDescriptor, systemEntry);
 
-                case QcPropertySource.SystemEntryParentProperty:
+                case QcPropertySource.ParentObject:
                     // Without a parent entry the parent property has no value.
                     if (parent != null)
                     {
@@ -109,7 +109,7 @@ namespace Torritix.QuickConnect.UI
 
             switch (propertyDescriptor.PropertySource)
             {
-                case QcPropertySource.OperationSystemEntryAttributeProperty:
+                case QcPropertySource.Attribute:
                     switch (propertyDescriptor.PropertyName)
                     {
                         case "Operation":
@@ -156,7 +156,7 @@ namespace Torritix.QuickConnect.UI
 
             switch (historyRun.RunType)
             {
-                case SyncHistoryRunType.Provision:
+                case SyncHistoryRunType.WorkflowStepRun:
                     switch (propertyDescriptor.PropertyName)
                     {
                         case "Workflow name":
@@ -166,7 +166,7 @@ namespace Torritix.QuickConnect.UI
 
                     break;
 
-                case SyncHistoryRunType.Map:
+                case SyncHistoryRunType.MappingRun:
                     // The cast assumes every Map run implements IMappingSyncHistoryRun; any other
                     // run would throw on the first mapping field.
                     IMappingSyncHistoryRun mappingHistoryEntry = historyRun as IMappingSyncHistoryRun;
@@ -259,10 +259,10 @@ namespace Torritix.QuickConnect.UI
         {
             switch (propertyDescriptor.PropertySource)
             {
-                case QcPropertySource.SystemEntryProperty:
+                case QcPropertySource.Property:
                     return GetPropertyValueForRequestProperty(propertyDescriptor, request);
 
-                case QcPropertySource.SystemEntryAttribute:
+                case QcPropertySource.Attribute:
                     // Reference attributes changed by the request become a link to the whole
                     // operation instead of their raw modifications.
                     if (request.UpdatedRefAttributes.Contains(propertyDescriptor.PropertyName))
@@ -272,7 +272,7 @@ namespace Torritix.QuickConnect.UI
 
                     return GetPropertyValueForAttribute(propertyDescriptor, request.Attributes);
 
-                case QcPropertySource.RefAttributeNestedOperations:
+                case QcPropertySource.NestedOperations:
                     // Cookies are matched without regard to case, and only the first match is
                     // used.
                     NestedOperationsDescriptor nestedOperationsDescriptor = request.NestedOperations
@@ -298,10 +298,10 @@ namespace Torritix.QuickConnect.UI
             // Same dispatch as the provision overload, applied to an update request.
             switch (propertyDescriptor.PropertySource)
             {
-                case QcPropertySource.SystemEntryProperty:
+                case QcPropertySource.Property:
                     return GetPropertyValueForRequestProperty(propertyDescriptor, request);
 
-                case QcPropertySource.SystemEntryAttribute:
+                case QcPropertySource.Attribute:
                     if (request.UpdatedRefAttributes.Contains(propertyDescriptor.PropertyName))
                     {
                         return new QcRefOperationValuePropertyValue(requestOperation);
@@ -309,7 +309,7 @@ namespace Torritix.QuickConnect.UI
 
                     return GetPropertyValueForAttribute(propertyDescriptor, request.Attributes);
 
-                case QcPropertySource.RefAttributeNestedOperations:
+                case QcPropertySource.NestedOperations:
                     NestedOperationsDescriptor nestedOperationsDescriptor = request.NestedOperations
                         .Where(descr => descr.Cookie.Equals(propertyDescriptor.PropertyName, StringComparison.OrdinalIgnoreCase))
                         .FirstOrDefault();
@@ -333,10 +333,10 @@ namespace Torritix.QuickConnect.UI
             // Same dispatch as the provision overload, applied to a deprovision request.
             switch (propertyDescriptor.PropertySource)
             {
-                case QcPropertySource.SystemEntryProperty:
+                case QcPropertySource.Property:
                     return GetPropertyValueForRequestProperty(propertyDescriptor, request);
 
-                case QcPropertySource.SystemEntryAttribute:
+                case QcPropertySource.Attribute:
                     if (request.UpdatedRefAttributes.Contains(propertyDescriptor.PropertyName))
                     {
                         return new QcRefOperationValuePropertyValue(requestOperation);
@@ -344,7 +344,7 @@ namespace Torritix.QuickConnect.UI
 
                     return GetPropertyValueForAttribute(propertyDescriptor, request.Attributes);
 
-                case QcPropertySource.RefAttributeNestedOperations:
+                case QcPropertySource.NestedOperations:
                     NestedOperationsDescriptor nestedOperationsDescriptor = request.NestedOperations
                         .Where(descr => descr.Cookie.Equals(propertyDescriptor.PropertyName, StringComparison.OrdinalIgnoreCase))
                         .FirstOrDefault();

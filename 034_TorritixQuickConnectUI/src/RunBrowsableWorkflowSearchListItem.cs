@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.UnifiedConnectorModel;
-using Torritix.QuickConnect.UnifiedConnectorModel.Interop;
 using System.Windows;
 using System.ComponentModel;
 using Torritix.QuickConnect.UI.UICommon.Wizard;

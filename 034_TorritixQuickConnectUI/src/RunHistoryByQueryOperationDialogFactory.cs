@@ -182,21 +182,21 @@ namespace Torritix.QuickConnect.UI
         {
             switch (opType)
             {
-                case OperationType.ProvisionSchemaObject:
+                case OperationType.Provisioning:
                     if (!isFailed)
                     {
                         return targetConnection == null ? "Provisioned Object" : string.Format("Object Provisioned into: {0}", targetConnection.Name);
                     }
 
                     return targetConnection == null ? "Provisioning Error" : string.Format("Provisioning Error in: {0}", targetConnection.Name);
-                case OperationType.UpdateSchemaObject:
+                case OperationType.Updating:
                     if (!isFailed)
                     {
                         return targetConnection == null ? "Updated Object" : string.Format("Object Updated into: {0}", targetConnection.Name);
                     }
 
                     return targetConnection == null ? "Update Error" : string.Format("Update Error in: {0}", targetConnection.Name);
-                case OperationType.DeprovisionSchemaObject:
+                case OperationType.Deprovisioning:
                     if (!isFailed)
                     {
                         return targetConnection == null ? "Deprovisioned Object" : string.Format("Deprovisioned Object in: {0}", targetConnection.Name);
@@ -204,7 +204,7 @@ namespace Torritix.QuickConnect.UI
 
                     return targetConnection == null ? "Deprovisioning Error" : string.Format("Deprovisioning Error in: {0}", targetConnection.Name);
                 // Password synchronization titles never include the target connection name.
-                case OperationType.BackSync:
+                case OperationType.PasswordSynchronization:
                     return isFailed ? "Password Synchronization Error" : "Password Synchronization";
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -215,13 +215,13 @@ namespace Torritix.QuickConnect.UI
         {
             switch (opType)
             {
-                case OperationType.ProvisionSchemaObject:
+                case OperationType.Provisioning:
                     return "To change provisioning procedure, modify provisioning rules.";
-                case OperationType.UpdateSchemaObject:
+                case OperationType.Updating:
                     return "To change update procedure, modify update rules.";
-                case OperationType.DeprovisionSchemaObject:
+                case OperationType.Deprovisioning:
                     return "To change deprovisioning procedure, modify deprovisioning rules.";
-                case OperationType.BackSync:
+                case OperationType.PasswordSynchronization:
                     return "To change password synchronization procedure, modify password synchronization rules.";
                 default:
                     throw new ArgumentOutOfRangeException();

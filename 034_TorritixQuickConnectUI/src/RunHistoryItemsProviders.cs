@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.UI.UICommon;
 using Torritix.QuickConnect.UnifiedConnectorModel;
@@ -171,7 +172,7 @@ namespace Torritix.QuickConnect.UI
             // The side is chosen by comparing the requested connection with the root operation's
             // source; any other connection is treated as the right side.
             bool leftSideObjects = connectionIdToShowAsTarget == rootOperation.SourceConnectionId;
-            OperationSide nestedOperationsSide = leftSideObjects ? OperationSide.Left : OperationSide.Right;
+            OperationSide nestedOperationsSide = leftSideObjects ? OperationSide.SourceObject : OperationSide.TargetObject;
 
             var nestedOperationsChannelCreator = new NestedOperationsChannelCreator(rootOperation, descriptor.Cookie, nestedOperationsSide);
 

@@ -46,7 +46,7 @@ namespace Torritix.QuickConnect.UI
             // The search lists objects of the right connection under the
             // MappingRunOpToCreateMapping counter of this run, so only candidates from that
             // counter can be picked.
-            var counterDescriptorToSearch = new ObjectsCounterDescriptor(QcCounterType.MappingRunOpToCreateMapping, rightConnection.Id);
+            var counterDescriptorToSearch = new ObjectsCounterDescriptor(QcCounterType.ObjectsToMap, rightConnection.Id);
             // Shared by the search callback and the save callback; it stays null until a search
             // ends with a selected object.
             SystemEntry rightSystemEntryToMapWith = null;

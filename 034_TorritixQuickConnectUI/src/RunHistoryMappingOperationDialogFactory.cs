@@ -79,15 +79,13 @@ namespace Torritix.QuickConnect.UI
             // counter type throws.
             switch (counterDescriptor.CounterType)
             {
-                case QcCounterType.Create:
+                case QcCounterType.MappedObjects:
                     return "Mapped Objects Pair";
-                case QcCounterType.ToCreate:
+                case QcCounterType.ObjectsToMap:
                     return "Objects Pair to Map";
-                case QcCounterType.ToDelete:
+                case QcCounterType.ObjectsToUnmap:
                     return "Objects Pair to Unmap";
-                case QcCounterType.Updated:
-                    return "Mapped Objects";
-                case QcCounterType.ToUpdate:
+                case QcCounterType.UnmappedObjects:
                     return "Unmapped Objects";
                 default:
                     throw new System.InvalidOperationException();
@@ -100,15 +98,11 @@ namespace Torritix.QuickConnect.UI
             // set of cases must stay the same as in the title switch.
             switch (counterDescriptor.CounterType)
             {
-                case QcCounterType.Create:
+                case QcCounterType.MappedObjects:
+                case QcCounterType.ObjectsToMap:
+                case QcCounterType.ObjectsToUnmap:
                     return "To change object mapping, update mapping rules.";
-                case QcCounterType.ToCreate:
-                    return "To change object mapping, update mapping rules.";
-                case QcCounterType.ToDelete:
-                    return "To change object mapping, update mapping rules.";
-                case QcCounterType.Updated:
-                    return "To change mapping procedure, modify mapping rules.";
-                case QcCounterType.ToUpdate:
+                case QcCounterType.UnmappedObjects:
                     return "To change mapping procedure, modify mapping rules.";
                 default:
                     throw new System.InvalidOperationException();

@@ -19,7 +19,7 @@ namespace Torritix.QuickConnect.UI
 			txtAttributeOperation.Text = attrOperation.ToString ();
 			// Reference additions hide the operation row, which leaves only the name and values
 			// visible.
-			if (attrOperation == QcAttributeOperation.ReferenceValueAdd)
+			if (attrOperation == QcAttributeOperation.Add)
 			{
 				panelAttributeOperation.Visibility = Visibility.Collapsed;
 			}

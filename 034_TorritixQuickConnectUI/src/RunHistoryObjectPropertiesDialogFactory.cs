@@ -55,13 +55,13 @@ namespace Torritix.QuickConnect.UI
             {
                 // Disconnected and NotMapped point to scope conditions, Nonresolvable and
                 // Ambiguous to mapping rules.
-                case QcCounterType.Disconnected:
+                case QcCounterType.NotFilteredObjects:
                     return "To exclude this object from synchronization scope, update scope conditions.";
-                case QcCounterType.NotMapped:
+                case QcCounterType.FilteredObjects:
                     return "To include this object into synchronization scope, update scope conditions.";
-                case QcCounterType.Nonresolvable:
+                case QcCounterType.NotMappedObjects:
                     return "To map this object, change mapping rules.";
-                case QcCounterType.Ambiguous:
+                case QcCounterType.AmbiguityObjects:
                     return "To resolve ambiguity, change mapping rules.";
                 default:
                     throw new System.InvalidOperationException();

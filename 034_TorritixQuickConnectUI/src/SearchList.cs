@@ -143,7 +143,7 @@ namespace Torritix.QuickConnect.UI
 					newColumn = new CustomGridColumnHeader();
 				}
 				// Operation columns show an image and get no header text.
-				newColumn.Header = descriptor.PropertySource != QcPropertySource.CostumOperation
+				newColumn.Header = descriptor.PropertySource != QcPropertySource.Image
 					                   ? descriptor.PropertyDisplayName.TrimStart(new char[] { })
 					                   : string.Empty;
 
@@ -164,7 +164,7 @@ namespace Torritix.QuickConnect.UI
 
 				FrameworkElementFactory imageOrTextBlock = null;
 				var firstColumn = new FrameworkElementFactory(typeof(Grid));
-				if (descriptor.PropertySource == QcPropertySource.CostumOperation)
+				if (descriptor.PropertySource == QcPropertySource.Image)
 				{
 					imageOrTextBlock = new FrameworkElementFactory(typeof(Image));
 					imageOrTextBlock.SetBinding(Image.SourceProperty, bind);
@@ -180,7 +180,7 @@ namespace Torritix.QuickConnect.UI
 				ExtendedGridViewColumn column = new ExtendedGridViewColumn
 				                                {
 				                                    Header = newColumn,
-				                                    HasSplitter = descriptor.PropertySource != QcPropertySource.CostumOperation,
+				                                    HasSplitter = descriptor.PropertySource != QcPropertySource.Image,
 				                                    CellTemplate = new DataTemplate { VisualTree = imageOrTextBlock }
 				                                };
 
@@ -206,7 +206,7 @@ namespace Torritix.QuickConnect.UI
 					InnerGrid.Columns.Add(new ExtendedGridViewColumn
 					{
 						HasSplitter = false,
-						Width = descriptor.PropertySource == QcPropertySource.CostumOperation ? 0 : 30,
+						Width = descriptor.PropertySource == QcPropertySource.Image ? 0 : 30,
 						CellTemplate = new DataTemplate { VisualTree = firstColumn }
 					});
 				}
@@ -216,7 +216,7 @@ namespace Torritix.QuickConnect.UI
 					InnerGrid.Columns.Add(new ExtendedGridViewColumn
 										  {
 											  HasSplitter = false,
-										      Width = descriptor.PropertySource == QcPropertySource.CostumOperation ? 30 : 40,
+										      Width = descriptor.PropertySource == QcPropertySource.Image ? 30 : 40,
 											  CellTemplate = new DataTemplate { VisualTree = firstColumn }
 										  });
 				}

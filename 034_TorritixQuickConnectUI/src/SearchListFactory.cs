@@ -3,14 +3,9 @@ namespace Torritix.QuickConnect.UI
     using System;
     using System.Windows;
 
-    using Torritix.QuickConnect.DbDataModel;
-    using Torritix.QuickConnect.Exceptions;
-    using Torritix.QuickConnect.InstanceStore;
     using Torritix.QuickConnect.ServiceModel;
     using Torritix.QuickConnect.ServiceModel.Internal;
-    using Torritix.QuickConnect.SyncEngine;
     using Torritix.QuickConnect.UnifiedConnectorModel;
-    using Torritix.QuickConnect.UnifiedConnectorModel.Utils;
 
     /// <summary>
     /// Builds the drill-down lists opened from the counters of past workflow step runs and mapping
@@ -61,7 +56,7 @@ namespace Torritix.QuickConnect.UI
                 // True only when the chosen side includes Source, which happens only for a Normal
                 // step viewed through OperationFailures. Every other counter and sync type yields
                 // false, so the descriptors and item providers below read the target-side view.
-                var directType = (side & OperationSide.Source) != 0;
+                var directType = (side & OperationSide.SourceObject) != 0;
 
                 var opCounterChannelCreator = new WorkflowStepRunOperationCounterChannelCreator(
                     workflowRunId,
@@ -76,16 +71,16 @@ namespace Torritix.QuickConnect.UI
                 // the operation-result list and item provider.
                 switch (opCounterDesc.CounterType)
                 {
-                    case QcCounterType.Operations:
+                    case QcCounterType.TestModeOperations:
                         {
                             var propertyDescriptors = PropertyDescriptorsFactory.CreateOperationPropertyDescriptors(runConfig, directType);
                             var itemProvider = new OperationItemProvider(opCounterChannelCreator, directType);
                             searchList = new OperationsSearchList(propertyDescriptors, itemProvider, opDialogFac);
                         }
                         break;
-                    case QcCounterType.OperationFailures:
-                    case QcCounterType.OperationSuccesses:
-                    case QcCounterType.OperationUnknowns:
+                    case QcCounterType.FailedOperations:
+                    case QcCounterType.SuccessOperations:
+                    case QcCounterType.OperationCreationErrors:
                         {
                             var propertyDescriptors = PropertyDescriptorsFactory.CreateOperationResultPropertyDescriptors(runConfig, directType);
                             var itemProvider = new OperationResultItemProvider(opCounterChannelCreator, directType);
@@ -135,12 +130,12 @@ namespace Torritix.QuickConnect.UI
             {
                 switch (counterDescriptor.CounterType)
                 {
-                    case QcCounterType.NotMappedsSys:
-                    case QcCounterType.MapMisSys:
+                    case QcCounterType.NotMappedObjects:
+                    case QcCounterType.NotMappedAndAmbiguityObjects:
                         return FixSearchListMargins(CreateForManualMappingSystemEntriesSearchList(
                             mappingRunId, counter, runConfig, channelCreator, valuesProvider));
-                    case QcCounterType.MapMisEdit:
-                    case QcCounterType.MapUpds:
+                    case QcCounterType.AmbiguityObjects:
+                    case QcCounterType.ObjectsToMap:
                         return FixSearchListMargins(CreateEditModeMappingOperationsSearchList(
                             mappingRunId, counter, runConfig, channelCreator, valuesProvider));
                 }
@@ -278,19 +273,19 @@ namespace Torritix.QuickConnect.UI
             // read-only lists whenever the caller did not take the edit-mode path.
             switch (counterDescriptor.CounterType)
             {
-                case QcCounterType.ObjectsSuccs:
-                case QcCounterType.ObjectsNowrite:
-                case QcCounterType.NotMappedsSys:
-                case QcCounterType.MapMisSys:
+                case QcCounterType.ImportedObjects:
+                case QcCounterType.FilteredObjects:
+                case QcCounterType.NotMappedObjects:
+                case QcCounterType.NotMappedAndAmbiguityObjects:
                     return CreateSystemEntriesSearchList(counterDescriptor, runConfig, channelCreator, refAttrValuesProvider);
-                case QcCounterType.EditObjects:
+                case QcCounterType.NotFilteredObjects:
                     return CreateSelectObjectSearchList(counterDescriptor, runConfig, channelCreator);
-                case QcCounterType.MapMisEdit:
-                case QcCounterType.MapUpds:
-                case QcCounterType.UnmapUpds:
+                case QcCounterType.AmbiguityObjects:
+                case QcCounterType.ObjectsToMap:
+                case QcCounterType.ObjectsToUnmap:
                     return CreateMappingOperationsSearchList(counterDescriptor, runConfig, channelCreator, refAttrValuesProvider);
-                case QcCounterType.MapSuccs:
-                case QcCounterType.UnmapSuccs:
+                case QcCounterType.MappedObjects:
+                case QcCounterType.UnmappedObjects:
                     return CreateMappingOperationResultsSearchList(counterDescriptor, runConfig, channelCreator, refAttrValuesProvider);
                 default:
                     // ObjectInfos must be intercepted by the callers before reaching this switch.
@@ -307,7 +302,7 @@ namespace Torritix.QuickConnect.UI
         {
             // ObjectInfos is handled here because its details dialog factory needs the mapping run
             // id. The shared switch has no case for it and would throw.
-            if (counterDescriptor.CounterType == QcCounterType.ObjectInfos)
+            if (counterDescriptor.CounterType == QcCounterType.ImportedObjects)
             {
                 return CreateImportInfosSystemEntriesSearchList(mapRunId, counterDescriptor, runConfig, channelCreator, refAttrValuesProvider);
             }
@@ -325,7 +320,7 @@ namespace Torritix.QuickConnect.UI
         {
             // ObjectInfos is handled here because its details dialog factory needs the workflow
             // and step run ids. The shared switch has no case for it and would throw.
-            if (counterDescriptor.CounterType == QcCounterType.ObjectInfos)
+            if (counterDescriptor.CounterType == QcCounterType.ImportedObjects)
             {
                 return CreateImportInfosSystemEntriesSearchList(workflowRunId, workflowStepRunId, counterDescriptor, runConfig, channelCreator, refAttrValuesProvider);
             }
@@ -542,15 +537,15 @@ namespace Torritix.QuickConnect.UI
         {
             switch (runConfig.StepConfig.StepSyncSettings.Type)
             {
-                case SyncSettingsType.Normal:
+                case SyncSettingsType.Provision:
                     // For a Normal step, failed operations are shown by their source side and all
                     // other operation counters by their result.
-                    return counterDescriptor.CounterType != QcCounterType.OperationFailures ? OperationSide.Result : OperationSide.Source;
-                case SyncSettingsType.OnlyDeleteFromTarget:
-                case SyncSettingsType.OnlyWriteToTarget:
+                    return counterDescriptor.CounterType != QcCounterType.FailedOperations ? OperationSide.Request : OperationSide.SourceObject;
+                case SyncSettingsType.Deprovision:
+                case SyncSettingsType.Update:
                     // For delete-only or write-only steps, the Source bit is never set. Failures
                     // show only the Target side; the other counters combine Target with Result.
-                    return counterDescriptor.CounterType != QcCounterType.OperationFailures ? OperationSide.Target | OperationSide.Result : OperationSide.Target;
+                    return counterDescriptor.CounterType != QcCounterType.FailedOperations ? OperationSide.TargetObject | OperationSide.Request : OperationSide.TargetObject;
             }
 
             // Any sync settings type other than the three handled above throws rather than
@@ -569,51 +564,51 @@ namespace Torritix.QuickConnect.UI
             var connectionName = runConfig.TargetConnection.Name;
             switch (counterDescriptor.CounterType)
             {
-                case QcCounterType.Operations:
+                case QcCounterType.TestModeOperations:
                     switch (runConfig.StepConfig.StepSyncSettings.Type)
                     {
-                        case SyncSettingsType.Normal:
+                        case SyncSettingsType.Provision:
                             return string.Format("Objects to be provisioned into: {0}", connectionName);
-                        case SyncSettingsType.OnlyDeleteFromTarget:
+                        case SyncSettingsType.Deprovision:
                             return string.Format("Objects to deprovision in: {0}", connectionName);
-                        case SyncSettingsType.OnlyWriteToTarget:
+                        case SyncSettingsType.Update:
                             return string.Format("Objects to Update into: {0}", connectionName);
                     }
 
                     break;
-                case QcCounterType.OperationFailures:
+                case QcCounterType.FailedOperations:
                     switch (runConfig.StepConfig.StepSyncSettings.Type)
                     {
-                        case SyncSettingsType.Normal:
+                        case SyncSettingsType.Provision:
                             return string.Format("Failed Provisioning Objects in: {0}", connectionName);
-                        case SyncSettingsType.OnlyDeleteFromTarget:
+                        case SyncSettingsType.Deprovision:
                             return string.Format("Failed Deprovisioning Objects in: {0}", connectionName);
-                        case SyncSettingsType.OnlyWriteToTarget:
+                        case SyncSettingsType.Update:
                             return string.Format("Failed Update Objects in: {0}", connectionName);
                     }
 
                     break;
-                case QcCounterType.OperationSuccesses:
+                case QcCounterType.SuccessOperations:
                     switch (runConfig.StepConfig.StepSyncSettings.Type)
                     {
-                        case SyncSettingsType.Normal:
+                        case SyncSettingsType.Provision:
                             return string.Format("Objects Provisioned in This Run in: {0}", connectionName);
-                        case SyncSettingsType.OnlyDeleteFromTarget:
+                        case SyncSettingsType.Deprovision:
                             return string.Format("Objects Deprovisioned in This Run in: {0}", connectionName);
-                        case SyncSettingsType.OnlyWriteToTarget:
+                        case SyncSettingsType.Update:
                             return string.Format("Objects Updated in This Run in: {0}", connectionName);
                     }
 
                     break;
                 // Unknown-result operations reuse the failure titles word for word.
-                case QcCounterType.OperationUnknowns:
+                case QcCounterType.OperationCreationErrors:
                     switch (runConfig.StepConfig.StepSyncSettings.Type)
                     {
-                        case SyncSettingsType.Normal:
+                        case SyncSettingsType.Provision:
                             return string.Format("Failed Provisioning Objects in: {0}", connectionName);
-                        case SyncSettingsType.OnlyDeleteFromTarget:
+                        case SyncSettingsType.Deprovision:
                             return string.Format("Failed Deprovisioning Objects in: {0}", connectionName);
-                        case SyncSettingsType.OnlyWriteToTarget:
+                        case SyncSettingsType.Update:
                             return string.Format("Failed Update Objects in: {0}", connectionName);
                     }
 
@@ -633,27 +628,25 @@ namespace Torritix.QuickConnect.UI
             var connectionName = runConfig.Connection(counterDescriptor.ConnectionId).Name;
             switch (counterDescriptor.CounterType)
             {
-                case QcCounterType.ObjectsSuccs:
+                case QcCounterType.ImportedObjects:
                     return string.Format("Objects processed in: {0}", connectionName);
-                case QcCounterType.ObjectInfos:
-                    return string.Format("Objects with information in {0}", connectionName);
-                case QcCounterType.ObjectsNowrite:
+                case QcCounterType.FilteredObjects:
                     return string.Format("Objects not Meeting Scope Conditions in: {0}", connectionName);
-                case QcCounterType.MapMisSys:
+                case QcCounterType.NotMappedAndAmbiguityObjects:
                     return string.Format("Mapping Ambiguity in: {0}", connectionName);
-                case QcCounterType.NotMappedsSys:
+                case QcCounterType.NotMappedObjects:
                     return string.Format("Not Mapped Objects in: {0}", connectionName);
-                case QcCounterType.EditObjects:
+                case QcCounterType.NotFilteredObjects:
                     return string.Format("Objects in: {0}", connectionName);
-                case QcCounterType.MapMisEdit:
+                case QcCounterType.AmbiguityObjects:
                     return string.Format("Mapped objects in: {0}", connectionName);
-                case QcCounterType.MapUpds:
+                case QcCounterType.ObjectsToMap:
                     return string.Format("Objects to map in: {0}", connectionName);
-                case QcCounterType.UnmapUpds:
+                case QcCounterType.ObjectsToUnmap:
                     return string.Format("Objects to unmap in: {0}", connectionName);
-                case QcCounterType.MapSuccs:
+                case QcCounterType.MappedObjects:
                     return string.Format("Objects Mapped in This Run in: {0}", connectionName);
-                case QcCounterType.UnmapSuccs:
+                case QcCounterType.UnmappedObjects:
                     return string.Format("Objects Unmapped in This Run in: {0}", connectionName);
             }
 

@@ -125,7 +125,7 @@ namespace Torritix.QuickConnect.UI
             // Only Result-sourced properties are turned into images here; every other source falls
             // through to the plain string view of the base class.
             QcPropertySource srcType = descr.PropertySource;
-            if (srcType == QcPropertySource.Result)
+            if (srcType == QcPropertySource.Image)
             {
                 if (descr.PropertyName != null)
                 {
@@ -142,7 +142,7 @@ namespace Torritix.QuickConnect.UI
                                     return ImageLibrary.SuccessImage;
                                 case RunStatus.PartialSuccess:
                                     return ImageLibrary.PartSuccessImage;
-                                case RunStatus.Fail:
+                                case RunStatus.Failed:
                                     return ImageLibrary.ErrorImage;
                             }
 
@@ -195,7 +195,7 @@ namespace Torritix.QuickConnect.UI
         public override object GetValue(QcPropertyDescriptor descr)
         {
             QcPropertySource srcType = descr.PropertySource;
-            if (srcType == QcPropertySource.Result)
+            if (srcType == QcPropertySource.Image)
             {
                 if (descr.PropertyName != null)
                 {

@@ -182,8 +182,8 @@ namespace Torritix.QuickConnect.UI
             // viewing the source side merges target operations with source parents, otherwise
             // source operations with target parents.
             var mergingParentMode = viewSource
-                ? OperationSide.TargetWithSourceParent
-                : OperationSide.SourceWithTargetParent;
+                ? OperationSide.TargetObject
+                : OperationSide.SourceObject;
 
             var channelCreator = new NestedOperationsChannelCreator(rootOperation, descriptor.Cookie, mergingParentMode);
             var propertyDescriptors = viewSource

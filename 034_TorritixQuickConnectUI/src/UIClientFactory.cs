@@ -44,12 +44,12 @@ namespace Torritix.QuickConnect.UI
                         isInitialized = true;
                         break;
 
-                    case ServiceHostOpeningResult.ChangeCommunicationPort:
+                    case ServiceHostOpeningResult.AddressAlreadyInUse:
                         {
                             // The host client is passed to the dialog view model while it is still
                             // inside the using block. The port is chosen while that connection is
                             // open.
-                            var vm = new ServicePortSelectionDialogViewModel(clientHost, isInitialized: false);
+                            var vm = new ServicePortSelectionDialogViewModel(clientHost, needRestart: false);
                             var dialog = new ServicePortSelectionDialog(isChangeInRuntime: false);
 
                             bool? result = CommonDialog.ShowDialog(dialog, vm);
@@ -66,7 +66,7 @@ namespace Torritix.QuickConnect.UI
 
                     // Any unknown result is treated the same as Error: the details are shown and
                     // initialization fails.
-                    case ServiceHostOpeningResult.Error:
+                    case ServiceHostOpeningResult.OtherError:
                     default:
                         QCMessageBox.Show(status.ErrorDetails, "Quick Connect Service cannot be contacted");
                         break;

@@ -37,7 +37,11 @@ namespace Interop.ActiveDs {
                 return AdsSchema.Open( path, entry.Username, AdsMarshal.PasswordOf( entry ), entry.AuthenticationType );
             }
             var ads = new AdsObject( entry );
-            ads.EnsureBound();
+            // a created child that is not committed yet exists only in its property cache
+            var isNew = typeof( DirectoryEntry ).GetField( "_Nflag", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic );
+            if ( isNew == null || !(bool)isNew.GetValue( entry ) ) {
+                ads.EnsureBound();
+            }
             return ads;
         }
 

@@ -78,6 +78,7 @@ namespace Interop.ActiveDs {
         }
 
         public void Put( string bstrName, object vProp ) {
+            bstrName = StoredAttribute( bstrName );
             var values = vProp as object[];
             if ( values != null ) {
                 PutEx( (int)ADS_PROPERTY_OPERATION_ENUM.ADS_PROPERTY_UPDATE, bstrName, values );
@@ -87,6 +88,7 @@ namespace Interop.ActiveDs {
         }
 
         public void PutEx( int lnControlCode, string bstrName, object vProp ) {
+            bstrName = StoredAttribute( bstrName );
             var property = Entry.Properties[bstrName];
             var values = ToArray( vProp ).Select( ToLdapValue ).ToArray();
             switch ( (ADS_PROPERTY_OPERATION_ENUM)lnControlCode ) {
@@ -112,6 +114,11 @@ namespace Interop.ActiveDs {
                 default:
                     throw new COMException( "Invalid property operation.", unchecked( (int)0x80070057 ) );
             }
+        }
+
+        /// <summary>The management service sets an account's password from its edsaPassword virtual attribute; LDAP keeps it in userPassword.</summary>
+        static string StoredAttribute( string name ) {
+            return string.Equals( name, "edsaPassword", StringComparison.OrdinalIgnoreCase ) ? "userPassword" : name;
         }
 
         /// <summary>Removes the values one by one: Mono's Clear() does not mark the property as changed, so CommitChanges would keep them.</summary>
@@ -310,6 +317,17 @@ namespace Interop.ActiveDs {
             }
             if ( value is IFormattable && !( value is byte[] ) ) {
                 return ( (IFormattable)value ).ToString( null, CultureInfo.InvariantCulture );
+            }
+            // Mono's LDAP client writes only text values: an octet string that is UTF-8 text (a
+            // userPassword) goes as that text, which puts the same bytes on the wire.
+            var bytes = value as byte[];
+            if ( bytes != null ) {
+                try {
+                    return new System.Text.UTF8Encoding( false, true ).GetString( bytes );
+                }
+                catch ( ArgumentException ) {
+                    throw new NotSupportedException( "Mono's System.DirectoryServices can't write binary values." );
+                }
             }
             return value;
         }

@@ -182,7 +182,7 @@ namespace System.Management.Automation
         {
             if (Runspace == null) throw new InvalidOperationException("The PowerShell instance has no runspace.");
             if (Runspace.RunspaceStateInfo != RunspaceState.Opened) throw new InvalidOperationException("The runspace is not open.");
-            return Runspace.Shell.Run(commands.Commands, streams.Error);
+            return Runspace.Shell.Run(commands.Commands, streams.Error, Runspace.Variables);
         }
 
         public void Dispose() { }

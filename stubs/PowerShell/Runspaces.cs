@@ -65,7 +65,15 @@ namespace System.Management.Automation.Runspaces
     {
         RunspaceState state = RunspaceState.BeforeOpen;
 
-        internal Runspace(RunspaceConnectionInfo connectionInfo) { ConnectionInfo = connectionInfo; }
+        internal Runspace(RunspaceConnectionInfo connectionInfo)
+        {
+            ConnectionInfo = connectionInfo;
+            Variables["ExecutionContext"] = new EngineIntrinsics();
+        }
+
+        /// <summary>The variables that Set-Variable and scripts set, kept while the runspace lives.</summary>
+        internal Dictionary<string, object> Variables { get; } = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+        public SessionStateProxy SessionStateProxy { get { return new SessionStateProxy(Variables); } }
 
         public RunspaceConnectionInfo ConnectionInfo { get; private set; }
         public PSThreadOptions ThreadOptions { get; set; }
@@ -113,7 +121,7 @@ namespace System.Management.Automation.Runspaces
         {
             if (runspace.RunspaceStateInfo != RunspaceState.Opened) throw new InvalidOperationException("The runspace is not open.");
             var records = new PSDataCollection<ErrorRecord>();
-            var output = runspace.Shell.Run(commands, records);
+            var output = runspace.Shell.Run(commands, records, runspace.Variables);
             foreach (var r in records) errors.Add(r);
             return output;
         }

@@ -146,11 +146,27 @@ namespace PowerShellStandIn
             return IdentityProperties.Any(p => obj[p] != null && string.Equals(obj[p].ToString(), id, StringComparison.OrdinalIgnoreCase));
         }
 
-        internal Collection<PSObject> Run(IEnumerable<Command> commands, PSDataCollection<ErrorRecord> errors)
+        /// <summary>
+        /// Runs the commands as one pipeline on a runspace's variables: Set-Variable sets one, a
+        /// script (Script.cs) runs once on the objects piped into it.
+        /// </summary>
+        internal Collection<PSObject> Run(IEnumerable<Command> commands, PSDataCollection<ErrorRecord> errors, IDictionary<string, object> variables)
         {
             List<object> input = null;
             foreach (var command in commands)
             {
+                if (command.IsScript)
+                {
+                    input = ScriptRun.Run(ScriptParser.Parse(command.CommandText), this, variables, input, errors);
+                    continue;
+                }
+                if (string.Equals(command.CommandText, "Set-Variable", StringComparison.OrdinalIgnoreCase))
+                {
+                    var set = new ReceivedCommand(command, null);
+                    variables[Convert.ToString(set["Name"])] = set["Value"];
+                    input = new List<object>();
+                    continue;
+                }
                 var output = new List<object>();
                 // A command without an Identity runs once for each object piped into it.
                 var runs = input == null || command.Parameters.Any(p => string.Equals(p.Name, "Identity", StringComparison.OrdinalIgnoreCase))

@@ -77,6 +77,16 @@ changetype: modify
 add: olcRootDSE
 olcRootDSE: /etc/ldap/adlike-rootdse.ldif
 MOD
+else
+  # slapd reads the file when the attribute is set: set it again so that changes to the file apply
+  ldapmodify -Q -Y EXTERNAL -H ldapi:/// >/dev/null <<MOD
+dn: cn=config
+changetype: modify
+delete: olcRootDSE
+-
+add: olcRootDSE
+olcRootDSE: /etc/ldap/adlike-rootdse.ldif
+MOD
 fi
 
 # Example entries: the suffix entry made by the package (organization) is replaced by a domainDNS one.

@@ -79,6 +79,31 @@ namespace Torritix.QuickConnect.Tests.ServiceModel
         }
 
         [Fact]
+        public void ConnectionReadsThe5xLayoutTheMigrationHandsIt()
+        {
+            var parameter = new ConnectionParameter("server", "dc1", false);
+            var scopeNode = new ScopeNode(new ContainerNode("OU=a"), ScopeEntryType.Exclude);
+            var filter = new Filter();
+            filter.ExplExcludeAnchors.Add(Guid.NewGuid());
+            string xml = "<connection id=\"{6F9619FF-8B86-D011-B42D-00C04FC964FF}\" name=\"HR\" connectorId=\"ldap\" description=\"\">"
+                + "<uniqueId><uniqueIdAttr>objectGUID</uniqueIdAttr></uniqueId>"
+                + "<connectionParams>" + parameter.XmlRepresentation + "</connectionParams>"
+                + "<scope>" + scopeNode.XmlRepresentation + "</scope>"
+                + "<filters><objectTypeFilter objectType=\"user\">" + filter.XmlRepresentation + "</objectTypeFilter></filters>"
+                + "<pwdSyncOptions isPwdSyncEnabled=\"true\" runScript=\"false\"><pwdSyncScript /></pwdSyncOptions></connection>";
+
+            var connection = XmlTools.CreateFromXmlString<Connection>(xml);
+
+            Assert.Equal(new Guid("6F9619FF-8B86-D011-B42D-00C04FC964FF"), connection.Id);
+            Assert.Equal("dc1", connection.ConnectionParameters["server"].Value);
+            Assert.Equal(new[] { "objectGUID" }, connection.UniqueIdAttributes.ToArray());
+            Assert.Equal(ScopeEntryType.Exclude, connection.Scope.Single().Type);
+            Assert.Equal(filter.ExplExcludeAnchors, connection.Filters["USER"].ExplExcludeAnchors);
+            Assert.True(connection.PasswordSyncOptions.IsPasswordSyncEnabled);
+            Assert.False(connection.UseRemoteConnector);
+        }
+
+        [Fact]
         public void ExtensionsManagerSkipsWhatItCannotLoad()
         {
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());

@@ -5,5 +5,11 @@ namespace Torritix.QuickConnect.AdsiHelpers.Schema {
             public const string objectCategory = "objectCategory";
             public const string schemaNamingContext = "schemaNamingContext";
         }
+
+        /// <summary>LDAP names of object classes that the connectors treat apart.</summary>
+        public static class ObjectClasses {
+            public const string User = "user";
+            public const string InetOrgPerson = "inetOrgPerson";
+        }
     }
 }

@@ -1,7 +1,7 @@
 using System.Data.SqlClient;
 using Torritix.QuickConnect.QcDbConnection;
 using Torritix.QuickConnect.ServiceModel.Internal;
-using Torritix.QuickConnect.ServiceModel.Internal.Encryption;
+using static Torritix.QuickConnect.ServiceModel.Internal.Encryption;
 
 namespace Torritix.QuickConnect.Migration
 {

@@ -2,6 +2,12 @@ using System;
 
 namespace Torritix.QuickConnect.Migration {
     /// <summary>
+    /// Result of a step: a Left holding the error or a Right holding the value.
+    /// </summary>
+    internal abstract class Either<E, T> {
+    }
+
+    /// <summary>
     /// Failure side of Either; Value holds the error.
     /// </summary>
     internal class Left<E, T> : Either<E, T> {

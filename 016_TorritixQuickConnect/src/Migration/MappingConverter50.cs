@@ -108,20 +108,20 @@ namespace Torritix.QuickConnect.Migration {
         }
 
         /// <summary>
-        /// The old Object type has no counterpart and becomes String. Any value not listed here
-        /// becomes Unknown.
+        /// The old object reference type becomes String. Any value not listed here becomes
+        /// Unspecified.
         /// </summary>
         private TorritixQC.UnifiedConnectorModel.QcAttributeType ConvertAttributeType(QC.ConnectorModel.QcAttributeType attrType) {
             if(attrType == QC.ConnectorModel.QcAttributeType.Binary) { return TorritixQC.UnifiedConnectorModel.QcAttributeType.Binary; }
             else if(attrType == QC.ConnectorModel.QcAttributeType.Boolean) { return TorritixQC.UnifiedConnectorModel.QcAttributeType.Boolean; }
-            else if(attrType == QC.ConnectorModel.QcAttributeType.Date) { return TorritixQC.UnifiedConnectorModel.QcAttributeType.Date; }
-            else if(attrType == QC.ConnectorModel.QcAttributeType.Guid) { return TorritixQC.UnifiedConnectorModel.QcAttributeType.Guid; }
-            else if(attrType == QC.ConnectorModel.QcAttributeType.Number) { return TorritixQC.UnifiedConnectorModel.QcAttributeType.Number; }
-            else if(attrType == QC.ConnectorModel.QcAttributeType.Object) { return TorritixQC.UnifiedConnectorModel.QcAttributeType.String; }
+            else if(attrType == QC.ConnectorModel.QcAttributeType.DateTime) { return TorritixQC.UnifiedConnectorModel.QcAttributeType.DateTime; }
+            else if(attrType == QC.ConnectorModel.QcAttributeType.LargeInteger) { return TorritixQC.UnifiedConnectorModel.QcAttributeType.LargeInteger; }
+            else if(attrType == QC.ConnectorModel.QcAttributeType.Integer) { return TorritixQC.UnifiedConnectorModel.QcAttributeType.Integer; }
+            else if(attrType == QC.ConnectorModel.QcAttributeType.ObjectReference) { return TorritixQC.UnifiedConnectorModel.QcAttributeType.String; }
             else if(attrType == QC.ConnectorModel.QcAttributeType.String) { return TorritixQC.UnifiedConnectorModel.QcAttributeType.String; }
-            else if(attrType == QC.ConnectorModel.QcAttributeType.Unknown) { return TorritixQC.UnifiedConnectorModel.QcAttributeType.Unknown; }
+            else if(attrType == QC.ConnectorModel.QcAttributeType.Unspecified) { return TorritixQC.UnifiedConnectorModel.QcAttributeType.Unspecified; }
 
-            return TorritixQC.UnifiedConnectorModel.QcAttributeType.Unknown;
+            return TorritixQC.UnifiedConnectorModel.QcAttributeType.Unspecified;
         }
     }
 }

@@ -3,7 +3,6 @@
 using Torritix.QuickConnect.ConfigurationManagers;
 using Torritix.QuickConnect.Migration.DBManagers;
 using Torritix.QuickConnect.ExecutionStorage;
-using Torritix.QuickConnect.ConfigurationValidation;
 using Torritix.QuickConnect.SyncHistory;
 using Torritix.QuickConnect.QcDbConnection;
 using Torritix.QuickConnect.QcProjects.QcPasswordService;
@@ -18,6 +17,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
+using IQcService = Torritix.QuickConnect.ServiceModel.Internal.IQcService;
 using Connection50 = Torritix.QuickConnect.ServiceModel.Internal.Connection;
 using Workflow50 = Torritix.QuickConnect.ServiceModel.Internal.Workflow;
 using WorkflowScheduleConfig50 = Torritix.QuickConnect.ServiceModel.Internal.WorkflowScheduleConfiguration;

@@ -246,11 +246,11 @@ namespace Torritix.QuickConnect.Migration
                 // handlers.
                 if (!string.IsNullOrEmpty(ws.oldStep.PreExecuteScript))
                 {
-                    ws.newStep.ExtensionHandlers.Add(CreateWorkflowScriptHandler("Run pre-sync script", ws.oldStep.RunPreExecuteScript, ws.oldStep.PreExecuteScript, HandlingMethodsSeq.Premethod));
+                    ws.newStep.ExtensionHandlers.Add(CreateWorkflowScriptHandler("Run pre-sync script", ws.oldStep.RunPreExecuteScript, ws.oldStep.PreExecuteScript, HandlingMethodsSeq.Pre));
                 }
                 if (!string.IsNullOrEmpty(ws.oldStep.PostExecuteScript))
                 {
-                    ws.newStep.ExtensionHandlers.Add(CreateWorkflowScriptHandler("Run post-sync script", ws.oldStep.RunPostExecuteScript, ws.oldStep.PostExecuteScript, HandlingMethodsSeq.Postmethod));
+                    ws.newStep.ExtensionHandlers.Add(CreateWorkflowScriptHandler("Run post-sync script", ws.oldStep.RunPostExecuteScript, ws.oldStep.PostExecuteScript, HandlingMethodsSeq.Post));
                 }
             }
             return workflow;
@@ -295,8 +295,8 @@ namespace Torritix.QuickConnect.Migration
         {
             return new ConnectionExtensionHandler
             {
-                HandlingMethod = HandlingMethods.Execute,
-                HandlingMethodSeq = HandlingMethodsSeq.Postmethod,
+                HandlingMethod = HandlingMethods.PasswordSync,
+                HandlingMethodSeq = HandlingMethodsSeq.Post,
                 IsEnabled = runPostSyncScript,
                 Name = "Run post-sync script",
                 ExtensionCommand = CreatePowerShellExtensionCommand(scriptBody)

@@ -3,6 +3,7 @@ namespace Torritix.QuickConnect.Migration
     using System;
     using System.Collections.Generic;
     using System.Data;
+    using System.Linq;
     using Torritix.QuickConnect.Migration.XmlConvertation;
     using Torritix.QuickConnect.QcDbConnection;
     using Torritix.QuickConnect.ServiceModel.Internal;
@@ -30,6 +31,17 @@ namespace Torritix.QuickConnect.Migration
             {
                 return conn.SelectCount(operationHistoryTable.TableName);
             }
+        }
+
+        /// <summary>
+        /// All password history entries, oldest first, read while the caller enumerates; object
+        /// ids are built with the anchors of the imported connections.
+        /// </summary>
+        public IEnumerable<IOperationResult> FindAllHistoryEntries(Dictionary<Guid, QcAttributeNameCollection> connectionsAnchors)
+        {
+            var converter = GetTableRecordToPasswordOperationHistoryConverter(connectionsAnchors);
+            return YieldFromConnection(() => executionConnectionProvider.CreateDbConnection(),
+                conn => conn.Select(operationHistoryTable.TableName, PasswordOperationHistoryTable50.ApplyTimeColumn, OrderBy.Asc).Select(record => converter(record)));
         }
 
         /// <summary>

@@ -39,6 +39,14 @@ namespace Torritix.QuickConnect.Migration
         }
 
         /// <summary>
+        /// All password history entries, oldest first, read while the caller enumerates.
+        /// </summary>
+        public IEnumerable<IOperationResult> FindAllHistoryEntries()
+        {
+            return YieldFromConnection<IOperationResult>(() => executionConnectionProvider.CreateDbConnection(), this.YieldFromConnection);
+        }
+
+        /// <summary>
         /// Keeps the connection open while the caller enumerates; it is disposed only when
         /// enumeration finishes or the enumerator is disposed, so an abandoned loop that is not
         /// disposed holds it open.
@@ -124,7 +132,7 @@ namespace Torritix.QuickConnect.Migration
             var converter = GetTableRecordToPasswordOperationHistoryConverter();
 
             {
-                return conn.Select(operationHistoryTable.TableName, columns, PasswordOperationHistoryTable51.ApplyTimeColumn, OrderBy.Ascending)
+                return conn.Select(operationHistoryTable.TableName, columns, PasswordOperationHistoryTable51.ApplyTimeColumn, OrderBy.Asc)
                     .Select(record => converter(record));
             }
         }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
 using Torritix.QuickConnect.ServiceModel;
+using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.UnifiedConnectorModel;
 using Torritix.QuickConnect.UnifiedConnectorModel.Internal;
 using System.Collections;

@@ -28,7 +28,7 @@ namespace Torritix.QuickConnect.Migration {
                         serviceIsOk = true;
                         break;
 
-                    case ServiceHostOpeningResult.Failure:
+                    case ServiceHostOpeningResult.OtherError:
                     default:
                         throw new Exception("Quick Connect Service cannot be contacted",
                         new Exception(serviceHostOpeningStatus.ErrorDetails));

@@ -14,7 +14,7 @@ namespace Torritix.QuickConnect.Migration
     /// Reads old per-step run settings from XML and converts connections, connector settings and
     /// attribute schemas to the current types; writes them back in the current layout.
     /// </summary>
-    public class WorkflowStepRunConfigurationImpl50 : IWorkflowStepRunConfiguration
+    public class WorkflowStepRunConfigurationImpl50 : IWorkflowStepRunConfiguration, IXmlSerializable
     {
         private static readonly NLog.Logger log = NLog.LogManager.GetCurrentClassLogger();
         private const string workflowStepRunConfigTag = "workflowStepRunConfig";

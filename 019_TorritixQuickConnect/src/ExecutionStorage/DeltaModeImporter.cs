@@ -29,6 +29,11 @@ namespace Torritix.QuickConnect.ExecutionStorage
 
     public event EventHandler EntryImportedWithInfo;
 
+    public Torritix.QuickConnect.ConnectorSpace.ImportedDataContext ImportedDataContext
+    {
+      get { return targetStorage.ContextForImport; }
+    }
+
     /// <exception cref="ExecutionStorageException">Import failed.</exception>
     public void ImportEntries(IEnumerable<ImportEntry> entries)
     {

@@ -48,6 +48,11 @@ namespace Torritix.QuickConnect.ExecutionStorage
         /// </summary>
         public event System.EventHandler EntryImported;
         public event System.EventHandler EntryImportedWithInfo;
+
+        public Torritix.QuickConnect.ConnectorSpace.ImportedDataContext ImportedDataContext
+        {
+            get { return targetStorage.ContextForImport; }
+        }
         #endregion
 
         private IEnumerable<ImportEntry> GetEntries(IEnumerable<ImportEntry> entries)

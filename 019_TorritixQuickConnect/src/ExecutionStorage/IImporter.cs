@@ -23,5 +23,10 @@ namespace Torritix.QuickConnect.ExecutionStorage
         /// This event raised on every imported entry and has info about this entry data (anchor and object type)
         /// </summary>
         event EventHandler EntryImportedWithInfo;
+
+        /// <summary>
+        /// Context (cookie, scope, attributes, object type filter) that the import reads the connector with
+        /// </summary>
+        Torritix.QuickConnect.ConnectorSpace.ImportedDataContext ImportedDataContext { get; }
     }
 }

@@ -50,7 +50,7 @@ namespace Torritix.QuickConnect.QcPasswordService
             }
 
             var md5Hash = ServiceEnvironment.Instance.SharedEncryption.CreateMD5Hash(encodedPwd);
-            connectorSpace.SetPwdHash(objectId, objectType, md5Hash, utcTime);
+            connectorSpace.SetPwdHash(objectId, objectType, md5Hash, utcTime, true);
         }
     }
 }

@@ -51,18 +51,18 @@ namespace Torritix.QuickConnect.Server
             switch (status.Stage)
             {
                 case ExecutionStage.Started:
-                    // Simulation runs write no start entry. The summary and failure cases do not
-                    // check for Simulation, so simulation runs can still log those.
+                    // Test-mode runs write no start entry. The failure case does not
+                    // check the mode, so test-mode runs can still log failures.
                     if (mode != ExecutionMode.TestMode)
                         LogProviders.QCEventLog.WriteWorkflowExecutionStartedEvent(CategoryIds.Ui, EventLogEntryType.Information, workflowConfig.Name, runId, filter);
                     break;
                 case ExecutionStage.Finished:
-                    // Step-by-step runs write no summary here. Failures are logged in every mode.
+                    // Test-mode runs (awaiting commit) write no summary here. Failures are logged in every mode.
                     if (mode != ExecutionMode.TestMode)
                     {
                         // A run counts as "with errors" if any single step has an error counter.
                         // It is then logged as a Warning, not a SuccessAudit. Only the Error and
-                        // StartingFailed stages produce an Error entry.
+                        // Failed stage produces an Error entry.
                         bool hasErrors = eventArgs.Status.StepStatuses.Any(stepStatus => QcCounterCollectionUtils.HasErrorCounters(stepStatus.Counters));
                         EventLogEntryType entryType = hasErrors ? EventLogEntryType.Warning : EventLogEntryType.SuccessAudit;
                         string stepStatuses = BuildListOfStepsParameter(workflowConfig, status.StepStatuses);
@@ -75,7 +75,7 @@ namespace Torritix.QuickConnect.Server
                     LogProviders.QCEventLog.WriteWorkflowExecutionFailedEvent(CategoryIds.Ui, EventLogEntryType.Error, workflowConfig.Name, runId, filter, stepStatusesStr, status.ErrorMessage);
                     break;
                 case ExecutionStage.InProgress:
-                    // Per-step entries come only from the StepCompleting stage of the workflow,
+                    // Per-step entries come only from the InProgress stage of the workflow,
                     // using the step status that is current at that point.
                     ProcessStepExecution(workflowConfig, runId, mode, status.CurrentStepStatus);
                     break;

@@ -38,7 +38,7 @@ namespace Torritix.QuickConnect.Server
             var sb = new StringBuilder();
 
             // An error message means Failed; without one, any step with error counters gives
-            // IsRunning, shown as "partially succeeded"; otherwise Successed.
+            // PartialSuccess, shown as "partially succeeded"; otherwise Success.
             var runStatus = String.IsNullOrEmpty(workflowStatus.ErrorMessage) ? (workflowStatus.StepStatuses.Any(stepStatus => QcCounterCollectionUtils.HasErrorCounters(stepStatus.Counters)) ? RunStatus.PartialSuccess : RunStatus.Success) : RunStatus.Failed;
 
             sb.Append(GetStartPart());
@@ -114,7 +114,7 @@ namespace Torritix.QuickConnect.Server
         {
             var sb = new StringBuilder();
 
-            // IsRunning selects the partial image and text, Successed the success ones, and
+            // PartialSuccess selects the partial image and text, Success the success ones, and
             // anything else the failure ones.
             sb.Append(@"<table style=""width: 700px; padding: 10px; background-color: #FFF7B4;"">" +
                     @"<tr>" +

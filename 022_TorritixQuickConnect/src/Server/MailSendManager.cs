@@ -34,7 +34,7 @@ namespace Torritix.QuickConnect.Server
             ExecutionMode mode = eventArgs.Status.Mode;
             ExecutionStage stage = eventArgs.Status.Stage;
 
-            // Test runs are reported only when they were rolled back; every other test stage is
+            // Test runs are reported only when they were stopped; every other test stage is
             // dropped here.
             if ((mode == ExecutionMode.TestMode) && (stage != ExecutionStage.Stopped))
             {

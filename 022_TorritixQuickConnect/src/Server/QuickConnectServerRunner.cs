@@ -32,6 +32,9 @@ namespace Torritix.QuickConnect.Server
 				// level is scanned.
 				var dirs = new DirectoryInfo(dirPath).GetDirectories().Select(m => m.FullName).ToArray();
 				var setup = new AppDomainSetup();
+				// The new domain's base is this assembly's folder, also where a service launcher
+				// (mono-service) runs from elsewhere.
+				setup.ApplicationBase = dirPath;
 				setup.PrivateBinPath = string.Join(";", dirs);
 				setup.DisallowCodeDownload = true;
 				// The new domain reuses the host's config file, so WCF and NLog settings apply in

@@ -284,15 +284,15 @@ namespace Torritix.QuickConnect.SyncHistory {
                 switch (currentStepStatus.Stage)
                 {
                     case ExecutionStage.Started:
-                        // The step configuration is kept for every mode except QuickRun, so
-                        // GetWorkflowStepRunConfiguration has no saved configuration for a quick
+                        // The step configuration is kept for every mode except ApplyChanges, so
+                        // GetWorkflowStepRunConfiguration has no saved configuration for an apply
                         // run step.
                         if (executionMode != ExecutionMode.ApplyChanges) {
                             dbManager.UpdateWorkflowStepRun(runId, currentStepRunId, eventArgs.CurrentStepRunConfiguration);
                         }
                         break;
                     case ExecutionStage.InProgress:
-                        // Intermediate counters during deletion are saved only in Normal mode.
+                        // Intermediate counters in progress are saved only in Full mode.
                         // Other modes record counters only when the step finishes.
                         if (executionMode == ExecutionMode.Full)
                         {
@@ -363,7 +363,7 @@ namespace Torritix.QuickConnect.SyncHistory {
                 case ExecutionStage.Failed:
                     dbManager.UpdateMappingRun(runId, time, eventArgs.Status.ErrorMessage, eventArgs.Status.Counters);
                     break;
-                // In Normal mode deletion only refreshes the counters. In any other mode deletion
+                // In Full mode progress only refreshes the counters. In any other mode progress
                 // is treated as the end of the run: the event time is saved as the end time with
                 // no error message.
                 case ExecutionStage.InProgress:

@@ -115,6 +115,14 @@ namespace Torritix.QuickConnect.ServiceModel
         }
 
         /// <summary>
+        /// A copy of every rule, to edit without touching the source.
+        /// </summary>
+        public static AttributeGenerationRuleCollection Clone(AttributeGenerationRuleCollection source)
+        {
+            return new AttributeGenerationRuleCollection(source.Select(rule => rule.Clone()));
+        }
+
+        /// <summary>
         /// A reverse (back sync) rule writes to the source object from the target one.
         /// </summary>
         public static bool IsReverseSyncRule(this AttributeGenerationRule rule)

@@ -131,11 +131,18 @@ namespace Torritix.QuickConnect.ServiceModel
             ValueGenerationRuleSerializer.WriteXml(writer, this.innerRule);
         }
 
-        internal ValueGenerationRuleBase InnerRule
+        /// <summary>
+        /// The console copies an edited rule back into the listed wrapper through the setter.
+        /// </summary>
+        public ValueGenerationRuleBase InnerRule
         {
             get
             {
                 return innerRule;
+            }
+            set
+            {
+                innerRule = value;
             }
         }
     }

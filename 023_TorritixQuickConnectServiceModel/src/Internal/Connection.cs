@@ -14,16 +14,21 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
 	/// </summary>
 	public class Connection : IdentifiedConfigurationObject<Connection>
 	{
+		// The element and attribute names of the 5.x connection, which the migration reads with
+		// this class; what came later (remote access, sharing, duplicate anchors, extension
+		// handlers) is written beside them.
 		private const string connectionTag = "connection";
-		private const string connectionParametersTag = "connectionParameters";
+		private const string uniqueIdTag = "uniqueId";
+		private const string uniqueIdAttributeTag = "uniqueIdAttr";
+		private const string connectionParamsTag = "connectionParams";
 		private const string remoteAccessParametersTag = "remoteAccessParameters";
 		private const string parameterTag = "parameter";
-		private const string uniqueIdAttributesTag = "uniqueIdAttributes";
 		private const string scopeTag = "scope";
 		private const string scopeNodeTag = "scopeNode";
 		private const string filtersTag = "filters";
-		private const string objectFilterTag = "objectFilter";
+		private const string objectTypeFilterTag = "objectTypeFilter";
 		private const string filterTag = "filter";
+		private const string pwdSyncOptionsTag = "pwdSyncOptions";
 		private const string extensionHandlersTag = "extensionHandlers";
 		private const string extensionHandlerTag = "connectionExtensionHandler";
 
@@ -33,7 +38,7 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
 		private const string connectorIdAttributeName = "connectorId";
 		private const string isSharedAttributeName = "isShared";
 		private const string dupAnchorStrategyAttributeName = "dupAnchorStrategy";
-		private const string isPasswordSyncEnabledAttributeName = "isPasswordSyncEnabled";
+		private const string isPwdSyncEnabledAttributeName = "isPwdSyncEnabled";
 		private const string objectTypeAttributeName = "objectType";
 
 		private readonly ConnectionParameterCollection connectionParameters = new ConnectionParameterCollection();
@@ -150,23 +155,25 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
 							IsShared = reader.ReadContentAsBoolean();
 						if (reader.MoveToAttribute(dupAnchorStrategyAttributeName))
 							DupAnchorStrategy = (AnchorStrategy)Enum.Parse(typeof(AnchorStrategy), reader.ReadContentAsString());
-						if (reader.MoveToAttribute(isPasswordSyncEnabledAttributeName))
-							passwordSyncOptions.IsPasswordSyncEnabled = reader.ReadContentAsBoolean();
 						break;
-					case connectionParametersTag:
+					case uniqueIdAttributeTag:
+						uniqueIdAttributes.Add(reader.ReadString());
+						break;
+					case connectionParamsTag:
 						ReadItems(reader, parameterTag, r => connectionParameters.Add(r.CreateFromReader<ConnectionParameter>(false)));
 						break;
 					case remoteAccessParametersTag:
 						ReadItems(reader, parameterTag, r => remoteAccessParameters.Add(r.CreateFromReader<ConnectionParameter>(false)));
 						break;
-					case uniqueIdAttributesTag:
-						reader.ReadInOuterScope(uniqueIdAttributes, (r, names) => names.ReadXml(r), false);
-						break;
 					case scopeTag:
 						ReadItems(reader, scopeNodeTag, r => scope.Add(r.CreateFromReader<ScopeNode>(false)));
 						break;
 					case filtersTag:
-						ReadItems(reader, objectFilterTag, ReadObjectFilter);
+						ReadItems(reader, objectTypeFilterTag, ReadObjectFilter);
+						break;
+					case pwdSyncOptionsTag:
+						if (reader.MoveToAttribute(isPwdSyncEnabledAttributeName))
+							passwordSyncOptions.IsPasswordSyncEnabled = reader.ReadContentAsBoolean();
 						break;
 					case extensionHandlersTag:
 						ReadItems(reader, extensionHandlerTag, r => extensionHandlers.Add(r.CreateFromReader<ConnectionExtensionHandler>(false)));
@@ -213,9 +220,13 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
 				writer.WriteAttributeString(connectorIdAttributeName, ConnectorId);
 			writer.WriteAttributeString(isSharedAttributeName, XmlConvert.ToString(IsShared));
 			writer.WriteAttributeString(dupAnchorStrategyAttributeName, DupAnchorStrategy.ToString());
-			writer.WriteAttributeString(isPasswordSyncEnabledAttributeName, XmlConvert.ToString(passwordSyncOptions.IsPasswordSyncEnabled));
 
-			writer.WriteStartElement(connectionParametersTag);
+			writer.WriteStartElement(uniqueIdTag);
+			foreach (string attributeName in uniqueIdAttributes)
+				writer.WriteElementString(uniqueIdAttributeTag, attributeName);
+			writer.WriteEndElement();
+
+			writer.WriteStartElement(connectionParamsTag);
 			foreach (ConnectionParameter parameter in connectionParameters)
 				parameter.WriteXml(writer);
 			writer.WriteEndElement();
@@ -223,10 +234,6 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
 			writer.WriteStartElement(remoteAccessParametersTag);
 			foreach (ConnectionParameter parameter in remoteAccessParameters)
 				parameter.WriteXml(writer);
-			writer.WriteEndElement();
-
-			writer.WriteStartElement(uniqueIdAttributesTag);
-			uniqueIdAttributes.WriteXml(writer);
 			writer.WriteEndElement();
 
 			writer.WriteStartElement(scopeTag);
@@ -237,11 +244,15 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
 			writer.WriteStartElement(filtersTag);
 			foreach (KeyValuePair<string, Filter> pair in filters)
 			{
-				writer.WriteStartElement(objectFilterTag);
+				writer.WriteStartElement(objectTypeFilterTag);
 				writer.WriteAttributeString(objectTypeAttributeName, pair.Key);
 				pair.Value.WriteXml(writer);
 				writer.WriteEndElement();
 			}
+			writer.WriteEndElement();
+
+			writer.WriteStartElement(pwdSyncOptionsTag);
+			writer.WriteAttributeString(isPwdSyncEnabledAttributeName, XmlConvert.ToString(passwordSyncOptions.IsPasswordSyncEnabled));
 			writer.WriteEndElement();
 
 			writer.WriteStartElement(extensionHandlersTag);

@@ -44,5 +44,11 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
 
 		[DataMember]
 		public string ObjectType2 { get; set; }
+
+		/// <summary>
+		/// Text the run's operation ("Map" or "Unmap", as RunName begins) must contain.
+		/// </summary>
+		[DataMember]
+		public string MappingType { get; set; }
 	}
 }

@@ -1,3 +1,5 @@
+using System;
+
 namespace Torritix.QuickConnect.UnifiedConnectorModel.UI
 {
     /// <summary>
@@ -16,6 +18,27 @@ namespace Torritix.QuickConnect.UnifiedConnectorModel.UI
         public virtual bool TestConnectionCommand_CanExecuted()
         {
             return ConnectionParameters != null && ConnectorProxy != null;
+        }
+
+        /// <summary>
+        /// Connects with the parameters to prove they work. A failure is thrown on, or, with
+        /// throwOnError false, shown as "Connection failed" and answered false.
+        /// </summary>
+        protected bool TestConnect(IConnectorProxy connectorProxy, IConnectionParameterCollection connectionParameters, bool throwOnError = true)
+        {
+            try
+            {
+                connectorProxy.Connect(connectionParameters);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                if (throwOnError)
+                    throw;
+
+                QCMessageBox.Show(ex, "Connection failed");
+                return false;
+            }
         }
     }
 }

@@ -77,6 +77,11 @@ namespace Torritix.QuickConnect.UnifiedConnectorModel.UI
             return QCMessageBox.Show(textDetails, messageBoxText, InformationWindowType.Error, null);
         }
 
+        public static bool? Show(Exception exc)
+        {
+            return Show(exc, "Error");
+        }
+
         public static bool? Show(Exception exc, string messageBoxText)
         {
             // Only the exception message is shown; the exception itself is passed on but not used

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Torritix.QuickConnect.ServiceModel.Internal;
-using Torritix.QuickConnect.UI.DataContexts.JobData;
 using Torritix.QuickConnect.UI.UICommon;
 using Torritix.QuickConnect.UI.BasicControls.ViewModels;
 

@@ -41,7 +41,7 @@ namespace Torritix.QuickConnect.UI.BasicControls
 		private readonly List<ContainerRule> _containersCache = new List<ContainerRule>
 		{
 			new ContainerRule(new ContainerNode()),
-			new ContainerRule(ValueGenerationRule.CreateByRuleValueRule()),
+			new ContainerRule(ValueGenerationRuleFactory.CreateByRuleValueRule()),
 			new ContainerRule(ValueGenerationRuleFactory.CreateParentObjectRule()),
 			null,
 			new ContainerRule(ValueGenerationRuleFactory.CreateNullValueRule())
@@ -151,7 +151,7 @@ namespace Torritix.QuickConnect.UI.BasicControls
 
 		private void FillExtensionsRules()
 		{
-			foreach (IExtensionAdapter extensionAdapter in LocalConfiguration.ExtensionsManager.GetExtensionAdapters(ExtensionTargets.DNLookup))
+			foreach (IExtensionAdapter extensionAdapter in LocalConfiguration.ExtensionsManager.GetExtensionAdapters(ExtensionTargets.ValueGenerationRule))
 			{
 				var extensionRule = ValueGenerationRuleFactory.CreateExtensionRule();
 				extensionRule.AsExtensionRule.Extension = new ExtensionCommand { Id = extensionAdapter.Id };
@@ -182,7 +182,7 @@ namespace Torritix.QuickConnect.UI.BasicControls
 			{
 				switch (rule.Rule.RuleType)
 				{
-					case ValueGenerationRuleType.ByConnectionSystemAttributeValueRule:
+					case ValueGenerationRuleType.AttributeValue:
 						// The dialog edits a clone, so cancelling leaves the cached rule
 						// untouched. On OK the result is copied back into the cache entry and also
 						// published as a new ContainerRule.
@@ -203,10 +203,10 @@ namespace Torritix.QuickConnect.UI.BasicControls
 							SelectedContainerRule = new ContainerRule(attributeRuleData.Rule);
 						}
 						break;
-					case ValueGenerationRuleType.ParentObjectRule:
+					case ValueGenerationRuleType.ParentObject:
 						SelectedContainerRule = new ContainerRule(ValueGenerationRuleFactory.CreateParentObjectRule());
 						break;
-					case ValueGenerationRuleType.ExtensionRule:
+					case ValueGenerationRuleType.Extension:
 						var ext = LocalConfiguration.ExtensionsManager.CreateExtensionAdapter(rule.Rule.AsExtensionRule.Extension);
 						ext.SetConfiguration(rule.Rule.AsExtensionRule.Extension);
 
@@ -219,7 +219,7 @@ namespace Torritix.QuickConnect.UI.BasicControls
 							SelectedContainerRule = new ContainerRule(rule.Rule);
 						}
 						break;
-					case ValueGenerationRuleType.NullValueRule:
+					case ValueGenerationRuleType.NullValue:
 						// Choosing the null-value rule stores null rather than a rule, and
 						// GetRuleIndex maps null to the null slot at index 3.
 						SelectedContainerRule = null;
@@ -308,9 +308,9 @@ namespace Torritix.QuickConnect.UI.BasicControls
 
 			if (rule.Rule != null)
 			{
-				if (rule.Rule.RuleType == ValueGenerationRuleType.ExtensionRule)
+				if (rule.Rule.RuleType == ValueGenerationRuleType.Extension)
 				{
-					return _containersCache.FindIndex(r => r != null && r.Rule != null && r.Rule.RuleType == ValueGenerationRuleType.ExtensionRule
+					return _containersCache.FindIndex(r => r != null && r.Rule != null && r.Rule.RuleType == ValueGenerationRuleType.Extension
 					                                       && r.Rule.AsExtensionRule.Extension.Id.Equals(rule.Rule.AsExtensionRule.Extension.Id));
 				}
 				return _containersCache.FindIndex(r => r != null && r.Rule != null && r.Rule.RuleType == rule.Rule.RuleType);

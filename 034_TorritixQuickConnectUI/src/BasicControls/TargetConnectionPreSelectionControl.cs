@@ -29,8 +29,8 @@ namespace Torritix.QuickConnect.UI.BasicControls
             if (!allowedConnectors.Any(connector => connection.ConnectorId.Equals(connector.Id)))
                 // This connection is not on the list of explicitly allowed connectors. 
                 // check that it has IdentityAuthProvider as fallback (no password changed)
-                return ExtensionsHelper.ConnectionHasHandler(connection, HandlingMethodsSeq.Export,
-                    HandlingMethods.IdentityAuthProvider);
+                return ExtensionsHelper.ConnectionHasHandler(connection, HandlingMethodsSeq.Override,
+                    HandlingMethods.PasswordSync);
             return true;
         }
 
@@ -44,7 +44,7 @@ namespace Torritix.QuickConnect.UI.BasicControls
                 // class. Then, as with the IdentityAuthProvider fallback, every class the
                 // connector supports becomes a target.
                 if (connectionData.ConnectorConfig.PasswordsConfiguration.ContainsKey(string.Empty) ||
-                    ExtensionsHelper.ConnectionHasHandler(connectionData.Connection, HandlingMethodsSeq.Export, HandlingMethods.IdentityAuthProvider))
+                    ExtensionsHelper.ConnectionHasHandler(connectionData.Connection, HandlingMethodsSeq.Override, HandlingMethods.PasswordSync))
                 // If connector supports setting password to all classes or connection configured to support IdentityAuthProvider fallback
                 // Set destination as all classes supported by connector
                 {
@@ -93,21 +93,16 @@ namespace Torritix.QuickConnect.UI.BasicControls
             // NotImplementedException.
             switch (SyncContext.Type)
             {
-                case SyncSettingsType.Passive:
-                    // The handler list here is a one-element array holding the enum's default
-                    // value.
-                    return ExtensionsHelper.ConnectionHasHandler(conn, HandlingMethodsSeq.Export,
-                        new HandlingMethods[1]);
-                case SyncSettingsType.PersonSearch:
-                    return ExtensionsHelper.ConnectionHasHandler(conn, HandlingMethodsSeq.Export,
-                        HandlingMethods.IdentityProvider, HandlingMethods.PersonSearchRequestor,
-                        HandlingMethods.PersonSearchProvider);
-                // Management also accepts AuthenticationProvider, on top of the handlers
-                // PersonSearch accepts.
-                case SyncSettingsType.Managemnet:
-                    return ExtensionsHelper.ConnectionHasHandler(conn, HandlingMethodsSeq.Export,
-                        HandlingMethods.IdentityProvider, HandlingMethods.PersonSearchRequestor,
-                        HandlingMethods.PersonSearchProvider, HandlingMethods.AuthenticationProvider);
+                // A connection that overrides the operation the step writes can be its target.
+                case SyncSettingsType.Provision:
+                    return ExtensionsHelper.ConnectionHasHandler(conn, HandlingMethodsSeq.Override,
+                        HandlingMethods.Create);
+                case SyncSettingsType.Update:
+                    return ExtensionsHelper.ConnectionHasHandler(conn, HandlingMethodsSeq.Override,
+                        HandlingMethods.Modify, HandlingMethods.Move, HandlingMethods.Rename);
+                case SyncSettingsType.Deprovision:
+                    return ExtensionsHelper.ConnectionHasHandler(conn, HandlingMethodsSeq.Override,
+                        HandlingMethods.Delete, HandlingMethods.Modify, HandlingMethods.Move);
                 default:
                     throw new System.NotImplementedException();
             }

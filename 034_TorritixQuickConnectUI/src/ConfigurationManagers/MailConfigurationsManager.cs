@@ -5,7 +5,7 @@ using System.ServiceModel;
 using Torritix.QuickConnect.UI.UICommon;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
-using Torritix.QuickConnect.UI.Common.CustomExceptions;
+using IQcService = Torritix.QuickConnect.ServiceModel.Internal.IQcService;
 
 namespace Torritix.QuickConnect.UI.ConfigurationManagers
 {

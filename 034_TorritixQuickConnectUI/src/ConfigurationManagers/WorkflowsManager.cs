@@ -1,6 +1,7 @@
 using System;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
+using IQcService = Torritix.QuickConnect.ServiceModel.Internal.IQcService;
 
 namespace Torritix.QuickConnect.UI.ConfigurationManagers
 {

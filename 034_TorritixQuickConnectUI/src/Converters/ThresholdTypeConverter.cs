@@ -17,9 +17,9 @@ namespace Torritix.QuickConnect.UI.Converters
             ThresholdType type = (ThresholdType)value;
             switch (type)
             {
-                case ThresholdType.Fixed:
+                case ThresholdType.NumberOfOperations:
                     return "objects";
-                case ThresholdType.Percent:
+                case ThresholdType.PercentOfScope:
                     return "percent (%)";
                 default:
                     throw new NotSupportedException();

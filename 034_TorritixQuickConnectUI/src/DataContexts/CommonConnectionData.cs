@@ -72,7 +72,7 @@ namespace Torritix.QuickConnect.UI.DataContexts
 		{
 			// This assumes a non-null connector and connects only when it is not already
 			// connected.
-			if (this.connector.State != QcConnectorState.Connected)
+			if (this.connector.State != ConnectionState.Connected)
 				this.connector.Connect(this.connection);
 			this.connector.GetClasses();
 		}

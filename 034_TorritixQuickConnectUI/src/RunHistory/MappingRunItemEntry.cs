@@ -83,17 +83,17 @@ namespace Torritix.QuickConnect.UI.RunHistory
             SyncHistoryCountersLine str_line = null;
 
             str_line = new SyncHistoryCountersLine("Processed objects:", this);
-            str_line.SourceCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsProcessedCount, LeftConnectionId);
-            str_line.SourceCounters.WarningCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ProcessingWarningCount, LeftConnectionId);
-            str_line.TargetCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsProcessedCount, RightConnectionId);
-            str_line.TargetCounters.WarningCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ProcessingWarningCount, RightConnectionId);
+            str_line.SourceCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ImportedObjects, LeftConnectionId);
+            str_line.SourceCounters.WarningCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ImportObjectsArrangedFromDuplicates, LeftConnectionId);
+            str_line.TargetCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ImportedObjects, RightConnectionId);
+            str_line.TargetCounters.WarningCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ImportObjectsArrangedFromDuplicates, RightConnectionId);
             CounterLines.Add(str_line);
 
             // This line only carries success counters on each side, with no warning or error
             // counter.
             str_line = new SyncHistoryCountersLine("Objects not meeting scope conditions:", this);
-            str_line.SourceCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.FilteredOutCount, LeftConnectionId);
-            str_line.TargetCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.FilteredOutCount, RightConnectionId);
+            str_line.SourceCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.FilteredObjects, LeftConnectionId);
+            str_line.TargetCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.FilteredObjects, RightConnectionId);
             CounterLines.Add(str_line);
 
             // Mapping-only lines; an unmapping run gives "Processed", "Scope", "To unmap" (three
@@ -101,29 +101,29 @@ namespace Torritix.QuickConnect.UI.RunHistory
             if (!IsUnmappingRun)
             {
                 str_line = new SyncHistoryCountersLine("Mapped objects:", this);
-                str_line.SourceCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsMappedCount, LeftConnectionId);
-                str_line.TargetCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsMappedCount, RightConnectionId);
+                str_line.SourceCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.AlreadyMappedObjects, LeftConnectionId);
+                str_line.TargetCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.AlreadyMappedObjects, RightConnectionId);
                 CounterLines.Add(str_line);
 
                 // The only test-mode line with error counters, one per side.
                 str_line = new SyncHistoryCountersLine("Objects to map:", this);
-                str_line.SourceCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsToBeMappedCount, LeftConnectionId);
-                str_line.SourceCounters.ErrorCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsToBeMappedErrorCount, LeftConnectionId);
-                str_line.TargetCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsToBeMappedCount, RightConnectionId);
-                str_line.TargetCounters.ErrorCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsToBeMappedErrorCount, RightConnectionId);
+                str_line.SourceCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsToMap, LeftConnectionId);
+                str_line.SourceCounters.ErrorCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.AmbiguityObjects, LeftConnectionId);
+                str_line.TargetCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsToMap, RightConnectionId);
+                str_line.TargetCounters.ErrorCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.AmbiguityObjects, RightConnectionId);
                 CounterLines.Add(str_line);
             }
 
             str_line = new SyncHistoryCountersLine("Objects to unmap:", this);
-            str_line.SourceCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsToBeUnmappedCount, LeftConnectionId);
-            str_line.TargetCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsToBeUnmappedCount, RightConnectionId);
+            str_line.SourceCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsToUnmap, LeftConnectionId);
+            str_line.TargetCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsToUnmap, RightConnectionId);
             CounterLines.Add(str_line);
 
             if (!IsUnmappingRun)
             {
                 str_line = new SyncHistoryCountersLine("Not mapped objects:", this);
-                str_line.SourceCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.UnresolvedCount, LeftConnectionId);
-                str_line.TargetCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.UnresolvedCount, RightConnectionId);
+                str_line.SourceCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.NotMappedObjects, LeftConnectionId);
+                str_line.TargetCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.NotMappedObjects, RightConnectionId);
                 CounterLines.Add(str_line);
             }
        
@@ -141,14 +141,14 @@ namespace Torritix.QuickConnect.UI.RunHistory
             if (!IsUnmappingRun)
             {
                 str_line = new SyncHistoryCountersLine("Objects mapped in this run:", this);
-                str_line.SourceCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsMappedWhenApplyingCount, LeftConnectionId);
-                str_line.TargetCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsMappedWhenApplyingCount, RightConnectionId);
+                str_line.SourceCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.MappedObjects, LeftConnectionId);
+                str_line.TargetCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.MappedObjects, RightConnectionId);
                 CounterLines.Add(str_line);
             }
 
             str_line = new SyncHistoryCountersLine("Objects unmapped in this run:", this);
-            str_line.SourceCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsUnmappedWhenApplyingCount, LeftConnectionId);
-            str_line.TargetCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsUnmappedWhenApplyingCount, RightConnectionId);
+            str_line.SourceCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.UnmappedObjects, LeftConnectionId);
+            str_line.TargetCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.UnmappedObjects, RightConnectionId);
             CounterLines.Add(str_line);
         }
     }

@@ -92,7 +92,7 @@ namespace Torritix.QuickConnect.UI.RunHistory
             }
 
             // Add apply mode counters only if run was in apply mode and they were never added
-            if (mode != ExecutionMode.TestRun && !_applyModeCountersWasAdded)
+            if (mode != ExecutionMode.TestMode && !_applyModeCountersWasAdded)
             {
                 AddApplyModeCounterLines();
                 _applyModeCountersWasAdded = true;

@@ -76,32 +76,32 @@ namespace Torritix.QuickConnect.UI.RunHistory
             line = new SyncHistoryCountersLine("Processed objects:", this);
             // Processed counts use a warning rather than an error descriptor, so processing errors
             // are shown as warnings.
-            line.SourceCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsProcessedCounter, Step.SourceConnectionId);
-            line.SourceCounters.WarningCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsProcessingErrorCounter, Step.SourceConnectionId);
-            line.TargetCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsProcessedCounter, Step.TargetConnectionId);
-            line.TargetCounters.WarningCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsProcessingErrorCounter, Step.TargetConnectionId);
+            line.SourceCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ImportedObjects, Step.SourceConnectionId);
+            line.SourceCounters.WarningCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ImportObjectsArrangedFromDuplicates, Step.SourceConnectionId);
+            line.TargetCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ImportedObjects, Step.TargetConnectionId);
+            line.TargetCounters.WarningCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ImportObjectsArrangedFromDuplicates, Step.TargetConnectionId);
             CounterLines.Add(line);
 
             line = new SyncHistoryCountersLine("Objects not meeting scope conditions:", this);
-            line.SourceCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsSkippedCounter, Step.SourceConnectionId);
-            line.TargetCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsSkippedCounter, Step.TargetConnectionId);
+            line.SourceCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.FilteredObjects, Step.SourceConnectionId);
+            line.TargetCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.FilteredObjects, Step.TargetConnectionId);
             CounterLines.Add(line);
 
             line = new SyncHistoryCountersLine("Mapped objects:", this);
-            line.SourceCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsLinkedCounter, Step.SourceConnectionId);
-            line.TargetCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsLinkedCounter, Step.TargetConnectionId);
+            line.SourceCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.AlreadyMappedObjects, Step.SourceConnectionId);
+            line.TargetCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.AlreadyMappedObjects, Step.TargetConnectionId);
             CounterLines.Add(line);
 
             line = new SyncHistoryCountersLine("Objects to map:", this);
-            line.SourceCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsMatchedCounter, Step.SourceConnectionId);
-            line.SourceCounters.ErrorCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsLinkingErrorCounter, Step.SourceConnectionId);
-            line.TargetCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsMatchedCounter, Step.TargetConnectionId);
-            line.TargetCounters.ErrorCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsLinkingErrorCounter, Step.TargetConnectionId);
+            line.SourceCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsToMap, Step.SourceConnectionId);
+            line.SourceCounters.ErrorCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.AmbiguityObjects, Step.SourceConnectionId);
+            line.TargetCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsToMap, Step.TargetConnectionId);
+            line.TargetCounters.ErrorCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.AmbiguityObjects, Step.TargetConnectionId);
             CounterLines.Add(line);
 
             line = new SyncHistoryCountersLine("Not mapped objects:", this);
-            line.SourceCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsWithoutMatchesCounter, Step.SourceConnectionId);
-            line.TargetCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsWithoutMatchesCounter, Step.TargetConnectionId);
+            line.SourceCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.NotMappedObjects, Step.SourceConnectionId);
+            line.TargetCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.NotMappedObjects, Step.TargetConnectionId);
             CounterLines.Add(line);
 
             // Stays null for any sync type other than Create, Update or Delete, and the line is
@@ -109,9 +109,9 @@ namespace Torritix.QuickConnect.UI.RunHistory
             string operationTypeCounterName = null;
             switch (Step.StepSyncSettings.Type)
             {
-                case SyncSettingsType.Create: operationTypeCounterName = "Objects to be provisioned:"; break;
+                case SyncSettingsType.Provision: operationTypeCounterName = "Objects to be provisioned:"; break;
                 case SyncSettingsType.Update: operationTypeCounterName = "Objects to be updated:"; break;
-                case SyncSettingsType.Delete: operationTypeCounterName = "Objects to be deprovisioned:"; break;
+                case SyncSettingsType.Deprovision: operationTypeCounterName = "Objects to be deprovisioned:"; break;
             }
 
             line = new SyncHistoryCountersLine(operationTypeCounterName, this);
@@ -132,16 +132,16 @@ namespace Torritix.QuickConnect.UI.RunHistory
 
             // Add specific for apply mode lines
             line = new SyncHistoryCountersLine("Objects mapped in this run:", this);
-            line.SourceCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsLinkedInThisRunCounter, Step.SourceConnectionId);
-            line.TargetCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.ObjectsLinkedInThisRunCounter, Step.TargetConnectionId);
+            line.SourceCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.MappedObjects, Step.SourceConnectionId);
+            line.TargetCounters.SuccessCounterDescriptor = new ObjectsCounterDescriptor(QcCounterType.MappedObjects, Step.TargetConnectionId);
             CounterLines.Add(line);
 
             string operationTypeCounterName = null;
             switch (Step.StepSyncSettings.Type)
             {
-                case SyncSettingsType.Create: operationTypeCounterName = "Objects provisioned in this run:"; break;
+                case SyncSettingsType.Provision: operationTypeCounterName = "Objects provisioned in this run:"; break;
                 case SyncSettingsType.Update: operationTypeCounterName = "Objects updated in this run:"; break;
-                case SyncSettingsType.Delete: operationTypeCounterName = "Objects deprovisioned in this run:"; break;
+                case SyncSettingsType.Deprovision: operationTypeCounterName = "Objects deprovisioned in this run:"; break;
             }
 
             line = new SyncHistoryCountersLine(operationTypeCounterName, this);

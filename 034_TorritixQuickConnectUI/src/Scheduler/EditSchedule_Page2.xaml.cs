@@ -96,7 +96,7 @@ namespace Torritix.QuickConnect.UI.Scheduler
         {
 
             IsSchedulerEnabled = false;
-            TaskFrequency = ScheduleType.Once;
+            TaskFrequency = ScheduleType.Daily;
             DateTime nowTime = DateTime.Now;
             // Seconds and smaller parts are dropped, e.g. 14:37:52.8 becomes 14:37:00.
             TaskStartDateTime = new DateTime(nowTime.Year, nowTime.Month, nowTime.Day, nowTime.Hour, nowTime.Minute, 0);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Torritix.QuickConnect.Common;
 using Torritix.QuickConnect.ServiceModel.Internal;
-using Torritix.QuickConnect.UI.LocalProxies;
 using Torritix.QuickConnect.UnifiedConnectorModel.UI;
 
 namespace Torritix.QuickConnect.UI.Scheduler

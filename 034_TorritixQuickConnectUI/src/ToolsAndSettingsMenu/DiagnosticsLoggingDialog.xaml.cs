@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.UI.UICommon;
-using Torritix.QuickConnect.UI.Tabs;
 using Torritix.QuickConnect.UI.ToolsAndSettingsMenu.ViewModels;
 
 namespace Torritix.QuickConnect.UI.ToolsAndSettingsMenu

@@ -1,7 +1,5 @@
-using Torritix.QuickConnect.MConfig;
 using System.Windows;
 using System.Windows.Controls;
-using QuickConnect.ClientHelper;
 using System.Windows.Threading;
 using Microsoft.Win32;
 using Torritix.QuickConnect.UI.UICommon;

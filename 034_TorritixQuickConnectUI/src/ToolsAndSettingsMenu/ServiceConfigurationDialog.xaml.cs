@@ -2,12 +2,14 @@ using System.Windows;
 using System.Windows.Controls;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.UI.UICommon;
-using Torritix.QuickConnect.UI.Tabs;
 using Torritix.QuickConnect.UI.Tabs.HomeTab.ConfigurateServiceDbWizard.Pages;
 using Torritix.QuickConnect.UI.ToolsAndSettingsMenu.ViewModels;
 
 namespace Torritix.QuickConnect.UI.ToolsAndSettingsMenu
 {
+    using Torritix.QuickConnect.UI.ViewModels;
+    using Utils = Torritix.QuickConnect.UI.Tabs.HomeTab.ConfigurateServiceDbWizard.Pages.Utils;
+
 	/// <summary>
 	/// Interaction logic for ServiceConfigurationDialog.xaml
 	/// </summary>

@@ -4,7 +4,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
-using Torritix.QuickConnect.UI.ActionableViews;
 using Torritix.QuickConnect.UI.BasicControls;
 using Torritix.QuickConnect.UI.BasicControls.ViewModels;
 using Torritix.QuickConnect.UI.DataContexts;
@@ -125,7 +124,7 @@ namespace Torritix.QuickConnect.UI.ViewModels
             get
             {
                 string strRes = string.Empty;
-                if (_rule.RuleType == ValueGenerationRuleType.Attribute)
+                if (_rule.RuleType == ValueGenerationRuleType.AttributeValue)
                 {
                     string attributeName = _rule.AsAttributeValueRule.SourceAttributeName;
                     AttributeSchemaDefinition attribute = SchemaRepresentationHelper.GetAttributeSchemaByName(attributeName, _attributes);
@@ -146,8 +145,8 @@ namespace Torritix.QuickConnect.UI.ViewModels
                 string conditionValue = string.Empty;
                 switch (Operator)
                 {
-                    case ConditionOperator.IsNull:
-                    case ConditionOperator.IsNotNull:
+                    case ConditionOperator.IsNotPresent:
+                    case ConditionOperator.IsPresent:
                         break;
                     default:
                         conditionValue = _conditionValue;
@@ -231,7 +230,7 @@ namespace Torritix.QuickConnect.UI.ViewModels
 
         private void FillExtensionsRules()
         {
-            var extAdapters = LocalConfiguration.ExtensionsManager.GetExtensionAdapters(ExtensionTargets.FilterConditions);
+            var extAdapters = LocalConfiguration.ExtensionsManager.GetExtensionAdapters(ExtensionTargets.ValueGenerationRule);
             foreach (IExtensionAdapter extAdapter in extAdapters)
             {
                 AddExtensionToRulesCache(_rulesCache, extAdapter.Id);
@@ -272,7 +271,7 @@ namespace Torritix.QuickConnect.UI.ViewModels
         {
             switch (_rule.RuleType)
             {
-                case ValueGenerationRuleType.Attribute:
+                case ValueGenerationRuleType.AttributeValue:
                 {
                     // No attribute list means no object type with a schema is selected, so the
                     // picker does not open.
@@ -288,7 +287,7 @@ namespace Torritix.QuickConnect.UI.ViewModels
                     }
                     break;
                 }
-                case ValueGenerationRuleType.ByRule:
+                case ValueGenerationRuleType.Rule:
                 {
                     // The dialog edits a clone, and only its InnerRule is copied back on OK. A
                     // cancelled dialog leaves the rule untouched.
@@ -338,19 +337,15 @@ namespace Torritix.QuickConnect.UI.ViewModels
         {
             switch (_operator)
             {
-                case ConditionOperator.LessThan:
-                case ConditionOperator.GreaterThan:
-                case ConditionOperator.EqualTo:
-                case ConditionOperator.NotEqualTo:
+                case ConditionOperator.Equals:
+                case ConditionOperator.NotEqual:
                 case ConditionOperator.Contains:
-                case ConditionOperator.ContainedIn:
-                case ConditionOperator.StartsWith:
-                case ConditionOperator.Like:
+                case ConditionOperator.BeginsWith:
                     ConditionValueCanBeSet = true;
                     break;
 
-                case ConditionOperator.IsNull:
-                case ConditionOperator.IsNotNull:
+                case ConditionOperator.IsNotPresent:
+                case ConditionOperator.IsPresent:
                     ConditionValueCanBeSet = false;
                     break;
 
@@ -374,13 +369,13 @@ namespace Torritix.QuickConnect.UI.ViewModels
                 return false;
             }
 
-            if (_rule.RuleType == ValueGenerationRuleType.Attribute && string.IsNullOrEmpty(_rule.AsAttributeValueRule.SourceAttributeName))
+            if (_rule.RuleType == ValueGenerationRuleType.AttributeValue && string.IsNullOrEmpty(_rule.AsAttributeValueRule.SourceAttributeName))
             {
                 QCMessageBox.Show("Please, configure the attribute name", "Attribute name is not selected");
                 return false;
             }
 
-            if (_rule.RuleType == ValueGenerationRuleType.ByRule && _rule.AsByRuleValueRule.RuleEntries.Count == 0)
+            if (_rule.RuleType == ValueGenerationRuleType.Rule && _rule.AsByRuleValueRule.RuleEntries.Count == 0)
             {
                 QCMessageBox.Show("Please, configure the rule", "Rule is not configured");
                 return false;
@@ -388,8 +383,8 @@ namespace Torritix.QuickConnect.UI.ViewModels
 
             switch (Operator)
             {
-                case ConditionOperator.IsNull:
-                case ConditionOperator.IsNotNull:
+                case ConditionOperator.IsNotPresent:
+                case ConditionOperator.IsPresent:
                     break;
                 default:
                     if (string.IsNullOrEmpty(ConditionValue))

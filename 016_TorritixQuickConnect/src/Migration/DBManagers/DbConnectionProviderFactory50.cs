@@ -3,7 +3,7 @@ namespace Torritix.QuickConnect.Migration.DBManagers
     using System.Data.SqlClient;
     using JalneBex.QcDbConnection;
     using Torritix.QuickConnect.ServiceModel.Internal;
-    using Torritix.QuickConnect.ServiceModel.Internal.Encryption;
+    using static Torritix.QuickConnect.ServiceModel.Internal.Encryption;
 
     internal static class DbConnectionProviderFactory50
     {

@@ -59,8 +59,8 @@ namespace Torritix.QuickConnect.Migration.DBManagers
             
             // Each operation points at the workflow step run and at the mapping run it belongs to,
             // so those runs must exist before their operations are written.
-            ForeignKeys.Add(new TableForeignKey(WorkflowStepRunIdColumn, workflowStepRunsTable.TableName, WorkflowStepRunsTable50.RunIdColumn));
-            ForeignKeys.Add(new TableForeignKey(MappingRunIdColumn, mappingRunsTable.TableName, MappingRunsTable50.RunIdColumn));
+            ForeignKeys.Add(new TableForeignKey(WorkflowStepRunIdColumn, workflowStepRunsTable.TableName, WorkflowStepRunsTable50.RunIdColumn, OnDeleteActions.NoAction));
+            ForeignKeys.Add(new TableForeignKey(MappingRunIdColumn, mappingRunsTable.TableName, MappingRunsTable50.RunIdColumn, OnDeleteActions.NoAction));
         }
     }
 }

@@ -54,7 +54,7 @@ namespace Torritix.QuickConnect.Migration.DBManagers
 
 
             // Rows must reference an existing workflow step run through its run id.
-            ForeignKeys.Add(new TableForeignKey(WorkflowStepRunIdColumn, workflowStepRunsTable.TableName, WorkflowStepRunsTable50.RunIdColumn));
+            ForeignKeys.Add(new TableForeignKey(WorkflowStepRunIdColumn, workflowStepRunsTable.TableName, WorkflowStepRunsTable50.RunIdColumn, OnDeleteActions.NoAction));
         }
     };
 };

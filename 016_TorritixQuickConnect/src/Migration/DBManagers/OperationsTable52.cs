@@ -73,12 +73,12 @@ namespace Torritix.QuickConnect.Migration.DBManagers
 			// Deleting a workflow step run also deletes the operations logged for it.
 			this.ForeignKeys.Add(new TableForeignKey(WorkflowStepRunIdColumn, workflowStepRunsTable.TableName,
 			                                         WorkflowStepRunsTable50.RunIdColumn,
-			                                         OnDeleteActions.DeleteCascade));
+			                                         OnDeleteActions.CascadeDelete));
 			// A self-reference: deleting an operation cascades to its child operations, which have
 			// its id in parentId. SQL Server may refuse to create a cascading self-referencing
 			// foreign key, because it forms a cascade cycle.
 			this.ForeignKeys.Add(new TableForeignKey(ParentIdColumn, this.TableName, IdColumn,
-			                                         OnDeleteActions.DeleteCascade));
+			                                         OnDeleteActions.CascadeDelete));
 		}
 	}
 }

@@ -89,6 +89,14 @@ namespace Torritix.QuickConnect.Migration.DBManagers
         }
 
         /// <summary>
+        /// enumerates the stored rules; the connection stays open while the caller enumerates
+        /// </summary>
+        public IEnumerable<PasswordSynchronizationRule52> GetConfigurationEntries()
+        {
+            return YieldFromConnection(() => this.configurationConnectionProvider.CreateDbConnection(), this.EnumerateConfigurationEntries);
+        }
+
+        /// <summary>
         /// return a converter class
         /// </summary>
         /// <param name="table"></param>

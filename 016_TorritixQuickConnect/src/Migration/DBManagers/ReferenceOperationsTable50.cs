@@ -8,7 +8,7 @@ namespace Torritix.QuickConnect.Migration.DBManagers
     /// </summary>
     internal class ReferenceOperationsTable50 : StorageTable
     {
-        public static readonly TableColumn IdColumn = new TableColumn("id", "bigint identity(1,1) primary key", SqlDbType.BigInt, isAutoincrement: true);
+        public static readonly TableColumn IdColumn = new TableColumn("id", "bigint identity(1,1) primary key", SqlDbType.BigInt, autoGenerate: true);
         public static readonly TableColumn OperationIdColumn = new TableColumn("operationId", "bigint not null", SqlDbType.BigInt);
         public static readonly TableColumn ReferenceAttributeNameColumn = new TableColumn("attrName", "nvarchar(1024) not null", SqlDbType.NVarChar);
         /// <summary>

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Text;
 using Torritix.QuickConnect.ExecutionStorage;
 using Torritix.QuickConnect.Migration.XmlConvertation;
+using Torritix.ValbeRia.Migration.XmlConvertation;
 using Torritix.QuickConnect.QcDbConnection;
 using Torritix.QuickConnect.QcProjects.Tables;
 using Torritix.QuickConnect.ServiceModel;
@@ -106,7 +107,7 @@ namespace Torritix.QuickConnect.Migration.DBManagers
                     // Steps come back in start-time order. Because this is an iterator, the
                     // connection stays open until enumeration finishes or the enumerator is
                     // disposed.
-                    foreach (var record in dbConnection.Select(workflowStepRunsTable.TableName, selectWorkflowStepRunColumns, filter, orderByColumn, OrderBy.Ascending))
+                    foreach (var record in dbConnection.Select(workflowStepRunsTable.TableName, selectWorkflowStepRunColumns, filter, orderByColumn, OrderBy.Asc))
                     {
                         yield return CreateWorkflowStepRun(record, workflow);
                     }
@@ -175,32 +176,21 @@ namespace Torritix.QuickConnect.Migration.DBManagers
             using (IQcDbConnection dbConnection = connectionProvider.CreateDbConnection())
             {
                 var selectColumns = new TableColumn[] { 
-                    OperationsTable50.IdColumn, ReferenceOperationsTable50.IsAddedColumn, ReferenceOperationsTable50.ItemSourceObjectColumn, ReferenceOperationsTable50.ItemTargetObjectColumn 
+                    ReferenceOperationsTable50.SystemEntryColumn, ReferenceOperationsTable50.OperationColumn
                 };
 
                 // The filter is narrowed by both the operation and the reference attribute name,
                 // so values of other attributes of the same operation are left out.
                 var filter = new List<ColumnFilter>()
                     { new EqualColumnFilter(ReferenceOperationsTable50.OperationIdColumn, operationId),
-                      new EqualColumnFilter(ReferenceOperationsTable50.RefAttributeNameColumn, refAttrName) };
-                // The whole column set is passed as the fourth argument together with
-                // OrderBy.NotSpecified, so no particular row order is relied on.
-                foreach (IDataRecord record in dbConnection.Select(referenceOperationsTable.TableName, selectColumns, filter, ReferenceOperationsTable50.AllColumns, OrderBy.NotSpecified))
+                      new EqualColumnFilter(ReferenceOperationsTable50.ReferenceAttributeNameColumn, refAttrName) };
+                foreach (IDataRecord record in dbConnection.Select(referenceOperationsTable.TableName, selectColumns, filter.ToArray()))
                 {
                     var refValue = new RefAttributeOperationValue();
-                    // IsAdded is cast without a null check, which means the column must always
-                    // hold a value.
-                    refValue.IsAdded = (bool)record[ReferenceOperationsTable50.IsAddedColumn.Name];
-                    // A missing source or target object leaves that side null instead of an empty
-                    // entry.
-                    if (record[ReferenceOperationsTable50.ItemSourceObjectColumn.Name] != DBNull.Value)
-                    {
-                        refValue.ValueSourceObject = XmlTools.ReadInOuterScope((string)record[ReferenceOperationsTable50.ItemSourceObjectColumn.Name], new SystemEntry(), SystemEntryPre51XmlConverter.Convert);
-                    }
-                    if (record[ReferenceOperationsTable50.ItemTargetObjectColumn.Name] != DBNull.Value)
-                    {
-                        refValue.ValueTargetObject = XmlTools.ReadInOuterScope((string)record[ReferenceOperationsTable50.ItemTargetObjectColumn.Name], new SystemEntry(), SystemEntryPre51XmlConverter.Convert);
-                    }
+                    // The operation is stored as a byte; the referenced entry in the pre-5.1 XML
+                    // layout.
+                    refValue.AttributeOperation = (QcAttributeOperation)(byte)record[ReferenceOperationsTable50.OperationColumn.Name];
+                    refValue.ValueSystemEntry = XmlTools.ReadInOuterScope((string)record[ReferenceOperationsTable50.SystemEntryColumn.Name], new SystemEntry(), SystemEntryPre51XmlConverter.Convert);
                     yield return refValue;
                 }
             }
@@ -379,7 +369,7 @@ namespace Torritix.QuickConnect.Migration.DBManagers
                 if (QcCounterCollectionUtils.IsTestModeCounter(counter))
                 {
                     // Recreate any test-mode counters to disable them
-                    targetCollection.Add(new QcCounterImpl(counter.Descriptor, counter.Value, counter.IsCompleted, disableInTestMode: false));
+                    targetCollection.Add(new QcCounterImpl(counter.Descriptor, counter.Value, counter.IsCompleted, isCounterResultsAvailable: false));
                 }
                 else
                 {
@@ -509,7 +499,7 @@ namespace Torritix.QuickConnect.Migration.DBManagers
                 dbConnection.SelectResultsLimit = resultsLimit;
                 // This selects every column of the runs table, in contrast to the step and mapping
                 // queries, which list their columns explicitly.
-                foreach (var record in dbConnection.Select(workflowRunsTable.TableName, filter, orderByColumn, OrderBy.Ascending))
+                foreach (var record in dbConnection.Select(workflowRunsTable.TableName, filter, orderByColumn, OrderBy.Asc))
                 {
                     yield return CreateWorkflowRun(record);
                 }
@@ -528,7 +518,7 @@ namespace Torritix.QuickConnect.Migration.DBManagers
             TableColumn orderByColumn = MappingRunsTable50.StartTimeColumn;
             using (IQcDbConnection dbConnection = connectionProvider.CreateDbConnection())
             {
-                foreach (var record in dbConnection.Select(mappingRunsTable.TableName, selectMappingRunColumns, filter, orderByColumn, OrderBy.Ascending))
+                foreach (var record in dbConnection.Select(mappingRunsTable.TableName, selectMappingRunColumns, filter, orderByColumn, OrderBy.Asc))
                 {
                     yield return CreateMappingRun(record);
                 }
@@ -566,7 +556,7 @@ namespace Torritix.QuickConnect.Migration.DBManagers
             TableColumn orderByColumn = OperationsTable50.TimeColumn;
             using (IQcDbConnection dbConnection = connectionProvider.CreateDbConnection())
             {
-                foreach (var record in dbConnection.GetFilteredQueryResult(query, stepsFilterSqlParams, EmptyArray<ColumnFilter>.Instance, orderByColumn, OrderBy.Ascending))
+                foreach (var record in dbConnection.GetFilteredQueryResult(query, stepsFilterSqlParams, EmptyArray<ColumnFilter>.Instance, orderByColumn, OrderBy.Asc))
                 {
                     yield return CreateOperationResult(record);
                 }
@@ -610,7 +600,7 @@ namespace Torritix.QuickConnect.Migration.DBManagers
             string query = commandBuilder.ToString();
             ColumnFilter[] filter = allOperationsFilter.ToArray();
             TableColumn orderByColumn = MappingOperationsTable50.TimeColumn;
-            foreach (var record in dbConnection.GetFilteredQueryResult(query, stepsFilterSqlParams, filter, orderByColumn, OrderBy.Ascending))
+            foreach (var record in dbConnection.GetFilteredQueryResult(query, stepsFilterSqlParams, filter, orderByColumn, OrderBy.Asc))
             {
                 yield return CreateMappingOperationResult(record, true);
             }
@@ -647,7 +637,7 @@ namespace Torritix.QuickConnect.Migration.DBManagers
             string query = commandBuilder.ToString();
             ColumnFilter[] filter = allOperationsFilter.ToArray();
             TableColumn orderByColumn = MappingOperationsTable50.TimeColumn;
-            foreach (var record in dbConnection.GetFilteredQueryResult(query, mappingRunsFilterSqlParams, filter, orderByColumn, OrderBy.Ascending))
+            foreach (var record in dbConnection.GetFilteredQueryResult(query, mappingRunsFilterSqlParams, filter, orderByColumn, OrderBy.Asc))
             {
                 yield return CreateMappingOperationResult(record, false);
             }

@@ -113,7 +113,7 @@ namespace Torritix.QuickConnect.Migration.DBManagers
                     // Ordering by start time returns the steps in the order they ran.
                     TableColumn orderByColumn = WorkflowStepRunsTable50.StartTimeColumn;
                     foreach (IDataRecord record in dbConnection.Select(workflowStepRunsTable.TableName,
-                            selectWorkflowStepRunColumns, filter, orderByColumn, OrderBy.Asceding))
+                            selectWorkflowStepRunColumns, filter, orderByColumn, OrderBy.Asc))
                     {
                         yield return CreateWorkflowStepRun(record, workflow);
                     }
@@ -606,7 +606,7 @@ namespace Torritix.QuickConnect.Migration.DBManagers
                 // query.
                 dbConnection.SelectResultsLimit = resultsLimit;
                 foreach (IDataRecord record in dbConnection.Select(workflowRunsTable.TableName,
-                        filter, orderByColumn, OrderBy.Asceding))
+                        filter, orderByColumn, OrderBy.Asc))
                 {
                     yield return CreateWorkflowRun(record);
                 }
@@ -627,7 +627,7 @@ namespace Torritix.QuickConnect.Migration.DBManagers
             using (IQcDbConnection dbConnection = this.connectionProvider.CreateDbConnection())
             {
                 foreach (IDataRecord record in dbConnection.Select(mappingRunsTable.TableName,
-                        selectMappingRunColumns, filter, orderByColumn, OrderBy.Asceding))
+                        selectMappingRunColumns, filter, orderByColumn, OrderBy.Asc))
                 {
                     yield return CreateMappingRun(record);
                 }
@@ -690,7 +690,7 @@ namespace Torritix.QuickConnect.Migration.DBManagers
                 // extra column filter is empty because all narrowing happens inside the subquery.
                 // Results are ordered by operation time.
                 foreach (IDataRecord record in dbConnection.GetFilteredQueryResult(query, stepsFilterSqlParams,
-                        new ColumnFilter[0], orderByColumn, OrderBy.Asceding))
+                        new ColumnFilter[0], orderByColumn, OrderBy.Asc))
                 {
                     yield return CreateOperationResult(record);
                 }
@@ -744,7 +744,7 @@ namespace Torritix.QuickConnect.Migration.DBManagers
             TableColumn orderByColumn = MappingOperationsTable50.TimeColumn;
 
             foreach (IDataRecord record in dbConnection.GetFilteredQueryResult(query, stepsFilterSqlParams,
-                    filter, orderByColumn, OrderBy.Asceding))
+                    filter, orderByColumn, OrderBy.Asc))
             {
                 yield return CreateMappingOperationResult(record, true);
             }
@@ -788,7 +788,7 @@ namespace Torritix.QuickConnect.Migration.DBManagers
             TableColumn orderByColumn = MappingOperationsTable50.TimeColumn;
 
             foreach (IDataRecord record in dbConnection.GetFilteredQueryResult(query, mappingRunsFilterSqlParams,
-                    filter, orderByColumn, OrderBy.Asceding))
+                    filter, orderByColumn, OrderBy.Asc))
             {
                 yield return CreateMappingOperationResult(record, false);
             }

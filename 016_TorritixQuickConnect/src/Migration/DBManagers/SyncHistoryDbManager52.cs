@@ -212,8 +212,7 @@ namespace Torritix.QuickConnect.Migration.DBManagers
                     // recorded.
                     var filter = new EqualColumnFilter(WorkflowStepRunsTable50.WorkflowRunIdColumn, workflowRunId);
                     TableColumn orderByColumn = WorkflowStepRunsTable50.RunIdColumn;
-                    IDataReader reader = dbConnection.Select(workflowStepRunsTable.TableName, selectWorkflowStepRunColumns, filter, orderByColumn);
-                    while (reader.Read())
+                    foreach (IDataRecord reader in dbConnection.Select(workflowStepRunsTable.TableName, selectWorkflowStepRunColumns, filter, orderByColumn, OrderBy.Asc))
                     {
                         yield return CreateWorkflowStepRun(reader, workflow);
                     }
@@ -389,8 +388,7 @@ namespace Torritix.QuickConnect.Migration.DBManagers
             OrderBy orderBy = OrderBy.Asc;
             using (IQcDbConnection dbConnection = connectionProvider.CreateDbConnection())
             {
-                IDataReader reader = dbConnection.Select(operationsTable.TableName, selectOperationsColumns, operationsFilter, orderByColumn, orderBy);
-                while (reader.Read())
+                foreach (IDataRecord reader in dbConnection.Select(operationsTable.TableName, selectOperationsColumns, operationsFilter, orderByColumn, orderBy))
                 {
                     yield return CreateOperationResult(reader);
                 }
@@ -595,7 +593,7 @@ namespace Torritix.QuickConnect.Migration.DBManagers
             {
                 if (QcCounterCollectionUtils.IsTestModeCounter(counter))
                 {
-                    targetCollection.Add(new QcCounterImpl(counter.Descriptor, counter.Value, counter.IsCompleted, updateInTestMode: false));
+                    targetCollection.Add(new QcCounterImpl(counter.Descriptor, counter.Value, counter.IsCompleted, isCounterResultsAvailable: false));
                 }
                 else
                 {
@@ -727,8 +725,7 @@ namespace Torritix.QuickConnect.Migration.DBManagers
             {
                 // The limit is set on the connection before Select, so it applies to this query.
                 dbConnection.SelectResultsLimit = resultsLimit;
-                IDataReader reader = dbConnection.Select(workflowRunsTable.TableName, filter, orderByColumn);
-                while (reader.Read())
+                foreach (IDataRecord reader in dbConnection.Select(workflowRunsTable.TableName, filter, orderByColumn, OrderBy.Asc))
                 {
                     yield return CreateWorkflowRun(reader);
                 }
@@ -748,8 +745,7 @@ namespace Torritix.QuickConnect.Migration.DBManagers
             TableColumn orderByColumn = MappingRunsTable50.StartTimeColumn;
             using (IQcDbConnection dbConnection = connectionProvider.CreateDbConnection())
             {
-                IDataReader reader = dbConnection.Select(mappingRunsTable.TableName, selectMappingRunColumns, filter, orderByColumn);
-                while (reader.Read())
+                foreach (IDataRecord reader in dbConnection.Select(mappingRunsTable.TableName, selectMappingRunColumns, filter, orderByColumn, OrderBy.Asc))
                 {
                     yield return CreateMappingRun(reader);
                 }
@@ -877,8 +873,7 @@ namespace Torritix.QuickConnect.Migration.DBManagers
             ColumnFilter[] filter = allOperationsFilter.ToArray();
 
             TableColumn orderByColumn = MappingOperationsTable50.TimeColumn;
-            IDataReader reader = dbConnection.GetFilteredQueryResult(query, stepsFilterSqlParams, filter, orderByColumn);
-            while (reader.Read())
+            foreach (IDataRecord reader in dbConnection.GetFilteredQueryResult(query, stepsFilterSqlParams, filter, orderByColumn, OrderBy.Asc))
             {
                 yield return CreateMappingOperationResult(reader, workflowStepMappingOperation: true);
             }
@@ -923,8 +918,7 @@ namespace Torritix.QuickConnect.Migration.DBManagers
             ColumnFilter[] filter = allOperationsFilter.ToArray();
 
             TableColumn orderByColumn = MappingOperationsTable50.TimeColumn;
-            IDataReader reader = dbConnection.GetFilteredQueryResult(query, mappingRunsFilterSqlParams, filter, orderByColumn);
-            while (reader.Read())
+            foreach (IDataRecord reader in dbConnection.GetFilteredQueryResult(query, mappingRunsFilterSqlParams, filter, orderByColumn, OrderBy.Asc))
             {
                 yield return CreateMappingOperationResult(reader, workflowStepMappingOperation: false);
             }

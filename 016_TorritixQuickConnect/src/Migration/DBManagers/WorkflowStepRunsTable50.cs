@@ -127,7 +127,7 @@ namespace Torritix.QuickConnect.Migration.DBManagers
 
             // The foreign key needs the parent table to exist first, so sh_workflowRuns must be
             // created before this table.
-            ForeignKeys.Add(new TableForeignKey(WorkflowRunIdColumn, workflowRunsTable.TableName, WorkflowRunsTable50.RunIdColumn));
+            ForeignKeys.Add(new TableForeignKey(WorkflowRunIdColumn, workflowRunsTable.TableName, WorkflowRunsTable50.RunIdColumn, OnDeleteActions.NoAction));
         }
 
     }

@@ -93,7 +93,7 @@ namespace Torritix.QuickConnect.Migration.SunOne
             {
                 // The password is the only parameter added as encrypted. Any new secret setting
                 // would need the same flag.
-                connectionParameters.Add(SunOneParameters.Password, passwordDefault, isEncrypted: true);
+                connectionParameters.Add(SunOneParameters.Password, passwordDefault, encryptValue: true);
             }
             if (!connectionParameters.Contains(SunOneParameters.Anonymous))
             {

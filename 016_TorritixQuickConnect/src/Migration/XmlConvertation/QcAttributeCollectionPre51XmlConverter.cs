@@ -78,20 +78,20 @@ namespace Torritix.QuickConnect.Migration.XmlConvertation
 
         /// <summary>
         /// Expects the reader on a qcAttribute start element; a missing name attribute throws,
-        /// while a missing type defaults to UnicodeString and a missing operation to Add.
+        /// while a missing type defaults to String and a missing operation to Add.
         /// </summary>
         private static void ReadQcAttribute(XmlReader reader, out string attrName, out QcAttributeType qcAttributeType, out QcAttributeOperation operation, out ICollection values)
         {
             if (!reader.MoveToAttribute("name")) throw new InvalidOperationException("Attribute name is absent!");
             attrName = reader.ReadContentAsString();
 
-            qcAttributeType = QcAttributeType.UnicodeString;
+            qcAttributeType = QcAttributeType.String;
             if (reader.MoveToAttribute("type"))
             {
                 string type = reader.ReadContentAsString();
-                if (type.Equals("ObjectReference")) //The old xsd type from qcv4.1
+                if (type.Equals("ObjectReference") || type.Equals("UnicodeString")) //The old xsd type from qcv4.1, and the old name of String
                 {
-                    qcAttributeType = QcAttributeType.UnicodeString;
+                    qcAttributeType = QcAttributeType.String;
                 }
                 else
                 {
@@ -124,7 +124,7 @@ namespace Torritix.QuickConnect.Migration.XmlConvertation
                                 string valueStr = null;
                                 // Base64 values are only honoured for string attributes; on other
                                 // types the element text is read instead.
-                                if (qcAttributeType == QcAttributeType.UnicodeString &&
+                                if (qcAttributeType == QcAttributeType.String &&
                                     reader.MoveToAttribute("encodedValue"))
                                 {
                                     string encodedValueStr = reader.ReadContentAsString();

@@ -41,9 +41,11 @@ namespace Torritix.QuickConnect.Migration.XmlConvertation
                         case "qcObjectIdentifier":
                         case "qcAttributeCollection":
                             // Both element names feed the same Attributes collection.
+                            // The loop reads on from the end tag, so the element that follows is not
+                            // skipped.
                             XmlTools.ReadInOuterScope<QcAttributeCollection>(reader, entry.Attributes,
                                                                              QcAttributeCollectionPre51XmlConverter.
-                                                                                 Convert);
+                                                                                 Convert, false);
                             break;
                     }
                 }

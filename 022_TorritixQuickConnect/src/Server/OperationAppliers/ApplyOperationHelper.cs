@@ -200,15 +200,15 @@ namespace Torritix.QuickConnect.Server.OperationAppliers
                 var values = operationDetailsProvider.GetBackSyncReferenceOperationValues(operation, refAttrName,
                                                                                      QcAttributeOperation.Add);
                 // If there are values to add they are added; only when the add set is empty are
-                // the clean and delete sets applied, so add never runs together with clean or
+                // the replace and delete sets applied, so add never runs together with replace or
                 // delete for one attribute.
                 if (!UpdateReferenceAttribute(sourceConnectionContext.Connector, result, refAttrName,
                                               QcAttributeOperation.Add, values))
                 {
                     var valuesToClean = operationDetailsProvider.GetBackSyncReferenceOperationValues(operation, refAttrName,
-                                                                                         QcAttributeOperation.Clean);
+                                                                                         QcAttributeOperation.Replace);
                     UpdateReferenceAttribute(sourceConnectionContext.Connector, result, refAttrName,
-                                             QcAttributeOperation.Clean, valuesToClean);
+                                             QcAttributeOperation.Replace, valuesToClean);
 
                     var valuesToRemove = operationDetailsProvider.GetBackSyncReferenceOperationValues(operation, refAttrName,
                                                                                          QcAttributeOperation.Delete);
@@ -236,15 +236,15 @@ namespace Torritix.QuickConnect.Server.OperationAppliers
             {
                 var values = operationDetailsProvider.GetReferenceOperationValues(operation, refAttrName,
                                                                                      QcAttributeOperation.Add);
-                // Same add-else-clean-then-delete rule as back-sync, but written to the target
+                // Same add-else-replace-then-delete rule as back-sync, but written to the target
                 // connector using forward reference values.
                 if (!UpdateReferenceAttribute(targetConnectionContext.Connector, result, refAttrName,
                                               QcAttributeOperation.Add, values))
                 {
                     var valuesToClean = operationDetailsProvider.GetReferenceOperationValues(operation, refAttrName,
-                                                                                         QcAttributeOperation.Clean);
+                                                                                         QcAttributeOperation.Replace);
                     UpdateReferenceAttribute(targetConnectionContext.Connector, result, refAttrName,
-                                             QcAttributeOperation.Clean, valuesToClean);
+                                             QcAttributeOperation.Replace, valuesToClean);
 
                     var valuesToRemove = operationDetailsProvider.GetReferenceOperationValues(operation, refAttrName,
                                                                                          QcAttributeOperation.Delete);

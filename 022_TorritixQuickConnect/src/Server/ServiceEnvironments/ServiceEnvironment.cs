@@ -26,7 +26,9 @@ namespace Torritix.QuickConnect.Server.ServiceEnvironments
 
         private ServiceEnvironment()
         {
-            AppConfigHelper = AppConfigHelper.CurrentProcessAppConfigHelper;
+            // The domain's configuration file is the host executable's (QuickConnectServerRunner hands
+            // it on); the process's main module is the runtime itself under Mono, not the host.
+            AppConfigHelper = AppConfigHelper.CreateAppConfigHelperForConfigFile(GetCurrentProcessConfigFilePath());
             DbIsAvailable = false;
             DbNotAvailableMessage = string.Empty;
         }
@@ -262,14 +264,11 @@ namespace Torritix.QuickConnect.Server.ServiceEnvironments
             }
         }
         
-        private string GetCurrentProcessConfigFilePath()
+        private static string GetCurrentProcessConfigFilePath()
         {
-            // Uses the main module of the running process, so the path points at the host
-            // executable's config even when this assembly is loaded from elsewhere.
-            string configFilePath = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
-            System.Configuration.Configuration configFile =
-                System.Configuration.ConfigurationManager.OpenExeConfiguration(configFilePath);
-            return configFile.FilePath;
+            // The host executable's config, which this domain was set up with even when this
+            // assembly is loaded from elsewhere.
+            return AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
         }
         #endregion
     }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.UnifiedConnectorModel.UI;
+using Torritix.QuickConnect.UI.BasicControls;
 
 namespace Torritix.QuickConnect.UI.BasicControls.ViewModels
 {
@@ -20,7 +21,7 @@ namespace Torritix.QuickConnect.UI.BasicControls.ViewModels
 			{
 				// Each extension page must be a SimpleDialogPage; the titles must be unique if
 				// TabPages is keyed by title.
-				TabPages.Add(extPages[i].EditPageTitle, (SimpleDialogPage)extPages[i]);
+				TabPages.Add(extPages[i].EditPageTitle, new ExtensionPageHost(extPages[i]));
 
 			}
 		}

@@ -8,7 +8,7 @@ namespace Torritix.QuickConnect.UI.Scheduler.Controls
 	/// <summary>
 	/// Represents control for the daily schedule.
 	/// </summary>
-	public partial class SchedulerDailyControl : UserControl, Torritix.QuickConnect.UI.Scheduler.Controls.IScheduleControl
+	public partial class SchedulerDailyControl : UserControl, Torritix.QuickConnect.UI.Scheduler.IScheduleControl
 	{
 		public SchedulerDailyControl(BaseTimetable t)
 			: this()
@@ -17,7 +17,7 @@ namespace Torritix.QuickConnect.UI.Scheduler.Controls
 			// schedule.
 			TimeSpan ts = new TimeSpan(1,0,0,0);
 
-			if (t != null && t.ScheduleType == ScheduleType.EveryDay)
+			if (t != null && t.ScheduleType == ScheduleType.Daily)
 			{
 				ts = t.Period;
 			}
@@ -37,7 +37,7 @@ namespace Torritix.QuickConnect.UI.Scheduler.Controls
 		{
 			get
 			{
-				return ScheduleType.EveryDay;
+				return ScheduleType.Daily;
 			}
 		}
 

@@ -8,7 +8,7 @@ namespace Torritix.QuickConnect.UI.Scheduler.Controls
 	/// <summary>
 	/// Represents control for the weekly schedule.
 	/// </summary>
-	public partial class SchedulerWeeklyControl : UserControl, Torritix.QuickConnect.UI.Scheduler.Controls.IScheduleControl
+	public partial class SchedulerWeeklyControl : UserControl, Torritix.QuickConnect.UI.Scheduler.IScheduleControl
 	{
 		private const int WEEK_DAYS_COUNT = 7;
 
@@ -19,7 +19,7 @@ namespace Torritix.QuickConnect.UI.Scheduler.Controls
 			// schedule.
 			TimeSpan ts = new TimeSpan(WEEK_DAYS_COUNT,0,0,0);
 
-			if (t != null && t.ScheduleType == ScheduleType.OnceAWeek)
+			if (t != null && t.ScheduleType == ScheduleType.Weekly)
 			{
 				ts = t.Period;
 			}
@@ -40,7 +40,7 @@ namespace Torritix.QuickConnect.UI.Scheduler.Controls
 		{
 			get
 			{
-				return ScheduleType.OnceAWeek;
+				return ScheduleType.Weekly;
 			}
 		}
 

@@ -17,7 +17,7 @@ namespace Torritix.QuickConnect.UI.Scheduler.Controls
         {
             // One-minute default, kept when there is no timetable or it is not repeating.
             TimeSpan ts = new TimeSpan(0, 0, 1, 0);
-            if (t != null && t.ScheduleType == ScheduleType.REPEAT)
+            if (t != null && t.ScheduleType == ScheduleType.Hourly)
             {
                 ts = t.Period;
             }
@@ -34,7 +34,7 @@ namespace Torritix.QuickConnect.UI.Scheduler.Controls
 
         public ScheduleType SchedulerType
         {
-            get { return ScheduleType.REPEAT; }
+            get { return ScheduleType.Hourly; }
         }
 
         public UserControl Content

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.UnifiedConnectorModel;
 using Torritix.QuickConnect.UnifiedConnectorModel.UI;
-using Torritix.QuickConnect.UnifiedConnectorModel.UI.ConnectorUI;
 
 namespace Torritix.QuickConnect.UI.Tabs.ConnectionsTab
 {

@@ -1,6 +1,4 @@
 using System.Windows.Controls;
-using UI.BasicControls;
-using Torritix.QuickConnect.UI.BasicControls.Localization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -8,19 +6,14 @@ using System.Windows.Interop;
 using Torritix.QuickConnect.UI.BasicControls;
 using Torritix.QuickConnect.UI.DataContexts;
 using Torritix.QuickConnect.UI.UICommon.MVVMCommon;
-using Torritix.QuickConnect.UI.UICommon.Resources;
 using Torritix.QuickConnect.UnifiedConnectorModel.UI;
-using QuickConnectConsole.Tabs.CommonWindows;
-using QuickConnectConsole.Utility.UserErrorReporting;
 using Torritix.QuickConnect.ServiceModel;
 using System.Windows.Markup;
 using System.Data.SqlClient;
 using Torritix.QuickConnect.UI.Tabs.ConnectionsTab.ViewModels;
 using Torritix.QuickConnect.UnifiedConnectorModel;
 using NLog;
-using MessageBox = Torritix.QuickConnect.UI.UICommon.MessageBoxWrapper;
 using Torritix.QuickConnect.UI.Tabs.ConnectionsTab.AddConnectionExtensionWizard;
-using Torritix.QuickConnect.UI.DialogPages.ViewModels;
 using Torritix.QuickConnect.UI.UICommon.Wizard;
 using Torritix.QuickConnect.UI.BasicControls.ViewModels;
 

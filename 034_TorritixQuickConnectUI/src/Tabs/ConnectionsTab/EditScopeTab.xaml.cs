@@ -129,7 +129,7 @@ namespace Torritix.QuickConnect.UI.Tabs.ConnectionsTab
         public void FillTree(CustomTreeViewItem parent)
         {
             IQcConnector connector = _data.Connector;
-            if (connector != null && connector.State == ConnectorState.Running)
+            if (connector != null && connector.State == ConnectionState.Connected)
             {
                 if (connector.BrowseInit(parent == null ? null : parent.ItemData))
                 {
@@ -151,7 +151,7 @@ namespace Torritix.QuickConnect.UI.Tabs.ConnectionsTab
             // Deferring the refresh avoids redrawing the tree for every state change made below.
             using (treeContainers.Items.DeferRefresh())
             {
-                if (_data.Connector.State == ConnectorState.Running)
+                if (_data.Connector.State == ConnectionState.Connected)
                 {
                     // An empty scope means everything is in scope, so every root is included
                     // together with its children.

@@ -3,8 +3,6 @@ using System.Windows.Controls;
 using Torritix.QuickConnect.UI.UICommon;
 using Torritix.QuickConnect.UI.UICommon.Wizard;
 using Torritix.QuickConnect.UI.Tabs.MappingTab.ViewModels;
-using Torritix.QuickConnect.UnifiedConnectorModel.ViewModels;
-using Torritix.QuickConnect.UnifiedConnectorModel.Widgets;
 using Torritix.QuickConnect.UnifiedConnectorModel.UI;
 
 namespace Torritix.QuickConnect.UI.Tabs.MappingTab

@@ -1,3 +1,4 @@
+using Torritix.QuickConnect.UI.ConfigurationManagers;
 using Torritix.QuickConnect.UI.BasicControls.ViewModels;
 namespace Torritix.QuickConnect.UI.Tabs.PasswordSyncTab
 {

@@ -1,7 +1,6 @@
 using System.Windows.Controls;
 using Torritix.QuickConnect.UI.UICommon;
 using Torritix.QuickConnect.ServiceModel.Internal;
-using Torritix.QuickConnect.UnifiedConnectorModel.Int;
 using Torritix.QuickConnect.UnifiedConnectorModel.UI;
 
 namespace Torritix.QuickConnect.UI.Tabs.SyncHistoryTab
@@ -25,12 +24,12 @@ namespace Torritix.QuickConnect.UI.Tabs.SyncHistoryTab
         public override bool Validate()
         {
             var settings = DataContext as ClearSyncHistorySettings;
-            if (settings.Type == ClearSyncHistorySettingsType.EntireHistory)
+            if (settings.Type == ClearSyncHistorySettingsType.AllRecords)
             {
                 var result = QCMessageBox.Show("Are you sure you want to delete all entries from sync history?", "Clean up entire sync history?", InformationWindowType.Question);
                 return result.GetValueOrDefault() && result.HasValue;
             }
-            else if (settings.Type == ClearSyncHistorySettingsType.OlderThanXDays)
+            else if (settings.Type == ClearSyncHistorySettingsType.OlderThanDays)
             {
                 var result = QCMessageBox.Show(string.Format("Are you sure you want to delete the sync history entries that are older than {0} days?", settings.OlderThanDays),
                    "Clean up specified sync history entries?", InformationWindowType.Question);

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Torritix.QuickConnect.UI.Tabs.WorkflowsTab.ViewModels;
 using Torritix.QuickConnect.ServiceModel;
-using Torritix.QuickConnect.UI.UIResources;
 using Torritix.QuickConnect.UI.UICommon;
 
 namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Torritix.QuickConnect.Extensions;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.UI.DataContexts;
@@ -71,7 +70,7 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab
                                                                      {
                                                                          ValueGenerationRuleFactory.CreateStringValueRule()
                                                                          ,
-                                                                         ValueGenerationRule
+                                                                         ValueGenerationRuleFactory
                                                                              .CreateByRuleValueRule()
                                                                          ,
                                                                          null
@@ -109,7 +108,7 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab
 
         private void FillExtensionsRules()
         {
-            foreach (IExtensionAdapter extensionAdapter in LocalConfiguration.ExtensionsManager.GetExtensionAdapters(ExtensionTargets.AttributeRule))
+            foreach (IExtensionAdapter extensionAdapter in LocalConfiguration.ExtensionsManager.GetExtensionAdapters(ExtensionTargets.ValueGenerationRule))
             {
                 var rule = ValueGenerationRuleFactory.CreateExtensionRule();
                 rule.AsExtensionRule.Extension = new ExtensionCommand {Id = extensionAdapter.Id};
@@ -147,7 +146,7 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab
                             }
                         }
                         break;
-                    case ValueGenerationRuleType.ByRule:
+                    case ValueGenerationRuleType.Rule:
                         {
                             // Attributes and icon come from the step's source connection, so
                             // DataContext must be a WorkflowStepData here.
@@ -179,7 +178,7 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab
                             }
                         }
                         break;
-                    case ValueGenerationRuleType.None:
+                    case ValueGenerationRuleType.NullValue:
                         {
                             // For None the configured value is null. The change callback then maps
                             // null back to the None entry's index.
@@ -200,7 +199,7 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab
         {
             if (rule == null)
             {
-                return _rulesCache.FindIndex(r => r != null && r.RuleType == ValueGenerationRuleType.None);
+                return _rulesCache.FindIndex(r => r != null && r.RuleType == ValueGenerationRuleType.NullValue);
             }
             if (rule.RuleType != ValueGenerationRuleType.Extension)
             {

@@ -89,15 +89,15 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab
             // binds to, and not under this property's name.
             this.SourceSelectValue = new Dictionary<string, UseMVAttributeValues>()
             {
-                { "All attribute values", UseMVAttributeValues.Everyone },
-                { "Only first attribute value", UseMVAttributeValues.First },
-                { "Only last attribute value", UseMVAttributeValues.Last }
+                { "All attribute values", UseMVAttributeValues.AllValues },
+                { "Only first attribute value", UseMVAttributeValues.FirstValue },
+                { "Only last attribute value", UseMVAttributeValues.LastValue }
             };
 
             this.CaseOfValue = new Dictionary<string, Case>()
             {
-                { "lowercase", Case.Lower },
-                { "UPPERCASE", Case.Upper }
+                { "lowercase", Case.Lowercase },
+                { "UPPERCASE", Case.Uppercase }
             };
         }
 

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Torritix.QuickConnect.ServiceModel;
+using Torritix.QuickConnect.UI.BasicControls;
 using Torritix.QuickConnect.UI.DataContexts;
 using Torritix.QuickConnect.UI.UICommon.Commands;
 using Torritix.QuickConnect.UnifiedConnectorModel;

@@ -36,7 +36,7 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab
 		private readonly List<ValueGenerationRule> _rulesTemplates = new List<ValueGenerationRule>
 			{
 				ValueGenerationRuleFactory.CreateAttributeValueRule(),
-				ValueGenerationRule.CreateByRuleValueRule()
+				ValueGenerationRuleFactory.CreateByRuleValueRule()
 			};
 		private WorkflowStepData _data;
 		private List<ValueGenerationRule> _cachedRulesToInsert = null;
@@ -71,7 +71,7 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab
 		/// </summary>
 		private void FillExtensionsRules()
 		{
-			var adapters = LocalConfiguration.ExtensionsManager.GetExtensionAdapters(ExtensionTargets.AttributeGenerationRule);
+			var adapters = LocalConfiguration.ExtensionsManager.GetExtensionAdapters(ExtensionTargets.ValueGenerationRule);
 
 			ValueGenerationRule extensionRule;
 			foreach (IExtensionAdapter adapter in adapters)
@@ -169,7 +169,7 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab
 			var rule = isEdit ? ruleTemplate : ruleTemplate.Clone();
 			switch (ruleTemplate.RuleType)
 			{
-				case ValueGenerationRuleType.Attribute:
+				case ValueGenerationRuleType.AttributeValue:
 					{
 						AttributesSelectionDialogViewModel selectDialogModel = new AttributesSelectionDialogViewModel(_data.SourceSchemaAttributes);
 						AttributesSelectionDialog selectDialog = new AttributesSelectionDialog
@@ -184,7 +184,7 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab
 					}
 					break;
 
-				case ValueGenerationRuleType.CompositeValueRule:
+				case ValueGenerationRuleType.StringValue:
 					{
 						// The dialog works on a clone, so cancelling leaves the rule untouched;
 						// only the inner rule is copied back on OK.
@@ -383,9 +383,9 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab
 					rules =
 						rules.Where(
 							r =>
-							(r.RuleType != ValueGenerationRuleType.CompositeRule)
+							(r.RuleType != ValueGenerationRuleType.Rule)
 							&&
-							(r.RuleType != ValueGenerationRuleType.ExtensionRule)
+							(r.RuleType != ValueGenerationRuleType.Extension)
 							).ToList();
 
 					if (rules.Count > 0)

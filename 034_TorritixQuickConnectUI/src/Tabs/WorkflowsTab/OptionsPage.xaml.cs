@@ -3,6 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Torritix.QuickConnect.UI.UICommon;
 using Microsoft.Win32;
+using CommonDialog = Torritix.QuickConnect.UnifiedConnectorModel.UI.CommonDialog;
 using Torritix.QuickConnect.UnifiedConnectorModel.UI;
 using NLog;
 using NLog.LayoutRenderers;

@@ -50,7 +50,7 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab
             get
             {
                 return ((_data != null) && (_data is WorkflowStepData) &&
-                    (((WorkflowStepData)_data).Step.StepSyncSettings.Type == SyncSettingsType.TwoWay));            
+                    (((WorkflowStepData)_data).Step.StepSyncSettings.Type == SyncSettingsType.Update));            
             }
         }
 
@@ -258,7 +258,7 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab
         {
             // The two-way check comes first, so a two-way rule opens the two-way dialog whatever
             // its reverse flag says.
-            if ((r.ValueRule != null) && (r.ValueRule.RuleType == ValueGenerationRuleType.TwoWaySync))
+            if ((r.ValueRule != null) && (r.ValueRule.RuleType == ValueGenerationRuleType.MergeRule))
             {
                 return 2;
             }

@@ -46,9 +46,9 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab
             // no template name is supplied.
             switch (_workflowStepData.Step.StepSyncSettings.Type)
             {
-                case SyncSettingsType.Provisioning:
+                case SyncSettingsType.Provision:
                     return "EditProvisionPageTemplate";
-                case SyncSettingsType.Deprovisioning:
+                case SyncSettingsType.Deprovision:
                     return "EditDeprovisionPageTemplate";
                 case SyncSettingsType.Update:
                     return "EditUpdatePageTemplate";

@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using Torritix.QuickConnect.Data;
-using Torritix.QuickConnect.UI.UICommon.Listbox;
 using Torritix.QuickConnect.UI.UICommon.Wizard;
 
 namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab

@@ -1,13 +1,10 @@
 using System.Windows;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.UI.ConfigurationManagers;
-using Torritix.QuickConnect.UI.Dialogs;
 using Torritix.QuickConnect.UI.UICommon.Wizard;
 using Torritix.QuickConnect.UnifiedConnectorModel;
-using Torritix.QuickConnect.UI.Controls;
 using Torritix.QuickConnect.UI.DataContexts;
 using Torritix.QuickConnect.UI.Tabs.WorkflowsTab;
-using Torritix.QuickConnect.UI.Tabs.WorkflowsTab.RunWorkflow;
 
 namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab
 {

@@ -1,7 +1,6 @@
 using System.Windows.Data;
 using System.Windows.Input;
 using Torritix.QuickConnect.ServiceModel.Internal;
-using Torritix.QuickConnect.ServiceModel.ProvisioningOperations;
 using Torritix.QuickConnect.UI.Tabs.WorkflowsTab;
 using Torritix.QuickConnect.UI.Tabs.WorkflowsTab.ViewModels;
 using Torritix.QuickConnect.UI.UICommon.MVVMCommon;

@@ -152,7 +152,7 @@ namespace Torritix.QuickConnect.UI.ToolsAndSettingsMenu.ViewModels
                                     Torritix.QuickConnect.UnifiedConnectorModel.UI.InformationWindowType.Information);
                         return true;
 
-                    case Torritix.QuickConnect.ServiceModel.Internal.ServiceHostOpeningResult.PortIsUsed:
+                    case Torritix.QuickConnect.ServiceModel.Internal.ServiceHostOpeningResult.AddressAlreadyInUse:
                         string inuse = string.Format("The port you have specified is currently in use. Specify an available TCP port.\r\n\nDetails: {0}",
                             status.ErrorDetails);
                         Torritix.QuickConnect.UnifiedConnectorModel.UI.QCMessageBox.Show(inuse,

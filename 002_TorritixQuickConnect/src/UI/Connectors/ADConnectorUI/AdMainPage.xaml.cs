@@ -23,10 +23,23 @@ namespace Torritix.QuickConnect.UI.Connectors.ADConnectorUI {
             InitializeComponent();
             // Parameters is null until the page has loaded. Setting it raises "Parameters" so the
             // bindings can pick it up.
-            Loaded += (o, e) => { Parameters = new AdConnectionInfoHelper(ConnectionParameters); };
+            Loaded += (o, e) => {
+                Parameters = new AdConnectionInfoHelper(ConnectionParameters);
+                // The bind option radios carry their AdBindOptions name in Tag.
+                foreach (var radio in new[] { radDomain, radDomainController, radForest }) {
+                    radio.IsChecked = (string)radio.Tag == Parameters.BindOptions.ToString();
+                }
+            };
             // PasswordBox.Password cannot be bound, so it is copied on every change. This relies
             // on Loaded having set _parameters first.
             boxPassword.PasswordChanged += (o, e) => { _parameters.Password = boxPassword.Password; };
+        }
+
+        private void radBindOption_Checked(object sender, RoutedEventArgs e) {
+            // Also raised by InitializeComponent, before the page has its parameters.
+            if (_parameters != null) {
+                _parameters.BindOptions = (AdBindOptions)System.Enum.Parse(typeof(AdBindOptions), (string)((FrameworkElement)sender).Tag);
+            }
         }
 
         private bool CheckParameters() {

@@ -28,6 +28,11 @@ namespace Torritix.QuickConnect.QcProjects.ExecutionStorage.ImportExecutionStora
             _supportsCascadeImport = supportsCascadeImport;
         }
 
+        public Torritix.QuickConnect.ConnectorSpace.ImportedDataContext ImportedDataContext
+        {
+            get { return _targetStorage.ContextForImport; }
+        }
+
         /// <summary>
         /// Each entry gets its own transaction, so an exception on one entry discards only that
         /// entry's inserts and deletes; entries committed before it remain.

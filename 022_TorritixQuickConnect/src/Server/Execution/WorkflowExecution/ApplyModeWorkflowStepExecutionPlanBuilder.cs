@@ -82,11 +82,10 @@ namespace Torritix.QuickConnect.Server.Execution.WorkflowExecution
                 // and ambiguity notices are still sent.
                 switch (stepConfig.StepSyncSettings.Type)
                 {
-                    case ServiceModel.Internal.SyncSettingsType.ProvisionMappedImportedObjects:
+                    case ServiceModel.Internal.SyncSettingsType.Update:
                         yield return new NotifySourceConnectorAboutMappedObjectsJob(executionStorage, this.stepRunContext.SourceConnector);
                         break;
-                    case ServiceModel.Internal.SyncSettingsType.ProvisionUnmappedImportedObjects:
-                    case ServiceModel.Internal.SyncSettingsType.ProvisionAllImportedObjects:
+                    case ServiceModel.Internal.SyncSettingsType.Provision:
                         yield return new NotifySourceConnectorAboutNotMappedObjectsJob(executionStorage, this.stepRunContext.SourceConnector);
                         break;
                 }

@@ -11,13 +11,9 @@ using Torritix.QuickConnect.UI.BasicControls;
 using System.Windows;
 using Torritix.QuickConnect.UI.BasicControls.ViewModels;
 using System.Windows.Controls;
-using Torritix.QuickConnect.UnifiedConnectorModel.ConnectionExtensionWizard;
 using Torritix.QuickConnect.UI.UICommon.Wizard;
-using Torritix.QuickConnect.UI.BasicControls.Localization;
-using System.ApplicationFramework.ExceptionHandling;
 using Torritix.QuickConnect.UnifiedConnectorModel.UI;
 using System.Windows.Data;
-using Torritix.QuickConnect.UI.UICommon.Resources;
 using NLog;
 
 namespace Torritix.QuickConnect.UI.Tabs.ConnectionsTab.ViewModels

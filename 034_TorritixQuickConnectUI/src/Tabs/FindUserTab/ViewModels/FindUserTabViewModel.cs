@@ -1,6 +1,4 @@
 using Torritix.QuickConnect.UI.DataContexts;
-using Torritix.QuickConnect.UI.Tabs.FindUserTab.Controls;
-using Torritix.QuickConnect.UI.Tabs.WorkflowTab.ViewModels;
 using Torritix.QuickConnect.UI.UICommon.MVVMCommon;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.UI.Utils;

@@ -5,10 +5,7 @@ using Torritix.QuickConnect.UnifiedConnectorModel.UI;
 using Torritix.QuickConnect.UI.ConfigurationManagers;
 using Torritix.QuickConnect.UI.UICommon;
 using System.Windows;
-using Torritix.QuickConnect.UI.Tabs.FindUserTab.ReferenceAttributes;
 using Torritix.QuickConnect.UI.UICommon.CommonControls;
-using Torritix.QuickConnect.UI.Dialogs;
-using Torritix.QuickConnect.UI.Controls;
 using System.Windows.Controls;
 using Torritix.QuickConnect.UI.Enums;
 

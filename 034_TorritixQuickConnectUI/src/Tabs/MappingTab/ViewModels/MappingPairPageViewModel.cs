@@ -10,7 +10,6 @@ using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.UI.DataContexts;
 using Torritix.QuickConnect.UI.Enums;
-using Torritix.QuickConnect.UI.GlobalSettingsTab;
 using Torritix.QuickConnect.UI.RunHistory;
 using Torritix.QuickConnect.UI.UICommon.MVVMCommon;
 using Torritix.QuickConnect.UnifiedConnectorModel.UI;
@@ -866,18 +865,17 @@ namespace Torritix.QuickConnect.UI.Tabs.MappingTab.ViewModels
 
          switch (stat.Stage)
          {
-            case ExecutionStage.Canceling:
-            case ExecutionStage.Starting:
-            case ExecutionStage.Stopping:
+            case ExecutionStage.InProgress:
+            case ExecutionStage.Started:
                // Return to Test Mode state...
                switch (mode)
                {
-                  case ExecutionMode.Undetermined:
-                  case ExecutionMode.QuickTest:
+                  case ExecutionMode.TestMode:
+                  case ExecutionMode.Full:
                      newStatus = MappingRunStatus.TestMode;
                      break;
                      
-                  case ExecutionMode.Apply:
+                  case ExecutionMode.ApplyChanges:
                      newStatus = MappingRunStatus.ApplyMode;
                      break;
                      
@@ -886,22 +884,22 @@ namespace Torritix.QuickConnect.UI.Tabs.MappingTab.ViewModels
                }
                break;
                
-            case ExecutionStage.Completed:
+            case ExecutionStage.Finished:
                // A completed run counts as failed whenever its counters contain an error counter,
                // even though the stage itself reports completion.
                CurrentRunStatus = QcCounterCollectionUtils.HasErrorCounters(stat.Counters)
-                  ? RunStatus.Failed : RunStatus.Succeeded;
+                  ? RunStatus.Failed : RunStatus.Success;
                switch (mode)
                {
                   // Only Undetermined mode lands in TestModeCompleted, the state that lets the
                   // results be applied. A completed QuickTest run goes straight to
                   // ApplyModeCompleted, like an Apply run.
-                  case ExecutionMode.Undetermined:
+                  case ExecutionMode.TestMode:
                      newStatus = MappingRunStatus.TestModeCompleted;
                      break;
 
-                  case ExecutionMode.Apply:
-                  case ExecutionMode.QuickTest:
+                  case ExecutionMode.ApplyChanges:
+                  case ExecutionMode.Full:
                      newStatus = MappingRunStatus.ApplyModeCompleted;
                      break;
                      
@@ -913,13 +911,13 @@ namespace Torritix.QuickConnect.UI.Tabs.MappingTab.ViewModels
             case ExecutionStage.Failed:
                newStatus = MappingRunStatus.Error;
                CurrentErrorMessage = stat.ErrorMessage;
-               CurrentRunStatus = RunStatus.Aborted;
+               CurrentRunStatus = RunStatus.Failed;
                break;
                
-            case ExecutionStage.Aborted:
+            case ExecutionStage.Stopped:
                newStatus = MappingRunStatus.Stopped;
                CurrentErrorMessage = stat.ErrorMessage;
-               CurrentRunStatus = RunStatus.Aborted;
+               CurrentRunStatus = RunStatus.Failed;
                break;
                
             default:
@@ -975,7 +973,7 @@ namespace Torritix.QuickConnect.UI.Tabs.MappingTab.ViewModels
             // Test mode counters are always written to the single entry at index 0 with
             // Undetermined mode. Nothing happens if that entry has not been created yet by a
             // status event.
-            LogItems[0].SetCounterValues(e.Counters, ExecutionMode.Undetermined);
+            LogItems[0].SetCounterValues(e.Counters, ExecutionMode.TestMode);
          }
       }
 

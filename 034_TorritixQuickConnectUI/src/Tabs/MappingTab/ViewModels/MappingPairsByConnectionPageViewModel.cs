@@ -10,11 +10,11 @@ namespace Torritix.QuickConnect.UI.Tabs.MappingTab.ViewModels
     using System.Windows.Input;
     using DataContexts;
     using Microsoft.Win32;
+    using CommonDialog = Torritix.QuickConnect.UnifiedConnectorModel.UI.CommonDialog;
     using ServiceModel.Internal;
     using UI;
     using UI.UICommon.MVVMCommon;
     using UI.UICommon.Wizard;
-    using UnifiedConnectorModel.Connectors;
     using UnifiedConnectorModel.UI;
     using Utils;
     using ServiceModel = ServiceModel.Internal;

@@ -240,7 +240,7 @@ namespace Torritix.QuickConnect.UI.Tabs.MappingTab.ViewModels
         {
             // One extension rule is added per installed transformation adapter, on both sides,
             // after the two built-in entries.
-            var extAdapters = LocalConfiguration.ExtensionsManager.GetExtensionAdapters(ExtensionTargets.Transformation);
+            var extAdapters = LocalConfiguration.ExtensionsManager.GetExtensionAdapters(ExtensionTargets.ValueGenerationRule);
             foreach (var extAdapter in extAdapters)
             {
                 AddExtensionToRulesCache(_sourcePartsCache, extAdapter.Id);
@@ -363,7 +363,7 @@ namespace Torritix.QuickConnect.UI.Tabs.MappingTab.ViewModels
 
                 #region ByRuleValueRule
 
-                case ValueGenerationRuleType.ByRule:
+                case ValueGenerationRuleType.Rule:
                     {
                         var vm = new AttributeRuleData()
                         {

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Input;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.UI.DataContexts;
-using Torritix.QuickConnect.UI.Tasker;
 using Torritix.QuickConnect.UI.UICommon.CommonControls.ViewModels;
 using Torritix.QuickConnect.UI.UICommon.MVVMCommon;
 using Torritix.QuickConnect.UnifiedConnectorModel;

@@ -12,7 +12,6 @@ using Torritix.QuickConnect.UnifiedConnectorModel.UI;
 using System.Windows;
 using Torritix.QuickConnect.UI.BasicControls;
 using Torritix.QuickConnect.UI.BasicControls.ViewModels;
-using Torritix.QuickConnect.UI.Localization;
 
 namespace Torritix.QuickConnect.UI.Tabs.SyncHistoryTab.ViewModels
 {
@@ -237,7 +236,7 @@ namespace Torritix.QuickConnect.UI.Tabs.SyncHistoryTab.ViewModels
         public Guid CreateChannel(IQcSyncHistory syncHistoryReader, PropertyFilter[] filters)
         {
             // Every filter is applied to both the source and the target side of an operation.
-            var side = OperationSide.Source | OperationSide.Target;
+            var side = OperationSide.SourceObject | OperationSide.TargetObject;
             var operationFilters = new OperationPropertyFilter[filters.Length];
 
             for (int i = 0; i < filters.Length; i++)

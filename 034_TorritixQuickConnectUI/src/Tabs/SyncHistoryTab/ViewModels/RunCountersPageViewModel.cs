@@ -4,7 +4,6 @@ using Torritix.QuickConnect.UI.UICommon.MVVMCommon;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using System.Windows;
-using Torritix.QuickConnect.UI.Tasker;
 using System.Windows.Input;
 
 namespace Torritix.QuickConnect.UI.Tabs.SyncHistoryTab.ViewModels
@@ -49,7 +48,7 @@ namespace Torritix.QuickConnect.UI.Tabs.SyncHistoryTab.ViewModels
                 };
 
                 // Counters are set in execution history mode, for a run that has already finished.
-                se.SetCounterValues(item.Counters, ExecutionMode.ExecutionHistory);
+                se.SetCounterValues(item.Counters, ExecutionMode.Full);
 
                 this.RunHistoryItems.Add(se);
             }
@@ -73,7 +72,7 @@ namespace Torritix.QuickConnect.UI.Tabs.SyncHistoryTab.ViewModels
                 RightConnectionName = run.ConnectionName(run.Connection2Id)
             };
 
-            item.SetCounterValues(run.Counters, ExecutionMode.ExecutionHistory);
+            item.SetCounterValues(run.Counters, ExecutionMode.Full);
             this.RunHistoryItems.Add(item);
         }
 

@@ -5,11 +5,8 @@ using System.Windows.Input;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.UI.BasicControls;
 using Torritix.QuickConnect.UI.UICommon.MVVMCommon;
-using Torritix.QuickConnect.UI.UIResources;
 using Torritix.QuickConnect.UnifiedConnectorModel.UI;
-using Torritix.QuickConnect.UnifiedConnectorModel.UI.Dialogs;
 using NLog;
-using UIResources = Torritix.QuickConnect.UI.UIResources.Resources;
 
 namespace Torritix.QuickConnect.UI.Tabs.SyncHistoryTab.ViewModels
 {

@@ -6,16 +6,11 @@ using System.Windows.Input;
 using Torritix.QuickConnect.Common;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
-using Torritix.QuickConnect.UI.Common.ViewModels;
 using Torritix.QuickConnect.UI.UICommon;
 using Torritix.QuickConnect.UI.UICommon.CommonControls;
 using Torritix.QuickConnect.UI.UICommon.CommonControls.ViewModels;
 using Torritix.QuickConnect.UI.UICommon.MVVMCommon;
-using Torritix.QuickConnect.UI.UIViewer.Intrinsic.Workflows;
-using Torritix.QuickConnect.UI.UIResources;
 using NLog;
-using Languages = Torritix.QuickConnect.UI.UIResources.Languages;
-using SearchListColumnLayout = Torritix.QuickConnect.UI.UICommon.CommonControls.ViewModels.SearchListColumnLayout;
 
 namespace Torritix.QuickConnect.UI.Tabs.SyncHistoryTab.ViewModels
 {
@@ -44,7 +39,7 @@ namespace Torritix.QuickConnect.UI.Tabs.SyncHistoryTab.ViewModels
         /// The interval defaults to the last week, and midnight is allowed as a bound.
         /// </summary>
         private DateTimeIntervalControlViewModel _filterByDateViewModel =
-            new DateTimeIntervalControlViewModel(allowMidnight: true, dateTimeIntervalType: DateTimeIntervalType.LastWeek);
+            new DateTimeIntervalControlViewModel(true, DateTimeIntervalType.LastWeek);
 
         private ICommand _backCommand;
         private SearchList _searchList;

@@ -1,7 +1,6 @@
 using System.Windows.Controls;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.UI.UICommon.Wizard;
-using Torritix.QuickConnect.UI.UIResources;
 using Torritix.QuickConnect.UI.DataContexts;
 using Torritix.QuickConnect.UI.ConfigurationManagers;
 

@@ -4,7 +4,6 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab.EditStep
     using Torritix.QuickConnect.ServiceModel;
     using Torritix.QuickConnect.UI.Tabs.WorkflowsTab.EditStep.ViewModels;
     using Torritix.QuickConnect.UI.UICommon.Wizard;
-    using Torritix.QuickConnect.UI.Common;
     using System.Windows;
 
     /// <summary>
@@ -54,8 +53,8 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab.EditStep
             // Keeps only the two handling methods this step supports; every other
             // HandlingMethodsSeq value, including any added to the enum later, is hidden from the
             // list.
-            e.Accepted = ((workflowType == HandlingMethodsSeq.@new)
-                || (workflowType == HandlingMethodsSeq.modify));
+            e.Accepted = ((workflowType == HandlingMethodsSeq.Pre)
+                || (workflowType == HandlingMethodsSeq.Post));
         }
     }
 }

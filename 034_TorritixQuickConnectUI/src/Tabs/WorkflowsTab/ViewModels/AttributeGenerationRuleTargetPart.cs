@@ -40,9 +40,9 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab.ViewModels
 
             switch (targetObjectRule.RuleType)
             {
-                case ObjectRuleType.Referenced:
+                case ObjectRuleType.ReferencedObject:
                     return TargetPartType.ReferencedObject;
-                case ObjectRuleType.ParentHierarchy:
+                case ObjectRuleType.ParentContainer:
                     return TargetPartType.ParentObject;
                 default:
                     // Any new ObjectRuleType must be mapped here, or building a target part for it

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Input;
 
 using Torritix.QuickConnect.ServiceModel;
+using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.UI.BasicControls;
 using Torritix.QuickConnect.UI.BasicControls.ViewModels;
 using Torritix.QuickConnect.UI.ConfigurationManagers;
@@ -318,7 +319,7 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab.ViewModels
                         {
                             // For example, a string source mapped to an integer target is flagged,
                             // while a string source mapped to a byte array target is not.
-                            if (sourceAttrSchema.Type != targetAttrSchema.Type && targetAttrSchema.Type != QcAttributeType.ByteArray)
+                            if (sourceAttrSchema.Type != targetAttrSchema.Type && targetAttrSchema.Type != QcAttributeType.Binary)
                             {
                                 retVal = true;
                             }
@@ -517,17 +518,15 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab.ViewModels
 
             return AttributeGenerationRuleUtils.IsReferenceRule(
                 Rule,
-                originalCtx.SourceObjectType,
-                originalCtx.SourceConnectionData,
-                originalCtx.TargetObjectType, 
-                originalCtx.TargetConnectionData);
+                originalCtx.SourceConnectionData.GetAttributes(originalCtx.SourceObjectType),
+                originalCtx.TargetConnectionData.GetAttributes(originalCtx.TargetObjectType));
         }
 
         private void FillExtensionsRules()
         {
             // One extension source entry is added for each registered attribute-rule adapter,
             // carrying only the adapter id until it is configured.
-            foreach (IExtensionAdapter adapter in LocalConfiguration.ExtensionsManager.GetExtensionAdapters(ExtensionTargets.AttributeRule))
+            foreach (IExtensionAdapter adapter in LocalConfiguration.ExtensionsManager.GetExtensionAdapters(ExtensionTargets.ValueGenerationRule))
             {
                 var extensionRule = ValueGenerationRuleFactory.CreateExtensionRule();
                 extensionRule.AsExtensionRule.Extension = new ExtensionCommand {Id = adapter.Id};
@@ -583,7 +582,7 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab.ViewModels
                         // therefore do not carry over.
                         if (sourceAttrSchema == null || sourceAttrSchema.IsSingleValued)
                         {
-                            _sourceSelectedPart.AsAttributeValueRule.UseMVAttributeValues = UseMVAttributeValues.Sync_Lowest_Value;
+                            _sourceSelectedPart.AsAttributeValueRule.UseMVAttributeValues = UseMVAttributeValues.FirstValue;
                         }
 
                         // if no target attribute selected, try ta select same attr name
@@ -781,11 +780,11 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab.ViewModels
             }
             switch (rule.RuleType)
             {
-                case ValueGenerationRuleType.Null:
+                case ValueGenerationRuleType.NullValue:
                     return SourcePartType.NullValue;
-                case ValueGenerationRuleType.ParentContainer:
+                case ValueGenerationRuleType.ParentObject:
                     return SourcePartType.ParentObject;
-                case ValueGenerationRuleType.ByRule:
+                case ValueGenerationRuleType.Rule:
                     return SourcePartType.Rule;
                 case ValueGenerationRuleType.StringValue:
                     return SourcePartType.StringValue;

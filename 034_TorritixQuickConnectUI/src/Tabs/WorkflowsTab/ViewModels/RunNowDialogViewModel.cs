@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using Torritix.QuickConnect.Common;
-using Torritix.QuickConnect.Sync;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using NLog;
 using Torritix.QuickConnect.UI.UICommon.MVVMCommon;
-using Torritix.QuickConnect.UnifiedConnectorModel.UI.UserControls;
 using Torritix.QuickConnect.UnifiedConnectorModel.UI;
 
 namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab.ViewModels

@@ -19,7 +19,7 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab.ViewModels
         /// <summary>
         /// The default applies only until the constructor copies the rule's current method.
         /// </summary>
-        private MergeMethod _attrAction = MergeValueRule.DefaultMergeMethod;
+        private MergeMethod _attrAction = default(MergeMethod);
 
         public TwoWaySyncOptionsDialogViewModel(MergeValueRule rule)
         {

@@ -7,9 +7,9 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Torritix.QuickConnect.ServiceModel;
-using Torritix.QuickConnect.ServiceModel.Enumerator;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.UI.DataContexts;
+using RunNowDialog = Torritix.QuickConnect.UI.Tabs.MappingTab.RunNowDialog;
 using Torritix.QuickConnect.UI.Enums;
 using Torritix.QuickConnect.UI.RunHistory;
 using Torritix.QuickConnect.UI.UICommon;
@@ -485,35 +485,34 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab.ViewModels
 
             switch (stat.Stage)
             {
-                case ExecutionStage.Planned:
-                case ExecutionStage.Run:
-                case ExecutionStage.QuickRun:
+                case ExecutionStage.Initialized:
+                case ExecutionStage.InProgress:
                     switch (stat.Mode)
                     {
-                        case ExecutionMode.Run:
-                        case ExecutionMode.QuickRun:
+                        case ExecutionMode.TestMode:
+                        case ExecutionMode.Full:
                             newState = WorkflowRunStatus.Running;
                             break;
-                        case ExecutionMode.Apply:
+                        case ExecutionMode.ApplyChanges:
                             newState = WorkflowRunStatus.Applying;
                             break;
                     }
                     break;
-                case ExecutionStage.RunSuccess:
+                case ExecutionStage.Finished:
                     // A successful run counts as completed with errors when any step reports error
                     // counters.
                     bool isWithErrors = stat.StepStatuses.Any(
                         stepStatus => stepStatus.Counters.HasErrorCounters());
-                    CurrentRunStatus = isWithErrors ? RunStatus.CompletedWithErrors : RunStatus.Completed;
+                    CurrentRunStatus = isWithErrors ? RunStatus.PartialSuccess : RunStatus.Success;
                     switch (stat.Mode)
                     {
                         // A normal Run leaves changes pending, so it ends in ReadyToApply. Apply
                         // and QuickRun end as Applied.
-                        case ExecutionMode.Run:
+                        case ExecutionMode.TestMode:
                             newState = WorkflowRunStatus.ReadyToApply;
                             break;
-                        case ExecutionMode.Apply:
-                        case ExecutionMode.QuickRun:
+                        case ExecutionMode.ApplyChanges:
+                        case ExecutionMode.Full:
                             newState = WorkflowRunStatus.Applied;
                             break;
                     }

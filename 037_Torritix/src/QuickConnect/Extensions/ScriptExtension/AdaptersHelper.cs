@@ -21,7 +21,7 @@ namespace Torritix.QuickConnect.Extensions.ScriptExtension
             else if (value is Int32)
                 objType = QcAttributeType.Integer;
             else if (value is Int64)
-                objType = QcAttributeType.Long;
+                objType = QcAttributeType.LargeInteger;
             else if (value is bool)
                 objType = QcAttributeType.Boolean;
             else if (value is byte[])

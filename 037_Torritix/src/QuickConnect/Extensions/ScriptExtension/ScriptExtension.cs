@@ -4,11 +4,10 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Management.Automation;
-using System.Management.Automation.Host;
 using System.Management.Automation.Runspaces;
 using System.Text.RegularExpressions;
 using System.Threading;
-using Torritix.QuickConnect.Extensions.ScriptExtension.Views;
+using Torritix.ValbeRia.Extensions.ScriptExtension;
 using Torritix.QuickConnect.Extensions.ScriptExtension.ViewModels;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.UnifiedConnectorModel;
@@ -116,7 +115,7 @@ namespace Torritix.QuickConnect.Extensions.ScriptExtension
     /// This class implements QcExtenstion for PowerShell script
     /// </summary>
     [QcExtension("PowerShell script", "PowerShell Script", "PowerShell script description",
-                  Torritix.QuickConnect.ServiceModel.ExtensionTargets.Transformation | Torritix.QuickConnect.ServiceModel.ExtensionTargets.Conversion | Torritix.QuickConnect.ServiceModel.ExtensionTargets.Update)]
+                  Torritix.QuickConnect.ServiceModel.ExtensionTargets.ValueGenerationRule | Torritix.QuickConnect.ServiceModel.ExtensionTargets.WorkflowStepHandler)]
     public class ScriptExtension : QcExtension, IDynamicParameters
     {
         private static readonly NLog.Logger log = NLog.LogManager.GetCurrentClassLogger();

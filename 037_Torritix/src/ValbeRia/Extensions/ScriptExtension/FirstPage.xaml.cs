@@ -1,9 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using Torritix.ValbeRia.Extensions.ScriptExtension.ViewModels;
-using Torritix.ValbeRia.ServiceModel;
-using Torritix.ValbeRia.UnifiedConnectorModel;
+using Torritix.QuickConnect.Extensions.ScriptExtension.ViewModels;
+using Torritix.QuickConnect.ServiceModel;
+using Torritix.QuickConnect.UnifiedConnectorModel;
 using NLog;
 
 namespace Torritix.ValbeRia.Extensions.ScriptExtension

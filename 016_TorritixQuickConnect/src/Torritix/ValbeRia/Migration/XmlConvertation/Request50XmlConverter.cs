@@ -1,8 +1,10 @@
 using System;
 using System.Xml;
-using Torritix.ValbeRia.ServiceModel.Internal;
-using Torritix.ValbeRia.UnifiedConnectorModel;
-using Torritix.ValbeRia.UnifiedConnectorModel.Internal;
+using Torritix.QuickConnect.Migration.XmlConvertation;
+using Torritix.QuickConnect.ServiceModel;
+using Torritix.QuickConnect.ServiceModel.Internal;
+using Torritix.QuickConnect.UnifiedConnectorModel;
+using Torritix.QuickConnect.UnifiedConnectorModel.Internal;
 
 namespace Torritix.ValbeRia.Migration.XmlConvertation
 {

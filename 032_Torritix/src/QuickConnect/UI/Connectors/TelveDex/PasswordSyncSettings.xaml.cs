@@ -201,11 +201,11 @@ namespace Torritix.QuickConnect.UI.Connectors.TelveDex
         return;
       }
 
-      // Must match the Object Type header text in the XAML; only that column uses
-      // NonNullAttributes2StringCompare.
+      // Must match the Object Type header text in the XAML; only that column sorts
+      // by object type, the other by attribute.
       const string columnHeader = "Object Type";
         string columnText = dataUserColumn.Column.Header as string;
-        SortingUtils.Sort(this, PwdAttributeList, dataUserColumn, ref _lastHeaderPwdAttrClicked, ref _lastPwdAttrDirection, columnText == columnHeader ? CompareType.NonNullAttributes2StringCompare : CompareType.NonNullStringCompare);
+        SortingUtils.Sort(this, PwdAttributeList, dataUserColumn, ref _lastHeaderPwdAttrClicked, ref _lastPwdAttrDirection, columnText == columnHeader ? CompareType.ObjectType : CompareType.Attribute);
     }
 
     #endregion

@@ -1,7 +1,7 @@
-using Torritix.ValbeRia.UnifiedConnectorModel;
+using Torritix.QuickConnect.UnifiedConnectorModel;
 using System.Diagnostics.CodeAnalysis;
 
-namespace Torritix.ValbeRia.UI.Connectors.TelveDex
+namespace Torritix.QuickConnect.UI.Connectors.TelveDex
 {
     /// <summary>
     /// Builds list labels that show the technical name alongside the display name whenever the two

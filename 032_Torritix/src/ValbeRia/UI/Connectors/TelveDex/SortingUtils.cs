@@ -1,5 +1,5 @@
-using Torritix.ValbeRia.Connectors.RalveLia.oimConfiguration;
-using Torritix.ValbeRia.UnifiedConnectorModel;
+using Torritix.QuickConnect.Connectors.RalveLia.oimConfiguration;
+using Torritix.QuickConnect.UnifiedConnectorModel;
 using System;
 using System.Collections;
 using System.ComponentModel;
@@ -8,7 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 
-namespace Torritix.ValbeRia.UI.Connectors.TelveDex
+namespace Torritix.QuickConnect.UI.Connectors.TelveDex
 {
     /// <summary>
     /// Contains methods to sort listviews

@@ -1,4 +1,4 @@
-namespace Torritix.ValbeRia.UI.Connectors.TelveDex {
+namespace Torritix.QuickConnect.UI.Connectors.TelveDex {
     using System;
     
     

@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.UI.UICommon.Wizard;
-using Torritix.QuickConnect.UnifiedConnectorModel.ConnectionExtensionWizard;
 using Torritix.QuickConnect.ServiceModel;
-using System.ApplicationFramework.ExceptionHandling;
 using NLog;
-using Torritix.QuickConnect.UI.UICommon.Resources;
-using Torritix.QuickConnect.UI.DialogPages.ViewModels;
 
 namespace Torritix.QuickConnect.UI.Tabs.ConnectionsTab.AddConnectionExtensionWizard.ViewModels
 {
@@ -34,7 +30,7 @@ namespace Torritix.QuickConnect.UI.Tabs.ConnectionsTab.AddConnectionExtensionWiz
                 {
                     // Built once on first access. Every value starts as null, so only selected
                     // extensions pay for adapter creation.
-                    _extensions = LocalConfiguration.ExtensionsManager.GetExtensionInfos(ExtensionTargets.Connector).
+                    _extensions = LocalConfiguration.ExtensionsManager.GetExtensionInfos(ExtensionTargets.ConnectionHandler).
                                                 ToDictionary<ExtensionInfo, ExtensionInfo, IExtensionAdapter>(w => w, w => null);
                 }
                 return _extensions;

@@ -13,7 +13,7 @@ namespace Torritix.QuickConnect.UI.Tabs.HomeTab.ConfigurateServiceDbWizard.Model
         {
             switch (dbOption)
             {
-                case DbOption.CreateNewDbs:
+                case DbOption.NewDb:
                     return new CreateNewDbAction(model);
 
                 case DbOption.JoinDb:

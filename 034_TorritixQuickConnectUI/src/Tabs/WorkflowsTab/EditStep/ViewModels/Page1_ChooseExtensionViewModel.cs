@@ -48,7 +48,7 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab.EditStep.ViewModels
                 if (_extensions == null)
                 {
                     _extensions = LocalConfiguration.ExtensionsManager
-                        .GetExtensionInfos(ExtensionTargets.Utilities)
+                        .GetExtensionInfos(ExtensionTargets.WorkflowStepHandler)
                         .ToDictionary(w => w, w => (IExtensionAdapter) null);
                 }
 

@@ -1,11 +1,11 @@
-using Torritix.ValbeRia.UI.UICommon;
-using Torritix.ValbeRia.UnifiedConnectorModel;
+using Torritix.QuickConnect.UI.UICommon;
+using Torritix.QuickConnect.UnifiedConnectorModel;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 
-namespace Torritix.ValbeRia.UI.Connectors.TelveDex.ViewModels
+namespace Torritix.QuickConnect.UI.Connectors.TelveDex.ViewModels
 {
     public class AttributeSelectionDialogViewModel
     {

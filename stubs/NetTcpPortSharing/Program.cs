@@ -1,0 +1,197 @@
+// Stand-in for Windows' Net.TCP Port Sharing Service, which lets several WCF service hosts listen
+// on one net.tcp port; Mono has no such service. It listens on the public port(s) of a host's
+// application configuration, reads the .NET Message Framing preamble of each connection (version,
+// mode, Via record) and hands the whole connection on to the internal port (the endpoint's
+// listenUri) of the service whose address path the Via names. An unknown path gets the framing
+// EndpointNotFound fault.
+// Usage: mono NetTcpPortSharing.exe <host>.exe.config
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Xml.Linq;
+
+namespace NetTcpPortSharing
+{
+    internal static class Program
+    {
+        private const string EndpointNotFound = "http://schemas.microsoft.com/ws/2006/05/framing/faults/EndpointNotFound";
+
+        private static int Main(string[] args)
+        {
+            if (args.Length != 1)
+            {
+                Console.Error.WriteLine("usage: NetTcpPortSharing <host>.exe.config");
+                return 1;
+            }
+            var routes = ReadRoutes(XDocument.Load(args[0]));
+            foreach (var port in routes.Keys)
+            {
+                var listener = new TcpListener(IPAddress.Any, port);
+                listener.Start();
+                var table = routes[port];
+                new Thread(() => Accept(listener, table)) { IsBackground = true }.Start();
+                Console.WriteLine("port {0}: {1}", port, string.Join(", ", table.Select(r => r.Key + " -> " + r.Value.Port)));
+            }
+            Console.WriteLine("net.tcp port sharing started");
+            Thread.Sleep(Timeout.Infinite);
+            return 0;
+        }
+
+        /// <summary>
+        /// Public port -> (address path -> listen URI), from the endpoints that have a listenUri. An
+        /// address without port gets appSettings' netTcpBindingPort, as the server's customizer does.
+        /// </summary>
+        internal static Dictionary<int, Dictionary<string, Uri>> ReadRoutes(XDocument config)
+        {
+            var portSetting = config.Descendants("appSettings").Elements("add")
+                .Where(a => (string)a.Attribute("key") == "netTcpBindingPort").Select(a => (string)a.Attribute("value")).FirstOrDefault();
+            int defaultPort;
+            if (!int.TryParse(portSetting, out defaultPort))
+                defaultPort = 808;
+            var routes = new Dictionary<int, Dictionary<string, Uri>>();
+            foreach (var endpoint in config.Descendants("services").Descendants("endpoint"))
+            {
+                var address = (string)endpoint.Attribute("address");
+                var listenUri = (string)endpoint.Attribute("listenUri");
+                if (address == null || listenUri == null || !address.StartsWith("net.tcp:", StringComparison.OrdinalIgnoreCase))
+                    continue;
+                var uri = new Uri(address);
+                int port = uri.IsDefaultPort ? defaultPort : uri.Port;
+                Dictionary<string, Uri> table;
+                if (!routes.TryGetValue(port, out table))
+                    routes[port] = table = new Dictionary<string, Uri>(StringComparer.OrdinalIgnoreCase);
+                table[uri.AbsolutePath.TrimEnd('/')] = new Uri(listenUri);
+            }
+            return routes;
+        }
+
+        private static void Accept(TcpListener listener, Dictionary<string, Uri> table)
+        {
+            while (true)
+            {
+                var client = listener.AcceptTcpClient();
+                new Thread(() => Serve(client, table)) { IsBackground = true }.Start();
+            }
+        }
+
+        private static void Serve(TcpClient client, Dictionary<string, Uri> table)
+        {
+            using (client)
+            {
+                try
+                {
+                    var stream = client.GetStream();
+                    var preamble = new MemoryStream();
+                    var via = ReadVia(stream, preamble);
+                    Uri target;
+                    if (via == null || !table.TryGetValue(via.AbsolutePath.TrimEnd('/'), out target))
+                    {
+                        var fault = Encoding.UTF8.GetBytes(EndpointNotFound);
+                        var record = new MemoryStream();
+                        record.WriteByte(0x08);
+                        WriteSize(record, fault.Length);
+                        record.Write(fault, 0, fault.Length);
+                        stream.Write(record.ToArray(), 0, (int)record.Length);
+                        return;
+                    }
+                    using (var service = new TcpClient(target.Host == "localhost" ? "127.0.0.1" : target.Host, target.Port))
+                    {
+                        var serviceStream = service.GetStream();
+                        serviceStream.Write(preamble.ToArray(), 0, (int)preamble.Length);
+                        var back = new Thread(() => Pump(serviceStream, stream, client.Client)) { IsBackground = true };
+                        back.Start();
+                        Pump(stream, serviceStream, service.Client);
+                        back.Join();
+                    }
+                }
+                catch (IOException)
+                {
+                }
+                catch (SocketException)
+                {
+                }
+            }
+        }
+
+        /// <summary>
+        /// Reads the version (0x00 major minor), mode (0x01 mode) and via (0x02 size uri) records,
+        /// copying every byte read into preamble. Null when the records are not those.
+        /// </summary>
+        internal static Uri ReadVia(Stream stream, Stream preamble)
+        {
+            Func<int> next = () =>
+            {
+                int b = stream.ReadByte();
+                if (b < 0)
+                    throw new IOException("connection closed in the preamble");
+                preamble.WriteByte((byte)b);
+                return b;
+            };
+            if (next() != 0x00)
+                return null;
+            next();
+            next();
+            if (next() != 0x01)
+                return null;
+            next();
+            if (next() != 0x02)
+                return null;
+            int size = 0;
+            for (int shift = 0; ; shift += 7)
+            {
+                int b = next();
+                size |= (b & 0x7F) << shift;
+                if ((b & 0x80) == 0)
+                    break;
+            }
+            var bytes = new byte[size];
+            for (int i = 0; i < size; i++)
+                bytes[i] = (byte)next();
+            Uri via;
+            return Uri.TryCreate(Encoding.UTF8.GetString(bytes), UriKind.Absolute, out via) ? via : null;
+        }
+
+        private static void WriteSize(Stream stream, int size)
+        {
+            do
+            {
+                int b = size & 0x7F;
+                size >>= 7;
+                stream.WriteByte((byte)(size > 0 ? b | 0x80 : b));
+            }
+            while (size > 0);
+        }
+
+        private static void Pump(Stream from, Stream to, Socket toSocket)
+        {
+            var buffer = new byte[65536];
+            try
+            {
+                int n;
+                while ((n = from.Read(buffer, 0, buffer.Length)) > 0)
+                    to.Write(buffer, 0, n);
+            }
+            catch (IOException)
+            {
+            }
+            catch (ObjectDisposedException)
+            {
+            }
+            try
+            {
+                toSocket.Shutdown(SocketShutdown.Send);
+            }
+            catch (SocketException)
+            {
+            }
+            catch (ObjectDisposedException)
+            {
+            }
+        }
+    }
+}

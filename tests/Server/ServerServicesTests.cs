@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.ServiceModel;
+using Torritix.QuickConnect.Server;
+using Torritix.QuickConnect.ServiceModel.Internal;
+using Xunit;
+
+namespace Torritix.QuickConnect.Tests.Server
+{
+    public class ServerServicesTests
+    {
+        /// <summary>
+        /// Sync-history and objects channels hand out pages of at most pageSize items in order;
+        /// an empty page ends the channel, and a disposed or unknown channel is refused.
+        /// </summary>
+        [Fact]
+        public void ChannelsPageThroughResultsUntilEmpty()
+        {
+            var channels = new SyncHistoryChannelManager();
+            Guid cookie = channels.CreateChannel(Enumerable.Range(1, 7).Select(i => i.ToString()), 2);
+
+            var pages = new List<IList<string>>();
+            IList<string> page;
+            while ((page = channels.GetNextItems<string>(cookie, 3)).Count > 0)
+            {
+                pages.Add(page);
+            }
+
+            Assert.Equal(new[] { 3, 3, 1 }, pages.Select(p => p.Count));
+            Assert.Equal(Enumerable.Range(1, 7).Select(i => i.ToString()), pages.SelectMany(p => p));
+
+            Guid other = channels.CreateChannel(new[] { "x" });
+            channels.DisposeAllChannels();
+            Assert.Throws<ArgumentOutOfRangeException>(() => channels.GetNextItems<string>(other, 1));
+            Assert.False(channels.DisposeChannel(cookie));
+        }
+
+        private class HostManagerStub : IServiceHostManager
+        {
+            public ServiceHostOpeningStatus[] Statuses = new ServiceHostOpeningStatus[0];
+            public EndpointAddress GetQcPasswordSerivceEndpointAddress() { return null; }
+            public void OpenConfigurationHost() { }
+            public bool Open() { return true; }
+            public void Close() { }
+            public void CloseConfigurationHost() { }
+            public ServiceHostOpeningStatus[] GetHostStatuses() { return Statuses; }
+        }
+
+        /// <summary>
+        /// The configuration host reports the first service host that did not open, or success.
+        /// </summary>
+        [Fact]
+        public void ConfigurationHostReportsTheFirstHostThatFailed()
+        {
+            IServiceHostManager previous = Managers.ServiceHostManager;
+            var stub = new HostManagerStub();
+            Managers.ServiceHostManager = stub;
+            try
+            {
+                var configuration = new QcServiceHostConfiguration();
+                stub.Statuses = new[] { new ServiceHostOpeningStatus { Name = "QcService", Result = ServiceHostOpeningResult.Success } };
+                Assert.Equal(ServiceHostOpeningResult.Success, configuration.GetServiceHostStatus().Result);
+
+                stub.Statuses = new[]
+                {
+                    new ServiceHostOpeningStatus { Name = "QcService", Result = ServiceHostOpeningResult.Success },
+                    new ServiceHostOpeningStatus { Name = "QcSyncHistory", Result = ServiceHostOpeningResult.AddressAlreadyInUse },
+                    new ServiceHostOpeningStatus { Name = "QcRollback", Result = ServiceHostOpeningResult.AddressAlreadyInUse }
+                };
+                ServiceHostOpeningStatus status = configuration.GetServiceHostStatus();
+                Assert.Equal("QcSyncHistory", status.Name);
+                Assert.Equal(ServiceHostOpeningResult.AddressAlreadyInUse, status.Result);
+            }
+            finally
+            {
+                Managers.ServiceHostManager = previous;
+            }
+        }
+    }
+}
