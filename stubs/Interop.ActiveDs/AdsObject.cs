@@ -78,6 +78,7 @@ namespace Interop.ActiveDs {
         }
 
         public void Put( string bstrName, object vProp ) {
+            vProp = StoredValue( bstrName, vProp );
             bstrName = StoredAttribute( bstrName );
             var values = vProp as object[];
             if ( values != null ) {
@@ -88,6 +89,7 @@ namespace Interop.ActiveDs {
         }
 
         public void PutEx( int lnControlCode, string bstrName, object vProp ) {
+            vProp = vProp == null ? null : StoredValue( bstrName, vProp );
             bstrName = StoredAttribute( bstrName );
             var property = Entry.Properties[bstrName];
             var values = ToArray( vProp ).Select( ToLdapValue ).ToArray();
@@ -118,7 +120,19 @@ namespace Interop.ActiveDs {
 
         /// <summary>The management service sets an account's password from its edsaPassword virtual attribute; LDAP keeps it in userPassword.</summary>
         static string StoredAttribute( string name ) {
-            return string.Equals( name, "edsaPassword", StringComparison.OrdinalIgnoreCase ) ? "userPassword" : name;
+            return string.Equals( name, "edsaPassword", StringComparison.OrdinalIgnoreCase )
+                || string.Equals( name, "unicodePwd", StringComparison.OrdinalIgnoreCase ) ? "userPassword" : name;
+        }
+
+        /// <summary>
+        /// A domain controller takes a new password as unicodePwd: the quoted password in UTF-16LE;
+        /// LDAP keeps the password itself in userPassword.
+        /// </summary>
+        static object StoredValue( string name, object value ) {
+            if ( !string.Equals( name, "unicodePwd", StringComparison.OrdinalIgnoreCase ) ) {
+                return value;
+            }
+            return ToArray( value ).Select( v => v is byte[] ? (object)System.Text.Encoding.Unicode.GetString( (byte[])v ).Trim( '"' ) : v ).ToArray();
         }
 
         /// <summary>Removes the values one by one: Mono's Clear() does not mark the property as changed, so CommitChanges would keep them.</summary>

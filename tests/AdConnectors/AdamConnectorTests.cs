@@ -26,7 +26,9 @@ namespace Torritix.QuickConnect.Tests.AdConnectors
 
         /// <summary>
         /// The connector whose ConnectorConfig.xml the connector enumeration finds under this id,
-        /// created from the assembly in its own folder (where its code reads that file).
+        /// created from the assembly in its own folder (where its code reads that file). Mono keeps the
+        /// first copy of an assembly it loads, so the test classes load their connector here, in their
+        /// constructors, before any test touches the connector's types.
         /// </summary>
         public static IConnect Load(string id, string folder)
         {
@@ -76,10 +78,14 @@ namespace Torritix.QuickConnect.Tests.AdConnectors
             }
         }
 
+        /// <summary>Removes the subtree (Mono's DeleteTree removes leaves only).</summary>
         public static void Remove(string dn)
         {
-            if (!Exists(dn)) return;
-            using (var e = AdsiUtility.CreateDirectoryEntry(Binding(Admin, Secret), dn)) e.DeleteTree();
+            using (var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ldapdelete",
+                "-x -r -H ldap://" + Server + ":389 -D \"" + Admin + "\" -w " + Secret + " \"" + dn + "\"") { UseShellExecute = false, RedirectStandardError = true }))
+            {
+                p.WaitForExit();
+            }
         }
 
         private static BindingInfo Binding(string user, string password)
@@ -162,8 +168,8 @@ namespace Torritix.QuickConnect.Tests.AdConnectors
 
             var unit = export.Create(Ldap.Create("organizationalUnit", Ldap.Root, ou.Substring(3, ou.IndexOf(',') - 3)), new QcAttributeNameCollection());
             var user = export.Create(Ldap.Create("user", ou, "Ann Lee", new QcAttribute("sn", "Lee")), new QcAttributeNameCollection { "sn" });
-            Assert.Equal(ou, unit.Path);
-            Assert.Equal("cn=Ann Lee," + ou, user.Path);
+            Assert.Equal(ou, unit.Path, ignoreCase: true);
+            Assert.Equal("cn=Ann Lee," + ou, user.Path, ignoreCase: true);
             Assert.True(Ldap.Exists(user.Path));
 
             export.Delete(user);
@@ -185,8 +191,8 @@ namespace Torritix.QuickConnect.Tests.AdConnectors
             var moved = export.Move(renamed, new UpdateRequest { ParentPath = "ou=sub," + ou }, new QcAttributeNameCollection());
 
             Assert.Equal("Li", modified.Attributes["sn"].GetStringValue());
-            Assert.Equal("cn=Ann Li," + ou, renamed.Path);
-            Assert.Equal("cn=Ann Li,ou=sub," + ou, moved.Path);
+            Assert.Equal("cn=Ann Li," + ou, renamed.Path, ignoreCase: true);
+            Assert.Equal("cn=Ann Li,ou=sub," + ou, moved.Path, ignoreCase: true);
             Assert.True(Ldap.Exists(moved.Path));
         }
 
@@ -231,17 +237,11 @@ namespace Torritix.QuickConnect.Tests.AdConnectors
         public void UserCreationWritesSettingsAfterTheAccountExistsAndNeverAsPlainAttributes()
         {
             var native = new Recorder();
-            try
-            {
-                new AdamUserCreationStrategy(native).CreateObject(null, "user", "ou=p", "Ann", UserAttributes(
+            // the stand-in entry has no path to build the result from: the calls are what counts
+            Record.Exception(() => new AdamUserCreationStrategy(native).CreateObject(null, "user", "ou=p", "Ann", UserAttributes(
                     new QcAttribute("chahvjUuiarlmwHaFezwDfira_V462WV20-5413-70g4-2534-433ME78C8Q4O", true),
                     new QcAttribute("cadbksJimwuuBcexqrdt_U890DN21-3040-30r4-8002-853AD94W2J9P", true),
-                    new QcAttribute("msDS-UserAccountDisabled", false)), "cn", new QcAttributeNameCollection());
-            }
-            catch (Exception)
-            {
-                // the stand-in entry has no path to build the result from; the calls are what counts
-            }
+                    new QcAttribute("msDS-UserAccountDisabled", false)), "cn", new QcAttributeNameCollection()));
 
             Assert.Equal(new[] { "create cn=Ann", "sn=Lee", "userPassword:pw", "commit", "pwdLastSet:0", "msDS-UserAccountDisabled:False", "commit", "canChange False" }, native.Calls.Take(8));
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Torritix.QuickConnect.ServerCommon;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.Tests.AdConnectors;
@@ -49,6 +50,126 @@ namespace Torritix.QuickConnect.Tests.ArsConnector
             var ex = Assert.Throws<ApplicationException>(() => connector.Connect(ArsConnection("wrong").ConnectionParameters));
             Assert.StartsWith("Can't connect to the management service:", ex.Message);
             Assert.False(connector.IsConnected());
+        }
+
+        private IExport WithOu()
+        {
+            var export = Connected<IExport>();
+            export.Create(Ldap.Create("organizationalUnit", Ldap.Root, ou.Substring(3, ou.IndexOf(',') - 3)), new QcAttributeNameCollection());
+            return export;
+        }
+
+        [Fact]
+        public void BrowseListsTheContainerClassesOfTheShippedConfiguration()
+        {
+            var browse = Connected<IBrowse>();
+            var domain = browse.GetChildren(browse.GetChildren(null).First()).Single();
+
+            var children = browse.GetChildren(domain).Select(c => c.Path).ToList();
+            Assert.Contains("ou=People," + Ldap.Root, children, StringComparer.OrdinalIgnoreCase);
+            Assert.Contains("cn=Users," + Ldap.Root, children, StringComparer.OrdinalIgnoreCase);
+        }
+
+        [Fact]
+        public void SchemaReadListsClassesAndTheirAttributes()
+        {
+            var schema = Connected<ISchema>();
+
+            Assert.Contains(schema.GetClasses(), c => c.Name == "user");
+            Assert.Contains(schema.GetAttributes("user"), a => a.Name == "sn");
+        }
+
+        [Fact]
+        public void ImportReadsTheUsersAndTheNextRunOnlyWhatChangedSince()
+        {
+            var import = Connected<IImport>();
+            var full = new ImportContext { ObjectType = "user", AttributesToLoad = { "sAMAccountName" } };
+            var all = import.Import(full).ToList();
+
+            var delta = import.Import(new ImportContext { ObjectType = "user", AttributesToLoad = { "sAMAccountName" }, ImportCookie = full.ImportCookie }).ToList();
+
+            Assert.Contains(all, e => e.Path == "cn=John Smith,ou=People," + Ldap.Root && e.Attributes["sAMAccountName"].GetStringValue() == "jsmith");
+            Assert.Empty(delta);
+        }
+
+        [Fact]
+        public void CreateAndDeleteAnObject()
+        {
+            var export = WithOu();
+
+            var user = export.Create(Ldap.Create("user", ou, "Ann Lee", new QcAttribute("sn", "Lee")), new QcAttributeNameCollection { "sn" });
+            Assert.Equal("cn=Ann Lee," + ou, user.Path, ignoreCase: true);
+            Assert.True(Ldap.Exists(user.Path));
+
+            export.Delete(user);
+            Assert.False(Ldap.Exists(user.Path));
+        }
+
+        [Fact]
+        public void ModifyRenameAndMoveChangeTheEntry()
+        {
+            var export = WithOu();
+            export.Create(Ldap.Create("organizationalUnit", ou, "sub"), new QcAttributeNameCollection());
+            var user = export.Create(Ldap.Create("user", ou, "Ann Lee", new QcAttribute("sn", "Lee")), new QcAttributeNameCollection());
+
+            var update = new UpdateRequest();
+            update.Attributes.Add(new QcAttributeModification("sn", QcAttributeType.String, new[] { "Li" }, QcAttributeOperation.Replace));
+            var modified = export.Modify(user, update, new QcAttributeNameCollection { "sn" });
+            var renamed = export.Rename(modified, new UpdateRequest { Name = "Ann Li" }, new QcAttributeNameCollection());
+            var moved = export.Move(renamed, new UpdateRequest { ParentPath = "ou=sub," + ou }, new QcAttributeNameCollection());
+
+            Assert.Equal("Li", modified.Attributes["sn"].GetStringValue());
+            Assert.Equal("cn=Ann Li," + ou, renamed.Path, ignoreCase: true);
+            Assert.Equal("cn=Ann Li,ou=sub," + ou, moved.Path, ignoreCase: true);
+        }
+
+        [Fact]
+        public void PasswordSetOnCreateAndByModifyLetsTheUserBind()
+        {
+            // the password attribute as the server finds it in the connector's ConnectorConfig.xml
+            var password = new ConnectorInfoProvider().GetConnectorInfoById("ArsConnector").PasswordsConfiguration["user"].PwdAttr;
+            var export = WithOu();
+            var user = export.Create(Ldap.Create("user", ou, "Ann Lee", new QcAttribute("sn", "Lee"), new QcAttribute(password, "first-1")), new QcAttributeNameCollection());
+            Assert.True(Ldap.CanBind(user.Path, "first-1"));
+
+            var update = new UpdateRequest();
+            update.Attributes.Add(new QcAttributeModification(password, QcAttributeType.String, new[] { "second-2" }, QcAttributeOperation.Replace));
+            export.Modify(user, update, new QcAttributeNameCollection());
+
+            Assert.True(Ldap.CanBind(user.Path, "second-2"));
+            Assert.False(Ldap.CanBind(user.Path, "first-1"));
+        }
+
+        internal static ConnectionPointDescription Point(Guid connectionId, string dnsName = "qc.example.local")
+        {
+            return new ConnectionPointDescription
+            {
+                ConnectionId = connectionId, QuickConnectServiceDNSName = dnsName, ServiceURL = "net.tcp://127.0.0.1:8732/QcPasswordService",
+                ReplicationGroupId = Guid.NewGuid(), ServiceId = Guid.NewGuid(), LastUpdated = DateTime.UtcNow, ProtocolVersion = new Guid("{40B574A6-D275-4436-B9DA-8317DDAFA18F}"),
+                SupportedActions = new List<string> { "PasswordSync" }, CompanyName = "Torritix Inc.", UpdatePeriod = 60,
+            };
+        }
+
+        [Fact]
+        public void ConnectionPointsAreSavedInTheDomainReadBackAndDeleted()
+        {
+            var points = Connected<IConnectionPointSupport>();
+            var point = Point(Guid.NewGuid());
+            try
+            {
+                points.SaveConnectionPoint(point);
+                var found = points.EnumerateConnectionPoints(point.ProtocolVersion).Single(p => p.ConnectionId == point.ConnectionId);
+
+                Assert.Equal(point.ServiceURL, found.ServiceURL);
+                Assert.Equal(point.ReplicationGroupId, found.ReplicationGroupId);
+                Assert.Equal(new[] { "PasswordSync" }, found.SupportedActions);
+                Assert.Equal(60, found.UpdatePeriod);
+            }
+            finally
+            {
+                points.DeleteConnectionPoint(point);
+            }
+            Assert.DoesNotContain(points.EnumerateConnectionPoints(point.ProtocolVersion), p => p.ConnectionId == point.ConnectionId);
         }
     }
 }

@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Linq;
+using Torritix.QuickConnect.UnifiedConnectorModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.UI.UICommon.MVVMCommon;
 using System.Windows.Input;
@@ -27,6 +31,18 @@ namespace Torritix.QuickConnect.UI.Tabs.FindUserTab.ViewModels
         public Connection ConnectionFilter { get; set; }
 
         public string UserSearchFilter { get; set; }
+
+        /// <summary>
+        /// At most this many objects are read from the connected system per search.
+        /// </summary>
+        public const int MaxResults = 1000;
+
+        private readonly ObservableCollection<SystemEntry> _foundUsers = new ObservableCollection<SystemEntry>();
+
+        public ObservableCollection<SystemEntry> FoundUsers
+        {
+            get { return _foundUsers; }
+        }
         #endregion
 
         #region Constructor
@@ -68,8 +84,46 @@ namespace Torritix.QuickConnect.UI.Tabs.FindUserTab.ViewModels
             }
         }
 
+        /// <summary>
+        /// Reads the user objects of the chosen connection and keeps those whose name or path
+        /// contains the typed text (case ignored).
+        /// </summary>
         public void DoSearch()
         {
+            FoundUsers.Clear();
+            using (var connector = LocalConfiguration.ConnectorsManager.GetConnector(ConnectionFilter))
+            {
+                connector.Connect(ConnectionFilter);
+                var userClass = FindUserClass(connector.GetClassesCollection());
+                if (userClass == null)
+                {
+                    return;
+                }
+
+                foreach (var entry in connector.Preview(userClass.Name, new List<string>(), MaxResults).Where(e => IsMatch(e, UserSearchFilter)))
+                {
+                    FoundUsers.Add(entry);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The class named "user", else the first whose name holds "user" or "person".
+        /// </summary>
+        public static ClassSchemaDefinition FindUserClass(IEnumerable<ClassSchemaDefinition> classes)
+        {
+            var list = (classes ?? Enumerable.Empty<ClassSchemaDefinition>()).ToList();
+            return list.FirstOrDefault(c => string.Equals(c.Name, "user", StringComparison.OrdinalIgnoreCase))
+                ?? list.FirstOrDefault(c => c.Name.IndexOf("user", StringComparison.OrdinalIgnoreCase) >= 0
+                                            || c.Name.IndexOf("person", StringComparison.OrdinalIgnoreCase) >= 0);
+        }
+
+        public static bool IsMatch(SystemEntry entry, string filter)
+        {
+            filter = (filter ?? string.Empty).Trim();
+            return filter.Length > 0 && entry != null &&
+                   ((entry.Name ?? string.Empty).IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0 ||
+                    (entry.Path ?? string.Empty).IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0);
         }
 
         /// <summary>
