@@ -12,6 +12,7 @@ namespace Torritix.QuickConnect.QuickConnectMigration
         public App()
         {
             this.Startup += new System.Windows.StartupEventHandler(App_Startup);
+            this.Exit += (s, e) => LocalConfiguration.Close();
         }
 
         private void App_Startup(object sender, System.Windows.StartupEventArgs e)

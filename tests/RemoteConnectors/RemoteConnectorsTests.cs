@@ -17,6 +17,7 @@ using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.UnifiedConnectorModel;
 using Torritix.QuickConnect.UnifiedConnectorModel.Internal;
 using Xunit;
+using RemoteConnectorsProvider = Torritix.QuickConnect.RemoteConnectorsServer.ConnectorProxy.RemoteConnectorsProvider;
 
 namespace Torritix.QuickConnect.Tests.RemoteConnectors
 {

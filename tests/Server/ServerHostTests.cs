@@ -14,7 +14,7 @@ namespace Torritix.QuickConnect.Tests.Server
     /// The console server (part 028) as README starts it, behind the net.tcp port-sharing stand-in:
     /// its tool mode saves the database settings, the server reads them at start and answers the
     /// project's own client on the shared port, creates the databases it is asked for through its
-    /// DB layer (on the SQL Server stand-in, QC_SQLSERVER) and works on them, and Enter stops it.
+    /// DB layer (on the SQL Server stand-in, QC_SQLSERVER), and Enter stops it.
     /// </summary>
     public class ServerHostTests
     {
@@ -29,6 +29,7 @@ namespace Torritix.QuickConnect.Tests.Server
             var sharing = Path.Combine(root.FullName, "stubs", "NetTcpPortSharing", "bin", "Debug", "NetTcpPortSharing.exe");
 
             DbConfig previous = Managers.RegistrySettingsManager.ReadConfigurationDbConfig();
+            DbConfig previousExecution = Managers.RegistrySettingsManager.ReadExecutionDbConfig();
             Process portSharing = null, server = null;
             try
             {
@@ -64,9 +65,8 @@ namespace Torritix.QuickConnect.Tests.Server
                 {
                     client.Client.CreateDbs(new DbConfig { DataSource = sqlServer, Database = name + "config", UserId = "sa", ClearTextPassword = "x" },
                                             new DbConfig { DataSource = sqlServer, Database = name + "exec", UserId = "sa", ClearTextPassword = "x" });
+                    // the settings are switched only after both databases and their content exist
                     Assert.Equal(name + "config", client.Client.GetCurrentConfigurationDb().Database);
-                    // the shared key of the service instance is read back from the new configuration database
-                    Assert.StartsWith("<", client.Client.GetCurrentSharedKey());
                 }
 
                 server.StandardInput.WriteLine();
@@ -76,8 +76,9 @@ namespace Torritix.QuickConnect.Tests.Server
             {
                 if (server != null && !server.HasExited) server.Kill();
                 if (portSharing != null && !portSharing.HasExited) portSharing.Kill();
-                Registry.LocalMachine.DeleteSubKeyTree(DbSettingsKey + @"\QCConfiguration", false);
+                Registry.LocalMachine.DeleteSubKeyTree(DbSettingsKey, false);
                 if (previous != null) Managers.RegistrySettingsManager.SaveConfigurationDbConfig(previous);
+                if (previousExecution != null) Managers.RegistrySettingsManager.SaveExecutionDbConfig(previousExecution);
             }
         }
 

@@ -64,16 +64,16 @@ namespace Torritix.QuickConnect.Tests.Server
         [InlineData("/DBInfoQCConfiguration:not a connection string")]
         public void AnythingElsePrintsTheUsage(string argument)
         {
-            TextWriter console = Console.Out;
+            TextWriter console = System.Console.Out;
             var output = new StringWriter();
-            Console.SetOut(output);
+            System.Console.SetOut(output);
             try
             {
                 Tools.ProcessCommandLine(new[] { argument });
             }
             finally
             {
-                Console.SetOut(console);
+                System.Console.SetOut(console);
             }
 
             Assert.Contains("/DBInfoQCConfiguration", output.ToString());

@@ -24,6 +24,9 @@ namespace Torritix.QuickConnect.Migration
             // Any value above zero enables integrated security; zero or a negative value disables
             // it.
             builder.IntegratedSecurity = dbConfig.IntegratedSecurity > 0;
+            // The migration joins no ambient transaction: Mono's WCF leaves one open on the thread
+            // that opened a channel, and the migration reads and writes its databases on that thread.
+            builder.Enlist = false;
             if (!string.IsNullOrEmpty(dbConfig.UserId))
             {
                 builder.UserID = dbConfig.UserId;

@@ -105,7 +105,7 @@ namespace Torritix.QuickConnect.Migration
             try
             {
                 UIClientFactory.InitializeServicePort();
-                using (QcServiceClient qcService = ClientFactory.CreateQcServiceClient())
+                using (QcServiceClient qcService = UIClientFactory.CreateQcServiceClient())
                 {
                     switch (this.context.MigrationSource)
                     {

@@ -17,7 +17,7 @@ using IConnectorProxy = Torritix.QuickConnect.ServiceModel.Internal.IConnectorPr
 using SystemEntry = Torritix.QuickConnect.UnifiedConnectorModel.SystemEntry;
 using Filter = Torritix.QuickConnect.ServiceModel.Filter;
 #if QC53_CONTRACTS
-using QC53 = JalneBex.ServiceModel.Internal;
+using QC53 = JalneBex.ServiceModel;
 #endif
 using QC53Model = JalneBex.ConnectorModel;
 using QC53Filter = JalneBex.Common.Configuration.Filter;

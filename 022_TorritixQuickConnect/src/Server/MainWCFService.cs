@@ -1174,7 +1174,7 @@ namespace Torritix.QuickConnect.Server
                 ).ToArray();
         }
 
-        JalneBex.ServiceModel.Internal.EmailConfig[] JalneBex.ServiceModel.IQcService.EnumerateMailConfigs()
+        JalneBex.ServiceModel.EmailConfig[] JalneBex.ServiceModel.IQcService.EnumerateMailConfigs()
         {
             return this.EnumerateMailConfigs().Select(
                 con => QC53Compatibility.QC53DataTransformation.ConvertTo53(con)
@@ -1212,7 +1212,7 @@ namespace Torritix.QuickConnect.Server
                 ).ToArray();
         }
 
-        IEnumerable<JalneBex.ServiceModel.Internal.ConnectionLicenseInformation> JalneBex.ServiceModel.IQcService.GetLicenseInformation()
+        IEnumerable<JalneBex.ServiceModel.ConnectionLicenseInformation> JalneBex.ServiceModel.IQcService.GetLicenseInformation()
         {
             // Each item is converted as the caller enumerates it. The inner call has already made
             // an array.
@@ -1291,7 +1291,7 @@ namespace Torritix.QuickConnect.Server
             this.SaveLinkedConnectionsPair(QC53Compatibility.QC53DataTransformation.ConvertFrom53(mappingConfig));
         }
 
-        void JalneBex.ServiceModel.IQcService.SaveMailConfig(JalneBex.ServiceModel.Internal.EmailConfig config)
+        void JalneBex.ServiceModel.IQcService.SaveMailConfig(JalneBex.ServiceModel.EmailConfig config)
         {
             this.SaveMailConfig(QC53Compatibility.QC53DataTransformation.ConvertFrom53(config));
         }

@@ -22,7 +22,7 @@ using MappingSyncHistoryQueryFilter = Torritix.QuickConnect.ServiceModel.Interna
 using OperationResultsQueryFilter = Torritix.QuickConnect.ServiceModel.Internal.OperationResultsQueryFilter;
 using ObjectPropertyFilter = Torritix.QuickConnect.ServiceModel.Internal.PropertyFilter;
 #if QC53_CONTRACTS
-using Qc53 = JalneBex.ServiceModel.Internal;
+using Qc53 = JalneBex.ServiceModel;
 #endif
 using Qc53Model = JalneBex.ConnectorModel;
 
@@ -660,13 +660,13 @@ namespace Torritix.QuickConnect.Server
         {
             // The current InfoObjectType result is returned as Qc53.InfoObjectType with no
             // explicit ConvertTo53 call here, unlike the other return values.
-            return GetInfoMessageType(mappingRunId, QC53DataTransformation.ConvertFrom53(sourceEntry), connectionId);
+            return (Qc53.InfoObjectType)GetInfoMessageType(mappingRunId, QC53DataTransformation.ConvertFrom53(sourceEntry), connectionId);
         }
 
         Qc53.InfoObjectType JalneBex.ServiceModel.IQcSyncHistory.GetInfoMessageType(long workflowRunId, long workflowStepRunId,
                                                                     Qc53Model.SystemEntry sourceEntry, Guid connectionId)
         {
-            return GetInfoMessageType(workflowRunId, workflowStepRunId, QC53DataTransformation.ConvertFrom53(sourceEntry),
+            return (Qc53.InfoObjectType)GetInfoMessageType(workflowRunId, workflowStepRunId, QC53DataTransformation.ConvertFrom53(sourceEntry),
                                       connectionId);
         }
 

@@ -206,7 +206,7 @@ namespace Torritix.QuickConnect.Server
     using ConfigManagers = Torritix.QuickConnect.ConfigurationManagers.ConfigManagers;
     using ServiceModel = Torritix.QuickConnect.ServiceModel.Internal;
 #if QC53_CONTRACTS
-    using QC53Service = JalneBex.ServiceModel.Internal;
+    using QC53Service = JalneBex.ServiceModel;
 #endif
     using QcProjects = Torritix.QuickConnect.QcProjects;
     using static Torritix.QuickConnect.Server.Managers;

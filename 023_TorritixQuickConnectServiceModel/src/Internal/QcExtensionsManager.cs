@@ -57,6 +57,13 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
                     {
                         try
                         {
+                            // Only a class marked as an extension reaches the extension classes:
+                            // under Mono without WPF, the adapter class first set up before any
+                            // extension page class is loaded stays broken for the process, so an
+                            // assembly without extensions listed first would hide all the others.
+                            if (!type.IsDefined(typeof(QcExtensionAttribute), false))
+                                continue;
+
                             IExtensionAdapter adapter = CreateAdapterIfExtension(type);
                             if (adapter == null)
                                 continue;

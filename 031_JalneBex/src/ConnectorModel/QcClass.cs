@@ -10,6 +10,8 @@ namespace JalneBex.ConnectorModel
     private String _displayName;
     private QcAttributeType _type;
     private Boolean _isSingleValued;
+    private Boolean _isObjectReference;
+    private readonly IDictionary<string, string> _metaData = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
     public AttributeSchemaDefinition()
     {}
@@ -23,6 +25,8 @@ namespace JalneBex.ConnectorModel
       _displayName = from._displayName;
       _type = from._type;
       _isSingleValued = from._isSingleValued;
+      _isObjectReference = from._isObjectReference;
+      _metaData = new Dictionary<string, string>(from._metaData, StringComparer.OrdinalIgnoreCase);
     }
 
     public String Name
@@ -45,6 +49,19 @@ namespace JalneBex.ConnectorModel
       get { return _isSingleValued; }
       set { _isSingleValued = value; }
     }
+
+    /// <summary>True for an attribute whose values name other objects.</summary>
+    public Boolean IsObjectReference
+    {
+      get { return _isObjectReference; }
+      set { _isObjectReference = value; }
+    }
+
+    /// <summary>Connector-specific facts about the attribute, keyed case-insensitively.</summary>
+    public IDictionary<string, string> MetaData
+    {
+      get { return _metaData; }
+    }
   }
 
   [Serializable]
@@ -53,6 +70,7 @@ namespace JalneBex.ConnectorModel
     private String name;
     private String displayName;
     private readonly IList<AttributeSchemaDefinition> attributes;
+    private readonly IDictionary<string, string> metaData = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
     /// <summary>
     /// Starts with an empty attribute list of zero capacity.
@@ -68,6 +86,7 @@ namespace JalneBex.ConnectorModel
       // Copies the list but not its items. Both definitions then share the same
       // AttributeSchemaDefinition objects, so editing one attribute shows in both.
       attributes = new List<AttributeSchemaDefinition>(from.attributes);
+      metaData = new Dictionary<string, string>(from.metaData, StringComparer.OrdinalIgnoreCase);
     }
 
     public ClassSchemaDefinition(int attributesCountCapacity)
@@ -92,6 +111,12 @@ namespace JalneBex.ConnectorModel
     public IList<AttributeSchemaDefinition> Attributes
     {
       get { return (attributes); }
+    }
+
+    /// <summary>Connector-specific facts about the class, keyed case-insensitively.</summary>
+    public IDictionary<string, string> MetaData
+    {
+      get { return metaData; }
     }
   }
 }

@@ -1,8 +1,9 @@
 using System;
+using System.Xml.Serialization;
 
 namespace JalneBex.Scheduling
 {
-	public interface ITimetable
+	public interface ITimetable : IXmlSerializable
 	{
 		/// <summary>
 		/// Returns the first run time after currentTime.

@@ -45,9 +45,14 @@ namespace JalneBex.ServiceModel
         /// <summary>
         /// The pair's bool reports success and its string carries the accompanying message.
         /// </summary>
-        public KeyValuePair< bool, string > Connect(string connectorId, IConnectionParameterCollection connectionParameters)
+        public void Connect(string connectorId, IConnectionParameterCollection connectionParameters)
         {
-            return Channel.Connect(connectorId, connectionParameters);
+            Channel.Connect(connectorId, connectionParameters);
+        }
+
+        public void Connect(Common.Configuration.Connection connConfig)
+        {
+            Channel.Connect(connConfig);
         }
 
         public void Disconnect()
@@ -69,9 +74,9 @@ namespace JalneBex.ServiceModel
         /// Starts a container browse from rootPath; BrowseNext then returns pages until isLastPage
         /// is true.
         /// </summary>
-        public bool BrowseInit(string rootPath)
+        public bool BrowseInit(ContainerEntry rootContainer)
         {
-            return Channel.BrowseInit(rootPath);
+            return Channel.BrowseInit(rootContainer);
         }
 
         /// <summary>
@@ -113,6 +118,82 @@ namespace JalneBex.ServiceModel
         public IEnumerable<object[]> PreviewQuery(string queryContainer, int limitCount)
         {
             return Channel.PreviewQuery(queryContainer, limitCount);
+        }
+    
+        public ContainerEntry LookupContainerByPath(string path)
+        {
+            return Channel.LookupContainerByPath(path);
+        }
+
+        public bool IsParent(ContainerEntry parentContainer, SystemEntry possibleChild)
+        {
+            return Channel.IsParent(parentContainer, possibleChild);
+        }
+
+        public Common.Schema.ClassSchemaCollection GetClasses()
+        {
+            return Channel.GetClasses();
+        }
+
+        public Common.Schema.AttributeSchemaCollection GetAttributes(string className)
+        {
+            return Channel.GetAttributes(className);
+        }
+
+        public SystemEntry ReimportObject(SystemEntry objectToReimport, List<string> attributesToLoad)
+        {
+            return Channel.ReimportObject(objectToReimport, attributesToLoad);
+        }
+
+        public System.Guid CreateImportChannel(string objectType, List<string> attributesToLoad, List<ScopeEntry> scope, Common.Configuration.Filter filter)
+        {
+            return Channel.CreateImportChannel(objectType, attributesToLoad, scope, filter);
+        }
+
+        public System.Guid CreateImportChannel(string objectType, List<string> attributesToLoad, List<ScopeEntry> scope,
+                                               Common.Configuration.Filter filter, QcAttributeNameCollection uniqueIdAttributes)
+        {
+            return Channel.CreateImportChannel(objectType, attributesToLoad, scope, filter, uniqueIdAttributes);
+        }
+
+        public IList<SystemEntry> GetImportedObjects(System.Guid cookie, int pageSize)
+        {
+            return Channel.GetImportedObjects(cookie, pageSize);
+        }
+
+        public System.Guid CreateChildrenChannel(ContainerEntry rootContainer)
+        {
+            return Channel.CreateChildrenChannel(rootContainer);
+        }
+
+        public IList<ContainerEntry> GetChildren(System.Guid cookie, int pageSize)
+        {
+            return Channel.GetChildren(cookie, pageSize);
+        }
+
+        public SystemEntry CreateObject(Common.Requests.Request createRequest, List<string> attributesToLoad)
+        {
+            return Channel.CreateObject(createRequest, attributesToLoad);
+        }
+
+        public void DeleteObject(SystemEntry targetObject)
+        {
+            Channel.DeleteObject(targetObject);
+        }
+
+        public SystemEntry ModifyObject(SystemEntry targetObject, Common.Requests.Request modifyRequest, List<string> attributesToLoad)
+        {
+            return Channel.ModifyObject(targetObject, modifyRequest, attributesToLoad);
+        }
+
+        public SystemEntry MoveObject(SystemEntry targetObject, Common.Requests.Request moveRequest, List<string> attributesToLoad)
+        {
+            return Channel.MoveObject(targetObject, moveRequest, attributesToLoad);
+        }
+
+        public SystemEntry RenameObject(SystemEntry targetObject, Common.Requests.Request renameRequest, List<string> attributesToLoad)
+        {
+            return Channel.RenameObject(targetObject, renameRequest, attributesToLoad);
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ServiceModel;
 using JalneBex.Common.Configuration;
+using JalneBex.Common.Requests;
 using JalneBex.Common.Schema;
 using JalneBex.ConnectorModel;
 
@@ -17,22 +18,31 @@ namespace JalneBex.ServiceModel
 	public interface IConnectorProxy
 	{
 		/// <summary>
-		/// The bool reports success, and the string carries the error text.
+		/// A connection failure comes back as a fault.
 		/// </summary>
 		[OperationContract]
-		KeyValuePair<bool, string> Connect(string connectorId, IConnectionParameterCollection connectionParameters);
+		void Connect(string connectorId, IConnectionParameterCollection connectionParameters);
+
+		[OperationContract(Name = "ConnectByConnection")]
+		void Connect(Connection connConfig);
 
 		[OperationContract]
 		void Disconnect();
 
 		[OperationContract]
-		bool BrowseInit(string rootPath);
+		bool BrowseInit(ContainerEntry rootContainer);
 
 		[OperationContract]
 		ContainerEntry LookupContainerById(string containerId);
 
 		[OperationContract]
+		ContainerEntry LookupContainerByPath(string path);
+
+		[OperationContract]
 		bool IsParent(ContainerEntry parentContainer, ContainerEntry possibleChildContainer);
+
+		[OperationContract(Name = "IsParentForSystemEntry")]
+		bool IsParent(ContainerEntry parentContainer, SystemEntry possibleChild);
 
 		/// <summary>
 		/// Call BrowseInit first. isLastPage is true once no more pages remain.
@@ -43,11 +53,54 @@ namespace JalneBex.ServiceModel
 		[OperationContract]
 		Schema GetSchema();
 
+		[OperationContract]
+		ClassSchemaCollection GetClasses();
+
+		[OperationContract]
+		AttributeSchemaCollection GetAttributes(string className);
+
 		/// <summary>
 		/// maxCount limits how many rows are returned.
 		/// </summary>
 		[OperationContract]
 		List<SystemEntry> Preview(string objectType, List<string> attributesToLoad, int maxCount);
+
+		[OperationContract]
+		SystemEntry ReimportObject(SystemEntry objectToReimport, List<string> attributesToLoad);
+
+		[OperationContract(Name = "CreateImportChannel")]
+		Guid CreateImportChannel(string objectType, List<string> attributesToLoad, List<ScopeEntry> scope, Filter filter);
+
+		[OperationContract(Name = "CreateImportChannelWithUniqueAttributes")]
+		Guid CreateImportChannel(string objectType, List<string> attributesToLoad, List<ScopeEntry> scope,
+		                         Filter filter, QcAttributeNameCollection uniqueIdAttributes);
+
+		/// <summary>
+		/// Reads the next page of the channel that CreateImportChannel opened.
+		/// </summary>
+		[OperationContract]
+		IList<SystemEntry> GetImportedObjects(Guid cookie, int pageSize);
+
+		[OperationContract]
+		Guid CreateChildrenChannel(ContainerEntry rootContainer);
+
+		[OperationContract]
+		IList<ContainerEntry> GetChildren(Guid cookie, int pageSize);
+
+		[OperationContract]
+		SystemEntry CreateObject(Request createRequest, List<string> attributesToLoad);
+
+		[OperationContract]
+		void DeleteObject(SystemEntry targetObject);
+
+		[OperationContract]
+		SystemEntry ModifyObject(SystemEntry targetObject, Request modifyRequest, List<string> attributesToLoad);
+
+		[OperationContract]
+		SystemEntry MoveObject(SystemEntry targetObject, Request moveRequest, List<string> attributesToLoad);
+
+		[OperationContract]
+		SystemEntry RenameObject(SystemEntry targetObject, Request renameRequest, List<string> attributesToLoad);
 
 		[OperationContract]
 		IEnumerable<String> GetServers();

@@ -25,6 +25,9 @@ namespace JalneBex.ServiceModel
         [OperationContract]
         List<ConnectorInfo> EnumerateConnectors();
 
+        [OperationContract]
+        ExtensionInfo[] EnumerateExtensions();
+
         #endregion
 
         #region Connections related methods
@@ -46,6 +49,13 @@ namespace JalneBex.ServiceModel
 
         [OperationContract]
         void DeleteConnection(Guid id);
+
+        /// <summary>
+        /// Checks the remote connector settings of the connection; an empty text means they work,
+        /// else the text tells what failed.
+        /// </summary>
+        [OperationContract]
+        string CheckRemoteConnectorSettings(Connection connection);
         #endregion
 
         #region Workflows related methods
@@ -115,6 +125,13 @@ namespace JalneBex.ServiceModel
         /// </summary>
         [OperationContract]
         long StartWorkflowRun(Guid workflowId, IList<Guid> stepsFilter, bool commitChanges);
+
+        /// <summary>
+        /// Runs one step of the workflow for the given source object only and returns the object
+        /// the step gave in the target connection.
+        /// </summary>
+        [OperationContract]
+        ConnectorModel.SystemEntry RunWorkflowStepWithObject(Guid workflowId, Guid workflowStepId, ConnectorModel.SystemEntry sourceObject);
         
         [OperationContract]
         void StopWorkflowRun(long runId);
@@ -130,7 +147,7 @@ namespace JalneBex.ServiceModel
         /// mapping operations.
         /// </summary>
         [OperationContract]
-        long StartMappingRun(Guid connectionsPairId, Guid typesPairId);
+        long StartMappingRun(Guid connectionsPairId, Guid typesPairId, bool commitChanges);
 
         [OperationContract]
         long StartUnmappingRun(Guid connectionsPairId, Guid typesPairId);
@@ -150,6 +167,13 @@ namespace JalneBex.ServiceModel
         
         [OperationContract]
         void UndoMappingOperation(long mappingRunId, IMappingOperation operation);
+
+        /// <summary>
+        /// The object of the other connection that the mapping of the types pair maps the source
+        /// object to, or null.
+        /// </summary>
+        [OperationContract]
+        ConnectorModel.SystemEntry GetMappedObject(Guid connectionsPairId, Guid typesPairId, ConnectorModel.SystemEntry sourceObject, Guid sourceConnectionId);
         #endregion
 
         #region Clear sync history related methods
@@ -160,21 +184,18 @@ namespace JalneBex.ServiceModel
         void SaveScheduleClearSyncHistoryConfig(ClearSyncHistoryConfiguration configuration);
         #endregion
 
-        #region  misc methods
-        /// <summary>
-        /// The pair carries a success flag and a text, both set by the service.
-        /// </summary>
+        #region Mail configuration
         [OperationContract]
-        KeyValuePair<bool, string> CheckScriptSyntax(string script);
+        EmailConfig[] EnumerateMailConfigs();
+
+        [OperationContract]
+        void SaveMailConfig(EmailConfig config);
         #endregion
 
         #region License management
-        
+
         [OperationContract]
-        List<LicenseInformation> GetLicenseInformation();
-        
-        [OperationContract]
-        LicenseInformation UpdateLicenseInformation(LicenseInformation licenseToBeUpdated, string newLicense);
+        IEnumerable<ConnectionLicenseInformation> GetLicenseInformation();
 
         #endregion
 

@@ -47,6 +47,14 @@ namespace JalneBex.ServiceModel
 
         [OperationContract]
         ServiceInstanceInfo[] EnumerateServiceInstances();
+        #endregion
+
+        #region Logging
+        [OperationContract]
+        ServiceLoggingConfigurationInfo GetServiceConfigurationInfo();
+
+        [OperationContract]
+        void SaveServiceConfigurationInfo(ServiceLoggingConfigurationInfo config);
         
         #endregion
     }

@@ -44,6 +44,12 @@ namespace JalneBex.ServiceModel
 
         [OperationContract]
         IMappingRunConfiguration GetMappingRunConfiguration(long runId);
+
+        [OperationContract]
+        IWorkflowSyncHistoryRun GetWorkflowRun(long workflowRunId);
+
+        [OperationContract]
+        IMappingSyncHistoryRun GetMappingRun(long mappingRunId);
         #endregion
         #region Get information for views
         /// <summary>
@@ -55,6 +61,18 @@ namespace JalneBex.ServiceModel
 
         [OperationContract(Name = "GetLoadedRefAttrsForMappingRun")]
         IEnumerable<string> GetLoadedReferenceAttributes(long mappingRunId, Guid connectionId, SystemEntry entry);
+
+        [OperationContract(Name = "GetLoadedParentForWorkflowStepRun")]
+        SystemEntry GetLoadedParent(long workflowRunId, long stepRunId, Guid connectionId, SystemEntry entry);
+
+        [OperationContract(Name = "GetLoadedParentForMappingRun")]
+        SystemEntry GetLoadedParent(long mappingRunId, Guid connectionId, SystemEntry entry);
+
+        [OperationContract(Name = "GetWorkflowStepInfoMessageType")]
+        InfoObjectType GetInfoMessageType(long workflowRunId, long workflowStepRunId, SystemEntry sourceEntry, Guid connectionId);
+
+        [OperationContract(Name = "GetMappingInfoMessageType")]
+        InfoObjectType GetInfoMessageType(long mappingRunId, SystemEntry sourceEntry, Guid connectionId);
 
 
         #endregion
@@ -70,6 +88,12 @@ namespace JalneBex.ServiceModel
         [OperationContract]
         Guid CreateFinishedMappingRunsChannel();
 
+        [OperationContract]
+        Guid CreateFinishedWorkflowRunsChannelByFilter(WorkflowSyncHistoryQueryFilter filters);
+
+        [OperationContract]
+        Guid CreateFinishedMappingRunsChannelByFilter(MappingSyncHistoryQueryFilter filters);
+
 
         /// <summary>
         /// Overloads of CreateCounterResultsChannel get distinct wire names for the same reason as
@@ -84,6 +108,27 @@ namespace JalneBex.ServiceModel
         [OperationContract(Name = "CreateMappingRunCounterResultsChannel")]
         Guid CreateCounterResultsChannel(long mappingRunId, ObjectsCounterDescriptor counterDescriptor, PropertyFilter[] filter);
 
+        /// <summary>
+        /// The overloads below page on from the given result: the channel starts after it.
+        /// </summary>
+        [OperationContract(Name = "CreateWorkflowStepObjectsCounterResultsChannel1")]
+        Guid CreateCounterResultsChannel(long workflowRunId, long workflowStepRunId, ObjectsCounterDescriptor counterDescriptor, PropertyFilter[] filter,
+                                         DateTime? timeFrom, DateTime? timeUpto, IMappingOperationResult mappingOperationResultToStart);
+
+        [OperationContract(Name = "CreateWorkflowStepOperationsCounterResultsChannel1")]
+        Guid CreateCounterResultsChannel(long workflowRunId, long workflowStepRunId, OperationsCounterDescriptor counterDescriptor, OperationPropertyFilter[] filter,
+                                         DateTime? timeFrom, DateTime? timeUpto, IOperationResult operationResultToStart);
+
+        [OperationContract(Name = "CreateMappingRunCounterResultsChannel1")]
+        Guid CreateCounterResultsChannel(long mappingRunId, ObjectsCounterDescriptor counterDescriptor, PropertyFilter[] filter,
+                                         IMappingOperationResult internalOperationResult);
+
+        [OperationContract]
+        Guid CreateBackSyncReferenceOperationValuesChannel(IOperation rootOperation, string attributeName, PropertyFilter[] filters);
+
+        [OperationContract]
+        Guid CreateNestedOperationValuesChannel(IOperation rootOperation, string cookie, OperationPropertyFilter[] filters);
+
 
         [OperationContract]
         Guid CreateReferenceOperationValuesChannel(IOperation rootOperation, string attributeName, PropertyFilter[] filters);
@@ -96,6 +141,26 @@ namespace JalneBex.ServiceModel
 
         [OperationContract]
         Guid CreateOperationResultsChannel(OperationResultsQueryFilter queryFilter);
+
+        [OperationContract(Name = "CreateOperationResultsChannel1")]
+        Guid CreateOperationResultsChannel(string serviceName, Guid? sourceConnectionId, Guid? targetConnectionId,
+                                           string sourceObjectType, string targetObjectType, DateTime? timeFrom, DateTime? timeUpto,
+                                           OperationPropertyFilter[] filters);
+
+        [OperationContract]
+        Guid CreateSourceNotMappedReferenceAttributeValuesChannel(long workflowRunId, long stepRunId, SystemEntry entry, string refAttrName, PropertyFilter[] filter);
+
+        [OperationContract(Name = "CreateWorkflowStepDuplicateAnchorSourceValuesChannel")]
+        Guid CreateDuplicateAnchorSourceValuesChannel(long workflowRunId, long workflowStepRunId, SystemEntry sourceEntry, Guid connectionId, PropertyFilter[] propertyFilters);
+
+        [OperationContract(Name = "CreateMappingDuplicateAnchorSourceValuesChannel")]
+        Guid CreateDuplicateAnchorSourceValuesChannel(long mappingRunId, SystemEntry sourceEntry, Guid connectionId, PropertyFilter[] propertyFilters);
+
+        [OperationContract(Name = "CreateMappingRelatedObjectsChannel")]
+        Guid CreateRelatedObjectsChannel(long mappingRunId, Guid connectionId, SystemEntry entry);
+
+        [OperationContract(Name = "CreateWorkflowStepRelatedObjectsChannel")]
+        Guid CreateRelatedObjectsChannel(long workflowRunId, long workflowStepRunId, Guid connectionId, SystemEntry entry);
         #endregion
         #region Manage data channels
 
@@ -131,10 +196,13 @@ namespace JalneBex.ServiceModel
         IList<IMappingOperation> GetMappingOperations(Guid cookie, int pageSize);
 
         [OperationContract]
-        IList<IOperationResult<IOperation>> GetOperationResults(Guid cookie, int pageSize);
+        IList<IOperationResult> GetOperationResults(Guid cookie, int pageSize);
 
         [OperationContract]
-        IList<IOperationResult<IMappingOperation>> GetMappingOperationResults(Guid cookie, int pageSize);
+        IList<IOperationResult> GetNestedOperationValues(Guid cookie, int pageSize);
+
+        [OperationContract]
+        IList<IMappingOperationResult> GetMappingOperationResults(Guid cookie, int pageSize);
 
         [OperationContract]
         IList<IRefAttributeOperationValue> GetReferenceOperationValues(Guid cookie, int pageSize);
@@ -177,6 +245,12 @@ namespace JalneBex.ServiceModel
         [EnumMember]
         CustomProperty,
         [EnumMember]
-        Image
+        Image,
+        [EnumMember]
+        Multiple,
+        [EnumMember]
+        NestedOperations,
+        [EnumMember]
+        ParentObject
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
@@ -15,6 +16,9 @@ namespace JalneBex.ServiceModel
     [KnownType(typeof(QcImagePropertyDescriptor))]
     [KnownType(typeof(QcPropertyPropertyDescriptor))]
     [KnownType(typeof(QcCustomPropertyDescriptor))]
+    [KnownType(typeof(QcNestedOperationsPropertyDescriptor))]
+    [KnownType(typeof(QcParentObjectPropertyDescriptor))]
+    [KnownType(typeof(MultiplePropertyDescriptor))]
     public abstract class QcPropertyDescriptor : IEquatable<QcPropertyDescriptor>
     {
         [DataMember]
@@ -43,6 +47,11 @@ namespace JalneBex.ServiceModel
         {
             get { return propertySource; }
             set { propertySource = value; }
+        }
+
+        public virtual string PropertyDisplayName
+        {
+            get { return PropertyName; }
         }
 
         public bool IsSearchable
@@ -119,5 +128,61 @@ namespace JalneBex.ServiceModel
         {
             this.IsSearchable = false;
         } 
+    }
+
+    [DataContract]
+    public class QcNestedOperationsPropertyDescriptor : QcPropertyDescriptor
+    {
+        [DataMember]
+        private readonly string displayName;
+
+        public QcNestedOperationsPropertyDescriptor(string cookie, string displayName)
+            : base(cookie, QcPropertySource.NestedOperations)
+        {
+            this.displayName = displayName;
+        }
+
+        public override string PropertyDisplayName
+        {
+            get { return displayName; }
+        }
+    }
+
+    [DataContract]
+    public class QcParentObjectPropertyDescriptor : QcPropertyDescriptor
+    {
+        public QcParentObjectPropertyDescriptor(string propertyName)
+            : base(propertyName, QcPropertySource.ParentObject)
+        {
+        }
+    }
+
+    /// <summary>
+    /// A property shown as several properties put together by a format string.
+    /// </summary>
+    [DataContract]
+    public class MultiplePropertyDescriptor : QcPropertyDescriptor
+    {
+        [DataMember]
+        private string format;
+        [DataMember]
+        private IList<QcPropertyDescriptor> innerDescriptors;
+
+        public MultiplePropertyDescriptor(string propertyName, IList<QcPropertyDescriptor> innerDescriptors, string format)
+            : base(propertyName, QcPropertySource.Multiple)
+        {
+            this.innerDescriptors = innerDescriptors;
+            this.format = format;
+        }
+
+        public IList<QcPropertyDescriptor> InnerDescriptors
+        {
+            get { return innerDescriptors; }
+        }
+
+        public string Format
+        {
+            get { return format; }
+        }
     }
 }

@@ -99,6 +99,11 @@ namespace JalneBex.ServiceModel
             }
         }
 
+
+        public ExtensionInfo[] EnumerateExtensions()
+        {
+            return Channel.EnumerateExtensions();
+        }
         #endregion
 
         #region Connections Management
@@ -207,6 +212,11 @@ namespace JalneBex.ServiceModel
             {
                 log.Debug("}");
             }
+        }
+
+        public string CheckRemoteConnectorSettings(Connection connection)
+        {
+            return Channel.CheckRemoteConnectorSettings(connection);
         }
         #endregion
 
@@ -598,12 +608,12 @@ namespace JalneBex.ServiceModel
         /// Returns a long run id, the same type that StopMappingRun and CommitMappingRun take. The
         /// connections pair id and the types pair id are sent together.
         /// </summary>
-        public long StartMappingRun(Guid connectionsPairId, Guid typesPairId)
+        public long StartMappingRun(Guid connectionsPairId, Guid typesPairId, bool commitChanges)
         {
             log.Debug("{");
             try
             {
-                return Channel.StartMappingRun(connectionsPairId, typesPairId);
+                return Channel.StartMappingRun(connectionsPairId, typesPairId, commitChanges);
             }
             catch (System.Exception exception)
             {
@@ -677,6 +687,20 @@ namespace JalneBex.ServiceModel
         }
         #endregion
 
+        #region Single Object Runs
+
+        public JalneBex.ConnectorModel.SystemEntry RunWorkflowStepWithObject(Guid workflowId, Guid workflowStepId, JalneBex.ConnectorModel.SystemEntry sourceObject)
+        {
+            return Channel.RunWorkflowStepWithObject(workflowId, workflowStepId, sourceObject);
+        }
+
+        public JalneBex.ConnectorModel.SystemEntry GetMappedObject(Guid connectionsPairId, Guid typesPairId, JalneBex.ConnectorModel.SystemEntry sourceObject, Guid sourceConnectionId)
+        {
+            return Channel.GetMappedObject(connectionsPairId, typesPairId, sourceObject, sourceConnectionId);
+        }
+
+        #endregion
+
         #region Mapping Manual Operations Control
 
         /// <summary>
@@ -745,64 +769,30 @@ namespace JalneBex.ServiceModel
         }
         #endregion
         
-        #region Script Customization
-        
-        /// <summary>
-        /// The pair is returned exactly as the service sends it. This client does not interpret the
-        /// bool or the string.
-        /// </summary>
-        public KeyValuePair<bool, string> CheckScriptSyntax(string script)
+        #region Mail Configuration
+
+        public EmailConfig[] EnumerateMailConfigs()
         {
-            log.Debug("{");
-            try
-            {
-                return Channel.CheckScriptSyntax(script);
-            }
-            catch (System.Exception exception)
-            {
-                log.DebugException(string.Empty, exception);
-                throw;
-            }
-            finally
-            {
-                log.Debug("}");
-            }
+            return Channel.EnumerateMailConfigs();
         }
-        
+
+        public void SaveMailConfig(EmailConfig config)
+        {
+            Channel.SaveMailConfig(config);
+        }
+
         #endregion
-        
+
         #region Licensing
         /// <summary>
         /// Returns the service's list unchanged.
         /// </summary>
-        public List<LicenseInformation> GetLicenseInformation()
+        public IEnumerable<ConnectionLicenseInformation> GetLicenseInformation()
         {
             log.Debug("{");
             try
             {
                 return Channel.GetLicenseInformation();
-            }
-            catch (System.Exception exception)
-            {
-                log.DebugException(string.Empty, exception);
-                throw;
-            }
-            finally
-            {
-                log.Debug("}");
-            }
-        }
-
-        /// <summary>
-        /// Sends both the existing licence object and the new licence string in one call. The
-        /// caller uses the returned object.
-        /// </summary>
-        public LicenseInformation UpdateLicenseInformation(LicenseInformation licenseToBeUpdated, string newLicense)
-        {
-            log.Debug("{");
-            try
-            {
-                return Channel.UpdateLicenseInformation(licenseToBeUpdated,newLicense);
             }
             catch (System.Exception exception)
             {

@@ -94,6 +94,17 @@ namespace JalneBex.ServiceModel
         {
             return base.Channel.EnumerateServiceInstances();
         }
+
+        public ServiceLoggingConfigurationInfo GetServiceConfigurationInfo()
+        {
+            return Channel.GetServiceConfigurationInfo();
+        }
+
+        public void SaveServiceConfigurationInfo(ServiceLoggingConfigurationInfo config)
+        {
+            Channel.SaveServiceConfigurationInfo(config);
+        }
+
         #endregion
     }
 }

@@ -171,12 +171,12 @@ namespace JalneBex.ServiceModel
             return Channel.GetMappingOperations(cookie, pageSize);
         }
 
-        public IList<IOperationResult<IOperation>> GetOperationResults(Guid cookie, int pageSize)
+        public IList<IOperationResult> GetOperationResults(Guid cookie, int pageSize)
         {
             return Channel.GetOperationResults(cookie, pageSize);
         }
 
-        public IList<IOperationResult<IMappingOperation>> GetMappingOperationResults(Guid cookie, int pageSize)
+        public IList<IMappingOperationResult> GetMappingOperationResults(Guid cookie, int pageSize)
         {
             return Channel.GetMappingOperationResults(cookie, pageSize);
         }
@@ -196,5 +196,110 @@ namespace JalneBex.ServiceModel
             Channel.SaveManualClearSyncHistorySettings(settings, startClear);
         }
 
+        public IWorkflowSyncHistoryRun GetWorkflowRun(long workflowRunId)
+        {
+            return Channel.GetWorkflowRun(workflowRunId);
+        }
+
+        public IMappingSyncHistoryRun GetMappingRun(long mappingRunId)
+        {
+            return Channel.GetMappingRun(mappingRunId);
+        }
+
+        public SystemEntry GetLoadedParent(long workflowRunId, long stepRunId, Guid connectionId, SystemEntry entry)
+        {
+            return Channel.GetLoadedParent(workflowRunId, stepRunId, connectionId, entry);
+        }
+
+        public SystemEntry GetLoadedParent(long mappingRunId, Guid connectionId, SystemEntry entry)
+        {
+            return Channel.GetLoadedParent(mappingRunId, connectionId, entry);
+        }
+
+        public InfoObjectType GetInfoMessageType(long workflowRunId, long workflowStepRunId, SystemEntry sourceEntry, Guid connectionId)
+        {
+            return Channel.GetInfoMessageType(workflowRunId, workflowStepRunId, sourceEntry, connectionId);
+        }
+
+        public InfoObjectType GetInfoMessageType(long mappingRunId, SystemEntry sourceEntry, Guid connectionId)
+        {
+            return Channel.GetInfoMessageType(mappingRunId, sourceEntry, connectionId);
+        }
+
+        public Guid CreateFinishedWorkflowRunsChannelByFilter(WorkflowSyncHistoryQueryFilter filters)
+        {
+            return Channel.CreateFinishedWorkflowRunsChannelByFilter(filters);
+        }
+
+        public Guid CreateFinishedMappingRunsChannelByFilter(MappingSyncHistoryQueryFilter filters)
+        {
+            return Channel.CreateFinishedMappingRunsChannelByFilter(filters);
+        }
+
+        public Guid CreateCounterResultsChannel(long workflowRunId, long workflowStepRunId, ObjectsCounterDescriptor counterDescriptor, PropertyFilter[] filter,
+                                                DateTime? timeFrom, DateTime? timeUpto, IMappingOperationResult mappingOperationResultToStart)
+        {
+            return Channel.CreateCounterResultsChannel(workflowRunId, workflowStepRunId, counterDescriptor, filter, timeFrom, timeUpto, mappingOperationResultToStart);
+        }
+
+        public Guid CreateCounterResultsChannel(long workflowRunId, long workflowStepRunId, OperationsCounterDescriptor counterDescriptor, OperationPropertyFilter[] filter,
+                                                DateTime? timeFrom, DateTime? timeUpto, IOperationResult operationResultToStart)
+        {
+            return Channel.CreateCounterResultsChannel(workflowRunId, workflowStepRunId, counterDescriptor, filter, timeFrom, timeUpto, operationResultToStart);
+        }
+
+        public Guid CreateCounterResultsChannel(long mappingRunId, ObjectsCounterDescriptor counterDescriptor, PropertyFilter[] filter,
+                                                IMappingOperationResult internalOperationResult)
+        {
+            return Channel.CreateCounterResultsChannel(mappingRunId, counterDescriptor, filter, internalOperationResult);
+        }
+
+        public Guid CreateBackSyncReferenceOperationValuesChannel(IOperation rootOperation, string attributeName, PropertyFilter[] filters)
+        {
+            return Channel.CreateBackSyncReferenceOperationValuesChannel(rootOperation, attributeName, filters);
+        }
+
+        public Guid CreateNestedOperationValuesChannel(IOperation rootOperation, string cookie, OperationPropertyFilter[] filters)
+        {
+            return Channel.CreateNestedOperationValuesChannel(rootOperation, cookie, filters);
+        }
+
+        public Guid CreateOperationResultsChannel(string serviceName, Guid? sourceConnectionId, Guid? targetConnectionId,
+                                                  string sourceObjectType, string targetObjectType, DateTime? timeFrom, DateTime? timeUpto,
+                                                  OperationPropertyFilter[] filters)
+        {
+            return Channel.CreateOperationResultsChannel(serviceName, sourceConnectionId, targetConnectionId, sourceObjectType,
+                                                         targetObjectType, timeFrom, timeUpto, filters);
+        }
+
+        public Guid CreateSourceNotMappedReferenceAttributeValuesChannel(long workflowRunId, long stepRunId, SystemEntry entry, string refAttrName, PropertyFilter[] filter)
+        {
+            return Channel.CreateSourceNotMappedReferenceAttributeValuesChannel(workflowRunId, stepRunId, entry, refAttrName, filter);
+        }
+
+        public Guid CreateDuplicateAnchorSourceValuesChannel(long workflowRunId, long workflowStepRunId, SystemEntry sourceEntry, Guid connectionId, PropertyFilter[] propertyFilters)
+        {
+            return Channel.CreateDuplicateAnchorSourceValuesChannel(workflowRunId, workflowStepRunId, sourceEntry, connectionId, propertyFilters);
+        }
+
+        public Guid CreateDuplicateAnchorSourceValuesChannel(long mappingRunId, SystemEntry sourceEntry, Guid connectionId, PropertyFilter[] propertyFilters)
+        {
+            return Channel.CreateDuplicateAnchorSourceValuesChannel(mappingRunId, sourceEntry, connectionId, propertyFilters);
+        }
+
+        public Guid CreateRelatedObjectsChannel(long mappingRunId, Guid connectionId, SystemEntry entry)
+        {
+            return Channel.CreateRelatedObjectsChannel(mappingRunId, connectionId, entry);
+        }
+
+        public Guid CreateRelatedObjectsChannel(long workflowRunId, long workflowStepRunId, Guid connectionId, SystemEntry entry)
+        {
+            return Channel.CreateRelatedObjectsChannel(workflowRunId, workflowStepRunId, connectionId, entry);
+        }
+
+        public IList<IOperationResult> GetNestedOperationValues(Guid cookie, int pageSize)
+        {
+            return Channel.GetNestedOperationValues(cookie, pageSize);
+        }
     }
 }

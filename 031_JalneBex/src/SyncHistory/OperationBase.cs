@@ -36,6 +36,9 @@ namespace JalneBex.SyncHistory
 		[DataMember]
 		private Request operationRequest;
 
+		[DataMember]
+		private Request backSyncRequest;
+
 		public OperationType Type
 		{
 			get { return this.type; }
@@ -70,6 +73,16 @@ namespace JalneBex.SyncHistory
 		{
 			get { return this.operationRequest; }
 			set { this.operationRequest = value; }
+		}
+
+		/// <summary>
+		/// The request that writes back to the source object what the operation produced, or
+		/// null.
+		/// </summary>
+		public Request BackSyncRequest
+		{
+			get { return this.backSyncRequest; }
+			set { this.backSyncRequest = value; }
 		}
 	}
 }

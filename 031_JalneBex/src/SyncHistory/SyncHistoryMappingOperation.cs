@@ -14,7 +14,7 @@ namespace JalneBex.SyncHistory
     /// value to persist needs its own marked field.
     /// </summary>
     [DataContract]
-    public class SyncHistoryMappingOperation : MappingOperationBase, IMappingOperation, IOperationResult<IMappingOperation>
+    public class SyncHistoryMappingOperation : MappingOperationBase, IMappingOperation, ServiceModel.IMappingOperationResult
     {
         [DataMember]
         private long id;

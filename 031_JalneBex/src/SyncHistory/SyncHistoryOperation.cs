@@ -13,7 +13,7 @@ namespace JalneBex.SyncHistory
     /// Only fields marked DataMember are serialized; the properties merely expose them.
     /// </summary>
     [DataContract]
-    public class SyncHistoryOperation : OperationBase, IOperation, IOperationResult<IOperation>
+    public class SyncHistoryOperation : OperationBase, IOperation, IOperationResult
     {
         [DataMember]
         private long id;
@@ -32,6 +32,15 @@ namespace JalneBex.SyncHistory
         private long workflowRunId = 0;
         [DataMember]
         private long workflowStepRunId = 0;
+
+        [DataMember]
+        private long originalOperationId;
+
+        [DataMember]
+        private ConnectorModel.SystemEntry resultObject;
+
+        [DataMember]
+        private ConnectorModel.SystemEntry backSyncResultObject;
 
         public SyncHistoryOperation()
         {
@@ -80,6 +89,27 @@ namespace JalneBex.SyncHistory
         {
             get { return id; }
             set { id = value; }
+        }
+
+        /// <summary>The id of the operation this one repeats, or 0.</summary>
+        public long OriginalOperationId
+        {
+            get { return originalOperationId; }
+            set { originalOperationId = value; }
+        }
+
+        /// <summary>The target object as the operation left it.</summary>
+        public ConnectorModel.SystemEntry ResultObject
+        {
+            get { return resultObject; }
+            set { resultObject = value; }
+        }
+
+        /// <summary>The source object as the back synchronization left it.</summary>
+        public ConnectorModel.SystemEntry BackSyncResultObject
+        {
+            get { return backSyncResultObject; }
+            set { backSyncResultObject = value; }
         }
 
         public long WorkflowRunId

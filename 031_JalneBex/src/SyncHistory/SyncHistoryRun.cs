@@ -38,6 +38,8 @@ namespace JalneBex.SyncHistory
 		[DataMember]
 		private bool isUnmappingRun = false;
 		[DataMember]
+		private bool isQuickRun;
+		[DataMember]
 		private bool isScheduled = false;
 		[DataMember]
 		private readonly QcCounterCollection counters = new QcCounterCollection();
@@ -145,6 +147,13 @@ namespace JalneBex.SyncHistory
 		{
 			get { return isScheduled; }
 			set { isScheduled = value; }
+		}
+
+		/// <summary>True for a run started for single objects rather than for the whole scope.</summary>
+		public bool IsQuickRun
+		{
+			get { return isQuickRun; }
+			set { isQuickRun = value; }
 		}
 
 		/// <summary>
@@ -289,6 +298,8 @@ namespace JalneBex.SyncHistory
 		private bool isScheduled = false;
 		[DataMember]
 		private bool hasErrorCounters = false;
+		[DataMember]
+		private bool isQuickRun;
 		#endregion
 
 		public override string RunName
@@ -333,6 +344,13 @@ namespace JalneBex.SyncHistory
 		{
 			get { return isScheduled; }
 			set { isScheduled = value; }
+		}
+
+		/// <summary>True for a run started for single objects rather than for the whole scope.</summary>
+		public bool IsQuickRun
+		{
+			get { return isQuickRun; }
+			set { isQuickRun = value; }
 		}
 
 		public string WorkflowName

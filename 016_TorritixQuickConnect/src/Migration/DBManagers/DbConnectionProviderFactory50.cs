@@ -28,6 +28,8 @@ namespace Torritix.QuickConnect.Migration.DBManagers
             // Any value greater than zero turns on Windows authentication. Zero or a negative
             // value turns it off.
             connectionStringBuilder.IntegratedSecurity = dbConfig.IntegratedSecurity > 0;
+            // No ambient transaction is joined (see DbConnectionProviderFactory).
+            connectionStringBuilder.Enlist = false;
 
             if (!string.IsNullOrEmpty(dbConfig.UserId))
             {

@@ -8,7 +8,7 @@ using System.Text.RegularExpressions;
 using Connector = Torritix.QuickConnect.ServiceModel.Internal;
 using Scheduler = Torritix.QuickConnect.Scheduling;
 #if QC53_CONTRACTS
-using QuestModel = JalneBex.ServiceModel.Internal;
+using QuestModel = JalneBex.ServiceModel;
 #endif
 using QuestNew = JalneBex.ServiceModel;
 using TorritixModel = Torritix.QuickConnect.ServiceModel.Internal;
@@ -63,7 +63,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                 DisplayName = attrSchema.DisplayName,
                 IsSingleValued = attrSchema.IsSingleValued,
                 IsObjectReference = attrSchema.IsObjectReference,
-                Type = attrSchema.Type
+                Type = (QuestUnifiedConnectorModel.QcAttributeType)attrSchema.Type
             };
             // The metadata is copied pair by pair through the ICollection interface, because the
             // target exposes MetaData only for reading and a fresh result starts empty. A
@@ -165,7 +165,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                 return null;
             // The timetable is serialized once. The same text serves both to detect the schedule
             // type and as input for the chosen concrete class.
-            string xml = XmlTools.GetXmlRepresentation(timetable);
+            string xml = XmlTools.GetXmlRepresentation((IXmlSerializable)timetable);
             // The regex reads the scheduleType attribute from the root timetable element. It needs
             // that exact element name, double quotes, and the attribute as the last one before
             // '>'. An element with another attribute after scheduleType, or a self-closing
@@ -290,7 +290,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             {
                 SourceObject = ConvertTo53(syncHistoryOperation.SourceObject),
                 TargetObject = ConvertTo53(syncHistoryOperation.TargetObject),
-                MappingType = syncHistoryOperation.MappingType,
+                MappingType = (JalneBex.Common.Operations.QcMappingType)syncHistoryOperation.MappingType,
                 Id = syncHistoryOperation.Id,
                 MappingRunId = syncHistoryOperation.MappingRunId,
                 WorkflowRunId = syncHistoryOperation.WorkflowRunId,
@@ -337,7 +337,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                 var result = new JalneBex.ExecutionStorage.TestModeMappingOperation(op.Connection1Id, op.Connection2Id);
                 result.SourceObject = ConvertTo53(op.SourceObject);
                 result.TargetObject = ConvertTo53(op.TargetObject);
-                result.MappingType = op.MappingType;
+                result.MappingType = (JalneBex.Common.Operations.QcMappingType)op.MappingType;
                 result.IsAlreadyMapped = op.IsAlreadyMapped;
                 result.SourceObjectId = op.SourceObjectId;
                 result.TargetObjectId = op.TargetObjectId;
@@ -366,7 +366,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                 WorkflowStepRunId = syncHistoryOperation.WorkflowStepRunId,
                 SourceConnectionId = syncHistoryOperation.SourceConnectionId,
                 TargetConnectionId = syncHistoryOperation.TargetConnectionId,
-                Type = syncHistoryOperation.Type,
+                Type = (JalneBex.Common.Operations.OperationType)syncHistoryOperation.Type,
                 OperationRequest = ConvertTo53(syncHistoryOperation.OperationRequest),
                 BackSyncRequest = ConvertTo53(syncHistoryOperation.BackSyncRequest),
                 ErrorMessage = syncHistoryOperation.ErrorMessage,
@@ -410,7 +410,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                     OperationId = op.OperationId,
                     SourceConnectionId = op.SourceConnectionId,
                     TargetConnectionId = op.TargetConnectionId,
-                    Type = op.Type,
+                    Type = (JalneBex.Common.Operations.OperationType)op.Type,
                     OperationRequest = ConvertTo53(op.OperationRequest),
                     BackSyncRequest = ConvertTo53(op.BackSyncRequest)
                 };
@@ -434,7 +434,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             {
                 ValueSystemEntry = ConvertTo53(operationValue.ValueSystemEntry),
                 ReplacedValueSystemEntry = ConvertTo53(operationValue.ReplacedValueSystemEntry),
-                AttributeOperation = operationValue.AttributeOperation
+                AttributeOperation = (QuestUnifiedConnectorModel.QcAttributeOperation)operationValue.AttributeOperation
             };
         }
 #endif
@@ -496,7 +496,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                     ServiceName = run.ServiceName,
                     WorkflowId = run.WorkflowId,
                     WorkflowName = run.RunName,
-                    HasErrorCounters = run.Status == TorritixModel.RunStatus.Error
+                    HasErrorCounters = run.Status == TorritixModel.RunStatus.Failed
                 };
             return result;
         }
@@ -536,7 +536,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
         {
             // Only MappingRunConfigurationImpl can pass through the XML round trip. Other
             // implementations of the interface fail the `as` cast and convert to null.
-            return XmlConvert<TorritixModel.MappingRunConfigurationImpl, JalneBex.MappingRunConfigurationImpl>(runConfig as TorritixModel.MappingRunConfigurationImpl);
+            return XmlConvert<TorritixModel.MappingRunConfigurationImpl, JalneBex.SyncHistory.MappingRunConfigurationImpl>(runConfig as TorritixModel.MappingRunConfigurationImpl);
         }
 #endif
 
@@ -574,7 +574,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             // Step statuses are projected lazily with a LINQ query. Each conversion runs whenever
             // the 53 constructor, or later code, enumerates the sequence, and never runs if
             // nothing enumerates it. StepStatuses must be non-null or enumeration throws.
-            return new JalneBex.Execution.Statuses.WorkflowStatus(status.RunId, status.WorkflowId, status.WorkflowName, status.Mode, status.Stage, ConvertTo53(status.CurrentStepStatus),
+            return new JalneBex.Execution.Statuses.WorkflowStatus(status.RunId, status.WorkflowId, status.WorkflowName, (JalneBex.Execution.Statuses.ExecutionMode)status.Mode, (JalneBex.Execution.Statuses.ExecutionStage)status.Stage, ConvertTo53(status.CurrentStepStatus),
                                                  from stepStatus in status.StepStatuses select ConvertTo53(stepStatus), status.ErrorMessage,
                                                  status.ServiceId, status.ServiceName, status.IsScheduled, status.StartTime, status.EndTime);
         }
@@ -587,8 +587,8 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             if (status == null) return null;
             // The constructor arguments are positional, so swapping two same-typed values, such as
             // the source and target connection ids, would compile and convert wrongly.
-            return new JalneBex.Execution.Statuses.WorkflowStepStatus(status.StepRunId, status.StepId, status.StepName, status.StepType,
-                                                     status.SourceConnectionId, status.SourceConnectionName, status.TargetConnectionId, status.TargetConnectionName, status.Stage,
+            return new JalneBex.Execution.Statuses.WorkflowStepStatus(status.StepRunId, status.StepId, status.StepName, (JalneBex.Common.Configuration.SyncSettingsType)status.StepType,
+                                                     status.SourceConnectionId, status.SourceConnectionName, status.TargetConnectionId, status.TargetConnectionName, (JalneBex.Execution.Statuses.ExecutionStage)status.Stage,
                                                      ConvertTo53(status.Counters), status.ErrorMessage, status.StartTime, status.EndTime);
         }
 #endif
@@ -603,7 +603,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
 			// constructor's parameter order exactly.
 			return new JalneBex.Execution.Statuses.MappingStatus(status.RunId, status.IsUnmappingRun, status.LinkedConnectionsPairId, status.LinkedObjectTypesPairId,
 												status.Connection1Id, status.Connection2Id, status.ConnectionName(status.Connection1Id), status.ConnectionName(status.Connection2Id),
-												status.ObjectType(status.Connection1Id), status.ObjectType(status.Connection2Id), status.Mode, status.Stage,
+												status.ObjectType(status.Connection1Id), status.ObjectType(status.Connection2Id), (JalneBex.Execution.Statuses.ExecutionMode)status.Mode, (JalneBex.Execution.Statuses.ExecutionStage)status.Stage,
 												ConvertTo53(status.Counters), status.ErrorMessage, status.ServiceId, status.ServiceName, status.IsScheduled, status.StartTime, status.EndTime);
 		}
 #endif
@@ -690,12 +690,24 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             {
                 Name = status.Name,
                 ErrorDetails = status.ErrorDetails,
-                Result = status.Result
+                Result = (QuestModel.ServiceHostOpeningResult)status.Result
             };
         }
 #endif
 
         #region Public methods of ConvertFrom53
+
+#if QC53_CONTRACTS
+        /// <summary>Converts IConnectionParameterCollection of JalneBex.ConnectorModel to ConnectionParameterCollection of Torritix.QuickConnect.ServiceModel.Internal</summary>
+        public static IConnectionParameterCollection ConvertFrom53(this QuestUnifiedConnectorModel.IConnectionParameterCollection parameters)
+        {
+            if (parameters == null) return null;
+            var result = new TorritixModel.ConnectionParameterCollection();
+            foreach (var parameter in parameters)
+                result.Add(parameter.Name, parameter.Value);
+            return result;
+        }
+#endif
 
         /// <summary>Converts SystemEntry of JalneBex.ConnectorModel to SystemEntry of Torritix.QuickConnect.UnifiedConnectorModel</summary>
         public static SystemEntry ConvertFrom53(this QuestUnifiedConnectorModel.SystemEntry systemEntry53)
@@ -727,7 +739,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             // A scope entry with a null Container still converts, because the ContainerEntry
             // overload returns null for null. The Type value is passed through unchanged.
             return new ScopeEntry(scopeEntry53.Container.ConvertFrom53(),
-                                  scopeEntry53.Type);
+                                  (ScopeEntryType)scopeEntry53.Type);
         }
 #endif
 
@@ -913,7 +925,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             {
                 SourceObject = ConvertFrom53(syncHistoryOperation.SourceObject),
                 TargetObject = ConvertFrom53(syncHistoryOperation.TargetObject),
-                MappingType = syncHistoryOperation.MappingType,
+                MappingType = (TorritixModel.QcMappingType)syncHistoryOperation.MappingType,
                 Id = syncHistoryOperation.Id,
                 MappingRunId = syncHistoryOperation.MappingRunId,
                 WorkflowRunId = syncHistoryOperation.WorkflowRunId,
@@ -956,7 +968,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                 var result = new TorritixModel.TestModeMappingOperation(op.Connection1Id, op.Connection2Id);
                 result.SourceObject = ConvertFrom53(op.SourceObject);
                 result.TargetObject = ConvertFrom53(op.TargetObject);
-                result.MappingType = op.MappingType;
+                result.MappingType = (TorritixModel.QcMappingType)op.MappingType;
                 result.IsAlreadyMapped = op.IsAlreadyMapped;
                 result.SourceObjectId = op.SourceObjectId;
                 result.TargetObjectId = op.TargetObjectId;
@@ -987,7 +999,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                 WorkflowStepRunId = syncHistoryOperation.WorkflowStepRunId,
                 SourceConnectionId = syncHistoryOperation.SourceConnectionId,
                 TargetConnectionId = syncHistoryOperation.TargetConnectionId,
-                Type = syncHistoryOperation.Type,
+                Type = (TorritixModel.OperationType)syncHistoryOperation.Type,
                 OperationRequest = ConvertFrom53(syncHistoryOperation.OperationRequest),
                 BackSyncRequest = ConvertFrom53(syncHistoryOperation.BackSyncRequest),
                 ErrorMessage = syncHistoryOperation.ErrorMessage,
@@ -1021,7 +1033,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                     OperationId = op.OperationId,
                     SourceConnectionId = op.SourceConnectionId,
                     TargetConnectionId = op.TargetConnectionId,
-                    Type = op.Type,
+                    Type = (TorritixModel.OperationType)op.Type,
                     OperationRequest = ConvertFrom53(op.OperationRequest),
                     BackSyncRequest = ConvertFrom53(op.BackSyncRequest)
                 };
@@ -1073,7 +1085,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             if (filter == null) return null;
             // The nested filter converts with the PropertyFilter overload, so a null inner filter
             // becomes null.
-            return new TorritixModel.OperationPropertyFilter(filter.Filter.ConvertFrom53(), filter.FilteredSide);
+            return new TorritixModel.OperationPropertyFilter(filter.Filter.ConvertFrom53(), (TorritixModel.OperationSide)filter.FilteredSide);
         }
 #endif
 
@@ -1204,7 +1216,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
         public static TorritixModel.ObjectsCounterDescriptor ConvertFrom53(this JalneBex.Counters.ObjectsCounterDescriptor descriptor)
         {
             if(descriptor == null) return null;
-            return new TorritixModel.ObjectsCounterDescriptor(descriptor.CounterType, descriptor.ConnectionId);
+            return new TorritixModel.ObjectsCounterDescriptor((TorritixModel.QcCounterType)descriptor.CounterType, descriptor.ConnectionId);
         }
 #endif
 
@@ -1213,7 +1225,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
         public static TorritixModel.OperationsCounterDescriptor ConvertFrom53(this JalneBex.Counters.OperationsCounterDescriptor descriptor)
         {
             if (descriptor == null) return null;
-            return new TorritixModel.OperationsCounterDescriptor(descriptor.CounterType);
+            return new TorritixModel.OperationsCounterDescriptor((TorritixModel.QcCounterType)descriptor.CounterType);
         }
 #endif
 

@@ -58,6 +58,13 @@ namespace JalneBex.Common.Configuration
         public int RetryCount { get; set; }
 
         /// <summary>
+        /// The extension that transforms the password before it is set, as the XML content of the
+        /// rule's passwordTransformationExtension element; null when the rule has none. This model
+        /// carries it without running it.
+        /// </summary>
+        public string PasswordTransformationExtension { get; set; }
+
+        /// <summary>
         /// Empty Constructor. A default GUID is auto generated.
         /// </summary>
         public PasswordSynchronizationRule()
@@ -104,6 +111,8 @@ namespace JalneBex.Common.Configuration
                             this.LinkedObjectTypesPairId = new Guid( reader.ReadString() );
                         else if ( reader.Name == "script-text" )
                             this.ScriptText = reader.ReadString();
+                        else if ( reader.Name == "passwordTransformationExtension" )
+                            this.PasswordTransformationExtension = reader.ReadInnerXml();
                         else if (reader.Name == "retry-count")
                         {
                             // A missing or unparsable number resets RetryCount to 0, which equals
@@ -137,6 +146,12 @@ namespace JalneBex.Common.Configuration
             // Written with the current culture, while int.TryParse reads it with the current
             // culture as well.
             writer.WriteElementString( "retry-count", RetryCount.ToString() );
+            if ( this.PasswordTransformationExtension != null )
+            {
+                writer.WriteStartElement( "passwordTransformationExtension" );
+                writer.WriteRaw( this.PasswordTransformationExtension );
+                writer.WriteEndElement();
+            }
 
             writer.WriteEndElement();
         }

@@ -67,6 +67,16 @@ namespace JalneBex.Common.Operations
         string ErrorMessage { get; }
     }
 
+    /// <summary>
+    /// The result of an operation as sync history returns it.
+    /// </summary>
+    public interface IOperationResult : IOperationResult<IOperation>
+    {
+        SystemEntry ResultObject { get; }
+
+        SystemEntry BackSyncResultObject { get; }
+    }
+
     public interface IRefAttributeOperationValue
     {
         SystemEntry ValueSystemEntry { get; }

@@ -36,6 +36,25 @@ namespace JalneBex.Common.Schema
         }
 
         /// <summary>
+        /// Builds the schema from class definitions whose attributes come separately, keyed by
+        /// class name; a class with no entry keeps the attributes it has.
+        /// </summary>
+        public static Schema CreateSchema(IEnumerable<ClassSchemaDefinition> classes,
+                                          IDictionary<string, IEnumerable<AttributeSchemaDefinition>> attributes)
+        {
+            foreach (ClassSchemaDefinition definition in classes)
+            {
+                IEnumerable<AttributeSchemaDefinition> classAttributes;
+                if (attributes.TryGetValue(definition.Name, out classAttributes))
+                {
+                    foreach (AttributeSchemaDefinition attribute in classAttributes)
+                        definition.Attributes.Add(attribute);
+                }
+            }
+            return CreateSchema(classes);
+        }
+
+        /// <summary>
         /// Copies the schema into a new, mutable definition collection keyed case-insensitively by
         /// class name. The schema itself is not changed.
         /// </summary>

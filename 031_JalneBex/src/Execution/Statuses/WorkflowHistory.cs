@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 
+using JalneBex.Common.Configuration;
 using JalneBex.Counters;
 
 namespace JalneBex.Execution.Statuses
@@ -54,13 +55,34 @@ namespace JalneBex.Execution.Statuses
 		[DataMember]
 		private readonly string errorMessage;
 
+		[DataMember]
+		private readonly Guid serviceId;
+
+		[DataMember]
+		private readonly string serviceName;
+
+		[DataMember]
+		private readonly bool isScheduled;
+
+		[DataMember]
+		private readonly DateTime startTime;
+
+		[DataMember]
+		private readonly DateTime endTime;
+
 		public MappingStatus(long runId, bool isUnmappingRun, Guid connectionsPairId, Guid typesPairId,
 			Guid connection1Id, Guid connection2Id, string connection1Name, string connection2Name,
 			string objectType1, string objectType2, ExecutionMode mode, ExecutionStage stage,
-			QcCounterCollection counters, string errorMessage)
+			QcCounterCollection counters, string errorMessage,
+			Guid serviceId, string serviceName, bool isScheduled, DateTime startTime, DateTime endTime)
 		{
 			this.runId = runId;
 			this.isUnmappingRun = isUnmappingRun;
+			this.serviceId = serviceId;
+			this.serviceName = serviceName;
+			this.isScheduled = isScheduled;
+			this.startTime = startTime;
+			this.endTime = endTime;
 
 			this.connectionsPairId = connectionsPairId;
 
@@ -119,6 +141,17 @@ namespace JalneBex.Execution.Statuses
 		public QcCounterCollection Counters { get { return counters; } }
 
 		public string ErrorMessage { get { return errorMessage; } }
+
+		public Guid ServiceId { get { return serviceId; } }
+
+		public string ServiceName { get { return serviceName; } }
+
+		public bool IsScheduled { get { return isScheduled; } }
+
+		public DateTime StartTime { get { return startTime; } }
+
+		/// <summary>DateTime.MinValue until the run is finished.</summary>
+		public DateTime EndTime { get { return endTime; } }
 	}
 
 	[DataContract]
@@ -154,11 +187,36 @@ namespace JalneBex.Execution.Statuses
 		/// </summary>
 		private WorkflowStepStatusCollection stepStatuses;
 
-		public WorkflowStatus(long runId, Guid workflowId, ExecutionMode mode, ExecutionStage stage,
-			WorkflowStepStatus currentStepStatus, System.Collections.Generic.IEnumerable<WorkflowStepStatus> stepStatuses, string errorMessage)
+		[DataMember]
+		private readonly string workflowName;
+
+		[DataMember]
+		private readonly Guid serviceId;
+
+		[DataMember]
+		private readonly string serviceName;
+
+		[DataMember]
+		private readonly bool isScheduled;
+
+		[DataMember]
+		private readonly DateTime startTime;
+
+		[DataMember]
+		private readonly DateTime endTime;
+
+		public WorkflowStatus(long runId, Guid workflowId, string workflowName, ExecutionMode mode, ExecutionStage stage,
+			WorkflowStepStatus currentStepStatus, System.Collections.Generic.IEnumerable<WorkflowStepStatus> stepStatuses, string errorMessage,
+			Guid serviceId, string serviceName, bool isScheduled, DateTime startTime, DateTime endTime)
 		{
 			this.runId = runId;
 			this.workflowId = workflowId;
+			this.workflowName = workflowName;
+			this.serviceId = serviceId;
+			this.serviceName = serviceName;
+			this.isScheduled = isScheduled;
+			this.startTime = startTime;
+			this.endTime = endTime;
 
 			this.mode = mode;
 			this.stage = stage;
@@ -172,6 +230,19 @@ namespace JalneBex.Execution.Statuses
 		public long RunId { get { return runId; } }
 
 		public Guid WorkflowId { get { return workflowId; } }
+
+		public string WorkflowName { get { return workflowName; } }
+
+		public Guid ServiceId { get { return serviceId; } }
+
+		public string ServiceName { get { return serviceName; } }
+
+		public bool IsScheduled { get { return isScheduled; } }
+
+		public DateTime StartTime { get { return startTime; } }
+
+		/// <summary>DateTime.MinValue until the run is finished.</summary>
+		public DateTime EndTime { get { return endTime; } }
 
 		public ExecutionStage Stage { get { return stage; } }
 
@@ -228,11 +299,36 @@ namespace JalneBex.Execution.Statuses
 		[DataMember]
 		private readonly string errorMessage;
 
-		public WorkflowStepStatus(long stepRunId, Guid stepId, string sourceConnectionName,
-			string targetConnectionName, ExecutionStage stage, QcCounterCollection counters, string message)
+		[DataMember]
+		private readonly string stepName;
+
+		[DataMember]
+		private readonly SyncSettingsType stepType;
+
+		[DataMember]
+		private readonly Guid sourceConnectionId;
+
+		[DataMember]
+		private readonly Guid targetConnectionId;
+
+		[DataMember]
+		private readonly DateTime startTime;
+
+		[DataMember]
+		private readonly DateTime endTime;
+
+		public WorkflowStepStatus(long stepRunId, Guid stepId, string stepName, SyncSettingsType stepType,
+			Guid sourceConnectionId, string sourceConnectionName, Guid targetConnectionId, string targetConnectionName,
+			ExecutionStage stage, QcCounterCollection counters, string message, DateTime startTime, DateTime endTime)
 		{
 			this.stepRunId = stepRunId;
 			this.stepId = stepId;
+			this.stepName = stepName;
+			this.stepType = stepType;
+			this.sourceConnectionId = sourceConnectionId;
+			this.targetConnectionId = targetConnectionId;
+			this.startTime = startTime;
+			this.endTime = endTime;
 			this.sourceConnectionName = sourceConnectionName;
 			this.targetConnectionName = targetConnectionName;
 			this.stage = stage;
@@ -247,6 +343,18 @@ namespace JalneBex.Execution.Statuses
 		public string SourceConnectionName { get { return sourceConnectionName; } }
 
 		public string TargetConnectionName { get { return targetConnectionName; } }
+
+		public string StepName { get { return stepName; } }
+
+		public SyncSettingsType StepType { get { return stepType; } }
+
+		public Guid SourceConnectionId { get { return sourceConnectionId; } }
+
+		public Guid TargetConnectionId { get { return targetConnectionId; } }
+
+		public DateTime StartTime { get { return startTime; } }
+
+		public DateTime EndTime { get { return endTime; } }
 
 		public ExecutionStage Stage { get { return stage; } }
 

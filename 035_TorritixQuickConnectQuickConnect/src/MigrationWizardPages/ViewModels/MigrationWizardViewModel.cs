@@ -4,7 +4,6 @@ using Torritix.QuickConnect.QuickConnectMigration.MigrationWizardPages.Configura
 using Torritix.QuickConnect.QuickConnectMigration.MigrationWizardPages.MiscClasses;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.UI.UICommon.MVVMCommon;
-using Torritix.QuickConnect.UI.UICommon.ViewModels;
 using Torritix.QuickConnect.UI.UICommon.Wizard;
 using Torritix.QuickConnect.Migration;
 using Torritix.QuickConnect.QuickConnectMigration.MigrationWizardPages.Configuration5x;
@@ -36,14 +35,14 @@ namespace Torritix.QuickConnect.QuickConnectMigration.MigrationWizardPages.ViewM
                     // returned for the source from then on.
                     switch (MigrationSource)
                     {
-                        case MigrationSources.Configuration50:
-                        case MigrationSources.Configuration51:
-                        case MigrationSources.Configuration52:
-                        case MigrationSources.Configuration53:
+                        case MigrationSources.QC50:
+                        case MigrationSources.QC51:
+                        case MigrationSources.QC52:
+                        case MigrationSources.QC53:
                             initialNextPage = new CodeFileAvailabilityPage() { DataContext = new CodeFileAvailability5xViewModel(this, migrationProcessPage) };
                             break;
 
-                        case MigrationSources.Configuration54:
+                        case MigrationSources.QC54:
                             initialNextPage = new CodeFileAvailability54Page() { DataContext = new CodeFileAvailability54ViewModel(this, migrationProcessPage) };
                             break;
                     }

@@ -36,7 +36,7 @@ namespace Torritix.QuickConnect.QuickConnectMigration.MigrationWizardPages.ViewM
             else
             {
                 this.Message = "Unknown item";
-                this.MessageType = MigrationMessageType.Info;
+                this.MessageType = MigrationMessageType.Information;
             }
 
             Notify("Message");
@@ -53,22 +53,22 @@ namespace Torritix.QuickConnect.QuickConnectMigration.MigrationWizardPages.ViewM
         {
             // A Progress item named "Users" at 3 of 10 reads "Importing Users: 3 of 10". Fail is
             // the only state reported as Error, and any other state shows just the name.
-            if (item.State == ContinuousMigrationItem.ItemState.Running)
+            if (item.State == ContinuousMigrationItem.ItemState.Start)
             {
                 this.Message = string.Format("Importing {0}: Getting data…", item.Name);
-                this.MessageType = MigrationMessageType.Info;
+                this.MessageType = MigrationMessageType.Information;
             }
-            else if (item.State == ContinuousMigrationItem.ItemState.Progress)
+            else if (item.State == ContinuousMigrationItem.ItemState.InProgress)
             {
                 this.Message = string.Format("Importing {0}: {1} of {2}", item.Name, item.CurrentItem, item.Count);
-                this.MessageType = MigrationMessageType.Info;
+                this.MessageType = MigrationMessageType.Information;
             }
-            else if (item.State == ContinuousMigrationItem.ItemState.Done)
+            else if (item.State == ContinuousMigrationItem.ItemState.Complete)
             {
                 this.Message = string.Format("Imported {0}: {1}", item.Name, item.CurrentItem);
-                this.MessageType = MigrationMessageType.Info;
+                this.MessageType = MigrationMessageType.Information;
             }
-            else if (item.State == ContinuousMigrationItem.ItemState.Fail)
+            else if (item.State == ContinuousMigrationItem.ItemState.Error)
             {
                 this.Message = string.Format("{0} failed: {1}", item.Name, item.Error);
                 this.MessageType = MigrationMessageType.Error;
@@ -76,7 +76,7 @@ namespace Torritix.QuickConnect.QuickConnectMigration.MigrationWizardPages.ViewM
             else
             {
                 this.Message = string.Format("{0}", item.Name);
-                this.MessageType = MigrationMessageType.Info;
+                this.MessageType = MigrationMessageType.Information;
             }
         }
     }

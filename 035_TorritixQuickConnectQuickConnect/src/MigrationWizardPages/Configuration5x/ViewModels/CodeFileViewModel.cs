@@ -83,13 +83,13 @@ namespace Torritix.QuickConnect.QuickConnectMigration.MigrationWizardPages.Confi
                     filePassword = null;
                 // Each save replaces the model's shared key. The key is stored on the model before
                 // being written, so the model and the file hold the same value.
-                model .SharedKey = MigrationWizardUtils.CreateSharedKey();
+                model .SharedKey = DbWizardUtils.CreateSharedKey();
                 var file = new CodeFile();
                 file.ConfigurationDb = model.ConfigurationDb;
                 file.ExecutionDb = model.ExecutionDb;
                 file.DataSource = model.SQLServer;
                 file.EncryptionKey = model.SharedKey;
-                MigrationWizardUtils.SaveCodeFile(CodeFileName, filePassword, file);
+                DbWizardUtils.SaveCodeFile(CodeFileName, filePassword, file);
                 return true;
             }
             catch (Exception ex)

@@ -90,7 +90,7 @@ namespace Torritix.QuickConnect.QuickConnectMigration.MigrationWizardPages.Confi
 			ServiceModel.Internal.CodeFile codeFile;
 			string title;
 			string message;
-			if (MigrationWizardUtils.TryReadCodeFile(CodeFileName, password, out codeFile, out title, out message))
+			if (ServiceModel.Internal.DbWizardUtils.TryReadCodeFile(CodeFileName, password, out codeFile, out title, out message))
 			{
 				model.ConfigurationDb = codeFile.ConfigurationDb;
 				model.ExecutionDb = codeFile.ExecutionDb;

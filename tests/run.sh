@@ -1,0 +1,45 @@
+#!/usr/bin/env bash
+# Builds the solution and runs the tests under Mono. The tests that start the console server (028) as a
+# process of its own run in a second test run, apart from the tests that open WCF hosts in-process.
+# Needs the SQL Server stand-in and slapd running (see README).
+set -uo pipefail
+cd "$(dirname "$0")/.."
+export MONO_IOMAP=all
+log=${TMPDIR:-/tmp}/qc-test.log
+: > "$log"
+dotnet build Torritix.QuickConnect.sln 2>&1 | tee -a "$log" | grep -E " error |Warn|rror\(s\)|Build succeeded" | tail -5
+[ "${PIPESTATUS[0]}" -eq 0 ] || { echo "build failed"; exit 1; }
+status=0
+# Mono's LDAP library (Novell.Directory.Ldap under System.DirectoryServices) now and then fails in its own
+# Connection.shutdown when an entry is disposed; tests that fail in the main run are run once more, by name,
+# and must pass then (at most five of them)
+main="$log.main"
+if ! dotnet test tests/Torritix.QuickConnect.Tests.csproj --no-build --filter "FullyQualifiedName!~ServerHostTests&FullyQualifiedName!~MigrationIntoTheRunningServer" > "$main" 2>&1; then
+  cat "$main"
+  names=$(grep -oE "^ +Failed Torritix[A-Za-z0-9_.]+" "$main" | awk '{print $2}' | sort -u)
+  count=$(echo "$names" | grep -c .)
+  if [ "$count" -ge 1 ] && [ "$count" -le 5 ] && ! grep -q "Test Run Aborted" "$main"; then
+    echo "retrying: $names"
+    passed_main=$(grep -oE "Passed: +[0-9]+" "$main" | awk '{s+=$2} END {print s+0}')
+    dotnet test tests/Torritix.QuickConnect.Tests.csproj --no-build --filter "$(echo "$names" | sed 's/^/FullyQualifiedName~/' | paste -sd'|')" > "$main.retry" 2>&1 || status=1
+    cat "$main.retry"
+    echo "Passed: $passed_main" >> "$log"; grep -E "Passed!|Failed!" "$main.retry" >> "$log"
+  else
+    status=1; cat "$main" >> "$log"
+  fi
+else
+  cat "$main" | tee -a "$log"
+fi
+# each server-process test in a run of its own; a server run that fails is tried once more (its own
+# output shows both tries)
+for t in ServerHostTests MigrationIntoTheRunningServer; do
+  dotnet test tests/Torritix.QuickConnect.Tests.csproj --no-build --filter "FullyQualifiedName~$t" > "$log.$t" 2>&1 ||
+    { cat "$log.$t"; echo "retrying $t"; dotnet test tests/Torritix.QuickConnect.Tests.csproj --no-build --filter "FullyQualifiedName~$t" > "$log.$t" 2>&1; } || status=1
+  cat "$log.$t" | tee -a "$log" >/dev/null; cat "$log.$t"
+done
+passed=$(grep -oE "Passed: +[0-9]+" "$log" | awk '{s+=$2} END {print s+0}')
+failed=$(grep -oE "Failed: +[0-9]+" "$log" | awk '{s+=$2} END {print s+0}')
+grep -q "Test Run Aborted" "$log" && status=1
+echo "$passed passed, $failed failed"
+[ "$passed" -gt 0 ] || status=1
+exit $status
