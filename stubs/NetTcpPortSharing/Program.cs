@@ -89,7 +89,10 @@ namespace NetTcpPortSharing
                     var preamble = new MemoryStream();
                     var via = ReadVia(stream, preamble);
                     Uri target;
-                    if (via == null || !table.TryGetValue(via.AbsolutePath.TrimEnd('/'), out target))
+                    TcpClient service = null;
+                    // a path that no endpoint names, or whose service host is not open (yet): as Windows'
+                    // service does for a path that no host has registered
+                    if (via == null || !table.TryGetValue(via.AbsolutePath.TrimEnd('/'), out target) || (service = Connect(target)) == null)
                     {
                         var fault = Encoding.UTF8.GetBytes(EndpointNotFound);
                         var record = new MemoryStream();
@@ -99,7 +102,7 @@ namespace NetTcpPortSharing
                         stream.Write(record.ToArray(), 0, (int)record.Length);
                         return;
                     }
-                    using (var service = new TcpClient(target.Host == "localhost" ? "127.0.0.1" : target.Host, target.Port))
+                    using (service)
                     {
                         var serviceStream = service.GetStream();
                         serviceStream.Write(preamble.ToArray(), 0, (int)preamble.Length);
@@ -115,6 +118,18 @@ namespace NetTcpPortSharing
                 catch (SocketException)
                 {
                 }
+            }
+        }
+
+        private static TcpClient Connect(Uri target)
+        {
+            try
+            {
+                return new TcpClient(target.Host == "localhost" ? "127.0.0.1" : target.Host, target.Port);
+            }
+            catch (SocketException)
+            {
+                return null;
             }
         }
 

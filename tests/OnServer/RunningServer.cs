@@ -1,0 +1,146 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.ServiceModel;
+using System.Threading;
+using System.Threading.Tasks;
+using Torritix.QuickConnect.ServiceModel;
+using Torritix.QuickConnect.ServiceModel.Internal;
+using Xunit;
+
+namespace Torritix.QuickConnect.Tests.OnServer
+{
+    /// <summary>
+    /// The console server (part 028) as README starts it, behind the net.tcp port-sharing stand-in, with a registry of
+    /// its own (MONO_REGISTRY_PATH) and new configuration and execution databases on the SQL Server stand-in, made by
+    /// the server itself (CreateDbs through the project's own client). One server for every test of the collection.
+    /// </summary>
+    public sealed class RunningServer : IDisposable
+    {
+        public const string Name = "the running server";
+
+        public static readonly string SqlServer = Environment.GetEnvironmentVariable("QC_SQLSERVER") ?? "127.0.0.1,1433";
+
+        public readonly string Tag = "qcsrv" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        public readonly string Root, ServerExe, Work;
+        public readonly DbConfig ConfigurationDb, ExecutionDb;
+        internal readonly QcClientManagersFactory Clients = new QcClientManagersFactory(new QcServiceConnectionParameters("localhost", 8733));
+
+        private Process portSharing, server;
+
+        public RunningServer()
+        {
+            var root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (root != null && !Directory.Exists(Path.Combine(root.FullName, "028_TorritixQuickConnect"))) root = root.Parent;
+            // a test build outside the repository names it in QC_ROOT
+            Root = root?.FullName ?? Environment.GetEnvironmentVariable("QC_ROOT");
+            ServerExe = Path.Combine(Root, "028_TorritixQuickConnect", "bin", "Debug", "Torritix.QuickConnect.ServerHosts.Console.exe");
+            Work = Path.Combine(Path.GetTempPath(), Tag);
+            Directory.CreateDirectory(Work);
+            ConfigurationDb = Db(Tag + "config");
+            ExecutionDb = Db(Tag + "exec");
+
+            try
+            {
+                portSharing = Start(Path.Combine(Root, "stubs", "NetTcpPortSharing", "bin", "Debug", "NetTcpPortSharing.exe"), "\"" + ServerExe + ".config\"");
+                WaitFor(portSharing, "started");
+                StartServer();
+                Call(() => { using (var client = Clients.CreateQcServiceConfigurationClient()) client.Client.CreateDbs(ConfigurationDb, ExecutionDb); });
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
+        }
+
+        public static DbConfig Db(string name) => new DbConfig { DataSource = SqlServer, Database = name, UserId = "sa", ClearTextPassword = "x" };
+
+        /// <summary>Under Mono a thread that opened a WCF channel keeps an ambient transaction (tests/SqlServerStandIn): client calls run on a thread of their own.</summary>
+        public static void OnOwnThread(Action work) => Task.Factory.StartNew(work, TaskCreationOptions.LongRunning).GetAwaiter().GetResult();
+
+        /// <summary>A client call on its own thread, tried again while the server's hosts are still opening.</summary>
+        public static void Call(Action call)
+        {
+            for (int i = 0; ; i++)
+            {
+                try
+                {
+                    OnOwnThread(call);
+                    return;
+                }
+                catch (Exception e) when (i < 60 && (e is EndpointNotFoundException || e.Message.EndsWith("/EndpointNotFound")))
+                {
+                    Thread.Sleep(500);
+                }
+            }
+        }
+
+        public static T Call<T>(Func<T> call)
+        {
+            T result = default(T);
+            Call(() => { result = call(); });
+            return result;
+        }
+
+        /// <summary>Enter stops the server; it is started again on the same databases and registry.</summary>
+        public void Restart()
+        {
+            StopServer();
+            StartServer();
+            Call(() => { using (var client = Clients.CreateQcServiceConfigurationClient()) client.Client.GetCurrentConfigurationDb(); });
+        }
+
+        private void StartServer()
+        {
+            server = Start(ServerExe, "");
+            WaitFor(server, "server started");
+        }
+
+        private void StopServer()
+        {
+            if (server == null || server.HasExited) return;
+            server.StandardInput.WriteLine();
+            if (!server.WaitForExit(30000)) server.Kill();
+        }
+
+        public void Dispose()
+        {
+            StopServer();
+            if (portSharing != null && !portSharing.HasExited) portSharing.Kill();
+            OnOwnThread(() =>
+            {
+                foreach (var db in new[] { ConfigurationDb, ExecutionDb })
+                    if (ConfigurationManagers.ConfigManagers.DbConfigurationManager.IsDbExists(db)) ConfigurationManagers.ConfigManagers.DbConfigurationManager.DropDb(db);
+            });
+            Directory.Delete(Work, true);
+        }
+
+        private Process Start(string exe, string arguments)
+        {
+            var start = new ProcessStartInfo("mono", "\"" + exe + "\" " + arguments) { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+            start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Work;
+            return Process.Start(start);
+        }
+
+        private static void WaitFor(Process process, string text)
+        {
+            string line;
+            do
+            {
+                var read = process.StandardOutput.ReadLineAsync();
+                Assert.True(read.Wait(60000), "no output from " + process.StartInfo.Arguments);
+                line = read.Result;
+                Assert.NotNull(line);
+            }
+            while (!line.Contains(text));
+            // the rest of the output is read on, so that the process never waits on a full pipe
+            Task.Run(() => { while (process.StandardOutput.ReadLine() != null) { } });
+        }
+    }
+
+    [CollectionDefinition(RunningServer.Name)]
+    public class RunningServerCollection : ICollectionFixture<RunningServer>
+    {
+    }
+}
