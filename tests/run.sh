@@ -14,7 +14,7 @@ status=0
 # Connection.shutdown when an entry is disposed; tests that fail in the main run are run once more, by name,
 # and must pass then (at most five of them)
 main="$log.main"
-if ! dotnet test tests/Torritix.QuickConnect.Tests.csproj --no-build --filter "FullyQualifiedName!~ServerHostTests&FullyQualifiedName!~MigrationIntoTheRunningServer&FullyQualifiedName!~Tests.OnServer" > "$main" 2>&1; then
+if ! dotnet test tests/Torritix.QuickConnect.Tests.csproj --no-build --filter "FullyQualifiedName!~MigrationIntoTheRunningServer&FullyQualifiedName!~Tests.OnServer" > "$main" 2>&1; then
   cat "$main"
   names=$(grep -oE "^ +Failed Torritix[A-Za-z0-9_.]+" "$main" | awk '{print $2}' | sort -u)
   count=$(echo "$names" | grep -c .)
@@ -32,8 +32,6 @@ else
 fi
 # each server-process test in a run of its own; a server run that fails is tried once more (its own
 # output shows both tries)
-# (ServerHostTests is left out for now: on a fresh SQL stand-in its client call through the port-sharing
-# stand-in fails; run it alone with --filter FullyQualifiedName~ServerHostTests)
 for t in MigrationIntoTheRunningServer Tests.OnServer; do
   dotnet test tests/Torritix.QuickConnect.Tests.csproj --no-build --filter "FullyQualifiedName~$t" > "$log.$t" 2>&1 ||
     { cat "$log.$t"; echo "retrying $t"; dotnet test tests/Torritix.QuickConnect.Tests.csproj --no-build --filter "FullyQualifiedName~$t" > "$log.$t" 2>&1; } || status=1

@@ -17,6 +17,8 @@ using Torritix.QuickConnect.UnifiedConnectorModel;
 using Torritix.QuickConnect.ServiceModel;
 
 using Torritix.QuickConnect.AdsiHelpers;
+// the well-known filters and naming attributes of the directory: one copy, 008's, built into this assembly too
+using Torritix.QuickConnect.Connectors.ArsConnector;
 
 namespace Torritix.QuickConnect.Connectors.AdConnector
 {

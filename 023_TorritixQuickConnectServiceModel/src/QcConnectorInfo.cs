@@ -186,6 +186,8 @@ namespace Torritix.QuickConnect.ServiceModel
 							implementationType = reader.ReadString();
 						else if (reader.Name == "Description")
 							description = reader.ReadString();
+						else if (reader.Name == "ConnectorPath")
+							connectorPath = reader.ReadString();
 						else if (reader.Name == "CanChangeAnchor")
 							canChangeUniqueID = Boolean.Parse(reader.ReadString());
 						else if (reader.Name == "SupportsNamesExceptObjectTypes")
@@ -331,6 +333,9 @@ namespace Torritix.QuickConnect.ServiceModel
 				writer.WriteElementString("Id", id);
 				writer.WriteElementString("Type", type);
 				writer.WriteElementString("Name", name);
+				// the folder the server found the connector in: the console loads the connector's pages from it
+				if (!string.IsNullOrEmpty(connectorPath))
+					writer.WriteElementString("ConnectorPath", connectorPath);
 				// A derived Version is not written. This keeps a sync engine connector following
 				// the current product build after reload instead of pinning the build it was saved
 				// with.

@@ -31,7 +31,6 @@ namespace Torritix.QuickConnect.UI
         private readonly ObservableCollection<MainListItemPagesPresenter> _tabs = new ObservableCollection<MainListItemPagesPresenter>();
         private MainListItemPagesPresenter _selectedTab;
         private ICommand _mailConfigurationsCommand;
-        private ICommand _diagnosticsLoggingCommand;
         private ICommand _serviceConfigurationCommand;
         private ICommand _licenseCommand;
         private ICommand _aboutCommand;
@@ -70,15 +69,6 @@ namespace Torritix.QuickConnect.UI
             {
                 return _mailConfigurationsCommand ?? (_mailConfigurationsCommand = new DelegateCommand<object>(
                     o => CommonDialog.ShowDialog(new MailConfigurationsDialog(), new MailConfigurationsDialogViewModel())));
-            }
-        }
-
-        public ICommand DiagnosticsLoggingCommand
-        {
-            get
-            {
-                return _diagnosticsLoggingCommand ?? (_diagnosticsLoggingCommand = new DelegateCommand<object>(
-                    o => CommonDialog.ShowDialog(new DiagnosticsLoggingDialog(), new DiagnosticsLoggingDialogViewModel())));
             }
         }
 

@@ -6,6 +6,8 @@
 // "Verb-*" pattern) wins, else the verb's generic rule runs on the objects of the noun's kind:
 // Get (Identity or Filter), New, Set, Remove, Enable, Disable, Add (an association entry), Grant;
 // and for an "XMember" noun, the member list of the X object: Get, Add, Remove, Update.
+// A host that no caller has set up is looked up in ExampleServers.xml (embedded), the example
+// Exchange and Lync servers that a process such as the running server finds.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -13,6 +15,7 @@ using System.Linq;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 
 namespace PowerShellStandIn
 {
@@ -114,8 +117,30 @@ namespace PowerShellStandIn
         {
             if (uri == null) return local;
             Shell shell;
-            if (!servers.TryGetValue(uri.Host, out shell))
-                throw new RuntimeException(string.Format("Connecting to remote server {0} failed with the following error message : The WinRM client cannot complete the operation within the time specified.", uri.Host));
+            lock (servers)
+                if (!servers.TryGetValue(uri.Host, out shell) && (shell = ExampleServer(uri.Host)) == null)
+                    throw new RuntimeException(string.Format("Connecting to remote server {0} failed with the following error message : The WinRM client cannot complete the operation within the time specified.", uri.Host));
+            return shell;
+        }
+
+        /// <summary>The server of that host in ExampleServers.xml, set up with its objects; null when there is none.</summary>
+        static Shell ExampleServer(string host)
+        {
+            XElement example;
+            using (var stream = typeof(Shell).Assembly.GetManifestResourceStream("PowerShellStandIn.ExampleServers.xml"))
+                example = XDocument.Load(stream).Root.Elements("server").FirstOrDefault(s => string.Equals((string)s.Attribute("host"), host, StringComparison.OrdinalIgnoreCase));
+            if (example == null) return null;
+            var shell = Server(host);
+            shell.NounPrefix = (string)example.Attribute("nounPrefix") ?? string.Empty;
+            foreach (var move in example.Elements("moveTarget")) shell.MoveTargets[(string)move.Attribute("noun")] = (string)move.Attribute("property");
+            foreach (var o in example.Elements("object"))
+            {
+                var obj = new StoredObject();
+                obj.Kinds.UnionWith(((string)o.Attribute("kinds")).Split(' '));
+                obj["Guid"] = Guid.NewGuid();
+                foreach (var a in o.Attributes().Where(a => a.Name != "kinds")) obj[a.Name.LocalName] = a.Value;
+                shell.Objects.Add(obj);
+            }
             return shell;
         }
 

@@ -173,7 +173,7 @@ namespace SqlServerStandIn
                     var p = new Param { Name = r.BVarChar(), Ordinal = ps.Count };
                     p.Output = (r.Byte() & 1) != 0;
                     p.Type = TdsType.Read(r);
-                    p.Value = p.Type.ReadValue(r);
+                    p.Value = p.Type.ReadValue(r, rpc: true);
                     ps.Add(p);
                 }
                 if (r.More) r.Byte();
@@ -354,6 +354,7 @@ namespace SqlServerStandIn
                     break;
                 case "create": case "drop":
                     if (second == "database") { Database(first.Is("create"), words[2].Text); w.Done(done, 1, 0, 0); return; }
+                    if (first.Is("create") && second == "table") st = TSql.ConstraintCommas(st);
                     if (first.Is("create") && second == "index" && words.Count > 4 && words[3].Is("on"))
                         st = st.Select(t => t == words[2] ? new Tok(TokKind.QId, words[4].Text + "_" + words[2].Text) : t).ToList();
                     break;

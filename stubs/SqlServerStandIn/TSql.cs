@@ -314,6 +314,38 @@ namespace SqlServerStandIn
             return t;
         }
 
+        /// <summary>SQL Server takes a table constraint right after the last column, with no comma before it; PostgreSQL
+        /// needs the comma.</summary>
+        public static List<Tok> ConstraintCommas(List<Tok> t)
+        {
+            var r = new List<Tok>();
+            int depth = 0;
+            Tok prev = null;
+            for (int i = 0; i < t.Count; i++)
+            {
+                var k = t[i];
+                if (depth == 1 && k.Is("constraint") && prev != null && prev.Kind != TokKind.Comma && prev.Kind != TokKind.LParen && TableConstraint(t, i))
+                    r.Add(new Tok(TokKind.Comma, ","));
+                if (k.Kind == TokKind.LParen) depth++;
+                if (k.Kind == TokKind.RParen) depth--;
+                r.Add(k);
+                if (k.Kind != TokKind.Ws) prev = k;
+            }
+            return r;
+        }
+
+        /// <summary>CONSTRAINT name PRIMARY KEY|UNIQUE|FOREIGN KEY [CLUSTERED] ( : a table's constraint, not a column's.</summary>
+        static bool TableConstraint(List<Tok> t, int i)
+        {
+            int j = Next(t, Next(t, i));
+            if (j >= t.Count) return false;
+            if (t[j].Is("primary") || t[j].Is("foreign")) j = Next(t, j);
+            else if (!t[j].Is("unique")) return false;
+            j = Next(t, j);
+            while (j < t.Count && (t[j].Is("clustered") || t[j].Is("nonclustered"))) j = Next(t, j);
+            return j < t.Count && t[j].Kind == TokKind.LParen;
+        }
+
         /// <summary>Column definitions of a CREATE TABLE: (name, T-SQL type), in order.</summary>
         public static List<(string name, string type)> Columns(List<Tok> t)
         {

@@ -177,7 +177,9 @@ namespace SqlServerStandIn
             return t;
         }
 
-        public object ReadValue(TdsReader r)
+        /// <summary>A value after its type info: in a row (bulk load) or, with <paramref name="rpc"/>, as an RPC parameter,
+        /// where text, ntext and image have no text pointer, only their length.</summary>
+        public object ReadValue(TdsReader r, bool rpc = false)
         {
             switch (Id)
             {
@@ -192,6 +194,11 @@ namespace SqlServerStandIn
                     }
                 case Text: case NText: case Image:
                     {
+                        if (rpc)
+                        {
+                            int length = r.Int();
+                            return length == -1 ? null : Decode(r.Bytes(length));
+                        }
                         int ptr = r.Byte();
                         if (ptr == 0) return null;
                         r.Bytes(ptr + 8);

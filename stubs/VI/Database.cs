@@ -39,7 +39,13 @@ namespace VI.DB
         public static InMemoryDatabase Find(string server, string database)
         {
             InMemoryDatabase db;
-            lock (_registry) { return _registry.TryGetValue(server + "/" + database, out db) ? db : null; }
+            lock (_registry)
+            {
+                if (_registry.TryGetValue(server + "/" + database, out db)) return db;
+                // the example database, where no caller has defined one under its name
+                return string.Equals(server, ExampleDatabase.Server, StringComparison.OrdinalIgnoreCase)
+                    && string.Equals(database, ExampleDatabase.Name, StringComparison.OrdinalIgnoreCase) ? ExampleDatabase.Create() : null;
+            }
         }
 
         /// <summary>Defines a table; displayColumn gives an object's display text (else its key).</summary>

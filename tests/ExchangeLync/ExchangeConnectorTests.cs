@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Management.Automation.Runspaces;
-using System.Reflection;
 using PowerShellStandIn;
 using Torritix.QuickConnect.Connectors.ExchangeConnector;
 using Torritix.QuickConnect.Connectors.ExchangeConnectorUI;
@@ -28,7 +26,7 @@ namespace Torritix.QuickConnect.Tests.ExchangeLync
             Shell.Reset();
             shell = Shell.Server(Host);
             shell.Add("ExchangeServer", "Identity", "EXCH01", "Fqdn", Host, "AdminDisplayVersion", "Version 14.3 (Build 123.4)", "Domain", "example.test");
-            shell.Add("ADServerSettings", "DefaultGlobalCatalog", "dc01.example.test", "DefaultConfigurationDomainController", "dc01.example.test");
+            shell.Add("ADServerSettings", "DefaultGlobalCatalog", "nowhere.example.test", "DefaultConfigurationDomainController", "localhost", "DefaultPreferredDomainControllers", new System.Collections.ArrayList());
             shell.Add("User", "Identity", "example.test/Users/Ann Lee", "Name", "Ann Lee", "SamAccountName", "ann", "Guid", annGuid);
             var bob = shell.Add("User", "Identity", "example.test/Users/Bob Ray", "Name", "Bob Ray", "SamAccountName", "bob", "Guid", bobGuid,
                 "Alias", "bob", "DisplayName", "Bob Ray", "PrimarySmtpAddress", "bob@example.test", "EmailAddresses", new[] { "SMTP:bob@example.test", "smtp:rb@example.test" },
@@ -45,9 +43,7 @@ namespace Torritix.QuickConnect.Tests.ExchangeLync
             var connection = new Connection { Name = "Exchange", ConnectorId = "ExchangeConnector" };
             connection.ConnectionParameters.Add(P.ServerName, Host);
             connection.ConnectionParameters.Add(P.AutoSelectServer, "false");
-            connection.ConnectionParameters.Add(P.UseServiceAccount, "false");
-            connection.ConnectionParameters.Add(P.User, "EXAMPLE\\admin");
-            connection.ConnectionParameters.Add(P.Password, "secret", true);
+            connection.ConnectionParameters.Add(P.UseServiceAccount, "true");
             connection.ConnectionParameters.Add(P.AuthenticationType, Authentication.Basic.ToString());
             connection.ConnectionParameters.Add(P.ExchangeVersion, version.ToString());
             return connection;
@@ -58,31 +54,11 @@ namespace Torritix.QuickConnect.Tests.ExchangeLync
             return ConnectorConfigs.Load("012_TorritixQuickConnectConnectors/src/ExchangeConnector/ConnectorConfig.xml");
         }
 
-        /// <summary>
-        /// Connect as far as Mono goes, then the rest of what a successful Connect leaves behind:
-        /// Mono implements no domain-controller locator (DomainController.GetDomainController throws
-        /// NotImplementedException), so the runspace is opened on the server as Connect opens it and
-        /// the controller set as the lookup of the default controllers would find it.
-        /// </summary>
         static Connector Connected()
         {
             var connector = (Connector)NewConnector();
-            Record.Exception(() => connector.Connect(ServerConnection(ExchangeVersion.Exchange_2010).ConnectionParameters));
-            if (connector.IsConnected()) return connector;
-            var connection = typeof(Connector).GetField("connection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(connector);
-            var runspace = RunspaceFactory.CreateRunspace(new WSManConnectionInfo(new Uri("http://" + Host + "/PowerShell/"), "http://schemas.microsoft.com/powershell/Microsoft.Exchange", null));
-            runspace.Open();
-            Set(connection, "runspace", runspace);
-            Set(connection, "isConnect", true);
-            Set(connection, "version", ExchangeVersion.Exchange_2010);
-            Set(connection, "domainControler", "dc01.example.test");
-            Set(connector, "exchangeVersion", ExchangeVersion.Exchange_2010);
+            connector.Connect(ServerConnection(ExchangeVersion.Exchange_2010).ConnectionParameters);
             return connector;
-        }
-
-        static void Set(object target, string field, object value)
-        {
-            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
         }
 
         static ImportContext Import(string objectType, params string[] names)
@@ -110,19 +86,31 @@ namespace Torritix.QuickConnect.Tests.ExchangeLync
         public void ConnectionCheck_FindsTheServerOfTheChosenVersion()
         {
             var connector = NewConnector();
-            var error = Record.Exception(() => connector.Connect(ServerConnection(ExchangeVersion.Exchange_2010).ConnectionParameters));
+            connector.Connect(ServerConnection(ExchangeVersion.Exchange_2010).ConnectionParameters);
 
             var lookup = shell.Received.First(c => c.Name == "Get-ExchangeServer");
             Assert.Equal(Host, lookup["Identity"]);
             Assert.Contains(shell.Received, c => c.Name == "Get-ADServerSettings");
-            if (Type.GetType("Mono.Runtime") == null)
-            {
-                Assert.Null(error);
-                Assert.True(connector.IsConnected());
-            }
+            Assert.True(connector.IsConnected());
 
             var wrongVersion = Assert.ThrowsAny<Exception>(() => NewConnector().Connect(ServerConnection(ExchangeVersion.Exchange_2013).ConnectionParameters));
             Assert.Contains("version", wrongVersion.Message);
+        }
+
+        [Theory]
+        [InlineData("localhost", true)]
+        [InlineData("nowhere.example.test", false)]
+        public void ConnectionCheck_AsksTheDomainControllerOfTheConnection(string domainController, bool connects)
+        {
+            var connection = ServerConnection(ExchangeVersion.Exchange_2010);
+            connection.ConnectionParameters.Add(P.UseDefaultDomainController, "false");
+            connection.ConnectionParameters.Add(P.DomainController, domainController);
+            var connector = NewConnector();
+
+            var error = Record.Exception(() => connector.Connect(connection.ConnectionParameters));
+
+            Assert.Equal(connects, error == null);
+            Assert.Equal(connects, connector.IsConnected());
         }
 
         [Fact]
@@ -153,7 +141,7 @@ namespace Torritix.QuickConnect.Tests.ExchangeLync
             Assert.Equal("2147483648", mailbox.Attributes["ProhibitSendQuota"].GetStringValue());
             var get = shell.Received.First(c => c.Name == "Get-Mailbox");
             Assert.Equal("Unlimited", get["ResultSize"]);
-            Assert.Equal("dc01.example.test", get["DomainController"]);
+            Assert.Equal("localhost", get["DomainController"]);
         }
 
         [Fact]

@@ -53,6 +53,37 @@ namespace Torritix.QuickConnect.Tests.JalneBex
         }
 
         [Fact]
+        public void A53SharedKeyDecryptsItsConnectionsInTheCurrentModel()
+        {
+            // the migration hands the 5.x key string to the current AlgorithmFactory and decrypts the 5.x connections' parameters with it
+            var old = new global::JalneBex.Common.Configuration.Connection { Name = "HR" };
+            old.ConnectionParameters.Add("password", "pässwörd", true);
+            using (var key = global::JalneBex.Common.Cryptography.AlgorithmFactory.CreateAes256Algorithm())
+            using (var encryption = global::JalneBex.Common.Cryptography.Encryption.CreateNewEncryption(key))
+            {
+                encryption.EncryptConnectionParameters(old.ConnectionParameters);
+                var current = CurrentXml.CreateFromXmlString<Current.Connection>(Qc53Xml.GetXmlRepresentation(old));
+                using (var restored = Current.AlgorithmFactory.CreateFromString(Qc53Xml.GetXmlRepresentation(key)))
+                using (var decryption = Current.Encryption.CreateNewEncryption(restored))
+                {
+                    decryption.DecryptConnectionParameters(current.ConnectionParameters);
+                    Assert.Equal("pässwörd", current.ConnectionParameters["password"].Value);
+                }
+            }
+        }
+
+        [Fact]
+        public void ConnectorInfoKeepsTheConnectorsImplementationBesideTheConsolesPages()
+        {
+            // the current model writes the console's page settings among the connector's own; a 5.3 client gets the connector's
+            var current = CurrentXml.CreateFromXmlString<Torritix.QuickConnect.ServiceModel.QcConnectorInfo>(
+                "<ConnectorInfo><Id>AD</Id><ImplementationDll>Ad.dll</ImplementationDll><ImplementationType>Ad.Impl</ImplementationType><SupportsContainers>true</SupportsContainers>" +
+                "<UIConfiguration><ImplementationDll>AdUI</ImplementationDll><ImplementationType>AdUI.Pages</ImplementationType></UIConfiguration></ConnectorInfo>");
+            var old = Qc53Xml.CreateFromXmlString<ConnectorInfo>(CurrentXml.GetXmlRepresentation(current));
+            Assert.Equal(new object[] { "AD", "Ad.dll", "Ad.Impl", true }, new object[] { old.Id, old.ImplementationDll, old.ImplementationType, old.SupportsContainers });
+        }
+
+        [Fact]
         public void MailConfigCrossesBetweenTheModelsWithItsEncryptedPassword()
         {
             var password = new Current.SecureParameter { EncryptedValue = new byte[] { 1, 2, 3, 250 } };

@@ -14,6 +14,7 @@ using Torritix.QuickConnect.QcProjects.QcPasswordService;
 using Torritix.QuickConnect.QcProjects.Tables;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
+using Torritix.QuickConnect.UnifiedConnectorModel.Internal;
 using Xunit;
 
 namespace Torritix.QuickConnect.Tests.Migration
@@ -43,14 +44,15 @@ namespace Torritix.QuickConnect.Tests.Migration
         }
 
         /// <summary>A connection, a workflow with a post-sync script, its schedule on an unknown service and a password sync rule.</summary>
-        public static (Connection52 Connection, Workflow52 Workflow, PasswordSynchronizationRule52 Rule) Configuration(DbConfig db)
+        public static (Connection52 Connection, Workflow52 Workflow, PasswordSynchronizationRule52 Rule) Configuration(DbConfig db, bool activeSchedule = true, params string[] ldapParameters)
         {
             var old = NewDb(db);
             ConfigManagers.DbConfigurationManager.CreateDbContent(db, db, Guid.NewGuid(),
                 new ServiceInstanceInfo { ServiceId = Guid.NewGuid(), ComputerName = "old", ServiceVersion = "5.2" }, "key", "hash");
 
             var connection = new Connection52(Guid.NewGuid()) { Name = "LDAP", ConnectorId = "GenericLDAPConnector" };
-            connection.ConnectionParameters.Add("server", "ldap.example.org");
+            if (ldapParameters.Length == 0) ldapParameters = new[] { "server", "ldap.example.org" };
+            for (int i = 0; i < ldapParameters.Length; i += 2) connection.ConnectionParameters.Add(ldapParameters[i], ldapParameters[i + 1]);
             connection.UniqueIdAttributes.Add("entryUUID");
             new ConnectionConfigManager52(old).SaveConnection(connection);
 
@@ -61,23 +63,28 @@ namespace Torritix.QuickConnect.Tests.Migration
             var schedules = new WorkflowScheduleConfigManager(old);
             new WorkflowConfigManager52(old, schedules).SaveWorkflow(workflow);
             schedules.SaveWorkflowSchedule(new WorkflowScheduleConfiguration(workflow.Id,
-                new ScheduleSettings { IsActive = true, ServiceIdToRun = Guid.NewGuid(), Timetable = new DailyTimetable() }));
+                new ScheduleSettings { IsActive = activeSchedule, ServiceIdToRun = Guid.NewGuid(), Timetable = new DailyTimetable() }));
 
             var rule = new PasswordSynchronizationRule52 { SourceConnectionId = connection.Id, TargetConnectionId = Guid.NewGuid(), SourceObjectType = "user", TargetObjectType = "user", ScriptText = "$password" };
             new PasswordStorageManager52(old, old).SaveConfigurationEntry(rule);
             return (connection, workflow, rule);
         }
 
-        /// <summary>The 5.x history tables with a finished run of the workflow (one step) and an unfinished one; gives the finished run's id.</summary>
-        public static long History(DbConfig db, Workflow52 workflow)
+        /// <summary>
+        /// The 5.x history tables with a finished run of the workflow (one step) and an unfinished one; gives the finished run's id.
+        /// Before 5.2 (a password operation's object given, in the XML of its version) the operations table has its 5.0
+        /// layout and the password history (ps_OperationHistory) holds that operation.
+        /// </summary>
+        public static long History(DbConfig db, Workflow52 workflow, string passwordObjectXml = null)
         {
             var runs = new WorkflowRunsTable50();
             var steps = new WorkflowStepRunsTable50(runs);
             var mappingRuns = new MappingRunsTable50();
             using (var conn = NewDb(db).CreateDbConnection())
             {
-                foreach (var table in new StorageTable[] { runs, steps, mappingRuns, new OperationsTable52(steps), new ReferenceOperationsTable50(), new MappingOperationsTable50(steps, mappingRuns) })
+                foreach (var table in new StorageTable[] { runs, steps, mappingRuns, passwordObjectXml != null ? new OperationsTable50(steps) : (StorageTable)new OperationsTable52(steps), new ReferenceOperationsTable50(), new MappingOperationsTable50(steps, mappingRuns) })
                     conn.CreateTable(table);
+                if (passwordObjectXml != null) PasswordOperation(conn, workflow.Steps.Single().SourceConnectionId, passwordObjectXml);
                 Func<DateTime?, long> addRun = end =>
                 {
                     var run = new TableRecord(runs.Columns);
@@ -107,6 +114,26 @@ namespace Torritix.QuickConnect.Tests.Migration
                 conn.InsertTableRecord(steps.TableName, stepRun);
                 return finishedRunId;
             }
+        }
+
+        /// <summary>
+        /// A failed password operation of the 5.0/5.1 password history (ps_OperationHistory, one layout). Written by a plain
+        /// insert without its ntext column, whose parameter the SQL Server stand-in does not read (see claims).
+        /// </summary>
+        static void PasswordOperation(IQcDbConnection conn, Guid sourceConnectionId, string objectXml)
+        {
+            var table = new PasswordOperationHistoryTable51();
+            conn.CreateTable(table);
+            var values = new (TableColumn, object)[] {
+                (PasswordOperationHistoryTable51.InputIdColumn, 1L), (PasswordOperationHistoryTable51.OriginalUtcTimeColumn, new DateTime(2011, 3, 1)),
+                (PasswordOperationHistoryTable51.ApplyTimeColumn, new DateTime(2011, 3, 1)), (PasswordOperationHistoryTable51.SourceConnectionIdColumn, sourceConnectionId),
+                (PasswordOperationHistoryTable51.SourceObjectTypeColumn, "user"), (PasswordOperationHistoryTable51.SourceObjectIdColumn, Guid.NewGuid()),
+                (PasswordOperationHistoryTable51.SourceObjectColumn, objectXml), (PasswordOperationHistoryTable51.TargetConnectionIdColumn, Guid.NewGuid()),
+                (PasswordOperationHistoryTable51.TargetObjectTypeColumn, "user"), (PasswordOperationHistoryTable51.TargetObjectIdColumn, Guid.NewGuid()),
+                (PasswordOperationHistoryTable51.TargetObjectColumn, objectXml), (PasswordOperationHistoryTable51.IsFailedColumn, true),
+                (PasswordOperationHistoryTable51.ServiceIdColumn, Guid.NewGuid()) };
+            conn.ExecuteNonQuery("insert into [" + table.TableName + "] (" + string.Join(", ", values.Select(v => "[" + v.Item1.Name + "]")) + ") values (" +
+                string.Join(", ", values.Select(v => "@" + v.Item1.Name)) + ")", values.Select(v => new KeyValuePair<string, object>("@" + v.Item1.Name, v.Item2)).ToArray());
         }
     }
 
@@ -194,7 +221,9 @@ namespace Torritix.QuickConnect.Tests.Migration
         public void A52InstallationIsImportedIntoTheRunningServer()
         {
             var root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(root.FullName, "028_TorritixQuickConnect"))) root = root.Parent;
+            while (root != null && !Directory.Exists(Path.Combine(root.FullName, "028_TorritixQuickConnect"))) root = root.Parent;
+            // a test build outside the repository names it in QC_ROOT
+            root = root ?? new DirectoryInfo(Environment.GetEnvironmentVariable("QC_ROOT"));
             var exe = Path.Combine(root.FullName, "028_TorritixQuickConnect", "bin", "Debug", "Torritix.QuickConnect.ServerHosts.Console.exe");
             var sharing = Path.Combine(root.FullName, "stubs", "NetTcpPortSharing", "bin", "Debug", "NetTcpPortSharing.exe");
             var serverConfig = XDocument.Load(exe + ".config");
@@ -231,6 +260,8 @@ namespace Torritix.QuickConnect.Tests.Migration
                 WaitFor(server, "server started");
 
                 wizard = AppDomain.CreateDomain("wizard", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = clientConfig });
+                // the contracts before the connector model: Mono's WCF scans loaded assemblies for them (see tests/OnServer/LdapMigrationTests)
+                wizard.Load("Torritix.QuickConnect.ServiceModel");
                 wizard.SetData("tag", tag);
                 wizard.DoCallBack(RunWizard);
                 var messages = (string[])wizard.GetData("messages");

@@ -151,6 +151,17 @@ namespace Torritix.QuickConnect.Tests.RemoteConnectors
             Assert.Throws<InvalidOperationException>(() => provider.GetConnectorById("x"));
         }
 
+        [Fact]
+        public void TheServerAddressesTheEnumeratorOnTheGivenPortAndTheProxyOnTheNext()
+        {
+            var factory = new QcRemoteConnectorsClientFactory(new QcServiceConnectionParameters("localhost", 9000));
+            var enumerator = (ClientBase<IQcConnectorsEnumeratorService>)factory.CreateQcConnectorsEnumeratorServiceClient().Client;
+            var proxy = (ClientBase<IRemoteConnectorProxy>)factory.CreateRemoteConnectorProxyClient(new InstanceContext(new NoValues())).Client;
+
+            Assert.Equal(string.Format(HostPath, 9000, "QcConnectorsEnumerator"), enumerator.Endpoint.Address.Uri.ToString());
+            Assert.Equal(string.Format(HostPath, 9001, "RemoteConnectorProxy"), proxy.Endpoint.Address.Uri.ToString());
+        }
+
         private static List<QcConnectorInfo> WaitForConnectors(int port)
         {
             return Retry(() => new QcConnectorsEnumeratorServiceClient(new NetTcpBinding(), new EndpointAddress(string.Format(HostPath, port, "QcConnectorsEnumerator"))).EnumerateConnectors());
@@ -173,8 +184,8 @@ namespace Torritix.QuickConnect.Tests.RemoteConnectors
         private static string CopyHost(string part, string exeName, out int[] ports)
         {
             var root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(root.FullName, part))) root = root.Parent;
-            var bin = Path.Combine(root.FullName, part, "bin", "Debug");
+            while (root != null && !Directory.Exists(Path.Combine(root.FullName, part))) root = root.Parent;
+            var bin = Path.Combine(root?.FullName ?? Environment.GetEnvironmentVariable("QC_ROOT"), part, "bin", "Debug");
             var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
             foreach (var file in Directory.GetFiles(bin)) File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
 

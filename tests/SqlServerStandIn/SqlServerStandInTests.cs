@@ -129,6 +129,36 @@ namespace Torritix.QuickConnect.Tests.SqlServerStandIn
         }
 
         [Fact]
+        public void TableConstraintAfterTheLastColumnNeedsNoComma()
+        {
+            using (var c = StandInDatabase.Open())
+            {
+                // as 019 QcDbConnection.CreateTable writes a connector space
+                Run(c, "create table [connectorSpace_x] ([objectId] uniqueidentifier not null, [objectType] nvarchar(256) not null, [systemEntry] xml not null " +
+                       "CONSTRAINT [PK_connectorSpace_x] PRIMARY KEY CLUSTERED ([objectId], [objectType]))");
+                const string insert = "insert into [connectorSpace_x] ([objectId], [objectType], [systemEntry]) values(@id, @type, '<e/>')";
+                var id = Guid.NewGuid();
+                Run(c, insert, P("@id", id), P("@type", "user"));
+                Run(c, insert, P("@id", id), P("@type", "group"));
+                Assert.Throws<SqlException>(() => Run(c, insert, P("@id", id), P("@type", "user")));
+            }
+        }
+
+        [Fact]
+        public void NTextParametersArriveWithTheirValue()
+        {
+            using (var c = StandInDatabase.Open())
+            {
+                // 016's 5.x ps_OperationHistory.runResults: an ntext column written by a parameterized insert
+                Run(c, "create table [ntexts] ([id] int not null, [runResults] ntext)");
+                foreach (var value in new object[] { "résumé", DBNull.Value })
+                    Run(c, "insert into [ntexts] ([id], [runResults]) values(@id, @r)", P("@id", value is string ? 1 : 2), new SqlParameter("@r", SqlDbType.NText) { Value = value });
+                Assert.Equal("résumé", Scalar<string>(c, "select [runResults] from [ntexts] where [id]=1"));
+                Assert.IsType<DBNull>(Scalar<object>(c, "select [runResults] from [ntexts] where [id]=2"));
+            }
+        }
+
+        [Fact]
         public void UpsertBatchInsertsOnlyWhenUpdateTouchedNothing()
         {
             using (var c = StandInDatabase.Open())

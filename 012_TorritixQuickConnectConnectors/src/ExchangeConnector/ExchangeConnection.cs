@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.DirectoryServices;
 using System.DirectoryServices.ActiveDirectory;
+// Mono implements no domain-controller locator: the stand-in of stubs/ActiveDirectory finds it over LDAP.
+using DirectoryContext = ActiveDirectoryStandIn.DirectoryContext;
+using DomainController = ActiveDirectoryStandIn.DomainController;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using Torritix.QuickConnect.Connectors.ExchangeConnector;

@@ -242,8 +242,8 @@ namespace Torritix.QuickConnect.Migration
 
                             if (!this.shouldStop)
                             {
-                                // A 5.0 source uses the 5.1 password history reader as well.
-                                this.MigratePwdSyncHistory51();
+                                // 5.0 keeps its password history objects in the pre-5.1 XML.
+                                this.MigratePwdSyncHistory50();
                             }
                             break;
 

@@ -1,6 +1,7 @@
 using System.ServiceModel;
 using System.ServiceModel.Security;
 using Torritix.QuickConnect.ServerCommon;
+using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.ServiceModel.Internal.Cert;
 using NLog;
 

@@ -42,7 +42,8 @@ namespace Torritix.QuickConnect.Server
 
         public IQcConnector GetConnector(QcConnectorInfo info)
         {
-            Assembly assembly = Assembly.Load(info.ImplementationDll);
+            // from the connector's own folder, where its dependencies are found beside it
+            Assembly assembly = Assembly.LoadFrom(Path.Combine(info.ConnectorPath, info.ImplementationDll + ".dll"));
             Type t = assembly.GetType(info.ImplementationType);
             // If the type does not implement IConnect, the as-cast gives null and the wrapper is
             // built around null.

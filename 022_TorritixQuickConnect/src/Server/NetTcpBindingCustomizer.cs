@@ -6,6 +6,7 @@ using System.ServiceModel.Configuration;
 using System.ServiceModel.Description;
 using ServerCommon.ServiceHostConfiguration;
 using Torritix.QuickConnect.Server.ServiceEnvironments;
+using Torritix.QuickConnect.ServiceModel.Internal;
 
 namespace Torritix.QuickConnect.Server
 {
@@ -18,6 +19,8 @@ namespace Torritix.QuickConnect.Server
         public ServiceHost ApplyCustomization(ServiceHost serviceHost)
         {
             ApplyConfiguredListenUris(serviceHost);
+            // Mono's serializers get the contracts' [ServiceKnownType] types only through this behavior.
+            KnownTypesSerializerBehavior.Apply(serviceHost);
             foreach (var endpoint in serviceHost.Description.Endpoints.Where(e => e.Address.Uri.Scheme == Uri.UriSchemeNetTcp))
             {
                 // Only endpoints without a port in their URI are changed, so a port set in the

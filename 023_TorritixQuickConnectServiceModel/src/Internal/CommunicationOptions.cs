@@ -216,6 +216,8 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
             EndpointAddress endpointAddress = comManager.CreateEndpointAddress(wcfServiceName, servicePathLocal);
             Timpl client = factoryFunc.Invoke(binding, endpointAddress);
             comOptions.SetOptions(client.ClientCredentials);
+            // Mono reads the contract's [ServiceKnownType] types only through this behavior.
+            KnownTypesSerializerBehavior.Apply(client.Endpoint);
             // The wrapper is given Close as its release action.
             return ClientWrapper<T>.Create(client, ((i) => { i.Close(); }));
         }
@@ -234,6 +236,7 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
             EndpointAddress endpointAddress = comManager.CreateEndpointAddress(wcfServiceName, servicePathLocal);
             Timpl client = factoryFunc.Invoke(instanceContext, binding, endpointAddress);
             comOptions.SetOptions(client.ClientCredentials);
+            KnownTypesSerializerBehavior.Apply(client.Endpoint);
             return ClientWrapper<T>.Create(client, ((i) => { i.Close(); }));
         }
 
@@ -251,6 +254,7 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
             EndpointAddress endpointAddress = comManager.CreateEndpointAddress(wcfServiceName, servicePathLocal);
             Timpl client = factoryFunc.Invoke(instanceContext, binding, endpointAddress);
             comOptions.SetOptions(client.ClientCredentials);
+            KnownTypesSerializerBehavior.Apply(client.Endpoint);
             return client;
         }
     }

@@ -84,8 +84,8 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
                 }
                 catch (TypeLoadException ex)
                 {
-                    // The extension base class itself does not load where WPF is missing (its
-                    // pages are WPF controls), and then no extension of the assembly can.
+                    // A type an extension class names can't be loaded (such as a WPF page where
+                    // WPF is missing): the rest of the assembly is not searched.
                     log.Warn("Extensions of {0} can't be loaded: {1}", assembly, ex.Message);
                 }
             }

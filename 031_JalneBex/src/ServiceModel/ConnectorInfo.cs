@@ -158,6 +158,14 @@ namespace JalneBex.ServiceModel
 							connectorPack = reader.ReadString();
 						else if (reader.Name == "ConnectorPackVersion")
 							connectorPackVersion = reader.ReadString();
+						else if (reader.Name == "UIConfiguration")
+						{
+							// the console's page settings, which the current model writes among the
+							// connector's own: passed over, so that their ImplementationDll and
+							// ImplementationType do not overwrite the connector's
+							using (XmlReader uiReader = reader.ReadSubtree())
+								while (uiReader.Read()) { }
+						}
 						else if (reader.Name == "ImplementationDll")
 							implementationDll = reader.ReadString();
 						else if (reader.Name == "ImplementationType")

@@ -96,18 +96,27 @@ namespace Torritix.QuickConnect.Common.Tools
 
             XmlNode fileTargetNode = GetNLogFileTargetNode(rootNode, nsm);
 
-            path = new FileInfo(Process.GetCurrentProcess().MainModule.FileName).Directory.FullName;
+            path = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory);
             if (fileTargetNode != null)
             {
                 // Expands ${basedir} to the executable folder so FileInfo can work out the
                 // directory. Other layout variables stay literal text.
-                string fileName = fileTargetNode.Attributes["fileName"].Value.Replace(NLOG_DIR_VAR, new FileInfo(Process.GetCurrentProcess().MainModule.FileName).Directory.FullName + @"\");
+                string fileName = fileTargetNode.Attributes["fileName"].Value.Replace(NLOG_DIR_VAR, Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + @"\");
                 path = new FileInfo(fileName).Directory.FullName;
             }
 
             return loglevel;
         }
 
+
+        // The message box (WPF) in a method of its own: a method that names it can't be compiled where WPF is missing (Mono).
+        private static void ShowError(string message, Exception ex)
+        {
+            if (ex != null)
+                QCMessageBox.Show(new Exception(message, ex), "Error when saving logging settings");
+            else
+                QCMessageBox.Show(message, "Error when saving logging settings");
+        }
 
         /// <summary>
         /// Returns true only when a change was saved. When the level changes but no rule for
@@ -141,7 +150,7 @@ namespace Torritix.QuickConnect.Common.Tools
                 }
                 catch (System.Exception ex)
                 {
-                    QCMessageBox.Show(new Exception(string.Format("Can't write log path: {0}", logPath), ex), "Error when saving logging settings");
+                    ShowError(string.Format("Can't write log path: {0}", logPath), ex);
                 }
             }
 
@@ -210,7 +219,7 @@ namespace Torritix.QuickConnect.Common.Tools
                 }
                 else
                 {
-                    QCMessageBox.Show("Can't find log xml node in source file", "Error when saving logging settings");
+                    ShowError("Can't find log xml node in source file", null);
                 }
             }
 

@@ -95,6 +95,8 @@ namespace Torritix.QuickConnect.QcProjects.DBConnection
          // decrypted.
          if (dbConfig.EncryptedPassword != null)
             connectionStringBuilder.Password = LocalEncryption.DecryptString(dbConfig.EncryptedPassword);
+         // The DB layer keeps its own transactions; Mono's WCF leaves an ambient one on threads that opened hosts or channels.
+         connectionStringBuilder.Enlist = false;
          connectionStringQCConfiguration = connectionStringBuilder.ConnectionString;
       }
 
@@ -126,6 +128,8 @@ namespace Torritix.QuickConnect.QcProjects.DBConnection
             connectionStringBuilder.UserID = dbConfig.UserId;
          if (dbConfig.EncryptedPassword != null)
             connectionStringBuilder.Password = LocalEncryption.DecryptString(dbConfig.EncryptedPassword);
+         // The DB layer keeps its own transactions; Mono's WCF leaves an ambient one on threads that opened hosts or channels.
+         connectionStringBuilder.Enlist = false;
          connectionStringQCExecutionData = connectionStringBuilder.ConnectionString;
       }
 

@@ -338,6 +338,8 @@ namespace Torritix.QuickConnect.QcProjects.DbConfiguration
                 connectionStringBuilder.UserID = dbConfig.UserId;
              if (dbConfig.EncryptedPassword != null)
                 connectionStringBuilder.Password = LocalEncryption.DecryptString(dbConfig.EncryptedPassword);
+             // not enlisted in an ambient transaction (see DBConnectionProvider)
+             connectionStringBuilder.Enlist = false;
              // Pooling is off, likely so that a database created or dropped here is not held open
              // by a pooled connection; the reason is not shown.
              connectionStringBuilder.Pooling = false;
@@ -362,6 +364,8 @@ namespace Torritix.QuickConnect.QcProjects.DbConfiguration
                 connectionStringBuilder.UserID = dbConfig.UserId;
              if (dbConfig.EncryptedPassword != null)
                 connectionStringBuilder.Password = LocalEncryption.DecryptString(dbConfig.EncryptedPassword);
+             // not enlisted in an ambient transaction (see DBConnectionProvider)
+             connectionStringBuilder.Enlist = false;
 
              return new SqlConnection(connectionStringBuilder.ConnectionString);
           });

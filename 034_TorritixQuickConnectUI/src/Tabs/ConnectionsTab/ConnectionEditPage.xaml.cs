@@ -27,8 +27,8 @@ namespace Torritix.QuickConnect.UI.Tabs.ConnectionsTab
 
             InitializeComponent();
             // The enum value is used directly as the tab index, so PagesToOpen members must stay
-            // in the same order as the TabItems in the XAML: scope, password sync, then handle
-            // extensions.
+            // in the same order as the first TabItems in the XAML: general, connection
+            // information, then scope.
             tabEditConnection.SelectedIndex = (int) pageToOpen;
         }
 

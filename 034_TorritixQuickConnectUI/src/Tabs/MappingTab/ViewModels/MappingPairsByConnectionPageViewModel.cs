@@ -269,13 +269,13 @@ namespace Torritix.QuickConnect.UI.Tabs.MappingTab.ViewModels
             var viewModel = new RunNowDialogViewModel();
 
             var result = CommonDialog.GetShowDialogResult(dialog, viewModel);
-            if (result == CommonDialogResult.No)
+            if (result == CommonDialogResult.Cancel)
             {
                 return;
             }
 
-            // Yes selects a quick run; any other result except No runs the full mapping.
-            pairViewModel.IsQuickMapping = result == CommonDialogResult.Yes;
+            // As on the pair's page: No selects a quick run, OK the full mapping.
+            pairViewModel.IsQuickMapping = result == CommonDialogResult.No;
 
             // Navigation happens before the run command executes, so the run starts with its page
             // already on screen.

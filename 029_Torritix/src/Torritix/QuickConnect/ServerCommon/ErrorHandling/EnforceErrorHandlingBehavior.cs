@@ -122,13 +122,14 @@ namespace Torritix.QuickConnect.ServerCommon.ErrorHandling
 
         /// <summary>
         /// Replaces the outgoing fault with an untyped FaultException. Its reason is the message
-        /// built from the exception, so clients see the cause instead of a generic fault.
+        /// built from the exception, so clients see the cause instead of a generic fault. The code is
+        /// named (Sender, as FaultException's default): a client that reads an empty code fails on it.
         /// </summary>
         public void ProvideFault(Exception error, System.ServiceModel.Channels.MessageVersion version, ref System.ServiceModel.Channels.Message fault)
         {
             string message = Utils.BuildExceptionMessage(error);
 
-            var faultException = new System.ServiceModel.FaultException(message);
+            var faultException = new System.ServiceModel.FaultException(message, new System.ServiceModel.FaultCode("Sender"));
             MessageFault messageFault = faultException.CreateMessageFault();
             fault = Message.CreateMessage(version, messageFault, null);
         }

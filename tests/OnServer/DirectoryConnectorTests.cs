@@ -1,0 +1,188 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Torritix.QuickConnect.CaptureAgentService;
+using Torritix.QuickConnect.ServiceModel;
+using Torritix.QuickConnect.ServiceModel.Internal;
+using Torritix.QuickConnect.Tests.AdConnectors;
+using Torritix.QuickConnect.UnifiedConnectorModel;
+using Xunit;
+
+namespace Torritix.QuickConnect.Tests.OnServer
+{
+    /// <summary>
+    /// The directory connectors installed beside the running server (028's bin/Debug/&lt;Folder&gt;/), listed by its
+    /// connector enumeration and run by its ConnectorProxy service on a connection that the server holds, against slapd.
+    /// </summary>
+    [Collection(RunningServer.Name)]
+    public class DirectoryConnectorTests : IDisposable
+    {
+        private const string Password = "password_C582DC29-4195-47a1-9753-074AA70F7B6F";
+        private readonly RunningServer server;
+        private readonly string ou = "ou=srv" + Guid.NewGuid().ToString("N").Substring(0, 8) + "," + Ldap.Root;
+
+        private readonly List<Guid> saved = new List<Guid>();
+
+        public DirectoryConnectorTests(RunningServer server) { this.server = server; }
+
+        /// <summary>The server publishes a connection point for each directory connection: they go, with the points.</summary>
+        public void Dispose()
+        {
+            RunningServer.Call(() => { using (var client = server.Clients.CreateQcServiceClient()) saved.ForEach(client.Client.DeleteConnection); });
+            Ldap.Remove(ou);
+            Ldap.Remove("cn=Torritix Software,cn=System," + Ldap.Root);
+        }
+
+        /// <summary>A connection of the connector, saved as the console saves it and read back from the server.</summary>
+        private Connection Saved(string connectorId, string password = Ldap.Secret)
+        {
+            var connection = connectorId == "AdConnector"
+                ? Ldap.Connection("bindOptions", "DomainController", "domainController", Ldap.Server, "user", Ldap.Admin, "password", password, "use-service-account", "false", "ssl-options", "None")
+                : connectorId == "AdamConnector"
+                ? Ldap.Connection("server", Ldap.Server, "port", "389", "user", Ldap.Admin, "password", password, "use-service-account", "false", "sign-encrypt-ldap", "false")
+                : Ldap.Connection("server", Ldap.Server + ":389", "user", Ldap.Admin, "password", password, "use-service-account", "false");
+            connection.Name = "h2 " + connectorId + " " + Guid.NewGuid().ToString("N");
+            connection.ConnectorId = connectorId;
+            RunningServer.Call(() => { using (var client = server.Clients.CreateQcServiceClient()) client.Client.SaveConnection(connection); });
+            saved.Add(connection.Id);
+            return RunningServer.Call(() => { using (var client = server.Clients.CreateQcServiceClient()) return client.Client.GetConnectionById(connection.Id); });
+        }
+
+        /// <summary>One session of the server's ConnectorProxy service, connected with the saved connection.</summary>
+        private T OnProxy<T>(string connectorId, Func<IConnectorProxy, T> work)
+        {
+            var connection = Saved(connectorId);
+            return RunningServer.Call(() =>
+            {
+                using (var proxy = server.Clients.CreateConnectorProxyClient())
+                {
+                    proxy.Client.Connect(connection);
+                    return work(proxy.Client);
+                }
+            });
+        }
+
+        private static Request Wrap(RequestBase request) => new Request(request);
+
+        private static SystemEntry CreateOu(IConnectorProxy proxy, string dn) =>
+            proxy.CreateObject(Wrap(Ldap.Create("organizationalUnit", dn.Substring(dn.IndexOf(',') + 1), dn.Substring(3, dn.IndexOf(',') - 3))), new List<string>());
+
+        [Fact]
+        public void TheServerListsTheDirectoryConnectorsInstalledBesideIt()
+        {
+            var enumerated = RunningServer.Call(() =>
+            {
+                using (var client = CommunicationUtils.CreateConfiguredClient<IQcConnectorsEnumeratorService, QcConnectorsEnumeratorServiceClient>(
+                    new QcCommunicationProvider(new QcServiceConnectionParameters("localhost", 8733)), (b, a) => new QcConnectorsEnumeratorServiceClient(b, a), "QcConnectorsEnumerator", "Torritix.QuickConnect.Server"))
+                    return client.Client.EnumerateConnectors();
+            });
+            var listed = RunningServer.Call(() => { using (var client = server.Clients.CreateQcServiceClient()) return client.Client.EnumerateConnectors(); });
+
+            foreach (var connectors in new[] { enumerated, listed })
+            {
+                var ad = connectors.Single(c => c.Id == "AdConnector");
+                Assert.Equal("Torritix.QuickConnect.Connectors.AdConnector.ConnectorImpl", ad.ImplementationType);
+                Assert.Contains(connectors, c => c.Id == "AdamConnector");
+                Assert.Contains(connectors, c => c.Id == "ArsConnector");
+            }
+        }
+
+        [Theory]
+        [InlineData("AdConnector", "unable to connect to Active Directory:")]
+        [InlineData("AdamConnector", "unable to get ADAM instance:")]
+        [InlineData("ArsConnector", "Can't connect to the management service:")]
+        public void ConnectionCheckLoadsTheConnectorFromItsFolderAndBindsOrFails(string connectorId, string failure)
+        {
+            Assert.True(OnProxy(connectorId, proxy => true));
+
+            var wrong = Saved(connectorId, "wrong");
+            var ex = Assert.ThrowsAny<Exception>(() => RunningServer.Call(() => { using (var proxy = server.Clients.CreateConnectorProxyClient()) proxy.Client.Connect(wrong); }));
+            Assert.Contains(failure, ex.Message);
+        }
+
+        [Fact]
+        public void SchemaReadListsClassesAndAttributes()
+        {
+            var schema = OnProxy("AdConnector", proxy => Tuple.Create(proxy.GetClasses(), proxy.GetAttributes("user")));
+
+            Assert.Contains(schema.Item1, c => c.Name == "group");
+            Assert.Contains(schema.Item2, a => a.Name == "userPrincipalName");
+        }
+
+        [Fact]
+        public void ImportChannelPagesTheUsers()
+        {
+            var users = OnProxy("AdConnector", proxy =>
+            {
+                var cookie = proxy.CreateImportChannel("user", new List<string> { "sn" }, new List<ScopeEntry>(), null);
+                var page = proxy.GetImportedObjects(cookie, 100);
+                proxy.DisposeChannel(cookie);
+                return page;
+            });
+
+            Assert.Equal(new[] { "Doe", "Smith" }, users.Where(u => u.Path.EndsWith("ou=People," + Ldap.Root)).Select(u => u.Attributes["sn"].GetStringValue()).OrderBy(s => s));
+        }
+
+        [Fact]
+        public void CreateModifyRenameMoveAndDeleteAGroup()
+        {
+            var paths = OnProxy("AdConnector", proxy =>
+            {
+                CreateOu(proxy, ou);
+                CreateOu(proxy, "ou=sub," + ou);
+                var group = proxy.CreateObject(Wrap(Ldap.Create("group", ou, "Team", new QcAttribute("description", "team"))), new List<string>());
+                var update = new UpdateRequest();
+                update.Attributes.Add(new QcAttributeModification("description", QcAttributeType.String, new[] { "team2" }, QcAttributeOperation.Replace));
+                var modified = proxy.ModifyObject(group, Wrap(update), new List<string> { "description" });
+                var renamed = proxy.RenameObject(modified, Wrap(new UpdateRequest { Name = "Team B" }), new List<string>());
+                var moved = proxy.MoveObject(renamed, Wrap(new UpdateRequest { ParentPath = "ou=sub," + ou }), new List<string>());
+                proxy.DeleteObject(moved);
+                return new[] { modified.Attributes["description"].GetStringValue(), renamed.Path, moved.Path };
+            });
+
+            Assert.Equal(new[] { "team2", "cn=Team B," + ou, "cn=Team B,ou=sub," + ou }, paths, StringComparer.OrdinalIgnoreCase);
+            Assert.False(Ldap.Exists(paths[2]));
+        }
+
+        [Theory]
+        [InlineData("AdConnector", Password)]
+        [InlineData("ArsConnector", "edsaPassword")]
+        public void PasswordSetOnCreateAndByModifyLetsTheUserBind(string connectorId, string password)
+        {
+            var user = OnProxy(connectorId, proxy =>
+            {
+                CreateOu(proxy, ou);
+                var created = proxy.CreateObject(Wrap(Ldap.Create("user", ou, "Ann Lee", new QcAttribute("sn", "Lee"), new QcAttribute(password, "first-1"))), new List<string>());
+                Assert.True(Ldap.CanBind(created.Path, "first-1"));
+                var update = new UpdateRequest();
+                update.Attributes.Add(new QcAttributeModification(password, QcAttributeType.String, new[] { "second-2" }, QcAttributeOperation.Replace));
+                return proxy.ModifyObject(created, Wrap(update), new List<string>());
+            });
+
+            Assert.True(Ldap.CanBind(user.Path, "second-2"));
+            Assert.False(Ldap.CanBind(user.Path, "first-1"));
+        }
+
+        [Fact]
+        public void ACapturedPasswordReachesThePasswordServiceOfTheRunningServer()
+        {
+            // the connection point of a directory connection that the server holds, naming the server's password service
+            var point = new ConnectionPointDescription
+            {
+                ConnectionId = Saved("AdConnector").Id, LastUpdated = DateTime.UtcNow, ReplicationGroupId = Guid.NewGuid(),
+                ServiceURL = "net.tcp://localhost:8733/Torritix.QuickConnect.Server/QcPasswordService"
+            };
+            var configured = CaptureAgentService.Managers.ConfigurationManager;
+            CaptureAgentService.Managers.ConfigurationManager = new CaptureAgentService.ConfigurationManager { ConnectionPoints = new List<IConnectionPointDescription> { point } };
+            try
+            {
+                // the agent as it runs, with its own client of the password service
+                Assert.Equal(1, RunningServer.Call(() => new PasswordEventProcessor().ProcessPassword(DateTime.UtcNow, Guid.NewGuid(), "user", "New-pass1")));
+            }
+            finally
+            {
+                CaptureAgentService.Managers.ConfigurationManager = configured;
+            }
+        }
+    }
+}

@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using Torritix.QuickConnect.ServiceModel.Internal;
+using Torritix.QuickConnect.UnifiedConnectorModel;
+using Xunit;
+
+namespace Torritix.QuickConnect.Tests.OnServer
+{
+    /// <summary>The server's configuration (tool mode, IQcServiceConfiguration, host configuration) and its password and data services, on the running server.</summary>
+    [Collection(RunningServer.Name)]
+    public class ServerConfigurationTests
+    {
+        private readonly RunningServer server;
+
+        public ServerConfigurationTests(RunningServer server) { this.server = server; }
+
+        private T Configuration<T>(Func<IQcServiceConfiguration, T> call) =>
+            RunningServer.Call(() => { using (var client = server.Clients.CreateQcServiceConfigurationClient()) return call(client.Client); });
+
+        [Fact]
+        public void ToolModeSavesTheDatabasesTheServerReadsAtItsNextStart()
+        {
+            Func<DbConfig, string> setting = db => string.Format("Data Source={0};Initial Catalog={1};User ID=tools;Password=x", db.DataSource, db.Database);
+            var start = new ProcessStartInfo("mono", string.Format("\"{0}\" \"/DBInfoQCConfiguration:{1}\" \"/DBInfoQCExecutionData:{2}\"", server.ServerExe, setting(server.ConfigurationDb), setting(server.ExecutionDb))) { UseShellExecute = false };
+            start.EnvironmentVariables["MONO_REGISTRY_PATH"] = server.Work;
+            using (var tools = Process.Start(start))
+                Assert.True(tools.WaitForExit(60000));
+
+            server.Restart();
+            Assert.Equal("tools", Configuration(c => c.GetCurrentConfigurationDb()).UserId);
+            Assert.Equal(server.ExecutionDb.Database, Configuration(c => c.GetCurrentExecutionDb()).Database);
+            Assert.Equal("tools", Configuration(c => c.GetCurrentExecutionDb()).UserId);
+        }
+
+        [Fact]
+        public void AnotherServiceSharesTheDatabasesOnlyWithTheirSharedKey()
+        {
+            string key = Configuration(c => c.GetCurrentSharedKey());
+            var fault = ServerCalls.Fault(() => Configuration(c => { c.ShareExistingDbs(server.ConfigurationDb, server.ExecutionDb, key.Replace("<key>", "<key>A")); return 0; }));
+            Assert.NotEmpty(fault.Message);
+
+            Configuration(c => { c.ShareExistingDbs(RunningServer.Db(server.ConfigurationDb.Database), RunningServer.Db(server.ExecutionDb.Database), key); return 0; });
+            var instance = Configuration(c => c.GetServiceInstanceInfo());
+            Assert.Contains(Configuration(c => c.EnumerateServiceInstances()), i => i.ServiceId == instance.ServiceId);
+        }
+
+        [Fact]
+        public void TheLoggingSettingsAreReadFromAndWrittenToTheHostsConfiguration()
+        {
+            var settings = Configuration(c => c.GetServiceConfigurationInfo());
+            Assert.Equal("Info", settings.FileLogLevel);
+            Assert.EndsWith("logs", settings.LogPath);
+            int eventLogLevel = settings.EventLogLevel;
+            try
+            {
+                settings.EventLogLevel = 3;
+                Configuration(c => { c.SaveServiceConfigurationInfo(settings); return 0; });
+                Assert.Equal(3, Configuration(c => c.GetServiceConfigurationInfo()).EventLogLevel);
+            }
+            finally
+            {
+                settings.EventLogLevel = eventLogLevel;
+                Configuration(c => { c.SaveServiceConfigurationInfo(settings); return 0; });
+            }
+        }
+
+        [Fact]
+        public void TheHostConfigurationServiceReportsThePortAndTheHostsOpened()
+        {
+            Assert.Equal(8733, ServerCalls.Channel<IQcServiceHostConfiguration, int?>(ServerCalls.HostConfiguration, c => c.GetNetTcpBindingPort()));
+            Assert.Equal(ServiceHostOpeningResult.Success, ServerCalls.Channel<IQcServiceHostConfiguration, ServiceHostOpeningStatus>(ServerCalls.HostConfiguration, c => c.GetServiceHostStatus()).Result);
+        }
+
+        [Fact]
+        public void ThePasswordAndDataServicesFindNothingForAnUnknownUser()
+        {
+            var user = Guid.NewGuid();
+            Assert.Empty(ServerCalls.Channel<IPasswordManager, List<ConnectionEntry>>("PasswordManagerService", c => c.GetAvailableConnectionsForUser(user).ToList()));
+            var connections = ServerCalls.Channel<IQcDataProvider, List<ConnectionEntry>>("QcDataProvider", c => c.GetAllAvailableConnections().ToList());
+            Assert.All(connections, e => Assert.Null(ServerCalls.Channel<IQcDataProvider, SystemEntry>("QcDataProvider", c => c.GetMappedObject(user, e))));
+            RunningServer.Call(() => { using (var client = server.Clients.CreateQcPasswordServiceClient()) client.Client.SyncPassword(DateTime.UtcNow, user.ToString(), "user", "pw", new List<Guid>()); });
+        }
+    }
+}
