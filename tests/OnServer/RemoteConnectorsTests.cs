@@ -44,11 +44,11 @@ namespace Torritix.QuickConnect.Tests.OnServer
         }
 
         /// <summary>An AD connection to the stand-in directory, through the remote host as the console's RemoteParametersHelper sets it.</summary>
-        private static Connection RemoteAd(string connectorId)
+        private static Connection RemoteAd(string connectorId, string password = "secret")
         {
             var connection = new Connection(Guid.NewGuid()) { Name = "h4 remote", ConnectorId = connectorId };
             var remote = new[] { "useRemotedConnector", "True", "remotedServer", "localhost", "remotedServerPort", "8080", "useServiceAccountForRemotedConnector", "True" };
-            var ad = new[] { "bindOptions", "DomainController", "domainController", "127.0.0.1", "user", "cn=admin,dc=example,dc=local", "password", "secret",
+            var ad = new[] { "bindOptions", "DomainController", "domainController", "127.0.0.1", "user", "cn=admin,dc=example,dc=local", "password", password,
                 "use-service-account", "false", "ssl-options", "None" };
             for (int i = 0; i < remote.Length; i += 2) connection.RemoteAccessParameters.Add(remote[i], remote[i + 1]);
             for (int i = 0; i < ad.Length; i += 2) connection.ConnectionParameters.Add(ad[i], ad[i + 1], ad[i] == "password");
@@ -67,29 +67,40 @@ namespace Torritix.QuickConnect.Tests.OnServer
             Assert.Equal("Can't find connector 'NoSuchConnector'", CheckSettings(RemoteAd("NoSuchConnector")));
         }
 
-        [Fact]
-        public void AConnectionThroughTheRemoteHostAnswersItsConnectionCheck()
+        /// <summary>Saves the connection as the console saves it (the server encrypts the password), then connects through the remote host.</summary>
+        private T ThroughTheRemoteHost<T>(string password, Func<IConnectorProxy, T> job)
         {
-            // saved as the console saves it (the server encrypts the password), then connected through the remote host
-            var connection = RemoteAd("AdConnector");
+            var connection = RemoteAd("AdConnector", password);
             RunningServer.Call(() => { using (var c = server.Clients.CreateQcServiceClient()) c.Client.SaveConnection(connection); });
             try
             {
                 var saved = RunningServer.Call(() => { using (var c = server.Clients.CreateQcServiceClient()) return c.Client.GetConnectionById(connection.Id); });
-                var classes = RunningServer.Call(() =>
+                return RunningServer.Call(() =>
                 {
                     using (var c = server.Clients.CreateConnectorProxyClient())
                     {
                         c.Client.Connect(saved);
-                        return c.Client.GetClasses();
+                        return job(c.Client);
                     }
                 });
-                Assert.Contains(classes, s => s.Name == "user");
             }
             finally
             {
                 RunningServer.Call(() => { using (var c = server.Clients.CreateQcServiceClient()) c.Client.DeleteConnection(connection.Id); });
             }
+        }
+
+        [Fact]
+        public void AConnectionThroughTheRemoteHostAnswersItsConnectionCheck()
+        {
+            Assert.Contains(ThroughTheRemoteHost("secret", proxy => proxy.GetClasses()), s => s.Name == "user");
+        }
+
+        [Fact]
+        public void AConnectorErrorOnTheRemoteHostReachesTheServerAtOnce()
+        {
+            var fault = ServerCalls.Fault(() => ThroughTheRemoteHost("wrong", proxy => true));
+            Assert.Contains("unable to connect to Active Directory:", fault.Message);
         }
     }
 }

@@ -13,6 +13,18 @@ namespace Torritix.QuickConnect.Tests.ServiceModel
     public class ContractsTests
     {
         [Fact]
+        public void AProvisioningStepKeepsItsTargetContainerThroughXml()
+        {
+            var settings = SyncSettingsFactory.CreateProvisionSyncSettings();
+            ((ProvisionSyncSettings)settings.InnerSettings).TargetContainer = new ContainerRule(new ContainerNode("ou=Target,dc=example,dc=local"));
+            var step = new WorkflowStep { Name = "p", StepSyncSettings = settings };
+
+            var copy = XmlTools.CreateFromXmlString<WorkflowStep>(step.GetXmlRepresentation());
+
+            Assert.Equal("ou=Target,dc=example,dc=local", ((ProvisionSyncSettings)copy.StepSyncSettings.InnerSettings).TargetContainer.FixedContainer.ContainerId);
+        }
+
+        [Fact]
         public void RequestsKeepTheirKindAndContentThroughXml()
         {
             var provision = RequestFactory.CreateProvisionRequest();

@@ -78,7 +78,10 @@ namespace Torritix.QuickConnect.Server.Execution.MappingExecution
                 log.DebugException("Mapping execution failed!", ex);
 
                 string messageFormat = runContext.IsUnmappingRun ? ErrorStrings.UnmappingStoppedByError : ErrorStrings.MappingStoppedByError;
-                string message = string.Format(messageFormat, Utils.BuildExceptionMessage(ex));
+                // the mapping message names the connections ({0}) before the error ({1}); the unmapping one has the error alone
+                string error = Utils.BuildExceptionMessage(ex), connections = runConfiguration == null ? string.Empty
+                    : runConfiguration.Connection(runConfiguration.LinkedTypesPairConfiguration.Connection1Id).Name + " - " + runConfiguration.Connection(runConfiguration.LinkedTypesPairConfiguration.Connection2Id).Name;
+                string message = runContext.IsUnmappingRun ? string.Format(messageFormat, error) : string.Format(messageFormat, connections, error);
 
                 OnExecutionProgress(DateTime.Now, ExecutionStage.Failed, message);
             }

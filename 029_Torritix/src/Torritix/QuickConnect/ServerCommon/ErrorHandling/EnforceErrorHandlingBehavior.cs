@@ -124,6 +124,8 @@ namespace Torritix.QuickConnect.ServerCommon.ErrorHandling
         /// Replaces the outgoing fault with an untyped FaultException. Its reason is the message
         /// built from the exception, so clients see the cause instead of a generic fault. The code is
         /// named (Sender, as FaultException's default): a client that reads an empty code fails on it.
+        /// The fault carries the request's action, as the runtime's own faults do: a duplex client under
+        /// Mono takes as its reply only a message whose action its contract names.
         /// </summary>
         public void ProvideFault(Exception error, System.ServiceModel.Channels.MessageVersion version, ref System.ServiceModel.Channels.Message fault)
         {
@@ -131,7 +133,8 @@ namespace Torritix.QuickConnect.ServerCommon.ErrorHandling
 
             var faultException = new System.ServiceModel.FaultException(message, new System.ServiceModel.FaultCode("Sender"));
             MessageFault messageFault = faultException.CreateMessageFault();
-            fault = Message.CreateMessage(version, messageFault, null);
+            var context = System.ServiceModel.OperationContext.Current;
+            fault = Message.CreateMessage(version, messageFault, context != null ? context.IncomingMessageHeaders.Action : null);
         }
 
     }
