@@ -15,6 +15,7 @@ using Torritix.QuickConnect.QcProjects.Tables;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.UnifiedConnectorModel.Internal;
+using Torritix.QuickConnect.Tests.OnServer;
 using Xunit;
 
 namespace Torritix.QuickConnect.Tests.Migration
@@ -254,10 +255,10 @@ namespace Torritix.QuickConnect.Tests.Migration
             AppDomain wizard = null;
             try
             {
-                portSharing = Start(sharing, "\"" + exe + ".config\"", work);
-                WaitFor(portSharing, "started");
-                server = Start(exe, "", work);
-                WaitFor(server, "server started");
+                portSharing = RunningServer.Start(sharing, "\"" + exe + ".config\"", work);
+                RunningServer.WaitFor(portSharing, "started");
+                server = RunningServer.Start(exe, "", work);
+                RunningServer.WaitFor(server, "server started");
 
                 wizard = AppDomain.CreateDomain("wizard", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = clientConfig });
                 // the contracts before the connector model: Mono's WCF scans loaded assemblies for them (see tests/OnServer/LdapMigrationTests)
@@ -332,26 +333,6 @@ namespace Torritix.QuickConnect.Tests.Migration
             });
             domain.SetData("messages", messages.ToArray());
             domain.SetData("target", context.TargetServiceInfo.ServiceId);
-        }
-
-        static Process Start(string exe, string arguments, string registry)
-        {
-            var start = new ProcessStartInfo("mono", "\"" + exe + "\" " + arguments) { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
-            start.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
-            return Process.Start(start);
-        }
-
-        static void WaitFor(Process process, string text)
-        {
-            string line;
-            do
-            {
-                var read = process.StandardOutput.ReadLineAsync();
-                Assert.True(read.Wait(60000), "no output from " + process.StartInfo.Arguments);
-                line = read.Result;
-                Assert.NotNull(line);
-            }
-            while (!line.Contains(text));
         }
     }
 }

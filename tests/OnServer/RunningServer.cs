@@ -116,14 +116,17 @@ namespace Torritix.QuickConnect.Tests.OnServer
             Directory.Delete(Work, true);
         }
 
-        private Process Start(string exe, string arguments)
+        private Process Start(string exe, string arguments) => Start(exe, arguments, Work);
+
+        /// <summary>A program under mono, with its input and output redirected and the given Mono registry.</summary>
+        internal static Process Start(string exe, string arguments, string registry)
         {
             var start = new ProcessStartInfo("mono", "\"" + exe + "\" " + arguments) { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
-            start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Work;
+            start.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
             return Process.Start(start);
         }
 
-        private static void WaitFor(Process process, string text)
+        internal static void WaitFor(Process process, string text)
         {
             string line;
             do
