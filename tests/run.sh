@@ -32,9 +32,15 @@ else
 fi
 # each server-process test in a run of its own; a server run that fails is tried once more (its own
 # output shows both tries)
+# (a run that hangs is ended after five minutes, with the servers it started, and counts as failed)
+server_run() {
+  timeout 300 dotnet test tests/Torritix.QuickConnect.Tests.csproj --no-build --filter "FullyQualifiedName~$1" > "$log.$1" 2>&1
+  local rc=$?
+  pkill -f '^(/usr/bin/)?mono [^ ]*(ServerHosts[.]Console|NetTcpPortSharing|testhost[.a-z0-9]*)[.]exe'
+  return $rc
+}
 for t in MigrationIntoTheRunningServer Tests.OnServer; do
-  dotnet test tests/Torritix.QuickConnect.Tests.csproj --no-build --filter "FullyQualifiedName~$t" > "$log.$t" 2>&1 ||
-    { cat "$log.$t"; echo "retrying $t"; dotnet test tests/Torritix.QuickConnect.Tests.csproj --no-build --filter "FullyQualifiedName~$t" > "$log.$t" 2>&1; } || status=1
+  server_run "$t" || { cat "$log.$t"; echo "retrying $t"; server_run "$t"; } || status=1
   cat "$log.$t" | tee -a "$log" >/dev/null; cat "$log.$t"
 done
 passed=$(grep -oE "Passed: +[0-9]+" "$log" | awk '{s+=$2} END {print s+0}')
