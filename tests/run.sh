@@ -4,7 +4,9 @@
 # Needs the SQL Server stand-in and slapd running (see README).
 set -uo pipefail
 cd "$(dirname "$0")/.."
-export MONO_IOMAP=all
+# Mono's LDAP library aborts its reader thread when a connection closes; under Mono's default (preemptive)
+# thread suspension that abort can crash the process (SIGSEGV), under the hybrid one it doesn't
+export MONO_IOMAP=all MONO_THREADS_SUSPEND=hybrid
 log=${TMPDIR:-/tmp}/qc-test.log
 : > "$log"
 dotnet build Torritix.QuickConnect.sln 2>&1 | tee -a "$log" | grep -E " error |Warn|rror\(s\)|Build succeeded" | tail -5
