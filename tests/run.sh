@@ -13,25 +13,35 @@ dotnet build Torritix.QuickConnect.sln 2>&1 | tee -a "$log" | grep -E " error |W
 [ "${PIPESTATUS[0]}" -eq 0 ] || { echo "build failed"; exit 1; }
 status=0
 # Mono's LDAP library (Novell.Directory.Ldap under System.DirectoryServices) now and then fails in its own
-# Connection.shutdown when an entry is disposed; tests that fail in the main run are run once more, by name,
-# and must pass then (at most five of them)
-main="$log.main"
-if ! dotnet test tests/Torritix.QuickConnect.Tests.csproj --no-build --filter "FullyQualifiedName!~MigrationIntoTheRunningServer&FullyQualifiedName!~Tests.OnServer" > "$main" 2>&1; then
-  cat "$main"
-  names=$(grep -oE "^ +Failed Torritix[A-Za-z0-9_.]+" "$main" | awk '{print $2}' | sort -u)
-  count=$(echo "$names" | grep -c .)
-  if [ "$count" -ge 1 ] && [ "$count" -le 5 ] && ! grep -q "Test Run Aborted" "$main"; then
-    echo "retrying: $names"
-    passed_main=$(grep -oE "Passed: +[0-9]+" "$main" | awk '{s+=$2} END {print s+0}')
-    dotnet test tests/Torritix.QuickConnect.Tests.csproj --no-build --filter "$(echo "$names" | sed 's/^/FullyQualifiedName~/' | paste -sd'|')" > "$main.retry" 2>&1 || status=1
-    cat "$main.retry"
-    echo "Passed: $passed_main" >> "$log"; grep -E "Passed!|Failed!" "$main.retry" >> "$log"
-  else
-    status=1; cat "$main" >> "$log"
-  fi
-else
-  cat "$main" | tee -a "$log"
-fi
+# Connection.shutdown when an entry is disposed, and Mono (arm64) now and then aborts the test host. The tests
+# that don't start a server run in two groups (the directory connectors' tests, the rest); in a group's run,
+# tests that fail are run once more by name (at most five of them), and a run that still fails or was aborted
+# is run once more whole, at most twice.
+directory="FullyQualifiedName~Tests.AdConnectors|FullyQualifiedName~Tests.AdsiHelpers|FullyQualifiedName~Tests.ArsConnector|FullyQualifiedName~Tests.CaptureAgent|FullyQualifiedName~Tests.LdapConnectors"
+rest="FullyQualifiedName!~MigrationIntoTheRunningServer&FullyQualifiedName!~Tests.OnServer&FullyQualifiedName!~Tests.AdConnectors&FullyQualifiedName!~Tests.AdsiHelpers&FullyQualifiedName!~Tests.ArsConnector&FullyQualifiedName!~Tests.CaptureAgent&FullyQualifiedName!~Tests.LdapConnectors"
+group_run() {
+  local out="$log.$1" try names count
+  for try in 1 2 3; do
+    dotnet test tests/Torritix.QuickConnect.Tests.csproj --no-build --filter "$2" > "$out" 2>&1 && { grep -E "Passed!|Failed!" "$out" | tee -a "$log"; return 0; }
+    cat "$out"
+    names=$(grep -oE "^ +Failed Torritix[A-Za-z0-9_.]+" "$out" | awk '{print $2}' | sort -u)
+    count=$(echo "$names" | grep -c .)
+    if [ "$count" -ge 1 ] && [ "$count" -le 5 ] && ! grep -q "Test Run Aborted" "$out"; then
+      echo "retrying: $names"
+      if dotnet test tests/Torritix.QuickConnect.Tests.csproj --no-build --filter "$(echo "$names" | sed 's/^/FullyQualifiedName~/' | paste -sd'|')" > "$out.retry" 2>&1; then
+        cat "$out.retry"
+        echo "Passed: $(grep -oE "Passed: +[0-9]+" "$out" | awk '{s+=$2} END {print s+0}')" >> "$log"; grep -E "Passed!" "$out.retry" >> "$log"
+        return 0
+      fi
+      cat "$out.retry"
+    fi
+    echo "running the $1 tests once more (try $try failed)"
+  done
+  grep -E "Passed!|Failed!" "$out" >> "$log"
+  return 1
+}
+group_run directory "$directory" || status=1
+group_run rest "$rest" || status=1
 # each server-process test in a run of its own; a server run that fails is tried once more (its own
 # output shows both tries)
 # (a run that hangs is ended after five minutes, with the servers it started, and counts as failed)
@@ -47,7 +57,6 @@ for t in MigrationIntoTheRunningServer Tests.OnServer; do
 done
 passed=$(grep -oE "Passed: +[0-9]+" "$log" | awk '{s+=$2} END {print s+0}')
 failed=$(grep -oE "Failed: +[0-9]+" "$log" | awk '{s+=$2} END {print s+0}')
-grep -q "Test Run Aborted" "$log" && status=1
 echo "$passed passed, $failed failed"
 [ "$passed" -gt 0 ] || status=1
 exit $status

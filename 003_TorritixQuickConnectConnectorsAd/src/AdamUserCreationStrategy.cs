@@ -5,6 +5,7 @@ using System.Text;
 using Torritix.QuickConnect.AdsiHelpers;
 using Torritix.QuickConnect.Connectors.AdConnectorBase;
 using Torritix.QuickConnect.Connectors.AdConnectorBase.ObjectCreationStrategies;
+using IObjectCreationStrategy = Torritix.QuickConnect.Connectors.AdsiConnector.ObjectCreationStrategies.IObjectCreationStrategy;
 using Torritix.QuickConnect.UnifiedConnectorModel;
 using NLog;
 

@@ -5,7 +5,7 @@ using System.DirectoryServices;
 using Torritix.QuickConnect.AdsiHelpers;
 using Torritix.QuickConnect.UnifiedConnectorModel;
 using Torritix.QuickConnect.Connectors.AdConnectorBase;
-using Torritix.QuickConnect.Connectors.AdConnectorBase.ModificationObjectStrategies;
+using Torritix.QuickConnect.Connectors.AdsiConnector.ModificationObjectStrategies;
 
 using Interop.ActiveDs;
 

@@ -8,8 +8,13 @@ using Torritix.QuickConnect.AdsiHelpers;
 using Torritix.QuickConnect.AdsiHelpers.Extensions;
 using Torritix.QuickConnect.Connectors.AdConnectorBase.ObjectCreationStrategies;
 using Torritix.QuickConnect.Connectors.AdConnectorBase.MoveObjectStrategies;
-using Torritix.QuickConnect.Connectors.AdConnectorBase.ModificationObjectStrategies;
+using Torritix.QuickConnect.Connectors.AdsiConnector.ModificationObjectStrategies;
 using Torritix.QuickConnect.Connectors.AdConnectorBase.ObjectReferenceStrategies;
+using IObjectCreationStrategy = Torritix.QuickConnect.Connectors.AdsiConnector.ObjectCreationStrategies.IObjectCreationStrategy;
+using IMoveObjectStrategy = Torritix.QuickConnect.Connectors.AdsiConnector.MoveObjectStrategies.IMoveObjectStrategy;
+using NamingContexts = Torritix.QuickConnect.Connectors.AdsiConnector.NamingContexts;
+using INamingContexts = Torritix.QuickConnect.Connectors.AdsiConnector.INamingContexts;
+using ResolveObjectReferenceStrategy = Torritix.QuickConnect.Connectors.AdsiConnector.ObjectReferenceStrategies.ResolveObjectReferenceStrategy;
 using Torritix.QuickConnect.AdsiHelpers.Schema;
 
 namespace Torritix.QuickConnect.Connectors.AdamConnector

@@ -1,5 +1,6 @@
 using Torritix.QuickConnect.Connectors.AdConnectorBase;
 using Torritix.QuickConnect.Connectors.AdConnectorBase.ObjectReferenceStrategies;
+using ResolveObjectReferenceStrategy = Torritix.QuickConnect.Connectors.AdsiConnector.ObjectReferenceStrategies.ResolveObjectReferenceStrategy;
 using System.Collections.Generic;
 using Torritix.QuickConnect.AdsiHelpers;
 using Torritix.QuickConnect.UnifiedConnectorModel;

@@ -5,9 +5,10 @@ namespace Torritix.QuickConnect.Connectors.AdConnector
     using System.Text;
     using Torritix.QuickConnect.AdsiHelpers;
     using Torritix.QuickConnect.Connectors.AdConnectorBase;
-    using Torritix.QuickConnect.Connectors.AdConnectorBase.ModificationObjectStrategies;
+    using Torritix.QuickConnect.Connectors.AdsiConnector.ModificationObjectStrategies;
     using Torritix.QuickConnect.Connectors.AdConnectorBase.MoveObjectStrategies;
     using Torritix.QuickConnect.Connectors.AdConnectorBase.ObjectCreationStrategies;
+    using IObjectCreationStrategy = Torritix.QuickConnect.Connectors.AdsiConnector.ObjectCreationStrategies.IObjectCreationStrategy;
     using Torritix.QuickConnect.UnifiedConnectorModel;
 
     /// <summary>Names of the pseudo-attributes a request uses for a user's password.</summary>

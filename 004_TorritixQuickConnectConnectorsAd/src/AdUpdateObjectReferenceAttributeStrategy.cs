@@ -6,6 +6,7 @@ namespace Torritix.QuickConnect.Connectors.AdConnector
     using Interop.ActiveDs;
     using Torritix.QuickConnect.AdsiHelpers;
     using Torritix.QuickConnect.Connectors.AdConnectorBase.ObjectReferenceStrategies;
+    using CommonUpdateObjectReferenceStrategy = Torritix.QuickConnect.Connectors.AdsiConnector.ObjectReferenceStrategies.CommonUpdateObjectReferenceStrategy;
     using Torritix.QuickConnect.UnifiedConnectorModel;
 
     /// <summary>

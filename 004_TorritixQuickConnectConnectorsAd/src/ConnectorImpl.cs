@@ -12,6 +12,9 @@ using Torritix.QuickConnect.Connectors.AdConnector.Properties;
 using Torritix.QuickConnect.Connectors.AdConnector.PasswordHashManager;
 using Torritix.QuickConnect.Connectors.AdConnectorBase;
 using Torritix.QuickConnect.Connectors.AdConnectorBase.ObjectReferenceStrategies;
+using NamingContexts = Torritix.QuickConnect.Connectors.AdsiConnector.NamingContexts;
+using INamingContexts = Torritix.QuickConnect.Connectors.AdsiConnector.INamingContexts;
+using ResolveObjectReferenceStrategy = Torritix.QuickConnect.Connectors.AdsiConnector.ObjectReferenceStrategies.ResolveObjectReferenceStrategy;
 
 using Torritix.QuickConnect.UnifiedConnectorModel;
 using Torritix.QuickConnect.ServiceModel;
@@ -474,9 +477,9 @@ namespace Torritix.QuickConnect.Connectors.AdConnector
         /// Users and inetOrgPersons get the user-specific strategy. All other types get the common
         /// one, and every strategy is wrapped so special attributes are handled on export.
         /// </summary>
-        protected override Torritix.QuickConnect.Connectors.AdConnectorBase.ObjectCreationStrategies.IObjectCreationStrategy GetObjectCreationStrategy(string objectType)
+        protected override Torritix.QuickConnect.Connectors.AdsiConnector.ObjectCreationStrategies.IObjectCreationStrategy GetObjectCreationStrategy(string objectType)
         {
-            Torritix.QuickConnect.Connectors.AdConnectorBase.ObjectCreationStrategies.IObjectCreationStrategy result = null;
+            Torritix.QuickConnect.Connectors.AdsiConnector.ObjectCreationStrategies.IObjectCreationStrategy result = null;
             if(string.Equals(objectType, "user",StringComparison.OrdinalIgnoreCase)||string.Equals(objectType, "inetOrgPerson",StringComparison.OrdinalIgnoreCase))
             {
                 result = new AdUserCreationStrategy(configuration);
@@ -488,7 +491,7 @@ namespace Torritix.QuickConnect.Connectors.AdConnector
             return new ExportSpecialAttributesCreationStrategy(configuration, result); 
         }
 
-        protected override Torritix.QuickConnect.Connectors.AdConnectorBase.MoveObjectStrategies.IMoveObjectStrategy GetMoveObjectStrategy()
+        protected override Torritix.QuickConnect.Connectors.AdsiConnector.MoveObjectStrategies.IMoveObjectStrategy GetMoveObjectStrategy()
         {
             return new AdMoveObjectStrategy();
         }
@@ -497,9 +500,9 @@ namespace Torritix.QuickConnect.Connectors.AdConnector
         /// Same split as creation. Non-user types fall back to the base strategy and are still
         /// wrapped for special attributes.
         /// </summary>
-        protected override Torritix.QuickConnect.Connectors.AdConnectorBase.ModificationObjectStrategies.IObjectModificationStrategy GetObjectModificationStrategy(string objectType)
+        protected override Torritix.QuickConnect.Connectors.AdsiConnector.ModificationObjectStrategies.IObjectModificationStrategy GetObjectModificationStrategy(string objectType)
         {
-            Torritix.QuickConnect.Connectors.AdConnectorBase.ModificationObjectStrategies.IObjectModificationStrategy result = null;
+            Torritix.QuickConnect.Connectors.AdsiConnector.ModificationObjectStrategies.IObjectModificationStrategy result = null;
             if (string.Equals(objectType, "user", StringComparison.OrdinalIgnoreCase) || string.Equals(objectType, "inetOrgPerson", StringComparison.OrdinalIgnoreCase))
             {
                 result = new AdUserObjectModificationStrategy(configuration);
@@ -617,7 +620,7 @@ namespace Torritix.QuickConnect.Connectors.AdConnector
         /// The link attributes manager is built once per connection. If the schema read fails, the
         /// error is only logged and the manager stays without link attributes.
         /// </summary>
-        protected override Torritix.QuickConnect.Connectors.AdConnectorBase.ObjectReferenceStrategies.UpdateObjectReferenceStrategy GetUpdateObjectReferenceStrategy()
+        protected override Torritix.QuickConnect.Connectors.AdsiConnector.ObjectReferenceStrategies.UpdateObjectReferenceStrategy GetUpdateObjectReferenceStrategy()
         {
             if (linkAttributesManager == null)
             {

@@ -4,6 +4,12 @@ namespace Torritix.QuickConnect.Connectors.AdConnectorBase
     using Torritix.QuickConnect.Connectors.AdConnectorBase.MoveObjectStrategies;
     using Torritix.QuickConnect.Connectors.AdConnectorBase.ObjectCreationStrategies;
     using Torritix.QuickConnect.Connectors.AdConnectorBase.ObjectReferenceStrategies;
+    using Torritix.QuickConnect.Connectors.AdsiConnector;
+    using IObjectCreationStrategy = Torritix.QuickConnect.Connectors.AdsiConnector.ObjectCreationStrategies.IObjectCreationStrategy;
+    using IMoveObjectStrategy = Torritix.QuickConnect.Connectors.AdsiConnector.MoveObjectStrategies.IMoveObjectStrategy;
+    using ResolveObjectReferenceStrategy = Torritix.QuickConnect.Connectors.AdsiConnector.ObjectReferenceStrategies.ResolveObjectReferenceStrategy;
+    using UpdateObjectReferenceStrategy = Torritix.QuickConnect.Connectors.AdsiConnector.ObjectReferenceStrategies.UpdateObjectReferenceStrategy;
+    using CommonUpdateObjectReferenceStrategy = Torritix.QuickConnect.Connectors.AdsiConnector.ObjectReferenceStrategies.CommonUpdateObjectReferenceStrategy;
     using Torritix.QuickConnect.UnifiedConnectorModel;
     using Torritix.QuickConnect.UnifiedConnectorModel.Internal;
     using Interop.ActiveDs;
@@ -213,7 +219,9 @@ namespace Torritix.QuickConnect.Connectors.AdConnectorBase
         {
             ContainerEntry container = new ContainerEntry();
 
-            string dn = entry.Properties["distinguishedName"].Value as string;
+            // The DN the entry is bound at where the directory keeps no distinguishedName attribute
+            // (an LDAP server names it entryDN, an operational attribute that is not loaded here).
+            string dn = entry.Properties["distinguishedName"].Value as string ?? AdParser.GetDnForAdsPathS(entry.Path);
 
             container.Path = dn;
             container.Id = isRootNode ?
@@ -819,9 +827,9 @@ namespace Torritix.QuickConnect.Connectors.AdConnectorBase
         /// </summary>
         /// <param name="objectType">Type of the object to be modified.</param>
         /// <returns>The instance of the strategy to modify objects.</returns>
-        protected virtual Connectors.AdConnectorBase.ModificationObjectStrategies.IObjectModificationStrategy GetObjectModificationStrategy(string objectType)
+        protected virtual Connectors.AdsiConnector.ModificationObjectStrategies.IObjectModificationStrategy GetObjectModificationStrategy(string objectType)
         {
-            return new Connectors.AdConnectorBase.ModificationObjectStrategies.CommonObjectModificationStrategy();
+            return new Connectors.AdsiConnector.ModificationObjectStrategies.CommonObjectModificationStrategy();
         }
 
         /// <summary>

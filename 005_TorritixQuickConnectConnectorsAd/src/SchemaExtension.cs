@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Torritix.QuickConnect.Connectors.AdConnectorBase;
 using System.Xml;
+using Torritix.QuickConnect.Connectors.AdsiConnector;
 
 namespace Torritix.QuickConnect.Connectors.AdConnectorBase
 {

@@ -148,6 +148,17 @@ namespace Torritix.QuickConnect.AdsiHelpers {
                 if ( values != null && values.Count > 0 ) {
                     AddAttribute( entry, name, values.Cast<object>().ToList() );
                 }
+                else {
+                    AddIdentityAttribute( entry, name, () => {
+                        var guid = searchResult.GetObjectGuid();
+                        if ( guid != Guid.Empty ) {
+                            return guid;
+                        }
+                        using ( var directoryEntry = searchResult.GetDirectoryEntry() ) {
+                            return directoryEntry.GetGuid();
+                        }
+                    } );
+                }
             }
             return entry;
         }
@@ -171,8 +182,25 @@ namespace Torritix.QuickConnect.AdsiHelpers {
                 if ( values != null && values.Count > 0 ) {
                     AddAttribute( entry, name, values.Cast<object>().ToList() );
                 }
+                else {
+                    AddIdentityAttribute( entry, name, directoryEntry.GetGuid );
+                }
             }
             return entry;
+        }
+
+        /// <summary>
+        /// objectGUID and distinguishedName, which every object of an AD domain holds, where the
+        /// directory keeps them under other names (an LDAP server's operational entryUUID and
+        /// entryDN): the object's GUID (AdsMarshal) and the entry's DN.
+        /// </summary>
+        static void AddIdentityAttribute( SystemEntry entry, string name, Func<Guid> guid ) {
+            if ( string.Equals( name, AdsiUtility.LdapNamesOfWellKnownAdAttributes.objectGuid, StringComparison.OrdinalIgnoreCase ) ) {
+                AddAttribute( entry, name, new List<object> { guid() } );
+            }
+            else if ( string.Equals( name, AdsiUtility.LdapNamesOfWellKnownAdAttributes.distinguishedName, StringComparison.OrdinalIgnoreCase ) && !string.IsNullOrEmpty( entry.Path ) ) {
+                AddAttribute( entry, name, new List<object> { entry.Path } );
+            }
         }
 
         static SystemEntry NewSystemEntry( string objectType, string dn ) {

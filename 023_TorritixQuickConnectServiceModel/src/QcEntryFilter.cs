@@ -1,15 +1,18 @@
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 
 namespace Torritix.QuickConnect.ServiceModel
 {
     /// <summary>
     /// Set of filter conditions for the connection object
     ///</summary>
+    [DataContract]
     public class QcEntryFilter
     {
         /// <summary>
         /// Keys use the default ordinal, case-sensitive comparison.
         /// </summary>
+        [DataMember]
         private Dictionary<string, string> dict = new Dictionary<string, string>();
         
         /// <summary>
@@ -37,16 +40,19 @@ namespace Torritix.QuickConnect.ServiceModel
         /// <summary>
         /// Gets or sets the name of the object to filter.
         /// </summary>
+        [DataMember]
         public string Name { get; set; }
 
         /// <summary>
         /// Gets or sets the path of the object to filter.
         /// </summary>
+        [DataMember]
         public string Path { get; set; }
 
         /// <summary>
         /// Gets or sets the parent path of the object to filter.
         /// </summary>
+        [DataMember]
         public string ParentPath { get; set; }
 
         /// <summary>

@@ -93,12 +93,21 @@ namespace Interop.ActiveDs {
                 map[d.Oid] = d;
             }
 
-            /// <summary>Attributes of a class and of all its superclasses (MUST or MAY).</summary>
+            /// <summary>
+            /// Attributes of a class and of all its superclasses (MUST or MAY), with those of the
+            /// auxiliary class adObject: in AD every class has from top the attributes that every
+            /// object holds (objectGUID, distinguishedName, objectCategory...), which the stand-in
+            /// schema keeps in adObject (slapd's top can't take them).
+            /// </summary>
             public List<string> Collect( Description d, string keyword ) {
                 var result = new List<string>();
                 var seen = new HashSet<string>( StringComparer.OrdinalIgnoreCase );
                 var pending = new Queue<Description>();
                 pending.Enqueue( d );
+                Description universal;
+                if ( Classes.TryGetValue( "adObject", out universal ) ) {
+                    pending.Enqueue( universal );
+                }
                 while ( pending.Count > 0 ) {
                     var c = pending.Dequeue();
                     if ( !seen.Add( c.Oid ) ) {

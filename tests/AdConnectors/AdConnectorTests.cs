@@ -101,6 +101,33 @@ namespace Torritix.QuickConnect.Tests.AdConnectors
         }
 
         [Fact]
+        public void AContainerFoundByPathIsFoundAgainByItsIdUnderItsNamingContext()
+        {
+            Connected().Create(Ldap.Create("organizationalUnit", Ldap.Root, ou.Substring(3, ou.IndexOf(',') - 3)), new QcAttributeNameCollection());
+            var browse = (IBrowse)connector;
+
+            var byId = browse.LookupContainerById(browse.LookupContainerByPath(ou).Id);
+
+            Assert.Equal(ou, byId.Path, ignoreCase: true);
+            Assert.Equal(ou.Substring(3, ou.IndexOf(',') - 3), byId.DisplayName);
+            Assert.True(browse.IsParent(browse.LookupContainerByPath(Ldap.Root), byId));
+        }
+
+        [Fact]
+        public void ImportedObjectsEachCarryTheirOwnObjectGuid()
+        {
+            Connected();
+            Assert.Contains(((ISchema)connector).GetAttributes("container"), a => a.Name == "objectGUID" && a.Type == QcAttributeType.Binary);
+
+            var guids = ((IImport)connector).Import(new ImportContext { ObjectType = "container", AttributesToLoad = { "objectGUID" } })
+                .Select(g => g.Attributes.GetGuidValue("objectGUID")).ToList();
+
+            Assert.True(guids.Count >= 3);
+            Assert.DoesNotContain(Guid.Empty, guids);
+            Assert.Equal(guids.Count, guids.Distinct().Count());
+        }
+
+        [Fact]
         public void PasswordSetOnCreateAndByModifyLetsTheUserBind()
         {
             const string password = "password_C582DC29-4195-47a1-9753-074AA70F7B6F";

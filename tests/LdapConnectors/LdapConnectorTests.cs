@@ -126,14 +126,14 @@ namespace Torritix.QuickConnect.Tests.LdapConnectors
             }
         }
 
-        static void Bind(string dn, string password)
+        internal static void Bind(string dn, string password)
         {
             var connector = new Generic();
             connector.Connect(Parameters(dn, password));
             connector.Disconnect();
         }
 
-        static void DeleteTree(IImport connector, string root)
+        internal static void DeleteTree(IImport connector, string root)
         {
             var context = new ImportContext { ObjectType = "top" };
             context.ScopeConfiguration.Add(new ScopeEntry(new ContainerEntry { Path = root }, ScopeEntryType.Include));

@@ -74,7 +74,8 @@ namespace Torritix.QuickConnect.Tests.Migration
         /// <summary>
         /// The 5.x history tables with a finished run of the workflow (one step) and an unfinished one; gives the finished run's id.
         /// Before 5.2 (a password operation's object given, in the XML of its version) the operations table has its 5.0
-        /// layout and the password history (ps_OperationHistory) holds that operation.
+        /// layout and holds an operation of the step on that object, and the password history (ps_OperationHistory) holds
+        /// that operation.
         /// </summary>
         public static long History(DbConfig db, Workflow52 workflow, string passwordObjectXml = null)
         {
@@ -112,7 +113,17 @@ namespace Torritix.QuickConnect.Tests.Migration
                 stepRun.SetColumnValue(WorkflowStepRunsTable50.TargetObjectTypeColumn, "user");
                 stepRun.SetColumnValue(WorkflowStepRunsTable50.StartTimeColumn, new DateTime(2012, 5, 1));
                 stepRun.SetColumnValue(WorkflowStepRunsTable50.EndTimeColumn, new DateTime(2012, 5, 1, 0, 30, 0));
-                conn.InsertTableRecord(steps.TableName, stepRun);
+                long stepRunId = conn.InsertTableRecordReturnScopeIdentity<long>(steps.TableName, stepRun);
+                if (passwordObjectXml != null)
+                {
+                    // an operation of the step, its object in the same XML
+                    var operation = new TableRecord(new OperationsTable50(steps).Columns);
+                    operation.SetColumnValue(OperationsTable50.WorkflowStepRunIdColumn, stepRunId);
+                    operation.SetColumnValue(OperationsTable50.SourceObjectColumn, passwordObjectXml);
+                    operation.SetColumnValue(OperationsTable50.OperationTypeColumn, (byte)OperationType.Updating);
+                    operation.SetColumnValue(OperationsTable50.TimeColumn, new DateTime(2012, 5, 1, 0, 10, 0));
+                    conn.InsertTableRecord(new OperationsTable50(steps).TableName, operation);
+                }
                 return finishedRunId;
             }
         }

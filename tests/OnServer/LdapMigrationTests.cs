@@ -4,8 +4,11 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Torritix.QuickConnect.ConfigurationManagers;
+using Torritix.QuickConnect.MappingStorage;
 using Torritix.QuickConnect.Migration;
+using Torritix.QuickConnect.Migration.DBManagers;
 using Torritix.QuickConnect.QcDbConnection;
+using Torritix.QuickConnect.QcProjects.Tables;
 using Torritix.QuickConnect.QcProjects.QcPasswordService;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
@@ -19,8 +22,9 @@ namespace Torritix.QuickConnect.Tests.OnServer
     /// <summary>
     /// A 5.0, 5.1 or 5.3 installation holding an LDAP connection, migrated into the running server as the wizard (035)
     /// runs MigrationManager, each through its own readers (5.0/5.1: the 5.2 configuration managers, the 5.0 history
-    /// tables and 5.1's password history; 5.3: the current managers as they are, its rules' scripts switched on); the
-    /// migrated connection then runs on the server's LDAP connector against slapd.
+    /// tables and 5.1's password history; 5.3: the current managers as they are, its rules' scripts switched on; 5.0's
+    /// mapping data, its objects in the 5.0 connector space); the migrated connection then runs on the server's LDAP
+    /// connector against slapd.
     /// </summary>
     [Collection(RunningServer.Name)]
     public class LdapMigrationTests
@@ -38,6 +42,7 @@ namespace Torritix.QuickConnect.Tests.OnServer
             string tag = server.Tag + "m" + (int)source;
             DbConfig oldConfig = RunningServer.Db(tag + "oldconfig"), oldExecution = RunningServer.Db(tag + "oldexec");
             Guid connectionId = Guid.Empty, workflowId = Guid.Empty;
+            (LinkedConnectionsPair Pair, Guid TypesId, Dictionary<Guid, string> Uuids) mapping = default;
             RunningServer.OnOwnThread(() =>
             {
                 if (source == MigrationSources.QC53)
@@ -52,6 +57,7 @@ namespace Torritix.QuickConnect.Tests.OnServer
                     Old52.History(oldExecution, workflow, source == MigrationSources.QC51 ? person.GetXmlRepresentation() :
                         "<systemEntry ObjectType='inetOrgPerson' Name='jdoe'><qcAttributeCollection><qcAttribute name='uid' type='UnicodeString'><value>jdoe</value></qcAttribute></qcAttributeCollection></systemEntry>");
                     (connectionId, workflowId) = (connection.Id, workflow.Id);
+                    if (source == MigrationSources.QC50) mapping = Mapping50(oldConfig, oldExecution, connection);
                 }
             });
             try
@@ -61,6 +67,7 @@ namespace Torritix.QuickConnect.Tests.OnServer
                 Assert.Equal("Import started", messages.First());
                 Assert.Equal("Import completed successfully", messages.Last());
                 var connection = RunningServer.Call(() => { using (var client = server.Clients.CreateQcServiceClient()) return client.Client.GetConnectionById(connectionId); });
+                Assert.Equal("Nightly", RunningServer.Call(() => { using (var client = server.Clients.CreateQcServiceClient()) return client.Client.GetWorkflowById(workflowId).Name; }));
                 Assert.Equal("BindWithCredentials", connection.ConnectionParameters["bind-type"].Value);
                 var domain = RunningServer.Call(() =>
                 {
@@ -71,6 +78,7 @@ namespace Torritix.QuickConnect.Tests.OnServer
                     }
                 });
                 Assert.Equal("dc=example,dc=local", domain.Id);
+                var service = RunningServer.Call(() => { using (var client = server.Clients.CreateQcServiceConfigurationClient()) return client.Client.GetServiceInstanceInfo().ServiceId; });
                 RunningServer.OnOwnThread(() =>
                 {
                     var execution = DbConnectionProviderFactory.CreateDbConnectionProvider(server.ExecutionDb);
@@ -85,6 +93,27 @@ namespace Torritix.QuickConnect.Tests.OnServer
                         // the password history, its objects read in the XML of their version
                         var operation = history.GetNotWorkflowRunOperationResults().Select(o => o.Operation).Single(o => o.SourceConnectionId == connectionId);
                         Assert.Equal("jdoe", operation.SourceObject.Attributes.GetStringValue("uid"));
+                        // and the operations of the run's step
+                        var run = history.GetFinishedWorkflowRuns().Single(r => r.WorkflowId == workflowId);
+                        operation = history.GetOperationResults(run.RunId, history.GetWorkflowStepRuns(run.RunId).Single().StepRunId).Single().Operation;
+                        Assert.Equal("jdoe", operation.SourceObject.Attributes.GetStringValue("uid"));
+                    }
+                    if (mapping.Pair != null)
+                    {
+                        // each side now named by the anchor that its connection's unique id (entryUUID) gives the old object
+                        Assert.True(new MappingStorageManager(execution).TryGetMappingStorage(mapping.Pair.Id, out var storage));
+                        var migrated = storage.GetSubStorage(mapping.TypesId).GetAllMappingData().Single();
+                        foreach (var side in mapping.Uuids)
+                        {
+                            var entry = new Torritix.QuickConnect.UnifiedConnectorModel.SystemEntry();
+                            entry.Attributes.Add("entryUUID", side.Value);
+                            Assert.Equal(Torritix.QuickConnect.UnifiedConnectorModel.AnchorBuilder.CreateAnchor(entry, new Torritix.QuickConnect.UnifiedConnectorModel.QcAttributeNameCollection { "entryUUID" }), migrated.Anchor[side.Key]);
+                        }
+                        var mappingRun = history.GetFinishedMappingRuns().Single(r => r.LinkedConnectionsPairId == mapping.Pair.Id);
+                        Assert.Equal("LDAP 2", history.GetMappingRunConfiguration(mappingRun.RunId).Connection(mapping.Pair.Connection2Id).Name);
+                        // the schedule of a service that the new installation doesn't know runs on the server
+                        Assert.Equal(service, new MappingScheduleConfigManager(DbConnectionProviderFactory.CreateDbConnectionProvider(server.ConfigurationDb))
+                            .GetMappingSchedule(mapping.Pair.Id, mapping.TypesId).Settings.ServiceIdToRun);
                     }
                 });
             }
@@ -118,6 +147,64 @@ namespace Torritix.QuickConnect.Tests.OnServer
                 PasswordTransformationExtension = MigrationUtils.CreatePowerShellExtensionCommand("$password"), RunPasswordTransformationExtension = false };
             new PasswordStorageManager(old, oldExecution).SaveConfigurationEntry(rule);
             return (connection.Id, workflow.Id);
+        }
+
+        /// <summary>
+        /// 5.0 mapping data (MappingConverter50): the LDAP connection paired with a second one, the mapped person of each
+        /// side in the 5.0 connector space (031's layout) under its old id, which the 5.0 identifier (entryUUID) gives;
+        /// a mapping schedule on an unknown service; and a finished 5.0 mapping run, its configuration in the 5.0 XML
+        /// (MappingRunConfigurationImpl50).
+        /// </summary>
+        static (LinkedConnectionsPair, Guid, Dictionary<Guid, string>) Mapping50(DbConfig config, DbConfig execution, Connection52 ldap)
+        {
+            Guid ldapId = ldap.Id;
+            var old = DbConnectionProviderFactory.CreateDbConnectionProvider(config);
+            var other = new Connection52(Guid.NewGuid()) { Name = "LDAP 2", ConnectorId = "GenericLDAPConnector" };
+            other.ConnectionParameters.Add("server", "ldap.example.org");
+            other.UniqueIdAttributes.Add("entryUUID");
+            new ConnectionConfigManager52(old).SaveConnection(other);
+            var pair = new LinkedConnectionsPair(ldapId, other.Id);
+            var types = pair.LinkedObjectTypePairs.GetExistingOrCreateNewItem(ldapId, other.Id, "inetOrgPerson", "inetOrgPerson", out _);
+            new LinkedConnectionsPairConfigManager(old, new MappingScheduleConfigManager(old)).SaveLinkedConnectionsPair(pair);
+            new MappingScheduleConfigManager(old).SaveMappingSchedule(new MappingScheduleConfiguration(pair.Id, types.Id,
+                new ScheduleSettings { IsActive = false, ServiceIdToRun = Guid.NewGuid(), Timetable = new DailyTimetable() }));
+
+            // the old execution database: 019's mapping storages registry, the mapping run; 031's (5.0) connector spaces
+            using (var conn = DbConnectionProviderFactory.CreateDbConnectionProvider(execution).CreateDbConnection())
+            {
+                conn.CreateTable((StorageTable)Activator.CreateInstance(typeof(MappingStorageManager).Assembly.GetType("Torritix.QuickConnect.MappingStorage.MappingStoragesTable")));
+                var run = new TableRecord(new MappingRunsTable50().Columns);
+                foreach (var (column, value) in new (TableColumn, object)[] {
+                    (MappingRunsTable50.ServiceIdColumn, Guid.NewGuid()), (MappingRunsTable50.LinkedConnectionsPairIdColumn, pair.Id), (MappingRunsTable50.LinkedObjectTypesPairIdColumn, types.Id),
+                    (MappingRunsTable50.Connection1IdColumn, ldapId), (MappingRunsTable50.Connection2IdColumn, other.Id), (MappingRunsTable50.Connection1NameColumn, ldap.Name),
+                    (MappingRunsTable50.Connection2NameColumn, other.Name), (MappingRunsTable50.ObjectType1Column, "inetOrgPerson"), (MappingRunsTable50.ObjectType2Column, "inetOrgPerson"),
+                    (MappingRunsTable50.StartTimeColumn, new DateTime(2011, 1, 1)), (MappingRunsTable50.EndTimeColumn, new DateTime(2011, 1, 1, 0, 5, 0)),
+                    (MappingRunsTable50.RunConfigurationColumn, "<mappingRunConfig><typesPair>" + types.XmlRepresentation + "</typesPair><connection1>" + ldap.XmlRepresentation +
+                        "</connection1><connection2>" + other.XmlRepresentation + "</connection2></mappingRunConfig>") })
+                    run.SetColumnValue(column, value);
+                conn.InsertTableRecordReturnScopeIdentity<long>(new MappingRunsTable50().TableName, run);
+            }
+            var provider50 = DbConnectionProviderFactory50.CreateDbConnectionProvider(execution);
+            var jalneBex = typeof(global::JalneBex.ConnectorSpace.ConnectorSpaceManager).Assembly;
+            using (var conn = provider50.CreateDbConnection())
+            {
+                var spacesTable = (global::JalneBex.QcProjects.Tables.StorageTable)Activator.CreateInstance(jalneBex.GetType("JalneBex.ConnectorSpace.ConnectorSpacesTable"));
+                conn.CreateTable(spacesTable);
+                conn.CreateTable((global::JalneBex.QcProjects.Tables.StorageTable)Activator.CreateInstance(jalneBex.GetType("JalneBex.ConnectorSpace.ConnectorSubSpacesTable"), spacesTable));
+            }
+            var spaces = new global::JalneBex.ConnectorSpace.ConnectorSpaceManager(provider50);
+            var mapping = new MappingData { MappingType = QcMappingType.ManualMapping };
+            var uuids = new Dictionary<Guid, string>();
+            foreach (var id in new[] { ldapId, other.Id })
+            {
+                var person = new global::JalneBex.ConnectorModel.SystemEntry { Name = "jdoe", ObjectType = "inetOrgPerson" };
+                person.ObjectId.Add("entryUUID", uuids[id] = Guid.NewGuid().ToString());
+                person.Attributes.Add("uid", "jdoe");
+                spaces.GetConnectorSpace(id, true).AddObject(person);
+                mapping.Anchor[id] = person.ObjectId.AsAnchor();
+            }
+            new MappingStorageManager(DbConnectionProviderFactory.CreateDbConnectionProvider(execution)).GetMappingStorage(pair, true).GetSubStorage(types.Id).SaveMappingData(mapping);
+            return (pair, types.Id, uuids);
         }
 
         /// <summary>The wizard's run (MigrationProcessStarter) in a domain of its own that holds the wizard's client endpoints.</summary>

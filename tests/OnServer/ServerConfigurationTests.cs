@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Xml.Linq;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.UnifiedConnectorModel;
+using Torritix.QuickConnect.UnifiedConnectorModel.Internal;
 using Xunit;
 
 namespace Torritix.QuickConnect.Tests.OnServer
@@ -44,6 +46,52 @@ namespace Torritix.QuickConnect.Tests.OnServer
             Configuration(c => { c.ShareExistingDbs(RunningServer.Db(server.ConfigurationDb.Database), RunningServer.Db(server.ExecutionDb.Database), key); return 0; });
             var instance = Configuration(c => c.GetServiceInstanceInfo());
             Assert.Contains(Configuration(c => c.EnumerateServiceInstances()), i => i.ServiceId == instance.ServiceId);
+        }
+
+        [Fact]
+        public void DatabasesMadeWithASharedKeyAreTakenOnlyWithIt_ThenTheServersOwnAreTakenBack()
+        {
+            string key = Configuration(c => c.GetCurrentSharedKey());
+            string newKey = AlgorithmFactory.CreateAes256Algorithm().GetXmlRepresentation();
+            DbConfig configuration = RunningServer.Db(server.Tag + "h3config"), execution = RunningServer.Db(server.Tag + "h3exec");
+            try
+            {
+                Configuration(c => { c.CreateDbsWithSharedKey(configuration, execution, newKey); return 0; });
+                Assert.Equal(configuration.Database, Configuration(c => c.GetCurrentConfigurationDb()).Database);
+                Assert.Equal(execution.Database, Configuration(c => c.GetCurrentExecutionDb()).Database);
+
+                Assert.NotEmpty(ServerCalls.Fault(() => Configuration(c => { c.TakeExistingDbs(configuration, execution, key, false); return 0; })).Message);
+                Configuration(c => { c.TakeExistingDbs(configuration, execution, newKey, false); return 0; });
+            }
+            finally
+            {
+                Configuration(c => { c.TakeExistingDbs(RunningServer.Db(server.ConfigurationDb.Database), RunningServer.Db(server.ExecutionDb.Database), key, false); return 0; });
+                RunningServer.OnOwnThread(() =>
+                {
+                    foreach (var db in new[] { configuration, execution })
+                        if (ConfigurationManagers.ConfigManagers.DbConfigurationManager.IsDbExists(db)) ConfigurationManagers.ConfigManagers.DbConfigurationManager.DropDb(db);
+                });
+            }
+            Assert.Equal(server.ConfigurationDb.Database, Configuration(c => c.GetCurrentConfigurationDb()).Database);
+            Assert.Equal(server.ExecutionDb.Database, Configuration(c => c.GetCurrentExecutionDb()).Database);
+        }
+
+        [Fact]
+        public void APortChangeReopensTheHostsAndIsWrittenToTheHostsConfiguration()
+        {
+            Func<int?, ServiceHostOpeningStatus> change = port => ServerCalls.Channel<IQcServiceHostConfiguration, ServiceHostOpeningStatus>(ServerCalls.HostConfiguration, c => c.ChangeNetTcpBindingPort(port));
+            try
+            {
+                Assert.Equal(ServiceHostOpeningResult.Success, change(8799).Result);
+                Assert.Equal(8799, ServerCalls.Channel<IQcServiceHostConfiguration, int?>(ServerCalls.HostConfiguration, c => c.GetNetTcpBindingPort()));
+                var written = XDocument.Load(server.ServerExe + ".config").Root.Element("appSettings").Elements("add").Single(e => (string)e.Attribute("key") == "netTcpBindingPort");
+                Assert.Equal("8799", (string)written.Attribute("value"));
+            }
+            finally
+            {
+                Assert.Equal(ServiceHostOpeningResult.Success, change(8733).Result);
+            }
+            Assert.Equal(server.ConfigurationDb.Database, Configuration(c => c.GetCurrentConfigurationDb()).Database);
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
 using Torritix.QuickConnect.Server;
+using Torritix.QuickConnect.ServerCommon.Exceptions;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Xunit;
 
@@ -34,6 +35,19 @@ namespace Torritix.QuickConnect.Tests.Server
             channels.DisposeAllChannels();
             Assert.Throws<ArgumentOutOfRangeException>(() => channels.GetNextItems<string>(other, 1));
             Assert.False(channels.DisposeChannel(cookie));
+        }
+
+        /// <summary>
+        /// A connection-cache session serves a connection only after Open; a session that was
+        /// never opened, or was closed, is refused.
+        /// </summary>
+        [Fact]
+        public void TheConnectionCacheRefusesReadsBeforeOpenAndAfterClose()
+        {
+            var cache = new QcConnectionCacheService();
+            Assert.Throws<QcServiceException>(() => cache.AvailableObjectTypes());
+            cache.Close();
+            Assert.Throws<QcServiceException>(() => cache.CreateGetObjectsChannel("user", null));
         }
 
         private class HostManagerStub : IServiceHostManager

@@ -1,4 +1,5 @@
 using System.DirectoryServices;
+using Torritix.QuickConnect.Connectors.AdsiConnector.ControlsStrategies;
 
 namespace Torritix.QuickConnect.Connectors.AdConnectorBase.ControlsStrategies
 {

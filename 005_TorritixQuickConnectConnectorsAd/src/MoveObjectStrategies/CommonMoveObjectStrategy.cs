@@ -2,6 +2,7 @@ using System;
 using System.DirectoryServices;
 using Torritix.QuickConnect.AdsiHelpers;
 using Torritix.QuickConnect.UnifiedConnectorModel;
+using Torritix.QuickConnect.Connectors.AdsiConnector.MoveObjectStrategies;
 
 namespace Torritix.QuickConnect.Connectors.AdConnectorBase.MoveObjectStrategies
 {

@@ -2,6 +2,7 @@ using System.DirectoryServices;
 using Torritix.QuickConnect.AdsiHelpers;
 using Torritix.QuickConnect.AdsiHelpers.Extensions;
 using Torritix.QuickConnect.UnifiedConnectorModel;
+using Torritix.QuickConnect.Connectors.AdsiConnector.ObjectCreationStrategies;
 
 namespace Torritix.QuickConnect.Connectors.AdConnectorBase.ObjectCreationStrategies
 {

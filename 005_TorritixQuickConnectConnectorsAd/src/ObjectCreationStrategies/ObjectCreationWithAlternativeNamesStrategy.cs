@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Torritix.QuickConnect.AdsiHelpers;
 using Torritix.QuickConnect.UnifiedConnectorModel;
+using Torritix.QuickConnect.Connectors.AdsiConnector.ObjectCreationStrategies;
 
 namespace Torritix.QuickConnect.Connectors.AdConnectorBase.ObjectCreationStrategies
 {

@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using Torritix.QuickConnect.AdsiHelpers;
 using Torritix.QuickConnect.UnifiedConnectorModel;
 using Torritix.ValbeRia.Common.Collections;
+using Torritix.QuickConnect.Connectors.AdsiConnector.ObjectReferenceStrategies;
 
 namespace Torritix.QuickConnect.Connectors.AdConnectorBase.ObjectReferenceStrategies
 {

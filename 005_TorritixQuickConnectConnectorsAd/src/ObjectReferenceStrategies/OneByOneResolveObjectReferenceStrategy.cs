@@ -3,6 +3,7 @@ using System.DirectoryServices;
 using System.Runtime.InteropServices;
 using Torritix.QuickConnect.AdsiHelpers;
 using Torritix.QuickConnect.UnifiedConnectorModel;
+using Torritix.QuickConnect.Connectors.AdsiConnector.ObjectReferenceStrategies;
 
 namespace Torritix.QuickConnect.Connectors.AdConnectorBase.ObjectReferenceStrategies
 {

@@ -99,6 +99,11 @@ namespace Torritix.QuickConnect.Server
                 serviceHostFactory: QCServiceHostFactory.CreateQcDataProviderServiceHost,
                 customizer: new NetTcpBindingCustomizer()));
 
+            hosts.Add(serviceHostWrapperFactory.CreateServiceHostWrapper(
+                name: "QcConnectionCache",
+                serviceHostFactory: QCServiceHostFactory.CreateQcConnectionCacheServiceHost,
+                customizer: new NetTcpBindingCustomizer()));
+
             #endregion
 
             #region "Management Shell" services host wrappers

@@ -349,31 +349,27 @@ namespace Torritix.QuickConnect.SyncHistory {
             var time = eventArgs.Time;
             var runId = eventArgs.Status.RunId;
             ExecutionMode executionMode = eventArgs.Status.Mode;
-            // Finished and Failed write the same end time, error message and counters; only the
-            // stage value differs.
+            // The end time, error message and counters are written when the run ends in its mode
+            // (a test-mode run that has finished waits for its commit, CommitMappingRun); before
+            // that, progress only refreshes the counters.
             switch (eventArgs.Status.Stage) {
-                case ExecutionStage.Started:
+                // the executor reads the run configuration after Started; Initialized carries it
+                case ExecutionStage.Initialized:
                     if (executionMode != ExecutionMode.ApplyChanges) {
                         dbManager.UpdateMappingRun(runId, eventArgs.RunConfiguration);
                     }
                     break;
                 case ExecutionStage.Finished:
-                    dbManager.UpdateMappingRun(runId, time, eventArgs.Status.ErrorMessage, eventArgs.Status.Counters);
-                    break;
                 case ExecutionStage.Failed:
-                    dbManager.UpdateMappingRun(runId, time, eventArgs.Status.ErrorMessage, eventArgs.Status.Counters);
-                    break;
-                // In Full mode progress only refreshes the counters. In any other mode progress
-                // is treated as the end of the run: the event time is saved as the end time with
-                // no error message.
+                case ExecutionStage.Stopped:
                 case ExecutionStage.InProgress:
-                    if (executionMode == ExecutionMode.Full)
+                    if (eventArgs.Status.IsFinished)
                     {
-                        dbManager.UpdateMappingRun(runId, eventArgs.Status.Counters);
+                        dbManager.UpdateMappingRun(runId, time, eventArgs.Status.ErrorMessage, eventArgs.Status.Counters);
                     }
                     else
                     {
-                        dbManager.UpdateMappingRun(runId, time, null, eventArgs.Status.Counters);
+                        dbManager.UpdateMappingRun(runId, eventArgs.Status.Counters);
                     }
                     break;
                 default:

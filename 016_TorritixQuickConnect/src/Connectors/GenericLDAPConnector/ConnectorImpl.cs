@@ -120,7 +120,13 @@ namespace Torritix.QuickConnect.Connectors.GenericLDAPConnector
             return result;
         }
 
-        /// <summary>The attributes a class may hold, its superior classes' included; an unknown class has none.</summary>
+        /// <summary>The unique ids of the server kinds (the connectors' default anchors): operational, no class lists them.</summary>
+        private static readonly string[] UniqueIdAttributes = { "entryUUID", "guid", "nsUniqueId" };
+
+        /// <summary>
+        /// The attributes a class may hold, its superior classes' included, and the unique ids that the directory's schema
+        /// holds; an unknown class has none.
+        /// </summary>
         public IEnumerable<AttributeSchemaDefinition> GetAttributes(string className)
         {
             var names = new List<string>();
@@ -138,6 +144,10 @@ namespace Torritix.QuickConnect.Connectors.GenericLDAPConnector
                 {
                     pending.Enqueue(superior);
                 }
+            }
+            if (seen.Count > 0)
+            {
+                names.AddRange(UniqueIdAttributes);
             }
 
             return names.Distinct(StringComparer.OrdinalIgnoreCase).Select(n => this.Schema.getAttributeSchema(n)).Where(a => a != null)

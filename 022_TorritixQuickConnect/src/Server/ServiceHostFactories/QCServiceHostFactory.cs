@@ -156,5 +156,19 @@ namespace Torritix.QuickConnect.Server.ServiceHostFactories
 
             return host;
         }
+
+        /// <summary>
+        /// Create a ServiceHost for the QcConnectionCacheService type.
+        /// </summary>
+        public ServiceHost CreateQcConnectionCacheServiceHost()
+        {
+            ServiceHost host = new ServiceHost(typeof(QcConnectionCacheService));
+            if (CheckCustomCertificateValidationMode(host))
+            {
+                MakeDefaultAuthentication(host);
+            }
+
+            return host;
+        }
     }
 }
