@@ -151,6 +151,8 @@ namespace Torritix.QuickConnect.Server.SyncHistory
 
             foreach (QcCounterImpl counter in stepRun.Counters)
             {
+                // the two sums of other counters that a step also keeps have no public name
+                if (counter.Descriptor.CounterType == QcCounterType.NotFilteredObjects || counter.Descriptor.CounterType == QcCounterType.NotMappedAndAmbiguityObjects) continue;
                 var convCounter = new QCSyncHistoryStepCounter();
 
                 string counterName;
