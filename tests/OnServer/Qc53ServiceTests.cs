@@ -41,5 +41,18 @@ namespace Torritix.QuickConnect.Tests.OnServer
             Qc53.WorkflowStep step = Assert.Single(Assert.Single(workflows, w => w.Id == workflow.Id).Steps.Cast<Qc53.WorkflowStep>());
             Assert.Equal(new object[] { "users", connection.Id, "user" }, new object[] { step.Name, step.TargetConnectionId, step.SourceObjectType });
         }
+
+        private static T Call53<TContract, T>(string service, Func<TContract, T> call) => RunningServer.Call(() =>
+        {
+            using (var factory = new ChannelFactory<TContract>(new NetTcpBinding(), new EndpointAddress(new Uri("net.tcp://localhost:8733/Torritix.QuickConnect.Server/" + service), EndpointIdentity.CreateSpnIdentity(string.Empty))))
+                return call(factory.CreateChannel());
+        });
+
+        [Fact]
+        public void TheServersOther53ServicesAnswer53Clients()
+        {
+            Assert.Equal(server.ConfigurationDb.Database, Call53<global::JalneBex.ServiceModel.IQcServiceConfiguration, string>("QcServiceConfiguration53", c => c.GetCurrentConfigurationDb().Database));
+            Assert.NotNull(Call53<global::JalneBex.ServiceModel.IQcDataProvider, object>("QcDataProvider53", c => c.GetAllAvailableConnections().ToList()));
+        }
     }
 }
