@@ -75,26 +75,9 @@ namespace Torritix.QuickConnect.Tests.OnServer
             });
         }
 
-        private static Connection Directory(string name, string scope)
-        {
-            var connection = new Connection(Guid.NewGuid()) { Name = name + " s3h5 " + Guid.NewGuid().ToString("N"), ConnectorId = "GenericLDAPConnector" };
-            foreach (var p in LdapConnectorTests.Parameters())
-                connection.ConnectionParameters.Add(new ConnectionParameter(p.Name, p.Value, p.Name == "password"));
-            connection.UniqueIdAttributes.Add("entryUUID");
-            connection.Scope.Add(new ScopeNode(new ContainerNode(scope)));
-            return connection;
-        }
+        private static Connection Directory(string name, string scope) => ServerRunsTests.Directory(name + " s3h5 " + Guid.NewGuid().ToString("N"), scope);
 
-        private static void Ldap(string tool, string arguments, string input = "")
-        {
-            var info = new ProcessStartInfo(tool, "-x -H ldap://127.0.0.1 -D cn=admin,dc=example,dc=local -w secret " + arguments) { UseShellExecute = false, RedirectStandardInput = true };
-            using (var process = Process.Start(info))
-            {
-                process.StandardInput.Write(input);
-                process.StandardInput.Close();
-                process.WaitForExit();
-            }
-        }
+        private static void Ldap(string tool, string arguments, string input = "") => ServerRunsTests.Ldap(tool, arguments, input);
 
         /// <summary>A new ou with ou=src and ou=dst in it and organizationalRole entries ("Alpha,src"); its DN.</summary>
         private static string Containers(params string[] roles)

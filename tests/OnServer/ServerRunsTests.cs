@@ -45,7 +45,7 @@ namespace Torritix.QuickConnect.Tests.OnServer
 
         public void Dispose() => Ldap("ldapdelete", "-r " + ou);
 
-        private static Connection Directory(string name, string scope)
+        internal static Connection Directory(string name, string scope)
         {
             var connection = new Connection(Guid.NewGuid()) { Name = name, ConnectorId = "GenericLDAPConnector" };
             foreach (var p in LdapConnectorTests.Parameters())
@@ -56,7 +56,7 @@ namespace Torritix.QuickConnect.Tests.OnServer
         }
 
         /// <summary>An OpenLDAP command-line tool run as the directory's admin; its output.</summary>
-        private static string Ldap(string tool, string arguments, string input = "")
+        internal static string Ldap(string tool, string arguments, string input = "")
         {
             var info = new ProcessStartInfo(tool, "-x -H ldap://127.0.0.1 -D cn=admin,dc=example,dc=local -w secret " + arguments)
             { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
