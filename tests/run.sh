@@ -22,6 +22,7 @@ rest="FullyQualifiedName!~MigrationIntoTheRunningServer&FullyQualifiedName!~Test
 group_run() {
   local out="$log.$1" try names count
   for try in 1 2 3; do
+    bash stubs/ldap/usn.sh --off > /dev/null 2>&1  # a delta test's USNs left by an aborted run
     dotnet test tests/Torritix.QuickConnect.Tests.csproj --no-build --filter "$2" > "$out" 2>&1 && { grep -E "Passed!|Failed!" "$out" | tee -a "$log"; return 0; }
     cat "$out"
     names=$(grep -oE "^ +Failed Torritix[A-Za-z0-9_.]+" "$out" | awk '{print $2}' | sort -u)
@@ -51,7 +52,8 @@ config=028_TorritixQuickConnect/bin/Debug/Torritix.QuickConnect.ServerHosts.Cons
 cp "$config" "$log.server.config"
 server_run() {
   cp "$log.server.config" "$config"
-  timeout 300 dotnet test tests/Torritix.QuickConnect.Tests.csproj --no-build --logger "console;verbosity=normal" --filter "FullyQualifiedName~$1" > "$log.$1" 2>&1
+  # the machine's domain, for the server's connection points (README)
+  unshare -u sh -c "domainname example.local; exec timeout 300 dotnet test tests/Torritix.QuickConnect.Tests.csproj --no-build --logger 'console;verbosity=normal' --filter 'FullyQualifiedName~$1'" > "$log.$1" 2>&1
   local rc=$?
   pkill -f '^(/usr/bin/)?mono [^ ]*(ServerHosts[.]Console|NetTcpPortSharing|testhost[.a-z0-9]*)[.]exe'
   return $rc

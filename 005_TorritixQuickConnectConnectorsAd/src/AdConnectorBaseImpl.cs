@@ -564,11 +564,10 @@ namespace Torritix.QuickConnect.Connectors.AdConnectorBase
 
                     if (dcCookie != null)
                     {
-                        // The filter is uSNChanged > Usn + 1, which in LDAP matching rules means
-                        // uSNChanged >= Usn + 2. For example, with a stored Usn of 100 the server
-                        // is asked for objects with uSNChanged of 102 or more.
+                        // Objects changed after the stored USN: with a stored Usn of 100 the server
+                        // is asked for objects with uSNChanged of 101 or more.
                         LdapFilter lastRunCookieFilter = LdapFilter.CreateComparison("uSNChanged",
-                                                                                     LdapFilterOperator.GreaterThan,
+                                                                                     LdapFilterOperator.GreaterOrEqual,
                                                                                      (dcCookie.Usn + 1).ToString());
 
                         lastRunCookieFilter =
@@ -716,8 +715,9 @@ namespace Torritix.QuickConnect.Connectors.AdConnectorBase
                         AdParser.GetDnForObjectGuidS(objectGuid)))
                     {
                         // The current DN is read back from the directory, because the object may
-                        // have moved since the stored path was recorded.
-                        string dn = de.Properties["distinguishedName"].Value as string;
+                        // have moved since the stored path was recorded (the DN it is bound at where
+                        // the directory keeps no distinguishedName attribute).
+                        string dn = de.Properties["distinguishedName"].Value as string ?? AdParser.GetDnForAdsPathS(de.Path);
 
                         // Create the system entry for the directory entry
                         return Tuple.Create(

@@ -82,7 +82,9 @@ namespace Torritix.QuickConnect.Connectors.AdsiConnector
         private ContainerEntry DirectoryEntryAsContainerEntry(DirectoryEntry entry, bool isRootNode)
         {
             ContainerEntry result = new ContainerEntry();
-            result.Path = entry.Properties["distinguishedName"].Value as string;
+            // The DN the entry is bound at where the directory keeps no distinguishedName attribute
+            // (an LDAP server names it entryDN, an operational attribute that is not loaded here).
+            result.Path = entry.Properties["distinguishedName"].Value as string ?? AdParser.GetDnForAdsPathS(entry.Path);
             result.Id = Interop.ActiveDs.AdsMarshal.GetGuid(entry).ToString();
             if (!string.IsNullOrEmpty(result.Path))
             {
@@ -534,7 +536,7 @@ namespace Torritix.QuickConnect.Connectors.AdsiConnector
                 {
                     using (var de = AdsiUtility.CreateDirectoryEntry(Binding, AdParser.GetDnForObjectGuidS(objectGuid)))
                     {
-                        string distinguishedName = de.Properties["distinguishedName"].Value as string;
+                        string distinguishedName = de.Properties["distinguishedName"].Value as string ?? AdParser.GetDnForAdsPathS(de.Path);
                         return Utils.MakeSystemEntryForDirectoryEntry(objectToReimport.ObjectType, distinguishedName, de, attributesToLoad);
                     }
                 }

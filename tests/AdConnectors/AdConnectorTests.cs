@@ -79,12 +79,43 @@ namespace Torritix.QuickConnect.Tests.AdConnectors
         }
 
         [Fact]
+        public void DeltaImportReturnsOnlyWhatChangedSinceTheLastRun()
+        {
+            string a = "cn=Delta A," + ou, b = "cn=Delta B," + ou;
+            Ldap.Add("dn: " + ou + "\nobjectClass: organizationalUnit\nou: " + ou.Substring(3, ou.IndexOf(',') - 3) + "\n\n" +
+                     string.Join("\n", new[] { a, b }.Select(dn => "dn: " + dn + "\nobjectClass: user\nobjectClass: adObject\ncn: " + dn.Substring(3, dn.IndexOf(',') - 3) + "\nsn: S\nobjectCategory: person\nobjectSid:: AQUAAAAAAAUVAAAAAQAAAAIAAAADAAAAUwQAAA==\n")));
+            try
+            {
+                Ldap.Usn(a, b);
+                var export = Connected();
+                var full = new ImportContext { ObjectType = "user", AttributesToLoad = { "sn" } };
+                var changed = ((IImport)connector).Import(full).Single(e => e.Path.Equals(a, StringComparison.OrdinalIgnoreCase));
+
+                var update = new UpdateRequest();
+                update.Attributes.Add(new QcAttributeModification("sn", QcAttributeType.String, new[] { "S2" }, QcAttributeOperation.Replace));
+                export.Modify(changed, update, new QcAttributeNameCollection());
+                Ldap.Usn(a);
+                var delta = new ImportContext { ObjectType = "user", AttributesToLoad = { "sn" }, ImportCookie = full.ImportCookie };
+                var found = ((IImport)connector).Import(delta).ToList();
+                var again = new ImportContext { ObjectType = "user", AttributesToLoad = { "sn" }, ImportCookie = delta.ImportCookie };
+
+                Assert.Equal(a, found.Single().Path, ignoreCase: true);
+                Assert.Equal("S2", found.Single().Attributes["sn"].GetStringValue());
+                Assert.Empty(((IImport)connector).Import(again));
+            }
+            finally
+            {
+                Ldap.Usn("--off");
+            }
+        }
+
+        [Fact]
         public void CreateModifyRenameMoveAndDeleteAGroup()
         {
             var export = Connected();
             export.Create(Ldap.Create("organizationalUnit", Ldap.Root, ou.Substring(3, ou.IndexOf(',') - 3)), new QcAttributeNameCollection());
             export.Create(Ldap.Create("organizationalUnit", ou, "sub"), new QcAttributeNameCollection());
-            var group = export.Create(Ldap.Create("group", ou, "Team", new QcAttribute("description", "team")), new QcAttributeNameCollection());
+            var group = export.Create(Ldap.Create("group", ou, "Team", new QcAttribute("description", "team")), new QcAttributeNameCollection { "objectGUID" });
             Assert.Equal("cn=Team," + ou, group.Path, ignoreCase: true);
 
             var update = new UpdateRequest();
@@ -92,11 +123,13 @@ namespace Torritix.QuickConnect.Tests.AdConnectors
             var modified = export.Modify(group, update, new QcAttributeNameCollection { "description" });
             var renamed = export.Rename(modified, new UpdateRequest { Name = "Team B" }, new QcAttributeNameCollection());
             var moved = export.Move(renamed, new UpdateRequest { ParentPath = "ou=sub," + ou }, new QcAttributeNameCollection());
+            var reimported = ((IImport)connector).ReimportObject(group, new QcAttributeNameCollection { "description" }); // by its GUID
             export.Delete(moved);
 
             Assert.Equal("team2", modified.Attributes["description"].GetStringValue());
             Assert.Equal("cn=Team B," + ou, renamed.Path, ignoreCase: true);
             Assert.Equal("cn=Team B,ou=sub," + ou, moved.Path, ignoreCase: true);
+            Assert.Equal(moved.Path, reimported.Path, ignoreCase: true);
             Assert.False(Ldap.Exists(moved.Path));
         }
 

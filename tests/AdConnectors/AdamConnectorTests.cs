@@ -88,6 +88,35 @@ namespace Torritix.QuickConnect.Tests.AdConnectors
             }
         }
 
+        /// <summary>Adds the entries of an LDIF text.</summary>
+        public static void Add(string ldif)
+        {
+            Run("ldapadd", "-x -H ldap://" + Server + ":389 -D \"" + Admin + "\" -w " + Secret, ldif);
+        }
+
+        /// <summary>
+        /// The directory's writer: gives the entries the next USNs and publishes the highest on the RootDSE
+        /// (stubs/ldap/usn.sh, as a domain controller does on a change; "--off": no USNs again).
+        /// </summary>
+        public static void Usn(params string[] dns)
+        {
+            var root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (root != null && !File.Exists(Path.Combine(root.FullName, "stubs/ldap/usn.sh"))) root = root.Parent;
+            Run("bash", "\"" + Path.Combine(root?.FullName ?? Environment.GetEnvironmentVariable("QC_ROOT"), "stubs/ldap/usn.sh") + "\"" + string.Concat(dns.Select(d => " \"" + d + "\"")), "");
+        }
+
+        private static void Run(string program, string arguments, string input)
+        {
+            using (var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardError = true }))
+            {
+                p.StandardInput.Write(input);
+                p.StandardInput.Close();
+                var error = p.StandardError.ReadToEnd();
+                p.WaitForExit();
+                if (p.ExitCode != 0) throw new InvalidOperationException(program + ": " + error);
+            }
+        }
+
         private static BindingInfo Binding(string user, string password)
         {
             return new BindingInfo { ProviderPrefix = "LDAP:", ServerName = Server + ":389", UserFullName = user, UserPassword = password, Options = (int)AuthenticationTypes.ServerBind };

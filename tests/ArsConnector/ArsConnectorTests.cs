@@ -110,17 +110,32 @@ namespace Torritix.QuickConnect.Tests.ArsConnector
         {
             var export = WithOu();
             export.Create(Ldap.Create("organizationalUnit", ou, "sub"), new QcAttributeNameCollection());
-            var user = export.Create(Ldap.Create("user", ou, "Ann Lee", new QcAttribute("sn", "Lee")), new QcAttributeNameCollection());
+            var user = export.Create(Ldap.Create("user", ou, "Ann Lee", new QcAttribute("sn", "Lee")), new QcAttributeNameCollection { "objectGUID" });
 
             var update = new UpdateRequest();
             update.Attributes.Add(new QcAttributeModification("sn", QcAttributeType.String, new[] { "Li" }, QcAttributeOperation.Replace));
             var modified = export.Modify(user, update, new QcAttributeNameCollection { "sn" });
             var renamed = export.Rename(modified, new UpdateRequest { Name = "Ann Li" }, new QcAttributeNameCollection());
             var moved = export.Move(renamed, new UpdateRequest { ParentPath = "ou=sub," + ou }, new QcAttributeNameCollection());
+            var reimported = ((IImport)connector).ReimportObject(user, new QcAttributeNameCollection { "sn" }); // by its GUID
 
             Assert.Equal("Li", modified.Attributes["sn"].GetStringValue());
             Assert.Equal("cn=Ann Li," + ou, renamed.Path, ignoreCase: true);
             Assert.Equal("cn=Ann Li,ou=sub," + ou, moved.Path, ignoreCase: true);
+            Assert.Equal(moved.Path, reimported.Path, ignoreCase: true);
+        }
+
+        [Fact]
+        public void AContainerFoundByPathIsFoundAgainByItsId()
+        {
+            WithOu();
+            var browse = (IBrowse)connector;
+
+            var byId = browse.LookupContainerById(browse.LookupContainerByPath(ou).Id);
+
+            Assert.Equal(ou, byId.Path, ignoreCase: true);
+            Assert.Equal(ou.Substring(3, ou.IndexOf(',') - 3), byId.DisplayName);
+            Assert.True(browse.IsParent(browse.LookupContainerByPath(Ldap.Root), byId));
         }
 
         [Fact]

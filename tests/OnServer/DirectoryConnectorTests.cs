@@ -21,14 +21,14 @@ namespace Torritix.QuickConnect.Tests.OnServer
         private readonly RunningServer server;
         private readonly string ou = "ou=srv" + Guid.NewGuid().ToString("N").Substring(0, 8) + "," + Ldap.Root;
 
-        private readonly List<Guid> saved = new List<Guid>();
+        private readonly List<Guid> saved = new List<Guid>(), pairs = new List<Guid>();
 
         public DirectoryConnectorTests(RunningServer server) { this.server = server; }
 
         /// <summary>The server publishes a connection point for each directory connection: they go, with the points.</summary>
         public void Dispose()
         {
-            RunningServer.Call(() => { using (var client = server.Clients.CreateQcServiceClient()) saved.ForEach(client.Client.DeleteConnection); });
+            RunningServer.Call(() => { using (var client = server.Clients.CreateQcServiceClient()) { pairs.ForEach(client.Client.DeleteLinkedConnectionsPair); saved.ForEach(client.Client.DeleteConnection); } });
             Ldap.Remove(ou);
             Ldap.Remove("cn=Torritix Software,cn=System," + Ldap.Root);
         }
@@ -43,6 +43,7 @@ namespace Torritix.QuickConnect.Tests.OnServer
                 : Ldap.Connection("server", Ldap.Server + ":389", "user", Ldap.Admin, "password", password, "use-service-account", "false");
             connection.Name = "h2 " + connectorId + " " + Guid.NewGuid().ToString("N");
             connection.ConnectorId = connectorId;
+            connection.UniqueIdAttributes.Add("objectGUID");
             RunningServer.Call(() => { using (var client = server.Clients.CreateQcServiceClient()) client.Client.SaveConnection(connection); });
             saved.Add(connection.Id);
             return RunningServer.Call(() => { using (var client = server.Clients.CreateQcServiceClient()) return client.Client.GetConnectionById(connection.Id); });
@@ -161,6 +162,39 @@ namespace Torritix.QuickConnect.Tests.OnServer
 
             Assert.True(Ldap.CanBind(user.Path, "second-2"));
             Assert.False(Ldap.CanBind(user.Path, "first-1"));
+        }
+
+        [Fact]
+        public void AMappingRunImportsTheManagementServiceUsersOfTheScopeContainerPickedByPath()
+        {
+            // entries written by another tool than the connector: no distinguishedName attribute
+            Ldap.Add("dn: " + ou + "\nobjectClass: organizationalUnit\nou: " + ou.Substring(3, ou.IndexOf(',') - 3) + "\n\ndn: cn=Scoped," + ou +
+                     "\nobjectClass: user\nobjectClass: adObject\ncn: Scoped\nsn: Scoped\nobjectCategory: person\nobjectSid:: AQUAAAAAAAUVAAAAAQAAAAIAAAADAAAAUwQAAA==\n");
+            Connection ars = Saved("ArsConnector"), ad = Saved("AdConnector");
+            // the container as the console keeps it in the connection's scope: found by its path, stored by its id
+            ars.Scope.Add(new ScopeNode(new ContainerNode(RunningServer.Call(() =>
+            {
+                using (var proxy = server.Clients.CreateConnectorProxyClient()) { proxy.Client.Connect(ars); return proxy.Client.LookupContainerByPath(ou).Id; }
+            }))));
+            var pair = new LinkedConnectionsPair(ars.Id, ad.Id);
+            var types = pair.LinkedObjectTypePairs.GetExistingOrCreateNewItem(ars.Id, ad.Id, "user", "user", out _);
+            var condition = types.CreateNewMappingCondition();
+            condition.ValueRule[ars.Id] = condition.ValueRule[ad.Id] = ValueGenerationRuleFactory.CreateAttributeValueRule();
+            condition.ValueRule[ars.Id].AsAttributeValueRule.SourceAttributeName = condition.ValueRule[ad.Id].AsAttributeValueRule.SourceAttributeName = "sn";
+            types.MappingRules.Add(types.CreateNewMappingRule());
+            types.MappingRules.Last().Add(condition);
+            pairs.Add(pair.Id);
+
+            long run = RunningServer.Call(() =>
+            {
+                using (var client = server.Clients.CreateQcServiceClient()) { client.Client.SaveConnection(ars); client.Client.SaveLinkedConnectionsPair(pair); return client.Client.StartMappingRun(pair.Id, types.Id, true); }
+            });
+            QcMappingRunSummary summary = null;
+            for (int i = 0; i < 120 && !(summary = RunningServer.Call(() => server.Clients.GetQCSyncHistoryManager().GetMappingRunSummary(run))).IsFinished; i++) System.Threading.Thread.Sleep(500);
+            var imported = RunningServer.Call(() => { using (var cache = server.Clients.CreateQcConnectionCacheClient()) { cache.Client.Open(ars.Id); return cache.Client.GetObjects("user", new QcEntryFilter(), 100); } });
+
+            Assert.True(summary.Status == QcRunStatus.Success, summary.ErrorMessage);
+            Assert.Equal(new[] { "cn=Scoped," + ou }, imported.Select(u => u.Path), StringComparer.OrdinalIgnoreCase);
         }
 
         [Fact]

@@ -1606,9 +1606,11 @@ namespace Torritix.QuickConnect.SyncHistory
                 if (opResult.BackSyncResultObject != null)
                     record.SetColumnValue(OperationsTable.BackSyncResultObjectColumn, XmlTools.GetXmlRepresentation(opResult.BackSyncResultObject));
                 record.SetColumnValue(OperationsTable.ErrorMessageColumn, CutErrorMessage(opResult.ErrorMessage));
-                SyncHistoryOperation historyOperation = opResult as SyncHistoryOperation;
-                if (historyOperation != null && historyOperation.OriginalOperationId != 0L)
-                    record.SetColumnValue(OperationsTable.OriginalOperationIdColumn, historyOperation.OriginalOperationId);
+                // a rollback's result (QcRollback) names the operation it undoes through its IRollbackOperation
+                long originalOperationId = opResult is SyncHistoryOperation historyOperation ? historyOperation.OriginalOperationId
+                    : ((operation as IRollbackOperation)?.OriginalOperation as SyncHistoryOperation)?.Id ?? 0L;
+                if (originalOperationId != 0L)
+                    record.SetColumnValue(OperationsTable.OriginalOperationIdColumn, originalOperationId);
             }
 
             using (IQcDbConnection dbConnection = connectionProvider.CreateDbConnection())

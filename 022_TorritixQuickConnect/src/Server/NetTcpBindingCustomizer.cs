@@ -1,9 +1,11 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Configuration;
 using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
 using ServerCommon.ServiceHostConfiguration;
 using Torritix.QuickConnect.Server.ServiceEnvironments;
 using Torritix.QuickConnect.ServiceModel.Internal;
@@ -21,6 +23,11 @@ namespace Torritix.QuickConnect.Server
             ApplyConfiguredListenUris(serviceHost);
             // Mono's serializers get the contracts' [ServiceKnownType] types only through this behavior.
             KnownTypesSerializerBehavior.Apply(serviceHost);
+            foreach (var operation in serviceHost.Description.Endpoints.SelectMany(e => e.Contract.Operations))
+            {
+                if (operation.Behaviors.Find<RequestReadErrorsAsOperationErrors>() == null)
+                    operation.Behaviors.Add(new RequestReadErrorsAsOperationErrors());
+            }
             foreach (var endpoint in serviceHost.Description.Endpoints.Where(e => e.Address.Uri.Scheme == Uri.UriSchemeNetTcp))
             {
                 // Only endpoints without a port in their URI are changed, so a port set in the
@@ -65,6 +72,51 @@ namespace Torritix.QuickConnect.Server
                 {
                     endpoint.ListenUri = element.ListenUri;
                 }
+            }
+        }
+
+        /// <summary>
+        /// Mono's dispatcher makes a fault (through the hosts' error handlers) only of an exception that the operation
+        /// throws; when a request's parameters can't be read, it logs the error and sends no reply, and the client
+        /// waits out its send timeout. The request formatter's error is handed on as the operation's. Added after the
+        /// serializer behavior, so that it wraps the formatter that one sets.
+        /// </summary>
+        private class RequestReadErrorsAsOperationErrors : IOperationBehavior, IDispatchMessageFormatter
+        {
+            private IDispatchMessageFormatter formatter;
+
+            public void ApplyDispatchBehavior(OperationDescription operationDescription, DispatchOperation dispatchOperation)
+            {
+                dispatchOperation.Formatter = new RequestReadErrorsAsOperationErrors { formatter = dispatchOperation.Formatter };
+            }
+
+            public void DeserializeRequest(Message message, object[] parameters)
+            {
+                try
+                {
+                    formatter.DeserializeRequest(message, parameters);
+                }
+                catch (Exception e)
+                {
+                    throw new TargetInvocationException(e);
+                }
+            }
+
+            public Message SerializeReply(MessageVersion messageVersion, object[] parameters, object result)
+            {
+                return formatter.SerializeReply(messageVersion, parameters, result);
+            }
+
+            public void AddBindingParameters(OperationDescription operationDescription, BindingParameterCollection bindingParameters)
+            {
+            }
+
+            public void ApplyClientBehavior(OperationDescription operationDescription, ClientOperation clientOperation)
+            {
+            }
+
+            public void Validate(OperationDescription operationDescription)
+            {
             }
         }
 

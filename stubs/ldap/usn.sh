@@ -1,0 +1,35 @@
+#!/usr/bin/env bash
+# Stand-in for the update sequence numbers (USNs) of Active Directory, which slapd does not keep (the
+# contrib usn overlay is in no Debian package): the step a domain controller takes on the changes it
+# commits. "usn.sh DN..." gives each entry the next USN as uSNChanged (one USN a change, in order) and
+# publishes the last as the RootDSE's highestCommittedUSN (start.sh's olcRootDSE file, which slapd
+# reads again when cn=config sets it); with no DN it publishes the highest USN the directory holds.
+# "usn.sh --off" takes highestCommittedUSN away (a directory without USNs, as start.sh leaves it).
+# Run as root (ldapi:///), after start.sh.
+set -euo pipefail
+url="ldap://127.0.0.1:389"
+admin="cn=admin,dc=example,dc=local"
+password="secret"
+rootdse=/etc/ldap/adlike-rootdse.ldif
+
+if [ "${1:-}" != "--off" ]; then
+  usn="$( { sed -n 's/^highestCommittedUSN: //p' "$rootdse"; echo 0
+            ldapsearch -x -LLL -H "$url" -D "$admin" -w "$password" -b "dc=example,dc=local" "(uSNChanged=*)" uSNChanged |
+              sed -n 's/^uSNChanged: //p'; } | sort -n | tail -1)"
+  for dn in "$@"; do
+    usn=$((usn + 1))
+    printf 'dn: %s\nchangetype: modify\nreplace: uSNChanged\nuSNChanged: %s\n' "$dn" "$usn" |
+      ldapmodify -x -H "$url" -D "$admin" -w "$password" >/dev/null
+  done
+fi
+sed -i '/^highestCommittedUSN:/d' "$rootdse"
+if [ "${1:-}" != "--off" ]; then echo "highestCommittedUSN: $usn" >> "$rootdse"; fi
+
+ldapmodify -Q -Y EXTERNAL -H ldapi:/// >/dev/null <<MOD
+dn: cn=config
+changetype: modify
+delete: olcRootDSE
+-
+add: olcRootDSE
+olcRootDSE: $rootdse
+MOD
