@@ -5,12 +5,15 @@
 # publishes the last as the RootDSE's highestCommittedUSN (start.sh's olcRootDSE file, which slapd
 # reads again when cn=config sets it); with no DN it publishes the highest USN the directory holds.
 # "usn.sh --off" takes highestCommittedUSN away (a directory without USNs, as start.sh leaves it).
+# The ActiveRoles service mirrors the domain's USN: its edsvaHighestCommittedUsn (RootDSE and the
+# domain entry) follows the same number; "--off" puts back rootdse.ldif's fixed one.
 # Run as root (ldapi:///), after start.sh.
 set -euo pipefail
 url="ldap://127.0.0.1:389"
 admin="cn=admin,dc=example,dc=local"
 password="secret"
 rootdse=/etc/ldap/adlike-rootdse.ldif
+here="$(cd "$(dirname "$0")" && pwd)"
 
 if [ "${1:-}" != "--off" ]; then
   usn="$( { sed -n 's/^highestCommittedUSN: //p' "$rootdse"; echo 0
@@ -23,7 +26,11 @@ if [ "${1:-}" != "--off" ]; then
   done
 fi
 sed -i '/^highestCommittedUSN:/d' "$rootdse"
-if [ "${1:-}" != "--off" ]; then echo "highestCommittedUSN: $usn" >> "$rootdse"; fi
+if [ "${1:-}" != "--off" ]; then echo "highestCommittedUSN: $usn" >> "$rootdse"
+else usn="$(sed -n 's/^edsvaHighestCommittedUsn: //p' "$here/rootdse.ldif")"; fi
+sed -i "s/^edsvaHighestCommittedUsn: .*/edsvaHighestCommittedUsn: $usn/" "$rootdse"
+printf 'dn: dc=example,dc=local\nchangetype: modify\nreplace: edsvaHighestCommittedUsn\nedsvaHighestCommittedUsn: %s\n' "$usn" |
+  ldapmodify -x -H "$url" -D "$admin" -w "$password" >/dev/null
 
 ldapmodify -Q -Y EXTERNAL -H ldapi:/// >/dev/null <<MOD
 dn: cn=config

@@ -425,12 +425,12 @@ namespace Torritix.QuickConnect.Server
         }
 
         /// <summary>
-        /// The nested values channel holds IOperationResult items, so this pages it the same way
-        /// GetOperationResults does. Either method can read such a channel.
+        /// The nested values channel holds the nested operations (CreateNestedOperationValuesChannel),
+        /// so GetOperations pages it too; those of the history are also their results.
         /// </summary>
         public IList<IOperationResult> GetNestedOperationValues(Guid cookie, int pageSize)
         {
-            return channelManager.GetNextItems<IOperationResult>(cookie, pageSize);
+            return channelManager.GetNextItems<IOperation>(cookie, pageSize).Cast<IOperationResult>().ToList();
         }
 
         /// <summary>

@@ -31,9 +31,9 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
         /// <summary>Converts SystemEntry of Torritix.QuickConnect.UnifiedConnectorModel to SystemEntry of JalneBex.ConnectorModel</summary>
         public static QuestUnifiedConnectorModel.SystemEntry ConvertTo53(this SystemEntry systemEntry)
         {
-            // SystemEntry converts through the XML round trip, so both models must share its XML
-            // shape.
-            return XmlConvert<SystemEntry, QuestUnifiedConnectorModel.SystemEntry>(systemEntry); // it is easy to make XML round trip
+            // SystemEntry converts through the XML round trip; only the attribute collections'
+            // element names differ between the models.
+            return XmlConvert<SystemEntry, QuestUnifiedConnectorModel.SystemEntry>(systemEntry, AttributeTagsTo53);
         }
 
         /// <summary>Converts ContainerEntry of Torritix.QuickConnect.UnifiedConnectorModel to ContainerEntry of JalneBex.ConnectorModel</summary>
@@ -96,7 +96,9 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
         /// <summary>Converts Request of Torritix.QuickConnect.ServiceModel.Internal to Request of JalneBex.ServiceModel.Internal</summary>
         public static JalneBex.Common.Requests.Request ConvertTo53(this Torritix.QuickConnect.ServiceModel.Internal.Request request)
         {
-            return XmlConvert<TorritixModel.Request, JalneBex.Common.Requests.Request>(request); // it is easy to make XML round trip
+            // The request's attribute values; its reference attributes' names (referenceAttributes) are written alike in both models.
+            return XmlConvert<TorritixModel.Request, JalneBex.Common.Requests.Request>(request,
+                xml => Regex.Replace(xml, "(?<!<referenceAttributes>)<attributes>.*?</attributes>", m => AttributeTagsTo53(m.Value), RegexOptions.Singleline));
         }
 
         /// <summary>Converts Connection of Torritix.QuickConnect.ServiceModel.Internal to Connection of JalneBex.ServiceModel.Internal</summary>
@@ -469,8 +471,8 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                 };
             // Counters are copied by writing the current collection to XML and reading it into the
             // collection the new 53 run already owns. Counters is not assigned, so it is filled in
-            // place. The counter XML of both models must stay compatible.
-            string xml = XmlTools.GetXmlRepresentation(run.Counters);
+            // place.
+            string xml = CountersXml53(run.Counters);
             // ReadInOuterScope passes a reader positioned on the XML to the lambda, and the lambda
             // makes the target collection read itself. The result's Counters must be non-null
             // here, meaning the constructor must create it.
@@ -525,7 +527,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
                 };
             // This uses the same in-place counter copy as the mapping run: serialize the source
             // counters, then let the existing target collection read them.
-            string xml = XmlTools.GetXmlRepresentation(run.Counters);
+            string xml = CountersXml53(run.Counters);
             XmlTools.ReadInOuterScope(xml, result.Counters, (r, col) => col.ReadXml(r));
             return result;
         }
@@ -563,7 +565,15 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
         /// <summary>Converts QcCounterCollection of Torritix.QuickConnect.ServiceModel.Internal to types of JalneBex.ServiceModel.Internal</summary>
         public static JalneBex.Counters.QcCounterCollection ConvertTo53(this TorritixModel.QcCounterCollection counters)
         {
-            return XmlConvert<TorritixModel.QcCounterCollection, JalneBex.Counters.QcCounterCollection>(counters);
+            return counters == null ? null : XmlTools.CreateFromXmlString<JalneBex.Counters.QcCounterCollection>(CountersXml53(counters));
+        }
+
+        /// <summary>The counters' XML as the 53 collection reads it: counters of the types 53 lacks (ImportObjectsArrangedFromDuplicates, NotFilteredObjects) are left out.</summary>
+        private static string CountersXml53(TorritixModel.QcCounterCollection counters)
+        {
+            var known = new TorritixModel.QcCounterCollection();
+            known.AddRange(counters.Where(c => Enum.IsDefined(typeof(JalneBex.Counters.QcCounterType), c.Descriptor.CounterType.ToString())));
+            return XmlTools.GetXmlRepresentation(known);
         }
 
 #if QC53_CONTRACTS
@@ -713,7 +723,9 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
         public static SystemEntry ConvertFrom53(this QuestUnifiedConnectorModel.SystemEntry systemEntry53)
         {
             // The reverse XML round trip also returns null for null.
-            return XmlConvert<QuestUnifiedConnectorModel.SystemEntry, SystemEntry>(systemEntry53); // it is easy to make XML round trip
+            // The 53 attribute collections (qcAttributeCollection / qcAttribute) become the current model's attributes / attr elements;
+            // the attributes of the 53 object identifier (the unique ids, from which the current model builds the anchor) join the entry's attributes.
+            return XmlConvert<QuestUnifiedConnectorModel.SystemEntry, SystemEntry>(systemEntry53, AttributeTagsFrom53);
         }
 
         /// <summary>Converts ContainerEntry of JalneBex.ConnectorModel to ContainerEntry of Torritix.QuickConnect.UnifiedConnectorModel</summary>
@@ -769,7 +781,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
         /// <summary>Converts Request of JalneBex.ServiceModel.Internal to Request of Torritix.QuickConnect.ServiceModel.Internal</summary>
         public static Connector.Request ConvertFrom53(this JalneBex.Common.Requests.Request request53)
         {
-            return XmlConvert<JalneBex.Common.Requests.Request, Connector.Request>(request53); // it is easy to make XML round trip
+            return XmlConvert<JalneBex.Common.Requests.Request, Connector.Request>(request53, AttributeTagsFrom53);
         }
 
         /// <summary>Converts Connection of JalneBex.ServiceModel.Internal to Connection of Torritix.QuickConnect.ServiceModel.Internal</summary>
@@ -1216,7 +1228,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
         public static TorritixModel.ObjectsCounterDescriptor ConvertFrom53(this JalneBex.Counters.ObjectsCounterDescriptor descriptor)
         {
             if(descriptor == null) return null;
-            return new TorritixModel.ObjectsCounterDescriptor((TorritixModel.QcCounterType)descriptor.CounterType, descriptor.ConnectionId);
+            return new TorritixModel.ObjectsCounterDescriptor((TorritixModel.QcCounterType)Enum.Parse(typeof(TorritixModel.QcCounterType), descriptor.CounterType.ToString()), descriptor.ConnectionId);
         }
 #endif
 
@@ -1225,7 +1237,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
         public static TorritixModel.OperationsCounterDescriptor ConvertFrom53(this JalneBex.Counters.OperationsCounterDescriptor descriptor)
         {
             if (descriptor == null) return null;
-            return new TorritixModel.OperationsCounterDescriptor((TorritixModel.QcCounterType)descriptor.CounterType);
+            return new TorritixModel.OperationsCounterDescriptor((TorritixModel.QcCounterType)Enum.Parse(typeof(TorritixModel.QcCounterType), descriptor.CounterType.ToString()));
         }
 #endif
 
@@ -1318,13 +1330,21 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
 
         #region Internal service method
 
+        /// <summary>The current model's attribute collection elements (attributes / attr) as 53 names them (qcAttributeCollection / qcAttribute).</summary>
+        private static string AttributeTagsTo53(string xml) =>
+            Regex.Replace(xml, "(</?)attr(ibutes)?\\b", m => m.Groups[1].Value + (m.Groups[2].Success ? "qcAttributeCollection" : "qcAttribute"));
+
+        /// <summary>The 53 attribute collection elements as the current model names them.</summary>
+        private static string AttributeTagsFrom53(string xml) =>
+            Regex.Replace(xml, "(</?)qcAttribute(Collection)?\\b", m => m.Groups[1].Value + (m.Groups[2].Success ? "attributes" : "attr"));
+
         /// <summary>
         /// This is the shared helper behind the XML round trip. Both type parameters must implement
         /// IXmlSerializable, so only types that control their own XML can be passed. Hand-written
         /// overloads exist for types whose constructors or interface-typed members do not map
         /// through this path.
         /// </summary>
-        private static To XmlConvert<From, To>(From from) where From : IXmlSerializable where To : IXmlSerializable, new()
+        private static To XmlConvert<From, To>(From from, Func<string, string> adapt = null) where From : IXmlSerializable where To : IXmlSerializable, new()
         {
             // A null source becomes default(To), which is null for the class types used here, so
             // every XmlConvert-based overload returns null for null input without its own guard.
@@ -1334,6 +1354,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             // types keep the same element and attribute names. A field renamed on one side only is
             // silently dropped or left at its default.
             string xmlIn = XmlTools.GetXmlRepresentation(from);
+            if (adapt != null) xmlIn = adapt(xmlIn);
             // The new() constraint lets the target be built empty before it reads the XML. Each To
             // type therefore needs a public parameterless constructor, and a target that cannot
             // read the source's shape throws here.

@@ -56,6 +56,9 @@ namespace JalneBex.Common.Configuration
                 {
                   while( reader.IsStartElement() )
                   {
+                    // A later version's rule scopes and filters (scope1, filter1, ...) have no
+                    // place here and are passed over.
+                    if( reader.Name != mappingConditionTag ) { reader.Skip(); continue; }
                     // Each condition is read in its own scope, which keeps the nested read loop
                     // from consuming sibling conditions.
                     var condition = XmlTools.ReadInOuterScope(

@@ -139,7 +139,7 @@ namespace JalneBex.Common.Configuration
                             case targetContainerTag:
                                 // When this check fails, TargetContainer keeps its previous value,
                                 // which is null on a fresh instance, meaning no target container.
-                                if (!reader.IsEmptyElement && reader.Read() && !reader.IsStartElement())//bug in .Net's XML reader: for missing target container the reader will skip it's content, checking that the following XmlNode is not a start element is a work-around
+                                if (!reader.IsEmptyElement && reader.Read() && reader.IsStartElement())// the container rule's own element follows
                                     syncSettings.TargetContainer = XmlTools.CreateFromReader<ContainerRule>(reader);
                                 break;
                             case nameGenerationRulesTag:
@@ -282,7 +282,7 @@ namespace JalneBex.Common.Configuration
                                     XmlTools.ReadInOuterScope(reader, syncSettings.DeprovisionCondition, (r, f) => f.ReadXml(r));
                                 break;
                             case targetContainerTag:
-                                if (!reader.IsEmptyElement && reader.Read() && !reader.IsStartElement())//bug in .Net's XML reader: for missing target container the reader will skip it's content, checking that the following XmlNode is not a start element is a work-around
+                                if (!reader.IsEmptyElement && reader.Read() && reader.IsStartElement())// the container rule's own element follows
                                     syncSettings.TargetContainer = XmlTools.CreateFromReader<ContainerRule>(reader);
                                 break;
                             case nameGenerationRulesTag:
@@ -386,7 +386,7 @@ namespace JalneBex.Common.Configuration
                                     XmlTools.ReadInOuterScope(reader, syncSettings.UpdateCondition, (r, f) => f.ReadXml(r));
                                 break;
                             case targetContainerTag:
-                                if (!reader.IsEmptyElement && reader.Read() && !reader.IsStartElement())//bug in .Net's XML reader: for missing target container the reader will skip it's content, checking that the following XmlNode is not a start element is a work-around
+                                if (!reader.IsEmptyElement && reader.Read() && reader.IsStartElement())// the container rule's own element follows
                                     syncSettings.TargetContainer = XmlTools.CreateFromReader<ContainerRule>(reader);
                                 break;
                             case nameGenerationRulesTag:

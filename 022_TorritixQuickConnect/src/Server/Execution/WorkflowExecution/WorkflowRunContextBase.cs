@@ -239,13 +239,19 @@ namespace Torritix.QuickConnect.Server.Execution.WorkflowExecution
             config.SourceConnectorConfig = runContext.ConnectorConfigsCache.GetConnectorConfig(config.SourceConnection);
             config.TargetConnectorConfig = runContext.ConnectorConfigsCache.GetConnectorConfig(config.TargetConnection);
 
-            UsedAttributes sourceUsed = runContext.UsedAttributesCache.GetUsedAttributes(step.SourceObjectType, config.SourceConnection, config.SourceConnectorConfig);
-            config.SourceUsedAttributes[step.SourceObjectType] = sourceUsed.UsedAttributesSchema;
-            config.SourceAttributesForImport[step.SourceObjectType] = sourceUsed.AttributesForImport;
-
-            UsedAttributes targetUsed = runContext.UsedAttributesCache.GetUsedAttributes(step.TargetObjectType, config.TargetConnection, config.TargetConnectorConfig);
-            config.TargetUsedAttributes[step.TargetObjectType] = targetUsed.UsedAttributesSchema;
-            config.TargetAttributesForImport[step.TargetObjectType] = targetUsed.AttributesForImport;
+            // the step's object types and those its rules reach (parents, referenced objects)
+            foreach (string type in UsedObjectTypesCalculator.GetUsedSourceObjectTypes(step))
+            {
+                UsedAttributes sourceUsed = runContext.UsedAttributesCache.GetUsedAttributes(type, config.SourceConnection, config.SourceConnectorConfig);
+                config.SourceUsedAttributes[type] = sourceUsed.UsedAttributesSchema;
+                config.SourceAttributesForImport[type] = sourceUsed.AttributesForImport;
+            }
+            foreach (string type in UsedObjectTypesCalculator.GetUsedTargetObjectTypes(step))
+            {
+                UsedAttributes targetUsed = runContext.UsedAttributesCache.GetUsedAttributes(type, config.TargetConnection, config.TargetConnectorConfig);
+                config.TargetUsedAttributes[type] = targetUsed.UsedAttributesSchema;
+                config.TargetAttributesForImport[type] = targetUsed.AttributesForImport;
+            }
 
             return config;
         }

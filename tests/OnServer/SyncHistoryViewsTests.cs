@@ -1,0 +1,129 @@
+using System;
+using System.Linq;
+using System.Threading;
+using Torritix.QuickConnect.ServiceModel;
+using Torritix.QuickConnect.ServiceModel.Internal;
+using Torritix.QuickConnect.UnifiedConnectorModel;
+using Xunit;
+
+namespace Torritix.QuickConnect.Tests.OnServer
+{
+    /// <summary>
+    /// The console's views of what a run loaded beside its objects: reference attributes (DN values), parents, and the
+    /// reference, back-sync and nested operations of an operation; on GenericLDAP connections to slapd, whose connector
+    /// has no reference support (it gives a reference attribute no values), with organizationalRole entries.
+    /// </summary>
+    [Collection(RunningServer.Name)]
+    public class SyncHistoryViewsTests : IDisposable
+    {
+        private const string Role = "organizationalRole", Occupant = "roleOccupant";
+        private readonly RunningServer server;
+        private readonly string ou = "ou=h3" + Guid.NewGuid().ToString("N").Substring(0, 8) + ",dc=example,dc=local";
+
+        public SyncHistoryViewsTests(RunningServer server) { this.server = server; }
+
+        public void Dispose() => ServerRunsTests.Ldap("ldapdelete", "-r " + ou);
+
+        private static ValueGenerationRule Attribute(string name, ObjectRule of = null)
+        {
+            var rule = ValueGenerationRuleFactory.CreateAttributeValueRule();
+            rule.AsAttributeValueRule.SourceAttributeName = name;
+            rule.AsAttributeValueRule.ObjectRule = of;
+            return rule;
+        }
+
+        private static T Views<T>(Func<IQcSyncHistory, T> call) => ServerCalls.Channel<IQcSyncHistory, T>("QcSyncHistory", call);
+
+        /// <summary>
+        /// Boss (roleOccupant: Alpha) is provisioned with a rule on its occupants and one on its parent's ou: the step run's
+        /// views show the parent and the reference attribute that the run loaded, with the values, the occupants not mapped
+        /// and the reference, back-sync and nested operations that the run had (none); a mapping run loads neither.
+        /// </summary>
+        [Fact]
+        public void AStepRunShowsTheParentsAndReferenceAttributesThatItLoaded_AMappingRunLoadsNone()
+        {
+            string src = "ou=src," + ou, dst = "ou=dst," + ou, groups = "ou=groups," + src, alpha = "cn=Alpha," + src;
+            ServerRunsTests.Ldap("ldapadd", "", string.Concat(new[] { ou, src, dst, groups }.Select(dn => "dn: " + dn + "\nobjectClass: organizationalUnit\nou: " + dn.Substring(3, dn.IndexOf(',') - 3) + "\n\n"))
+                + "dn: " + alpha + "\nobjectClass: " + Role + "\ncn: Alpha\n\ndn: cn=Boss," + groups + "\nobjectClass: " + Role + "\ncn: Boss\n" + Occupant + ": " + alpha + "\n\n");
+            var source = ServerRunsTests.Directory("h3 source " + ou, src);
+            var target = ServerRunsTests.Directory("h3 target " + ou, dst);
+            var pair = new LinkedConnectionsPair(source.Id, target.Id);
+            var types = pair.LinkedObjectTypePairs.GetExistingOrCreateNewItem(source.Id, target.Id, Role, Role, out _);
+            var step = new WorkflowStep
+            {
+                Name = "boss", SourceConnectionId = source.Id, TargetConnectionId = target.Id, SourceObjectType = Role, TargetObjectType = Role,
+                LinkedConnectionsPairId = pair.Id, LinkedObjectTypesPairId = types.Id, StepSyncSettings = SyncSettingsFactory.CreateProvisionSyncSettings(),
+            };
+            var settings = step.StepSyncSettings.AsProvisionSyncSettings;
+            settings.ProvisionFromContainers.Add(new ContainerNode(groups));
+            settings.TargetContainer = new ContainerRule(new ContainerNode(dst));
+            settings.NameGenerationRules.Add(Attribute("cn"));
+            settings.InitialPopulationRules.Add(new AttributeGenerationRule(Attribute(Occupant), Occupant));
+            var parent = ObjectRule.CreateParentContainerRule();
+            parent.AsParentContainerRule.ParentContainerType = "organizationalUnit";
+            settings.InitialPopulationRules.Add(new AttributeGenerationRule(Attribute("ou", parent), "description"));
+            var workflow = new Workflow { Name = "h3 views " + ou };
+            workflow.Steps.Add(step);
+            ServerCalls.Qc(server, c => { c.SaveConnection(source); c.SaveConnection(target); c.SaveLinkedConnectionsPair(pair); c.SaveWorkflow(workflow); return 0; });
+            try
+            {
+                long run = ServerCalls.Qc(server, c => c.StartWorkflowRun(workflow.Id, null, true));
+                var history = server.Clients.GetQCSyncHistoryManager();
+                QcWorkflowRunSummary summary = null;
+                for (int i = 0; i < 240 && (summary == null || !summary.IsFinished); i++, Thread.Sleep(500))
+                    summary = RunningServer.Call(() => history.GetWorkflowRunSummary(run));
+                Assert.True(summary.Status == QcRunStatus.Success, summary.Status + " " + summary.ErrorMessage);
+
+                var stepRun = RunningServer.Call(() => history.GetWorkflowStepRunSummaries(run).Single());
+                var details = history.GetWorkflowStepRunDetails(stepRun);
+                var boss = RunningServer.Call(() => details.GetSourceProcessedObjects().Single(e => e.Name == "Boss"));
+                var operation = RunningServer.Call(() => details.GetSuccessOperations().Single().Operation);
+                Assert.Contains("cn: Boss", ServerRunsTests.Ldap("ldapsearch", "-LLL -s base -b \"cn=Boss," + dst + "\" cn"));
+                RunningServer.Call(() =>
+                {
+                    // the public API's details of the step run: the run asked for Boss's occupants, the connector gave none
+                    Assert.Equal(new[] { Occupant }, details.GetAvailableSrcReferenceAttributes(boss).ToArray());
+                    Assert.Empty(details.GetSrcReferenceAttributeValues(boss, Occupant));
+                    Assert.Empty(details.GetValuesOfNotMappedSrcReferenceAttribute(boss, Occupant));
+                    Assert.Empty(details.GetOperationsForTgtReferenceAttributeValues(operation, Occupant));
+                });
+                Views(c =>
+                {
+                    // the console's: the parent the run read for Boss's description, Boss's info icon, the operation's
+                    // back-sync values and nested operations
+                    Assert.Equal(groups, c.GetLoadedParent(run, stepRun.StepRunId, source.Id, boss).Path, StringComparer.OrdinalIgnoreCase);
+                    Assert.Equal(InfoObjectType.None, c.GetInfoMessageType(run, stepRun.StepRunId, boss, source.Id));
+                    Assert.Empty(c.GetReferenceOperationValues(c.CreateBackSyncReferenceOperationValuesChannel(operation.InternalOperation, "seeAlso", new PropertyFilter[0]), 10));
+                    Assert.Empty(c.GetNestedOperationValues(c.CreateNestedOperationValuesChannel(operation.InternalOperation, "Reference." + Occupant + "." + Role, new OperationPropertyFilter[0]), 10));
+                    return 0;
+                });
+
+                // a mapping run of the same objects loads no references and no parents
+                var rule = types.CreateNewMappingRule();
+                var condition = types.CreateNewMappingCondition();
+                condition.ValueRule[source.Id] = Attribute("cn");
+                condition.ValueRule[target.Id] = Attribute("cn");
+                rule.Add(condition);
+                types.MappingRules.Add(rule);
+                ServerCalls.Qc(server, c => { c.SaveLinkedConnectionsPair(pair); return 0; });
+                long mapping = ServerCalls.Qc(server, c => c.StartMappingRun(pair.Id, types.Id, true));
+                QcMappingRunSummary mapped = null;
+                for (int i = 0; i < 240 && (mapped == null || !mapped.IsFinished); i++, Thread.Sleep(500))
+                    mapped = RunningServer.Call(() => history.GetMappingRunSummary(mapping));
+                Assert.True(mapped.Status == QcRunStatus.Success, mapped.Status + " " + mapped.ErrorMessage);
+                Views(c =>
+                {
+                    Assert.Empty(c.GetLoadedReferenceAttributes(mapping, source.Id, boss));
+                    Assert.Null(c.GetLoadedParent(mapping, source.Id, boss));
+                    Assert.Empty(c.GetSystemEntries(c.CreateReferenceAttributeValuesChannel(mapping, source.Id, boss, Occupant, new PropertyFilter[0]), 10));
+                    Assert.Equal(InfoObjectType.None, c.GetInfoMessageType(mapping, boss, source.Id));
+                    return 0;
+                });
+            }
+            finally
+            {
+                ServerCalls.Qc(server, c => { c.DeleteWorkflow(workflow.Id); c.DeleteLinkedConnectionsPair(pair.Id); c.DeleteConnection(source.Id); c.DeleteConnection(target.Id); return 0; });
+            }
+        }
+    }
+}
