@@ -69,6 +69,9 @@ namespace Torritix.QuickConnect.Server
                     // When the client channel closes, monitoring stops, so the shared managers no
                     // longer hold references to this session.
                     commObj.Closing += CommObjClosing;
+                    // Opened here, not by the first push: Mono opens a callback channel on its first
+                    // call, and a second push meanwhile failed ("not at created state") and was lost.
+                    if (commObj.State == CommunicationState.Created) commObj.Open();
                 }
 
                 // Subscription happens only after the channel is stored, so the first event raised
@@ -246,6 +249,7 @@ namespace Torritix.QuickConnect.Server
                     // GetCallbackCommObj53 can cast it back to that contract.
                     commObj = (ICommunicationObject)OperationContext.Current.GetCallbackChannel<JalneBex.ServiceModel.IQcServiceMonitorCallback>();
                     commObj.Closing += CommObjClosing;
+                    if (commObj.State == CommunicationState.Created) commObj.Open();
                 }
 
                 Managers.ExecutionManager.WorkflowsExecutionProgress += ExecutionManager_WorkflowsExecutionProgress;
