@@ -45,15 +45,15 @@ group_run directory "$directory" || status=1
 group_run rest "$rest" || status=1
 # each server-process test in a run of its own; a server run that fails is tried once more (its own
 # output shows both tries)
-# (a run that hangs is ended after five minutes, with the servers it started, and counts as failed)
+# (a run that hangs is ended after fifteen minutes, with the servers it started, and counts as failed)
 # (each try starts from the server configuration as built: a test changes the server's port and puts it back,
 # which a run ended halfway would leave changed; each test is logged by name, to show where a run hung)
 config=028_TorritixQuickConnect/bin/Debug/Torritix.QuickConnect.ServerHosts.Console.exe.config
 cp "$config" "$log.server.config"
 server_run() {
   cp "$log.server.config" "$config"
-  # the machine's domain, for the server's connection points (README)
-  unshare -u sh -c "domainname example.local; exec timeout 300 dotnet test tests/Torritix.QuickConnect.Tests.csproj --no-build --logger 'console;verbosity=normal' --filter 'FullyQualifiedName~$1'" > "$log.$1" 2>&1
+  # the machine's domain, for the server's connection points, and its name in a hosts file of the run's own (README)
+  unshare -um sh -c "domainname example.local; cp /etc/hosts /tmp/qc-hosts.\$\$; echo \"127.0.0.1 \$(hostname).example.local\" >> /tmp/qc-hosts.\$\$; mount --bind /tmp/qc-hosts.\$\$ /etc/hosts; rm /tmp/qc-hosts.\$\$; exec timeout 900 dotnet test tests/Torritix.QuickConnect.Tests.csproj --no-build --logger 'console;verbosity=normal' --filter 'FullyQualifiedName~$1'" > "$log.$1" 2>&1
   local rc=$?
   pkill -f '^(/usr/bin/)?mono [^ ]*(ServerHosts[.]Console|NetTcpPortSharing|testhost[.a-z0-9]*)[.]exe'
   return $rc

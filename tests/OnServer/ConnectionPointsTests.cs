@@ -1,10 +1,13 @@
 using System;
 using System.Linq;
+using System.ServiceModel;
 using System.Threading;
 using Torritix.QuickConnect.CaptureAgentService;
 using Torritix.QuickConnect.Common;
+using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.UnifiedConnectorModel;
+using Torritix.QuickConnect.Tests.LdapConnectors;
 using Xunit;
 using Ad = Torritix.QuickConnect.Tests.AdConnectors.Ldap;
 
@@ -12,7 +15,7 @@ namespace Torritix.QuickConnect.Tests.OnServer
 {
     /// <summary>
     /// The running server's password-sync connection points (022 ConnectionPoints) in the directory (slapd), where the
-    /// capture agent (009) finds the server. The machine's domain must be set (.ci/run: domainname example.local).
+    /// capture agent (009) finds the server. The machine's domain must be set (tests/run.sh: domainname example.local).
     /// </summary>
     [Collection(RunningServer.Name)]
     public class ConnectionPointsTests
@@ -57,6 +60,49 @@ namespace Torritix.QuickConnect.Tests.OnServer
             Assert.Equal("net.tcp://" + EnvironmentInformation.GetFQDN() + ":8733/Torritix.QuickConnect.Server/QcPasswordService", published.ServiceURL);
             Assert.Contains("PasswordSync", published.SupportedActions);
             Assert.Null(left);
+        }
+
+        [Fact]
+        public void APasswordCapturedByTheAgentReachesTheServerThroughThePointAndIsSetOnTheRulesTarget()
+        {
+            string ou = "ou=cp" + server.Tag + ",dc=example,dc=local", dn = "uid=cp" + server.Tag + "," + ou;
+            Ad.Add("dn: " + ou + "\nobjectClass: organizationalUnit\nou: cp" + server.Tag + "\n\ndn: " + dn + "\nobjectClass: inetOrgPerson\ncn: cp\nsn: Doe\nuserPassword: 0ld-Secret\n\n");
+            var source = Ad.Connection("bindOptions", "DomainController", "domainController", Ad.Server, "use-service-account", "false", "ssl-options", "None", "user", Ad.Admin, "password", Ad.Secret);
+            (source.Name, source.ConnectorId) = ("cp agent source " + server.Tag, "AdConnector");
+            source.UniqueIdAttributes.Add("objectGUID");
+            var target = ServerRunsTests.Directory("cp agent target " + server.Tag, ou);
+            target.PasswordSyncOptions.IsPasswordSyncEnabled = true;
+            // the AD user (Jane Doe) mapped to the target entry by sn
+            var pair = new LinkedConnectionsPair(source.Id, target.Id);
+            var types = pair.LinkedObjectTypePairs.GetExistingOrCreateNewItem(source.Id, target.Id, "user", "inetOrgPerson", out _);
+            var condition = types.CreateNewMappingCondition();
+            condition.ValueRule[source.Id] = condition.ValueRule[target.Id] = ValueGenerationRuleFactory.CreateAttributeValueRule();
+            condition.ValueRule[source.Id].AsAttributeValueRule.SourceAttributeName = "sn";
+            types.MappingRules.Add(types.CreateNewMappingRule());
+            types.MappingRules.Last().Add(condition);
+            var rule = new PasswordSynchronizationRule { SourceConnectionId = source.Id, TargetConnectionId = target.Id, SourceObjectType = "user", TargetObjectType = "inetOrgPerson",
+                LinkedConnectionsPairId = pair.Id, LinkedObjectTypesPairId = types.Id };
+            long run = ServerCalls.Qc(server, c => { c.SaveConnection(source); c.SaveConnection(target); c.SaveLinkedConnectionsPair(pair); c.SavePasswordSynchronizationRule(rule); return c.StartMappingRun(pair.Id, types.Id, true); });
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => RunningServer.Call(() => server.Clients.GetQCSyncHistoryManager().GetMappingRunSummary(run)).IsFinished, 120000));
+                Guid user = RunningServer.Call(() => { using (var cache = server.Clients.CreateQcConnectionCacheClient()) { cache.Client.Open(source.Id);
+                    return cache.Client.GetObjects("user", new QcEntryFilter { Name = "Jane Doe" }, 1).Single().CreateAnchor(source.UniqueIdAttributes); } });
+                Assert.NotNull(Found(source.Id, true));
+
+                // the agent as the service runs it: the point from the domain, its own net.tcp client
+                var environment = new CaptureAgentEnvironment();
+                environment.BindingInfo.ServerName = Ad.Server + ":389";
+                var agent = new PasswordEventProcessor(environment, new ConnectionPointManager(new CaptureAgentService.ConfigurationManager(), new ConnectionPointHelper()),
+                    url => new QcPasswordServiceClient(new NetTcpBinding(), new EndpointAddress(url)));
+                Assert.NotEqual(0, RunningServer.Call(() => agent.ProcessPassword(DateTime.UtcNow, user, "user", "c4ptured-Secret")));
+                Assert.True(SpinWait.SpinUntil(() => Ad.CanBind(dn, "c4ptured-Secret"), 60000), "the captured password was not set on " + dn);
+            }
+            finally
+            {
+                ServerCalls.Qc(server, c => { c.DeletePasswordSynchronizationRule(rule.Id); c.DeleteLinkedConnectionsPair(pair.Id); c.DeleteConnection(source.Id); c.DeleteConnection(target.Id); return 0; });
+                Ad.Remove(ou);
+            }
         }
     }
 }

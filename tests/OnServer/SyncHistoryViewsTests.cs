@@ -78,7 +78,9 @@ namespace Torritix.QuickConnect.Tests.OnServer
                 var details = history.GetWorkflowStepRunDetails(stepRun);
                 var boss = RunningServer.Call(() => details.GetSourceProcessedObjects().Single(e => e.Name == "Boss"));
                 var operation = RunningServer.Call(() => details.GetSuccessOperations().Single().Operation);
-                Assert.Contains("cn: Boss", ServerRunsTests.Ldap("ldapsearch", "-LLL -s base -b \"cn=Boss," + dst + "\" cn"));
+                string written = ServerRunsTests.Ldap("ldapsearch", "-LLL -s base -b \"cn=Boss," + dst + "\" cn description");
+                Assert.Contains("cn: Boss", written);
+                Assert.Contains("description: groups", written);
                 RunningServer.Call(() =>
                 {
                     // the public API's details of the step run: the run asked for Boss's occupants, the connector gave none
