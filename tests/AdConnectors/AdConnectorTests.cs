@@ -81,32 +81,8 @@ namespace Torritix.QuickConnect.Tests.AdConnectors
         [Fact]
         public void DeltaImportReturnsOnlyWhatChangedSinceTheLastRun()
         {
-            string a = "cn=Delta A," + ou, b = "cn=Delta B," + ou;
-            Ldap.Add("dn: " + ou + "\nobjectClass: organizationalUnit\nou: " + ou.Substring(3, ou.IndexOf(',') - 3) + "\n\n" +
-                     string.Join("\n", new[] { a, b }.Select(dn => "dn: " + dn + "\nobjectClass: user\nobjectClass: adObject\ncn: " + dn.Substring(3, dn.IndexOf(',') - 3) + "\nsn: S\nobjectCategory: person\nobjectSid:: AQUAAAAAAAUVAAAAAQAAAAIAAAADAAAAUwQAAA==\n")));
-            try
-            {
-                Ldap.Usn(a, b);
-                var export = Connected();
-                var full = new ImportContext { ObjectType = "user", AttributesToLoad = { "sn" } };
-                var changed = ((IImport)connector).Import(full).Single(e => e.Path.Equals(a, StringComparison.OrdinalIgnoreCase));
-
-                var update = new UpdateRequest();
-                update.Attributes.Add(new QcAttributeModification("sn", QcAttributeType.String, new[] { "S2" }, QcAttributeOperation.Replace));
-                export.Modify(changed, update, new QcAttributeNameCollection());
-                Ldap.Usn(a);
-                var delta = new ImportContext { ObjectType = "user", AttributesToLoad = { "sn" }, ImportCookie = full.ImportCookie };
-                var found = ((IImport)connector).Import(delta).ToList();
-                var again = new ImportContext { ObjectType = "user", AttributesToLoad = { "sn" }, ImportCookie = delta.ImportCookie };
-
-                Assert.Equal(a, found.Single().Path, ignoreCase: true);
-                Assert.Equal("S2", found.Single().Attributes["sn"].GetStringValue());
-                Assert.Empty(((IImport)connector).Import(again));
-            }
-            finally
-            {
-                Ldap.Usn("--off");
-            }
+            Ldap.Add("dn: " + ou + "\nobjectClass: organizationalUnit\nou: " + ou.Substring(3, ou.IndexOf(',') - 3) + "\n");
+            Ldap.DeltaReturnsOnlyTheChangedUser((IImport)connector, Connected(), ou);
         }
 
         [Fact]

@@ -105,6 +105,38 @@ namespace Torritix.QuickConnect.Tests.AdConnectors
             Run("bash", "\"" + Path.Combine(root?.FullName ?? Environment.GetEnvironmentVariable("QC_ROOT"), "stubs/ldap/usn.sh") + "\"" + string.Concat(dns.Select(d => " \"" + d + "\"")), "");
         }
 
+        /// <summary>
+        /// A delta import through the connector: two users under the container ou, stamped with USNs, are imported in
+        /// full; one is changed through the export and stamped again; the delta then returns only it, the next nothing.
+        /// </summary>
+        public static void DeltaReturnsOnlyTheChangedUser(IImport import, IExport export, string ou)
+        {
+            string a = "cn=Delta A," + ou, b = "cn=Delta B," + ou;
+            Add(string.Join("\n", new[] { a, b }.Select(dn => "dn: " + dn + "\nobjectClass: user\nobjectClass: adObject\ncn: " + dn.Substring(3, dn.IndexOf(',') - 3) + "\nsn: S\nobjectCategory: person\nobjectSid:: AQUAAAAAAAUVAAAAAQAAAAIAAAADAAAAUwQAAA==\n")));
+            try
+            {
+                Usn(a, b);
+                var full = new ImportContext { ObjectType = "user", AttributesToLoad = { "sn" } };
+                var changed = import.Import(full).Single(e => e.Path.Equals(a, StringComparison.OrdinalIgnoreCase));
+
+                var update = new UpdateRequest();
+                update.Attributes.Add(new QcAttributeModification("sn", QcAttributeType.String, new[] { "S2" }, QcAttributeOperation.Replace));
+                export.Modify(changed, update, new QcAttributeNameCollection());
+                Usn(a);
+                var delta = new ImportContext { ObjectType = "user", AttributesToLoad = { "sn" }, ImportCookie = full.ImportCookie };
+                var found = import.Import(delta).ToList();
+                var again = new ImportContext { ObjectType = "user", AttributesToLoad = { "sn" }, ImportCookie = delta.ImportCookie };
+
+                Assert.Equal(a, found.Single().Path, ignoreCase: true);
+                Assert.Equal("S2", found.Single().Attributes["sn"].GetStringValue());
+                Assert.Empty(import.Import(again));
+            }
+            finally
+            {
+                Usn("--off");
+            }
+        }
+
         private static void Run(string program, string arguments, string input)
         {
             using (var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardError = true }))
