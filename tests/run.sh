@@ -43,8 +43,9 @@ group_run() {
 }
 group_run directory "$directory" || status=1
 group_run rest "$rest" || status=1
-# each server-process test in a run of its own; a server run that fails is tried once more (its own
-# output shows both tries)
+# each server-process test in a run of its own; a server run that fails is tried again, at most twice: the
+# tests that failed, by name, where the run ended with at most twenty failed, else the whole run (its own
+# output shows every try)
 # (a run that hangs is ended after fifteen minutes, with the servers it started, and counts as failed)
 # (each try starts from the server configuration as built: a test changes the server's port and puts it back,
 # which a run ended halfway would leave changed; each test is logged by name, to show where a run hung)
@@ -53,14 +54,29 @@ cp "$config" "$log.server.config"
 server_run() {
   cp "$log.server.config" "$config"
   # the machine's domain, for the server's connection points, and its name in a hosts file of the run's own (README)
-  unshare -um sh -c "domainname example.local; cp /etc/hosts /tmp/qc-hosts.\$\$; echo \"127.0.0.1 \$(hostname).example.local\" >> /tmp/qc-hosts.\$\$; mount --bind /tmp/qc-hosts.\$\$ /etc/hosts; rm /tmp/qc-hosts.\$\$; exec timeout 900 dotnet test tests/Torritix.QuickConnect.Tests.csproj --no-build --logger 'console;verbosity=normal' --filter 'FullyQualifiedName~$1'" > "$log.$1" 2>&1
+  unshare -um sh -c "domainname example.local; cp /etc/hosts /tmp/qc-hosts.\$\$; echo \"127.0.0.1 \$(hostname).example.local\" >> /tmp/qc-hosts.\$\$; mount --bind /tmp/qc-hosts.\$\$ /etc/hosts; rm /tmp/qc-hosts.\$\$; exec timeout 900 dotnet test tests/Torritix.QuickConnect.Tests.csproj --no-build --logger 'console;verbosity=normal' --filter '$2'" > "$log.$1" 2>&1
   local rc=$?
   pkill -f '^(/usr/bin/)?mono [^ ]*(ServerHosts[.]Console|NetTcpPortSharing|testhost[.a-z0-9]*)[.]exe'
   return $rc
 }
 for t in MigrationIntoTheRunningServer Tests.OnServer; do
-  server_run "$t" || { cat "$log.$t"; echo "retrying $t"; server_run "$t"; } || status=1
+  filter="FullyQualifiedName~$t" earlier=0 ok=0
+  for try in 1 2 3; do
+    server_run "$t" "$filter" && { ok=1; break; }
+    cat "$log.$t"
+    names=$(grep -oE "^ +Failed Torritix[A-Za-z0-9_.]+" "$log.$t" | awk '{print $2}' | sort -u)
+    count=$(echo "$names" | grep -c .)
+    if grep -q "^Total tests:" "$log.$t" && [ "$count" -ge 1 ] && [ "$count" -le 20 ]; then
+      earlier=$((earlier + $(grep -oE "^ +Passed: +[0-9]+" "$log.$t" | awk '{s+=$2} END {print s+0}')))
+      filter=$(echo "$names" | sed 's/^/FullyQualifiedName~/' | paste -sd'|')
+    else
+      filter="FullyQualifiedName~$t" earlier=0
+    fi
+    [ "$try" -lt 3 ] && echo "running the $t tests once more (try $try failed): $filter"
+  done
+  [ "$ok" -eq 1 ] || status=1
   cat "$log.$t" | tee -a "$log" >/dev/null; cat "$log.$t"
+  echo "Passed: $earlier" >> "$log"
 done
 passed=$(grep -oE "Passed: +[0-9]+" "$log" | awk '{s+=$2} END {print s+0}')
 failed=$(grep -oE "Failed: +[0-9]+" "$log" | awk '{s+=$2} END {print s+0}')

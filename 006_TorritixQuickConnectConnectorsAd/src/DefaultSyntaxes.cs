@@ -6,8 +6,8 @@ namespace Torritix.QuickConnect.Connectors.AdsiConnector
 {
     /// <summary>
     /// Maps the syntax names the ADSI LDAP provider reports for schema properties
-    /// (IADsProperty.Syntax) to attribute types; names not listed (DN included: references
-    /// are flagged apart) are read as strings.
+    /// (IADsProperty.Syntax) to attribute types; DN attributes are object references; names
+    /// not listed are read as strings.
     /// </summary>
     public static class DefaultSyntaxes
     {
@@ -23,6 +23,7 @@ namespace Torritix.QuickConnect.Connectors.AdsiConnector
                 { "OctetString", QcAttributeType.Binary },
                 { "ObjectSecurityDescriptor", QcAttributeType.Binary },
                 { "ReplicaLink", QcAttributeType.Binary },
+                { "DN", QcAttributeType.ObjectReference },
             };
     }
 }

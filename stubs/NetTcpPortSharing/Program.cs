@@ -106,8 +106,17 @@ namespace NetTcpPortSharing
                     {
                         var serviceStream = service.GetStream();
                         serviceStream.Write(preamble.ToArray(), 0, (int)preamble.Length);
-                        var back = new Thread(() => Pump(serviceStream, stream, client.Client)) { IsBackground = true };
+                        var answered = new ManualResetEvent(false);
+                        var back = new Thread(() => Pump(serviceStream, stream, client.Client, answered)) { IsBackground = true };
                         back.Start();
+                        // Mono's net.tcp listener now and then misses the wake-up for a connection it has accepted and
+                        // leaves it unanswered until another one comes in: while the service has not answered, a
+                        // connection closed at once wakes it
+                        new Thread(() =>
+                        {
+                            for (int i = 0; i < 10 && !answered.WaitOne(2000) && back.IsAlive; i++)
+                                using (Connect(target)) { }
+                        }) { IsBackground = true }.Start();
                         Pump(stream, serviceStream, service.Client);
                         back.Join();
                     }
@@ -182,14 +191,17 @@ namespace NetTcpPortSharing
             while (size > 0);
         }
 
-        private static void Pump(Stream from, Stream to, Socket toSocket)
+        private static void Pump(Stream from, Stream to, Socket toSocket, EventWaitHandle read = null)
         {
             var buffer = new byte[65536];
             try
             {
                 int n;
                 while ((n = from.Read(buffer, 0, buffer.Length)) > 0)
+                {
                     to.Write(buffer, 0, n);
+                    read?.Set();
+                }
             }
             catch (IOException)
             {

@@ -162,7 +162,7 @@ namespace Torritix.QuickConnect.Tests.AdConnectors
         [InlineData("Boolean", QcAttributeType.Boolean, false)]
         [InlineData("GeneralizedTime", QcAttributeType.DateTime, false)]
         [InlineData("OctetString", QcAttributeType.Binary, false)]
-        [InlineData("DN", QcAttributeType.String, true)]
+        [InlineData("DN", QcAttributeType.ObjectReference, true)]
         [InlineData("DirectoryString", QcAttributeType.String, false)]
         public void SchemaSyntaxGivesTypeAndReference(string syntax, QcAttributeType type, bool isReference)
         {

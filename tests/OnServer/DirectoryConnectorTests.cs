@@ -218,5 +218,71 @@ namespace Torritix.QuickConnect.Tests.OnServer
                 CaptureAgentService.Managers.ConfigurationManager = configured;
             }
         }
+
+        /// <summary>
+        /// A workflow step with delta import from an AD connection scoped to a container of two users: the first run
+        /// imports both; then one changes with a USN (stamped by stubs/ldap/usn.sh, as a domain controller does) and the
+        /// other without: the second run reads only the first again, and keeps the other as the first run read it.
+        /// </summary>
+        [Fact]
+        public void AStepWithDeltaImportReadsOnlyTheUserChangedSinceTheLastRun()
+        {
+            string dst = "ou=dst," + ou, a = "cn=Delta A," + ou, b = "cn=Delta B," + ou;
+            ServerRunsTests.Ldap("ldapadd", "", "dn: " + ou + "\nobjectClass: organizationalUnit\nou: " + ou.Substring(3, ou.IndexOf(',') - 3) + "\n\ndn: " + dst + "\nobjectClass: organizationalUnit\nou: dst\n\n"
+                + string.Concat(new[] { a, b }.Select(dn => "dn: " + dn + "\nobjectClass: user\nobjectClass: adObject\ncn: " + dn.Substring(3, dn.IndexOf(',') - 3) + "\nsn: S\nobjectCategory: person\nobjectSid:: AQUAAAAAAAUVAAAAAQAAAAIAAAADAAAAUwQAAA==\n\n")));
+            var ad = Saved("AdConnector");
+            ad.Scope.Add(new ScopeNode(new ContainerNode(RunningServer.Call(() =>
+            {
+                using (var proxy = server.Clients.CreateConnectorProxyClient()) { proxy.Client.Connect(ad); return proxy.Client.LookupContainerByPath(ou).Id; }
+            }))));
+            var target = ServerRunsTests.Directory("delta target " + ou, dst);
+            var pair = new LinkedConnectionsPair(ad.Id, target.Id);
+            var types = pair.LinkedObjectTypePairs.GetExistingOrCreateNewItem(ad.Id, target.Id, "user", "organizationalRole", out _);
+            var step = new WorkflowStep
+            {
+                Name = "delta", SourceConnectionId = ad.Id, TargetConnectionId = target.Id, SourceObjectType = "user", TargetObjectType = "organizationalRole",
+                LinkedConnectionsPairId = pair.Id, LinkedObjectTypesPairId = types.Id, StepSyncSettings = SyncSettingsFactory.CreateProvisionSyncSettings(),
+            };
+            step.SourceDeltaImportOptions.UseDeltaImport = true;
+            var name = ValueGenerationRuleFactory.CreateAttributeValueRule();
+            name.AsAttributeValueRule.SourceAttributeName = "cn";
+            step.StepSyncSettings.AsProvisionSyncSettings.TargetContainer = new ContainerRule(new ContainerNode(dst));
+            step.StepSyncSettings.AsProvisionSyncSettings.NameGenerationRules.Add(name);
+            var sn = ValueGenerationRuleFactory.CreateAttributeValueRule();
+            sn.AsAttributeValueRule.SourceAttributeName = "sn";
+            step.StepSyncSettings.AsProvisionSyncSettings.InitialPopulationRules.Add(new AttributeGenerationRule(sn, "description"));
+            var workflow = new Workflow { Name = "delta " + ou };
+            workflow.Steps.Add(step);
+            saved.Add(target.Id);
+            pairs.Add(pair.Id);
+            ServerCalls.Qc(server, c => { c.SaveConnection(ad); c.SaveConnection(target); c.SaveLinkedConnectionsPair(pair); c.SaveWorkflow(workflow); return 0; });
+            Func<string[]> run = () =>
+            {
+                long id = ServerCalls.Qc(server, c => c.StartWorkflowRun(workflow.Id, null, true));
+                var history = server.Clients.GetQCSyncHistoryManager();
+                QcWorkflowRunSummary summary = null;
+                for (int i = 0; i < 240 && (summary == null || !summary.IsFinished); i++, System.Threading.Thread.Sleep(500))
+                    summary = RunningServer.Call(() => history.GetWorkflowRunSummary(id));
+                Assert.True(summary.Status == QcRunStatus.Success, summary.Status + " " + summary.ErrorMessage);
+                var stepRun = RunningServer.Call(() => history.GetWorkflowStepRunSummaries(id).Single());
+                return RunningServer.Call(() => history.GetWorkflowStepRunDetails(stepRun).GetSourceProcessedObjects().Select(e => e.Path).OrderBy(p => p).ToArray());
+            };
+            try
+            {
+                Ldap.Usn(a, b);
+                Assert.Equal(new[] { a, b }, run(), StringComparer.OrdinalIgnoreCase);
+                ServerRunsTests.Ldap("ldapmodify", "", "dn: " + a + "\nchangetype: modify\nreplace: sn\nsn: S2\n\ndn: " + b + "\nchangetype: modify\nreplace: sn\nsn: S3\n\n");
+                Ldap.Usn(a);
+                run();
+
+                var loaded = RunningServer.Call(() => { using (var cache = server.Clients.CreateQcConnectionCacheClient()) { cache.Client.Open(ad.Id); return cache.Client.GetObjects("user", null, 10); } });
+                Assert.Equal(new[] { "S2", "S" }, loaded.OrderBy(e => e.Path).Select(e => e.Attributes["sn"].GetStringValue()));
+            }
+            finally
+            {
+                Ldap.Usn("--off");
+                ServerCalls.Qc(server, c => { c.DeleteWorkflow(workflow.Id); return 0; });
+            }
+        }
     }
 }

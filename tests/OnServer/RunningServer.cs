@@ -27,6 +27,7 @@ namespace Torritix.QuickConnect.Tests.OnServer
         internal readonly QcClientManagersFactory Clients = new QcClientManagersFactory(new QcServiceConnectionParameters("localhost", 8733));
 
         private Process portSharing, server;
+        private static RunningServer current;
 
         public RunningServer()
         {
@@ -39,6 +40,7 @@ namespace Torritix.QuickConnect.Tests.OnServer
             Directory.CreateDirectory(Work);
             ConfigurationDb = Db(Tag + "config");
             ExecutionDb = Db(Tag + "exec");
+            current = this;
 
             try
             {
@@ -71,6 +73,7 @@ namespace Torritix.QuickConnect.Tests.OnServer
                 }
                 catch (Exception e) when (i < 60 && (e is EndpointNotFoundException || e.Message.EndsWith("/EndpointNotFound")))
                 {
+                    current?.StartAgainIfEnded();
                     Thread.Sleep(500);
                 }
             }
@@ -89,6 +92,17 @@ namespace Torritix.QuickConnect.Tests.OnServer
             StopServer();
             StartServer();
             Call(() => { using (var client = Clients.CreateQcServiceConfigurationClient()) client.Client.GetCurrentConfigurationDb(); });
+        }
+
+        /// <summary>
+        /// Under Mono the server process now and then ends on the runtime's own assertion (the abort of Novell LDAP's
+        /// reader thread when a connection closes): it is started again on the same databases and registry.
+        /// </summary>
+        private void StartAgainIfEnded()
+        {
+            if (server == null || !server.HasExited) return;
+            System.Console.WriteLine("the server ended (exit code {0}); started again", server.ExitCode);
+            StartServer();
         }
 
         private void StartServer()

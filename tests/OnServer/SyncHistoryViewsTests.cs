@@ -4,6 +4,7 @@ using System.Threading;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Torritix.QuickConnect.UnifiedConnectorModel;
+using Torritix.QuickConnect.Tests.AdConnectors;
 using Xunit;
 
 namespace Torritix.QuickConnect.Tests.OnServer
@@ -125,6 +126,58 @@ namespace Torritix.QuickConnect.Tests.OnServer
             finally
             {
                 ServerCalls.Qc(server, c => { c.DeleteWorkflow(workflow.Id); c.DeleteLinkedConnectionsPair(pair.Id); c.DeleteConnection(source.Id); c.DeleteConnection(target.Id); return 0; });
+            }
+        }
+
+        /// <summary>
+        /// An AD group's member (DN syntax, which the AD connector's schema gives as an object reference) copied to
+        /// roleOccupant is a reference rule: the step run loads the example group Staff's members and shows them, none mapped.
+        /// </summary>
+        [Fact]
+        public void AnAdStepRunShowsTheMembersThatItLoaded()
+        {
+            string dst = "ou=dst," + ou;
+            ServerRunsTests.Ldap("ldapadd", "", string.Concat(new[] { ou, dst }.Select(dn => "dn: " + dn + "\nobjectClass: organizationalUnit\nou: " + dn.Substring(3, dn.IndexOf(',') - 3) + "\n\n")));
+            var ad = Ldap.Connection("bindOptions", "DomainController", "domainController", Ldap.Server, "user", Ldap.Admin, "password", Ldap.Secret, "use-service-account", "false", "ssl-options", "None");
+            (ad.Name, ad.ConnectorId) = ("h8 ad " + ou, "AdConnector");
+            ad.UniqueIdAttributes.Add("objectGUID");
+            var target = ServerRunsTests.Directory("h8 target " + ou, dst);
+            var pair = new LinkedConnectionsPair(ad.Id, target.Id);
+            var types = pair.LinkedObjectTypePairs.GetExistingOrCreateNewItem(ad.Id, target.Id, "group", Role, out _);
+            var step = new WorkflowStep
+            {
+                Name = "staff", SourceConnectionId = ad.Id, TargetConnectionId = target.Id, SourceObjectType = "group", TargetObjectType = Role,
+                LinkedConnectionsPairId = pair.Id, LinkedObjectTypesPairId = types.Id, StepSyncSettings = SyncSettingsFactory.CreateProvisionSyncSettings(),
+            };
+            var settings = step.StepSyncSettings.AsProvisionSyncSettings;
+            settings.TargetContainer = new ContainerRule(new ContainerNode(dst));
+            settings.NameGenerationRules.Add(Attribute("cn"));
+            settings.InitialPopulationRules.Add(new AttributeGenerationRule(Attribute("member"), Occupant));
+            var workflow = new Workflow { Name = "h8 ad " + ou };
+            workflow.Steps.Add(step);
+            ServerCalls.Qc(server, c => { c.SaveConnection(ad); c.SaveConnection(target); c.SaveLinkedConnectionsPair(pair); c.SaveWorkflow(workflow); return 0; });
+            try
+            {
+                long run = ServerCalls.Qc(server, c => c.StartWorkflowRun(workflow.Id, null, true));
+                var history = server.Clients.GetQCSyncHistoryManager();
+                QcWorkflowRunSummary summary = null;
+                for (int i = 0; i < 240 && (summary == null || !summary.IsFinished); i++, Thread.Sleep(500))
+                    summary = RunningServer.Call(() => history.GetWorkflowRunSummary(run));
+                Assert.True(summary.Status == QcRunStatus.Success, summary.Status + " " + summary.ErrorMessage);
+                var stepRun = RunningServer.Call(() => history.GetWorkflowStepRunSummaries(run).Single());
+                var staff = RunningServer.Call(() => history.GetWorkflowStepRunDetails(stepRun).GetSourceProcessedObjects().Single(e => e.Name == "Staff"));
+                var members = new[] { "cn=John Smith,ou=People,dc=example,dc=local", "cn=Jane Doe,ou=People,dc=example,dc=local" };
+                Views(c =>
+                {
+                    Assert.Equal(new[] { "member" }, c.GetLoadedReferenceAttributes(run, stepRun.StepRunId, ad.Id, staff).ToArray());
+                    Assert.Equal(members, c.GetSystemEntries(c.CreateReferenceAttributeValuesChannel(run, stepRun.StepRunId, ad.Id, staff, "member", new PropertyFilter[0]), 10).Select(e => e.Path).ToArray(), StringComparer.OrdinalIgnoreCase);
+                    Assert.Equal(members, c.GetSystemEntries(c.CreateSourceNotMappedReferenceAttributeValuesChannel(run, stepRun.StepRunId, staff, "member", new PropertyFilter[0]), 10).Select(e => e.Path).ToArray(), StringComparer.OrdinalIgnoreCase);
+                    return 0;
+                });
+            }
+            finally
+            {
+                ServerCalls.Qc(server, c => { c.DeleteWorkflow(workflow.Id); c.DeleteLinkedConnectionsPair(pair.Id); c.DeleteConnection(ad.Id); c.DeleteConnection(target.Id); return 0; });
             }
         }
     }

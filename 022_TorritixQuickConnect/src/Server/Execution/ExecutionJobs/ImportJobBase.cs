@@ -63,6 +63,9 @@ namespace Torritix.QuickConnect.Server.Execution.ExecutionJobs
                         // importer consumes this sequence.
                         var entries = this.PrepareEntriesForImport(this.connector.Import(context), importer.ImportedDataContext.ObjectTypeFilter);
                         importer.ImportEntries(entries);
+                        // once its entries are read, the connector leaves in the context the cookie that the next
+                        // delta import starts from
+                        this.importStorage.SaveImportCookie(context.ImportCookie);
                     });
 
                 IF_NOT_SHOULD_STOP(
