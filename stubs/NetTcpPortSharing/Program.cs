@@ -130,11 +130,26 @@ namespace NetTcpPortSharing
             }
         }
 
+        private static readonly Random Sources = new Random();
+
+        /// <summary>
+        /// A connection to the service's port. To a service on this machine it comes from a loopback address of its
+        /// own (127.x.y.z): Mono's net.tcp listener takes a new connection from the address and port of a channel it
+        /// still holds for a reconnection of that channel and leaves it unanswered, and the system reuses the ports
+        /// of connections from one address.
+        /// </summary>
         private static TcpClient Connect(Uri target)
         {
             try
             {
-                return new TcpClient(target.Host == "localhost" ? "127.0.0.1" : target.Host, target.Port);
+                if (target.Host != "localhost" && target.Host != "127.0.0.1")
+                    return new TcpClient(target.Host, target.Port);
+                byte[] source;
+                lock (Sources)
+                    source = new byte[] { 127, (byte)Sources.Next(256), (byte)Sources.Next(256), (byte)Sources.Next(1, 255) };
+                var client = new TcpClient(new IPEndPoint(new IPAddress(source), 0));
+                client.Connect(IPAddress.Loopback, target.Port);
+                return client;
             }
             catch (SocketException)
             {

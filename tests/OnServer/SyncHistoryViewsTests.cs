@@ -180,5 +180,79 @@ namespace Torritix.QuickConnect.Tests.OnServer
                 ServerCalls.Qc(server, c => { c.DeleteWorkflow(workflow.Id); c.DeleteLinkedConnectionsPair(pair.Id); c.DeleteConnection(ad.Id); c.DeleteConnection(target.Id); return 0; });
             }
         }
+
+        /// <summary>
+        /// Reference resolution in runs between two AD connections: a container with two users and a group of both; one
+        /// workflow provisions the users to another container, the next the group, with its members: the new group's
+        /// members are the users' provisioned objects, and the operation's reference values show them.
+        /// </summary>
+        [Fact]
+        public void AGroupsMembersAreWrittenAsTheObjectsTheirUsersWereProvisionedAs()
+        {
+            string src = "ou=src," + ou, dst = "ou=dst," + ou, u1 = "cn=U1," + src, u2 = "cn=U2," + src;
+            Func<string, string> ad = dn => "objectClass: adObject\ncn: " + dn.Substring(3, dn.IndexOf(',') - 3) + "\nobjectSid:: AQUAAAAAAAUVAAAAAQAAAAIAAAADAAAAUwQAAA==\n";
+            ServerRunsTests.Ldap("ldapadd", "", string.Concat(new[] { ou, src, dst }.Select(dn => "dn: " + dn + "\nobjectClass: organizationalUnit\nou: " + dn.Substring(3, dn.IndexOf(',') - 3) + "\n\n"))
+                + string.Concat(new[] { u1, u2 }.Select(dn => "dn: " + dn + "\nobjectClass: user\n" + ad(dn) + "sn: S\nobjectCategory: person\n\n"))
+                + "dn: cn=G," + src + "\nobjectClass: group\n" + ad("cn=G,") + "objectCategory: group\ngroupType: -2147483646\nmember: " + u1 + "\nmember: " + u2 + "\n\n");
+            Func<string, Connection> connection = scope =>
+            {
+                var c = Ldap.Connection("bindOptions", "DomainController", "domainController", Ldap.Server, "user", Ldap.Admin, "password", Ldap.Secret, "use-service-account", "false", "ssl-options", "None");
+                (c.Name, c.ConnectorId) = ("refs " + scope, "AdConnector");
+                c.UniqueIdAttributes.Add("objectGUID");
+                ServerCalls.Qc(server, q => { q.SaveConnection(c); return 0; });
+                c.Scope.Add(new ScopeNode(new ContainerNode(RunningServer.Call(() =>
+                {
+                    using (var proxy = server.Clients.CreateConnectorProxyClient()) { proxy.Client.Connect(c); return proxy.Client.LookupContainerByPath(scope).Id; }
+                }))));
+                return c;
+            };
+            Connection source = connection(src), target = connection(dst);
+            var pair = new LinkedConnectionsPair(source.Id, target.Id);
+            var workflows = new System.Collections.Generic.List<Workflow>();
+            foreach (var type in new[] { "user", "group" })
+            {
+                var step = new WorkflowStep
+                {
+                    Name = type, SourceConnectionId = source.Id, TargetConnectionId = target.Id, SourceObjectType = type, TargetObjectType = type, LinkedConnectionsPairId = pair.Id,
+                    LinkedObjectTypesPairId = pair.LinkedObjectTypePairs.GetExistingOrCreateNewItem(source.Id, target.Id, type, type, out _).Id, StepSyncSettings = SyncSettingsFactory.CreateProvisionSyncSettings(),
+                };
+                step.StepSyncSettings.AsProvisionSyncSettings.TargetContainer = new ContainerRule(new ContainerNode(target.Scope.Single().Container.ContainerId));
+                step.StepSyncSettings.AsProvisionSyncSettings.NameGenerationRules.Add(Attribute("cn"));
+                // a user needs its sn (inetOrgPerson's), the group its members
+                step.StepSyncSettings.AsProvisionSyncSettings.InitialPopulationRules.Add(type == "user" ? new AttributeGenerationRule(Attribute("sn"), "sn") : new AttributeGenerationRule(Attribute("member"), "member"));
+                workflows.Add(new Workflow { Name = "refs " + type + " " + ou });
+                workflows.Last().Steps.Add(step);
+            }
+            ServerCalls.Qc(server, c => { c.SaveConnection(source); c.SaveConnection(target); c.SaveLinkedConnectionsPair(pair); workflows.ForEach(c.SaveWorkflow); return 0; });
+            try
+            {
+                var history = server.Clients.GetQCSyncHistoryManager();
+                long run = 0;
+                foreach (var workflow in workflows)
+                {
+                    run = ServerCalls.Qc(server, c => c.StartWorkflowRun(workflow.Id, null, true));
+                    QcWorkflowRunSummary summary = null;
+                    for (int i = 0; i < 240 && (summary == null || !summary.IsFinished); i++, Thread.Sleep(500))
+                        summary = RunningServer.Call(() => history.GetWorkflowRunSummary(run));
+                    Assert.True(summary.Status == QcRunStatus.Success, summary.Status + " " + summary.ErrorMessage);
+                }
+
+                var members = new[] { "cn=U1," + dst, "cn=U2," + dst };
+                var groupStep = RunningServer.Call(() => history.GetWorkflowStepRunSummaries(run).Single());
+                var operation = RunningServer.Call(() => history.GetWorkflowStepRunDetails(groupStep).GetSuccessOperations().Single().Operation);
+                string written = ServerRunsTests.Ldap("ldapsearch", "-LLL -s base -b \"cn=G," + dst + "\" member");
+                Assert.Equal(members, written.Split('\n').Where(l => l.StartsWith("member: ")).Select(l => l.Substring(8)).OrderBy(v => v), StringComparer.OrdinalIgnoreCase);
+                Views(c =>
+                {
+                    Assert.Equal(members, c.GetReferenceOperationValues(c.CreateReferenceOperationValuesChannel(operation.InternalOperation, "member", new PropertyFilter[0]), 10)
+                        .Select(v => v.ValueSystemEntry.Path).OrderBy(v => v), StringComparer.OrdinalIgnoreCase);
+                    return 0;
+                });
+            }
+            finally
+            {
+                ServerCalls.Qc(server, c => { workflows.ForEach(w => c.DeleteWorkflow(w.Id)); c.DeleteLinkedConnectionsPair(pair.Id); c.DeleteConnection(source.Id); c.DeleteConnection(target.Id); return 0; });
+            }
+        }
     }
 }

@@ -135,11 +135,13 @@ namespace Torritix.QuickConnect.Server.OperationAppliers
             ApplyHandlersExtensions(HandlingMethods.Create, HandlingMethodsSeq.Post,
                 sourceConnectionContext, targetConnectionContext, operation, extensionCommandProcessor);
 
-            // A new object has no existing values, so only Add is sent here and an empty value set
-            // is still passed to the connector, unlike the update path.
+            // A new object has no existing values, so its values (the provision calculation gives them
+            // as the values that replace the object's) are added, and an empty value set is still
+            // passed to the connector, unlike the update path.
             foreach (var refAttrName in request.UpdatedRefAttributes)
             {
-                var values = operationDetailsProvider.GetReferenceOperationValues(operation, refAttrName, QcAttributeOperation.Add);
+                var values = operationDetailsProvider.GetReferenceOperationValues(operation, refAttrName, QcAttributeOperation.Add)
+                    .Concat(operationDetailsProvider.GetReferenceOperationValues(operation, refAttrName, QcAttributeOperation.Replace));
                 targetConnectionContext.Connector.UpdateObjectReferenceAttributeValues(result, refAttrName, QcAttributeOperation.Add, values);
             }
 
