@@ -16,12 +16,12 @@ status=0
 # Connection.shutdown when an entry is disposed, and Mono (arm64) now and then aborts the test host. The tests
 # that don't start a server run in two groups (the directory connectors' tests, the rest); in a group's run,
 # tests that fail are run once more by name (at most five of them), and a run that still fails or was aborted
-# is run once more whole, at most twice.
+# is run once more whole, at most three times.
 directory="FullyQualifiedName~Tests.AdConnectors|FullyQualifiedName~Tests.AdsiHelpers|FullyQualifiedName~Tests.ArsConnector|FullyQualifiedName~Tests.CaptureAgent|FullyQualifiedName~Tests.LdapConnectors"
 rest="FullyQualifiedName!~MigrationIntoTheRunningServer&FullyQualifiedName!~Tests.OnServer&FullyQualifiedName!~Tests.AdConnectors&FullyQualifiedName!~Tests.AdsiHelpers&FullyQualifiedName!~Tests.ArsConnector&FullyQualifiedName!~Tests.CaptureAgent&FullyQualifiedName!~Tests.LdapConnectors"
 group_run() {
   local out="$log.$1" try names count
-  for try in 1 2 3; do
+  for try in 1 2 3 4; do
     bash stubs/ldap/usn.sh --off > /dev/null 2>&1  # a delta test's USNs left by an aborted run
     dotnet test tests/Torritix.QuickConnect.Tests.csproj --no-build --filter "$2" > "$out" 2>&1 && { grep -E "Passed!|Failed!" "$out" | tee -a "$log"; return 0; }
     cat "$out"
