@@ -103,14 +103,14 @@ namespace Interop.ActiveDs {
                     break;
                 case ADS_PROPERTY_OPERATION_ENUM.ADS_PROPERTY_APPEND:
                     foreach ( var v in values ) {
-                        if ( !property.Contains( v ) ) {
+                        if ( Held( property, v ) == null ) {
                             property.Add( v );
                         }
                     }
                     break;
                 case ADS_PROPERTY_OPERATION_ENUM.ADS_PROPERTY_DELETE:
                     foreach ( var v in values ) {
-                        property.Remove( v );
+                        property.Remove( Held( property, v ) ?? v );
                     }
                     break;
                 default:
@@ -133,6 +133,11 @@ namespace Interop.ActiveDs {
                 return value;
             }
             return ToArray( value ).Select( v => v is byte[] ? (object)System.Text.Encoding.Unicode.GetString( (byte[])v ).Trim( '"' ) : v ).ToArray();
+        }
+
+        /// <summary>The value the property holds that equals v, text compared ignoring case as the directory matches it (slapd gives a DN value back as "cn=..." for "CN=...").</summary>
+        static object Held( PropertyValueCollection property, object v ) {
+            return property.Cast<object>().FirstOrDefault( h => h is string && v is string ? string.Equals( (string)h, (string)v, StringComparison.OrdinalIgnoreCase ) : Equals( h, v ) );
         }
 
         /// <summary>Removes the values one by one: Mono's Clear() does not mark the property as changed, so CommitChanges would keep them.</summary>

@@ -2,7 +2,8 @@
 # Stand-in directory server for the directory connectors (Active Directory / AD LDS are not to be had
 # here): installs Debian's slapd (OpenLDAP) when missing, configures the domain dc=example,dc=local
 # (admin cn=admin,dc=example,dc=local / password "secret"), starts it on ldap://127.0.0.1:389 and
-# loads adschema.ldif (AD-like attributes and classes), rootdse.ldif and example.ldif.
+# loads adschema.ldif (AD-like attributes and classes), rootdse.ldif and example.ldif; the memberof
+# overlay keeps memberOf, the back link of a group's member.
 # Idempotent; run as root with no input. "--reset" reloads the example entries from scratch.
 set -euo pipefail
 here="$(cd "$(dirname "$0")" && pwd)"
@@ -66,6 +67,20 @@ else
     echo "replace: olcAttributeTypes"; grep "^olcAttributeTypes:" "$here/adschema.ldif"; echo "-"
     echo "replace: olcObjectClasses"; grep "^olcObjectClasses:" "$here/adschema.ldif"; echo "-"
   } | ldapmodify -Q -Y EXTERNAL -H ldapi:/// >/dev/null
+fi
+
+# Back links: an entry's memberOf lists the groups whose member holds it (slapd's memberof overlay)
+if ! ldapsearch -Q -LLL -Y EXTERNAL -H ldapi:/// -b cn=config "(objectClass=olcModuleList)" olcModuleLoad 2>/dev/null | grep -q "}memberof"; then
+  printf 'dn: cn=module{0},cn=config\nchangetype: modify\nadd: olcModuleLoad\nolcModuleLoad: memberof\n' | ldapmodify -Q -Y EXTERNAL -H ldapi:/// >/dev/null
+fi
+if ! ldapsearch -Q -LLL -Y EXTERNAL -H ldapi:/// -b cn=config "(olcOverlay=*memberof)" dn 2>/dev/null | grep -q "^dn:"; then
+  ldapadd -Q -Y EXTERNAL -H ldapi:/// >/dev/null <<MOD
+dn: olcOverlay=memberof,olcDatabase={1}mdb,cn=config
+objectClass: olcOverlayConfig
+objectClass: olcMemberOf
+olcOverlay: memberof
+olcMemberOfGroupOC: group
+MOD
 fi
 
 # RootDSE additions

@@ -7,6 +7,9 @@
 # "usn.sh --off" takes highestCommittedUSN away (a directory without USNs, as start.sh leaves it).
 # The ActiveRoles service mirrors the domain's USN: its edsvaHighestCommittedUsn (RootDSE and the
 # domain entry) follows the same number; "--off" puts back rootdse.ldif's fixed one.
+# "usn.sh --links DN..." stands for a change of the entries' links or back links alone (a group's
+# members), which uSNChanged doesn't count: each entry gets the next USN as the service's
+# edsaUsnChanged, and the last is published as the RootDSE's edsvaHighestCommittedUsn only.
 # Run as root (ldapi:///), after start.sh.
 set -euo pipefail
 url="ldap://127.0.0.1:389"
@@ -14,23 +17,27 @@ admin="cn=admin,dc=example,dc=local"
 password="secret"
 rootdse=/etc/ldap/adlike-rootdse.ldif
 here="$(cd "$(dirname "$0")" && pwd)"
+attr=uSNChanged
+if [ "${1:-}" = "--links" ]; then attr=edsaUsnChanged; shift; fi
 
 if [ "${1:-}" != "--off" ]; then
   usn="$( { sed -n 's/^highestCommittedUSN: //p' "$rootdse"; echo 0
-            ldapsearch -x -LLL -H "$url" -D "$admin" -w "$password" -b "dc=example,dc=local" "(uSNChanged=*)" uSNChanged |
-              sed -n 's/^uSNChanged: //p'; } | sort -n | tail -1)"
+            ldapsearch -x -LLL -H "$url" -D "$admin" -w "$password" -b "dc=example,dc=local" "(|(uSNChanged=*)(edsaUsnChanged=*))" uSNChanged edsaUsnChanged |
+              sed -n 's/^\(uSNChanged\|edsaUsnChanged\): //p'; } | sort -n | tail -1)"
   for dn in "$@"; do
     usn=$((usn + 1))
-    printf 'dn: %s\nchangetype: modify\nreplace: uSNChanged\nuSNChanged: %s\n' "$dn" "$usn" |
+    printf 'dn: %s\nchangetype: modify\nreplace: %s\n%s: %s\n' "$dn" "$attr" "$attr" "$usn" |
       ldapmodify -x -H "$url" -D "$admin" -w "$password" >/dev/null
   done
 fi
-sed -i '/^highestCommittedUSN:/d' "$rootdse"
-if [ "${1:-}" != "--off" ]; then echo "highestCommittedUSN: $usn" >> "$rootdse"
-else usn="$(sed -n 's/^edsvaHighestCommittedUsn: //p' "$here/rootdse.ldif")"; fi
+if [ "$attr" = uSNChanged ]; then
+  sed -i '/^highestCommittedUSN:/d' "$rootdse"
+  if [ "${1:-}" != "--off" ]; then echo "highestCommittedUSN: $usn" >> "$rootdse"
+  else usn="$(sed -n 's/^edsvaHighestCommittedUsn: //p' "$here/rootdse.ldif")"; fi
+  printf 'dn: dc=example,dc=local\nchangetype: modify\nreplace: edsvaHighestCommittedUsn\nedsvaHighestCommittedUsn: %s\n' "$usn" |
+    ldapmodify -x -H "$url" -D "$admin" -w "$password" >/dev/null
+fi
 sed -i "s/^edsvaHighestCommittedUsn: .*/edsvaHighestCommittedUsn: $usn/" "$rootdse"
-printf 'dn: dc=example,dc=local\nchangetype: modify\nreplace: edsvaHighestCommittedUsn\nedsvaHighestCommittedUsn: %s\n' "$usn" |
-  ldapmodify -x -H "$url" -D "$admin" -w "$password" >/dev/null
 
 ldapmodify -Q -Y EXTERNAL -H ldapi:/// >/dev/null <<MOD
 dn: cn=config

@@ -165,6 +165,30 @@ namespace Torritix.QuickConnect.Tests.AdConnectors
         }
 
         [Fact]
+        public void BackLinkChangesOfAUserGoToTheForwardLinkOfItsGroups()
+        {
+            var export = Connected();
+            export.Create(Ldap.Create("organizationalUnit", Ldap.Root, ou.Substring(3, ou.IndexOf(',') - 3)), new QcAttributeNameCollection());
+            var a = export.Create(Ldap.Create("group", ou, "A"), new QcAttributeNameCollection());
+            var b = export.Create(Ldap.Create("group", ou, "B"), new QcAttributeNameCollection());
+            var user = export.Create(Ldap.Create("user", ou, "Ann Lee", new QcAttribute("sn", "Lee")), new QcAttributeNameCollection());
+            var references = (IObjectReferenceAttributesSupport)connector;
+            Func<SystemEntry, string[]> members = g => references.GetObjectReferenceAttributeValues(g, "member", new QcAttributeNameCollection()).Select(m => m.Path.ToLowerInvariant()).ToArray();
+
+            references.UpdateObjectReferenceAttributeValues(user, "memberOf", QcAttributeOperation.Add, new[] { a, b });
+            var added = new[] { members(a), members(b) };
+            references.UpdateObjectReferenceAttributeValues(user, "memberOf", QcAttributeOperation.Delete, new[] { a });
+            var deleted = new[] { members(a), members(b) };
+            references.UpdateObjectReferenceAttributeValues(user, "memberOf", QcAttributeOperation.Replace, new[] { a }); // the old value b is read
+
+            var userPath = user.Path.ToLowerInvariant();
+            Assert.Equal(new[] { new[] { userPath }, new[] { userPath } }, added);
+            Assert.Equal(new[] { new string[0], new[] { userPath } }, deleted);
+            Assert.Equal(new[] { userPath }, members(a));
+            Assert.Empty(members(b));
+        }
+
+        [Fact]
         public void ConnectionPointIsSavedFoundAndDeleted()
         {
             Connected();

@@ -100,6 +100,38 @@ namespace Torritix.QuickConnect.Tests.ArsConnector
         }
 
         [Fact]
+        public void DeltaImportFindsAGroupWhoseMembersChangedByTheServiceUsnAlone()
+        {
+            var export = WithOu();
+            var import = (IImport)connector;
+            string a = "cn=Links A," + ou, b = "cn=Links B," + ou, john = "cn=John Smith,ou=People," + Ldap.Root;
+            Ldap.Add(string.Join("\n", new[] { a, b }.Select(dn => "dn: " + dn + "\nobjectClass: group\nobjectClass: adObject\ncn: " + dn.Substring(3, dn.IndexOf(',') - 3) + "\nobjectCategory: group\ngroupType: -2147483646\n")));
+            try
+            {
+                Ldap.Usn(a, b);
+                var full = new ImportContext { ObjectType = "group", AttributesToLoad = { "member" } };
+                var changed = import.Import(full).Single(e => e.Path.Equals(a, StringComparison.OrdinalIgnoreCase));
+
+                // a link change: the domain's uSNChanged stays, only the service's edsaUsnChanged and USN move on
+                var update = new UpdateRequest();
+                update.Attributes.Add(new QcAttributeModification("member", QcAttributeType.String, new[] { john }, QcAttributeOperation.Add));
+                export.Modify(changed, update, new QcAttributeNameCollection());
+                Ldap.Usn("--links", a);
+                var delta = new ImportContext { ObjectType = "group", AttributesToLoad = { "member" }, ImportCookie = full.ImportCookie };
+                var found = import.Import(delta).ToList();
+                var again = new ImportContext { ObjectType = "group", AttributesToLoad = { "member" }, ImportCookie = delta.ImportCookie };
+
+                Assert.Equal(a, found.Single().Path, ignoreCase: true);
+                Assert.Equal(john, found.Single().Attributes["member"].GetStringValue(), ignoreCase: true);
+                Assert.Empty(import.Import(again));
+            }
+            finally
+            {
+                Ldap.Usn("--off");
+            }
+        }
+
+        [Fact]
         public void CreateAndDeleteAnObject()
         {
             var export = WithOu();

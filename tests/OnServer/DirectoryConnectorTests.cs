@@ -189,11 +189,9 @@ namespace Torritix.QuickConnect.Tests.OnServer
             {
                 using (var client = server.Clients.CreateQcServiceClient()) { client.Client.SaveConnection(ars); client.Client.SaveLinkedConnectionsPair(pair); return client.Client.StartMappingRun(pair.Id, types.Id, true); }
             });
-            QcMappingRunSummary summary = null;
-            for (int i = 0; i < 120 && !(summary = RunningServer.Call(() => server.Clients.GetQCSyncHistoryManager().GetMappingRunSummary(run))).IsFinished; i++) System.Threading.Thread.Sleep(500);
+            ServerCalls.MappingFinished(server, run);
             var imported = RunningServer.Call(() => { using (var cache = server.Clients.CreateQcConnectionCacheClient()) { cache.Client.Open(ars.Id); return cache.Client.GetObjects("user", new QcEntryFilter(), 100); } });
 
-            Assert.True(summary.Status == QcRunStatus.Success, summary.ErrorMessage);
             Assert.Equal(new[] { "cn=Scoped," + ou }, imported.Select(u => u.Path), StringComparer.OrdinalIgnoreCase);
         }
 
@@ -258,12 +256,8 @@ namespace Torritix.QuickConnect.Tests.OnServer
             ServerCalls.Qc(server, c => { c.SaveConnection(ad); c.SaveConnection(target); c.SaveLinkedConnectionsPair(pair); c.SaveWorkflow(workflow); return 0; });
             Func<string[]> run = () =>
             {
-                long id = ServerCalls.Qc(server, c => c.StartWorkflowRun(workflow.Id, null, true));
+                long id = ServerCalls.Finished(server, ServerCalls.Qc(server, c => c.StartWorkflowRun(workflow.Id, null, true))).RunId;
                 var history = server.Clients.GetQCSyncHistoryManager();
-                QcWorkflowRunSummary summary = null;
-                for (int i = 0; i < 240 && (summary == null || !summary.IsFinished); i++, System.Threading.Thread.Sleep(500))
-                    summary = RunningServer.Call(() => history.GetWorkflowRunSummary(id));
-                Assert.True(summary.Status == QcRunStatus.Success, summary.Status + " " + summary.ErrorMessage);
                 var stepRun = RunningServer.Call(() => history.GetWorkflowStepRunSummaries(id).Single());
                 return RunningServer.Call(() => history.GetWorkflowStepRunDetails(stepRun).GetSourceProcessedObjects().Select(e => e.Path).OrderBy(p => p).ToArray());
             };

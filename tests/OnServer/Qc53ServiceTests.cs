@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Xunit;
+using ErrorStrings = Torritix.QuickConnect.ServerCommon.Properties.ErrorStrings;
 using Qc53 = JalneBex.Common.Configuration;
 using Service53 = JalneBex.ServiceModel;
 using Schedule53 = JalneBex.Scheduling;
@@ -37,8 +38,15 @@ namespace Torritix.QuickConnect.Tests.OnServer
         private static EndpointAddress Address(string service) =>
             new EndpointAddress(new Uri("net.tcp://localhost:8733/Torritix.QuickConnect.Server/" + service), EndpointIdentity.CreateSpnIdentity(string.Empty));
 
-        private static T Svc53<T>(Func<Service53.QcServiceClient, T> call) =>
-            RunningServer.Call(() => { using (var client = new Service53.QcServiceClient(Binding(), Address("QcService53"))) return call(client); });
+        /// <summary>The 5.3 client, with the contract's known types handed to the serializer (Mono, as History53; mapping operations travel as IMappingOperation).</summary>
+        private static T Svc53<T>(Func<Service53.QcServiceClient, T> call) => RunningServer.Call(() =>
+        {
+            using (var client = new Service53.QcServiceClient(Binding(), Address("QcService53")))
+            {
+                KnownTypesSerializerBehavior.Apply(client.Endpoint);
+                return call(client);
+            }
+        });
 
         private static void Svc53(Action<Service53.QcServiceClient> call) => Svc53(c => { call(c); return 0; });
 
@@ -240,16 +248,142 @@ namespace Torritix.QuickConnect.Tests.OnServer
             var pair = Prepare(new[] { "Gamma" }, new[] { "Gamma" }, out var types);
             long run = Svc53(c => c.StartMappingRun(pair.Id, types.Id, false));
             Commit(c => c.CommitMappingRun(run));
-            global::JalneBex.SyncHistory.IMappingSyncHistoryRun history = null;
-            for (int i = 0; i < 240 && (history == null || !history.IsFinished); i++, Thread.Sleep(500))
-                history = History53(h => h.GetMappingRun(run));
+            var history = Finished(h => h.GetMappingRun(run));
             Assert.Equal(new object[] { types.Id, global::JalneBex.SyncHistory.RunStatus.Success }, new object[] { history.LinkedObjectTypesPairId, history.Status });
             Assert.Equal("qc53 source " + tag, History53(h => h.GetMappingRunConfiguration(run)).Connection(pair.Connection1Id).Name);
 
-            var gamma = new Entry53 { ObjectType = Type, Name = "Gamma", ParentPath = src };
-            gamma.Attributes.Add("entryUUID", Search("cn=Gamma," + src, "entryUUID"));
+            var gamma = Source("Gamma");
             var mapped = Svc53(c => c.GetMappedObject(pair.Id, types.Id, gamma, pair.Connection1Id));
             Assert.Equal("Gamma", mapped.Attributes.GetStringValue("description"));
+        }
+
+        /// <summary>A run as the 5.3 sync history gives it once it has finished.</summary>
+        private static T Finished<T>(Func<Service53.QcSyncHistoryClient, T> read) where T : class, global::JalneBex.SyncHistory.ISyncHistoryRun
+        {
+            T run = null;
+            for (int i = 0; i < 240 && (run == null || !run.IsFinished); i++, Thread.Sleep(500))
+                run = History53(read);
+            return run;
+        }
+
+        /// <summary>A source entry as a 5.3 console holds it: name, container and unique id (entryUUID).</summary>
+        private Entry53 Source(string name)
+        {
+            var entry = new Entry53 { ObjectType = Type, Name = name, ParentPath = src };
+            entry.Attributes.Add("entryUUID", Search("cn=" + name + "," + src, "entryUUID"));
+            return entry;
+        }
+
+        /// <summary>The results behind a mapping run's counter of one connection, read through the 5.3 sync history.</summary>
+        private static IList<T> Results<T>(long run, global::JalneBex.Counters.QcCounterType counter, Guid connection, Func<Service53.QcSyncHistoryClient, Guid, IList<T>> read) =>
+            History53(h => read(h, h.CreateCounterResultsChannel(run, new global::JalneBex.Counters.ObjectsCounterDescriptor(counter, connection), new Service53.PropertyFilter[0])));
+
+        [Fact]
+        public void OneObjectThroughOneStepOfA53Workflow_IsProvisionedAtOnce()
+        {
+            var pair = Prepare(new[] { "Delta" }, new string[0], out var types);
+            var workflow = ProvisioningWorkflow(pair.Connection1Id, pair.Connection2Id, pair, types);
+            Svc53(c => c.SaveWorkflow(workflow));
+
+            var delta = Svc53(c => c.RunWorkflowStepWithObject(workflow.Id, workflow.Steps.Cast<Qc53.WorkflowStep>().Single().Id, Source("Delta")));
+            Assert.Equal(new[] { "Delta", dst }, new[] { delta.Name, delta.ParentPath.ToLowerInvariant() });
+            Assert.Equal("Delta", Search("cn=Delta," + dst, "description"));
+        }
+
+        [Fact]
+        public void A53ClientStopsAWorkflowRunAndAMappingRun()
+        {
+            var pair = Prepare(new[] { "Alpha", "Beta" }, new string[0], out var types);
+            var workflow = ProvisioningWorkflow(pair.Connection1Id, pair.Connection2Id, pair, types);
+            Svc53(c => c.SaveWorkflow(workflow));
+
+            long run = Svc53(c => { long id = c.StartWorkflowRun(workflow.Id, null, true); c.StopWorkflowRun(id); return id; });
+            Assert.StartsWith(ErrorStrings.RunProfileStopped.Split('{')[0], Finished(h => h.GetWorkflowRun(run)).ErrorMessage);
+            run = Svc53(c => { long id = c.StartMappingRun(pair.Id, types.Id, true); c.StopMappingRun(id); return id; });
+            Assert.StartsWith(ErrorStrings.MappingStopped.Split('{')[0], Finished(h => h.GetMappingRun(run)).ErrorMessage);
+        }
+
+        [Fact]
+        public void A53UnmappingRun_OnceCommitted_UnmapsWhatAMappingRunMapped()
+        {
+            var pair = Prepare(new[] { "Gamma" }, new[] { "Gamma" }, out var types);
+            long mapping = Svc53(c => c.StartMappingRun(pair.Id, types.Id, true));
+            Finished(h => h.GetMappingRun(mapping));
+            var gamma = Source("Gamma");
+            Assert.NotNull(Svc53(c => c.GetMappedObject(pair.Id, types.Id, gamma, pair.Connection1Id)));
+
+            long run = Svc53(c => c.StartUnmappingRun(pair.Id, types.Id));
+            Commit(c => c.CommitMappingRun(run));
+            Assert.True(Finished(h => h.GetMappingRun(run)).IsUnmappingRun);
+            Assert.Null(Svc53(c => c.GetMappedObject(pair.Id, types.Id, gamma, pair.Connection1Id)));
+        }
+
+        [Fact]
+        public void A53ClientMapsTwoObjectsByHandInATestModeMappingRun_AndUndoesTheRulesOperation()
+        {
+            var pair = Prepare(new[] { "Gamma", "Zeta" }, new[] { "Gamma", "Eta" }, out var types);
+            Guid one = pair.Connection1Id, two = pair.Connection2Id;
+            long run = Svc53(c => c.StartMappingRun(pair.Id, types.Id, false));
+            // once calculated: the rule maps Gamma to Gamma and leaves Zeta and Eta
+            var objectsToMap = new global::JalneBex.Counters.ObjectsCounterDescriptor(global::JalneBex.Counters.QcCounterType.ObjectsToMap, one);
+            for (int i = 0; i < 240 && !History53(h => h.GetMappingRun(run)?.Counters.Any(c => c.Descriptor.Equals(objectsToMap) && c.Value == 1) == true); i++)
+                Thread.Sleep(500);
+            var toMap = Results(run, global::JalneBex.Counters.QcCounterType.ObjectsToMap, one, (h, cookie) => h.GetMappingOperations(cookie, 10));
+            Func<Guid, Entry53> notMapped = id => Results(run, global::JalneBex.Counters.QcCounterType.NotMappedObjects, id, (h, cookie) => h.GetSystemEntries(cookie, 10)).Single();
+            var manual = new global::JalneBex.ExecutionStorage.ManualMappingOperation(one, two) { SourceObject = notMapped(one), TargetObject = notMapped(two) };
+            Svc53(c => { c.SaveManualMappingOperation(run, manual); c.UndoMappingOperation(run, toMap.Single()); });
+            Commit(c => c.CommitMappingRun(run));
+            Finished(h => h.GetMappingRun(run));
+
+            Assert.Equal("Eta", Svc53(c => c.GetMappedObject(pair.Id, types.Id, Source("Zeta"), one)).Name);
+            Assert.Null(Svc53(c => c.GetMappedObject(pair.Id, types.Id, Source("Gamma"), one)));
+        }
+
+        [Fact]
+        public void A53ClientClearsTheSyncHistory()
+        {
+            var workflow = new Qc53.Workflow { Name = "qc53 clear " + tag };
+            Svc53(c => c.SaveWorkflow(workflow));
+            long run = Svc53(c => c.StartWorkflowRun(workflow.Id, null, true));
+            Assert.True(Finished(h => h.GetWorkflowRun(run)).IsFinished);
+
+            History53(h => { h.SaveManualClearSyncHistorySettings(new Qc53.ClearSyncHistorySettings { Type = Qc53.ClearSyncHistorySettingsType.AllRecords }, true); return 0; });
+            Assert.True(SpinWait.SpinUntil(() => History53(h => h.GetWorkflowRun(run)) == null, 60000), "the run is still in the sync history");
+        }
+
+        [Fact]
+        public void The53SettingsOfMailPasswordRulesAndHistoryClearing_AreKept_AndTheLicenceExtensionsAndConnectorCheckAnswer()
+        {
+            var mail = new Service53.EmailConfig { ConfigName = "qc53 mail " + tag, Config = new Service53.EmailSmtpConfig { SmtpServer = "localhost" } };
+            var rule = new Qc53.PasswordSynchronizationRule();
+            var start = new DateTime(DateTime.Now.Year + 5, 1, 1);
+            Svc53(c =>
+            {
+                c.SaveMailConfig(mail);
+                c.SavePasswordSynchronizationRule(rule);
+                // the console changes the scheduled clearing as the server gives it
+                var clear = c.GetScheduleClearSyncHistoryConfig();
+                clear.ClearSettings.Type = Qc53.ClearSyncHistorySettingsType.OlderThanDays;
+                clear.ClearSettings.OlderThanDays = 19;
+                clear.ScheduleSettings.Timetable = new Schedule53.Timetables.WeeklyTimetable(start, 1);
+                c.SaveScheduleClearSyncHistoryConfig(clear);
+            });
+
+            Svc53(c =>
+            {
+                Assert.Equal("localhost", c.EnumerateMailConfigs().Single(m => m.Id == mail.Id).Config.SmtpServer);
+                Assert.True(c.GetPasswordSynchronizationRules().ContainsKey(rule.Id));
+                c.DeletePasswordSynchronizationRule(rule.Id);
+                Assert.False(c.GetPasswordSynchronizationRules().ContainsKey(rule.Id));
+                var saved = c.GetScheduleClearSyncHistoryConfig();
+                Assert.Equal(new object[] { 19, start }, new object[] { saved.ClearSettings.OlderThanDays, ((Schedule53.Timetables.BaseTimetable)saved.ScheduleSettings.Timetable).StartDateTime });
+
+                Assert.Contains(c.GetLicenseInformation(), l => l.ConnectorInfo.Id == "GenericLDAPConnector");
+                Assert.Contains(c.EnumerateExtensions(), e => e.Name != null);
+                Assert.Equal("", c.CheckRemoteConnectorSettings(new Qc53.Connection { ConnectorId = "GenericLDAPConnector" }));
+                Assert.Contains("H5.NoConnector", c.CheckRemoteConnectorSettings(new Qc53.Connection { ConnectorId = "H5.NoConnector" }));
+            });
+            ServerCalls.Qc(server, c => { c.DeleteMailConfig(mail.Id); return 0; });
         }
 
         [Fact]

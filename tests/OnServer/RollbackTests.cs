@@ -54,12 +54,8 @@ namespace Torritix.QuickConnect.Tests.OnServer
         /// <summary>A committing run of one step of the workflow; the operation it applied, as the step run's details give it.</summary>
         private QcOperationResult Run(int step)
         {
-            long runId = ServerCalls.Qc(server, c => c.StartWorkflowRun(workflow.Id, new[] { workflow.Steps[step].Id }, true));
+            long runId = ServerCalls.Finished(server, ServerCalls.Qc(server, c => c.StartWorkflowRun(workflow.Id, new[] { workflow.Steps[step].Id }, true))).RunId;
             var history = server.Clients.GetQCSyncHistoryManager();
-            QcWorkflowRunSummary run = null;
-            for (int i = 0; i < 240 && (run == null || !run.IsFinished); i++, System.Threading.Thread.Sleep(500))
-                run = RunningServer.Call(() => history.GetWorkflowRunSummary(runId));
-            Assert.True(run.Status == QcRunStatus.Success, run.Status + " " + run.ErrorMessage);
             return RunningServer.Call(() => history.GetWorkflowStepRunDetails(history.GetWorkflowStepRunSummaries(runId).Single()).GetSuccessOperations().Single());
         }
 

@@ -124,7 +124,7 @@ namespace Torritix.QuickConnect.Tests.OnServer
                 workflow.Steps.Add(step);
                 ServerCalls.Qc(server, c => { c.SaveConnection(source); c.SaveConnection(target); c.SaveLinkedConnectionsPair(pair); c.SaveWorkflow(workflow); return 0; });
 
-                long run = Finished(ServerCalls.Qc(server, c => c.StartWorkflowRun(workflow.Id, null, true)));
+                long run = ServerCalls.Finished(server, ServerCalls.Qc(server, c => c.StartWorkflowRun(workflow.Id, null, true))).RunId;
                 var history = server.Clients.GetQCSyncHistoryManager();
                 var stepRun = RunningServer.Call(() => history.GetWorkflowStepRunSummaries(run).Single());
                 RunningServer.Call(() =>
@@ -166,7 +166,7 @@ namespace Torritix.QuickConnect.Tests.OnServer
                     return 0;
                 });
 
-                Finished(ServerCalls.Qc(server, c => c.StartWorkflowQuickRun(workflow.Id, null, true)));
+                ServerCalls.Finished(server, ServerCalls.Qc(server, c => c.StartWorkflowQuickRun(workflow.Id, null, true)));
                 ServerCalls.Qc(server, c => { c.DeleteWorkflow(workflow.Id); c.DeleteLinkedConnectionsPair(pair.Id); c.DeleteConnection(source.Id); c.DeleteConnection(target.Id); return 0; });
             }
             finally
@@ -180,15 +180,6 @@ namespace Torritix.QuickConnect.Tests.OnServer
             var page = read(channel, 100);
             Assert.True(reader.CloseSyncHistoryChannel(channel));
             return page;
-        }
-
-        private long Finished(long run)
-        {
-            QcWorkflowRunSummary summary = null;
-            for (int i = 0; i < 240 && (summary == null || !summary.IsFinished); i++, Thread.Sleep(500))
-                summary = RunningServer.Call(() => server.Clients.GetQCSyncHistoryManager().GetWorkflowRunSummary(run));
-            Assert.True(summary.Status == QcRunStatus.Success, summary.Status + " " + summary.ErrorMessage);
-            return run;
         }
 
         /// <summary>The console corrects a test-mode mapping run by hand and reads the committed run's details; the public objects reader maps and unmaps two objects.</summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.ServiceModel;
+using System.Threading;
 using System.Threading.Tasks;
 using Torritix.QuickConnect.ServiceModel.Internal;
 using Xunit;
@@ -30,6 +31,23 @@ namespace Torritix.QuickConnect.Tests.OnServer
             var task = Task.Run(() => Assert.ThrowsAny<FaultException>(() => RunningServer.Call(call)));
             Assert.True(task.Wait(30000), "no fault within 30 s");
             return task.Result;
+        }
+
+        /// <summary>Waits up to two minutes for a workflow run to finish; it must have succeeded.</summary>
+        internal static Torritix.QuickConnect.ServiceModel.QcWorkflowRunSummary Finished(RunningServer server, long run) =>
+            Succeeded(() => server.Clients.GetQCSyncHistoryManager().GetWorkflowRunSummary(run), s => s.IsFinished, s => s.Status, s => s.ErrorMessage);
+
+        /// <summary>Waits up to two minutes for a mapping run to finish; it must have succeeded.</summary>
+        internal static Torritix.QuickConnect.ServiceModel.QcMappingRunSummary MappingFinished(RunningServer server, long run) =>
+            Succeeded(() => server.Clients.GetQCSyncHistoryManager().GetMappingRunSummary(run), s => s.IsFinished, s => s.Status, s => s.ErrorMessage);
+
+        private static T Succeeded<T>(Func<T> read, Func<T, bool> finished, Func<T, Torritix.QuickConnect.ServiceModel.QcRunStatus> status, Func<T, string> error) where T : class
+        {
+            T summary = null;
+            for (int i = 0; i < 240 && (summary == null || !finished(summary)); i++, Thread.Sleep(500))
+                summary = RunningServer.Call(read);
+            Assert.True(status(summary) == Torritix.QuickConnect.ServiceModel.QcRunStatus.Success, status(summary) + " " + error(summary));
+            return summary;
         }
     }
 
@@ -106,7 +124,9 @@ namespace Torritix.QuickConnect.Tests.OnServer
         [Fact]
         public void TheScheduledClearingOfTheSyncHistoryIsSavedAndRead()
         {
-            var settings = new ClearSyncHistorySettings { OlderThanDays = 17 };
+            // the settings as the server gives them, changed (as the console does: there is one scheduled clearing)
+            var settings = ServerCalls.Qc(server, c => c.GetScheduleClearSyncHistoryConfig()).ClearSettings;
+            settings.OlderThanDays = 17;
             var timetable = new WeeklyTimetable(new DateTime(DateTime.Now.Year + 5, 1, 1), 1);
             ServerCalls.Qc(server, c => { c.SaveScheduleClearSyncHistoryConfig(new ClearSyncHistoryConfiguration(new ScheduleSettings { IsActive = false, Timetable = timetable }, settings)); return 0; });
 

@@ -135,13 +135,7 @@ namespace Torritix.QuickConnect.Tests.OnServer
             return workflow;
         }
 
-        private void WaitForWorkflow(long runId)
-        {
-            QcWorkflowRunSummary run = null;
-            for (int i = 0; i < 240 && (run == null || !run.IsFinished); i++, Thread.Sleep(500))
-                run = RunningServer.Call(() => server.Clients.GetQCSyncHistoryManager().GetWorkflowRunSummary(runId));
-            Assert.True(run.Status == QcRunStatus.Success, run.Status + " " + run.ErrorMessage);
-        }
+        private void WaitForWorkflow(long runId) => ServerCalls.Finished(server, runId);
 
         [Fact]
         public void AWorkflowRunInTestModeProvisionsNothing_ItsCommitProvisionsTheSourceObjectsIntoTheTargetContainer()
@@ -202,13 +196,7 @@ namespace Torritix.QuickConnect.Tests.OnServer
             Assert.Equal("Alpha", Description("cn=Alpha," + dst));
         }
 
-        private void WaitForMapping(long runId)
-        {
-            QcMappingRunSummary run = null;
-            for (int i = 0; i < 240 && (run == null || !run.IsFinished); i++, Thread.Sleep(500))
-                run = RunningServer.Call(() => server.Clients.GetQCSyncHistoryManager().GetMappingRunSummary(runId));
-            Assert.True(run.Status == QcRunStatus.Success, run.Status + " " + run.ErrorMessage);
-        }
+        private void WaitForMapping(long runId) => ServerCalls.MappingFinished(server, runId);
 
         /// <summary>Commits a run in test mode once it has calculated (before, the server refuses a second run of the same item).</summary>
         private void Commit(Action<IQcService> commit, string running)

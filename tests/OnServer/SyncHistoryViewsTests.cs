@@ -68,12 +68,8 @@ namespace Torritix.QuickConnect.Tests.OnServer
             ServerCalls.Qc(server, c => { c.SaveConnection(source); c.SaveConnection(target); c.SaveLinkedConnectionsPair(pair); c.SaveWorkflow(workflow); return 0; });
             try
             {
-                long run = ServerCalls.Qc(server, c => c.StartWorkflowRun(workflow.Id, null, true));
+                long run = ServerCalls.Finished(server, ServerCalls.Qc(server, c => c.StartWorkflowRun(workflow.Id, null, true))).RunId;
                 var history = server.Clients.GetQCSyncHistoryManager();
-                QcWorkflowRunSummary summary = null;
-                for (int i = 0; i < 240 && (summary == null || !summary.IsFinished); i++, Thread.Sleep(500))
-                    summary = RunningServer.Call(() => history.GetWorkflowRunSummary(run));
-                Assert.True(summary.Status == QcRunStatus.Success, summary.Status + " " + summary.ErrorMessage);
 
                 var stepRun = RunningServer.Call(() => history.GetWorkflowStepRunSummaries(run).Single());
                 var details = history.GetWorkflowStepRunDetails(stepRun);
@@ -109,11 +105,7 @@ namespace Torritix.QuickConnect.Tests.OnServer
                 rule.Add(condition);
                 types.MappingRules.Add(rule);
                 ServerCalls.Qc(server, c => { c.SaveLinkedConnectionsPair(pair); return 0; });
-                long mapping = ServerCalls.Qc(server, c => c.StartMappingRun(pair.Id, types.Id, true));
-                QcMappingRunSummary mapped = null;
-                for (int i = 0; i < 240 && (mapped == null || !mapped.IsFinished); i++, Thread.Sleep(500))
-                    mapped = RunningServer.Call(() => history.GetMappingRunSummary(mapping));
-                Assert.True(mapped.Status == QcRunStatus.Success, mapped.Status + " " + mapped.ErrorMessage);
+                long mapping = ServerCalls.MappingFinished(server, ServerCalls.Qc(server, c => c.StartMappingRun(pair.Id, types.Id, true))).RunId;
                 Views(c =>
                 {
                     Assert.Empty(c.GetLoadedReferenceAttributes(mapping, source.Id, boss));
@@ -158,12 +150,8 @@ namespace Torritix.QuickConnect.Tests.OnServer
             ServerCalls.Qc(server, c => { c.SaveConnection(ad); c.SaveConnection(target); c.SaveLinkedConnectionsPair(pair); c.SaveWorkflow(workflow); return 0; });
             try
             {
-                long run = ServerCalls.Qc(server, c => c.StartWorkflowRun(workflow.Id, null, true));
+                long run = ServerCalls.Finished(server, ServerCalls.Qc(server, c => c.StartWorkflowRun(workflow.Id, null, true))).RunId;
                 var history = server.Clients.GetQCSyncHistoryManager();
-                QcWorkflowRunSummary summary = null;
-                for (int i = 0; i < 240 && (summary == null || !summary.IsFinished); i++, Thread.Sleep(500))
-                    summary = RunningServer.Call(() => history.GetWorkflowRunSummary(run));
-                Assert.True(summary.Status == QcRunStatus.Success, summary.Status + " " + summary.ErrorMessage);
                 var stepRun = RunningServer.Call(() => history.GetWorkflowStepRunSummaries(run).Single());
                 var staff = RunningServer.Call(() => history.GetWorkflowStepRunDetails(stepRun).GetSourceProcessedObjects().Single(e => e.Name == "Staff"));
                 var members = new[] { "cn=John Smith,ou=People,dc=example,dc=local", "cn=Jane Doe,ou=People,dc=example,dc=local" };
@@ -229,13 +217,7 @@ namespace Torritix.QuickConnect.Tests.OnServer
                 var history = server.Clients.GetQCSyncHistoryManager();
                 long run = 0;
                 foreach (var workflow in workflows)
-                {
-                    run = ServerCalls.Qc(server, c => c.StartWorkflowRun(workflow.Id, null, true));
-                    QcWorkflowRunSummary summary = null;
-                    for (int i = 0; i < 240 && (summary == null || !summary.IsFinished); i++, Thread.Sleep(500))
-                        summary = RunningServer.Call(() => history.GetWorkflowRunSummary(run));
-                    Assert.True(summary.Status == QcRunStatus.Success, summary.Status + " " + summary.ErrorMessage);
-                }
+                    run = ServerCalls.Finished(server, ServerCalls.Qc(server, c => c.StartWorkflowRun(workflow.Id, null, true))).RunId;
 
                 var members = new[] { "cn=U1," + dst, "cn=U2," + dst };
                 var groupStep = RunningServer.Call(() => history.GetWorkflowStepRunSummaries(run).Single());

@@ -1164,7 +1164,9 @@ namespace Torritix.QuickConnect.Server
 
         JalneBex.ServiceModel.ExtensionInfo[] JalneBex.ServiceModel.IQcService.EnumerateExtensions()
         {
-            throw new NotImplementedException();
+            return this.EnumerateExtensions().Select(
+                e => new JalneBex.ServiceModel.ExtensionInfo { Id = e.Id, Name = e.Name, Description = e.Description }
+                ).ToArray();
         }
 
         JalneBex.Common.Configuration.LinkedConnectionsPair[] JalneBex.ServiceModel.IQcService.EnumerateLinkedConnectionsPairs()

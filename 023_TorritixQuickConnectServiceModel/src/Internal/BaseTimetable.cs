@@ -118,11 +118,12 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
 
         /// <summary>
         /// If both elements are present, the invariant-culture start time wins. The
-        /// culture-dependent "startTime" is used only when StartDateTime is still the default, so
-        /// read order does not matter.
+        /// culture-dependent "startTime" is used only when no invariant-culture start time has been
+        /// read (5.3 timetables write only "startTime"), so read order does not matter.
         /// </summary>
         public virtual void ReadXml(XmlReader reader)
         {
+            bool invariantStart = false;
             while (reader.Read())
             {
                 switch (reader.NodeType)
@@ -142,7 +143,7 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
                             case "startTime":
                                 if (reader.MoveToAttribute("value"))
                                 {
-                                    if (StartDateTime == default(DateTime))
+                                    if (!invariantStart)
                                     {
                                         string text = reader.ReadContentAsString();
                                         // This parses with the current culture and can misread or
@@ -157,6 +158,7 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
                                 {
                                     string startTimeText = reader.ReadContentAsString();
                                     StartDateTime = Convert.ToDateTime(startTimeText, CultureInfo.InvariantCulture);
+                                    invariantStart = true;
                                 }
                                 break;
 

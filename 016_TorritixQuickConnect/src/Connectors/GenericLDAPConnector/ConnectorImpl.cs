@@ -232,10 +232,15 @@ namespace Torritix.QuickConnect.Connectors.GenericLDAPConnector
             }
         }
 
-        /// <summary>The entry as it stands now, found by its DN; null when it is gone.</summary>
+        /// <summary>
+        /// The entry as it stands now, found by its DN, or, for an object that names none (a 5.3 client's, whose unique id
+        /// stands among its attributes), by its unique id, as the AD connector finds one by objectGUID; null when it is gone.
+        /// </summary>
         public SystemEntry ReimportObject(SystemEntry objectToReimport, QcAttributeNameCollection attributesToLoad)
         {
-            var entry = this.ReadEntry(objectToReimport.Path, AttributesToRequest(attributesToLoad));
+            var id = objectToReimport.Path == null ? objectToReimport.Attributes.FirstOrDefault(a => UniqueIdAttributes.Contains(a.Name, StringComparer.OrdinalIgnoreCase)) : null;
+            var entry = id == null ? this.ReadEntry(objectToReimport.Path, AttributesToRequest(attributesToLoad))
+                : this.CheckConnection().namingContexts.SelectMany(nc => this.Search(nc, LdapConnection.SCOPE_SUB, "(" + id.Name + "=" + EscapeFilterValue(id.GetStringValue()) + ")", AttributesToRequest(attributesToLoad))).FirstOrDefault();
             return entry == null ? null : this.AsSystemEntry(entry, objectToReimport.ObjectType, attributesToLoad);
         }
 
