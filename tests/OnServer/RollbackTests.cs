@@ -52,11 +52,13 @@ namespace Torritix.QuickConnect.Tests.OnServer
         public void Dispose() => ServerRunsTests.Ldap("ldapdelete", "-r " + ou);
 
         /// <summary>A committing run of one step of the workflow; the operation it applied, as the step run's details give it.</summary>
-        private QcOperationResult Run(int step)
+        private QcOperationResult Run(int step) => Run(workflow, step).Single();
+
+        private QcOperationResult[] Run(Workflow workflow, int step)
         {
             long runId = ServerCalls.Finished(server, ServerCalls.Qc(server, c => c.StartWorkflowRun(workflow.Id, new[] { workflow.Steps[step].Id }, true))).RunId;
             var history = server.Clients.GetQCSyncHistoryManager();
-            return RunningServer.Call(() => history.GetWorkflowStepRunDetails(history.GetWorkflowStepRunSummaries(runId).Single()).GetSuccessOperations().Single());
+            return RunningServer.Call(() => history.GetWorkflowStepRunDetails(history.GetWorkflowStepRunSummaries(runId).Single()).GetSuccessOperations().ToArray());
         }
 
         private void Rollback(QcOperationResult operation) => RunningServer.Call(() => server.Clients.CreateRollbackManager().Rollback(operation));
@@ -81,6 +83,94 @@ namespace Torritix.QuickConnect.Tests.OnServer
                 .Where(r => r.Operation.IsRollback).ToList());
             Assert.Equal(new[] { QcOperationType.Provision, QcOperationType.Update }, rollbacks.Select(r => r.Operation.Type).ToArray());
             Assert.All(rollbacks, r => Assert.False(r.IsFailed, r.ErrorMessage));
+        }
+
+        /// <summary>
+        /// Between two AD connections (SyncHistoryViewsTests'): the users U1 and U2 are provisioned, then the group G with
+        /// its member U1; U2 joins G and an update adds U2's object to the new group's members, writes G's name to the
+        /// description of the member that the new group had (a nested operation), and the new group's name and manager
+        /// (managedBy, a reference) back to G (back-sync): its rollback deletes the member, the descriptions and the manager. A
+        /// deprovisioning that modifies G (it meets the conditions, none) does the same but the back-sync.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void AChangeOfAGroupsMembersIsRolledBack_TheAddedMemberTheNestedAndTheBackSyncUpdatesAreUndone(bool deprovisioning)
+        {
+            string src = "ou=src," + ou, dst = "ou=dst," + ou, u1 = "cn=U1," + src, u2 = "cn=U2," + src;
+            ServerRunsTests.Ldap("ldapadd", "", SyncHistoryViewsTests.AdUsersAndGroup("cn=G," + src, new[] { u1, u2 }, u1));
+            Connection ads = SyncHistoryViewsTests.AdConnection(server, src), adt = SyncHistoryViewsTests.AdConnection(server, dst);
+            var pair = new LinkedConnectionsPair(ads.Id, adt.Id);
+            var groups = new Workflow { Name = "rollback refs " + ou };
+            foreach (var (type, attribute) in new[] { ("user", "sn"), ("group", "member"), ("group", "member") })
+            {
+                var step = new WorkflowStep
+                {
+                    Name = type + groups.Steps.Count, SourceConnectionId = ads.Id, TargetConnectionId = adt.Id, SourceObjectType = type, TargetObjectType = type, LinkedConnectionsPairId = pair.Id,
+                    LinkedObjectTypesPairId = pair.LinkedObjectTypePairs.GetExistingOrCreateNewItem(ads.Id, adt.Id, type, type, out _).Id, StepSyncSettings = SyncSettingsFactory.CreateProvisionSyncSettings(),
+                };
+                var rule = new AttributeGenerationRule(SyncHistoryViewsTests.Attribute(attribute), attribute);
+                if (groups.Steps.Count == 2)
+                {
+                    // the update copies the members, writes the group's name to its members' description (nested
+                    // operations), and the new group's name and manager back to G (back-sync)
+                    var membersOf = ObjectRule.CreateReferencedObjectRule();
+                    (membersOf.AsReferencedObjectRule.ReferenceAttribute, membersOf.AsReferencedObjectRule.ReferencedObjectType) = ("member", "user");
+                    step.StepSyncSettings = deprovisioning ? SyncSettingsFactory.CreateDeprovisionSyncSettings() : SyncSettingsFactory.CreateUpdateSyncSettings();
+                    var rules = deprovisioning ? step.StepSyncSettings.AsDeprovisionSyncSettings.DeprovisionRules : step.StepSyncSettings.AsUpdateSyncSettings.UpdateRules;
+                    rules.Add(rule);
+                    rules.Add(new AttributeGenerationRule(SyncHistoryViewsTests.Attribute("cn"), membersOf, "description"));
+                    if (deprovisioning)
+                        (step.StepSyncSettings.AsDeprovisionSyncSettings.Criteria, step.StepSyncSettings.AsDeprovisionSyncSettings.Action) = (DeprovisionCriteria.MeetsConditions, DeprovisionAction.Modify);
+                    else
+                    {
+                        rules.Add(new AttributeGenerationRule(SyncHistoryViewsTests.Attribute("cn"), "description") { IsReverseSyncRule = true });
+                        rules.Add(new AttributeGenerationRule(SyncHistoryViewsTests.Attribute("managedBy"), "managedBy") { IsReverseSyncRule = true });
+                    }
+                }
+                else
+                {
+                    step.StepSyncSettings.AsProvisionSyncSettings.TargetContainer = new ContainerRule(new ContainerNode(adt.Scope.Single().Container.ContainerId));
+                    step.StepSyncSettings.AsProvisionSyncSettings.NameGenerationRules.Add(SyncHistoryViewsTests.Attribute("cn"));
+                    step.StepSyncSettings.AsProvisionSyncSettings.InitialPopulationRules.Add(rule);
+                }
+                groups.Steps.Add(step);
+            }
+            ServerCalls.Qc(server, c => { c.SaveConnection(ads); c.SaveConnection(adt); c.SaveLinkedConnectionsPair(pair); c.SaveWorkflow(groups); return 0; });
+            Func<string[]> members = () => ServerRunsTests.Ldap("ldapsearch", "-LLL -s base -b \"cn=G," + dst + "\" member").Split('\n')
+                .Where(l => l.StartsWith("member: ")).Select(l => l.Substring(8).ToLowerInvariant()).OrderBy(v => v).ToArray();
+            Func<string[]> descriptions = () => ServerRunsTests.Ldap("ldapsearch", "-LLL -b \"" + dst + "\" (objectClass=user) description").Split('\n')
+                .Where(l => l.StartsWith("description: ")).Select(l => l.Substring(13)).ToArray();
+            Func<string[]> backSynced = () => ServerRunsTests.Ldap("ldapsearch", "-LLL -s base -b \"cn=G," + src + "\" description managedBy").Split('\n')
+                .Where(l => l.StartsWith("description: ") || l.StartsWith("managedBy: ")).OrderBy(l => l, StringComparer.Ordinal).ToArray();
+            try
+            {
+                Run(groups, 0);
+                Run(groups, 1);
+                // what a domain controller gives the objects that it creates (the AD connector imports users and groups by
+                // them), and the new group's manager
+                ServerRunsTests.Ldap("ldapmodify", "", "dn: cn=G," + dst + "\nchangetype: modify\nadd: objectClass\nobjectClass: adObject\n-\nadd: objectCategory\nobjectCategory: group\n-\nadd: groupType\ngroupType: -2147483646\n-\nadd: managedBy\nmanagedBy: cn=U1," + dst + "\n\n"
+                    + string.Concat(new[] { "U1", "U2" }.Select(u => "dn: cn=" + u + "," + dst + "\nchangetype: modify\nadd: objectClass\nobjectClass: adObject\n-\nadd: objectCategory\nobjectCategory: person\n-\nadd: objectSid\nobjectSid:: AQUAAAAAAAUVAAAAAQAAAAIAAAADAAAAUwQAAA==\n\n")));
+                ServerRunsTests.Ldap("ldapmodify", "", "dn: cn=G," + src + "\nchangetype: modify\nadd: member\nmember: " + u2 + "\n\n");
+                var update = Run(groups, 2).Single();
+                Assert.Equal(new[] { "cn=u1," + dst, "cn=u2," + dst }.Select(v => v.ToLowerInvariant()), members());
+                Assert.Equal(new[] { "G" }, descriptions());
+                Assert.Equal(deprovisioning ? new string[0] : new[] { "description: G", "managedBy: " + u1 }, backSynced());
+                Assert.Equal(deprovisioning ? new string[0] : new[] { u1 }, ServerCalls.Channel<IQcSyncHistory, string[]>("QcSyncHistory", c =>
+                    c.GetReferenceOperationValues(c.CreateBackSyncReferenceOperationValuesChannel(update.Operation.InternalOperation, "managedBy", new PropertyFilter[0]), 10).Select(v => v.ValueSystemEntry.Path).ToArray()), StringComparer.OrdinalIgnoreCase);
+                var request = update.Operation.InternalOperation.OperationRequest;
+                var cookie = (deprovisioning ? request.AsDeprovisionRequest().NestedOperations : request.AsUpdateRequest().NestedOperations).Single().Cookie;
+                Assert.Equal(1, ServerCalls.Channel<IQcSyncHistory, int>("QcSyncHistory", c => c.GetNestedOperationValues(c.CreateNestedOperationValuesChannel(update.Operation.InternalOperation, cookie, new OperationPropertyFilter[0]), 10).Count()));
+
+                Rollback(update);
+                Assert.Equal(new[] { ("cn=u1," + dst).ToLowerInvariant() }, members());
+                Assert.Empty(descriptions());
+                Assert.Empty(backSynced());
+            }
+            finally
+            {
+                ServerCalls.Qc(server, c => { c.DeleteWorkflow(groups.Id); c.DeleteLinkedConnectionsPair(pair.Id); c.DeleteConnection(ads.Id); c.DeleteConnection(adt.Id); return 0; });
+            }
         }
 
         [Fact]

@@ -25,12 +25,34 @@ namespace Torritix.QuickConnect.Tests.OnServer
 
         public void Dispose() => ServerRunsTests.Ldap("ldapdelete", "-r " + ou);
 
-        private static ValueGenerationRule Attribute(string name, ObjectRule of = null)
+        internal static ValueGenerationRule Attribute(string name, ObjectRule of = null)
         {
             var rule = ValueGenerationRuleFactory.CreateAttributeValueRule();
             rule.AsAttributeValueRule.SourceAttributeName = name;
             rule.AsAttributeValueRule.ObjectRule = of;
             return rule;
+        }
+
+        /// <summary>The LDIF of AD users (with an sn) and of a global group with the given members.</summary>
+        internal static string AdUsersAndGroup(string group, string[] users, params string[] members)
+        {
+            Func<string, string> ad = dn => "objectClass: adObject\ncn: " + dn.Substring(3, dn.IndexOf(',') - 3) + "\nobjectSid:: AQUAAAAAAAUVAAAAAQAAAAIAAAADAAAAUwQAAA==\n";
+            return string.Concat(users.Select(dn => "dn: " + dn + "\nobjectClass: user\n" + ad(dn) + "sn: S\nobjectCategory: person\n\n"))
+                + "dn: " + group + "\nobjectClass: group\n" + ad(group) + "objectCategory: group\ngroupType: -2147483646\n" + string.Concat(members.Select(m => "member: " + m + "\n")) + "\n";
+        }
+
+        /// <summary>A saved AD connection to slapd whose scope is the container at the path.</summary>
+        internal static Connection AdConnection(RunningServer server, string scope)
+        {
+            var c = Ldap.Connection("bindOptions", "DomainController", "domainController", Ldap.Server, "user", Ldap.Admin, "password", Ldap.Secret, "use-service-account", "false", "ssl-options", "None");
+            (c.Name, c.ConnectorId) = ("refs " + scope, "AdConnector");
+            c.UniqueIdAttributes.Add("objectGUID");
+            ServerCalls.Qc(server, q => { q.SaveConnection(c); return 0; });
+            c.Scope.Add(new ScopeNode(new ContainerNode(RunningServer.Call(() =>
+            {
+                using (var proxy = server.Clients.CreateConnectorProxyClient()) { proxy.Client.Connect(c); return proxy.Client.LookupContainerByPath(scope).Id; }
+            }))));
+            return c;
         }
 
         private static T Views<T>(Func<IQcSyncHistory, T> call) => ServerCalls.Channel<IQcSyncHistory, T>("QcSyncHistory", call);
@@ -124,6 +146,7 @@ namespace Torritix.QuickConnect.Tests.OnServer
         /// <summary>
         /// An AD group's member (DN syntax, which the AD connector's schema gives as an object reference) copied to
         /// roleOccupant is a reference rule: the step run loads the example group Staff's members and shows them, none mapped.
+        /// An update whose value rule reads the members' names loads them too, and maps none: it shows none not mapped.
         /// </summary>
         [Fact]
         public void AnAdStepRunShowsTheMembersThatItLoaded()
@@ -162,6 +185,21 @@ namespace Torritix.QuickConnect.Tests.OnServer
                     Assert.Equal(members, c.GetSystemEntries(c.CreateSourceNotMappedReferenceAttributeValuesChannel(run, stepRun.StepRunId, staff, "member", new PropertyFilter[0]), 10).Select(e => e.Path).ToArray(), StringComparer.OrdinalIgnoreCase);
                     return 0;
                 });
+
+                // the step made an update of Staff's description from its members' names: the run loads the members
+                // for that value rule (no reference rule), and no reference to map
+                var membersOf = ObjectRule.CreateReferencedObjectRule();
+                (membersOf.AsReferencedObjectRule.ReferenceAttribute, membersOf.AsReferencedObjectRule.ReferencedObjectType) = ("member", "user");
+                step.StepSyncSettings = SyncSettingsFactory.CreateUpdateSyncSettings();
+                step.StepSyncSettings.AsUpdateSyncSettings.UpdateRules.Add(new AttributeGenerationRule(Attribute("cn", membersOf), "description"));
+                run = ServerCalls.Finished(server, ServerCalls.Qc(server, c => { c.SaveWorkflow(workflow); return c.StartWorkflowRun(workflow.Id, null, true); })).RunId;
+                stepRun = RunningServer.Call(() => history.GetWorkflowStepRunSummaries(run).Single());
+                Views(c =>
+                {
+                    Assert.Equal(new[] { "member" }, c.GetLoadedReferenceAttributes(run, stepRun.StepRunId, ad.Id, staff).ToArray());
+                    Assert.Empty(c.GetSystemEntries(c.CreateSourceNotMappedReferenceAttributeValuesChannel(run, stepRun.StepRunId, staff, "member", new PropertyFilter[0]), 10));
+                    return 0;
+                });
             }
             finally
             {
@@ -178,23 +216,9 @@ namespace Torritix.QuickConnect.Tests.OnServer
         public void AGroupsMembersAreWrittenAsTheObjectsTheirUsersWereProvisionedAs()
         {
             string src = "ou=src," + ou, dst = "ou=dst," + ou, u1 = "cn=U1," + src, u2 = "cn=U2," + src;
-            Func<string, string> ad = dn => "objectClass: adObject\ncn: " + dn.Substring(3, dn.IndexOf(',') - 3) + "\nobjectSid:: AQUAAAAAAAUVAAAAAQAAAAIAAAADAAAAUwQAAA==\n";
             ServerRunsTests.Ldap("ldapadd", "", string.Concat(new[] { ou, src, dst }.Select(dn => "dn: " + dn + "\nobjectClass: organizationalUnit\nou: " + dn.Substring(3, dn.IndexOf(',') - 3) + "\n\n"))
-                + string.Concat(new[] { u1, u2 }.Select(dn => "dn: " + dn + "\nobjectClass: user\n" + ad(dn) + "sn: S\nobjectCategory: person\n\n"))
-                + "dn: cn=G," + src + "\nobjectClass: group\n" + ad("cn=G,") + "objectCategory: group\ngroupType: -2147483646\nmember: " + u1 + "\nmember: " + u2 + "\n\n");
-            Func<string, Connection> connection = scope =>
-            {
-                var c = Ldap.Connection("bindOptions", "DomainController", "domainController", Ldap.Server, "user", Ldap.Admin, "password", Ldap.Secret, "use-service-account", "false", "ssl-options", "None");
-                (c.Name, c.ConnectorId) = ("refs " + scope, "AdConnector");
-                c.UniqueIdAttributes.Add("objectGUID");
-                ServerCalls.Qc(server, q => { q.SaveConnection(c); return 0; });
-                c.Scope.Add(new ScopeNode(new ContainerNode(RunningServer.Call(() =>
-                {
-                    using (var proxy = server.Clients.CreateConnectorProxyClient()) { proxy.Client.Connect(c); return proxy.Client.LookupContainerByPath(scope).Id; }
-                }))));
-                return c;
-            };
-            Connection source = connection(src), target = connection(dst);
+                + AdUsersAndGroup("cn=G," + src, new[] { u1, u2 }, u1, u2));
+            Connection source = AdConnection(server, src), target = AdConnection(server, dst);
             var pair = new LinkedConnectionsPair(source.Id, target.Id);
             var workflows = new System.Collections.Generic.List<Workflow>();
             foreach (var type in new[] { "user", "group" })

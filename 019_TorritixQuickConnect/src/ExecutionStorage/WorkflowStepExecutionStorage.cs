@@ -447,6 +447,14 @@ namespace Torritix.QuickConnect.ExecutionStorage
             
             using (var dbConnection = connectionProvider.CreateDbConnection())
             {
+                // The mapping dictionary is built when the step first maps a reference (a reference rule). A step
+                // run that only read referenced objects (a value rule's object rule) has none: it left no
+                // reference unmapped.
+                if (!dbConnection.IsTableExists(mappingDictionaryTable))
+                {
+                    yield break;
+                }
+
                 // -1 removes the row cap for this query.
                 dbConnection.SelectResultsLimit = -1;
                 foreach (var record in dbConnection.GetFilteredQueryResult(query.ToString(), columnFilters.ToArray()))

@@ -285,7 +285,17 @@ namespace Torritix.QuickConnect.Server
                         throw new InvalidOperationException("The operation contains an unsupported request type.");
                     }
 
-                    rollbackRequest = new ServiceModel.Internal.Request(this.CreateUpdateRequestFromAttributes(originalRequest.AsDeprovisionRequest().Attributes, targetObject, reimportedTargetObject));
+                    var modifyRollbackRequest = this.CreateUpdateRequestFromAttributes(originalRequest.AsDeprovisionRequest().Attributes, targetObject, reimportedTargetObject);
+
+                    // As for an update, the reference attribute names and the nested operations are passed on, so that
+                    // the applier undoes the reference values and nested operations that CreateRollbackOperation attaches.
+                    modifyRollbackRequest.UpdatedRefAttributes.AddRange(originalRequest.AsDeprovisionRequest().UpdatedRefAttributes);
+                    foreach (var nestedOperation in originalRequest.AsDeprovisionRequest().NestedOperations)
+                    {
+                        modifyRollbackRequest.NestedOperations.Add(nestedOperation);
+                    }
+
+                    rollbackRequest = new ServiceModel.Internal.Request(modifyRollbackRequest);
                     break;
             }
 
