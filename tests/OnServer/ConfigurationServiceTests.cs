@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Torritix.QuickConnect.Tests.OnServer
 {
-    /// <summary>The server's jobs of the configuration service: databases made by the server, a connection saved and read back after a restart.</summary>
+    /// <summary>The server's jobs of the configuration service: databases made by the server, a connection saved and read back after a restart; the service host (036) on them.</summary>
     [Collection(RunningServer.Name)]
     public class ConfigurationServiceTests
     {
@@ -19,6 +19,13 @@ namespace Torritix.QuickConnect.Tests.OnServer
         {
             DbConfig current = RunningServer.Call(() => { using (var client = server.Clients.CreateQcServiceConfigurationClient()) return client.Client.GetCurrentConfigurationDb(); });
             Assert.Equal(server.ConfigurationDb.Database, current.Database);
+        }
+
+        [Fact]
+        public void TheServiceHostUnderMonoServiceWorksOnTheSameDatabases()
+        {
+            server.AsService(() => Assert.Equal(server.ConfigurationDb.Database,
+                RunningServer.Call(() => { using (var client = server.Clients.CreateQcServiceConfigurationClient()) return client.Client.GetCurrentConfigurationDb(); }).Database));
         }
 
         [Fact]

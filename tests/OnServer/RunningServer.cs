@@ -95,6 +95,32 @@ namespace Torritix.QuickConnect.Tests.OnServer
         }
 
         /// <summary>
+        /// The Windows service host (036) in place of the console server while the calls run, under mono-service as
+        /// README starts it, on the same databases and registry; kill stops it, and the console server starts again.
+        /// </summary>
+        public void AsService(Action calls)
+        {
+            StopServer();
+            server = null;  // not the console server to start again while the service's hosts open
+            string exe = Path.Combine(Root, "036_TorritixQuickConnect", "bin", "Debug", "Torritix.QuickConnect.ServerHosts.Service.exe"), lockFile = Path.Combine(Work, "service.lock"), pid = null;
+            var start = new ProcessStartInfo("mono-service", string.Format("-l:{0} -d:{1} {2}", lockFile, Path.GetDirectoryName(exe), Path.GetFileName(exe))) { UseShellExecute = false };
+            start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Work;
+            Process.Start(start).WaitForExit();
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => File.Exists(lockFile) && (pid = File.ReadAllText(lockFile).Trim()).Length > 0, 30000), "mono-service wrote no pid");
+                calls();
+                Process.Start("kill", pid).WaitForExit();
+                Assert.True(SpinWait.SpinUntil(() => !Directory.Exists("/proc/" + pid), 30000), "the service did not stop");
+            }
+            finally
+            {
+                if (pid != null && Directory.Exists("/proc/" + pid)) Process.Start("kill", "-9 " + pid).WaitForExit();
+                StartServer();
+            }
+        }
+
+        /// <summary>
         /// Under Mono the server process now and then ends on the runtime's own assertion (the abort of Novell LDAP's
         /// reader thread when a connection closes): it is started again on the same databases and registry.
         /// </summary>
