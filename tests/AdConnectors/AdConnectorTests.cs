@@ -10,6 +10,7 @@ using Xunit;
 
 namespace Torritix.QuickConnect.Tests.AdConnectors
 {
+    [Collection(Ldap.Collection)]
     public class AdConnectorTests : IDisposable
     {
         private readonly IConnect connector = Ldap.Load("AdConnector", "AdConnector");

@@ -19,6 +19,9 @@ namespace Torritix.QuickConnect.Tests.AdConnectors
     /// <summary>The stand-in directory (stubs/ldap, started by .ci/run) and the connectors as the server finds them.</summary>
     internal static class Ldap
     {
+        /// <summary>The test classes that use the directory run one at a time: a delta test's usn.sh sets and takes away the directory's USNs and reloads its RootDSE, which another class's delta or connect would meet halfway.</summary>
+        public const string Collection = "stand-in directory";
+
         public const string Server = "127.0.0.1";
         public const string Root = "dc=example,dc=local";
         public const string Admin = "cn=admin,dc=example,dc=local";
@@ -162,6 +165,7 @@ namespace Torritix.QuickConnect.Tests.AdConnectors
         }
     }
 
+    [Collection(Ldap.Collection)]
     public class AdamConnectorTests : IDisposable
     {
         private const string Password = "password_C582DC29-4195-47a1-9753-074AA70F7B6F";

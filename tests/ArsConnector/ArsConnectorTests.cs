@@ -15,6 +15,7 @@ namespace Torritix.QuickConnect.Tests.ArsConnector
     /// against the stand-in directory (stubs/ldap: the service's RootDSE roots and edsa* attributes)
     /// reached through the ADSI stand-ins (EDMS: provider).
     /// </summary>
+    [Collection(Ldap.Collection)]
     public class ArsConnectorTests : IDisposable
     {
         private readonly IConnect connector = Ldap.Load("ArsConnector", "ArsConnector");

@@ -20,6 +20,7 @@ namespace Torritix.QuickConnect.Tests.CaptureAgent
     /// The capture agent's path for a captured password: connection points in the domain (saved by the
     /// server through its directory connector), replication groups, the password service, the event log.
     /// </summary>
+    [Collection(Ldap.Collection)]
     public class CaptureAgentTests
     {
         private class RecordingService : IQcPasswordService
