@@ -58,8 +58,17 @@ namespace Torritix.QuickConnect.Tests.OnServer
 
         public static DbConfig Db(string name) => new DbConfig { DataSource = SqlServer, Database = name, UserId = "sa", ClearTextPassword = "x" };
 
-        /// <summary>Under Mono a thread that opened a WCF channel keeps an ambient transaction (tests/SqlServerStandIn): client calls run on a thread of their own.</summary>
-        public static void OnOwnThread(Action work) => Task.Factory.StartNew(work, TaskCreationOptions.LongRunning).GetAwaiter().GetResult();
+        /// <summary>
+        /// Under Mono a thread that opened a WCF channel keeps an ambient transaction (tests/SqlServerStandIn): client calls run on a
+        /// thread of their own. A call that gets no answer in five minutes (Mono's listener now and then leaves a connection
+        /// unanswered, and the client then waits for ever) fails the test instead of holding up the run.
+        /// </summary>
+        public static void OnOwnThread(Action work)
+        {
+            var task = Task.Factory.StartNew(work, TaskCreationOptions.LongRunning);
+            if (Task.WaitAny(new Task[] { task }, TimeSpan.FromMinutes(5)) < 0) throw new TimeoutException("no answer from the server in five minutes");
+            task.GetAwaiter().GetResult();
+        }
 
         /// <summary>A client call on its own thread, tried again while the server's hosts are still opening.</summary>
         public static void Call(Action call)
