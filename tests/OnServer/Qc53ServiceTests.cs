@@ -258,13 +258,8 @@ namespace Torritix.QuickConnect.Tests.OnServer
         }
 
         /// <summary>A run as the 5.3 sync history gives it once it has finished.</summary>
-        private static T Finished<T>(Func<Service53.QcSyncHistoryClient, T> read) where T : class, global::JalneBex.SyncHistory.ISyncHistoryRun
-        {
-            T run = null;
-            for (int i = 0; i < 240 && (run == null || !run.IsFinished); i++, Thread.Sleep(500))
-                run = History53(read);
-            return run;
-        }
+        private static T Finished<T>(Func<Service53.QcSyncHistoryClient, T> read) where T : class, global::JalneBex.SyncHistory.ISyncHistoryRun =>
+            ServerCalls.Until(() => History53(read), r => r.IsFinished);
 
         /// <summary>A source entry as a 5.3 console holds it: name, container and unique id (entryUUID).</summary>
         private Entry53 Source(string name)

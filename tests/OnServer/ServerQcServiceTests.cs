@@ -41,11 +41,18 @@ namespace Torritix.QuickConnect.Tests.OnServer
         internal static Torritix.QuickConnect.ServiceModel.QcMappingRunSummary MappingFinished(RunningServer server, long run) =>
             Succeeded(() => server.Clients.GetQCSyncHistoryManager().GetMappingRunSummary(run), s => s.IsFinished, s => s.Status, s => s.ErrorMessage);
 
+        /// <summary>Reads a run (read makes its own calls) every half second, up to two minutes, until it has finished; the last read.</summary>
+        internal static T Until<T>(Func<T> read, Func<T, bool> finished) where T : class
+        {
+            T run = null;
+            for (int i = 0; i < 240 && (run == null || !finished(run)); i++, Thread.Sleep(500))
+                run = read();
+            return run;
+        }
+
         private static T Succeeded<T>(Func<T> read, Func<T, bool> finished, Func<T, Torritix.QuickConnect.ServiceModel.QcRunStatus> status, Func<T, string> error) where T : class
         {
-            T summary = null;
-            for (int i = 0; i < 240 && (summary == null || !finished(summary)); i++, Thread.Sleep(500))
-                summary = RunningServer.Call(read);
+            T summary = Until(() => RunningServer.Call(read), finished);
             Assert.True(status(summary) == Torritix.QuickConnect.ServiceModel.QcRunStatus.Success, status(summary) + " " + error(summary));
             return summary;
         }

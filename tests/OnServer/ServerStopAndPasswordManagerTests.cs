@@ -84,12 +84,8 @@ namespace Torritix.QuickConnect.Tests.OnServer
             return types;
         }
 
-        private T Finished<T>(Func<IQcSyncHistoryManager, T> read, Func<T, bool> isFinished)
-        {
-            T run;
-            for (int i = 0; !isFinished(run = RunningServer.Call(() => read(server.Clients.GetQCSyncHistoryManager()))) && i < 240; i++) Thread.Sleep(500);
-            return run;
-        }
+        private T Finished<T>(Func<IQcSyncHistoryManager, T> read, Func<T, bool> isFinished) where T : class =>
+            ServerCalls.Until(() => RunningServer.Call(() => read(server.Clients.GetQCSyncHistoryManager())), isFinished);
 
         private T Qc<T>(Func<IQcService, T> call) => ServerCalls.Qc(server, call);
 
