@@ -544,8 +544,10 @@ namespace Torritix.QuickConnect.UI.Tabs.MappingTab.ViewModels
       /// <param name="rule">the rule to set scopes for</param>
       public void SetRightScopes(OrientedMappingRule rule)
       {
-         SetMappingScopes(rule.RightConnectionId, rule.RightObjectType, rule);
-         ApplyChanges();
+         if (SetMappingScopes(rule.RightConnectionId, rule.RightObjectType, rule))
+         {
+            ApplyChanges();
+         }
       }
 
       /// <summary>
@@ -563,7 +565,7 @@ namespace Torritix.QuickConnect.UI.Tabs.MappingTab.ViewModels
          // setup the view model for the dialog
          var vm = new SetMappingScopesDialogViewModel();
          // vm.Containers is the rule's own list, not a copy, so the dialog can change it directly.
-         // This snapshot is what restores the list when the dialog returns No.
+         // This snapshot is what restores the list when the dialog is cancelled.
          var originalContainers = new List<ContainerNode>();
          if (rule.InnerRule.Containers[connectionId].Any())
          {
@@ -584,19 +586,15 @@ namespace Torritix.QuickConnect.UI.Tabs.MappingTab.ViewModels
 
          CommonDialogResult result = CommonDialog.GetShowDialogResult(dlg, vm, CommonDialogTypes.OkCancel);
 
-         if (result == CommonDialogResult.No)
+         if (result != CommonDialogResult.Ok)
          {
             rule.InnerRule.Containers[connectionId].Clear();
             rule.InnerRule.Containers[connectionId].AddRange(originalContainers);
             return false;
          }
 
-         // Containers and filter are both cleared before the result is checked for Ok. Any result
-         // other than No or Ok therefore returns true with empty scopes for this connection.
          rule.InnerRule.Containers[connectionId].Clear();
          rule.InnerRule.Filter[connectionId].Clear();
-         if (result != CommonDialogResult.Ok)
-            return true;
 
          // The scopes are rebuilt from the dialog controls, not from the view model. Each selected
          // entry becomes a new ContainerNode keyed by its Id.
