@@ -17,7 +17,7 @@ namespace Torritix.QuickConnect.UI.Tabs.HomeTab.ConfigurateServiceDbWizard.ViewM
     {        
         private ICommand openFileDialogCommand;
         /// <summary>
-        /// Kept only here, not in the model, and raises no notification. Defaults to false.
+        /// Kept only here, not in the model. Defaults to false.
         /// </summary>
         private bool useCodeFilePassword;
 
@@ -63,7 +63,7 @@ namespace Torritix.QuickConnect.UI.Tabs.HomeTab.ConfigurateServiceDbWizard.ViewM
         public bool UseCodeFilePassword
         {
             get { return this.useCodeFilePassword; }
-            set { this.useCodeFilePassword = value; }
+            set { this.useCodeFilePassword = value; Notify("UseCodeFilePassword"); }
         }
 
         public bool IsValid()
