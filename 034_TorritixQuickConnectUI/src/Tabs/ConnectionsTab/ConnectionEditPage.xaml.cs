@@ -2,6 +2,7 @@ using Torritix.QuickConnect.UI.BasicControls.ViewModels;
 
 namespace Torritix.QuickConnect.UI.Tabs.ConnectionsTab
 {
+    using System.Linq;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
@@ -97,6 +98,12 @@ namespace Torritix.QuickConnect.UI.Tabs.ConnectionsTab
             var connectorInfo = _connectionData.ConnectorConfig;
             if (connectorInfo != null && connectorInfo.CanChangeUniqueID)
             {
+                // The anchor page writes the attributes typed on it to the connection only in its
+                // Validate, so it runs before the check below reads them.
+                var pages = infoControl.PagesToShow;
+                if (pages != null && !pages.OfType<AnchorPage>().All(page => page.Validate()))
+                    return false;
+
                 // The anchor is validated only when the connector allows its unique ID to be
                 // changed; otherwise this step is skipped and saving depends only on the password
                 // sync tab.

@@ -93,9 +93,14 @@ namespace Torritix.QuickConnect.UI.Tabs.ConnectionsTab
             this.Loaded += new RoutedEventHandler(EditScope_Loaded);
         }
 
+        /// <summary>
+        /// The tree holds the scope only once Loaded has filled it; an unfilled tree (tab never
+        /// shown, connector not connected) leaves the connection's scope as it is.
+        /// </summary>
         public void ApplyDataChange()
         {
-            SaveNodesStates();
+            if (treeContainers.Items.Count > 0)
+                SaveNodesStates();
         }
 
         void EditScope_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
