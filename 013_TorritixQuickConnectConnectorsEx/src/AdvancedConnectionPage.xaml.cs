@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using Torritix.QuickConnect.UI.UICommon;
+using Torritix.QuickConnect.UnifiedConnectorModel.UI;
 
 
 
@@ -10,7 +10,7 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnectorUI
 	/// <summary>
 	/// Interaction logic for AdvancedConnectionPage.xaml
 	/// </summary>
-	public partial class AdvancedConnectionPage : DialogPage
+	public partial class AdvancedConnectionPage : ConnectorPage
 	{
 		private ExConnectionInfoHelper _parameters;
 		public ExConnectionInfoHelper Parameters
@@ -32,6 +32,8 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnectorUI
 		{
 			this.InitializeComponent();
 
+			// The console gives the page the connection's parameters before showing it.
+			this.Loaded += (sender, e) => Parameters = new ExConnectionInfoHelper(ConnectionParameters);
 		}
 
 		/// <summary>

@@ -19,6 +19,7 @@ namespace Torritix.QuickConnect.Tests.Console
         [Theory]
         [InlineData("003_TorritixQuickConnectConnectorsAd/ConnectorConfig.xml", "001_TorritixQuickConnect", "AdamConnector")]
         [InlineData("004_TorritixQuickConnectConnectorsAd/ConnectorConfig.xml", "002_TorritixQuickConnect", "AdConnector")]
+        [InlineData("012_TorritixQuickConnectConnectors/src/ExchangeConnector/ConnectorConfig.xml", "013_TorritixQuickConnectConnectorsEx", "ExchangeConnector")]
         [InlineData("014_TorritixQuickConnect/src/Connectors/LyncConnector/ConnectorConfig.xml", "015_TorritixQuickConnect", "LyncConnector")]
         [InlineData("017_TorritixQuickConnectConnectorsRa/ConnectorConfig.xml", "032_Torritix", "RalveLia")]
         public void ConnectorConfigNamesAPageManagerInTheConnectorFolder(string config, string uiPart, string folder)
