@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -47,6 +48,8 @@ namespace Torritix.QuickConnect.UI
         /// <param name="e">The <see cref="System.Windows.RoutedEventArgs"/> instance containing the event data.</param>
         private void btnUpdate_Click(object sender, RoutedEventArgs e)
         {
+            // asks the service again, as the Licenses command does when it opens the dialog
+            DataContext = LocalConfiguration.QcServiceClient.GetLicenseInformation().ToList();
         }
     }
 }
