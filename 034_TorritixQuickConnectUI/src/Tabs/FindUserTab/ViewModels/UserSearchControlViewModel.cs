@@ -9,6 +9,7 @@ using Torritix.QuickConnect.UI.UICommon.MVVMCommon;
 using System.Windows.Input;
 using System.Windows.Data;
 using NLog;
+using Torritix.QuickConnect.UnifiedConnectorModel.UI;
 
 namespace Torritix.QuickConnect.UI.Tabs.FindUserTab.ViewModels
 {
@@ -31,6 +32,10 @@ namespace Torritix.QuickConnect.UI.Tabs.FindUserTab.ViewModels
         public Connection ConnectionFilter { get; set; }
 
         public string UserSearchFilter { get; set; }
+
+        // the connection and class of the last search, which the found users belong to
+        private Connection _searched;
+        private string _userClassName;
 
         /// <summary>
         /// At most this many objects are read from the connected system per search.
@@ -72,6 +77,15 @@ namespace Torritix.QuickConnect.UI.Tabs.FindUserTab.ViewModels
                     o => { return CanDoSearch(); });
             }
         }
+
+        /// <summary>
+        /// A found user chosen in the list (double click): what UserClickAction says.
+        /// </summary>
+        private ICommand _userClickCommand;
+        public ICommand UserClickCommand
+        {
+            get { return _userClickCommand ?? (_userClickCommand = new DelegateCommand<SystemEntry>(OnUserClick, u => u != null)); }
+        }
         #endregion
 
         #region Private Methods
@@ -99,12 +113,63 @@ namespace Torritix.QuickConnect.UI.Tabs.FindUserTab.ViewModels
                 {
                     return;
                 }
+                _searched = ConnectionFilter;
+                _userClassName = userClass.Name;
 
                 foreach (var entry in connector.Preview(userClass.Name, new List<string>(), MaxResults).Where(e => IsMatch(e, UserSearchFilter)))
                 {
                     FoundUsers.Add(entry);
                 }
             }
+        }
+
+        /// <summary>
+        /// The workflow steps that take the object from its connection: the details show where each
+        /// has mapped it (GetMappedObject); asked to, or at once for OpenMapDialog, each step runs
+        /// with the object (RunWorkflowStepWithObject).
+        /// </summary>
+        public void OnUserClick(SystemEntry user)
+        {
+            var service = LocalConfiguration.QcServiceClient;
+            var steps = StepsTakingObject(LocalConfiguration.Workflows.SelectMany(w => w.Steps), _searched.Id, _userClassName).ToList();
+            if (steps.Count == 0)
+            {
+                QCMessageBox.Show(string.Empty, "No workflow step takes this object from its connection.", InformationWindowType.Information);
+                return;
+            }
+
+            var details = string.Join(Environment.NewLine, steps.Select(s => UserClickAction == UserClickAction.OpenDetailsDialog
+                ? DescribeMapping(s, service.GetMappedObject(s.LinkedConnectionsPairId, s.LinkedObjectTypesPairId, user, _searched.Id))
+                : s.DisplayName));
+            if (QCMessageBox.Show(details, string.Format("Run these steps with {0} now?", user.Name), InformationWindowType.ConfirmationWindow) != true)
+            {
+                return;
+            }
+
+            try
+            {
+                foreach (var step in steps)
+                {
+                    service.RunWorkflowStepWithObject(step.WorkflowId, step.Id, user);
+                }
+            }
+            catch (Exception ex)
+            {
+                QCMessageBox.Show(ex, "Cannot run the step with the object");
+            }
+        }
+
+        public static IEnumerable<WorkflowStep> StepsTakingObject(IEnumerable<WorkflowStep> steps, Guid connectionId, string objectType)
+        {
+            return steps.Where(s => s.SourceConnectionId == connectionId && string.Equals(s.SourceObjectType, objectType, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// One line of the details: the step and the object it has mapped the user to, if any.
+        /// </summary>
+        public static string DescribeMapping(WorkflowStep step, SystemEntry mapped)
+        {
+            return string.Format("{0}: {1}", step.DisplayName, mapped == null ? "not mapped" : mapped.Path);
         }
 
         /// <summary>
