@@ -4,6 +4,7 @@ namespace Torritix.QuickConnect.Connectors.AdConnector
     using System.Collections.Generic;
     using System.DirectoryServices;
     using Torritix.QuickConnect.AdsiHelpers;
+    using Torritix.QuickConnect.Connectors.ArsConnector;
     using Torritix.QuickConnect.UnifiedConnectorModel;
 
     /// <summary>
@@ -25,14 +26,14 @@ namespace Torritix.QuickConnect.Connectors.AdConnector
         {
             var result = new List<AdAttributeSchemaDefinition>();
             var schemaDn = Convert.ToString(Utils.GetRootDseProperty(bindingInfo, "schemaNamingContext"));
-            using (var schema = AdsiUtility.CreateDirectoryEntry(bindingInfo, schemaDn))
-            using (var searcher = AdsiUtility.CreateDirectorySearcher(schema, "(&(objectClass=attributeSchema)(linkID=*))",
+            var native = NativeOperations.Current;
+            using (var schema = native.CreateAdsiProviderEntry(bindingInfo, schemaDn))
+            using (var searcher = native.CreateAdsiSearcher(schema, "(&(objectClass=attributeSchema)(linkID=*))",
                 new[] { "lDAPDisplayName", "linkID", "isSingleValued", "adminDisplayName" }, SearchScope.OneLevel))
             using (var found = searcher.FindAll())
             {
-                foreach (SearchResult r in found)
+                foreach (var res in found)
                 {
-                    var res = new AdsiSearchResult(r);
                     var name = Convert.ToString(AdUtils.GetFirstSearchResultValue(res, "lDAPDisplayName", true));
                     var definition = new AttributeSchemaDefinition
                     {

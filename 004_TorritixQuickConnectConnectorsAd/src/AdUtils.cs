@@ -5,6 +5,7 @@ using System.Linq;
 using Torritix.QuickConnect.AdsiHelpers;
 using Torritix.QuickConnect.Connectors.AdConnectorBase;
 using Torritix.QuickConnect.Connectors.AdConnectorBase.ObjectReferenceStrategies;
+using Torritix.QuickConnect.Connectors.ArsConnector;
 using Torritix.QuickConnect.UnifiedConnectorModel;
 using NLog;
 
