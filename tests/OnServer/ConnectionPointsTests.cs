@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.ServiceModel;
 using System.Threading;
@@ -62,15 +65,18 @@ namespace Torritix.QuickConnect.Tests.OnServer
             Assert.Null(left);
         }
 
-        [Fact]
-        public void APasswordCapturedByTheAgentReachesTheServerThroughThePointAndIsSetOnTheRulesTarget()
+        /// <summary>
+        /// A password-sync rule saved and run on the server: the AD user Jane Doe (slapd) mapped by sn to a new entry under
+        /// an OU of the test's own, the rule's target; the capture is given Jane Doe's objectGUID and the target's DN.
+        /// </summary>
+        private void WithAPasswordSyncRule(string name, Action<Guid, string> capture)
         {
-            string ou = "ou=cp" + server.Tag + ",dc=example,dc=local", dn = "uid=cp" + server.Tag + "," + ou;
-            Ad.Add("dn: " + ou + "\nobjectClass: organizationalUnit\nou: cp" + server.Tag + "\n\ndn: " + dn + "\nobjectClass: inetOrgPerson\ncn: cp\nsn: Doe\nuserPassword: 0ld-Secret\n\n");
+            string ou = "ou=" + name + server.Tag + ",dc=example,dc=local", dn = "uid=" + name + server.Tag + "," + ou;
+            Ad.Add("dn: " + ou + "\nobjectClass: organizationalUnit\nou: " + name + server.Tag + "\n\ndn: " + dn + "\nobjectClass: inetOrgPerson\ncn: cp\nsn: Doe\nuserPassword: 0ld-Secret\n\n");
             var source = Ad.Connection("bindOptions", "DomainController", "domainController", Ad.Server, "use-service-account", "false", "ssl-options", "None", "user", Ad.Admin, "password", Ad.Secret);
-            (source.Name, source.ConnectorId) = ("cp agent source " + server.Tag, "AdConnector");
+            (source.Name, source.ConnectorId) = (name + " agent source " + server.Tag, "AdConnector");
             source.UniqueIdAttributes.Add("objectGUID");
-            var target = ServerRunsTests.Directory("cp agent target " + server.Tag, ou);
+            var target = ServerRunsTests.Directory(name + " agent target " + server.Tag, ou);
             target.PasswordSyncOptions.IsPasswordSyncEnabled = true;
             // the AD user (Jane Doe) mapped to the target entry by sn
             var pair = new LinkedConnectionsPair(source.Id, target.Id);
@@ -89,7 +95,20 @@ namespace Torritix.QuickConnect.Tests.OnServer
                 Guid user = RunningServer.Call(() => { using (var cache = server.Clients.CreateQcConnectionCacheClient()) { cache.Client.Open(source.Id);
                     return cache.Client.GetObjects("user", new QcEntryFilter { Name = "Jane Doe" }, 1).Single().CreateAnchor(source.UniqueIdAttributes); } });
                 Assert.NotNull(Found(source.Id, true));
+                capture(user, dn);
+            }
+            finally
+            {
+                ServerCalls.Qc(server, c => { c.DeletePasswordSynchronizationRule(rule.Id); c.DeleteLinkedConnectionsPair(pair.Id); c.DeleteConnection(source.Id); c.DeleteConnection(target.Id); return 0; });
+                Ad.Remove(ou);
+            }
+        }
 
+        [Fact]
+        public void APasswordCapturedByTheAgentReachesTheServerThroughThePointAndIsSetOnTheRulesTarget()
+        {
+            WithAPasswordSyncRule("cp", (user, dn) =>
+            {
                 // the agent as the service runs it: the point from the domain, its own net.tcp client
                 var environment = new CaptureAgentEnvironment();
                 environment.BindingInfo.ServerName = Ad.Server + ":389";
@@ -97,12 +116,38 @@ namespace Torritix.QuickConnect.Tests.OnServer
                     url => new QcPasswordServiceClient(new NetTcpBinding(), new EndpointAddress(url)));
                 Assert.NotEqual(0, RunningServer.Call(() => agent.ProcessPassword(DateTime.UtcNow, user, "user", "c4ptured-Secret")));
                 Assert.True(SpinWait.SpinUntil(() => Ad.CanBind(dn, "c4ptured-Secret"), 60000), "the captured password was not set on " + dn);
-            }
-            finally
+            });
+        }
+
+        /// <summary>Whether the OpenLDAP tools bind as the entry with the password.</summary>
+        private static bool Binds(string dn, string password)
+        {
+            using (var bind = Process.Start(new ProcessStartInfo("ldapwhoami", "-x -H ldap://127.0.0.1 -D \"" + dn + "\" -w " + password) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true }))
             {
-                ServerCalls.Qc(server, c => { c.DeletePasswordSynchronizationRule(rule.Id); c.DeleteLinkedConnectionsPair(pair.Id); c.DeleteConnection(source.Id); c.DeleteConnection(target.Id); return 0; });
-                Ad.Remove(ou);
+                bind.WaitForExit();
+                return bind.ExitCode == 0;
             }
+        }
+
+        [Fact]
+        public void TheCaptureAgentUnderMonoServiceSetsAChangeFromThePasswordFilterOnTheRulesTargetAndLogsItsStages()
+        {
+            string events = Path.Combine(server.Work, "agent-events"), filter = Path.Combine(server.Work, "password-filter");
+            var environment = new Dictionary<string, string> { { "MONO_EVENTLOG_TYPE", "local:" + events }, { "QC_PASSWORD_FILTER_DIR", filter } };
+            WithAPasswordSyncRule("ca", (user, dn) => server.MonoService(Path.Combine(server.Root, "009_TorritixQuickConnectCaptureAgent", "bin", "Debug", "Torritix.QuickConnect.CaptureAgentService.exe"), environment, () =>
+            {
+                // one change as the password filter stand-in stores it (README)
+                var change = new ProcessStartInfo("sh", Path.Combine(server.Root, "stubs", "PasswordFilter", "change.sh") + " " + user.ToString("B") + " user N3w-captured") { UseShellExecute = false };
+                change.EnvironmentVariables["QC_PASSWORD_FILTER_DIR"] = filter;
+                Process.Start(change).WaitForExit();
+                Assert.True(SpinWait.SpinUntil(() => Binds(dn, "N3w-captured"), 90000), "the captured password was not set on " + dn);
+            }));
+
+            // the agent's event log (Mono: one file per event): started, the point selected, the password processed, stopped
+            var ids = Directory.GetFiles(Path.Combine(events, "QC Server"), "*.log").OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f)))
+                .Select(f => File.ReadAllLines(f).First(l => l.StartsWith("InstanceID: ")).Substring(12)).ToList();
+            var stages = new[] { "10301", "10304", "10306", "10302" };
+            Assert.Equal(stages, ids.Where(stages.Contains).Distinct());
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.ServiceModel;
@@ -111,9 +112,23 @@ namespace Torritix.QuickConnect.Tests.OnServer
         {
             StopServer();
             server = null;  // not the console server to start again while the service's hosts open
-            string exe = Path.Combine(Root, "036_TorritixQuickConnect", "bin", "Debug", "Torritix.QuickConnect.ServerHosts.Service.exe"), lockFile = Path.Combine(Work, "service.lock"), pid = null;
+            try
+            {
+                MonoService(Path.Combine(Root, "036_TorritixQuickConnect", "bin", "Debug", "Torritix.QuickConnect.ServerHosts.Service.exe"), new Dictionary<string, string>(), calls);
+            }
+            finally
+            {
+                StartServer();
+            }
+        }
+
+        /// <summary>A service program of the build under mono-service as README starts it (the server's registry, the given environment) while the calls run; kill stops it.</summary>
+        public void MonoService(string exe, IDictionary<string, string> environment, Action calls)
+        {
+            string lockFile = Path.Combine(Work, Path.GetFileNameWithoutExtension(exe) + ".lock"), pid = null;
             var start = new ProcessStartInfo("mono-service", string.Format("-l:{0} -d:{1} {2}", lockFile, Path.GetDirectoryName(exe), Path.GetFileName(exe))) { UseShellExecute = false };
             start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Work;
+            foreach (var variable in environment) start.EnvironmentVariables[variable.Key] = variable.Value;
             Process.Start(start).WaitForExit();
             try
             {
@@ -125,7 +140,6 @@ namespace Torritix.QuickConnect.Tests.OnServer
             finally
             {
                 if (pid != null && Directory.Exists("/proc/" + pid)) Process.Start("kill", "-9 " + pid).WaitForExit();
-                StartServer();
             }
         }
 
