@@ -20,8 +20,8 @@ namespace Torritix.QuickConnect.UI.BasicControls.ViewModels
 			for (int i = 0; i < extPages.Count; i++)
 			{
 				// Each extension page must be a SimpleDialogPage; the titles must be unique if
-				// TabPages is keyed by title.
-				TabPages.Add(extPages[i].EditPageTitle, new ExtensionPageHost(extPages[i]));
+				// TabPages is keyed by title. A page without a title is named after its extension.
+				TabPages.Add(extPages[i].EditPageTitle ?? ext.Name, new ExtensionPageHost(extPages[i]));
 
 			}
 		}
