@@ -101,7 +101,7 @@ namespace Torritix.QuickConnect.Tests.Console
         [Fact]
         public void PasswordSyncRulesShowTheirObjectTypes()
         {
-            var list = Xaml.Load(Ui + "Tabs/PasswordSyncTab/PasswordSyncTab.xaml").Descendants().Single(e => (string)e.Attribute(Xaml.X + "Name") == "listRules");
+            var list = Xaml.Element(Xaml.Load(Ui + "Tabs/PasswordSyncTab/PasswordSyncTab.xaml"), "listRules");
             var shown = list.Descendants().Where(e => e.Name.LocalName == "Run").Select(e => Path((string)e.Attribute("Text"))).ToList();
 
             Assert.Equal(new[] { "Rule.SourceObjectType", "Rule.TargetObjectType" }, shown);

@@ -59,7 +59,7 @@ namespace Torritix.QuickConnect.Tests.Console
         public void ScopeButtonsPassTheMappingRuleTheyBelongTo()
         {
             var view = Xaml.Load(Mapping + "MappingPairPage.xaml");
-            var rules = view.Descendants().Single(e => (string)e.Attribute(Xaml.X + "Name") == "listMappingRules");
+            var rules = Xaml.Element(view, "listMappingRules");
             foreach (var command in new[] { "SetLeftScopesCommand", "SetRightScopesCommand" })
             {
                 var button = view.Descendants().Single(e => ((string)e.Attribute("Command") ?? "").Contains(command));

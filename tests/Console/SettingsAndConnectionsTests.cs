@@ -105,7 +105,7 @@ namespace Torritix.QuickConnect.Tests.Console
         {
             // ConnectionEditPage.ValidateData validates the anchor page among infoControl.PagesToShow
             var edit = Xaml.Load(Views + "Tabs/ConnectionsTab/ConnectionEditPage.xaml");
-            var info = edit.Descendants().Single(e => (string)e.Attribute(Xaml.X + "Name") == "infoControl");
+            var info = Xaml.Element(edit, "infoControl");
             Assert.Equal("EditConnectionInformationTab", info.Name.LocalName);
 
             var page = Xaml.Load(Views + "Tabs/ConnectionsTab/DefaultConnectorUI.xaml");

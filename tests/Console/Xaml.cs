@@ -29,11 +29,16 @@ namespace Torritix.QuickConnect.Tests.Console
             return XDocument.Load(Path.Combine(Repo, path));
         }
 
+        /// <summary>The element that has that x:Name.</summary>
+        public static XElement Element(XDocument view, string name)
+        {
+            return view.Descendants().Single(e => (string)e.Attribute(X + "Name") == name || (string)e.Attribute("Name") == name);
+        }
+
         /// <summary>The value of an attribute (a binding, a handler) of the element that has that x:Name.</summary>
         public static string Attribute(XDocument view, string name, string attribute)
         {
-            var element = view.Descendants().Single(e => (string)e.Attribute(X + "Name") == name || (string)e.Attribute("Name") == name);
-            return (string)element.Attribute(attribute);
+            return (string)Element(view, name).Attribute(attribute);
         }
     }
 }
