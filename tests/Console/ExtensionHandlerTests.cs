@@ -77,11 +77,13 @@ namespace Torritix.QuickConnect.Tests.Console
         }
 
         [Theory]
-        [InlineData("034_TorritixQuickConnectUI/src/Tabs/WorkflowsTab/EditStep/Page1_ChooseExtension.xaml", nameof(StepHandlerPage.NextPage))]
-        [InlineData("034_TorritixQuickConnectUI/src/Tabs/ConnectionsTab/AddConnectionExtensionWizard/Page1_ChooseExtension.xaml", nameof(ConnectionHandlerPage.NextPage))]
-        public void AddHandlerWizardGoesOnToThePagesOfTheChosenExtension(string path, string nextPage)
+        [InlineData("034_TorritixQuickConnectUI/src/Tabs/WorkflowsTab/EditStep/Page1_ChooseExtension.xaml", nameof(StepHandlerPage.NextPage), nameof(StepHandlerPage.IsNextPageEnabled))]
+        [InlineData("034_TorritixQuickConnectUI/src/Tabs/ConnectionsTab/AddConnectionExtensionWizard/Page1_ChooseExtension.xaml", nameof(ConnectionHandlerPage.NextPage), nameof(ConnectionHandlerPage.IsNextPageEnabled))]
+        public void AddHandlerWizardGoesOnOnlyWithAnExtensionChosen_ToItsPages(string path, string nextPage, string nextEnabled)
         {
             Assert.Equal("{Binding " + nextPage + "}", Xaml.Attribute(Xaml.Load(path), "root", "NextPage"));
+            // the wizard's Next is enabled by the page's DataReady (NavigationWizard.CanExecuteNext)
+            Assert.Equal("{Binding " + nextEnabled + "}", Xaml.Attribute(Xaml.Load(path), "root", "DataReady"));
         }
 
         [Fact]

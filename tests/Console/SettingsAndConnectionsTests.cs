@@ -68,7 +68,7 @@ namespace Torritix.QuickConnect.Tests.Console
             var remote = new Dictionary<string, string>
             {
                 { "chkRemote", "IsChecked" }, { "txtServiceUrl", "Text" }, { "txtServicePort", "Text" },
-                { "radServiceAcc", "IsChecked" }, { "radWindowsAcc", "IsChecked" }
+                { "radServiceAcc", "IsChecked" }, { "radWindowsAcc", "IsChecked" }, { "txtLogin", "Text" }
             };
             foreach (var field in remote)
             {
@@ -86,7 +86,8 @@ namespace Torritix.QuickConnect.Tests.Console
                 data.Connection.Name = "HR";
                 new RemoteParametersHelper(data.Connection.RemoteAccessParameters)
                 {
-                    UseRemoteConnector = true, RemoteServer = "rc01", RemoteServerPort = "8090", NotUseServiceAccountForRemoteConnector = true
+                    UseRemoteConnector = true, RemoteServer = "rc01", RemoteServerPort = "8090", NotUseServiceAccountForRemoteConnector = true,
+                    RemoteServerLogin = @"EXAMPLE\qcsvc", RemoteServerPassword = "S3cret" // the last as the password box's handler sets it
                 };
 
                 // the wizard's Finish: ConnectionsTabViewModel.AddConnection, LocalConfiguration.Connections
@@ -96,8 +97,22 @@ namespace Torritix.QuickConnect.Tests.Console
             var saved = (Connection)service.Made.Single(c => c.MethodName == "SaveConnection").Args[0];
             Assert.Equal("HR", saved.Name);
             var parameters = saved.RemoteAccessParameters;
-            Assert.Equal(new[] { "True", "rc01", "8090", "False" },
-                new[] { "useRemotedConnector", "remotedServer", "remotedServerPort", "useServiceAccountForRemotedConnector" }.Select(n => parameters[n].Value));
+            Assert.Equal(new[] { "True", "rc01", "8090", "False", @"EXAMPLE\qcsvc", "S3cret" },
+                new[] { "useRemotedConnector", "remotedServer", "remotedServerPort", "useServiceAccountForRemotedConnector", "remotedServerLogin", "remotedServerPassword" }
+                .Select(n => parameters[n].Value));
+        }
+
+        [Theory]
+        [InlineData("AddConnectionPage")]
+        [InlineData("EditGeneralTab")]
+        public void WindowsAccountTakesALoginAndAPasswordOnTheAddAndEditPages(string page)
+        {
+            var view = Xaml.Load(Views + "Tabs/ConnectionsTab/" + page + ".xaml");
+            Assert.Equal("{Binding ProxyServiceParameters." + nameof(RemoteParametersHelper.RemoteServerLogin) + ", ElementName=root}", Xaml.Attribute(view, "txtLogin", "Text"));
+            // a password box can't be bound: its handler sets RemoteServerPassword (the build checks that the page has it)
+            var password = Xaml.Element(view, "pwdPassword");
+            Assert.Equal("PasswordBox", password.Name.LocalName);
+            Assert.Equal("pwdPassword_PasswordChanged", (string)password.Attribute("PasswordChanged"));
         }
 
         [Fact]

@@ -148,6 +148,14 @@ namespace Torritix.QuickConnect.UI.Tabs.ConnectionsTab
             }
         }
 
+        /// <summary>
+        /// A password box has no bindable password: what is typed goes to the remote parameters.
+        /// </summary>
+        private void pwdPassword_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            ProxyServiceParameters.RemoteServerPassword = pwdPassword.Password;
+        }
+
         private void btnTestConnection_Click(object sender, RoutedEventArgs e)
         {
             CreateConnectionDataContext vm = DataContext as CreateConnectionDataContext;

@@ -79,6 +79,14 @@ namespace Torritix.QuickConnect.UI.Tabs.ConnectionsTab
         }
 
         /// <summary>
+        /// A password box has no bindable password: what is typed goes to the remote parameters.
+        /// </summary>
+        private void pwdPassword_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            ProxyServiceParameters.RemoteServerPassword = pwdPassword.Password;
+        }
+
+        /// <summary>
         /// An empty or null result from the settings check means the remote connector was reached;
         /// any other text is the failure detail shown to the user.
         /// </summary>
