@@ -81,9 +81,10 @@ namespace Torritix.QuickConnect.Tests.Console
         [InlineData("034_TorritixQuickConnectUI/src/Tabs/ConnectionsTab/AddConnectionExtensionWizard/Page1_ChooseExtension.xaml", nameof(ConnectionHandlerPage.NextPage), nameof(ConnectionHandlerPage.IsNextPageEnabled))]
         public void AddHandlerWizardGoesOnOnlyWithAnExtensionChosen_ToItsPages(string path, string nextPage, string nextEnabled)
         {
-            Assert.Equal("{Binding " + nextPage + "}", Xaml.Attribute(Xaml.Load(path), "root", "NextPage"));
+            var view = Xaml.Load(path);
+            Assert.Equal("{Binding " + nextPage + "}", Xaml.Attribute(view, "root", "NextPage"));
             // the wizard's Next is enabled by the page's DataReady (NavigationWizard.CanExecuteNext)
-            Assert.Equal("{Binding " + nextEnabled + "}", Xaml.Attribute(Xaml.Load(path), "root", "DataReady"));
+            Assert.Equal("{Binding " + nextEnabled + "}", Xaml.Attribute(view, "root", "DataReady"));
         }
 
         [Fact]
