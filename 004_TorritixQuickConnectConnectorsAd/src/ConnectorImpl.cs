@@ -166,6 +166,7 @@ namespace Torritix.QuickConnect.Connectors.AdConnector
                     catch
                     {
                         cache.Item1.Dispose();
+                        throw;
                     }
                 }
                 finally
@@ -219,6 +220,7 @@ namespace Torritix.QuickConnect.Connectors.AdConnector
                     catch
                     {
                         cache.Item1.Dispose();
+                        throw;
                     }
                 }
                 finally
