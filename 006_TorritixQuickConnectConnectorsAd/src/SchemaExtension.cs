@@ -53,9 +53,11 @@ namespace Torritix.QuickConnect.Connectors.AdsiConnector
                                 className = reader.ReadString();
                                 break;
                             case "Attributes": //only one <Attributes> entry is accounted
-                                // "a; b,c" gives "a", "b", "c"; empty pieces are dropped, but
-                                // spaces around inner names are kept.
-                                extending.AddRange(reader.ReadString().Trim().Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries));
+                                // "a; b,c" gives "a", "b", "c"; empty pieces are dropped, and
+                                // spaces around each name are removed.
+                                foreach (var name in reader.ReadString().Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries))
+                                    if (name.Trim().Length != 0)
+                                        extending.Add(name.Trim());
                                 break;
                         }
                     }
