@@ -49,10 +49,10 @@ namespace Torritix.QuickConnect.Connectors.ArsConnector
                 log.Debug("can't get link {0} information from linkManager, try it as forward link", referenceAttributeName);
             }
 
-            // An even link ID marks a back link whose forward link has the ID one lower, for
-            // example back link 3 pairs with forward link 2. A null schema entry or an odd ID
+            // An odd link ID marks a back link whose forward link has the ID one lower, for
+            // example back link 3 pairs with forward link 2. A null schema entry or an even ID
             // falls through to the base strategy.
-            if ((referenceAttribute != null) && (referenceAttribute.LinkId % 2) == 0)
+            if ((referenceAttribute != null) && (referenceAttribute.LinkId % 2) == 1)
             {
                 // reference attribute is not forward link so we need to find its forward link and use its value!
                 ArsAttributeSchemaDefinition forwardLinkReferenceAttribute =
