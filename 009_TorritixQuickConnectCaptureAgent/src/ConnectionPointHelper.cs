@@ -180,7 +180,8 @@ namespace Torritix.QuickConnect.CaptureAgentService
                                                                       new[] { "keywords" },
                                                                       SearchScope.OneLevel))
             {
-              foreach (SearchResult searchResult in searcher.FindAll())
+              using (var searchResults = searcher.FindAll())
+              foreach (SearchResult searchResult in searchResults)
               {
                 var keywords = AdsiUtility.GetValueForSearchResultProperty(searchResult, "keywords") as object[];
                 // A result whose keywords come back as null, or as anything other than an object
