@@ -126,6 +126,7 @@ namespace Torritix.QuickConnect.Common
         /// Replaced through CopyOnWrite, so readers can look it up without taking the lock.
         /// </summary>
         static Dictionary<Type, DataContractSerializer> serializers = new Dictionary<Type, DataContractSerializer>();
+        static readonly object serializersLock = new object();
         static XmlWriterSettings writerSettings;
 
         static DataContractSerializationTools()
@@ -170,11 +171,22 @@ namespace Torritix.QuickConnect.Common
 
         /// <summary>
         /// Makes a deep copy by round-tripping through XML; a subtype copied as T is read back
-        /// through T's serializer.
+        /// through its own runtime type's serializer.
         /// </summary>
         public static T Copy<T>(T t)
         {
-            return Deserialize<T>(Serialize(t));
+            if (t == null)
+            {
+                return t;
+            }
+            var serializer = PrepareSerializer(t.GetType());
+            using (StringReader rdr = new StringReader(Serialize(t)))
+            {
+                using (var xmlReader = XmlReader.Create(rdr))
+                {
+                    return (T)serializer.ReadObject(xmlReader);
+                }
+            }
         }
 
         private static DataContractSerializer PrepareSerializer(Type t)
@@ -183,7 +195,7 @@ namespace Torritix.QuickConnect.Common
             // simply replaces the earlier.
             if (!serializers.ContainsKey(t))
             {
-                lock (serializers)
+                lock (serializersLock)
                 {
                     CopyOnWrite.SetValue(ref serializers, t, new DataContractSerializer(t));
                 }
