@@ -100,12 +100,18 @@ namespace Torritix.QuickConnect.Common.LongOperation {
             // Stop comes before the lock so the running operation sees it and finishes, letting
             // the wait return.
             workerOperation.Stop();
+            IAsyncResult state;
             lock (this) {
-                if (threadState != null) {
-                    // Blocks until the current background run ends; the lock is held meanwhile.
-                    threadState.AsyncWaitHandle.WaitOne();
-                    threadState.AsyncWaitHandle.Close();
-                    threadState = null;
+                state = threadState;
+            }
+            if (state != null) {
+                // Blocks until the current background run ends; the lock is not held meanwhile.
+                state.AsyncWaitHandle.WaitOne();
+                state.AsyncWaitHandle.Close();
+                lock (this) {
+                    if (threadState == state) {
+                        threadState = null;
+                    }
                 }
             }
         }
