@@ -148,13 +148,12 @@ namespace Torritix.QuickConnect.Common.SecurityUtils
             // call to get SID.
             bool resultHandle = LookupAccountName(null, accountName, securityIdentifier, ref securityIdentifierSize, domainName, ref domainNameSize, ref accountType);
 
-            // The buffer came from AllocHGlobal but is released with FreeSid on every path; a
-            // non-zero return from FreeSid means the release failed.
+            // The buffer came from AllocHGlobal and is released with FreeHGlobal on every path.
             if (!resultHandle)
             {
                 // free the SID memory, raise an exception.
                 int lastErr = Marshal.GetLastWin32Error();
-                tmpMem = FreeSid(securityIdentifier);
+                Marshal.FreeHGlobal(securityIdentifier);
                 if (tmpMem != IntPtr.Zero)
                 {
                     lastErr = Marshal.GetLastWin32Error();
@@ -185,7 +184,7 @@ namespace Torritix.QuickConnect.Common.SecurityUtils
                 // LSA calls return NTSTATUS codes, which have to be converted before they can go
                 // into a Win32Exception.
                 int lastErr = (int)LsaNtStatusToWinError(ret);
-                tmpMem = FreeSid(securityIdentifier);
+                Marshal.FreeHGlobal(securityIdentifier);
                 if (tmpMem != IntPtr.Zero)
                 {
                     lastErr = Marshal.GetLastWin32Error();
@@ -208,7 +207,7 @@ namespace Torritix.QuickConnect.Common.SecurityUtils
 
             // Errors are reported in order: SID release, then LsaClose, then the add itself, and
             // only the first of them is thrown.
-            tmpMem = FreeSid(securityIdentifier);
+            Marshal.FreeHGlobal(securityIdentifier);
             // free SID memory
             if (tmpMem != IntPtr.Zero)
             {
