@@ -88,7 +88,7 @@ namespace Torritix.QuickConnect.Common.Tools
             XmlNamespaceManager nsm = null;
             XmlNode rootNode = GetNLogRootNode(configFilePath, out nsm);
             IList<NLogRuleNode> nodes = ReadLogLevelNodes(rootNode, nsm);
-            var n = nodes.FirstOrDefault(x => x.NodeForUI.Attributes["writeTo"].Value.Equals("fileTarget"));
+            var n = nodes.FirstOrDefault(x => x.NodeForUI.Attributes != null && x.NodeForUI.Attributes["writeTo"] != null && x.NodeForUI.Attributes["writeTo"].Value.Equals("fileTarget"));
             if (n != null)
             {
                 loglevel = n.NodeIsOn ? LogLevel.FromString(n.NodeForUI.Attributes["minlevel"].Value) : LogLevel.Off;
