@@ -53,7 +53,7 @@ namespace Torritix.QuickConnect.Common.Tools
 			}
 		}
 
-		public void Stop() { timer.Stop(); }
+		public void Stop() { timer.Stop(); Interlocked.CompareExchange(ref syncPoint, 0, 1); }
 
 		public void Close()
 		{
