@@ -141,6 +141,7 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector.BusinessLogic
 					catch (Exception ex)
 					{
 						_log.Error(ex.Message);
+						activity.Output.OutputValue = null;
 					}
 					if (activity.TargetImportAttribute != null && activity.SourceImportAttribute != null)
 					{
