@@ -323,6 +323,15 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector
         #region interface IObjectReferenceAttributesSupport
         public IEnumerable<SystemEntry> GetObjectReferenceAttributeValues(SystemEntry targetObject, string attributeName, QcAttributeNameCollection attributesToLoad)
         {
+            return GetObjectReferenceAttributeValues(targetObject, attributeName, attributesToLoad, false);
+        }
+
+        /// <summary>
+        /// With throwOnError, a value that no class resolves because a reimport failed ends the
+        /// enumeration with that error instead of being left out.
+        /// </summary>
+        private IEnumerable<SystemEntry> GetObjectReferenceAttributeValues(SystemEntry targetObject, string attributeName, QcAttributeNameCollection attributesToLoad, bool throwOnError)
+        {
             _log.Debug("GetObjectReferenceAttributeValues {0}-{1}", targetObject.ObjectType, attributeName);
             // An unknown object type yields an empty sequence here, not an exception. A null
             // attribute value also yields nothing.
@@ -337,6 +346,8 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector
                     var attrDef = targetClass.GetAttribute(attributeName);
                     foreach (var value in attrValues)
                     {
+                        Exception error = null;
+                        var resolved = false;
                         // A stored value does not say which class it points to. Each value is
                         // tried against every class the attribute may reference, and a class is
                         // kept only when the reimport returns an entry.
@@ -352,11 +363,16 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector
                                 value1 = ReimportObject(CreateSystemEntry(value.ToString(), objectType),
                                     attributesToLoad);
                             }
-                            catch { }
+                            catch (Exception e) { error = e; }
 
                             if (value1 != null)
+                            {
+                                resolved = true;
                                 yield return value1;
+                            }
                         }
+                        if (throwOnError && !resolved && error != null)
+                            throw error;
                     }
                 }
             }
@@ -432,10 +448,9 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector
                         loadAttrs.Add("ObjectID");
                         loadAttrs.Add(attributeName);
                         List<object> srcValues = new List<object>();
-                        // For Delete, the current values come from the reference resolver. Values
-                        // that resolve to no class are dropped from srcValues, so the written
-                        // Replace also removes them.
-                        foreach (var currentValue in GetObjectReferenceAttributeValues(targetObject, attributeName, loadAttrs))
+                        // For Delete, the current values come from the reference resolver. A value
+                        // whose reimport fails fails the update, so the written Replace never drops it.
+                        foreach (var currentValue in GetObjectReferenceAttributeValues(targetObject, attributeName, loadAttrs, true))
                         {
                             srcValues.Add(GetObjectID(currentValue.Attributes["ObjectID"]));
                         }
