@@ -816,7 +816,7 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector
                 ECActivity aDisableRequest = new ECActivity();
                 ECCmdletActivity caDisableUMRequest = new ECCmdletActivity("Disable-Mailbox");
                 caDisableUMRequest.Name = "Archive";
-                caEnableUMRequest.Id = "DisableArchive";
+                caDisableUMRequest.Id = "DisableArchive";
 
                 aDisableRequest.IsNotMatch = parameters =>
                 {
