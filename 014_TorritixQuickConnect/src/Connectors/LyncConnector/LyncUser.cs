@@ -23,7 +23,7 @@ namespace Torritix.QuickConnect.Connectors.LyncConnector
         {
             get
             {
-                return (string)Properties["DisplayName"];
+                return Properties.ContainsKey("DisplayName") ? (string)Properties["DisplayName"] : null;
             }
         }
     }
