@@ -23,6 +23,10 @@ namespace Torritix.QuickConnect.Migration
 			// The base methods are called so that the overrides below do not renumber after each
 			// half of the move; one renumbering from the lower index at the end covers both.
 			// Moving index 3 to index 1, for example, renumbers from 1 on.
+			if (newStepIndex < 0 || newStepIndex >= Count)
+			{
+				throw new ArgumentOutOfRangeException("newStepIndex");
+			}
 			base.RemoveItem(oldStepIndex);
 			base.InsertItem(newStepIndex, movingStep);
 			this.SetStepOrders(Math.Min(oldStepIndex, newStepIndex));
