@@ -108,7 +108,8 @@ namespace Torritix.QuickConnect.Migration.XmlConvertation
             }
 
             List<String> strValues = new List<string>();
-            bool attributeFinished = false;
+            reader.MoveToElement();
+            bool attributeFinished = reader.IsEmptyElement;
             while (!attributeFinished)
             {
                 // A false Read marks the end of input; the switch still runs once on the final
