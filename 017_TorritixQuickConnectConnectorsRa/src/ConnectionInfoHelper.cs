@@ -89,7 +89,7 @@ namespace Torritix.QuickConnect.Connectors.RalveLia
 
       if (!connectionParameters.Contains(Parameters.DBAuthType))
       {
-        connectionParameters.Add(Parameters.DBAuthType, _dbauthtypeDefault);
+        connectionParameters.Add(Parameters.DBAuthType, connectionParameters.Contains(ParametersOld.DBAuthType) ? connectionParameters[ParametersOld.DBAuthType].Value : _dbauthtypeDefault);
       }
 
       if (!connectionParameters.Contains(Parameters.DBUserName))
