@@ -229,6 +229,10 @@ namespace Torritix.QuickConnect.Connectors.RalveLia.oimImpl
             {
                 MergeTopParents(bottomParentsBrunch, topParents, rawParents);
             }
+            else
+            {
+                rawParents.Add(bottomParentsBrunch);
+            }
         }
         /// <summary>
         /// Builds one new chain per top chain, made of the bottom chain followed by the roots of
