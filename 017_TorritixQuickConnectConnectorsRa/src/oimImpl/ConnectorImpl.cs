@@ -159,6 +159,9 @@ namespace Torritix.QuickConnect.Connectors.RalveLia.oimImpl
             {
                 _connection.Dispose();
                 _connection = null;
+                _operations = null;
+                _oimSchema = null;
+                _browseManager = null;
             }
         }
         #endregion
