@@ -81,7 +81,7 @@ namespace Torritix.QuickConnect.Connectors.RalveLia.oimImpl
             }
             else
             {
-                foreach (OimSimpleObject obj in LoadChildNodes(root))
+                foreach (OimSimpleObject obj in LoadChildNodes(OimObjectId.IsNullOrEmpty(root) ? _nsRootNode.Id : root))
                 {
                     yield return obj;
                 }
@@ -249,12 +249,22 @@ namespace Torritix.QuickConnect.Connectors.RalveLia.oimImpl
                     {
                         // Walks parent paths upward until one points at the root, collecting each
                         // ancestor's key nearest first. The id itself is left out if a parent path
-                        // loops back to it. A missing ancestor makes the fetch return null and the
-                        // walk fails.
+                        // loops back to it. The walk stops at a missing ancestor, a missing parent
+                        // path or a key already visited.
+                        var visited = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                        visited.Add(id.XObjectKey);
                         do
                         {
+                            if (obj.ParentPath == null)
+                            {
+                                break;
+                            }
                             OimObjectId idPath = OimObjectId.Create(obj.ParentPath);
                             OimSimpleObject ret = (GetFromRaw(idPath) ?? GetByXobjectKey(idPath));
+                            if (ret == null || !visited.Add(ret.Id.XObjectKey))
+                            {
+                                break;
+                            }
                             if (ret.Id != id)
                             {
                                 parents.Add(ret.Id.XObjectKey);
