@@ -25,9 +25,9 @@ namespace Torritix.QuickConnect.Connectors.RalveLia.oimImpl
 			QcCreateRequest retVal = new QcCreateRequest();
 			retVal.ParentPath = request.ParentPath;
 			retVal.Name = request.Name;
-            // Unlike the other collections this copy has no null check, so a request with null
-            // AlternativeNames makes the List constructor throw.
-            retVal.AlternativeNames = new List<string>(request.AlternativeNames);
+            // Like the other collections, a request with null AlternativeNames gives an empty
+            // list.
+            retVal.AlternativeNames = request.AlternativeNames != null ? new List<string>(request.AlternativeNames) : new List<string>();
 			retVal.ObjectType = request.ObjectType;
             retVal.Attributes = new QcAttributeCollection();
             if (request.Attributes != null)
