@@ -36,8 +36,7 @@ namespace Torritix.QuickConnect.Connectors.RalveLia.oimImpl
     private Dictionary<string, List<string>> _parentsByChild;
     private readonly List<string> _ignoredObjects;
     /// <summary>
-    /// Set even when loading throws, so a failed load is not retried and the cache stays partial
-    /// until a new instance is made.
+    /// Set only after loading completes, so a failed load is retried on the next call.
     /// </summary>
     private bool _loaded;
 
@@ -152,14 +151,14 @@ namespace Torritix.QuickConnect.Connectors.RalveLia.oimImpl
         // BuildParentByChild must run last because it reads the finished child map.
         LoadRoots(LoadDomains(LoadNamespaces()));
         BuildParentByChild();
+        _loaded = true;
       }
       catch (Exception e)
       {
-        // Any failure is only logged at debug level, leaving whatever was loaded so far in place.
+        // Any failure is logged and passed on to the caller; the cache stays unloaded.
         log.DebugException("UnsTreeBrowser.Reload", e);
+        throw;
       }
-
-      _loaded = true;
     }
 
     /* load namespaces */
