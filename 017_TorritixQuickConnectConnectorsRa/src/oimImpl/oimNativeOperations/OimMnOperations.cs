@@ -280,9 +280,9 @@ namespace Torritix.QuickConnect.Connectors.RalveLia.oimImpl.oimNativeOperations
 				return res;
 			}
 
-			// All requested values are deleted, not only the matched ones, so a value missing from
-			// the direct table still gets a delete attempt.
-			res += InternalDelete(connection, target, mnAttr, values);
+			// Only the matched values are deleted, so a value missing from the direct table gets no
+			// delete attempt.
+			res += InternalDelete(connection, target, mnAttr, existsMn1);
 
 			return res;
 		}
