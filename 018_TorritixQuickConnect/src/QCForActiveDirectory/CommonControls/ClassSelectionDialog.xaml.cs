@@ -44,7 +44,10 @@ namespace Torritix.QuickConnect.QCForActiveDirectory.CommonControls
 
         private void HeaderClickedHandler(object sender, RoutedEventArgs e)
         {
-            _columnsSortHelper.HeaderClickedHandler(sender, e);
+            if (_columnsSortHelper != null)
+            {
+                _columnsSortHelper.HeaderClickedHandler(sender, e);
+            }
         }
     }
 }
