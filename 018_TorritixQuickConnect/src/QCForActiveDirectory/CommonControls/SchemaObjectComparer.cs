@@ -202,9 +202,8 @@ namespace Torritix.QuickConnect.QCForActiveDirectory.CommonControls
 
 			public override int GetHashCode(AttributeSchemaDefinition obj)
 			{
-				// Hashes by Name while equality is by Type, so two attributes of the same type can
-				// hash differently.
-				return comparer.GetHashCode(obj.Name);
+				// Hashes by the same Type text that equality uses, so equal attributes hash the same.
+				return comparer.GetHashCode(obj.Type.ToString());
 			}
 
 			protected override int CompareInternal(ClassSchemaDefinition x, ClassSchemaDefinition y)
