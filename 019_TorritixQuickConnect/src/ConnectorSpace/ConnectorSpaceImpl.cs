@@ -285,10 +285,11 @@ namespace Torritix.QuickConnect.ConnectorSpace
                 {
                     // The $-prefixed tokens are replaced with table and column names by
                     // QueryBuilder. The object type itself goes in only as a SqlParameter.
+                    var whereText = string.IsNullOrEmpty(objectType) ? string.Empty : " where [$ObjectsTypeColumn]=@objectType";
                     var selectText = @"select COUNT(*), 
                                              AVG([$ObjectsCountColumn]), 
                                              MAX([$ObjectsCountColumn]), 
-                                            (select TOP(1) [$ObjectsCountColumn] from [$StatsTable] order by [$ImportDateColumn] desc),
+                                            (select TOP(1) [$ObjectsCountColumn] from [$StatsTable]" + whereText + @" order by [$ImportDateColumn] desc),
                                              MAX([$ImportDateColumn])
                                             from [$StatsTable]";
                     var sqlParams = new List<SqlParameter>(1);
@@ -296,7 +297,7 @@ namespace Torritix.QuickConnect.ConnectorSpace
                     // all object types.
                     if (!string.IsNullOrEmpty(objectType))
                     {
-                        selectText += " where [$ObjectsTypeColumn]=@objectType";
+                        selectText += whereText;
                         sqlParams.Add(new SqlParameter("@objectType", objectType));
                     }
                     var builder = new QueryBuilder(selectText);
