@@ -70,7 +70,7 @@ namespace Torritix.QuickConnect.ExecutionStorage
     {
         public readonly Guid MappingRuleId;
         public MappingRuleFilteredColumn(Guid mappingRuleId)
-            : base(ColumnName(mappingRuleId), "bit", SqlDbType.NVarChar)
+            : base(ColumnName(mappingRuleId), "bit", SqlDbType.Bit)
         {
             MappingRuleId = mappingRuleId;
         }
