@@ -35,10 +35,10 @@ namespace Torritix.QuickConnect.MappingStorage
         /// </summary>
         private MappingStorageImpl GetMappingStorage(Guid linkedConnectionsPairId, Guid connection1Id, Guid connection2Id, bool createIfNotExists)
         {
-            // The lock mode follows createIfNotExists: Shared when the storage may be created,
+            // The lock mode follows createIfNotExists: Exclusive when the storage may be created,
             // SharedNoWait for a plain lookup.
             using (var dbConnection = connectionProvider.CreateDbConnection())
-            using (dbConnection.SetLock(mappingStoragesTable.TableName, createIfNotExists ? DbLockMode.Shared : DbLockMode.SharedNoWait))
+            using (dbConnection.SetLock(mappingStoragesTable.TableName, createIfNotExists ? DbLockMode.Exclusive : DbLockMode.SharedNoWait))
             {
                 var storage = DbGetMappingStorage(linkedConnectionsPairId, dbConnection);
                 if (storage == null && createIfNotExists)
