@@ -697,11 +697,20 @@ namespace Torritix.QuickConnect.QcDbConnection
             // are disposed only when enumeration finishes or the enumerator is disposed, and
             // nothing runs until the first MoveNext.
             using (var command = CreateCommand(query, parameters))
-            using (var reader = command.ExecuteReader())
             {
-                while (reader.Read())
+                try
                 {
-                    yield return reader;
+                    using (var reader = command.ExecuteReader())
+                    {
+                        while (reader.Read())
+                        {
+                            yield return reader;
+                        }
+                    }
+                }
+                finally
+                {
+                    command.Parameters.Clear();
                 }
             }
         }
@@ -716,6 +725,7 @@ namespace Torritix.QuickConnect.QcDbConnection
             using (var command = CreateCommand(query, parameters))
             {
                 object res = command.ExecuteScalar();
+                command.Parameters.Clear();
                 // A missing row or a NULL value both give default(T), so for a count or an int
                 // column "no row" and zero cannot be told apart. Otherwise the cast unboxes and T
                 // must match the returned type exactly.
@@ -738,6 +748,7 @@ namespace Torritix.QuickConnect.QcDbConnection
             using (var command = CreateCommand(query, parameters))
             {
                 var res = command.ExecuteNonQuery();
+                command.Parameters.Clear();
                 // The affected row count is logged at debug level and returned; with NOCOUNT on
                 // the server it is -1.
                 log.Debug("rows affected: {0}", res);
