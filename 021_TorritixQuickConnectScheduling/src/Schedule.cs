@@ -208,7 +208,10 @@ namespace Torritix.QuickConnect.Scheduling
         private void StopTimer()
         {
             log.Debug("{");
-            SetTimer(stopTimeSpanValue);
+            lock (Entries)
+            {
+                SetTimer(stopTimeSpanValue);
+            }
             log.Debug("}");
         }
 
@@ -271,9 +274,15 @@ namespace Torritix.QuickConnect.Scheduling
                     }  
                 }
 
-                // Re-arming happens after dispatch and outside the lock. A timetable failure is
-                // logged and leaves the timer stopped.
-                SetTimerToNextTime();
+                // Re-arming happens after dispatch, in a separate lock, and only while the timer
+                // has not been stopped. A timetable failure is logged and leaves the timer stopped.
+                lock (Entries)
+                {
+                    if (IsTimerActive)
+                    {
+                        SetTimerToNextTime();
+                    }
+                }
 
                 if (log.IsDebugEnabled)
                 {
