@@ -22,9 +22,9 @@ namespace Torritix.QuickConnect.QcPasswordService.RequestAppliers
 		{
 			get
 			{
-				// A stored value equal to default(T) counts as unset, so the provider is called
-				// again on the next read.
-				if (!EqualityComparer<T>.Default.Equals(t, default(T)))
+				// With a provider, a stored value equal to default(T) counts as unset, so the provider
+				// is called again on the next read.
+				if (tProvider == null || !EqualityComparer<T>.Default.Equals(t, default(T)))
 				{
 					return t;
 				}
