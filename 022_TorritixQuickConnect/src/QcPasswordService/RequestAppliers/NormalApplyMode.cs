@@ -78,7 +78,8 @@ namespace Torritix.QuickConnect.QcPasswordService.RequestAppliers
             // The queued operation is deleted only after the password reached the target, so a
             // failed apply leaves it queued.
             Either<string, IOperationProcessor> commitOperationProcessor = from _a in overrideExtensionsExecutionResults
-                                                                           select CommitOperationProcessor(operationProcessor);
+                                                                           from b in CommitOperationProcessor(operationProcessor)
+                                                                           select b;
 
             // The password is re-encrypted and stored only after the operation is committed. The
             // value that was written, possibly transformed, is what gets stored.
