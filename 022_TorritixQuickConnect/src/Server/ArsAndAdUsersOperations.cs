@@ -327,8 +327,8 @@ namespace Torritix.QuickConnect.Server
             PasswordOperation passwordOperation =
                 oldPassword == null ? PasswordOperation.ResetPassword : PasswordOperation.ChangePassword;
 
-            // Errors are keyed by connection name, so two entries sharing a name make Add throw;
-            // the second throw escapes the per-connection catch and ends the whole loop.
+            // Errors are keyed by connection name; an error for an entry sharing a name
+            // with an earlier one replaces that earlier error.
             errors = new Dictionary<string, string>();
 
             foreach (var connectedSystem in connections)
@@ -353,7 +353,7 @@ namespace Torritix.QuickConnect.Server
                     if (targetConnection == null)
                     {
                         errorMessage = ErrorStrings.CanNotObtainTargetConnection;
-                        errors.Add(connectedSystem.name, errorMessage);
+                        errors[connectedSystem.name] = errorMessage;
                         OnModifyPassword(passwordOperation, targetSystemName,
                             targetObjectId, targetObjectType, errorMessage);
 
@@ -363,7 +363,7 @@ namespace Torritix.QuickConnect.Server
                     if (!targetConnection.PasswordSyncOptions.IsPasswordSyncEnabled)
                     {
                         errorMessage = ErrorStrings.CanNotObtainPasswordConfigurationEntry;
-                        errors.Add(connectedSystem.name, errorMessage);
+                        errors[connectedSystem.name] = errorMessage;
                         OnModifyPassword(passwordOperation, targetSystemName,
                             targetObjectId, targetObjectType, errorMessage);
 
@@ -376,7 +376,7 @@ namespace Torritix.QuickConnect.Server
                     if (targetConnectorInfo == null)
                     {
                         errorMessage = ErrorStrings.CanNotObtainConnectorInfo;
-                        errors.Add(connectedSystem.name, errorMessage);
+                        errors[connectedSystem.name] = errorMessage;
                         OnModifyPassword(passwordOperation, targetSystemName,
                             targetObjectId, targetObjectType, errorMessage);
 
@@ -389,7 +389,7 @@ namespace Torritix.QuickConnect.Server
                         connectedSystem.targetObjectType, out passwordConfigurationEntry))
                     {
                         errorMessage = ErrorStrings.CanNotObtainPasswordConfigurationEntry;
-                        errors.Add(connectedSystem.name, errorMessage);
+                        errors[connectedSystem.name] = errorMessage;
                         OnModifyPassword(passwordOperation, targetSystemName,
                             targetObjectId, targetObjectType, errorMessage);
 
@@ -402,7 +402,7 @@ namespace Torritix.QuickConnect.Server
                     if (targetObject == null)
                     {
                         errorMessage = ErrorStrings.ObjectsNotMapped;
-                        errors.Add(connectedSystem.name, errorMessage);
+                        errors[connectedSystem.name] = errorMessage;
                         OnModifyPassword(passwordOperation, targetSystemName, targetObjectId,
                             targetObjectType, errorMessage);
 
@@ -454,7 +454,7 @@ namespace Torritix.QuickConnect.Server
                 catch (Exception ex)
                 {
                     errorMessage = Utils.BuildExceptionMessage(ex);
-                    errors.Add(connectedSystem.name, errorMessage);
+                    errors[connectedSystem.name] = errorMessage;
                 }
 
                 // Fires once per processed connection on success and on caught exceptions, with a
