@@ -7,6 +7,7 @@ namespace Torritix.QuickConnect.Server
     using NLog;
     using System;
     using System.Collections.Generic;
+    using System.Linq;
 
     /// <summary>
     /// Shares one connector per set of connection parameters between jobs, counting users and
@@ -25,34 +26,34 @@ namespace Torritix.QuickConnect.Server
             ConnectionParametersContainer cpc = new ConnectionParametersContainer(connConfig.ConnectionParameters);
             QcConnectorContainer qcc;
 
-            // The lookup runs outside syncObject, so it can race with a removal in
-            // ReturnBackConnectorInstance and hand out a connector that is about to be
-            // disconnected.
-            bool found = Connectors.CacheDictionary.TryGetValue(cpc, out qcc);
-
-            if (found)
+            // The lookup and the AddRef run under syncObject, so they cannot interleave with a
+            // removal in ReturnBackConnectorInstance.
+            lock (this.syncObject)
             {
-                connector = qcc.Connector;
+                bool found = Connectors.CacheDictionary.TryGetValue(cpc, out qcc);
 
-                lock (this.syncObject)
+                if (found)
                 {
+                    connector = qcc.Connector;
+
                     long refCount = qcc.AddRef();
                     log.Debug("(TryGetConnectorInstance) ConnectorId: {0}, ConnName: {1}, refCount: {2}", connConfig.ConnectorId, connConfig.Name, refCount);
                 }
-            }
 
-            return found;
+                return found;
+            }
         }
 
         public bool ReturnBackConnectorInstance(Connection connConfig, IQcConnector connector)
         {
             ConnectionParametersContainer cpc = new ConnectionParametersContainer(connConfig.ConnectionParameters);
             QcConnectorContainer qcc;
-            bool found = Connectors.CacheDictionary.TryGetValue(cpc, out qcc);
 
-            if (found)
+            lock (this.syncObject)
             {
-                lock (this.syncObject)
+                bool found = Connectors.CacheDictionary.TryGetValue(cpc, out qcc);
+
+                if (found)
                 {
                     long refCount = qcc.Release();
                     log.Debug("(ReturnBackConnectorInstance) ConnectorId: {0}, ConnName: {1}, refCount: {2}", connConfig.ConnectorId, connConfig.Name, refCount);
@@ -67,9 +68,9 @@ namespace Torritix.QuickConnect.Server
                         log.Debug("Released!");
                     }
                 }
-            }
 
-            return found;
+                return found;
+            }
         }
 
         public bool PutConnectorInstance(Connection connConfig, IQcConnector connector)
@@ -135,9 +136,8 @@ namespace Torritix.QuickConnect.Server
         }
 
         /// <summary>
-        /// Equal when both hold the same parameter names and equal plain values; a parameter
-        /// encrypted on either side is matched by name only, so its value never tells two entries
-        /// apart.
+        /// Equal when both hold the same parameter names and equal values; encrypted parameters
+        /// are compared by their encrypted bytes, since their Value is only a mask.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -163,7 +163,8 @@ namespace Torritix.QuickConnect.Server
                 IConnectionParameter param2 = this.ConnectionParameters[name];
                 // String != compares by value, so two separately built collections with the same
                 // text count as equal.
-                if (!param2.IsEncrypted && !param.IsEncrypted && param2.Value != param.Value)
+                if (param2.IsEncrypted != param.IsEncrypted || param2.Value != param.Value
+                    || (param.IsEncrypted && !((ConnectionParameter)param).EncryptedValue.SequenceEqual(((ConnectionParameter)param2).EncryptedValue)))
                 {
                     return false;
                 }
@@ -173,8 +174,7 @@ namespace Torritix.QuickConnect.Server
         }
 
         /// <summary>
-        /// Only the count is hashed, since values are not part of equality for encrypted
-        /// parameters; equal objects always hash alike, but every set of the same size falls into
+        /// Only the count is hashed; equal objects always hash alike, but every set of the same size falls into
         /// one bucket.
         /// </summary>
         public override int GetHashCode()
