@@ -97,7 +97,8 @@ namespace Torritix.QuickConnect.Server.Calculators
             }
 
             // Use "Any" because the filter must be at least a logical OR of each of the advanced mode filters.
-            return this.filter.Any(subFilter => this.MeetSubFilter(subFilter, entry)); 
+            return ((this.filter.Count == 0) && (this.filter.ExplIncludeAnchors.Count == 0))
+                || this.filter.Any(subFilter => this.MeetSubFilter(subFilter, entry));
         }
 
 
@@ -129,7 +130,8 @@ namespace Torritix.QuickConnect.Server.Calculators
             }
 
             // Use "Any" because the filter must be at least a logical OR of each of the advanced mode filters.
-            return this.filter.Any(subFilter => this.MeetSubFilter(subFilter, operation));
+            return ((this.filter.Count == 0) && (this.filter.ExplIncludeAnchors.Count == 0))
+                || this.filter.Any(subFilter => this.MeetSubFilter(subFilter, operation));
         }
 
 
