@@ -269,7 +269,7 @@ namespace Torritix.QuickConnect.Server.Calculators
 
                 if (targetOperationValues.Any())
                 {
-                    this.operationDetailsKeeper.KeepReferenceOperationValues(operation, sourceAttributeName, targetOperationValues);
+                    this.operationDetailsKeeper.KeepBackSyncReferenceOperationValues(operation, sourceAttributeName, targetOperationValues);
                     updatedRefAttributes.Add(sourceAttributeName);
                 }
 
