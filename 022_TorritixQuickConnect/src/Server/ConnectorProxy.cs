@@ -139,7 +139,15 @@ namespace Torritix.QuickConnect.Server
 
             try
             {
+                // The Closing handler stays hooked, so the session's channels are still released
+                // when the client channel closes.
+                var closingChannel = commObj;
                 CloseConnector();
+                if (closingChannel != null)
+                {
+                    commObj = closingChannel;
+                    commObj.Closing += CommObjClosing;
+                }
             }
             finally
             {
