@@ -206,7 +206,7 @@ namespace Torritix.QuickConnect.Server.Execution.MappingExecution
                         {
                             // Create shared substorages and compile a list of the valid ones.
                             var sharedMappingSettingsCollection = RunConfiguration.LinkedTypesPairConfiguration.SharedMappingSettingsCollection;
-                            sharedMappingSubStorages = new ISharedMappingSubStorage[sharedMappingSettingsCollection.Count];
+                            var storages = new ISharedMappingSubStorage[sharedMappingSettingsCollection.Count];
                             for (int i = 0; i < sharedMappingSettingsCollection.Count; ++i)
                             {
                                 SharedMappingSettings currentSharedMappingSettings = sharedMappingSettingsCollection[i];
@@ -214,9 +214,11 @@ namespace Torritix.QuickConnect.Server.Execution.MappingExecution
                                 ISharedMappingSubStorage currentSharedMappingSubStorage = null;
                                 if (MappingStorageManager.TryGetSharedMappingSubStorage(currentSharedMappingSettings, out currentSharedMappingSubStorage))
                                 {
-                                    sharedMappingSubStorages[i] = currentSharedMappingSubStorage;
+                                    storages[i] = currentSharedMappingSubStorage;
                                 }
                             }
+
+                            sharedMappingSubStorages = storages;
                         }
                     }
                 }
