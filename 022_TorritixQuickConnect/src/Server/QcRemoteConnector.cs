@@ -266,9 +266,9 @@ namespace Torritix.QuickConnect.Server
                 default:
                     throw new InvalidOperationException("not supported request type.");
             }
-            // Unlike the other provisioning calls, the result here is returned without
-            // ConvertFromConnectorToEngine.
-            return this._remoteConnectorProxy.ModifyObject(ConnectorDecryptionHelper.ConvertFromEngineToConnector(targetObject), remoteRequest, attributesToLoad.ToList());
+            // As with the other provisioning calls, the result is converted back before it
+            // reaches the engine.
+            return ConnectorDecryptionHelper.ConvertFromConnectorToEngine(this._remoteConnectorProxy.ModifyObject(ConnectorDecryptionHelper.ConvertFromEngineToConnector(targetObject), remoteRequest, attributesToLoad.ToList()));
         }
 
         public SystemEntry Move(SystemEntry targetObject, IMoveRequest request, QcAttributeNameCollection attributesToLoad)
