@@ -306,8 +306,8 @@ namespace Torritix.QuickConnect.Server.SingleObjectOperations
 					string sourceObjectType = pair.ObjectType[sourceConnection.Id];
 					string targetObjectType = pair.ObjectType[targetConnection.Id];
 
-					// When source filtering is on, target filtering is not checked for any pair;
-					// the two filters are never combined.
+					// Source and target filtering are both checked for every pair; a pair is
+					// ignored when either filter ignores it.
 					if (options.IgnoredSourceTypesEnabled)
 					{
 						bool sourceTypeIgnored = options.IgnoredSourceTypes.Contains(sourceObjectType);
@@ -319,7 +319,7 @@ namespace Torritix.QuickConnect.Server.SingleObjectOperations
 							ignoredTypesPairIds.Add(pair.Id);
 						}
 					}
-					else if (options.IgnoredTargetTypesEnabled)
+					if (options.IgnoredTargetTypesEnabled)
 					{
 						bool targetTypeIgnored = options.IgnoredTargetTypes.Contains(targetObjectType);
 						if ((targetTypeIgnored && !options.InvertIgnoredTargetTypes) ||
