@@ -128,11 +128,19 @@ namespace Torritix.QuickConnect.ServiceModel
             // Arguments
             if (reader.ReadToFollowing("AccountControlConfigurationEntry"))
             {
-                // The loop never stops at the closing tag of this entry, so it reads on to the end
-                // of the reader and any later element with one of these names overwrites the
-                // value.
+                // The loop stops at the closing tag of this entry and then moves past the closing
+                // tag of the enclosing element, so later content is left for the caller.
                 while (reader.Read())
                 {
+                    if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "AccountControlConfigurationEntry")
+                    {
+                        reader.Read();
+                        if (reader.MoveToContent() == XmlNodeType.EndElement)
+                        {
+                            reader.ReadEndElement();
+                        }
+                        break;
+                    }
                     // Only element nodes are matched; text, whitespace and end tags are skipped by
                     // the next Read call.
                     if (reader.NodeType == XmlNodeType.Element)
