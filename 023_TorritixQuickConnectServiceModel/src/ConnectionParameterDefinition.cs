@@ -111,13 +111,19 @@ namespace Torritix.QuickConnect.ServiceModel
         public void ReadXml(XmlReader reader)
         {
             // Arguments
+            int startDepth = reader.Depth;
             if (reader.ReadToFollowing("ConnectionParameterDefinition"))
             {
-                // As with the other entries, this loop reads to the end of the reader, so a later
-                // ConnectionParameterDefinition element in the same stream overwrites these
-                // fields.
+                // This loop reads up to the end element at the starting depth, so a later
+                // ConnectionParameterDefinition element in the same stream is left for the
+                // caller.
                 while (reader.Read())
                 {
+                    if (reader.NodeType == XmlNodeType.EndElement && reader.Depth == startDepth)
+                    {
+                        reader.Read();
+                        break;
+                    }
                     if (reader.NodeType == XmlNodeType.Element)
                     {
                         if (reader.Name == "Name")
