@@ -37,12 +37,19 @@ namespace Torritix.QuickConnect.ServiceModel
 
 
         /// <summary>
-        /// Reads to the end of the input and takes any ImplementationDll or ImplementationType
-        /// element at any depth. A repeated element overwrites the earlier value.
+        /// Reads the current element and takes any ImplementationDll or ImplementationType
+        /// element nested within it. A repeated element overwrites the earlier value.
         /// </summary>
         public void ReadXml(XmlReader reader)
         {
-            while (reader.Read())
+            if (reader.MoveToContent() == XmlNodeType.Element && reader.IsEmptyElement)
+            {
+                reader.Read();
+                return;
+            }
+
+            int depth = reader.Depth;
+            while (reader.Read() && reader.Depth > depth)
             {
                 if (reader.NodeType == XmlNodeType.Element)
                 {
@@ -56,12 +63,17 @@ namespace Torritix.QuickConnect.ServiceModel
                     }
                 }
             }
+
+            if (reader.NodeType == XmlNodeType.EndElement && reader.Depth == depth)
+            {
+                reader.Read();
+            }
         }
 
 
         /// <summary>
-        /// Writes bare child elements without a wrapper element. ReadXml does not need a wrapper,
-        /// so the round trip still works.
+        /// Writes bare child elements without a wrapper element. The serializer supplies the wrapper
+        /// that ReadXml reads, so the round trip still works.
         /// </summary>
         public void WriteXml(XmlWriter writer)
         {
