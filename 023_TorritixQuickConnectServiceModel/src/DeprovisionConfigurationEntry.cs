@@ -39,12 +39,19 @@ namespace Torritix.QuickConnect.ServiceModel
 
 		public void ReadXml(System.Xml.XmlReader reader)
 		{
-			// Reads from the next DeprovisionConfigurationEntry element to the end of the reader;
+			// Reads the next DeprovisionConfigurationEntry element up to its end element;
 			// if the element is absent nothing changes.
+			int wrapperDepth = reader.NodeType == System.Xml.XmlNodeType.Element ? reader.Depth : -1;
 			if (reader.ReadToFollowing("DeprovisionConfigurationEntry"))
 			{
-				while (reader.Read())
+				int depth = reader.Depth;
+				bool isEmpty = reader.IsEmptyElement;
+				while (!isEmpty && reader.Read())
 				{
+					if (reader.NodeType == System.Xml.XmlNodeType.EndElement && reader.Depth == depth)
+					{
+						break;
+					}
 					if (reader.NodeType == System.Xml.XmlNodeType.Element)
 					{
 						if (reader.Name == "ObjectType")
@@ -57,6 +64,11 @@ namespace Torritix.QuickConnect.ServiceModel
                             this.deprovisionAttr = reader.ReadString();
                         }
 					}
+				}
+				reader.Read();
+				if (reader.NodeType == System.Xml.XmlNodeType.EndElement && reader.Depth == wrapperDepth)
+				{
+					reader.Read();
 				}
 			}
 		}
