@@ -17,9 +17,13 @@ namespace Torritix.QuickConnect.ServiceModel.Internal.Cert
             chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
             chain.ChainPolicy.ExtraStore.Add(rootCertificate);
 
-            // The result of Build is ignored; acceptance rests only on the two checks below, chain
-            // length and the thumbprint of the top element.
+            // Any chain status other than the bundled root being untrusted by the machine rejects
+            // the certificate; the two checks below then confirm chain length and the top element.
             chain.Build(certificate);
+            if (chain.ChainStatus.Any(s => s.Status != X509ChainStatusFlags.NoError && s.Status != X509ChainStatusFlags.UntrustedRoot))
+            {
+                throw new SecurityTokenValidationException("Certificate is not recognized as valid");
+            }
 
             // A single element means the chain stopped at the presented certificate itself, so no
             // issuer was found.
