@@ -155,9 +155,9 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
         {
             // substract 1 so it could match the indexes of list not sequence
             number1 = number1 - 1;
-            // The limit is number1 <= totalStepsCount, so the index equal to totalStepsCount can
-            // still be added; for 10 steps, "11" gives index 10.
-            while (number1 <= number2 - 1 && number1 <= totalStepsCount)
+            // The limit is number1 < totalStepsCount, so only indexes inside the step list are
+            // added; for 10 steps, "11" adds nothing.
+            while (number1 <= number2 - 1 && number1 < totalStepsCount)
             {
                 res.Add(number1++);
             }
