@@ -149,15 +149,26 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
         }
 
         /// <summary>
-        /// Reads every element until the reader runs out, dispatching on element name and ignoring
-        /// names it does not know. Later elements overwrite earlier ones with the same tag or
-        /// objectType key, keys compared case-insensitively. The loop does not stop at the end of
-        /// mappingRunConfig, so any elements that follow in the same reader are also consumed.
+        /// Reads every element up to the end of the element the reader starts on, dispatching on
+        /// element name and ignoring names it does not know. Later elements overwrite earlier ones
+        /// with the same tag or objectType key, keys compared case-insensitively. The loop stops
+        /// after that end element, so any elements that follow in the same reader are left unread.
         /// </summary>
         public void ReadXml(XmlReader reader)
         {
+            int startDepth = reader.Depth;
+            if (reader.NodeType == XmlNodeType.Element && reader.IsEmptyElement)
+            {
+                reader.Read();
+                return;
+            }
             while (reader.Read())
             {
+                if (reader.NodeType == XmlNodeType.EndElement && reader.Depth == startDepth)
+                {
+                    reader.Read();
+                    break;
+                }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
                     switch (reader.Name)
