@@ -103,8 +103,19 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
         /// </summary>
         public void ReadXml(XmlReader reader)
         {
+            int depth = reader.Depth;
+            if (reader.IsEmptyElement)
+            {
+                reader.Read();
+                return;
+            }
             while (reader.Read())
             {
+                if (reader.NodeType == XmlNodeType.EndElement && reader.Depth == depth)
+                {
+                    reader.Read();
+                    break;
+                }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
                     switch (reader.Name)
@@ -132,7 +143,7 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
             // Both forms are written as Base64, so the XML never holds the plain text directly.
             if (_isEncrypted)
             {
-                writer.WriteString(Convert.ToBase64String(_encryptedValue));
+                writer.WriteString(Convert.ToBase64String(_encryptedValue ?? new byte[0]));
             }
             else
             {
