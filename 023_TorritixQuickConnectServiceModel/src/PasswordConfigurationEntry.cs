@@ -96,10 +96,16 @@ namespace Torritix.QuickConnect.ServiceModel
             // Arguments
             if (reader.ReadToFollowing("PasswordConfigurationEntry"))
             {
-                // The loop has no stop at the end tag, so it consumes the rest of the reader and
-                // the last matching element wins.
+                // The loop stops at the end tag of the entry, then consumes the end tag of the
+                // enclosing element, if any.
                 while (reader.Read())
                 {
+                    if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "PasswordConfigurationEntry")
+                    {
+                        reader.Read();
+                        if (reader.MoveToContent() == XmlNodeType.EndElement) reader.ReadEndElement();
+                        break;
+                    }
                     if (reader.NodeType == XmlNodeType.Element)
                     {
                         if (reader.Name == "ObjectType")
