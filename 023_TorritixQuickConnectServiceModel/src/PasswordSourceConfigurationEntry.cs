@@ -30,17 +30,19 @@ namespace Torritix.QuickConnect.ServiceModel
 
 		public void ReadXml(System.Xml.XmlReader reader)
 		{
-            // Like the deprovision entry, it reads to the end of the reader and the last
+            // It reads to the end of the enclosing element and the last
             // ObjectType element wins.
+            int depth = reader.Depth;
             if (reader.ReadToFollowing("PasswordSourceConfigurationEntry"))
 			{
-				while (reader.Read())
+				while (reader.Read() && reader.Depth > depth)
 				{
 					if (reader.NodeType == System.Xml.XmlNodeType.Element && reader.Name == "ObjectType")
 					{
 						this.objectType = reader.ReadString();
 					}
 				}
+				reader.Read();
 			}
 		}
 
