@@ -188,8 +188,8 @@ namespace Torritix.QuickConnect.ServiceModel
                 if (objCounterDescriptor != null && objCounterDescriptor.ConnectionId != connectionId)
                 {
                     var proposedCounter = runSummary.WorkflowStepRunCounters.MappedObjects1;
-                    var proposedObjCounterDescriptor =
-                        proposedCounter.InternalCounter.Descriptor as ObjectsCounterDescriptor;
+                    var proposedObjCounterDescriptor = proposedCounter != null && proposedCounter.InternalCounter != null
+                        ? proposedCounter.InternalCounter.Descriptor as ObjectsCounterDescriptor : null;
                     // The switch needs an exact ConnectionId match on the alternate descriptor. A
                     // descriptor of another type yields null from the cast, and the primary
                     // counter stays.
@@ -223,8 +223,8 @@ namespace Torritix.QuickConnect.ServiceModel
                 if (objCounterDescriptor != null && objCounterDescriptor.ConnectionId != connectionId)
                 {
                     var proposedCounter = runSummary.WorkflowStepRunCounters.ObjectsToMap1;
-                    var proposedObjCounterDescriptor =
-                        proposedCounter.InternalCounter.Descriptor as ObjectsCounterDescriptor;
+                    var proposedObjCounterDescriptor = proposedCounter != null && proposedCounter.InternalCounter != null
+                        ? proposedCounter.InternalCounter.Descriptor as ObjectsCounterDescriptor : null;
                     if (proposedObjCounterDescriptor != null && proposedObjCounterDescriptor.ConnectionId == connectionId)
                     {
                         counter = proposedCounter;
@@ -255,8 +255,8 @@ namespace Torritix.QuickConnect.ServiceModel
                 if (objCounterDescriptor != null && objCounterDescriptor.ConnectionId != connectionId)
                 {
                     var proposedCounter = runSummary.WorkflowStepRunCounters.ObjectsMappedInThisRun1;
-                    var proposedObjCounterDescriptor =
-                        proposedCounter.InternalCounter.Descriptor as ObjectsCounterDescriptor;
+                    var proposedObjCounterDescriptor = proposedCounter != null && proposedCounter.InternalCounter != null
+                        ? proposedCounter.InternalCounter.Descriptor as ObjectsCounterDescriptor : null;
                     if (proposedObjCounterDescriptor != null && proposedObjCounterDescriptor.ConnectionId == connectionId)
                     {
                         counter = proposedCounter;
