@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -22,6 +23,11 @@ namespace Torritix.QuickConnect.UI.UICommon.CommonControls
         {
             Size resizedSize = base.MeasureOverride(availableSize);
 
+            if (Child == null)
+            {
+                return resizedSize;
+            }
+
             // This picks only the clip size; the desired size returned is still the measured one.
             Size resizedSizeToUse = UseAllAvailableSpace ? availableSize : resizedSize;
 
@@ -30,7 +36,7 @@ namespace Torritix.QuickConnect.UI.UICommon.CommonControls
                 RectangleGeometry geometry = new RectangleGeometry() { RadiusX = CornerRadius.TopLeft, RadiusY = CornerRadius.TopLeft };
 
                 // E.g. 100x40 gives a clip at (1,1) sized 98x38.
-                geometry.Rect = new Rect(new Point(1, 1), new Size(resizedSizeToUse.Width - 2, resizedSizeToUse.Height - 2));
+                geometry.Rect = new Rect(new Point(1, 1), new Size(Math.Max(0, resizedSizeToUse.Width - 2), Math.Max(0, resizedSizeToUse.Height - 2)));
 
                 Child.Clip = geometry;
             }
