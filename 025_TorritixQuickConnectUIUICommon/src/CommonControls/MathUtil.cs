@@ -49,8 +49,8 @@ namespace Torritix.QuickConnect.UI.UICommon.CommonControls
             int num = 0;
             if (!Int32.TryParse(newNum, out num))
             {
-                // Text that cannot be parsed, including null, returns 0 directly without clamping.
-                return 0;
+                // Text that cannot be parsed, including null, is treated as 0 and clamped.
+                return ValidateNumber(0, minValue, maxValue);
             }
 
             return ValidateNumber(num, minValue, maxValue);
