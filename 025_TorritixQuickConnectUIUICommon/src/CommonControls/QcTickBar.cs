@@ -30,7 +30,7 @@ namespace Torritix.QuickConnect.UI.UICommon.CommonControls
             {
                 case TickBarPlacement.Left:
                     {
-                        size.Height = size.Height - ReservedSpace;
+                        size.Height = size.Height > ReservedSpace ? size.Height - ReservedSpace : 0.0;
                         // Left ticks run leftwards from the right edge, so the tick length is
                         // negative.
                         dMin = -size.Width;
@@ -51,7 +51,7 @@ namespace Torritix.QuickConnect.UI.UICommon.CommonControls
                 case TickBarPlacement.Right:
                     {
                         x *= -1;
-                        size.Height = size.Height - ReservedSpace;
+                        size.Height = size.Height > ReservedSpace ? size.Height - ReservedSpace : 0.0;
                         // Right ticks run rightwards from the left edge.
                         dMin = size.Width;
 
