@@ -20,14 +20,20 @@ namespace Torritix.QuickConnect.UI.UICommon.Helpers
             new FrameworkPropertyMetadata(new SolidColorBrush(Color.FromArgb(255, 40, 40, 40)),
             FrameworkPropertyMetadataOptions.AffectsRender, new PropertyChangedCallback(OnContentPresenterForegroundChanged)));
 
+        public static DependencyProperty ListViewColumnsSpaceAddProperty = DependencyProperty.RegisterAttached(
+            "ListViewColumnsSpaceAdd",
+            typeof(bool),
+            typeof(UIElementsAttachedProperties),
+            new FrameworkPropertyMetadata(false));
+
         public static void SetListViewColumnsSpaceAdd(FrameworkElement fe, bool space)
         {
-            fe.SetValue(ContentPresenterForegroundProperty, space);
+            fe.SetValue(ListViewColumnsSpaceAddProperty, space);
         }
 
         public static bool GetListViewColumnsSpaceAdd(DependencyObject target)
         {
-            return (bool)target.GetValue(ContentPresenterForegroundProperty);
+            return (bool)target.GetValue(ListViewColumnsSpaceAddProperty);
         }
 
         public static void SetContentPresenterForeground(FrameworkElement fe, System.Windows.Media.Brush brush)
