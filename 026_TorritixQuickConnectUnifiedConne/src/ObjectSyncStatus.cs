@@ -10,6 +10,10 @@ namespace Torritix.QuickConnect.UnifiedConnectorModel
   /// </summary>
   public class ObjectSyncStatus : IXmlSerializable
   {
+    private ObjectSyncStatus()
+    {
+    }
+
     public ObjectSyncStatus( SystemEntry sourceObject, SyncStatusType statusType )
       : this( sourceObject, statusType, null )
     {
@@ -61,26 +65,59 @@ namespace Torritix.QuickConnect.UnifiedConnectorModel
     }
 
     /// <summary>
-    /// Fields are copied from the deserialized instance. If the result is not an ObjectSyncStatus,
-    /// the current values stay unchanged.
+    /// Fields are read from their child elements. Fields without an element
+    /// keep their current values.
     /// </summary>
     public void ReadXml( XmlReader reader )
     {
-      var serializer = new XmlSerializer( typeof( ObjectSyncStatus ) ) ;
-      var status = serializer.Deserialize( reader ) as ObjectSyncStatus ;
+      bool isEmpty = reader.IsEmptyElement ;
+      reader.ReadStartElement() ;
+      if( isEmpty )
+        return ;
 
-      if( status != null )
+      reader.MoveToContent() ;
+      while( reader.NodeType == XmlNodeType.Element )
       {
-        Object = status.Object ;
-        StatusType = status.StatusType ;
-        ErrorMessage = status.ErrorMessage ;
+        switch( reader.LocalName )
+        {
+          case "StatusType":
+            StatusType = ( SyncStatusType )Enum.Parse( typeof( SyncStatusType ), reader.ReadElementContentAsString() ) ;
+            break ;
+          case "ErrorMessage":
+            ErrorMessage = reader.ReadElementContentAsString() ;
+            break ;
+          case "Object":
+            if( reader.IsEmptyElement )
+            {
+              reader.Skip() ;
+              break ;
+            }
+            reader.ReadStartElement() ;
+            reader.MoveToContent() ;
+            Object = ( SystemEntry )new XmlSerializer( typeof( SystemEntry ) ).Deserialize( reader ) ;
+            reader.MoveToContent() ;
+            reader.ReadEndElement() ;
+            break ;
+          default:
+            reader.Skip() ;
+            break ;
+        }
+        reader.MoveToContent() ;
       }
+      reader.ReadEndElement() ;
     }
 
     public void WriteXml( XmlWriter writer )
     {
-      var serializer = new XmlSerializer( typeof( ObjectSyncStatus ) ) ;
-      serializer.Serialize( writer, this ) ;
+      writer.WriteElementString( "StatusType", StatusType.ToString() ) ;
+      if( ErrorMessage != null )
+        writer.WriteElementString( "ErrorMessage", ErrorMessage ) ;
+      if( Object != null )
+      {
+        writer.WriteStartElement( "Object" ) ;
+        new XmlSerializer( typeof( SystemEntry ) ).Serialize( writer, Object ) ;
+        writer.WriteEndElement() ;
+      }
     }
   }
 }
