@@ -106,8 +106,15 @@ namespace Torritix.QuickConnect.UnifiedConnectorModel
         /// <param name="reader">The reader.</param>
         public void ReadXml(XmlReader reader)
         {
-            // Reads to the end of the reader. The systemEntry attributes are taken from whichever
-            // element is seen.
+            // Reads to the end of the current element, or of the reader when it is not on an element.
+            // The systemEntry attributes are taken from whichever element is seen.
+            XmlReader outer = reader;
+            bool scoped = outer.NodeType == XmlNodeType.Element;
+            if (scoped)
+            {
+                reader = outer.ReadSubtree();
+            }
+
             while (reader.Read())
             {
                 if (reader.NodeType == XmlNodeType.Element)
@@ -150,6 +157,12 @@ namespace Torritix.QuickConnect.UnifiedConnectorModel
                             break;
                     }
                 }
+            }
+
+            if (scoped)
+            {
+                reader.Close();
+                outer.Read();
             }
         }
 
