@@ -27,6 +27,10 @@ namespace JalneBex.Common.Configuration
         public void MoveRule(int oldIndex, int newIndex)
         {
             var rule = this[oldIndex];
+            if (newIndex < 0 || newIndex >= Count)
+            {
+                throw new ArgumentOutOfRangeException("newIndex");
+            }
             RemoveItem(oldIndex);
             InsertItem(newIndex, rule);
         }
