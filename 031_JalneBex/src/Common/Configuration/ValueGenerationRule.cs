@@ -128,7 +128,15 @@ namespace JalneBex.Common.Configuration
             var rule = this[oldIndex];
 
             this.RemoveItem(oldIndex);
-            this.InsertItem(newIndex, rule);
+            try
+            {
+                this.InsertItem(newIndex, rule);
+            }
+            catch
+            {
+                this.InsertItem(oldIndex, rule);
+                throw;
+            }
 		}
 
 		public void MoveRuleDown(int ruleIndex)
