@@ -9,14 +9,14 @@ namespace JalneBex.Common
     public static class CopyOnWrite
     {
         /// <summary>
-        /// Copies the entries instead of emptying them, so the dictionary keeps its contents after
-        /// this call.
+        /// Swaps in a new empty dictionary, so readers holding the old instance still see its
+        /// contents.
         /// </summary>
         public static void Clear<K, V>(ref Dictionary<K, V> dictionary)
         {
             // Passing the comparer keeps the key matching rules, e.g. case-insensitive keys, in
             // the copy.
-            Dictionary<K, V> copy = new Dictionary<K, V>(dictionary, dictionary.Comparer);
+            Dictionary<K, V> copy = new Dictionary<K, V>(dictionary.Comparer);
             dictionary = copy;
         }
 
