@@ -13,6 +13,7 @@ namespace JalneBex.Common
     {
         private static Dictionary<Type, DataContractSerializer> serializers;
         private static XmlWriterSettings writerSettings;
+        private static readonly object serializersLock = new object();
 
         static DataContractSerializationTools()
         {
@@ -58,7 +59,14 @@ namespace JalneBex.Common
         /// </summary>
         public static T Copy<T>(T t)
         {
-            return Deserialize<T>(Serialize<T>(t));
+            DataContractSerializer serializer = PrepareSerializer(t == null ? typeof(T) : t.GetType());
+            using (StringReader stringReader = new StringReader(Serialize<T>(t)))
+            {
+                using (XmlReader xmlReader = XmlReader.Create(stringReader))
+                {
+                    return (T)serializer.ReadObject(xmlReader);
+                }
+            }
         }
 
         private static DataContractSerializer PrepareSerializer(Type t)
@@ -68,7 +76,7 @@ namespace JalneBex.Common
             // wins.
             if (!serializers.ContainsKey(t))
             {
-                lock (serializers)
+                lock (serializersLock)
                 {
                     CopyOnWrite.SetValue(ref serializers, t, new DataContractSerializer(t));
                 }
