@@ -83,6 +83,10 @@ namespace JalneBex.Common
                     {
                         break;
                     }
+                    if (enumerator.Current == null)
+                    {
+                        continue;
+                    }
                     if (WaitHandle.WaitAny(waitReleaseAndStopHandles) != 0)
                     {
                         context.buffer[index++] = enumerator.Current;
