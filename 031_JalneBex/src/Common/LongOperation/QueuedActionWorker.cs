@@ -98,15 +98,19 @@ namespace JalneBex.Common.LongOperation
             // Stops first so the worker loop ends after its current item; the wait below would
             // otherwise block until the queue drained.
             workerOperation.Stop();
+            IAsyncResult state;
             lock(this)
             {
-                if (threadState != null)
+                state = threadState;
+            }
+            if (state != null)
+            {
+                // Waits outside the lock, which the worker and OnActionComplete also take.
+                state.AsyncWaitHandle.WaitOne();
+                state.AsyncWaitHandle.Close();
+                lock(this)
                 {
-                    // Waits while holding the lock, which OnActionComplete also takes, so
-                    // completion can only clear threadState after Close has cleared it.
-                    threadState.AsyncWaitHandle.WaitOne();
-                    threadState.AsyncWaitHandle.Close();
-                    threadState = null;
+                    if (threadState == state) threadState = null;
                 }
             }
         }
