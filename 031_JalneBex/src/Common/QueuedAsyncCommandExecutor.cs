@@ -51,7 +51,14 @@ namespace JalneBex.Common
                 foreach (T command in GetCommandsCopy())
                 {
                     // An exception from a command ends the worker thread.
-                    commandExecutor(command);
+                    try
+                    {
+                        commandExecutor(command);
+                    }
+                    catch (Exception)
+                    {
+                        return;
+                    }
                 }
             }
         }
