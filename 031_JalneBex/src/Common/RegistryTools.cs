@@ -35,7 +35,7 @@ namespace JalneBex.Common
             {
                 if (key != null)
                 {
-                    key.SetValue(option, value);
+                    key.SetValue(option, ToRegistryValue(value));
                 }
             }
         }
@@ -86,7 +86,7 @@ namespace JalneBex.Common
                         // A null value removes the registry value, so the next read returns the
                         // item's default.
                         if (value != null)
-                            key.SetValue(item.Name, value);
+                            key.SetValue(item.Name, ToRegistryValue(value));
                         else
                             key.DeleteValue(item.Name, false);
                     }
@@ -101,6 +101,13 @@ namespace JalneBex.Common
                 if (key != null)
                     key.Close();
             }
+        }
+
+        private static object ToRegistryValue(object value)
+        {
+            if (value is double || value is float || value is decimal)
+                return ((IFormattable)value).ToString(null, CultureInfo.InvariantCulture);
+            return value;
         }
 
         /// <summary>
