@@ -167,8 +167,8 @@ namespace JalneBex.Common.SecurityUtils
 
             // Create the securityIdentifier and referencedDomainName values
             referencedDomainName = new StringBuilder(unrefDomNameSize);
-            // The SID buffer comes from AllocHGlobal, yet it is handed to FreeSid. A non-zero
-            // return from FreeSid is treated as a failure.
+            // The SID buffer comes from AllocHGlobal and is released with FreeHGlobal, which
+            // reports no result, so bufProt stays zero.
             securityIdentifier = Marshal.AllocHGlobal(securityIdentifierSize);
             
             // Make the call to get the securityIdentifier
@@ -179,7 +179,7 @@ namespace JalneBex.Common.SecurityUtils
             if (!retVal)
             {
                 error = Marshal.GetLastWin32Error();
-                bufProt = FreeSid(securityIdentifier);
+                Marshal.FreeHGlobal(securityIdentifier);
 
                 if (bufProt != IntPtr.Zero)
                     error = Marshal.GetLastWin32Error();
@@ -209,7 +209,7 @@ namespace JalneBex.Common.SecurityUtils
             {
                 // We need to uninitialize everything before exiting the function
                 uint lastPInvokeError = LsaNtStatusToWinError(resultPolicy);
-                bufProt = FreeSid(securityIdentifier);
+                Marshal.FreeHGlobal(securityIdentifier);
 
                 if (bufProt != IntPtr.Zero)
                     lastPInvokeError = (uint)Marshal.GetLastWin32Error();
@@ -233,7 +233,7 @@ namespace JalneBex.Common.SecurityUtils
             uint closePolicyResult = LsaClose(LsaHandle);
             uint errorCode;
 
-            bufProt = FreeSid(securityIdentifier);
+            Marshal.FreeHGlobal(securityIdentifier);
             if (bufProt != IntPtr.Zero)
             {
                 errorCode = (uint)Marshal.GetLastWin32Error();
