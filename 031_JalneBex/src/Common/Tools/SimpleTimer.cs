@@ -59,6 +59,7 @@ namespace JalneBex.Common.Tools
         public void Stop()
         {
             timer.Stop();
+            Interlocked.CompareExchange(ref syncPoint, 0, 1);
         }
 
         public void Close()
