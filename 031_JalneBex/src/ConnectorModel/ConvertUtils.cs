@@ -101,12 +101,12 @@ namespace JalneBex.ConnectorModel
                     continue;
                 }
 
-                i++;
-                if (i < s.Length)
+                if (i + 1 < s.Length)
                 {
-                    char nextChar = s[i];
+                    char nextChar = s[i + 1];
                     if (char.IsSurrogatePair(ch, nextChar))
                     {
+                        i++;
                         int utf = char.ConvertToUtf32(ch, nextChar);
                         if ((utf >= 0x10000) && (utf <= 0x10FFFF))
                         {
