@@ -276,6 +276,8 @@ namespace JalneBex.ConnectorModel
             // Reads until the end tag of qcAttributeCollection and ignores elements it does not
             // know. Entries read in are added to whatever the collection already holds, and a
             // later duplicate name wins.
+            if (reader.NodeType == XmlNodeType.Element && reader.Name == "qcAttributeCollection" && reader.IsEmptyElement)
+                return;
             while (reader.Read()) {
                 switch (reader.NodeType) {
                     case XmlNodeType.Element:
@@ -287,6 +289,10 @@ namespace JalneBex.ConnectorModel
                                 Add(attr);
                                 break;
                             }
+                            case "qcAttributeCollection":
+                                if (reader.IsEmptyElement)
+                                    return;
+                                break;
                         }
 
                         break;
