@@ -46,13 +46,24 @@ namespace JalneBex.Counters
 		}
 
 		/// <summary>
-		/// Reads every element to the end of the input instead of stopping at the closing counters
-		/// tag, so content after the counters element is read as well.
+		/// Reads elements up to and including the end tag of the element the reader starts on, so
+		/// content after it is left for the caller.
 		/// </summary>
 		public void ReadXml(System.Xml.XmlReader reader)
 		{
+			int startDepth = reader.Depth;
+			if (reader.IsEmptyElement)
+			{
+				reader.Read();
+				return;
+			}
 			while (reader.Read())
 			{
+				if (reader.NodeType == XmlNodeType.EndElement && reader.Depth == startDepth)
+				{
+					reader.Read();
+					break;
+				}
 				if (reader.NodeType == XmlNodeType.Element)
 				{
 					switch (reader.Name)
