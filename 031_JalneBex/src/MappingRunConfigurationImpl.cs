@@ -163,14 +163,29 @@ namespace JalneBex
             }
 
             /// <summary>
-            /// Walks every element up to the end of the input and dispatches on its name, so the
+            /// Walks every element up to the end of the mappingRunConfig element and dispatches on its name, so the
             /// order of the sections does not matter and any section left out keeps its current
             /// value.
             /// </summary>
             public void ReadXml( XmlReader reader )
             {
+                int startDepth = reader.Depth;
+                bool startedOnElement = reader.NodeType == XmlNodeType.Element;
                 while (reader.Read())
                 {
+                    bool closesWrapper = reader.NodeType == XmlNodeType.EndElement
+                        || (reader.NodeType == XmlNodeType.Element && reader.IsEmptyElement);
+                    if (closesWrapper && reader.Name == mappingRunConfigTag)
+                    {
+                        // Stop at the end of this object's element and also consume the
+                        // enclosing element's end tag when the reader started on it.
+                        reader.Read();
+                        if (startedOnElement && reader.MoveToContent() == XmlNodeType.EndElement && reader.Depth == startDepth)
+                        {
+                            reader.Read();
+                        }
+                        break;
+                    }
                     if (reader.NodeType == XmlNodeType.Element)
                     {
                         switch (reader.Name)
