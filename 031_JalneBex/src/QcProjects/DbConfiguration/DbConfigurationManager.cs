@@ -144,8 +144,7 @@ namespace JalneBex.QcProjects.DbConfiguration
         }
 
         /// <summary>
-        /// Only the row for this service id is removed before it is written again; other instances'
-        /// rows stay.
+        /// All service instance rows are removed before this instance's row is written again.
         /// </summary>
         public void DeleteAllAndSetThisServiceInstance(DbConfig dbConfig, ServiceInstanceInfo serviceInstanceInfo, string encryptedSharedKey, string sharedKeyHash)
         {
@@ -357,7 +356,7 @@ namespace JalneBex.QcProjects.DbConfiguration
 
         private void DeleteAllAndSetThisServiceInstance(IQcDbConnection conn, ServiceInstanceInfo serviceInstanceInfo, string encryptedSharedKey)
         {
-            conn.DeleteFrom(serviceInstancesTable.TableName, new EqualColumnFilter(ServiceInstancesTable.ServiceIdColumn, serviceInstanceInfo.ServiceId));
+            conn.DeleteFrom(serviceInstancesTable.TableName);
             SetServiceInstance(conn, serviceInstanceInfo, encryptedSharedKey);
         }
 
