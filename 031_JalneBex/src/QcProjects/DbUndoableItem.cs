@@ -94,14 +94,19 @@ namespace JalneBex.QcProjects
 
         public void Commit()
         {
-            // Each commit is tried separately and failures are only logged, so later transactions
-            // still commit even if an earlier one failed.
+            // Commits run in order; the first failure is logged and rethrown, so later transactions
+            // stay uncommitted and are dropped on Dispose.
             for (int i = 0; i < transactions.Count; i++)
             {
-                ExceptionUtils.TryExecute(() =>
+                try
                 {
                     transactions[i].Commit();
-                }, ex => log.ErrorException("Can't Commit transaction", ex));
+                }
+                catch (Exception ex)
+                {
+                    log.ErrorException("Can't Commit transaction", ex);
+                    throw;
+                }
             }
         }
 
