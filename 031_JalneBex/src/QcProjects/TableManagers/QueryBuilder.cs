@@ -77,11 +77,10 @@ namespace JalneBex.QcProjects.TableManagers
             // written.
             StringBuilder result = new StringBuilder(query);
             CheckParameters();
-            foreach (KeyValuePair<string, string> parameter in parameters)
+            foreach (KeyValuePair<string, string> parameter in parameters.OrderByDescending(p => p.Key.Length))
             {
-                // Plain substring replacement: "$id" also matches inside "$idList", so the order
-                // of entries in the dictionary can change the result when one name is a prefix of
-                // another.
+                // Plain substring replacement: "$id" also matches inside "$idList", so longer
+                // names are replaced first to keep a prefix from breaking another name.
                 result.Replace(parameter.Key, parameter.Value);
             }
             return result.ToString();
