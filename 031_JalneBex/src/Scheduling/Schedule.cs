@@ -193,17 +193,20 @@ namespace JalneBex.Scheduling
             // running ones are aborted.
             StopTimer();
 
-            foreach (IScheduleEntry scheduledEntry in this.Entries.Keys)
+            lock (Entries)
             {
-                var thread = this.Entries[scheduledEntry];
+                foreach (IScheduleEntry scheduledEntry in this.Entries.Keys)
+                {
+                    var thread = this.Entries[scheduledEntry];
 
-                if ( thread == null )
-                    continue;
+                    if ( thread == null )
+                        continue;
 
-                if ( !thread.IsAlive )
-                    continue;
+                    if ( !thread.IsAlive )
+                        continue;
 
-                thread.Abort();
+                    thread.Abort();
+                }
             }
 
             log.Debug("}");
@@ -281,7 +284,10 @@ namespace JalneBex.Scheduling
         {
             log.Debug("{");
 
-            SetTimer(stopTimeSpanValue);
+            lock (Timer)
+            {
+                SetTimer(stopTimeSpanValue);
+            }
 
             log.Debug("}");
         }
@@ -341,7 +347,13 @@ namespace JalneBex.Scheduling
                 var timespanUptoNextTime = GetTimeSpanUpToNextTime(DateTime.Now);
 
                 // setting the timer for next execution time
-                SetTimer(timespanUptoNextTime);
+                lock (Timer)
+                {
+                    if (IsTimerActive)
+                    {
+                        SetTimer(timespanUptoNextTime);
+                    }
+                }
 
                 if (log.IsDebugEnabled)
                 {
