@@ -134,9 +134,22 @@ namespace JalneBex.Scheduling.Timetables
         ///<param name="reader">Xml reader</param>
         public virtual void ReadXml(System.Xml.XmlReader reader)
         {
-            // Reads to the end of the reader rather than stopping at the timetable end element.
+            // Reads up to and past the end element matching the starting element.
+            int startDepth = reader.Depth;
+            if (reader.NodeType == XmlNodeType.Element && reader.IsEmptyElement)
+            {
+                reader.Read();
+                return;
+            }
+
             while (reader.Read())
             {
+                if (reader.NodeType == XmlNodeType.EndElement && reader.Depth == startDepth)
+                {
+                    reader.Read();
+                    break;
+                }
+
                 switch (reader.NodeType)
                 {
                     case XmlNodeType.Element:
