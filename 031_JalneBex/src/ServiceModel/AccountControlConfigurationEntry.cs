@@ -59,11 +59,12 @@ namespace JalneBex.ServiceModel
         {
             // Skips ahead to the first entry element; if none follows, every value keeps its empty
             // default.
+            int outerDepth = reader.Depth;
             if (reader.ReadToFollowing("AccountControlConfigurationEntry"))
             {
-                // Reads to the end of the reader rather than to the entry's end tag, so later
-                // elements with the same names overwrite earlier values.
-                while (reader.Read())
+                // Reads only up to the end tag of the enclosing element, leaving later content
+                // for the caller.
+                while (reader.Read() && reader.Depth > outerDepth)
                 {
                     if (reader.NodeType == XmlNodeType.Element)
                     {
@@ -80,6 +81,7 @@ namespace JalneBex.ServiceModel
                             accountIsDisabled = reader.ReadString();
                     }
                 }
+                reader.Read();
             }
         }
 
