@@ -144,13 +144,14 @@ namespace JalneBex.ServiceModel
         /// </param>
         public void ReadXml(System.Xml.XmlReader reader)
         {
+            int startDepth = reader.Depth;
             // Read to the XML element containing the custom parameter
             if (reader.ReadToFollowing("CustomParameter"))
             {
-                // Reads every following node to the end of the stream, not just the children of
-                // CustomParameter, so any later element named Name, Description and so on also
-                // overwrites the fields. The loop ends only when Read returns false.
-                while (reader.Read())
+                int depth = reader.Depth;
+                // Reads only the nodes inside CustomParameter; the loop ends when the reader
+                // leaves that element or Read returns false.
+                while (reader.Read() && reader.Depth > depth)
                 {
                     if (reader.NodeType == XmlNodeType.Element)
                     {
@@ -169,6 +170,12 @@ namespace JalneBex.ServiceModel
                             this.required = Boolean.Parse(reader.ReadString());
                     }
                 }
+                // Move past the end of the element the reader started on.
+                while (reader.Depth > startDepth && reader.Read())
+                {
+                }
+                if (reader.NodeType == XmlNodeType.EndElement)
+                    reader.Read();
             }
         }
 
