@@ -43,12 +43,13 @@ namespace JalneBex.ServiceModel
 
 		public void ReadXml(System.Xml.XmlReader reader)
 		{
-			// Skips forward to the first DeprovisionConfigurationEntry element, then reads every
-			// element up to the end of the input; when the element is absent both values stay
-			// empty.
+			// Skips forward to the first DeprovisionConfigurationEntry element, then reads the
+			// elements nested below the starting element and moves past its end tag; when the
+			// element is absent both values stay empty.
+			int depth = reader.Depth;
 			if (reader.ReadToFollowing("DeprovisionConfigurationEntry"))
 			{
-				while (reader.Read())
+				while (reader.Read() && reader.Depth > depth)
 				{
 					if (reader.NodeType == XmlNodeType.Element)
 					{
@@ -60,6 +61,8 @@ namespace JalneBex.ServiceModel
 							deprovisionAttr = reader.ReadString();
 					}
 				}
+				if (reader.NodeType == XmlNodeType.EndElement)
+					reader.Read();
 			}
 		}
 
