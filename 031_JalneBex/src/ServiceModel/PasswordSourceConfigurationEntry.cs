@@ -24,12 +24,12 @@ namespace JalneBex.ServiceModel
         {
             // ReadToFollowing skips ahead to the first PasswordSourceConfigurationEntry element;
             // if there is none, ObjectType stays empty.
+            int depth = reader.Depth;
             if (reader.ReadToFollowing("PasswordSourceConfigurationEntry"))
             {
-                // Reads to the end of the input rather than to the entry's end tag, so an
-                // ObjectType element appearing after this entry would also be taken, and the last
-                // one read wins.
-                while (reader.Read())
+                // Reads only the content nested below the starting element, then moves past its
+                // end tag so that following sibling elements are left for the caller.
+                while (reader.Read() && reader.Depth > depth)
                 {
                     if (reader.NodeType == XmlNodeType.Element)
                     {
@@ -37,6 +37,8 @@ namespace JalneBex.ServiceModel
                             _objectType = reader.ReadString();
                     }
                 }
+                if (reader.NodeType == XmlNodeType.EndElement)
+                    reader.Read();
             }
         }
 
