@@ -838,6 +838,7 @@ namespace JalneBex.ServiceModel
             catch (System.Exception exception)
             {
                 log.DebugException(string.Empty, exception);
+                throw;
             }
             finally
             {
@@ -855,6 +856,7 @@ namespace JalneBex.ServiceModel
             catch (System.Exception exception)
             {
                 log.DebugException(string.Empty, exception);
+                throw;
             }
             finally
             {
