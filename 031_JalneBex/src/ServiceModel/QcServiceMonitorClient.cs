@@ -38,13 +38,13 @@ namespace JalneBex.ServiceModel
 			log.Debug("{");
 			try {
 				// Every exception from the service call, including faults and communication
-				// errors, is swallowed here, so callers never learn that monitoring failed to
+				// errors, is logged and then rethrown, so callers learn that monitoring failed to
 				// start.
 				Channel.StartMonitoring();
 			} catch (Exception ex) {
-				// Exceptions are logged only at Debug level, so failures are invisible unless
-				// Debug logging is enabled.
+				// Exceptions are logged at Debug level and then passed on to the caller.
 				log.DebugException(string.Empty, ex);
+				throw;
 			} finally {
 				// The closing brace is logged in finally so each "{" entry is paired with a "}"
 				// whether the call succeeds or fails.
