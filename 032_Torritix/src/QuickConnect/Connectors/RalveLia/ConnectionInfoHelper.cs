@@ -67,7 +67,10 @@ namespace Torritix.QuickConnect.Connectors.RalveLia
             if (!connectionParameters.Contains(Parameters.DBType)) connectionParameters.Add(Parameters.DBType, _dbtypeDefault);
             if (!connectionParameters.Contains(Parameters.DBServer)) connectionParameters.Add(Parameters.DBServer, _dbserverDefault);
             if (!connectionParameters.Contains(Parameters.DBDatabase)) connectionParameters.Add(Parameters.DBDatabase, _dbnameDefault);
-            if (!connectionParameters.Contains(Parameters.DBAuthType)) connectionParameters.Add(Parameters.DBAuthType, _dbauthtypeDefault);
+            if (!connectionParameters.Contains(Parameters.DBAuthType)) connectionParameters.Add(Parameters.DBAuthType,
+                connectionParameters.Contains(ParametersOld.DBAuthType) && !String.IsNullOrEmpty(connectionParameters[ParametersOld.DBAuthType].Value)
+                    ? connectionParameters[ParametersOld.DBAuthType].Value
+                    : _dbauthtypeDefault);
             if (!connectionParameters.Contains(Parameters.DBUserName)) connectionParameters.Add(Parameters.DBUserName, _dbloginDefault);
             if (!connectionParameters.Contains(Parameters.DBPassword)) connectionParameters.Add(Parameters.DBPassword, _dbpasswordDefault);
             if (!connectionParameters.Contains(Parameters.PasswordAttributes)) connectionParameters.Add(Parameters.PasswordAttributes, _pwdAttrDefault);
