@@ -45,7 +45,7 @@ namespace Torritix.QuickConnect.UI.Connectors.TelveDex
         {
             var headerClicked = e.OriginalSource as GridViewColumnHeader;
 
-            if (headerClicked == null) return;
+            if (headerClicked == null || headerClicked.Column == null) return;
 
             // The header text must match the XAML column headers. Any other header, including
             // Name, sorts by Name.
