@@ -36,7 +36,7 @@ namespace Torritix.QuickConnect.UI.Connectors.TelveDex
         {
             var headerClicked = e.OriginalSource as GridViewColumnHeader;
 
-            if (headerClicked == null) return;
+            if (headerClicked == null || headerClicked.Column == null) return;
 
             // Only DisplayName maps to its own compare type. Every other header sorts by Name.
             var columnHeaderContent = headerClicked.Column.Header as String;
