@@ -21,7 +21,7 @@ namespace Torritix.QuickConnect.UI.Connectors.TelveDex.ViewModels
 		private IList<ClassSchemaDefinition> _allClasses = new List<ClassSchemaDefinition>();
 		private ObservableCollection<ClassSchemaDefinition> _currentClasses = new ObservableCollection<ClassSchemaDefinition>();
 		public readonly BackgroundEnumerator<IList<ClassSchemaDefinition>> _searchEnumerator;
-		private readonly string _filter;
+		private string _filter;
 
 		public ClassSelectionDialogViewModel( IList<ClassSchemaDefinition> allClasses )
 		{
@@ -50,6 +50,7 @@ namespace Torritix.QuickConnect.UI.Connectors.TelveDex.ViewModels
 			set
 			{
 				if ( _filter == value ) return;
+				_filter = value;
 				DoFilter( value );
 			}
 		}
