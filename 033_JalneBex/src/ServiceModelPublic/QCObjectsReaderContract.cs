@@ -118,7 +118,7 @@ namespace JalneBex.ServiceModelPublic
 
     public IList<QCObjectEntry> GetMappedObjectsPage(Guid channelId, int pageSize)
     {
-      return Channel.GetObjectsPage(channelId, pageSize);
+      return Channel.GetMappedObjectsPage(channelId, pageSize);
     }
 
     public bool CloseSyncHistoryChannel(Guid channelId)
