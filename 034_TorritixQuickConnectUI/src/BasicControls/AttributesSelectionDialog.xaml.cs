@@ -34,7 +34,10 @@ namespace Torritix.QuickConnect.UI.BasicControls
                     // even when _vm is null.
                     Window.GetWindow(this).Closing += (s, args) =>
                         {
-                            _vm.ManualStop();
+                            if (_vm != null)
+                            {
+                                _vm.ManualStop();
+                            }
                         };
                 };
 
