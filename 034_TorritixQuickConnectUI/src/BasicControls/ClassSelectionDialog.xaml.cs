@@ -29,9 +29,11 @@ namespace Torritix.QuickConnect.UI.BasicControls
 
         private void HeaderClickedHandler(object sender, RoutedEventArgs e)
         {
-            // A header click before the helper exists, with no DataContext at load, throws a
-            // NullReferenceException here.
-            _columnsSortHelper.HeaderClickedHandler(sender, e);
+            // A header click before the helper exists, with no DataContext at load, is ignored.
+            if (_columnsSortHelper != null)
+            {
+                _columnsSortHelper.HeaderClickedHandler(sender, e);
+            }
         }
     }
 }
