@@ -44,7 +44,10 @@ namespace Torritix.QuickConnect.UI.BasicControls.ViewModels
             set
             {
                 if (_filter != value)
+                {
+                    _filter = value;
                     DoFilter(value);
+                }
             }
         }
 
