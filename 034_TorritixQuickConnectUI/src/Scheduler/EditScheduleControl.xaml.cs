@@ -74,13 +74,16 @@ namespace Torritix.QuickConnect.UI.Scheduler
         }
 
         /// <summary>
-        /// Every data context change runs Init again and adds these two handlers again. A second
-        /// change would add the three editors to Items a second time, and the collection would
-        /// throw on the duplicate keys.
+        /// Every data context change runs Init again. The two picker handlers are detached first
+        /// and attached again afterwards, and Init empties Items before adding the editors.
         /// </summary>
         private void SchedulerEdit1_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            TimePicker.SelectedTimeChanged -= TimeSelectedChanged;
+            DatePicker.SelectedDateChanged -= DateSelectedChangedEventHandler;
             _data = DataContext as SchedulerEditData;
+            if (_data == null)
+                return;
 
             // Init runs before the picker handlers are attached, so the pickers it loads do not
             // write the start time back through them.
@@ -107,6 +110,7 @@ namespace Torritix.QuickConnect.UI.Scheduler
 
             // The editors must be in Items before the selection below changes, because
             // SelectScheduleType looks each one up by its type.
+            Items.Clear();
             Items.Add(dailyControl);
             Items.Add(hourlyControl);
             Items.Add(weeklyControl);
