@@ -116,8 +116,8 @@ namespace Torritix.QuickConnect.UI.Scheduler
 
         private void SaveWorkflowSchedule(SchedulerWorkflowEditData data)
         {
-            // A failed schedule save is only logged. The step flags below are still applied and
-            // saved, and the local cache keeps the old schedule.
+            // A failed schedule save is logged and rethrown. The step flags below are then not
+            // applied, and the local cache keeps the old schedule.
             try
             {
             var settings = CreateScheduleSettings(data);
@@ -129,6 +129,7 @@ namespace Torritix.QuickConnect.UI.Scheduler
             catch(Exception ex)
             {
                 _log.DebugException("Error while save workflow scheduling timetable", ex);
+                throw;
             }
 
             var workflow = LocalConfiguration.Workflows[data.WorkflowId];
