@@ -27,7 +27,7 @@ namespace Torritix.QuickConnect.UI
 				ConnectionSchemaCache connectionSchemaCache;
 				// A hit needs both the same connection id and equal parameters, as CompareCasheIds
 				// defines.
-				if(_connectionsSchemaCache.TryGetItem(connectionCacheId, out connectionSchemaCache))
+				if(_connectionsSchemaCache.TryGetItem(connectionCacheId, out connectionSchemaCache) && connectionSchemaCache.HasSchemaClasses)
 				{
 					cachedSchemaClasses = connectionSchemaCache.CashedSchemaClasses;
 					result = true;
@@ -184,8 +184,11 @@ namespace Torritix.QuickConnect.UI
 			public void SetSchemaClasses(ClassSchemaCollection schemaClasses)
 			{
 				_cashedSchemaClasses = schemaClasses;
+				HasSchemaClasses = true;
 				_cashedSchemaAttributes.Clear();
 			}
+
+			public bool HasSchemaClasses { get; private set; }
 
 			private readonly ConnectionCacheId _connectionCacheId;
 			private ClassSchemaCollection _cashedSchemaClasses = new ClassSchemaCollection();
