@@ -145,9 +145,12 @@ namespace Torritix.QuickConnect.UI.Tabs.ConnectionsTab
                     result = false;
                 }
             }
-            // Once validation has run, further edits stop changing ConnectionParameters until the
+            // Once validation has succeeded, further edits stop changing ConnectionParameters until the
             // page is shown again.
-            _shouldUpdateParameters = false;
+            if (result)
+            {
+                _shouldUpdateParameters = false;
+            }
             return result;
         }
 
