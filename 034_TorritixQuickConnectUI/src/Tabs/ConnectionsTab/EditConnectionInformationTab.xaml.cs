@@ -47,20 +47,26 @@ namespace Torritix.QuickConnect.UI.Tabs.ConnectionsTab
 					{
 						Connection connection = connectionData.Connection;
 						QcConnectorInfo connectorInfo = connectionData.ConnectorConfig;
-						// The anchor page is added to the list this call returns. If that list is
-						// read-only, Add throws and the catch below only logs the error.
-						PagesToShow = LocalConfiguration.GetEditPagesForConnector(connectorInfo.Id);
+						if (connectorInfo == null)
+						{
+							PagesToShow = new List<ConnectorPage>();
+							return;
+						}
+						// The anchor page is added to a copy of the list this call returns, and the
+						// pages are shown only once they are fully configured.
+						List<ConnectorPage> pages = new List<ConnectorPage>(LocalConfiguration.GetEditPagesForConnector(connectorInfo.Id));
 						if (connectorInfo.CanChangeUniqueID)
 						{
-							PagesToShow.Add(new AnchorPage(connection, connectorInfo.SupportsCascadeImport));
+							pages.Add(new AnchorPage(connection, connectorInfo.SupportsCascadeImport));
 						}
 						// Every page, the anchor page included, shares the connection's parameter
 						// collection and connector proxy.
-						foreach (ConnectorPage page in PagesToShow)
+						foreach (ConnectorPage page in pages)
 						{
 						    page.ConnectionParameters = connection.ConnectionParameters;
 						    page.ConnectorProxy = connectionData.Connector;
 						}
+						PagesToShow = pages;
 					}
 					catch (Exception ex)
 					{
