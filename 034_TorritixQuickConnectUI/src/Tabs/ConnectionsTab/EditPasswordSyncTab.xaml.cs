@@ -77,9 +77,9 @@ namespace Torritix.QuickConnect.UI.Tabs.ConnectionsTab
     {
         public object Convert(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // A value that is not ConnectionData throws here, because the as-cast result is
-            // dereferenced without a check.
-            var connectorInfo = (value as ConnectionData).ConnectorConfig;
+            // A value that is not ConnectionData has no connector config, so the result is
+            // Collapsed.
+            var connectorInfo = value is ConnectionData ? ((ConnectionData)value).ConnectorConfig : null;
             return connectorInfo != null && connectorInfo.CanBePasswordSyncTarget ? Visibility.Visible : Visibility.Collapsed;
         }
 
