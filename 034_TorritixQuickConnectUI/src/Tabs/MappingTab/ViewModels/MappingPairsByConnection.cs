@@ -52,7 +52,9 @@ namespace Torritix.QuickConnect.UI.Tabs.MappingTab.ViewModels
 
         public bool Equals(MappingPairsByConnection pair)
         {
-            // A null argument is not handled and throws on the id comparison below.
+            // A null argument is never equal to this group.
+            if (object.ReferenceEquals(pair, null))
+                return false;
             if (object.ReferenceEquals(this, pair))
                 return true;
             return pair.ConnectionId == this.ConnectionId;
