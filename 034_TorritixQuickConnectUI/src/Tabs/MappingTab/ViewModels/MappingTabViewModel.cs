@@ -270,6 +270,8 @@ namespace Torritix.QuickConnect.UI.Tabs.MappingTab.ViewModels
         {
             var pairs = LocalConfiguration.LinkedPairs;
             // A full rebuild: every group is recreated, with new view model instances.
+            foreach (MappingPairsByConnectionPageViewModel item in _currentMappingItems)
+                item.DeinitializeMappingRunCallbacks();
             _currentMappingItems.Clear();
 
             foreach (LinkedConnectionsPair pair in pairs)
