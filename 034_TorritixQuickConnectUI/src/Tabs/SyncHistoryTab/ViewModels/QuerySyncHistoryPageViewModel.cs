@@ -56,6 +56,9 @@ namespace Torritix.QuickConnect.UI.Tabs.SyncHistoryTab.ViewModels
         {
             // Expects a connection to be selected already, because its schema classes populate the
             // dialog.
+            if (SelectedConnectionData == null)
+                return;
+
             var vm = new ClassSelectionDialogViewModel(SelectedConnectionData.ConnectorSchemaClasses);
             var page = new ClassSelectionDialog();
 
@@ -87,7 +90,7 @@ namespace Torritix.QuickConnect.UI.Tabs.SyncHistoryTab.ViewModels
         /// <summary>
         /// Gets BackCommand.
         /// </summary>
-        public ICommand BackCommand { get { return backCommand ?? (backCommand = new DelegateCommand<object>(o => NavigationHost.GoBack())); } }
+        public ICommand BackCommand { get { return backCommand ?? (backCommand = new DelegateCommand<object>(o => GoBack())); } }
 
         /// <summary>
         /// Gets FilterByDateViewModel
