@@ -101,7 +101,8 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab
                 int index = GetConfiguredRuleIndex(ConfiguredRule);
                 // The configured rule takes the place of its default entry, so Configure opens it
                 // with its current settings.
-                _rulesCache[index] = ConfiguredRule;
+                if (index >= 0)
+                    _rulesCache[index] = ConfiguredRule;
                 ConfiguredRuleIndex = index;
             }
         }
