@@ -159,7 +159,7 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab.EditStep.ViewModels
             // created and configured the adapter.
             var vm = new EditStep.ViewModels.Page1_ChooseExtensionViewModel(handler);
 
-            if (isEdit)
+            if (isEdit && vm.SelectedExtension != null)
             {
                 //We would already have selected extension for editing -- in this case show another tab for extension editing
                 page1.DataContext = vm;
@@ -170,8 +170,8 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab.EditStep.ViewModels
                     Description = "Edit the step handler settings.",
                 };
 
-                // Relies on the constructor having matched the handler to an installed extension;
-                // otherwise SelectedExtension is null and the dictionary lookup throws.
+                // This branch runs only when the constructor matched the handler to an installed
+                // extension, so SelectedExtension is set for the dictionary lookup.
                 var multiTabPageVM = new EditExtensionHandlerViewModel(page1, vm.Extensions[vm.SelectedExtension]);
 
                 bool? res = CommonDialog.ShowDialog(multiTabPage, multiTabPageVM);
@@ -184,9 +184,9 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab.EditStep.ViewModels
             }
             else
             {
-                //Add new fresh extension
+                //Add new fresh extension, or choose one again for a handler whose extension is not installed
                 NavigationWizard.ShowWizardDialog(page1, vm, "Add handler",
-                                                  isOk => { if (isOk) CloseAddEditDialog(false, handler, vm); });
+                                                  isOk => { if (isOk) CloseAddEditDialog(isEdit, handler, vm); });
             }
         }
 
