@@ -135,6 +135,7 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab
 			if (containersIDsMapping.ContainsKey(SelectedContainer.Id))
 			{
 				key = containersIDsMapping[SelectedContainer.Id];
+				containersIDsMapping.Remove(SelectedContainer.Id);
 			}
 			else
 			{
@@ -175,6 +176,7 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab
 					{
 						ParentContainers.Remove(oldId);
 						ParentContainers.Add(new ContainerNode(selectedContainerId));
+						containersIDsMapping.Remove(selectedContainerId);
 					}
 				}
 				else
