@@ -41,6 +41,8 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab
         void OptionsPage_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             _data = this.DataContext as WorkflowStepData;
+            if (_data == null)
+                return;
             // MergeImportedAttributes set means the file holds only modified attributes; cleared
             // means it holds all of them.
             boxAttrValues.Text = !_data.Step.SourceDeltaImportOptions.MergeImportedAttributes ? 
