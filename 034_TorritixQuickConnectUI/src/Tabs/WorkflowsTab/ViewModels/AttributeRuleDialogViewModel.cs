@@ -1065,6 +1065,8 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab.ViewModels
                 SourceClassSchema = originalSyncDataContext.TargetClassSchema;
                 TargetConnectionData = originalSyncDataContext.SourceConnectionData;
                 TargetClassSchema = originalSyncDataContext.SourceClassSchema;
+                SourceObjectType = originalSyncDataContext.TargetObjectType;
+                TargetObjectType = originalSyncDataContext.SourceObjectType;
             }
 
             public override string SourceObjectType { get; protected set; }
