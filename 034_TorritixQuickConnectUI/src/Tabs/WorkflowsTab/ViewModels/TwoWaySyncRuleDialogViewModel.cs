@@ -172,7 +172,7 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab.ViewModels
                     {
                         
                         _rule.ValueRule.AsMergeValueRule.SourceAttributeName = sourceAttrSchema.Name;
-                        Notify("SourceRuleDisplayText");
+                        Notify("SourceAttributeRuleDisplayText");
                     }
                 }
 
