@@ -259,7 +259,7 @@ namespace Torritix.QuickConnect.UI.Tabs.WorkflowsTab.ViewModels
         /// </summary>
         public void MoveStep(WorkflowStep step, bool moveDown)
         {
-            int from = Workflow.Steps.IndexOf(step);
+            int from = Workflow.Steps.IndexOf(Workflow.Steps[step.Id]);
             int to = from + (moveDown ? 1 : -1);
             int stepOrder = step.OrderInWorkflow;
 
