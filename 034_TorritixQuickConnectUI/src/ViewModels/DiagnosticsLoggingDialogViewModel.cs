@@ -118,7 +118,11 @@ namespace Torritix.QuickConnect.UI.ViewModels
             _currentConfig = LocalConfiguration.GetServiceConfigurationInfo();
 
             // Matches on the NLog level name, so a stored "Info" selects key 2.
-            CurrentQcLogLevel = AvailableQcLogLevels.FirstOrDefault(l => l.Value.Name.Equals(_currentConfig.FileLogLevel)).Key;
+            KeyValuePair<int, LogLevel> qcLogLevel = AvailableQcLogLevels.FirstOrDefault(l => l.Value.Name.Equals(_currentConfig.FileLogLevel));
+            if (qcLogLevel.Key != 0)
+            {
+                CurrentQcLogLevel = qcLogLevel.Key;
+            }
 
             foreach (KeyValuePair<int, EventLogEntryType> logLevel in AvailableEventLogLevels)
             {
