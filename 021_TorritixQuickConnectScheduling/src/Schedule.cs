@@ -139,15 +139,17 @@ namespace Torritix.QuickConnect.Scheduling
 
             StopTimer();
 
-            // Unlike the other dictionary users, this loop takes no lock.
-            foreach (IScheduleEntry entry in Entries.Keys)
+            lock (Entries)
             {
-                Thread thread = Entries[entry];
-                if (thread != null && thread.IsAlive)
+                foreach (IScheduleEntry entry in Entries.Keys)
                 {
-                    // Aborts each live entry thread, which raises ThreadAbortException inside
-                    // Execute.
-                    thread.Abort();
+                    Thread thread = Entries[entry];
+                    if (thread != null && thread.IsAlive)
+                    {
+                        // Aborts each live entry thread, which raises ThreadAbortException inside
+                        // Execute.
+                        thread.Abort();
+                    }
                 }
             }
 
