@@ -37,7 +37,7 @@ namespace Torritix.QuickConnect.UI.Connectors.TelveDex
 
                           SortingUtils.InitialSort(this, listAttributes);
 
-                          Window.GetWindow(this).Closing += (s, args) => _vm.ManualStop();
+                          Window.GetWindow(this).Closing += (s, args) => { if (_vm != null) _vm.ManualStop(); };
                       };
         }
 
