@@ -54,9 +54,11 @@ namespace Torritix.QuickConnect.Connectors.AdConnectorBase
                         {
                             case "ClassName": className = reader.ReadString(); break;
                             // Attributes may be separated by ';' or ','; empty entries are
-                            // dropped, but whitespace around single names is only trimmed at the
-                            // ends of the whole string.
-                            case "Attributes": attributes.AddRange(reader.ReadString().Trim().Split(new char[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries)); break;
+                            // dropped and whitespace around each name is trimmed.
+                            case "Attributes":
+                                foreach (var name in reader.ReadString().Split(new char[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries))
+                                    if (name.Trim().Length > 0) attributes.Add(name.Trim());
+                                break;
                         }
                     }
                 }
