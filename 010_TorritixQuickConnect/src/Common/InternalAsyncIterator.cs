@@ -8,7 +8,7 @@ namespace Torritix.QuickConnect.Common
 {
     /// <summary>
     /// Wraps a sequence so a background thread reads it into a ring buffer while the caller
-    /// consumes it. Items must be non-null, because a null slot means "not yet filled" to the
+    /// consumes it. Null items are skipped, because a null slot means "not yet filled" to the
     /// reader.
     /// </summary>
     public class InternalAsyncIterator<T> : IEnumerable<T> where T : class
@@ -101,6 +101,10 @@ namespace Torritix.QuickConnect.Common
                 WaitHandle[] handles = new WaitHandle[] { context.stopEvent, context.semaphore};
                 while (!context.shouldStop && enumerator.MoveNext())
                 {
+                    if (enumerator.Current == null)
+                    {
+                        continue;
+                    }
                     // MoveNext has already advanced before this wait, so the item fetched just
                     // before a stop is dropped.
                     int waitResult = WaitHandle.WaitAny(handles);

@@ -57,7 +57,14 @@ namespace Torritix.QuickConnect.Common
             {
                 foreach (var command in GetCommandsCopy())
                 {
-                    commandExecutor(command);
+                    try
+                    {
+                        commandExecutor(command);
+                    }
+                    catch (Exception)
+                    {
+                        return;
+                    }
                 }
             }
         }

@@ -30,7 +30,7 @@ namespace Torritix.QuickConnect.Common
             {
                 if (key != null)
                 {
-                    key.SetValue(option, value);
+                    key.SetValue(option, ToRegistryValue(value));
                 }
             }
         }
@@ -84,7 +84,7 @@ namespace Torritix.QuickConnect.Common
                         // A null getter result deletes the value, so a later read falls back to
                         // DefaultValue.
                         if (value != null)
-                            key.SetValue(i.Name, value);
+                            key.SetValue(i.Name, ToRegistryValue(value));
 						else
 							key.DeleteValue(i.Name, false);
                     }
@@ -99,6 +99,13 @@ namespace Torritix.QuickConnect.Common
                 if (key != null)
                     key.Close();
             }
+        }
+
+        private static object ToRegistryValue(object value)
+        {
+            if (value is double || value is float || value is decimal)
+                return ((IFormattable)value).ToString(null, CultureInfo.InvariantCulture);
+            return value;
         }
 
         public class RegistryStructureItem<T>
