@@ -52,10 +52,10 @@ namespace Torritix.QuickConnect.QCForActiveDirectory.CommonControls.ViewModels
 			get { return _filter; }
 			set
 			{
-				// The setter never assigns _filter, so this comparison always sees the previous
-				// value, usually null, and every non-null value starts a new search.
+				// Repeating the same filter starts no new search.
 				if (_filter != value)
 				{
+					_filter = value;
 					this.DoFilter(value);
 				}
 			}
