@@ -192,9 +192,9 @@ namespace Torritix.QuickConnect.ExecutionStorage
         {
           string sourceObjectType = objectTypesPair.ObjectType[sourceConnectionId];
           string targetObjectType = objectTypesPair.ObjectType[targetConnectionId];
-          // Source ignoring takes precedence: when it is enabled the target ignore list is never
-          // checked. In inverted mode a pair is ignored when its type is not listed; e.g. with
-          // list {A} inverted, pairs of type B are ignored and type A is kept.
+          // A pair is ignored when either enabled list ignores it. In inverted mode a pair is
+          // ignored when its type is not listed; e.g. with list {A} inverted, pairs of type B are
+          // ignored and type A is kept.
           if (options.IgnoredSourceTypesEnabled)
           {
             bool ignoreSourceType = options.IgnoredSourceTypes.Contains(sourceObjectType);
@@ -204,7 +204,7 @@ namespace Torritix.QuickConnect.ExecutionStorage
               retValue.Add(objectTypesPair.Id);
             }
           }
-          else if (options.IgnoredTargetTypesEnabled)
+          if (options.IgnoredTargetTypesEnabled)
           {
             bool ignoreTargetType = options.IgnoredTargetTypes.Contains(targetObjectType);
             if ((ignoreTargetType && !options.InvertIgnoredTargetTypes) || 
