@@ -21,14 +21,22 @@ namespace Torritix.QuickConnect.QcProjects
         }
 
         /// <summary>
-        /// Each commit is tried on its own, so one failure is logged and the rest are still
-        /// committed.
+        /// Commits run in order; the first failure is logged and rethrown, so later transactions
+        /// stay uncommitted and are dropped on Dispose.
         /// </summary>
         public void Commit()
         {
             for (int i = 0; i < transactions.Count; i++)
             {
-                ExceptionUtils.TryExecute(() => transactions[i].Commit(), ex => log.ErrorException("Can't Commit transaction", ex));
+                try
+                {
+                    transactions[i].Commit();
+                }
+                catch (Exception ex)
+                {
+                    log.ErrorException("Can't Commit transaction", ex);
+                    throw;
+                }
             }
         }
 

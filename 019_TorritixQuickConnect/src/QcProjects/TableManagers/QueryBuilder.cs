@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -62,10 +63,11 @@ class QueryBuilder
 
 		CheckParameters();
 
-		foreach (KeyValuePair<String, String> kvp in parameters)
+		foreach (KeyValuePair<String, String> kvp in parameters.OrderByDescending(p => p.Key.Length))
 		{
-			// Replaces every occurrence of the key, in dictionary order. For example, "$t" with
-			// "Users" turns "select * from $t" into "select * from Users".
+			// Replaces every occurrence of the key, longer names first, so "$id" does not break
+			// "$idList". For example, "$t" with "Users" turns "select * from $t" into
+			// "select * from Users".
 			result.Replace(kvp.Key, kvp.Value);
 		}
 
