@@ -98,9 +98,14 @@ namespace Torritix.QuickConnect.QcPasswordService
 			//Add our CA certificate to the extra store 
 			chain.ChainPolicy.ExtraStore.Add(caCertificate);
 
-            // The result of Build is ignored; acceptance rests only on the chain length and the
-            // thumbprint of the root element.
+            // Any chain status other than the embedded root being untrusted by the machine rejects
+            // the certificate; the chain length and the root's thumbprint are checked below.
             chain.Build(certificate);
+            foreach (var status in chain.ChainStatus)
+            {
+                if (status.Status != System.Security.Cryptography.X509Certificates.X509ChainStatusFlags.NoError && status.Status != System.Security.Cryptography.X509Certificates.X509ChainStatusFlags.UntrustedRoot)
+                    throw new System.IdentityModel.Tokens.SecurityTokenValidationException("Certificate is not recognized as valid");
+            }
 
             // Fewer than two elements means no issuer was found above the client certificate.
             if (chain.ChainElements.Count < 2)
