@@ -13,6 +13,8 @@ namespace Torritix.QuickConnect.ServiceModel
 		public void MoveItem(int oldIndex, int newIndex)
 		{
 			var obj = this[oldIndex];
+			if (newIndex < 0 || newIndex >= Count)
+				throw new System.ArgumentOutOfRangeException("newIndex");
 			RemoveItem(oldIndex);
 			InsertItem(newIndex, obj);
 		}

@@ -28,6 +28,10 @@ namespace Torritix.QuickConnect.ServiceModel
         public void MoveRule(int oldIndex, int newIndex)
         {
             var rule = this[oldIndex];
+            if (newIndex < 0 || newIndex >= Count)
+            {
+                throw new ArgumentOutOfRangeException("newIndex");
+            }
             RemoveItem(oldIndex);
             InsertItem(newIndex, rule);
         }

@@ -29,7 +29,15 @@ namespace Torritix.QuickConnect.ServiceModel
             // at index 3 of the final list.
             RuleEntry ruleEntry = this[oldIndex];
             RemoveItem(oldIndex);
-            InsertItem(newIndex, ruleEntry);
+            try
+            {
+                InsertItem(newIndex, ruleEntry);
+            }
+            catch
+            {
+                InsertItem(oldIndex, ruleEntry);
+                throw;
+            }
         }
         /// <summary>
         /// Moves the rule entry down 1 position.

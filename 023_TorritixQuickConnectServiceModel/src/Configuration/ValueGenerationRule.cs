@@ -166,7 +166,15 @@ namespace Torritix.QuickConnect.ServiceModel
             var rule = this[oldIndex];
 
             this.RemoveItem(oldIndex);
-            this.InsertItem(newIndex, rule);
+            try
+            {
+                this.InsertItem(newIndex, rule);
+            }
+            catch
+            {
+                this.InsertItem(oldIndex, rule);
+                throw;
+            }
 		}
 
 		public void MoveRuleDown(int ruleIndex)

@@ -19,6 +19,8 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
         public void MoveStep( int oldStepIndex, int newStepIndex )
         {
             var step = this[oldStepIndex];
+            if ( newStepIndex < 0 || newStepIndex >= Count )
+                throw new ArgumentOutOfRangeException( "newStepIndex" );
             base.RemoveItem( oldStepIndex );
             base.InsertItem( newStepIndex, step );
             SetStepOrders( Math.Min( oldStepIndex, newStepIndex ) );

@@ -17,6 +17,8 @@ namespace JalneBex.Common.Configuration
         public void MoveStep( int oldStepIndex, int newStepIndex )
         {
             var step = this[oldStepIndex];
+            if ( newStepIndex < 0 || newStepIndex >= Count )
+                throw new ArgumentOutOfRangeException( "newStepIndex" );
             base.RemoveItem( oldStepIndex );
             base.InsertItem( newStepIndex, step );
             SetStepOrders( Math.Min( oldStepIndex, newStepIndex ) );
