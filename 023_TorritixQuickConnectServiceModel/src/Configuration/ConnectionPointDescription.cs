@@ -183,16 +183,21 @@ namespace Torritix.QuickConnect.ServiceModel
 		}
 
 		/// <summary>
-		/// Reads from the first connection-point-description element onward, and if there is none,
+		/// Reads the first connection-point-description element up to its end tag, and if there is none,
 		/// nothing changes. Absent elements keep their current values and unknown names are
 		/// ignored. A malformed Guid, date or number throws FormatException.
 		/// </summary>
 		public void ReadXml(XmlReader reader)
 		{
+			int outerDepth = reader.Depth;
+			bool wrapped = reader.NodeType == XmlNodeType.Element && reader.Name != "connection-point-description";
 			if (reader.ReadToFollowing("connection-point-description"))
 			{
+				int ownDepth = reader.Depth;
 				while (reader.Read())
 				{
+					if (reader.NodeType == XmlNodeType.EndElement && reader.Depth == ownDepth)
+						break;
 					if (reader.NodeType == XmlNodeType.Element)
 					{
 						if (reader.Name == "company-name")
@@ -242,6 +247,14 @@ namespace Torritix.QuickConnect.ServiceModel
 																		if (reader.Name == "update-period")
 																			UpdatePeriod = int.Parse(reader.ReadString());
 					}
+				}
+				reader.Read();
+				if (wrapped)
+				{
+					while (!(reader.NodeType == XmlNodeType.EndElement && reader.Depth == outerDepth) && reader.Read())
+					{
+					}
+					reader.Read();
 				}
 			}
 		}

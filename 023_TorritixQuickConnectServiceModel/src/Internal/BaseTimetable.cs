@@ -124,8 +124,22 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
         public virtual void ReadXml(XmlReader reader)
         {
             bool invariantStart = false;
+            // Reads up to and past the end element matching the starting element.
+            int startDepth = reader.Depth;
+            if (reader.NodeType == XmlNodeType.Element && reader.IsEmptyElement)
+            {
+                reader.Read();
+                return;
+            }
+
             while (reader.Read())
             {
+                if (reader.NodeType == XmlNodeType.EndElement && reader.Depth == startDepth)
+                {
+                    reader.Read();
+                    break;
+                }
+
                 switch (reader.NodeType)
                 {
                     case XmlNodeType.Element:

@@ -84,14 +84,25 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
 		}
 
 		/// <summary>
-		/// Reads every element to the end of the reader, not only the current subtree. A counter
-		/// whose counter type cannot be parsed is skipped; a missing or unknown type attribute
-		/// throws.
+		/// Reads elements up to and including the end tag of the element the reader starts on. A
+		/// counter whose counter type cannot be parsed is skipped; a missing or unknown type
+		/// attribute throws.
 		/// </summary>
 		public void ReadXml(XmlReader reader)
 		{
+			int startDepth = reader.Depth;
+			if (reader.IsEmptyElement)
+			{
+				reader.Read();
+				return;
+			}
 			while (reader.Read())
 			{
+				if (reader.NodeType == XmlNodeType.EndElement && reader.Depth == startDepth)
+				{
+					reader.Read();
+					break;
+				}
 				if (reader.NodeType == XmlNodeType.Element)
 				{
 					var elementName = reader.Name;

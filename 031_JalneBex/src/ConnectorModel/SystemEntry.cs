@@ -81,11 +81,17 @@ namespace JalneBex.ConnectorModel
 		}
 
 		/// <summary>
-		/// Reads every element until the reader is exhausted, not just up to the closing
-		/// systemEntry tag.
+		/// Reads to the end of the current element, or of the reader when it is not on an element.
 		/// </summary>
 		public void ReadXml(XmlReader reader)
 		{
+			XmlReader outer = reader;
+			bool scoped = outer.NodeType == XmlNodeType.Element;
+			if (scoped)
+			{
+				reader = outer.ReadSubtree();
+			}
+
 			while (reader.Read())
 			{
 				if (reader.NodeType == XmlNodeType.Element)
@@ -118,6 +124,12 @@ namespace JalneBex.ConnectorModel
 							break;
 					}
 				}
+			}
+
+			if (scoped)
+			{
+				reader.Close();
+				outer.Read();
 			}
 		}
 

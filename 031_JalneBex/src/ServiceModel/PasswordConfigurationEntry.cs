@@ -43,10 +43,16 @@ namespace JalneBex.ServiceModel
             // With no entry element, the values stay empty.
             if (reader.ReadToFollowing("PasswordConfigurationEntry"))
             {
-                // Reads to the end of the input, not the entry's end tag, so a later match
-                // overwrites an earlier one.
+                // Stops at the entry's end tag, then consumes the end tag of the enclosing
+                // element, if any.
                 while (reader.Read())
                 {
+                    if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "PasswordConfigurationEntry")
+                    {
+                        reader.Read();
+                        if (reader.MoveToContent() == XmlNodeType.EndElement) reader.ReadEndElement();
+                        break;
+                    }
                     if (reader.NodeType == XmlNodeType.Element)
                     {
                         if (reader.Name == "ObjectType")
