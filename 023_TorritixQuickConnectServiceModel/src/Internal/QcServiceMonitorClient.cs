@@ -45,16 +45,9 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
         /// </summary>
         public void StartMonitoring()
         {
-            // Any exception from the channel is discarded, so callers cannot tell whether the
-            // request reached the service.
-            try
-            {
-                Channel.StartMonitoring();
-            }
-            catch (Exception)
-            {
-            }
-
+            // Any exception from the channel is passed on, so callers learn that monitoring
+            // failed to start.
+            Channel.StartMonitoring();
         }
 
         /// <summary>
@@ -62,7 +55,7 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
         /// </summary>
         public void StopMonitoring()
         {
-            // Failures are discarded here as in StartMonitoring.
+            // Failures are discarded here, unlike in StartMonitoring.
             try
             {
                 Channel.StopMonitoring();
