@@ -196,7 +196,7 @@ namespace Torritix.QuickConnect.UI.Connectors.TelveDex
     private void GridViewPwdAttributeList_Click( object sender , RoutedEventArgs e )
     {
       GridViewColumnHeader dataUserColumn = e.OriginalSource as GridViewColumnHeader;
-      if ( dataUserColumn == null )
+      if ( dataUserColumn == null || dataUserColumn.Column == null )
       {
         return;
       }
