@@ -214,7 +214,9 @@ namespace Torritix.QuickConnect.UI.BasicControls.ViewModels
 
             public override int GetHashCode(SchemaDefinitionBase obj)
             {
-                return comparer.GetHashCode(obj);
+                // Attributes hash by the same Type text that equality uses.
+                var attribute = obj as AttributeSchemaDefinition;
+                return attribute != null ? comparer.GetHashCode(attribute.Type.ToString()) : comparer.GetHashCode(obj);
             }
         }
 
