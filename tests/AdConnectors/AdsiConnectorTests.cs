@@ -76,6 +76,16 @@ namespace Torritix.QuickConnect.Tests.AdConnectors
         }
 
         [Fact]
+        public void SchemaExtensionTakesEachNameOfAListWrittenWithSpaces()
+        {
+            var extension = new SchemaExtension();
+            extension.ReadClassSchemaExtension(System.Xml.XmlReader.Create(new System.IO.StringReader(
+                "<ClassSchemaExtension><ClassName>user</ClassName><Attributes>a; b, c</Attributes></ClassSchemaExtension>")));
+
+            Assert.Equal(new[] { "a", "b", "c" }, extension.GetExtendedAttributes("user"));
+        }
+
+        [Fact]
         public void ImportCookieKeepsServerAndUsn()
         {
             var copy = XmlTools.CreateFromXmlString<LdapImportCookie>(

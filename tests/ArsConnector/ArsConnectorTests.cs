@@ -166,6 +166,25 @@ namespace Torritix.QuickConnect.Tests.ArsConnector
         }
 
         [Fact]
+        public void MembersOfAGroupAndGroupsOfAUserAreWrittenThroughTheForwardLink()
+        {
+            WithOu();
+            string a = "cn=Links A," + ou, john = "cn=John Smith,ou=People," + Ldap.Root;
+            Ldap.Add("dn: " + a + "\nobjectClass: group\nobjectClass: adObject\ncn: Links A\nobjectCategory: group\ngroupType: -2147483646\n");
+            var group = new SystemEntry { Path = a, ObjectType = "group" };
+            var user = new SystemEntry { Path = john, ObjectType = "user" };
+            var references = (IObjectReferenceAttributesSupport)connector;
+            Func<string[]> members = () => references.GetObjectReferenceAttributeValues(group, "member", new QcAttributeNameCollection()).Select(m => m.Path.ToLowerInvariant()).ToArray();
+
+            references.UpdateObjectReferenceAttributeValues(group, "member", QcAttributeOperation.Add, new[] { user }); // forward link 2
+            var added = members();
+            references.UpdateObjectReferenceAttributeValues(user, "memberOf", QcAttributeOperation.Delete, new[] { group }); // back link 3
+
+            Assert.Equal(new[] { john.ToLowerInvariant() }, added);
+            Assert.Empty(members());
+        }
+
+        [Fact]
         public void AContainerFoundByPathIsFoundAgainByItsId()
         {
             WithOu();

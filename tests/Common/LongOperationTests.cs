@@ -129,5 +129,31 @@ namespace Torritix.QuickConnect.Tests.Common
             Thread.Sleep(200);
             Assert.Equal(afterQueue, runs);
         }
+
+        [Fact]
+        public void QueuedWorkerCloseDoesNotWaitHoldingTheLock()
+        {
+            var gate = new ManualResetEvent(false);
+            var started = new ManualResetEvent(false);
+            var worker = new QueuedActionWorkerForDifferentOperation();
+            var action = new NoArgLongOperation(op => { started.Set(); gate.WaitOne(5000); });
+            worker.AppendWorkQueue(action);
+            Assert.True(started.WaitOne(5000));
+            worker.AppendWorkQueue(action);
+
+            var closer = new Thread(() =>
+            {
+                lock (worker)
+                {
+                    gate.Set();
+                    // The background loop has passed the stop check and waits for the lock.
+                    Thread.Sleep(300);
+                }
+                worker.Close();
+            }) { IsBackground = true };
+            closer.Start();
+
+            Assert.True(closer.Join(5000));
+        }
     }
 }

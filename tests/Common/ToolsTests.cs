@@ -94,6 +94,24 @@ namespace Torritix.QuickConnect.Tests.Common
         }
 
         [Fact]
+        public void SimpleTimerRunsAgainWhenStartedAfterStop()
+        {
+            var ran = new ManualResetEvent(false);
+            var timer = new SimpleTimer(() => ran.Set(), TimeSpan.FromMilliseconds(300), false);
+            timer.Start();
+            timer.Stop();
+            timer.Start();
+            try
+            {
+                Assert.True(ran.WaitOne(5000));
+            }
+            finally
+            {
+                timer.Close();
+            }
+        }
+
+        [Fact]
         public void QueuedCommandsRunInOrderOnTheWorkerThread()
         {
             var done = new CountdownEvent(3);

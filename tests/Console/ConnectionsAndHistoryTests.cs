@@ -43,6 +43,17 @@ namespace Torritix.QuickConnect.Tests.Console
         }
 
         [Fact]
+        public void ClassesAreLoadedWhenOnlyAnAttributeSchemaWasCached()
+        {
+            var cache = new SchemaCache();
+            var connection = new Connection();
+            cache.SetCachedConnectionSchemaAttributes(connection, connection.ConnectionParameters, "user", new AttributeSchemaCollection());
+
+            ClassSchemaCollection classes;
+            Assert.False(cache.TryGetCachedConnectionSchemaClasses(connection, connection.ConnectionParameters, out classes));
+        }
+
+        [Fact]
         public void RuleListEntryIsFoundByRuleType()
         {
             var rules = new List<ValueGenerationRule> { ValueGenerationRuleFactory.CreateByRuleValueRule(), null, ValueGenerationRuleFactory.CreateParentObjectRule() };

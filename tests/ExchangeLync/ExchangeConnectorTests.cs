@@ -214,5 +214,19 @@ namespace Torritix.QuickConnect.Tests.ExchangeLync
             var update = shell.Received.Single(c => c.Name == "Update-DistributionGroupMember");
             Assert.Equal(new object[] { "bob", annGuid.ToString() }, (object[])update["Members"]);
         }
+
+        [Fact]
+        public void GroupMembers_DeleteFailsWhenAnotherMemberCannotBeRead()
+        {
+            var connector = Connected();
+            shell.Add("MailContact", "Identity", "example.test/Users/Carl", "Name", "carl", "Alias", "carl", "Guid", Guid.NewGuid());
+            shell.Find("DistributionGroup", "Sales")["Members"] = new[] { "bob", "carl" };
+            shell.Handlers["Get-MailContact"] = (s, c) => { throw new ShellError("The server is busy."); };
+            var group = connector.Import(Import("DistributionGroup", "ObjectID", "Members")).Single();
+
+            Assert.Single(connector.GetObjectReferenceAttributeValues(group, "Members", Names("ObjectID"))); // reading skips it
+            Assert.ThrowsAny<Exception>(() => connector.UpdateObjectReferenceAttributeValues(group, "Members", QcAttributeOperation.Delete, new[] { Entry("Mailbox", bobGuid) }));
+            Assert.DoesNotContain(shell.Received, c => c.Name == "Update-DistributionGroupMember");
+        }
     }
 }

@@ -105,6 +105,17 @@ namespace Torritix.QuickConnect.Tests.ExchangeLync
         }
 
         [Fact]
+        public void Import_ReadsAUserWithoutDisplayName()
+        {
+            shell.Add("CsAdUser", "Identity", "carl", "Guid", Guid.NewGuid(), "SipAddress", "sip:carl@example.test", "Enabled", true).Kinds.Add("CsUser");
+
+            var users = ((IImport)Connected()).Import(Import("User", "SipAddress")).ToList();
+
+            Assert.Null(users.Single(u => u.Attributes["SipAddress"].GetStringValue() == "sip:carl@example.test").Name);
+            Assert.Equal(2, users.Count);
+        }
+
+        [Fact]
         public void CreateModifyDelete_EnableSetGrantMoveAndDisableTheUser()
         {
             var connector = Connected();

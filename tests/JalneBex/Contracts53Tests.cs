@@ -1,10 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.Serialization;
+using System.ServiceModel;
 using System.ServiceModel.Description;
 using JalneBex.ServiceModel;
 using Xunit;
+using Objects53 = JalneBex.ServiceModelPublic;
 using Current = Torritix.QuickConnect.ServiceModel.Internal;
 using CurrentXml = Torritix.QuickConnect.UnifiedConnectorModel.Internal.XmlTools;
 using Qc53Xml = JalneBex.Common.XmlTools;
@@ -169,6 +174,42 @@ namespace Torritix.QuickConnect.Tests.JalneBex
             Assert.Equal(QcPropertySource.ParentObject, multiple.InnerDescriptors[1].PropertySource);
             Assert.Equal("Nested", read[1].PropertyDescriptor.PropertyDisplayName);
             Assert.Equal("cookie", read[1].PropertyDescriptor.PropertyName);
+        }
+
+        [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
+        private class ObjectsReader53 : Objects53.IQCObjectsReaderContract
+        {
+            public Guid CreateObjectsChannel(string connectionName, string objectType, Objects53.FilterForObjects filter) { return Guid.Empty; }
+            public Guid CreateMappedObjectsChannel(Objects53.QCObjectEntry qcObjectEntry) { return Guid.Empty; }
+            public IList<Objects53.QCObjectEntry> GetObjectsPage(Guid channelId, int pageSize) { return new List<Objects53.QCObjectEntry>(); }
+            public IList<Objects53.QCObjectEntry> GetMappedObjectsPage(Guid channelId, int pageSize) { return new List<Objects53.QCObjectEntry> { new Objects53.QCObjectEntry("mapped", channelId, null) }; }
+            public bool MapObjects(Objects53.QCObjectEntry obj1, Objects53.QCObjectEntry obj2, out string errorMessage) { errorMessage = null; return true; }
+            public bool UnmapObjects(Objects53.QCObjectEntry obj1, Objects53.QCObjectEntry obj2, out string errorMessage) { errorMessage = null; return true; }
+            public bool CloseSyncHistoryChannel(Guid channelId) { return true; }
+        }
+
+        [Fact]
+        public void ObjectsReaderClientPagesAMappedChannelThroughTheMappedOperation()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var binding = new NetTcpBinding(SecurityMode.None);
+            var address = new EndpointAddress("net.tcp://localhost:" + port + "/objects53");
+            var host = new ServiceHost(new ObjectsReader53());
+            host.AddServiceEndpoint(typeof(Objects53.IQCObjectsReaderContract), binding, address.Uri);
+            host.Open();
+            try
+            {
+                var client = new Objects53.QCObjectsReaderClient(binding, address);
+                Assert.Equal("mapped", Assert.Single(client.GetMappedObjectsPage(Guid.NewGuid(), 10)).ConnectionName);
+                client.Close();
+            }
+            finally
+            {
+                host.Abort();
+            }
         }
     }
 }

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Xml;
+using System.Xml.Serialization;
 using JalneBex.Common;
 using JalneBex.Common.Configuration;
 using JalneBex.Common.Cryptography;
@@ -249,6 +250,34 @@ namespace Torritix.QuickConnect.Tests.JalneBex
             Assert.Equal(16, queries.Count);
             Assert.All(queries, q => Assert.False(string.IsNullOrWhiteSpace(q.Value), q.Key));
             Assert.Contains("$lockingGuid", queries["lockOperationsQuery"]);
+        }
+
+        [Fact]
+        public void MovingTheLastRuleDownKeepsEveryRule()
+        {
+            AttributeGenerationRuleCollection rules = SyncSettingsFactory.CreateUpdateSyncSettings().AsUpdateSyncSettings.UpdateRules;
+            rules.Add(new AttributeGenerationRule(ValueGenerationRuleFactory.CreateStringValueRule(), "cn"));
+            rules.Add(new AttributeGenerationRule(ValueGenerationRuleFactory.CreateStringValueRule(), "sn"));
+
+            Assert.Throws<ArgumentOutOfRangeException>(() => rules.MoveRuleDown(1));
+
+            Assert.Equal(new[] { "cn", "sn" }, rules.Select(r => r.TargetAttributeName));
+        }
+
+        [Fact]
+        public void DeprovisionEntriesOfAListKeepTheirOwnValues()
+        {
+            List<DeprovisionConfigurationEntry> entries = new[] { "user", "group" }
+                .Select(type => XmlTools.CreateFromXmlString<DeprovisionConfigurationEntry>("<DeprovisionConfigurationEntry><ObjectType>" + type
+                    + "</ObjectType><DeprovisionAttr>" + type + "Flag</DeprovisionAttr></DeprovisionConfigurationEntry>"))
+                .ToList();
+            var serializer = new XmlSerializer(typeof(List<DeprovisionConfigurationEntry>));
+            var writer = new StringWriter();
+            serializer.Serialize(writer, entries);
+
+            var copy = (List<DeprovisionConfigurationEntry>)serializer.Deserialize(new StringReader(writer.ToString()));
+
+            Assert.Equal(new[] { "user/userFlag", "group/groupFlag" }, copy.Select(e => e.ObjectType + "/" + e.DeprovisionAttr));
         }
     }
 }

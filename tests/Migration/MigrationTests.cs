@@ -164,6 +164,15 @@ namespace Torritix.QuickConnect.Tests.Migration
         }
 
         [Fact]
+        public void AnAttributeWithoutValuesKeepsTheNextAttributeApart()
+        {
+            var entry = ReadEntry("<systemEntry><qcAttributeCollection><qcAttribute name='mail'/><qcAttribute name='sn'><value>B</value></qcAttribute></qcAttributeCollection></systemEntry>");
+
+            Assert.Empty(entry.Attributes["mail"].Values);
+            Assert.Equal("B", entry.Attributes["sn"].Values.Cast<string>().Single());
+        }
+
+        [Fact]
         public void ModificationsKeepTheirOperation()
         {
             var mods = XmlTools.ReadInOuterScope(

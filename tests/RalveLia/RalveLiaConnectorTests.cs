@@ -174,6 +174,25 @@ namespace Torritix.QuickConnect.Tests.RalveLia
         }
 
         [Fact]
+        public void Import_KeepsAnObjectOfASubContainerInItsScope()
+        {
+            var dev = Key(_db["Container"].Insert("UID_Container", "C3", "CN", "Dev", "UID_Domain", "DOM", "UID_ParentContainer", "C1"));
+            _db["vi_v_UNSDomainAndContainer"].Insert("XObjectKey", dev, "DisplayName", "Dev", "Ident_Domain", "corp", "UID_ParentContainer", "C1");
+            _db["Account"].Insert("UID_Account", "A2", "CN", "bob", "UID_Container", "C3");
+            var ctx = new ImportContext { ObjectType = "Account" };
+            ctx.ScopeConfiguration.Add(new ScopeEntry(new ContainerEntry { Id = dev, Path = dev }, ScopeEntryType.Include));
+            Assert.Equal("bob", Assert.Single(((IImport)_proxy).Import(ctx)).Name);
+        }
+
+        [Fact]
+        public void ConnectionInfo_ReadsSqlAuthenticationFromTheOlderKey()
+        {
+            var pars = new Params();
+            pars.Add(ConnectionInfoHelper.ParametersOld.DBAuthType, "SQL");
+            Assert.False(new ConnectionInfoHelper(pars).UseIntegrationSecurity);
+        }
+
+        [Fact]
         public void Proxy_RefusesCalls_AfterDisconnect_AndASecondConnect()
         {
             Assert.ThrowsAny<Exception>(() => ((IConnect)_proxy).Connect(new Params()));

@@ -32,6 +32,23 @@ namespace Torritix.QuickConnect.Tests.Scheduling
             public DateTime GetNextTime(DateTime currentTime) { return currentTime + offset; }
         }
 
+        /// <summary>Next time is 50 ms on; the second call, made on the timer tick, is slow.</summary>
+        private class SlowSecondCallTimetable : ITimetable
+        {
+            public readonly ManualResetEventSlim Rearming = new ManualResetEventSlim();
+            private int calls;
+
+            public DateTime GetNextTime(DateTime currentTime)
+            {
+                if (Interlocked.Increment(ref calls) == 2)
+                {
+                    Rearming.Set();
+                    Thread.Sleep(300);
+                }
+                return currentTime + TimeSpan.FromMilliseconds(50);
+            }
+        }
+
         private static ITimetable FarFuture()
         {
             return new DailyTimetable(DateTime.Now.AddDays(1), 1);
@@ -92,6 +109,23 @@ namespace Torritix.QuickConnect.Tests.Scheduling
             Assert.Throws<InvalidOperationException>(() => schedule.Run());
             schedule.Stop();
             Assert.False(schedule.IsActive);
+        }
+
+        [Fact]
+        public void StopDuringATickKeepsTheTimerStopped()
+        {
+            var timetable = new SlowSecondCallTimetable();
+            var schedule = new Schedule(timetable);
+            var entry = new CountingEntry(Guid.NewGuid());
+            schedule.Register(entry);
+
+            schedule.Run();
+            Assert.True(timetable.Rearming.Wait(5000));
+            schedule.Stop();
+            Thread.Sleep(500);
+
+            Assert.False(schedule.IsTimerActive);
+            Assert.Equal(1, entry.Runs);
         }
 
         [Fact]

@@ -50,6 +50,28 @@ namespace Torritix.QuickConnect.Tests.Server
             Assert.Throws<QcServiceException>(() => cache.CreateGetObjectsChannel("user", null));
         }
 
+        /// <summary>
+        /// Two connections that differ only in their encrypted password do not share a pooled
+        /// connector; the same settings do.
+        /// </summary>
+        [Fact]
+        public void PooledConnectorsAreNotSharedAcrossDifferentEncryptedPasswords()
+        {
+            Func<byte, Connection> connection = b =>
+            {
+                var c = new Connection();
+                c.ConnectionParameters.Add("host", "ldap.example.local");
+                c.ConnectionParameters.Add(new ConnectionParameter("password", "", true) { EncryptedValue = new[] { b } });
+                return c;
+            };
+            var pool = new CachedConnectorsPool();
+            Assert.True(pool.PutConnectorInstance(connection(1), null));
+
+            IQcConnector connector;
+            Assert.False(pool.TryGetConnectorInstance(connection(2), out connector));
+            Assert.True(pool.TryGetConnectorInstance(connection(1), out connector));
+        }
+
         private class HostManagerStub : IServiceHostManager
         {
             public ServiceHostOpeningStatus[] Statuses = new ServiceHostOpeningStatus[0];

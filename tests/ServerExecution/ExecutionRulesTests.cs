@@ -3,10 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Torritix.QuickConnect.QcPasswordService.StatusManager;
+using Torritix.QuickConnect.Server.Calculators;
 using Torritix.QuickConnect.Server.Execution;
 using Torritix.QuickConnect.Server.Execution.ExecutionBase;
+using Torritix.QuickConnect.Server.Extensions;
 using Torritix.QuickConnect.Server.PasswordService.RequestAppliers;
 using Torritix.QuickConnect.ServerCommon.Exceptions;
+using Torritix.QuickConnect.ServiceModel;
+using Torritix.QuickConnect.UnifiedConnectorModel;
 using Xunit;
 
 namespace Torritix.QuickConnect.Tests.ServerExecution
@@ -105,6 +109,25 @@ namespace Torritix.QuickConnect.Tests.ServerExecution
             Assert.True(events[2].Complete);
             Assert.Null(events[2].Item);
             Assert.False(events[1].Complete);
+        }
+
+        /// <summary>
+        /// A filter that only lists anchors to exclude passes every other entry.
+        /// </summary>
+        [Fact]
+        public void FilterWithOnlyExcludedAnchorsPassesTheOtherEntries()
+        {
+            var uid = new QcAttributeNameCollection { "uid" };
+            var kept = new SystemEntry();
+            kept.Attributes.Add(new QcAttribute("uid", "ann"));
+            var excluded = new SystemEntry();
+            excluded.Attributes.Add(new QcAttribute("uid", "bob"));
+            var filter = new Filter();
+            filter.ExplExcludeAnchors.Add(AnchorBuilder.CreateAnchor(excluded, uid));
+
+            var calculator = new FilterCalculator(filter, new QcExtensionCommandProcessor(), uid);
+            Assert.True(calculator.MeetFilter(kept));
+            Assert.False(calculator.MeetFilter(excluded));
         }
 
         [Fact]

@@ -46,6 +46,22 @@ namespace Torritix.QuickConnect.Tests.ServiceModel
         }
 
         [Fact]
+        public void AnExtensionWithAnEmptySecureParameterIsWrittenAfterEncryption()
+        {
+            using (Encryption encryption = Encryption.CreateNewEncryption(AlgorithmFactory.CreateAes256Algorithm()))
+            {
+                var command = new ExtensionCommand { Id = "x" };
+                command.DynamicParameters.Add(new ExtensionParameter("pwd", "", true));
+
+                encryption.EncryptExtension(command);
+                var copy = command.Clone();
+
+                Assert.True(copy.DynamicParameters["pwd"].IsEncrypted);
+                Assert.True(copy.DynamicParameters["pwd"].IsEmpty);
+            }
+        }
+
+        [Fact]
         public void PasswordHashesMatchOnlyForTheSamePassword()
         {
             using (Encryption encryption = Encryption.CreateNewEncryption(AlgorithmFactory.CreateAes256Algorithm()))

@@ -2,8 +2,13 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Torritix.QuickConnect.ConfigurationManagers;
 using Torritix.QuickConnect.ConnectorSpace;
 using Torritix.QuickConnect.MappingStorage;
+using Torritix.QuickConnect.QcProjects;
+using Torritix.QuickConnect.QcProjects.DBConnection;
 using Torritix.QuickConnect.QcProjects.ConfigurationVersioning;
 using Torritix.QuickConnect.QcProjects.Tables;
 using Torritix.QuickConnect.ServiceModel.Internal;
@@ -90,6 +95,47 @@ namespace Torritix.QuickConnect.Tests.Storage
         {
             var expr = new SystemEntryAttributeColumnFilter("src", "o'x", "v").BuildFilterExpression("_0", new System.Collections.Generic.List<SqlParameter>());
             Assert.Contains("[@name=\"o''x\"]", expr);
+        }
+    }
+
+    public class ConnectorSpaceStatsTests
+    {
+        static DbConfig Db(string name) => new DbConfig { DataSource = Torritix.QuickConnect.Tests.SqlServerStandIn.StandInDatabase.Server, Database = name, UserId = "qc" };
+
+        [Fact]
+        public void LastValueOfOneTypeLeavesOtherTypesOut()
+        {
+            // On a thread of its own, as in ConfigurationDatabaseTests (Mono's WCF leaves an ambient transaction behind).
+            Task.Factory.StartNew(() =>
+            {
+                var configuration = Db("qc_test_stats_configuration");
+                var execution = Db("qc_test_stats_execution");
+                var manager = ConfigManagers.DbConfigurationManager;
+                try
+                {
+                    foreach (var db in new[] { configuration, execution })
+                    {
+                        if (manager.IsDbExists(db)) manager.DropDb(db);
+                        manager.CreateDb(db);
+                    }
+                    manager.CreateDbContent(configuration, execution, Guid.NewGuid(),
+                        new ServiceInstanceInfo { ServiceId = Guid.NewGuid(), ComputerName = "host", ServiceVersion = "6.0" }, "key", "hash");
+                    DBConnectionProvider.ResetConfigurationDb(configuration);
+                    DBConnectionProvider.ResetExecutionDb(execution);
+
+                    var space = DbManagers.ConnectorSpaceManager.GetConnectorSpace(Guid.NewGuid(), true);
+                    space.AddImportedObjectsStat("user", 5);
+                    Thread.Sleep(50);
+                    space.AddImportedObjectsStat("group", 9);
+
+                    Assert.Equal(5, space.GetImportedObjectsStats("user").LastValue);
+                }
+                finally
+                {
+                    foreach (var db in new[] { configuration, execution })
+                        if (manager.IsDbExists(db)) manager.DropDb(db);
+                }
+            }, TaskCreationOptions.LongRunning).GetAwaiter().GetResult();
         }
     }
 

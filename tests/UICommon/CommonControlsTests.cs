@@ -13,6 +13,7 @@ namespace Torritix.QuickConnect.Tests.UICommon
         [InlineData("1", false, 12)]
         [InlineData("40", false, 11)]
         [InlineData("-3", true, 2)]
+        [InlineData("", false, 12)]
         public void NumericStepWrapsAtTheBounds(string text, bool up, int expected)
         {
             Assert.Equal(expected, MathUtil.IncrementDecrementNumber(text, 1, 12, up));

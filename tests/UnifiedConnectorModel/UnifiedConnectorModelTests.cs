@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
+using System.Xml.Serialization;
 using Torritix.QuickConnect.UnifiedConnectorModel;
 using Torritix.QuickConnect.UnifiedConnectorModel.Internal;
 using Xunit;
@@ -29,6 +32,33 @@ namespace Torritix.QuickConnect.Tests.UnifiedConnectorModel
             Assert.Equal(new[] { "user", "CN=Ann", "CN=Ann,DC=x", "DC=x" }, new[] { copy.ObjectType, copy.Name, copy.Path, copy.ParentPath });
             Assert.Equal("ann@x", copy.Attributes.GetStringValue("MAIL"));
             Assert.Equal(7, copy.Attributes.GetIntegerValue("logonCount"));
+        }
+
+        [Fact]
+        public void SystemEntryListSurvivesTheXmlSerializer()
+        {
+            var serializer = new XmlSerializer(typeof(List<SystemEntry>));
+            var writer = new StringWriter();
+            serializer.Serialize(writer, new List<SystemEntry> { new SystemEntry { ObjectType = "user", Name = "a" }, new SystemEntry { ObjectType = "user", Name = "b" } });
+
+            var copy = (List<SystemEntry>)serializer.Deserialize(new StringReader(writer.ToString()));
+
+            Assert.Equal(new[] { "a", "b" }, copy.Select(e => e.Name));
+        }
+
+        [Fact]
+        public void SyncStatusSurvivesTheXmlSerializer()
+        {
+            var entry = new SystemEntry { ObjectType = "user", Name = "a" };
+            var serializer = new XmlSerializer(typeof(ObjectSyncStatus));
+            var writer = new StringWriter();
+            serializer.Serialize(writer, new ObjectSyncStatus(entry, SyncStatusType.NotMapped, "no match"));
+
+            var copy = (ObjectSyncStatus)serializer.Deserialize(new StringReader(writer.ToString()));
+
+            Assert.Equal(SyncStatusType.NotMapped, copy.StatusType);
+            Assert.Equal("no match", copy.ErrorMessage);
+            Assert.Equal("a", copy.Object.Name);
         }
 
         [Fact]
