@@ -86,26 +86,26 @@ namespace Torritix.QuickConnect.ServiceModel
             // rule itself is saved.
             if (_passwordSynchronizationRule.LinkedObjectTypesPairId == Guid.Empty)
             {
-                bool pairFound;
+                bool isNewPair;
                 var linkedConnectionsPairs = _qcService.QcServiceClient.EnumerateLinkedConnectionsPairs();
                 var linkedConnectionsPair = LinkedConnectionsPairUtils.GetExistingOrCreateNewItem(
                     linkedConnectionsPairs,
                     SourceConnectionId,
                     TargetConnectionId,
-                    out pairFound
+                    out isNewPair
                 );
 
-                // pairFound is overwritten here, so the check below reflects only the object types
+                // isNewPair is overwritten here, so the check below reflects only the object types
                 // pair lookup.
                 var linkedObjectTypesPair = linkedConnectionsPair.LinkedObjectTypePairs.GetExistingOrCreateNewItem(
                     SourceConnectionId,
                     TargetConnectionId,
                     SourceObjectType,
                     TargetObjectType,
-                    out pairFound
+                    out isNewPair
                 );
 
-                if (pairFound)
+                if (isNewPair)
                 {
                     _qcService.QcServiceClient.SaveLinkedConnectionsPair(linkedConnectionsPair);
                 }
