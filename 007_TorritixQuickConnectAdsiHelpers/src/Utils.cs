@@ -142,7 +142,7 @@ namespace Torritix.QuickConnect.AdsiHelpers {
         /// </summary>
         public static SystemEntry MakeSystemEntryForSearchResult( string objectType, string dn, SearchResult searchResult, QcAttributeNameCollection attributesToLoad ) {
             var entry = NewSystemEntry( objectType, dn );
-            var names = attributesToLoad != null && attributesToLoad.Count > 0 ? (IEnumerable<string>)attributesToLoad : searchResult.Properties.PropertyNames.Cast<string>();
+            var names = attributesToLoad != null && attributesToLoad.Count > 0 ? attributesToLoad : searchResult.Properties.PropertyNames.Cast<string>();
             foreach ( var name in names ) {
                 var values = searchResult.Properties[name];
                 if ( values != null && values.Count > 0 ) {
@@ -218,7 +218,7 @@ namespace Torritix.QuickConnect.AdsiHelpers {
         /// Values of mixed kinds are kept as text.
         /// </summary>
         static void AddAttribute( SystemEntry entry, string name, IList<object> values ) {
-            values = values.Select( v => v is IADsLargeInteger ? (object)AdsiUtility.ConvertIADsLargeIntegerToLong( (IADsLargeInteger)v ) : v is Guid ? ( (Guid)v ).ToByteArray() : v ).ToList();
+            values = values.Select( v => v is IADsLargeInteger ? AdsiUtility.ConvertIADsLargeIntegerToLong( (IADsLargeInteger)v ) : v is Guid ? ( (Guid)v ).ToByteArray() : v ).ToList();
             var kind = values[0].GetType();
             if ( values.Any( v => v.GetType() != kind ) ) {
                 kind = typeof( string );
