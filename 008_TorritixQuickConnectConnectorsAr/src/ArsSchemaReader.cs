@@ -104,7 +104,7 @@ namespace Torritix.QuickConnect.Connectors.ArsConnector
                     object link = links == null ? null : links.Cast<object>().FirstOrDefault();
                     if (name != null)
                     {
-                        result.Add(new ArsAttributeSchemaDefinition(name, link == null ? (int?)null : Convert.ToInt32(link)));
+                        result.Add(new ArsAttributeSchemaDefinition(name, link == null ? null : Convert.ToInt32(link)));
                     }
                 }
             }
