@@ -143,7 +143,7 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector.ManagementShell
                         {
                             List<string> list = ConverHelprer.ConvertPSObjectToList(pair.Value);
                             if (list != null)
-                                return new QcAttribute(pair.Key, (ICollection<string>)list);
+                                return new QcAttribute(pair.Key, list);
                             else
                                 return null;
                         }
@@ -151,7 +151,7 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector.ManagementShell
                         {
                             IList<string> list = ConverHelprer.ConverMultiValuedPropertyToList(pair.Value);
                             if (list != null)
-                                return new QcAttribute(pair.Key, (ICollection<string>)list);
+                                return new QcAttribute(pair.Key, list);
                             else
                                 return null;
                         }
@@ -159,7 +159,7 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector.ManagementShell
                         {
                             string[] slist = pair.Value as string[];
                             if (slist != null)
-                                return new QcAttribute(pair.Key, (ICollection<string>)slist.ToList());
+                                return new QcAttribute(pair.Key, slist.ToList());
                             else
                                 return null;
                         }
