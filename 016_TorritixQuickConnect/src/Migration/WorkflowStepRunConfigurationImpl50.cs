@@ -325,25 +325,25 @@ namespace Torritix.QuickConnect.Migration
             if (StepConfig != null)
             {
                 writer.WriteStartElement(stepConfigTag); // begin - stepConfig
-                ((ConfigurationObject<WorkflowStep>)StepConfig).WriteXml(writer);
+                StepConfig.WriteXml(writer);
                 writer.WriteEndElement(); // end - stepConfig
             }
             if (ConnectionsPairConfiguration != null)
             {
                 writer.WriteStartElement(connectionsPairTag); // begin - connectionsPair
-                ((ConfigurationObject<LinkedConnectionsPair>)ConnectionsPairConfiguration).WriteXml(writer);
+                ConnectionsPairConfiguration.WriteXml(writer);
                 writer.WriteEndElement(); // end - connectionsPair
             }
             if (SourceConnection != null)
             {
                 writer.WriteStartElement(sourceConnectionTag); // begin - sourceConnection
-                ((ConfigurationObject<Connection>)SourceConnection).WriteXml(writer);
+                SourceConnection.WriteXml(writer);
                 writer.WriteEndElement(); // end - sourceConnection
             }
             if (TargetConnection != null)
             {
                 writer.WriteStartElement(targetConnectionTag); // begin - targetConnection
-                ((ConfigurationObject<Connection>)TargetConnection).WriteXml(writer);
+                TargetConnection.WriteXml(writer);
                 writer.WriteEndElement(); // end - targetConnection
             }
             if (SourceConnectorConfig != null)

@@ -240,7 +240,7 @@ namespace Torritix.QuickConnect.Migration.GenericLDAP
         {
             // Throws if the stored name is not a member of QcAttributeType.
             get { return (QcAttributeType)Enum.Parse(typeof(QcAttributeType), connectionParameters[GenericLDAPParameters.PwdAttrType].Value); }
-            set { connectionParameters[GenericLDAPParameters.PwdAttrType].Value = ((Enum)value).ToString(); }
+            set { connectionParameters[GenericLDAPParameters.PwdAttrType].Value = value.ToString(); }
         }
 
         /// <summary>
