@@ -78,7 +78,7 @@ namespace Torritix.QuickConnect.Connectors.RalveLia
 		{
 			// The non-generic enumerator yields the raw IConnectionParameter items, not the
 			// QcConnectionParameter wrappers.
-			return ((IEnumerable<IConnectionParameter>)_internalCollection).GetEnumerator();
+			return _internalCollection.GetEnumerator();
 		}
 
 		IEnumerator<QcConnectionParameter> IEnumerable<QcConnectionParameter>.GetEnumerator()

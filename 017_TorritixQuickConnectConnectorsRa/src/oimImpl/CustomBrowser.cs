@@ -204,7 +204,7 @@ namespace Torritix.QuickConnect.Connectors.RalveLia.oimImpl
             {   //flat ns
                 if (string.Equals(_table, objId.TableName, StringComparison.OrdinalIgnoreCase))
                 {
-                    result.Add(new OimParentNodeCollection((string)null, _nsRootNode.Id));
+                    result.Add(new OimParentNodeCollection(null, _nsRootNode.Id));
                 }
             }
             else

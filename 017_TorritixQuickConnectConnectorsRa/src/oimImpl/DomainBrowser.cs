@@ -126,7 +126,7 @@ namespace Torritix.QuickConnect.Connectors.RalveLia.oimImpl
                 OimObjectId parentId = OimObjectId.Empty;
                 if (!string.IsNullOrEmpty(tmpField))
                 {
-                    parentId = OimObjectId.Create(_pcRelation.Parent.TableName, (string)tmpField);
+                    parentId = OimObjectId.Create(_pcRelation.Parent.TableName, tmpField);
                 }
                 List<string> childrenSet;
                 if (!_objectsByParentKey.TryGetValue(parentId.XObjectKey, out childrenSet))

@@ -51,11 +51,11 @@ namespace Torritix.QuickConnect.Connectors.RalveLia.oimImpl
 			{
 				// short and byte are widened to int because only int and long integer attribute
 				// types are used here.
-				return new QcAttribute(attributeName, (int)(short)value);
+				return new QcAttribute(attributeName, (short)value);
 			}
 			else if (value is byte)
 			{
-				return new QcAttribute(attributeName, (int)(byte)value);
+				return new QcAttribute(attributeName, (byte)value);
 			}
 
             // Any other type, such as decimal or double, is stored as its ToString() text.
@@ -74,7 +74,7 @@ namespace Torritix.QuickConnect.Connectors.RalveLia.oimImpl
                 if (attributeSchema != null && !attributeSchema.IsSingleValued)
                 { 
                     var multiVal = new MultiValueProperty(valStr);
-                    return new QcAttribute(attributeName, (ICollection<string>)multiVal.ToArray());
+                    return new QcAttribute(attributeName, multiVal.ToArray());
                 }
             }
 
