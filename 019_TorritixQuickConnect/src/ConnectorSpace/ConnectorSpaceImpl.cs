@@ -144,12 +144,12 @@ namespace Torritix.QuickConnect.ConnectorSpace
 
         public IEnumerable<SystemEntry> GetObjects()
         {
-            return GetObjects((string)null, EmptyArray<PropertyFilter>.Instance, -1);
+            return GetObjects(null, EmptyArray<PropertyFilter>.Instance, -1);
         }
 
         public IEnumerable<SystemEntry> GetObjects(PropertyFilter[] filters, int topNumber)
         {
-            return GetObjects((string)null, filters, topNumber);
+            return GetObjects(null, filters, topNumber);
         }
 
         public IEnumerable<string> GetObjectTypes()

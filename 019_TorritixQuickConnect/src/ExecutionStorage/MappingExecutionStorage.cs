@@ -162,7 +162,7 @@ namespace Torritix.QuickConnect.ExecutionStorage
         /// </summary>
         public IImportExecutionStorage GetImportStorage(Guid connectionId)
         {
-            return IsSourceSide(connectionId) ? (IImportExecutionStorage)sourceImportStorage : targetImportStorage;
+            return IsSourceSide(connectionId) ? sourceImportStorage : targetImportStorage;
         }
 
         public IMappingOperations MappingOperations

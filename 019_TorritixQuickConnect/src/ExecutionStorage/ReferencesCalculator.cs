@@ -94,7 +94,7 @@ namespace Torritix.QuickConnect.ExecutionStorage
         {
           // When target-type ignoring is disabled an empty list is passed, which yields no extra
           // filter.
-          var ignoredTargetTypes = options.IgnoredTargetTypesEnabled ? options.IgnoredTargetTypes : (ICollection<string>)EmptyArray<string>.Instance;
+          var ignoredTargetTypes = options.IgnoredTargetTypesEnabled ? options.IgnoredTargetTypes : EmptyArray<string>.Instance;
           refValue = impl.CalculateNotMappedReferencesToDelete(
             dictionary, targetObject, targetAttrName, ignoredTypesPairIds, ignoredTargetTypes, dbConnection, options.InvertIgnoredTargetTypes).FirstOrDefault();
           if (refValue != null)
@@ -142,7 +142,7 @@ namespace Torritix.QuickConnect.ExecutionStorage
 
         if (options.NotMappedAction == NotMappedReferencesAction.Remove)
         {
-          var ignoredTargetTypes = options.IgnoredTargetTypesEnabled ? options.IgnoredTargetTypes : (ICollection<string>)EmptyArray<string>.Instance;
+          var ignoredTargetTypes = options.IgnoredTargetTypesEnabled ? options.IgnoredTargetTypes : EmptyArray<string>.Instance;
           foreach (SystemEntry refValue in impl.CalculateNotMappedReferencesToDelete(
             dictionary, targetObject, targetAttrName, ignoredTypesPairIds, ignoredTargetTypes, dbConnection, options.InvertIgnoredTargetTypes))
           {

@@ -969,7 +969,7 @@ namespace Torritix.QuickConnect.ExecutionStorage
                                         new EqualColumnFilter(OperationReferencesTable.OperationIdColumn, op.OperationId),
                                         new EqualColumnFilter(OperationReferencesTable.ReferenceAttributeNameColumn,refAttrName),
                                         !isBackSync ?
-                                            (ColumnFilter)new IsNullColumnFilter(SyncHistory.ReferenceOperationsTable.IsBackSyncColumn)
+                                            new IsNullColumnFilter(SyncHistory.ReferenceOperationsTable.IsBackSyncColumn)
                                             : new IsNotNullColumnFilter(SyncHistory.ReferenceOperationsTable.IsBackSyncColumn)
                                     };
 
@@ -1024,7 +1024,7 @@ namespace Torritix.QuickConnect.ExecutionStorage
                                         new EqualColumnFilter(OperationReferencesTable.ReferenceAttributeNameColumn, refAttrName),
                                         new EqualColumnFilter(OperationReferencesTable.OperationColumn, (byte)attributeOperation),
                                         !isBackSync ?
-                                            (ColumnFilter)new IsNullColumnFilter(SyncHistory.ReferenceOperationsTable.IsBackSyncColumn)
+                                            new IsNullColumnFilter(SyncHistory.ReferenceOperationsTable.IsBackSyncColumn)
                                             : new IsNotNullColumnFilter(SyncHistory.ReferenceOperationsTable.IsBackSyncColumn)
                                     };
 

@@ -1035,7 +1035,7 @@ namespace Torritix.QuickConnect.SyncHistory
             dbFilters.Add(new EqualColumnFilter(ReferenceOperationsTable.OperationIdColumn, operationId));
             dbFilters.Add(new EqualColumnFilter(ReferenceOperationsTable.ReferenceAttributeNameColumn, refAttrName));
             dbFilters.Add(isBackSync
-                ? (ColumnFilter)new EqualColumnFilter(ReferenceOperationsTable.IsBackSyncColumn, true)
+                ? new EqualColumnFilter(ReferenceOperationsTable.IsBackSyncColumn, true)
                 : new OrColumnFilter(new ColumnFilter[] { new IsNullColumnFilter(ReferenceOperationsTable.IsBackSyncColumn), new EqualColumnFilter(ReferenceOperationsTable.IsBackSyncColumn, false) }));
             dbFilters.AddRange(ColumnFilterUtils.CreateSystemEntryColumnFilters(filters,
                 ReferenceOperationsTable.SystemEntryColumn));
