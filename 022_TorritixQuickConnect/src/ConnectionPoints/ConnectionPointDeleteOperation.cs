@@ -25,7 +25,7 @@ namespace Torritix.QuickConnect.ConnectionPoints
 				if (cache.IsConnectionPointPresent(this.ConnectionPointInfo, connection))
 				{
 					log.Debug("Delete Connection Point {0}:{1}", ConnectionPointInfo.ConnectionPointDescription.QuickConnectServiceDNSName, ConnectionPointInfo.ConnectionPointDescription.ConnectionId);
-					((IConnectionPointSupport)connection).DeleteConnectionPoint(this.ConnectionPointInfo.ConnectionPointDescription);
+					connection.DeleteConnectionPoint(this.ConnectionPointInfo.ConnectionPointDescription);
 					// Runs only after a successful delete, so a failure leaves the point still
 					// marked present.
 					cache.MarkIsDeleted(this.ConnectionPointInfo);

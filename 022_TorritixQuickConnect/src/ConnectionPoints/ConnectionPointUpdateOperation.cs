@@ -23,7 +23,7 @@ namespace Torritix.QuickConnect.ConnectionPoints
 			try
 			{
 				log.Debug("Update Connection Point {0}:{1}", ConnectionPointInfo.ConnectionPointDescription.QuickConnectServiceDNSName, ConnectionPointInfo.ConnectionPointDescription.ConnectionId);
-				((IConnectionPointSupport)connection).SaveConnectionPoint(this.ConnectionPointInfo.ConnectionPointDescription);
+				connection.SaveConnectionPoint(this.ConnectionPointInfo.ConnectionPointDescription);
 				// Marked present only after the save returns; a failed save leaves the cache
 				// unchanged.
 				cache.MarkIsPresent(this.ConnectionPointInfo);

@@ -92,19 +92,19 @@ namespace Torritix.QuickConnect.Server {
         /// </summary>
         public void Connect(IConnectionParameterCollection connectionParameters) {
             lock (syncObject) {
-                ((IConnect)connector).Connect(connectionParameters);
+                connector.Connect(connectionParameters);
             }
         }
 
         public void Disconnect() {
             lock (syncObject) {
-                ((IConnect)connector).Disconnect();
+                connector.Disconnect();
             }
         }
 
         public bool IsConnected() {
             lock (syncObject) {
-                return ((IConnect)connector).IsConnected();
+                return connector.IsConnected();
             }
         }
 
@@ -115,20 +115,20 @@ namespace Torritix.QuickConnect.Server {
         public QcAttributeNameCollection IdAttributes {
             set {
                 lock (syncObject) {
-                    ((IInitialization)connector).IdAttributes = value;
+                    connector.IdAttributes = value;
                 }
             }
         }
 
         public ContainerEntry LookupContainerById(string containerId) {
             lock (syncObject) {
-                return ((IBrowse)connector).LookupContainerById(containerId);
+                return connector.LookupContainerById(containerId);
             }
         }
 
         public ContainerEntry LookupContainerByPath(string path) {
             lock (syncObject) {
-                return ((IBrowse)connector).LookupContainerByPath(path);
+                return connector.LookupContainerByPath(path);
             }
         }
 
@@ -141,7 +141,7 @@ namespace Torritix.QuickConnect.Server {
         /// </summary>
         public IEnumerable<ContainerEntry> GetChildren(ContainerEntry rootContainer) {
             lock (syncObject) {
-                foreach (ContainerEntry vsentry in ((IBrowse)connector).GetChildren(rootContainer)) {
+                foreach (ContainerEntry vsentry in connector.GetChildren(rootContainer)) {
                     yield return vsentry;
                 }
             }
@@ -149,13 +149,13 @@ namespace Torritix.QuickConnect.Server {
 
         public bool IsParent(ContainerEntry parentContainer, ContainerEntry possibleChildContainer) {
             lock (syncObject) {
-                return ((IBrowse)connector).IsParent(parentContainer, possibleChildContainer);
+                return connector.IsParent(parentContainer, possibleChildContainer);
             }
         }
 
         public bool IsParent(ContainerEntry parentContainer, SystemEntry possibleChild) {
             lock (syncObject) {
-                return ((IBrowse)connector).IsParent(parentContainer, possibleChild);
+                return connector.IsParent(parentContainer, possibleChild);
             }
         }
 
@@ -166,7 +166,7 @@ namespace Torritix.QuickConnect.Server {
         /// </summary>
         public IEnumerable<SystemEntry> Import(ImportContext context) {
             lock (syncObject) {
-                foreach (SystemEntry vsentry in ((IImport)connector).Import(context)) {
+                foreach (SystemEntry vsentry in connector.Import(context)) {
                     yield return vsentry;
                 }
             }
@@ -174,7 +174,7 @@ namespace Torritix.QuickConnect.Server {
 
         public SystemEntry ReimportObject(SystemEntry objectToReimport, QcAttributeNameCollection attributesToLoad) {
             lock (syncObject) {
-                return ((IImport)connector).ReimportObject(objectToReimport, attributesToLoad);
+                return connector.ReimportObject(objectToReimport, attributesToLoad);
             }
         }
 
@@ -184,7 +184,7 @@ namespace Torritix.QuickConnect.Server {
         /// </summary>
         public IEnumerable<SystemEntry> GetObjectReferenceAttributeValues(SystemEntry targetObject, string attributeName, QcAttributeNameCollection attributesToLoad) {
             lock (syncObject) {
-                foreach (SystemEntry vsentry in ((IObjectReferenceAttributesSupport)connector).GetObjectReferenceAttributeValues(targetObject, attributeName, attributesToLoad)) {
+                foreach (SystemEntry vsentry in connector.GetObjectReferenceAttributeValues(targetObject, attributeName, attributesToLoad)) {
                     yield return vsentry;
                 }
             }
@@ -196,7 +196,7 @@ namespace Torritix.QuickConnect.Server {
         /// </summary>
         public void UpdateObjectReferenceAttributeValues(SystemEntry targetObject, string attributeName, QcAttributeOperation operation, IEnumerable<SystemEntry> values) {
             lock (syncObject) {
-                ((IObjectReferenceAttributesSupport)connector).UpdateObjectReferenceAttributeValues(targetObject, attributeName, operation, values);
+                connector.UpdateObjectReferenceAttributeValues(targetObject, attributeName, operation, values);
             }
         }
 
@@ -205,7 +205,7 @@ namespace Torritix.QuickConnect.Server {
         /// </summary>
         public IEnumerable<IConnectionPointDescription> EnumerateConnectionPoints(Guid protocolGuid) {
             lock (syncObject) {
-                foreach (IConnectionPointDescription vsentry in ((IConnectionPointSupport)connector).EnumerateConnectionPoints(protocolGuid)) {
+                foreach (IConnectionPointDescription vsentry in connector.EnumerateConnectionPoints(protocolGuid)) {
                     yield return vsentry;
                 }
             }
@@ -213,19 +213,19 @@ namespace Torritix.QuickConnect.Server {
 
         public void SaveConnectionPoint(IConnectionPointDescription connectionPointDescription) {
             lock (syncObject) {
-                ((IConnectionPointSupport)connector).SaveConnectionPoint(connectionPointDescription);
+                connector.SaveConnectionPoint(connectionPointDescription);
             }
         }
 
         public void DeleteConnectionPoint(IConnectionPointDescription connectionPointDescription) {
             lock (syncObject) {
-                ((IConnectionPointSupport)connector).DeleteConnectionPoint(connectionPointDescription);
+                connector.DeleteConnectionPoint(connectionPointDescription);
             }
         }
 
         public void HandleObjectSyncStatus(ObjectSyncStatus status) {
             lock (syncObject) {
-                ((ISyncStatusHandler)connector).HandleObjectSyncStatus(status);
+                connector.HandleObjectSyncStatus(status);
             }
         }
 
@@ -234,7 +234,7 @@ namespace Torritix.QuickConnect.Server {
         /// </summary>
         public IEnumerable<string> GetDatabases(IConnectionParameterCollection connectionParameters) {
             lock (syncObject) {
-                foreach (string vsentry in ((IDBConnector)connector).GetDatabases(connectionParameters)) {
+                foreach (string vsentry in connector.GetDatabases(connectionParameters)) {
                     yield return vsentry;
                 }
             }
@@ -244,7 +244,7 @@ namespace Torritix.QuickConnect.Server {
         {
             lock (syncObject)
             {
-                foreach (string vsentry in ((IDBConnector)connector).GetServers())
+                foreach (string vsentry in connector.GetServers())
                 {
                     yield return vsentry;
                 }
@@ -253,7 +253,7 @@ namespace Torritix.QuickConnect.Server {
 
         public IEnumerable<string> GetTables(IConnectionParameterCollection connectionParameters) {
             lock (syncObject) {
-                foreach (string vsentry in ((IDBConnector)connector).GetTables(connectionParameters)) {
+                foreach (string vsentry in connector.GetTables(connectionParameters)) {
                     yield return vsentry;
                 }
             }
@@ -266,7 +266,7 @@ namespace Torritix.QuickConnect.Server {
         /// </summary>
         public IEnumerable<object[]> PreviewQuery(string queryContainer, int limitCount) {
             lock (syncObject) {
-                foreach (object[] vsentry in (IEnumerable<object[]>)((IDBConnector)connector).PreviewQuery(queryContainer, limitCount)) {
+                foreach (object[] vsentry in connector.PreviewQuery(queryContainer, limitCount)) {
                     yield return vsentry;
                 }
             }

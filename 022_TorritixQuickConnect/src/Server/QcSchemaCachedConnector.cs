@@ -118,7 +118,7 @@ namespace Torritix.QuickConnect.Server
         /// </summary>
         public void Connect(IConnectionParameterCollection connectionParameters)
         {
-            ((IConnect)this.connector).Connect(connectionParameters);
+            this.connector.Connect(connectionParameters);
         }
 
         public void Disconnect()
@@ -127,7 +127,7 @@ namespace Torritix.QuickConnect.Server
             // releasing the connector.
             try
             { 
-                ((IConnect)this.connector).Disconnect(); 
+                this.connector.Disconnect(); 
             }
             catch (Exception e)
             {
@@ -147,14 +147,14 @@ namespace Torritix.QuickConnect.Server
 
         public bool IsConnected()
         {
-            return ((IConnect)this.connector).IsConnected();
+            return this.connector.IsConnected();
         }
 
         public QcAttributeNameCollection IdAttributes
         {
             set
             {
-                ((IInitialization)this.connector).IdAttributes = value;
+                this.connector.IdAttributes = value;
             }
         }
 
@@ -177,7 +177,7 @@ namespace Torritix.QuickConnect.Server
                     // failure and a null result.
                     try
                     { 
-                        container = ((IBrowse)this.connector).LookupContainerById(containerId);
+                        container = this.connector.LookupContainerById(containerId);
                     }
                     catch (Exception e)
                     {
@@ -203,82 +203,82 @@ namespace Torritix.QuickConnect.Server
         /// </summary>
         public ContainerEntry LookupContainerByPath(string path)
         {
-            return ((IBrowse)this.connector).LookupContainerByPath(path);
+            return this.connector.LookupContainerByPath(path);
         }
 
         public IEnumerable<ContainerEntry> GetChildren(ContainerEntry rootContainer)
         {
-            return ((IBrowse)this.connector).GetChildren(rootContainer);
+            return this.connector.GetChildren(rootContainer);
         }
 
         public bool IsParent(ContainerEntry parentContainer, ContainerEntry possibleChildContainer)
         {
-            return ((IBrowse)this.connector).IsParent(parentContainer, possibleChildContainer);
+            return this.connector.IsParent(parentContainer, possibleChildContainer);
         }
 
         public bool IsParent(ContainerEntry parentContainer, SystemEntry possibleChild)
         {
-            return ((IBrowse)this.connector).IsParent(parentContainer, possibleChild);
+            return this.connector.IsParent(parentContainer, possibleChild);
         }
 
         public IEnumerable<SystemEntry> Import(ImportContext context)
         {
-            return ((IImport)this.connector).Import(context);
+            return this.connector.Import(context);
         }
 
         public SystemEntry ReimportObject(SystemEntry objectToReimport, QcAttributeNameCollection attributesToLoad)
         {
-            return ((IImport)this.connector).ReimportObject(objectToReimport, attributesToLoad);
+            return this.connector.ReimportObject(objectToReimport, attributesToLoad);
         }
 
         public IEnumerable<SystemEntry> GetObjectReferenceAttributeValues(SystemEntry targetObject, string attributeName, QcAttributeNameCollection attributesToLoad)
         {
-            return ((IObjectReferenceAttributesSupport)this.connector).GetObjectReferenceAttributeValues(targetObject, attributeName, attributesToLoad);
+            return this.connector.GetObjectReferenceAttributeValues(targetObject, attributeName, attributesToLoad);
         }
 
         public void UpdateObjectReferenceAttributeValues(SystemEntry targetObject, string attributeName, QcAttributeOperation operation, IEnumerable<SystemEntry> values)
         {
-            ((IObjectReferenceAttributesSupport)this.connector).UpdateObjectReferenceAttributeValues(targetObject, attributeName, operation, values);
+            this.connector.UpdateObjectReferenceAttributeValues(targetObject, attributeName, operation, values);
         }
 
         public IEnumerable<IConnectionPointDescription> EnumerateConnectionPoints(Guid protocolGuid)
         {
-            return ((IConnectionPointSupport)this.connector).EnumerateConnectionPoints(protocolGuid);
+            return this.connector.EnumerateConnectionPoints(protocolGuid);
         }
 
         public void SaveConnectionPoint(IConnectionPointDescription connectionPointDescription)
         {
-            ((IConnectionPointSupport)this.connector).SaveConnectionPoint(connectionPointDescription);
+            this.connector.SaveConnectionPoint(connectionPointDescription);
         }
 
         public void DeleteConnectionPoint(IConnectionPointDescription connectionPointDescription)
         {
-            ((IConnectionPointSupport)this.connector).DeleteConnectionPoint(connectionPointDescription);
+            this.connector.DeleteConnectionPoint(connectionPointDescription);
         }
 
         public void HandleObjectSyncStatus(ObjectSyncStatus status)
         {
-            ((ISyncStatusHandler)this.connector).HandleObjectSyncStatus(status);
+            this.connector.HandleObjectSyncStatus(status);
         }
 
         public IEnumerable<string> GetDatabases(IConnectionParameterCollection connectionParameters)
         {
-            return ((IDBConnector)this.connector).GetDatabases(connectionParameters);
+            return this.connector.GetDatabases(connectionParameters);
         }
 
         public IEnumerable<string> GetServers()
         {
-            return ((IDBConnector)this.connector).GetServers();
+            return this.connector.GetServers();
         }
 
         public IEnumerable<string> GetTables(IConnectionParameterCollection connectionParameters)
         {
-            return ((IDBConnector)this.connector).GetTables(connectionParameters);
+            return this.connector.GetTables(connectionParameters);
         }
 
         public IEnumerable<object[]> PreviewQuery(string queryContainer, int limitCount)
         {
-            return ((IDBConnector)this.connector).PreviewQuery(queryContainer, limitCount);
+            return this.connector.PreviewQuery(queryContainer, limitCount);
         }
         #endregion
         protected static readonly Logger log = LogManager.GetCurrentClassLogger();

@@ -11,7 +11,7 @@ namespace Torritix.QuickConnect.SyncHistory {
         /// </summary>
         public static long? GetResultId ( this IOperationResult operationResult ) {
             var result = operationResult as SyncHistoryOperation;
-            return result != null ? result.Id : (long?)null;
+            return result != null ? result.Id : null;
         }
         /// <summary>
         /// Same rule for mapping results: null unless the result is a SyncHistoryMappingOperation.
@@ -19,7 +19,7 @@ namespace Torritix.QuickConnect.SyncHistory {
         public static long? GetResultId ( this IMappingOperationResult operationResult ) {
             var mappingResult = operationResult as SyncHistoryMappingOperation;
             log.Debug ( "GetMappingOperationResults: operationIdStart: {0}", mappingResult != null ? mappingResult.Id.ToString () : "null" );
-            return mappingResult != null ? mappingResult.Id : (long?)null;
+            return mappingResult != null ? mappingResult.Id : null;
         }
     }
 }

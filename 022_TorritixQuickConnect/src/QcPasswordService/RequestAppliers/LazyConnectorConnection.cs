@@ -84,32 +84,32 @@ namespace Torritix.QuickConnect.QcPasswordService.RequestAppliers
 		/// </summary>
 		public bool IsSupportedIInitialization
 		{
-			get { return ((IQcConnectorConnection)connector.Item).IsSupportedIInitialization; }
+			get { return connector.Item.IsSupportedIInitialization; }
 		}
 
 		public SystemEntry Create(Torritix.QuickConnect.ServiceModel.Internal.Request request, Torritix.QuickConnect.UnifiedConnectorModel.QcAttributeNameCollection attributesToLoad)
 		{
-			return ((IQcConnectorConnection)connector.Item).Create(request, attributesToLoad);
+			return connector.Item.Create(request, attributesToLoad);
 		}
 
 		public SystemEntry Modify(SystemEntry targetObject, Torritix.QuickConnect.ServiceModel.Internal.Request request, Torritix.QuickConnect.UnifiedConnectorModel.QcAttributeNameCollection attributesToLoad)
 		{
-			return ((IQcConnectorConnection)connector.Item).Modify(targetObject, request, attributesToLoad);
+			return connector.Item.Modify(targetObject, request, attributesToLoad);
 		}
 
 		public SystemEntry Move(SystemEntry targetObject, IMoveRequest request, Torritix.QuickConnect.UnifiedConnectorModel.QcAttributeNameCollection attributesToLoad)
 		{
-			return ((IQcConnectorConnection)connector.Item).Move(targetObject, request, attributesToLoad);
+			return connector.Item.Move(targetObject, request, attributesToLoad);
 		}
 
 		public SystemEntry Rename(SystemEntry targetObject, IRenameRequest request, Torritix.QuickConnect.UnifiedConnectorModel.QcAttributeNameCollection attributesToLoad)
 		{
-			return ((IQcConnectorConnection)connector.Item).Rename(targetObject, request, attributesToLoad);
+			return connector.Item.Rename(targetObject, request, attributesToLoad);
 		}
 
 		public void Delete(SystemEntry targetObject)
 		{
-			((IQcConnectorConnection)connector.Item).Delete(targetObject);
+			connector.Item.Delete(targetObject);
 		}
 
 		/// <summary>
@@ -118,7 +118,7 @@ namespace Torritix.QuickConnect.QcPasswordService.RequestAppliers
 		/// </summary>
 		public QcAttributeNameCollection IdAttributes
 		{
-			set { ((IInitialization)connector.Item).IdAttributes = value; }
+			set { connector.Item.IdAttributes = value; }
 		}
 
 		#endregion
@@ -130,27 +130,27 @@ namespace Torritix.QuickConnect.QcPasswordService.RequestAppliers
 		/// </summary>
 		public ContainerEntry LookupContainerById(string containerId)
 		{
-			return ((IBrowse)connector.Item).LookupContainerById(containerId);
+			return connector.Item.LookupContainerById(containerId);
 		}
 
 		public ContainerEntry LookupContainerByPath(string path)
 		{
-			return ((IBrowse)connector.Item).LookupContainerByPath(path);
+			return connector.Item.LookupContainerByPath(path);
 		}
 
 		public IEnumerable<ContainerEntry> GetChildren(ContainerEntry rootContainer)
 		{
-			return ((IBrowse)connector.Item).GetChildren(rootContainer);
+			return connector.Item.GetChildren(rootContainer);
 		}
 
 		public bool IsParent(ContainerEntry parentContainer, ContainerEntry possibleChildContainer)
 		{
-			return ((IBrowse)connector.Item).IsParent(parentContainer, possibleChildContainer);
+			return connector.Item.IsParent(parentContainer, possibleChildContainer);
 		}
 
 		public bool IsParent(ContainerEntry parentContainer, SystemEntry possibleChild)
 		{
-			return ((IBrowse)connector.Item).IsParent(parentContainer, possibleChild);
+			return connector.Item.IsParent(parentContainer, possibleChild);
 		}
 
 		#endregion
@@ -163,12 +163,12 @@ namespace Torritix.QuickConnect.QcPasswordService.RequestAppliers
 		/// </summary>
 		public IEnumerable<SystemEntry> Import(ImportContext context)
 		{
-			return ((IImport)connector.Item).Import(context);
+			return connector.Item.Import(context);
 		}
 
 		public SystemEntry ReimportObject(SystemEntry objectToReimport, Torritix.QuickConnect.UnifiedConnectorModel.QcAttributeNameCollection attributesToLoad)
 		{
-			return ((IImport)connector.Item).ReimportObject(objectToReimport, attributesToLoad);
+			return connector.Item.ReimportObject(objectToReimport, attributesToLoad);
 		}
 
 		#endregion
@@ -177,12 +177,12 @@ namespace Torritix.QuickConnect.QcPasswordService.RequestAppliers
 
 		public IEnumerable<SystemEntry> GetObjectReferenceAttributeValues(SystemEntry targetObject, string attributeName, Torritix.QuickConnect.UnifiedConnectorModel.QcAttributeNameCollection attributesToLoad)
 		{
-			return ((IObjectReferenceAttributesSupport)connector.Item).GetObjectReferenceAttributeValues(targetObject, attributeName, attributesToLoad);
+			return connector.Item.GetObjectReferenceAttributeValues(targetObject, attributeName, attributesToLoad);
 		}
 
 		public void UpdateObjectReferenceAttributeValues(SystemEntry targetObject, string attributeName, QcAttributeOperation operation, IEnumerable<SystemEntry> values)
 		{
-			((IObjectReferenceAttributesSupport)connector.Item).UpdateObjectReferenceAttributeValues(targetObject, attributeName, operation, values);
+			connector.Item.UpdateObjectReferenceAttributeValues(targetObject, attributeName, operation, values);
 		}
 
 		#endregion
@@ -195,17 +195,17 @@ namespace Torritix.QuickConnect.QcPasswordService.RequestAppliers
 		/// </summary>
 		public IEnumerable<IConnectionPointDescription> EnumerateConnectionPoints(Guid protocolGuid)
 		{
-			return ((IConnectionPointSupport)connector.Item).EnumerateConnectionPoints(protocolGuid);
+			return connector.Item.EnumerateConnectionPoints(protocolGuid);
 		}
 
 		public void SaveConnectionPoint(IConnectionPointDescription connectionPointDescription)
 		{
-			((IConnectionPointSupport)connector.Item).SaveConnectionPoint(connectionPointDescription);
+			connector.Item.SaveConnectionPoint(connectionPointDescription);
 		}
 
 		public void DeleteConnectionPoint(IConnectionPointDescription connectionPointDescription)
 		{
-			((IConnectionPointSupport)connector.Item).DeleteConnectionPoint(connectionPointDescription);
+			connector.Item.DeleteConnectionPoint(connectionPointDescription);
 		}
 
 		#endregion
@@ -214,7 +214,7 @@ namespace Torritix.QuickConnect.QcPasswordService.RequestAppliers
 
 		public void HandleObjectSyncStatus(ObjectSyncStatus status)
 		{
-			((ISyncStatusHandler)connector.Item).HandleObjectSyncStatus(status);
+			connector.Item.HandleObjectSyncStatus(status);
 		}
 
 		#endregion
@@ -226,17 +226,17 @@ namespace Torritix.QuickConnect.QcPasswordService.RequestAppliers
 		/// </summary>
 		public IEnumerable<string> GetDatabases(Torritix.QuickConnect.UnifiedConnectorModel.IConnectionParameterCollection connectionParameters)
 		{
-			return ((IDBConnector)connector.Item).GetDatabases(connectionParameters);
+			return connector.Item.GetDatabases(connectionParameters);
 		}
 
 		public IEnumerable<string> GetServers()
 		{
-			return ((IDBConnector)connector.Item).GetServers();
+			return connector.Item.GetServers();
 		}
 
 		public IEnumerable<string> GetTables(Torritix.QuickConnect.UnifiedConnectorModel.IConnectionParameterCollection connectionParameters)
 		{
-			return ((IDBConnector)connector.Item).GetTables(connectionParameters);
+			return connector.Item.GetTables(connectionParameters);
 		}
 
 		/// <summary>
@@ -245,7 +245,7 @@ namespace Torritix.QuickConnect.QcPasswordService.RequestAppliers
 		/// </summary>
 		public IEnumerable<object[]> PreviewQuery(string queryContainer, int limitCount)
 		{
-			return ((IDBConnector)connector.Item).PreviewQuery(queryContainer, limitCount);
+			return connector.Item.PreviewQuery(queryContainer, limitCount);
 		}
 
 		#endregion

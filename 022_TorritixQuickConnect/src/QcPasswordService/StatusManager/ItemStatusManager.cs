@@ -67,7 +67,7 @@ namespace Torritix.QuickConnect.QcPasswordService.StatusManager
 			// The status is cloned before raising, so the handler gets a snapshot that later
 			// changes made by the caller cannot alter. The cast through Status is needed because
 			// Clone returns the base type.
-			var args = new StatusEventArgs<StatusType>(DateTime.Now, (StatusType)(Status)status.Clone());
+			var args = new StatusEventArgs<StatusType>(DateTime.Now, (StatusType)status.Clone());
 			raiseFunc(args);
 		}
 
@@ -101,7 +101,7 @@ namespace Torritix.QuickConnect.QcPasswordService.StatusManager
 		{
 			// Each event carries a clone of the current status, so counters and item values seen
 			// by a handler stay as they were when it was raised.
-			var args = new StatusEventArgs<StatusType>(DateTime.Now, (StatusType)(Status)status.Clone());
+			var args = new StatusEventArgs<StatusType>(DateTime.Now, (StatusType)status.Clone());
 			raiseFunc(args);
 		}
 

@@ -13,12 +13,12 @@ namespace Torritix.QuickConnect.Server.Calculators
 		protected override void SetObjectName(string name, System.Collections.Generic.IEnumerable<string> alternativeNames, IOperation operation)
 		{
 			DeprovisionRequest request = operation.OperationRequest.AsDeprovisionRequest();
-			((UpdateRequestBase)request).Name = name;
+			request.Name = name;
 			// Names are appended without clearing the collection first, so calling this twice
 			// keeps the earlier alternative names as well.
 			foreach (string name1 in alternativeNames)
 			{
-				((UpdateRequestBase)request).AlternativeNames.Add(name1);
+				request.AlternativeNames.Add(name1);
 			}
 		}
 

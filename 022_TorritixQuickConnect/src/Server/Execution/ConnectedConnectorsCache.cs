@@ -75,7 +75,7 @@ namespace Torritix.QuickConnect.Server.Execution
             //we need this runtime level initialization because connectors can be optional
             if (connectorConnect.IsSupportedIInitialization && connection.UniqueIdAttributes.Count > 0)
             {
-                ((IInitialization)connectorConnect).IdAttributes = connection.UniqueIdAttributes;
+                connectorConnect.IdAttributes = connection.UniqueIdAttributes;
             }
             return connectorConnect;
             

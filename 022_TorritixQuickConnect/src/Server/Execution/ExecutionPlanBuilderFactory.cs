@@ -54,15 +54,15 @@ namespace Torritix.QuickConnect.Server.Execution
                     // The cast gives both branches of the conditional one common type so it
                     // compiles.
                     return runContext.IsUnmappingRun ? new TestModeUnmappingExecutionPlanBuilder(runContext) :
-                                                       new TestModeMappingExecutionPlanBuilder(runContext) as IExecutionPlanBuilder;
+                                                       new TestModeMappingExecutionPlanBuilder(runContext);
 
                 case ExecutionMode.ApplyChanges:
                     return runContext.IsUnmappingRun ? new ApplyModeUnmappingExecutionPlanBuilder(runContext) :
-                                                       new ApplyModeMappingExecutionPlanBuilder(runContext) as IExecutionPlanBuilder;
+                                                       new ApplyModeMappingExecutionPlanBuilder(runContext);
 
                 case ExecutionMode.Full:
                     return runContext.IsUnmappingRun ? new FullModeUnmappingExecutionPlanBuilder(runContext) :
-                                                       new FullModeMappingExecutionPlanBuilder(runContext) as IExecutionPlanBuilder;
+                                                       new FullModeMappingExecutionPlanBuilder(runContext);
 
                 default:
                     throw new System.InvalidOperationException();

@@ -70,7 +70,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             // duplicate key from the source would fail as it would for any dictionary add, and a
             // null MetaData on the source throws.
             foreach (var pair in attrSchema.MetaData)
-                ((ICollection<KeyValuePair<string, string>>)result.MetaData).Add(pair);
+                result.MetaData.Add(pair);
             return result;
         }
 #endif
@@ -88,7 +88,7 @@ namespace Torritix.QuickConnect.Server.QC53Compatibility
             // Metadata is copied pair by pair through the ICollection interface, as for attribute
             // schemas.
             foreach (var pair in classSchema.MetaData)
-                ((ICollection<KeyValuePair<string, string>>)result.MetaData).Add(pair);
+                result.MetaData.Add(pair);
             return result;
         }
 #endif
