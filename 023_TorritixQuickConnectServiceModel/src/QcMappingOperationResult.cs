@@ -82,7 +82,7 @@ namespace Torritix.QuickConnect.ServiceModel
             get
             {
                 var syncHistoryOperation = InternalOperationResult as SyncHistoryMappingOperation;
-                return ((syncHistoryOperation != null) ? syncHistoryOperation.Id : (long?) null);
+                return ((syncHistoryOperation != null) ? syncHistoryOperation.Id : null);
             }
         }
     }

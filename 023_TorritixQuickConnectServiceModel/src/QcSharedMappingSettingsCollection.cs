@@ -81,12 +81,12 @@ namespace Torritix.QuickConnect.ServiceModel
 
         public IEnumerator<QcSharedMappingSettings> GetEnumerator()
         {
-            return (IEnumerator<QcSharedMappingSettings>)ToQcSharedMappingSettings(settings).GetEnumerator();
+            return ToQcSharedMappingSettings(settings).GetEnumerator();
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
         {
-            return (System.Collections.IEnumerator)ToQcSharedMappingSettings(settings).GetEnumerator(); 
+            return ToQcSharedMappingSettings(settings).GetEnumerator(); 
         }
         
         /// <summary>

@@ -30,7 +30,7 @@ namespace Torritix.QuickConnect.ServiceModel
 				Int32 i;
 				// Missing or non-numeric text gives null. For example, "8080" gives 8080 and "abc"
 				// gives null.
-				return Int32.TryParse(v, out i) ? i : (Int32?)null; 
+				return Int32.TryParse(v, out i) ? i : null; 
 			}
 			set
 			{ 

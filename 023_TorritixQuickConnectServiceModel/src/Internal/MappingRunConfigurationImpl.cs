@@ -368,7 +368,7 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
             {
                 writer.WriteStartElement(attrsForImport1Tag);
                 writer.WriteAttributeString(objectTypeAttrName, p.Key);
-                SerializationHelper.WriteXml(p.Value as QcAttributeNameCollection, writer);
+                SerializationHelper.WriteXml(p.Value, writer);
                 writer.WriteEndElement();
             }
 
@@ -376,7 +376,7 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
             {
                 writer.WriteStartElement(attrsForImport2Tag);
                 writer.WriteAttributeString(objectTypeAttrName, p.Key);
-                SerializationHelper.WriteXml(p.Value as QcAttributeNameCollection, writer);
+                SerializationHelper.WriteXml(p.Value, writer);
                 writer.WriteEndElement();
             }
 
