@@ -11,7 +11,7 @@ namespace Torritix.QuickConnect.UI.UICommon.CommonControls
         public static readonly DependencyProperty ValueDescriptionProperty = DependencyProperty.Register(
             "ValueDescription",
             typeof(string),
-            typeof(InputStringPage), new PropertyMetadata((PropertyChangedCallback)null));
+            typeof(InputStringPage), new PropertyMetadata(null));
 
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(
             "Value", typeof(string), typeof(InputStringPage),

@@ -105,7 +105,7 @@ namespace Torritix.QuickConnect.UI.UICommon.Wizard
             }
             if (data != null)
             {
-                for (WizardPage p = startPage; p != null; p = p.NextPage as WizardPage)
+                for (WizardPage p = startPage; p != null; p = p.NextPage)
                 {
                     p.DataContext =data;
                 }
@@ -217,14 +217,14 @@ namespace Torritix.QuickConnect.UI.UICommon.Wizard
             {
                 while (currentPage.PreviousPage != null)
                 {
-                    currentPage = currentPage.PreviousPage as WizardPage;
+                    currentPage = currentPage.PreviousPage;
 
                 }
                 count++;
 
                 while (currentPage.NextPage != null)
                 {
-                    currentPage = currentPage.NextPage as WizardPage;
+                    currentPage = currentPage.NextPage;
                     count++;
                 }
 
@@ -243,7 +243,7 @@ namespace Torritix.QuickConnect.UI.UICommon.Wizard
             {
                 while (currentPage.PreviousPage != null)
                 {
-                    currentPage = currentPage.PreviousPage as WizardPage;
+                    currentPage = currentPage.PreviousPage;
                     count++;
                 }
 
@@ -269,7 +269,7 @@ namespace Torritix.QuickConnect.UI.UICommon.Wizard
 
         private void BackExecuted(object sender, ExecutedRoutedEventArgs e)
         {
-            CurrentPage = CurrentPage.PreviousPage as WizardPage;
+            CurrentPage = CurrentPage.PreviousPage;
         }
 
         private void CanExecuteNext(object sender, CanExecuteRoutedEventArgs e)
@@ -290,7 +290,7 @@ namespace Torritix.QuickConnect.UI.UICommon.Wizard
                     QuitPageExecute(true);
                     return;
                 }
-                CurrentPage = CurrentPage.NextPage as WizardPage;
+                CurrentPage = CurrentPage.NextPage;
             }
         }
 
