@@ -41,7 +41,7 @@ namespace JalneBex.ConfigurationManagers
         {
             // The cast throws InvalidCastException for a timetable that does not implement
             // IXmlSerializable.
-            return XmlTools.GetXmlRepresentation((IXmlSerializable)timetable);
+            return XmlTools.GetXmlRepresentation(timetable);
         }
     }
 }

@@ -87,7 +87,7 @@ namespace JalneBex.ConnectorModel
 		{
 			// The cast to Object is needed so both branches of the conditional have one type; it
 			// boxes the bool on each call.
-			get { return (index == 0) ? (Object)_value : base[ index ]; }
+			get { return (index == 0) ? _value : base[ index ]; }
 		}
 
 		public override System.Collections.IEnumerator GetEnumerator()
@@ -124,7 +124,7 @@ namespace JalneBex.ConnectorModel
 
 		public override Object this[ int index ]
 		{
-			get { return (index == 0) ? (Object)_value : base[ index ]; }
+			get { return (index == 0) ? _value : base[ index ]; }
 		}
 
 		public override System.Collections.IEnumerator GetEnumerator()
@@ -161,7 +161,7 @@ namespace JalneBex.ConnectorModel
 
 		public override Object this[ int index ]
 		{
-			get { return (index == 0) ? (Object)_value : base[ index ]; }
+			get { return (index == 0) ? _value : base[ index ]; }
 		}
 
 		public override System.Collections.IEnumerator GetEnumerator()
@@ -198,7 +198,7 @@ namespace JalneBex.ConnectorModel
 
 		public override Object this[ int index ]
 		{
-			get { return (index == 0) ? (Object)_value : base[ index ]; }
+			get { return (index == 0) ? _value : base[ index ]; }
 		}
 
 		public override System.Collections.IEnumerator GetEnumerator()

@@ -167,7 +167,7 @@ namespace JalneBex.ExecutionStorage
             var query = dbConnection.Select(workflowStepStoragesTable.TableName, filter);
             // FirstOrDefault yields null on an empty result. If duplicate rows exist, only the
             // first one read is used.
-            return ((IEnumerable<IDataRecord>)query).Select<IDataRecord, WorkflowStepExecutionStorage>(CreateWorkflowStepStorageInMemory).FirstOrDefault();
+            return query.Select<IDataRecord, WorkflowStepExecutionStorage>(CreateWorkflowStepStorageInMemory).FirstOrDefault();
         }
 
         private void DbCreateWorkflowStepStorage(WorkflowStepExecutionStorage storage, IQcDbConnection dbConnection)
@@ -241,7 +241,7 @@ namespace JalneBex.ExecutionStorage
         private MappingExecutionStorage DbGetMappingStorage(long runId, IQcDbConnection dbConnection)
         {
             var query = dbConnection.Select(mappingStoragesTable.TableName, new EqualColumnFilter(MappingExecutionStoragesTable.RunIdColumn, runId));
-            return ((IEnumerable<IDataRecord>)query).Select<IDataRecord, MappingExecutionStorage>(CreateMappingStorageInMemory).FirstOrDefault();
+            return query.Select<IDataRecord, MappingExecutionStorage>(CreateMappingStorageInMemory).FirstOrDefault();
         }
 
         private void DbCreateMappingStorage(MappingExecutionStorage storage, IQcDbConnection dbConnection)

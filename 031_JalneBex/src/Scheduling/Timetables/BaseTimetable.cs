@@ -83,7 +83,7 @@ namespace JalneBex.Scheduling.Timetables
             int n = intervalUnits / periodUnits;
 
             // The long casts keep the tick product from overflowing int arithmetic.
-            TimeSpan result = this.Period - (interval - new TimeSpan(TicksPerUnit * (long)n * (long)periodUnits));
+            TimeSpan result = this.Period - (interval - new TimeSpan(TicksPerUnit * n * periodUnits));
 
             return result;
         }
