@@ -72,7 +72,7 @@ namespace Torritix.QuickConnect.UI
 				{
 					// Any DialogPage passed here must be a SimpleDialogPage, otherwise the cast
 					// throws.
-					CommonDialog.ShowDialog((SimpleDialogPage)(content as DialogPage), null);
+					CommonDialog.ShowDialog(content as DialogPage, null);
 				}
 				else if (content is NavigationPage)
 				{

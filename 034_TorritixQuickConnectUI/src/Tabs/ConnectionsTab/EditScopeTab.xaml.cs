@@ -315,7 +315,7 @@ namespace Torritix.QuickConnect.UI.Tabs.ConnectionsTab
                     _scopeContainers.Add(new ScopeEntry(node.ItemData, child.Type));
                 }
 
-                SaveNodeState(node as CustomTreeViewItem);
+                SaveNodeState(node);
             }
         }
 

@@ -575,7 +575,7 @@ namespace Torritix.QuickConnect.UI.Tabs.MappingTab.ViewModels
          vm.Containers = rule.InnerRule.Containers[connectionId];
          // The filter is cloned so that dialog edits do not touch the rule's filter. The rule's
          // filter is rebuilt below from the dialog's control.
-         vm.Filter = (Filter)rule.InnerRule.Filter[connectionId].Clone();
+         vm.Filter = rule.InnerRule.Filter[connectionId].Clone();
          vm.ObjectType = objectType;
 
 
