@@ -51,7 +51,7 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector
 
         public static IEnumerable<Torritix.QuickConnect.UnifiedConnectorModel.AttributeSchemaDefinition> GetAttributesDefinition(ExchangeVersion version, string className)
         {
-            // The attribute definitions of every class of this name and version (ECSchema.2.cs).
+            // The attribute definitions of every class of this name and version (ECSchema.ObjectKinds.cs).
             return GetAttributeDefinitions(version, className);
         }
 
