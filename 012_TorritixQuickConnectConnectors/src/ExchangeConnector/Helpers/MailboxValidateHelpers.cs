@@ -27,7 +27,7 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector.Helpers
             // Parameters common to every mailbox kind in this version. Each kind's list below gets
             // its own extra names first, then these appended, so the kind-specific names come
             // before the shared ones.
-            List<string> list1 = new List<string> {
+            List<string> commonParameters = new List<string> {
                     "Identity",
                     "ActiveSyncMailboxPolicy",
                     "Alias",
@@ -43,52 +43,52 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector.Helpers
                     "RecipientTypeDetails"
                 };
 
-            List<string> list2 = new List<string>
+            List<string> kindParameters = new List<string>
             {
                 "AccountDisabled",
                 "BypassModerationCheck",
                 "Database"
             };
 
-            // AddRange copies the shared names into this list, so list1 stays untouched and can be
+            // AddRange copies the shared names into this list, so commonParameters stays untouched and can be
             // appended again to the next kind's list.
-            list2.AddRange(list1);
+            kindParameters.AddRange(commonParameters);
 
-            entry.SharedMailboxList = list2;
+            entry.SharedMailboxList = kindParameters;
 
             // Each kind gets a new list rather than a cleared one, because the previous list is
             // already stored on the entry and clearing it would empty that kind's list too.
-            list2 = new List<string>
+            kindParameters = new List<string>
             {
                 "LinkedDomainController",
                 "LinkedMasterAccount",
                 "LinkedCredentialLogin",
                 "LinkedCredentialPassword"
             };
-            list2.AddRange(list1);
-            entry.LinkedMailboxList = list2;
+            kindParameters.AddRange(commonParameters);
+            entry.LinkedMailboxList = kindParameters;
 
-            list2 = new List<string>
+            kindParameters = new List<string>
             {
                  "BypassModerationCheck",
                  "AccountDisabled",
                  "Database"
             };
-            list2.AddRange(list1);
-            entry.RoomMailboxList = list2;
+            kindParameters.AddRange(commonParameters);
+            entry.RoomMailboxList = kindParameters;
 
-            list2 = new List<string>
+            kindParameters = new List<string>
             {
                 "AccountDisabled",
                 "BypassModerationCheck",
                 "Database"
             };
 
-            list2.AddRange(list1);
+            kindParameters.AddRange(commonParameters);
 
             // This version fills no DiscoveryMailboxList, so that property keeps whatever default
             // MailboxValidateEntry gives it.
-            entry.EquipmentMailboxList = list2;
+            entry.EquipmentMailboxList = kindParameters;
 
             return entry;
         }
@@ -97,7 +97,7 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector.Helpers
         {
             MailboxValidateEntry entry = new MailboxValidateEntry();
 
-            List<string> list1 = new List<string> {
+            List<string> commonParameters = new List<string> {
                     "Identity",
                     "ActiveSyncMailboxPolicy",
                     "Alias",
@@ -113,57 +113,57 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector.Helpers
                     "RecipientTypeDetails"
                 };
 
-            List<string> list2 = new List<string>
+            List<string> kindParameters = new List<string>
             {
                 "AccountDisabled",
                 "BypassModerationCheck",
                 "Database"
             };
 
-            list2.AddRange(list1);
+            kindParameters.AddRange(commonParameters);
 
-            entry.SharedMailboxList = list2;
+            entry.SharedMailboxList = kindParameters;
 
-            list2 = new List<string>
+            kindParameters = new List<string>
             {
                 "LinkedDomainController",
                 "LinkedMasterAccount",
                 "LinkedCredentialLogin",
                 "LinkedCredentialPassword"
             };
-            list2.AddRange(list1);
-            entry.LinkedMailboxList = list2;
+            kindParameters.AddRange(commonParameters);
+            entry.LinkedMailboxList = kindParameters;
 
-            list2 = new List<string>
+            kindParameters = new List<string>
             {
                 "BypassModerationCheck",
                 "AccountDisabled",
                 "Database"
             };
-            list2.AddRange(list1);
-            entry.RoomMailboxList = list2;
+            kindParameters.AddRange(commonParameters);
+            entry.RoomMailboxList = kindParameters;
 
 
             // Discovery mailboxes take HoldForMigration but not AccountDisabled or
             // BypassModerationCheck.
-            list2 = new List<string>
+            kindParameters = new List<string>
             {
                 "Database",
                 "HoldForMigration"
             };
-            list2.AddRange(list1);
-            entry.DiscoveryMailboxList = list2;
+            kindParameters.AddRange(commonParameters);
+            entry.DiscoveryMailboxList = kindParameters;
 
-            list2 = new List<string>
+            kindParameters = new List<string>
             {
                 "AccountDisabled",
                 "BypassModerationCheck",
                 "Database"
             };
 
-            list2.AddRange(list1);
+            kindParameters.AddRange(commonParameters);
 
-            entry.EquipmentMailboxList = list2;
+            entry.EquipmentMailboxList = kindParameters;
 
             return entry;
         }
@@ -172,7 +172,7 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector.Helpers
         {
             MailboxValidateEntry entry = new MailboxValidateEntry();
 
-            List<string> list1 = new List<string> {
+            List<string> commonParameters = new List<string> {
                     "Identity",
                     "ActiveSyncMailboxPolicy",
                     "Alias",
@@ -190,7 +190,7 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector.Helpers
 
             // From this version on, TargetAllMDBs is accepted for every kind except discovery
             // mailboxes.
-            List<string> list2 = new List<string>
+            List<string> kindParameters = new List<string>
             {
                 "AccountDisabled",
                 "BypassModerationCheck",
@@ -198,11 +198,11 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector.Helpers
                 "TargetAllMDBs"
             };
 
-            list2.AddRange(list1);
+            kindParameters.AddRange(commonParameters);
 
-            entry.SharedMailboxList = list2;
+            entry.SharedMailboxList = kindParameters;
 
-            list2 = new List<string>
+            kindParameters = new List<string>
             {
                 "LinkedDomainController",
                 "LinkedMasterAccount",
@@ -210,30 +210,30 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector.Helpers
                 "LinkedCredentialPassword",
                 "TargetAllMDBs"
             };
-            list2.AddRange(list1);
-            entry.LinkedMailboxList = list2;
+            kindParameters.AddRange(commonParameters);
+            entry.LinkedMailboxList = kindParameters;
 
-            list2 = new List<string>
+            kindParameters = new List<string>
             {
                 "BypassModerationCheck",
                 "AccountDisabled",
                 "Database",
                 "TargetAllMDBs"
             };
-            list2.AddRange(list1);
-            entry.RoomMailboxList = list2;
+            kindParameters.AddRange(commonParameters);
+            entry.RoomMailboxList = kindParameters;
 
 
             // The discovery list here matches the 2010 one and has no TargetAllMDBs.
-            list2 = new List<string>
+            kindParameters = new List<string>
             {
                 "Database",
                 "HoldForMigration"
             };
-            list2.AddRange(list1);
-            entry.DiscoveryMailboxList = list2;
+            kindParameters.AddRange(commonParameters);
+            entry.DiscoveryMailboxList = kindParameters;
 
-            list2 = new List<string>
+            kindParameters = new List<string>
             {
                 "AccountDisabled",
                 "BypassModerationCheck",
@@ -241,9 +241,9 @@ namespace Torritix.QuickConnect.Connectors.ExchangeConnector.Helpers
                 "TargetAllMDBs"
             };
 
-            list2.AddRange(list1);
+            kindParameters.AddRange(commonParameters);
 
-            entry.EquipmentMailboxList = list2;
+            entry.EquipmentMailboxList = kindParameters;
 
             return entry;
         }
