@@ -15,26 +15,29 @@ status=0
 # Mono's LDAP library (Novell.Directory.Ldap under System.DirectoryServices) now and then fails in its own
 # Connection.shutdown when an entry is disposed, and Mono (arm64) now and then aborts the test host. The tests
 # that don't start a server run in two groups (the directory connectors' tests, the rest); in a group's run,
-# tests that fail are run once more by name (at most five of them), and a run that still fails or was aborted
-# is run once more whole, at most three times.
+# tests that fail are run again by name (at most five of them, up to three times), and a run that still fails
+# or was aborted is run once more whole, at most seven times (the directory group's run fails so about every
+# other time).
 directory="FullyQualifiedName~Tests.AdConnectors|FullyQualifiedName~Tests.AdsiHelpers|FullyQualifiedName~Tests.ArsConnector|FullyQualifiedName~Tests.CaptureAgent|FullyQualifiedName~Tests.LdapConnectors"
 rest="FullyQualifiedName!~MigrationIntoTheRunningServer&FullyQualifiedName!~Tests.OnServer&FullyQualifiedName!~Tests.AdConnectors&FullyQualifiedName!~Tests.AdsiHelpers&FullyQualifiedName!~Tests.ArsConnector&FullyQualifiedName!~Tests.CaptureAgent&FullyQualifiedName!~Tests.LdapConnectors"
 group_run() {
   local out="$log.$1" try names count
-  for try in 1 2 3 4; do
+  for try in 1 2 3 4 5 6 7 8; do
     bash stubs/ldap/usn.sh --off > /dev/null 2>&1  # a delta test's USNs left by an aborted run
     dotnet test tests/Torritix.QuickConnect.Tests.csproj --no-build --filter "$2" > "$out" 2>&1 && { grep -E "Passed!|Failed!" "$out" | tee -a "$log"; return 0; }
     cat "$out"
     names=$(grep -oE "^ +Failed Torritix[A-Za-z0-9_.]+" "$out" | awk '{print $2}' | sort -u)
     count=$(echo "$names" | grep -c .)
     if [ "$count" -ge 1 ] && [ "$count" -le 5 ] && ! grep -q "Test Run Aborted" "$out"; then
-      echo "retrying: $names"
-      if dotnet test tests/Torritix.QuickConnect.Tests.csproj --no-build --filter "$(echo "$names" | sed 's/^/FullyQualifiedName~/' | paste -sd'|')" > "$out.retry" 2>&1; then
+      for again in 1 2 3; do
+        echo "retrying: $names"
+        if dotnet test tests/Torritix.QuickConnect.Tests.csproj --no-build --filter "$(echo "$names" | sed 's/^/FullyQualifiedName~/' | paste -sd'|')" > "$out.retry" 2>&1; then
+          cat "$out.retry"
+          echo "Passed: $(grep -oE "Passed: +[0-9]+" "$out" | awk '{s+=$2} END {print s+0}')" >> "$log"; grep -E "Passed!" "$out.retry" >> "$log"
+          return 0
+        fi
         cat "$out.retry"
-        echo "Passed: $(grep -oE "Passed: +[0-9]+" "$out" | awk '{s+=$2} END {print s+0}')" >> "$log"; grep -E "Passed!" "$out.retry" >> "$log"
-        return 0
-      fi
-      cat "$out.retry"
+      done
     fi
     echo "running the $1 tests once more (try $try failed)"
   done
