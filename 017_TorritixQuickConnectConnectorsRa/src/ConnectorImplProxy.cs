@@ -31,11 +31,11 @@ namespace Torritix.QuickConnect.Connectors.RalveLia
         /// <param name="connectionParameters">The collection of connection parameters associated with this instance of the connector</param> 
         void IConnect.Connect(IConnectionParameterCollection connectionParameters)
         {
+            // A second Connect without Disconnect is rejected, so an existing implementation
+            // is never replaced silently.
+            if (_connected) { throw new OimException(Strings.AlreadyConnected); }
             try
             {
-                // A second Connect without Disconnect is rejected, so an existing implementation
-                // is never replaced silently.
-                if (_connected) { throw new OimException(Strings.AlreadyConnected); }
                 var config = OimConnectorConfiguration.GetConfiguration();
 
                 // The resolve handler is set up before the implementation is created, so the

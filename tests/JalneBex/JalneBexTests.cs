@@ -92,6 +92,35 @@ namespace Torritix.QuickConnect.Tests.JalneBex
         }
 
         [Fact]
+        public void DateTimeAttributesKeepFractionsAndKindThroughXml()
+        {
+            var when = new DateTime(2026, 12, 14, 15, 4, 5, 123, DateTimeKind.Utc);
+            var attrs = new QcAttributeCollection();
+            attrs.Add(QcAttribute.Create("when", when));
+            var serializer = new XmlSerializer(typeof(QcAttributeCollection));
+            var writer = new StringWriter();
+            serializer.Serialize(writer, attrs);
+
+            var copy = (DateTime)((QcAttributeCollection)serializer.Deserialize(new StringReader(writer.ToString())))["when"][0];
+
+            Assert.Equal(when, copy);
+            Assert.Equal(DateTimeKind.Utc, copy.Kind);
+        }
+
+        [Fact]
+        public void UnregisteringAnEntryNeverRegisteredDoesNothing()
+        {
+            var schedule = new global::JalneBex.Scheduling.Schedule(new global::JalneBex.Scheduling.Timetables.DailyTimetable(DateTime.Now.AddYears(1), 1));
+
+            schedule.Unregister(new NoEntry());
+        }
+
+        private class NoEntry : global::JalneBex.Scheduling.IScheduleEntry
+        {
+            public void Execute() { }
+        }
+
+        [Fact]
         public void AttributeConverterKeepsEveryReferenceValue()
         {
             QcAttribute attr = QcAttributeConverter.CreateAttributeFromString("member", new[] { "CN=a", "CN=b" },

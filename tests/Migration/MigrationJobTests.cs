@@ -296,6 +296,14 @@ namespace Torritix.QuickConnect.Tests.Migration
                     var history = new Torritix.QuickConnect.SyncHistory.SyncHistoryDbManager(newExecution, new EmptyExecutionStorageManager());
                     Assert.Equal(workflow.Id, history.GetFinishedWorkflowRuns().Single().WorkflowId);
                 });
+
+                // a shared key that can't be read stops the next import before a connection is saved
+                var second = AppDomain.CreateDomain("wizard2", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = clientConfig });
+                second.Load("Torritix.QuickConnect.ServiceModel");
+                second.SetData("tag", tag);
+                second.DoCallBack(RunWizardWithAKeyThatCantBeRead);
+                Assert.Equal(new[] { "Import started", "Import failed. Details: ", "rethrown" }, ((string[])second.GetData("messages")).Select(m => m.StartsWith("Import failed. Details: ") ? "Import failed. Details: " : m));
+                AppDomain.Unload(second);
             }
             finally
             {
@@ -344,6 +352,38 @@ namespace Torritix.QuickConnect.Tests.Migration
             });
             domain.SetData("messages", messages.ToArray());
             domain.SetData("target", context.TargetServiceInfo.ServiceId);
+        }
+
+        static void RunWizardWithAKeyThatCantBeRead()
+        {
+            var domain = AppDomain.CurrentDomain;
+            string tag = (string)domain.GetData("tag");
+            var messages = new List<string>();
+            var context = new MigrationContext { MigrationSource = MigrationSources.QC52, SharedKey = "not a key", OldConfigurationDbConfig = Old52.Db(tag + "oldconfig"), OldExecutionDbConfig = Old52.Db(tag + "oldexec") };
+            Old52.OnOwnThread(() =>
+            {
+                UIClientFactory.InitializeServicePort();
+                using (var client = UIClientFactory.CreateQcServiceConfigurationClient())
+                {
+                    context.TargetServiceInfo = client.GetServiceInstanceInfo();
+                    context.NewConfigurationDbConfig = client.GetCurrentConfigurationDb();
+                    context.NewExecutionDbConfig = client.GetCurrentExecutionDb();
+                }
+            });
+            Old52.OnOwnThread(() =>
+            {
+                var manager = new MigrationManager(context);
+                manager.MigrationProgress += (s, e) => { if (e.Item is TextMigrationItem text) messages.Add(text.Message); };
+                try
+                {
+                    manager.StartMigration();
+                }
+                catch (System.Xml.XmlException)
+                {
+                    messages.Add("rethrown");
+                }
+            });
+            domain.SetData("messages", messages.ToArray());
         }
     }
 }

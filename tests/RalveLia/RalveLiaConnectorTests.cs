@@ -118,8 +118,10 @@ namespace Torritix.QuickConnect.Tests.RalveLia
         public void Connect_OpensTheDatabase_AndRefusesAnUnknownOne()
         {
             Assert.True(((IConnect)_proxy).IsConnected());
-            var other = CreateConnector();
             var pars = new Params();
+            Assert.ThrowsAny<Exception>(() => ((IConnect)_proxy).Connect(pars));
+            Assert.Contains("Account", ((ISchema)_proxy).GetClasses().Select(c => c.Name));
+            var other = CreateConnector();
             pars.Add(ConnectionInfoHelper.Parameters.DBServer, "localhost");
             pars.Add(ConnectionInfoHelper.Parameters.DBDatabase, "no_such_db");
             Assert.Throws<InvalidOperationException>(() => ((IConnect)other).Connect(pars));

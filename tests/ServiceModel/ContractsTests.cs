@@ -113,6 +113,19 @@ namespace Torritix.QuickConnect.Tests.ServiceModel
         }
 
         [Fact]
+        public void NestedOperationsAndParentDescriptorsTravelAsTheBaseType()
+        {
+            var serializer = new System.Runtime.Serialization.DataContractSerializer(typeof(QcPropertyDescriptor[]));
+            var stream = new MemoryStream();
+            serializer.WriteObject(stream, new QcPropertyDescriptor[] { new QcNestedOperationsPropertyDescriptor("cookie", "Members"), new QcParentObjectPropertyDescriptor("Name") });
+            stream.Position = 0;
+
+            var read = (QcPropertyDescriptor[])serializer.ReadObject(stream);
+
+            Assert.Equal(new[] { QcPropertySource.NestedOperations, QcPropertySource.ParentObject }, read.Select(d => d.PropertySource).ToArray());
+        }
+
+        [Fact]
         public void HistoryFiltersAreConvertedFieldByField()
         {
             var converter = new ConverterForSyncHistoryFilters();

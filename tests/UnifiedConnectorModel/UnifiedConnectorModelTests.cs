@@ -72,6 +72,8 @@ namespace Torritix.QuickConnect.Tests.UnifiedConnectorModel
             attrs.Add(new QcAttribute("pwd", "secret", true));
             attrs.Add("odd", " a\r\nb\u0001 ");
             attrs.Add("blank", "  ");
+            var when = new DateTime(2026, 12, 14, 15, 4, 5, 123, DateTimeKind.Utc);
+            attrs.Add("when", when);
 
             var copy = RoundTrip(attrs);
 
@@ -82,6 +84,8 @@ namespace Torritix.QuickConnect.Tests.UnifiedConnectorModel
             Assert.True(copy["pwd"].Secure);
             Assert.Equal(" a\r\nb\u0001 ", copy.GetStringValue("odd"));
             Assert.Equal("  ", copy.GetStringValue("blank"));
+            Assert.Equal(when, copy.GetDateTimeValue("when"));
+            Assert.Equal(DateTimeKind.Utc, copy.GetDateTimeValue("when").Kind);
         }
 
         [Fact]

@@ -378,8 +378,7 @@ namespace Torritix.QuickConnect.Migration
 
             Connection52[] connections = oldConfigManager.EnumerateConnections();
 
-            // Re-encryption happens only when a shared key is given. Any failure while resetting
-            // the shared encryption is swallowed, and the import goes on.
+            // Re-encryption happens only when a shared key is given.
             bool shouldReencript = !string.IsNullOrEmpty(this.context.SharedKey);
 
             if (shouldReencript)
@@ -390,6 +389,9 @@ namespace Torritix.QuickConnect.Migration
                 }
                 catch
                 {
+                    // A key that can't be used stops the import, which reports the error, so no
+                    // connection is saved with the wrong encryption.
+                    throw;
                 }
             }
 
@@ -422,6 +424,9 @@ namespace Torritix.QuickConnect.Migration
                 }
                 catch
                 {
+                    // A key that can't be used stops the import, which reports the error, so no
+                    // connection is saved with the wrong encryption.
+                    throw;
                 }
             }
 

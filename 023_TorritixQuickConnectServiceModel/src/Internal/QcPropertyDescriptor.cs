@@ -13,6 +13,8 @@ namespace Torritix.QuickConnect.ServiceModel.Internal
 	[KnownType(typeof(QcAttributePropertyDescriptor))]
 	[DataContract]
 	[KnownType(typeof(QcPropertyPropertyDescriptor))]
+	[KnownType(typeof(QcNestedOperationsPropertyDescriptor))]
+	[KnownType(typeof(QcParentObjectPropertyDescriptor))]
 	public abstract class QcPropertyDescriptor : IEquatable<QcPropertyDescriptor>{
 		[DataMember]
 		private string propertyName;

@@ -307,10 +307,10 @@ namespace Torritix.QuickConnect.UnifiedConnectorModel.Internal
                     break;
 
                 case QcAttributeType.DateTime:
-                    // DateTime.Parse uses the current culture, and the writer uses
-                    // value.ToString(). A round trip therefore depends on both sides sharing the
-                    // same culture.
-                    values = stringValues.Select(DateTime.Parse).ToArray();
+                    // The writer uses the round-trip form, which reads back under any culture with
+                    // its fractions of a second and its kind; text in the current culture's form
+                    // still reads under that culture.
+                    values = stringValues.Select(s => DateTime.Parse(s, CultureInfo.CurrentCulture, DateTimeStyles.RoundtripKind)).ToArray();
                     break;
 
                 case QcAttributeType.Integer:
@@ -520,6 +520,9 @@ namespace Torritix.QuickConnect.UnifiedConnectorModel.Internal
                                         writer.WriteAttributeString(encodedValueAttributeName, encodedValue);
                                         stringValue = XmlTools.CorrectXmlStringToMakeValid(stringValue);
                                     }
+                                    break;
+                                case QcAttributeType.DateTime:
+                                    stringValue = ((DateTime)value).ToString("o", CultureInfo.InvariantCulture);
                                     break;
                                 default:
                                     stringValue = value.ToString();

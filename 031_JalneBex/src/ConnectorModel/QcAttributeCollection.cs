@@ -402,10 +402,12 @@ namespace JalneBex.ConnectorModel
                                 stringValue = ConvertUtils.CorrectXmlStringToMakeValid(stringValue);
                             }
                             break;
-                        default: // integer, large integer, date and time, bool
-                            // Uses ToString with the current culture, while reading uses Parse,
-                            // also culture-dependent; dates in particular read back correctly only
-                            // under a compatible culture.
+                        case QcAttributeType.DateTime:
+                            // The round-trip form keeps fractions of a second and the kind, and
+                            // reads back under any culture.
+                            stringValue = ((DateTime)value).ToString("o", CultureInfo.InvariantCulture);
+                            break;
+                        default: // integer, large integer, bool
                             stringValue = value.ToString();
                             break;
                     }
@@ -513,7 +515,7 @@ namespace JalneBex.ConnectorModel
                     IList<bool> boolVals = values.ConvertAll(stringValue => bool.Parse(stringValue));
                     return QcAttribute.Create(name, boolVals, operation);
                 case QcAttributeType.DateTime:
-                    IList<DateTime> dateVals = values.ConvertAll(stringValue => DateTime.Parse(stringValue));
+                    IList<DateTime> dateVals = values.ConvertAll(stringValue => DateTime.Parse(stringValue, CultureInfo.CurrentCulture, DateTimeStyles.RoundtripKind));
                     return QcAttribute.Create(name, dateVals, operation);
                 case QcAttributeType.Integer:
                     IList<int> intVals = values.ConvertAll(stringValue => int.Parse(stringValue));

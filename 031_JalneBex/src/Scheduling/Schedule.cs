@@ -241,7 +241,7 @@ namespace JalneBex.Scheduling
             {
                 if ( !this.entries.ContainsKey(scheduledEntry) )
                 {
-                    throw new ArgumentException("ScheduledEntry is not registered!");
+                    return;
                 }
 
                 this.entries.Remove(scheduledEntry);

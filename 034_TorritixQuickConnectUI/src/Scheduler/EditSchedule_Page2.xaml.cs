@@ -89,8 +89,8 @@ namespace Torritix.QuickConnect.UI.Scheduler
         public Guid ServiceIdToRun { get; set; }
 
         /// <summary>
-        /// Defaults to a disabled, one-time schedule starting at the current local minute and
-        /// repeating daily.
+        /// Defaults to a disabled schedule starting at the current local minute and repeating
+        /// daily.
         /// </summary>
         public SchedulerEditData()
         {

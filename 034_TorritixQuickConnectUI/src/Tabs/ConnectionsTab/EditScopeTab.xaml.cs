@@ -67,8 +67,9 @@ namespace Torritix.QuickConnect.UI.Tabs.ConnectionsTab
         private void OpenAdvancedPage()
         {
             // Rebuilds Scope from the current checkboxes first, otherwise the dialog would show
-            // the state from the last save.
-            SaveNodesStates();
+            // the state from the last save; an unfilled tree leaves the scope as it is.
+            if (treeContainers.Items.Count > 0)
+                SaveNodesStates();
 
             EditScopeAdvancedDialog dlg = new EditScopeAdvancedDialog();
             CommonDialog.ShowDialog(dlg, _scopeContainers);
@@ -156,7 +157,7 @@ namespace Torritix.QuickConnect.UI.Tabs.ConnectionsTab
             // Deferring the refresh avoids redrawing the tree for every state change made below.
             using (treeContainers.Items.DeferRefresh())
             {
-                if (_data.Connector.State == ConnectionState.Connected)
+                if (_data.Connector != null && _data.Connector.State == ConnectionState.Connected)
                 {
                     // An empty scope means everything is in scope, so every root is included
                     // together with its children.
