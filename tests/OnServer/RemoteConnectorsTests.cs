@@ -97,6 +97,13 @@ namespace Torritix.QuickConnect.Tests.OnServer
         }
 
         [Fact]
+        public void AContainerLookedUpByItsPathThroughTheRemoteHostIsThatContainer()
+        {
+            const string people = "ou=People,dc=example,dc=local";
+            Assert.Equal(people, ThroughTheRemoteHost("secret", proxy => proxy.LookupContainerByPath(people)).Path);
+        }
+
+        [Fact]
         public void AConnectorErrorOnTheRemoteHostReachesTheServerAtOnce()
         {
             var fault = ServerCalls.Fault(() => ThroughTheRemoteHost("wrong", proxy => true));

@@ -154,9 +154,7 @@ namespace Torritix.QuickConnect.Server
         public ContainerEntry LookupContainerByPath(string path)
         {
             CheckConnectorProxy(this._remoteConnectorProxy);
-            // The path is sent to the remote LookupContainerById, the same remote call used for
-            // lookup by id.
-            return this._remoteConnectorProxy.LookupContainerById(path);
+            return this._remoteConnectorProxy.LookupContainerByPath(path);
         }
 
         /// <summary>
