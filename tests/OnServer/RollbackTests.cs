@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Torritix.QuickConnect.ServiceModel;
 using Torritix.QuickConnect.ServiceModel.Internal;
+using Torritix.QuickConnect.UnifiedConnectorModel;
 using Xunit;
 
 namespace Torritix.QuickConnect.Tests.OnServer
@@ -166,6 +167,67 @@ namespace Torritix.QuickConnect.Tests.OnServer
                 Assert.Equal(new[] { ("cn=u1," + dst).ToLowerInvariant() }, members());
                 Assert.Empty(descriptions());
                 Assert.Empty(backSynced());
+            }
+            finally
+            {
+                ServerCalls.Qc(server, c => { c.DeleteWorkflow(groups.Id); c.DeleteLinkedConnectionsPair(pair.Id); c.DeleteConnection(ads.Id); c.DeleteConnection(adt.Id); return 0; });
+            }
+        }
+
+        /// <summary>
+        /// Between an AD connection and one that tells its objects by cn (unique-id attributes of its own): the users U1
+        /// and U2 and the group G are provisioned, the new group's manager is U1's object; G's manager becomes U2 and one
+        /// object (G) through an update step replaces the new group's manager: the operation records the manager it
+        /// replaced, and its rollback gives the group that manager back.
+        /// </summary>
+        [Fact]
+        public void AManagerReplacedThroughOneObjectIsRolledBackToTheManagerItHad()
+        {
+            string src = "ou=src," + ou, dst = "ou=dst," + ou, u1 = "cn=U1," + src, u2 = "cn=U2," + src;
+            ServerRunsTests.Ldap("ldapadd", "", SyncHistoryViewsTests.AdUsersAndGroup("cn=G," + src, new[] { u1, u2 }, u1));
+            Connection ads = SyncHistoryViewsTests.AdConnection(server, src), adt = SyncHistoryViewsTests.AdConnection(server, dst);
+            adt.UniqueIdAttributes.Clear();
+            adt.UniqueIdAttributes.Add("cn");
+            var pair = new LinkedConnectionsPair(ads.Id, adt.Id);
+            var groups = new Workflow { Name = "rollback manager " + ou };
+            foreach (var (type, attribute) in new[] { ("user", "sn"), ("group", "member"), ("group", "managedBy") })
+            {
+                var step = new WorkflowStep
+                {
+                    Name = type + groups.Steps.Count, SourceConnectionId = ads.Id, TargetConnectionId = adt.Id, SourceObjectType = type, TargetObjectType = type, LinkedConnectionsPairId = pair.Id,
+                    LinkedObjectTypesPairId = pair.LinkedObjectTypePairs.GetExistingOrCreateNewItem(ads.Id, adt.Id, type, type, out _).Id,
+                    StepSyncSettings = groups.Steps.Count == 2 ? SyncSettingsFactory.CreateUpdateSyncSettings() : SyncSettingsFactory.CreateProvisionSyncSettings(),
+                };
+                var rule = new AttributeGenerationRule(SyncHistoryViewsTests.Attribute(attribute), attribute);
+                if (groups.Steps.Count == 2)
+                    step.StepSyncSettings.AsUpdateSyncSettings.UpdateRules.Add(rule);
+                else
+                {
+                    step.StepSyncSettings.AsProvisionSyncSettings.TargetContainer = new ContainerRule(new ContainerNode(adt.Scope.Single().Container.ContainerId));
+                    step.StepSyncSettings.AsProvisionSyncSettings.NameGenerationRules.Add(SyncHistoryViewsTests.Attribute("cn"));
+                    step.StepSyncSettings.AsProvisionSyncSettings.InitialPopulationRules.Add(rule);
+                }
+                groups.Steps.Add(step);
+            }
+            ServerCalls.Qc(server, c => { c.SaveConnection(ads); c.SaveConnection(adt); c.SaveLinkedConnectionsPair(pair); c.SaveWorkflow(groups); return 0; });
+            Func<string> manager = () => ServerRunsTests.Ldap("ldapsearch", "-LLL -s base -b \"cn=G," + dst + "\" managedBy").Split('\n')
+                .Where(l => l.StartsWith("managedBy: ")).Select(l => l.Substring(11).ToLowerInvariant()).SingleOrDefault();
+            try
+            {
+                Run(groups, 0);
+                Run(groups, 1);
+                ServerRunsTests.Ldap("ldapmodify", "", "dn: cn=G," + dst + "\nchangetype: modify\nadd: objectClass\nobjectClass: adObject\n-\nadd: objectCategory\nobjectCategory: group\n-\nadd: groupType\ngroupType: -2147483646\n-\nadd: managedBy\nmanagedBy: cn=U1," + dst + "\n\n"
+                    + string.Concat(new[] { "U1", "U2" }.Select(u => "dn: cn=" + u + "," + dst + "\nchangetype: modify\nadd: objectClass\nobjectClass: adObject\n-\nadd: objectCategory\nobjectCategory: person\n-\nadd: objectSid\nobjectSid:: AQUAAAAAAAUVAAAAAQAAAAIAAAADAAAAUwQAAA==\n\n"))
+                    + "dn: cn=G," + src + "\nchangetype: modify\nadd: managedBy\nmanagedBy: " + u2 + "\n\n");
+                ServerCalls.Qc(server, c => c.RunWorkflowStepWithObject(groups.Id, groups.Steps[2].Id, new SystemEntry { Path = "cn=G," + src, ObjectType = "group" }));
+                Assert.Equal(("cn=U2," + dst).ToLowerInvariant(), manager());
+
+                var update = RunningServer.Call(() => server.Clients.GetQCSyncHistoryManager().GetOperationResults(new QcOperationResultsFilter { TargetConnectionId = adt.Id })
+                    .Single(r => r.Operation.Type == QcOperationType.Update));
+                Assert.Equal("cn=U1," + dst, ServerCalls.Channel<IQcSyncHistory, string>("QcSyncHistory", c =>
+                    c.GetReferenceOperationValues(c.CreateReferenceOperationValuesChannel(update.Operation.InternalOperation, "managedBy", new PropertyFilter[0]), 10).Single().ReplacedValueSystemEntry?.Path), StringComparer.OrdinalIgnoreCase);
+                Rollback(update);
+                Assert.Equal(("cn=U1," + dst).ToLowerInvariant(), manager());
             }
             finally
             {

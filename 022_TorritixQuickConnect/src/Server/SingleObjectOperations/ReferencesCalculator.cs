@@ -344,9 +344,7 @@ namespace Torritix.QuickConnect.Server.SingleObjectOperations
 		/// <returns>The referenced <see cref="SystemEntry" /> object.</returns>
 		private SystemEntry GetTargetReferencedEntry(SystemEntry targetObject, string targetAttrName, LoadedReferencesCache targetLoadedRefAttrsCache)
 		{
-			// The anchor is built from the source connection's unique-id attributes even though
-			// the object is a target object; the cache entry it selects depends on this.
-			Guid targetAnchor = AnchorBuilder.CreateAnchor(targetObject, sourceConnection.UniqueIdAttributes);
+			Guid targetAnchor = AnchorBuilder.CreateAnchor(targetObject, targetConnection.UniqueIdAttributes);
 			IDictionary<Guid, SystemEntry> targetReferences;
 			if (targetLoadedRefAttrsCache.GetLoadedObjectReferencesCache(targetAnchor).LoadedReferences.TryGetValue(targetAttrName, out targetReferences)
 				&& targetReferences.Any())
