@@ -21,19 +21,56 @@ namespace Torritix.QuickConnect.Tests.OnServer
         private T Configuration<T>(Func<IQcServiceConfiguration, T> call) =>
             RunningServer.Call(() => { using (var client = server.Clients.CreateQcServiceConfigurationClient()) return call(client.Client); });
 
-        [Fact]
-        public void ToolModeSavesTheDatabasesTheServerReadsAtItsNextStart()
+        /// <summary>The server's tool mode saves the databases' settings in the server's registry.</summary>
+        private void ToolMode(string user, DbConfig configuration, DbConfig execution)
         {
-            Func<DbConfig, string> setting = db => string.Format("Data Source={0};Initial Catalog={1};User ID=tools;Password=x", db.DataSource, db.Database);
-            var start = new ProcessStartInfo("mono", string.Format("\"{0}\" \"/DBInfoQCConfiguration:{1}\" \"/DBInfoQCExecutionData:{2}\"", server.ServerExe, setting(server.ConfigurationDb), setting(server.ExecutionDb))) { UseShellExecute = false };
+            Func<DbConfig, string> setting = db => string.Format("Data Source={0};Initial Catalog={1};User ID={2};Password=x", db.DataSource, db.Database, user);
+            var start = new ProcessStartInfo("mono", string.Format("\"{0}\" \"/DBInfoQCConfiguration:{1}\" \"/DBInfoQCExecutionData:{2}\"", server.ServerExe, setting(configuration), setting(execution))) { UseShellExecute = false };
             start.EnvironmentVariables["MONO_REGISTRY_PATH"] = server.Work;
             using (var tools = Process.Start(start))
                 Assert.True(tools.WaitForExit(60000));
+        }
+
+        [Fact]
+        public void ToolModeSavesTheDatabasesTheServerReadsAtItsNextStart()
+        {
+            ToolMode("tools", server.ConfigurationDb, server.ExecutionDb);
 
             server.Restart();
             Assert.Equal("tools", Configuration(c => c.GetCurrentConfigurationDb()).UserId);
             Assert.Equal(server.ExecutionDb.Database, Configuration(c => c.GetCurrentExecutionDb()).Database);
             Assert.Equal("tools", Configuration(c => c.GetCurrentExecutionDb()).UserId);
+        }
+
+        [Fact]
+        public void AServerStartedOnDatabasesThatDoNotExistHasNoDatabaseUntilTheWizardMakesThem()
+        {
+            string key = Configuration(c => c.GetCurrentSharedKey());
+            DbConfig configuration = RunningServer.Db(server.Tag + "newconfig"), execution = RunningServer.Db(server.Tag + "newexec");
+            var unreachable = new DbConfig { DataSource = "127.0.0.1,1", Database = "none", UserId = "sa", ClearTextPassword = "x" };
+            try
+            {
+                // databases that don't exist, then a database server that can't be reached: the hosts open, without a database
+                foreach (var (missingConfiguration, missingExecution) in new[] { (RunningServer.Db(server.Tag + "noconfig"), RunningServer.Db(server.Tag + "noexec")), (unreachable, unreachable) })
+                {
+                    ToolMode("sa", missingConfiguration, missingExecution);
+                    server.Restart();
+                    Assert.Contains(Torritix.QuickConnect.ServerCommon.Properties.ErrorStrings.SharedKeyNotAvailableWithoutDb, ServerCalls.Fault(() => Configuration(c => c.GetCurrentSharedKey())).Message);
+                }
+
+                Configuration(c => { c.CreateDbsWithSharedKey(configuration, execution, key); return 0; });
+                Assert.Equal(key, Configuration(c => c.GetCurrentSharedKey()));
+            }
+            finally
+            {
+                ToolMode("sa", server.ConfigurationDb, server.ExecutionDb);
+                server.Restart();
+                RunningServer.OnOwnThread(() =>
+                {
+                    foreach (var db in new[] { configuration, execution })
+                        if (ConfigurationManagers.ConfigManagers.DbConfigurationManager.IsDbExists(db)) ConfigurationManagers.ConfigManagers.DbConfigurationManager.DropDb(db);
+                });
+            }
         }
 
         [Fact]

@@ -38,11 +38,24 @@ namespace Torritix.QuickConnect.Server.ServiceEnvironments
 
                 // Checks run in order and stop at the first failure, so the message always names
                 // the first failing database.
-                IDbCheck[] checks = new IDbCheck[] { RegistrySettingsCheck.CreateConfigurationDbCheck(configurationDbConfig), RegistrySettingsCheck.CreateExecutionDbCheck(executionDbConfig) };
+                IDbCheck[] checks = new IDbCheck[] { RegistrySettingsCheck.CreateConfigurationDbCheck(configurationDbConfig), RegistrySettingsCheck.CreateExecutionDbCheck(executionDbConfig),
+                    DbIsAvailableCheck.CreateConfigurationDbCheck(configurationDbConfig), DbIsAvailableCheck.CreateExecutionDbCheck(executionDbConfig) };
 
                 foreach (IDbCheck check in checks)
                 {
-                    if (!check.Check())
+                    bool passed;
+                    // A database server that can't be reached fails the check as a missing database
+                    // does, so the start goes on and opens the service hosts.
+                    try
+                    {
+                        passed = check.Check();
+                    }
+                    catch (Exception)
+                    {
+                        passed = false;
+                    }
+
+                    if (!passed)
                     {
                         dbAvailable = false;
                         errorMessage = check.Message;
