@@ -184,16 +184,24 @@ namespace Torritix.QuickConnect.Tests.OnServer
         [Fact]
         public void ADeprovisioningStep_DeletesTheObjectProvisionedFromADeletedOne()
         {
-            var workflow = Provisioned("Alpha", "Beta");
-            Ldap("ldapdelete", "cn=Beta," + src);
+            var workflow = Provisioned("Alpha", "Beta", "Gamma");
+            Ldap("ldapdelete", "cn=Beta," + src + " cn=Gamma," + src);
+            // an entry under Gamma's target: the directory refuses to delete it
+            Ldap("ldapadd", "", "dn: cn=Child,cn=Gamma," + dst + "\nobjectClass: device\ncn: Child\n\n");
 
             var deprovision = Step("deprovision", SyncSettingsFactory.CreateDeprovisionSyncSettings());
             deprovision.StepSyncSettings.AsDeprovisionSyncSettings.Criteria = DeprovisionCriteria.IsDeleted;
             deprovision.StepSyncSettings.AsDeprovisionSyncSettings.Action = DeprovisionAction.Delete;
-            Run(workflow, deprovision);
+            workflow.Steps.Add(deprovision);
+            Service(c => { c.SaveWorkflow(workflow); return 0; });
+            long run = Service(c => c.StartWorkflowRun(workflow.Id, new[] { deprovision.Id }, true));
+            Assert.Equal(QcRunStatus.PartialSuccess, ServerCalls.Until(() => RunningServer.Call(() => server.Clients.GetQCSyncHistoryManager().GetWorkflowRunSummary(run)), s => s.IsFinished).Status);
 
             Assert.Null(Description("cn=Beta," + dst));
             Assert.Equal("Alpha", Description("cn=Alpha," + dst));
+            // the target that stays stays in the target's connector space too
+            Assert.Equal("Gamma", Description("cn=Gamma," + dst));
+            Assert.Equal(new[] { "Alpha", "Gamma" }, Reader(r => Objects(r, target)).Select(o => o.ObjectEntry.Name).OrderBy(n => n));
         }
 
         private void WaitForMapping(long runId) => ServerCalls.MappingFinished(server, runId);

@@ -60,6 +60,19 @@ namespace Torritix.QuickConnect.Tests.ServerExecution
         }
 
         [Fact]
+        public void TheDeprovisionMarkerIsABooleanModification()
+        {
+            var entry = Torritix.QuickConnect.UnifiedConnectorModel.Internal.XmlTools.CreateFromXmlString<DeprovisionConfigurationEntry>("<DeprovisionConfigurationEntry><ObjectType>user</ObjectType><DeprovisionAttr>isDeleted</DeprovisionAttr></DeprovisionConfigurationEntry>");
+            var operation = new OperationBase { TargetObject = new SystemEntry { ObjectType = "user" }, OperationRequest = RequestFactory.CreateDeprovisionRequest() };
+
+            new DeprovisionActionCalculator(new Dictionary<string, DeprovisionConfigurationEntry> { { "user", entry } }).CalcDeprovisionAction(operation);
+
+            var marker = operation.OperationRequest.AsDeprovisionRequest().Attributes.Single();
+            Assert.Equal("isDeleted", marker.Name);
+            Assert.Equal(QcAttributeType.Boolean, marker.Type);
+        }
+
+        [Fact]
         public void ParallelExecutorStopsAllItemsWhenOneFailsAndRethrows()
         {
             var failure = new InvalidOperationException("boom");

@@ -48,7 +48,7 @@ namespace Torritix.QuickConnect.Server.Calculators
 				var deprovisionRequest = operation.OperationRequest.AsDeprovisionRequest();
 				deprovisionRequest.Attributes.Add(new UnifiedConnectorModel.QcAttributeModification(
 					deprovisionAttribute.DeprovisionAttr,
-					UnifiedConnectorModel.QcAttributeType.String,
+					UnifiedConnectorModel.QcAttributeType.Boolean,
 					new bool[] { true },
 					UnifiedConnectorModel.QcAttributeOperation.Replace));
 			}

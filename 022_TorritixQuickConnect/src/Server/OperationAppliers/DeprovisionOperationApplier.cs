@@ -45,8 +45,8 @@ namespace Torritix.QuickConnect.Server.OperationAppliers
             DeprovisionRequest request = this.GetRequest(operation);
             IOperationResult operationResult = base.ApplyOperation(operation, extensionCommandProcessor);
 
-            // remove unlinked object from the target connector space
-            if (request != null && request.DeprovisionActionType == DeprovisionAction.Delete)
+            // remove unlinked object from the target connector space, once the target applied it
+            if (!operationResult.IsFailed && request != null && request.DeprovisionActionType == DeprovisionAction.Delete)
             {
                 // The anchor comes from the operation's target object, not from the apply result.
                 this.targetConnectorSubSpace.RemoveObject(AnchorBuilder.CreateAnchor(operation.TargetObject, this.targetConnectionContext.Connection.UniqueIdAttributes));
