@@ -301,7 +301,8 @@ namespace Torritix.QuickConnect.Tests.Migration
                 var second = AppDomain.CreateDomain("wizard2", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = clientConfig });
                 second.Load("Torritix.QuickConnect.ServiceModel");
                 second.SetData("tag", tag);
-                second.DoCallBack(RunWizardWithAKeyThatCantBeRead);
+                second.SetData("key", "not a key");
+                second.DoCallBack(RunWizard);
                 Assert.Equal(new[] { "Import started", "Import failed. Details: ", "rethrown" }, ((string[])second.GetData("messages")).Select(m => m.StartsWith("Import failed. Details: ") ? "Import failed. Details: " : m));
                 AppDomain.Unload(second);
             }
@@ -323,12 +324,13 @@ namespace Torritix.QuickConnect.Tests.Migration
         static void RunWizard()
         {
             var domain = AppDomain.CurrentDomain;
-            string tag = (string)domain.GetData("tag");
+            string tag = (string)domain.GetData("tag"), key = (string)domain.GetData("key");
             var messages = new List<string>();
             var context = new MigrationContext
             {
                 MigrationSource = MigrationSources.QC52,
                 MigrateSyncHistory = true,
+                SharedKey = key,
                 OldConfigurationDbConfig = Old52.Db(tag + "oldconfig"),
                 OldExecutionDbConfig = Old52.Db(tag + "oldexec"),
             };
@@ -337,34 +339,8 @@ namespace Torritix.QuickConnect.Tests.Migration
                 UIClientFactory.InitializeServicePort();
                 using (var client = UIClientFactory.CreateQcServiceConfigurationClient())
                 {
-                    // the current installation's databases, made by the server as the console makes them
-                    client.CreateDbs(Old52.Db(tag + "config"), Old52.Db(tag + "exec"));
-                    context.TargetServiceInfo = client.GetServiceInstanceInfo();
-                    context.NewConfigurationDbConfig = client.GetCurrentConfigurationDb();
-                    context.NewExecutionDbConfig = client.GetCurrentExecutionDb();
-                }
-            });
-            Old52.OnOwnThread(() =>
-            {
-                var manager = new MigrationManager(context);
-                manager.MigrationProgress += (s, e) => { if (e.Item is TextMigrationItem text) messages.Add(text.Message); };
-                manager.StartMigration();
-            });
-            domain.SetData("messages", messages.ToArray());
-            domain.SetData("target", context.TargetServiceInfo.ServiceId);
-        }
-
-        static void RunWizardWithAKeyThatCantBeRead()
-        {
-            var domain = AppDomain.CurrentDomain;
-            string tag = (string)domain.GetData("tag");
-            var messages = new List<string>();
-            var context = new MigrationContext { MigrationSource = MigrationSources.QC52, SharedKey = "not a key", OldConfigurationDbConfig = Old52.Db(tag + "oldconfig"), OldExecutionDbConfig = Old52.Db(tag + "oldexec") };
-            Old52.OnOwnThread(() =>
-            {
-                UIClientFactory.InitializeServicePort();
-                using (var client = UIClientFactory.CreateQcServiceConfigurationClient())
-                {
+                    // the current installation's databases, made by the server as the console makes them (by the first import)
+                    if (key == null) client.CreateDbs(Old52.Db(tag + "config"), Old52.Db(tag + "exec"));
                     context.TargetServiceInfo = client.GetServiceInstanceInfo();
                     context.NewConfigurationDbConfig = client.GetCurrentConfigurationDb();
                     context.NewExecutionDbConfig = client.GetCurrentExecutionDb();
@@ -378,12 +354,13 @@ namespace Torritix.QuickConnect.Tests.Migration
                 {
                     manager.StartMigration();
                 }
-                catch (System.Xml.XmlException)
+                catch (System.Xml.XmlException) when (key != null)
                 {
                     messages.Add("rethrown");
                 }
             });
             domain.SetData("messages", messages.ToArray());
+            domain.SetData("target", context.TargetServiceInfo.ServiceId);
         }
     }
 }
