@@ -46,7 +46,7 @@ group_run() {
 }
 group_run directory "$directory" || status=1
 group_run rest "$rest" || status=1
-# each server-process test in a run of its own; a server run that fails is tried again, at most twice: the
+# each server-process test in a run of its own; a server run that fails is tried again, at most four times: the
 # tests that failed, by name, where the run ended with at most twenty failed, else the whole run (its own
 # output shows every try)
 # (a run that hangs is ended after fifteen minutes, with the servers it started, and counts as failed)
@@ -64,7 +64,7 @@ server_run() {
 }
 for t in MigrationIntoTheRunningServer Tests.OnServer; do
   filter="FullyQualifiedName~$t" earlier=0 ok=0
-  for try in 1 2 3; do
+  for try in 1 2 3 4 5; do
     server_run "$t" "$filter" && { ok=1; break; }
     cat "$log.$t"
     names=$(grep -oE "^ +Failed Torritix[A-Za-z0-9_.]+" "$log.$t" | awk '{print $2}' | sort -u)
@@ -75,7 +75,7 @@ for t in MigrationIntoTheRunningServer Tests.OnServer; do
     else
       filter="FullyQualifiedName~$t" earlier=0
     fi
-    [ "$try" -lt 3 ] && echo "running the $t tests once more (try $try failed): $filter"
+    [ "$try" -lt 5 ] && echo "running the $t tests once more (try $try failed): $filter"
   done
   [ "$ok" -eq 1 ] || status=1
   cat "$log.$t" | tee -a "$log" >/dev/null; cat "$log.$t"

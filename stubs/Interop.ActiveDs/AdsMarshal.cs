@@ -104,6 +104,18 @@ namespace Interop.ActiveDs {
         }
 
         /// <summary>Maps an LDAP failure to the COMException (HRESULT) that ADSI raises for it.</summary>
+        /// <summary>
+        /// Disposes a searcher of Mono's LDAP library once its search is done: its Connection.shutdown now and then
+        /// throws a NullReferenceException, racing the connection's reader thread, after the results are read.
+        /// </summary>
+        internal static void Release( IDisposable searcher ) {
+            try {
+                searcher.Dispose();
+            }
+            catch ( NullReferenceException ) {
+            }
+        }
+
         internal static Exception ToComException( Exception e ) {
             if ( e is COMException ) {
                 return e;

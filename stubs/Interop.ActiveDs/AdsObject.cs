@@ -32,8 +32,12 @@ namespace Interop.ActiveDs {
         public void EnsureBound() {
             SearchResult found;
             try {
-                using ( var searcher = new DirectorySearcher( Entry, "(objectClass=*)", new[] { "objectClass" }, SearchScope.Base ) ) {
+                var searcher = new DirectorySearcher( Entry, "(objectClass=*)", new[] { "objectClass" }, SearchScope.Base );
+                try {
                     found = searcher.FindOne();
+                }
+                finally {
+                    AdsMarshal.Release( searcher );
                 }
             }
             catch ( Exception e ) {
@@ -209,8 +213,12 @@ namespace Interop.ActiveDs {
             try {
                 var path = Path;
                 List<string> dns;
-                using ( var searcher = new DirectorySearcher( Entry, "(objectClass=*)", new[] { "1.1" }, SearchScope.Subtree ) ) {
+                var searcher = new DirectorySearcher( Entry, "(objectClass=*)", new[] { "1.1" }, SearchScope.Subtree );
+                try {
                     dns = searcher.FindAll().Cast<SearchResult>().Select( r => AdsPath.Parse( r.Path ).Dn ).ToList();
+                }
+                finally {
+                    AdsMarshal.Release( searcher );
                 }
                 foreach ( var dn in dns.OrderByDescending( d => DnParts( d ).Count ) ) {
                     using ( var entry = new DirectoryEntry( path.WithDn( dn ).LdapPath, Entry.Username, AdsMarshal.PasswordOf( Entry ), Entry.AuthenticationType ) ) {
@@ -252,14 +260,17 @@ namespace Interop.ActiveDs {
         internal static string FindDnByGuid( AdsPath path, Guid guid, string user, string password, AuthenticationTypes auth ) {
             var root = new AdsObject( new DirectoryEntry( path.WithDn( "RootDSE" ).LdapPath, user, password, auth ) );
             foreach ( var context in root.ReadFromServer( "namingContexts" ) ) {
-                using ( var entry = new DirectoryEntry( path.WithDn( context.ToString() ).LdapPath, user, password, auth ) )
-                using ( var searcher = new DirectorySearcher( entry, "(entryUUID=" + guid.ToString( "D" ) + ")", new[] { "entryUUID" }, SearchScope.Subtree ) ) {
+                using ( var entry = new DirectoryEntry( path.WithDn( context.ToString() ).LdapPath, user, password, auth ) ) {
+                    var searcher = new DirectorySearcher( entry, "(entryUUID=" + guid.ToString( "D" ) + ")", new[] { "entryUUID" }, SearchScope.Subtree );
                     SearchResult found;
                     try {
                         found = searcher.FindOne();
                     }
                     catch ( Exception e ) {
                         throw AdsMarshal.ToComException( e );
+                    }
+                    finally {
+                        AdsMarshal.Release( searcher );
                     }
                     if ( found != null ) {
                         return AdsPath.Parse( found.Path ).Dn;
@@ -289,7 +300,8 @@ namespace Interop.ActiveDs {
         /// <summary>Reads one attribute (operational ones included) without touching the property cache.</summary>
         internal object[] ReadFromServer( string name ) {
             try {
-                using ( var searcher = new DirectorySearcher( Entry, "(objectClass=*)", new[] { name }, SearchScope.Base ) ) {
+                var searcher = new DirectorySearcher( Entry, "(objectClass=*)", new[] { name }, SearchScope.Base );
+                try {
                     var found = searcher.FindOne();
                     if ( found == null || !found.Properties.Contains( name ) ) {
                         return new object[0];
@@ -298,6 +310,9 @@ namespace Interop.ActiveDs {
                     var result = new object[values.Count];
                     values.CopyTo( result, 0 );
                     return result;
+                }
+                finally {
+                    AdsMarshal.Release( searcher );
                 }
             }
             catch ( Exception e ) {

@@ -56,9 +56,15 @@ namespace Interop.ActiveDs {
                 try {
                     var root = new AdsObject( new DirectoryEntry( path.WithDn( "RootDSE" ).LdapPath, user, password, auth ) );
                     var subschema = root.ReadFromServer( "subschemaSubentry" ).FirstOrDefault() as string ?? "cn=Subschema";
-                    using ( var entry = new DirectoryEntry( path.WithDn( subschema ).LdapPath, user, password, auth ) )
-                    using ( var searcher = new DirectorySearcher( entry, "(objectClass=subschema)", new[] { "objectClasses", "attributeTypes" }, SearchScope.Base ) ) {
-                        var found = searcher.FindOne();
+                    using ( var entry = new DirectoryEntry( path.WithDn( subschema ).LdapPath, user, password, auth ) ) {
+                        var searcher = new DirectorySearcher( entry, "(objectClass=subschema)", new[] { "objectClasses", "attributeTypes" }, SearchScope.Base );
+                        SearchResult found;
+                        try {
+                            found = searcher.FindOne();
+                        }
+                        finally {
+                            AdsMarshal.Release( searcher );
+                        }
                         data = new SchemaData();
                         foreach ( var text in found.Properties["objectClasses"].Cast<object>() ) {
                             data.Add( data.Classes, Description.Parse( text.ToString() ) );
