@@ -103,19 +103,24 @@ namespace Interop.ActiveDs {
             return field == null ? null : (string)field.GetValue( entry );
         }
 
-        /// <summary>Maps an LDAP failure to the COMException (HRESULT) that ADSI raises for it.</summary>
         /// <summary>
-        /// Disposes a searcher of Mono's LDAP library once its search is done: its Connection.shutdown now and then
-        /// throws a NullReferenceException, racing the connection's reader thread, after the results are read.
+        /// The search's results, the searcher then disposed: Mono's LDAP library's Connection.shutdown now and then throws a
+        /// NullReferenceException there, racing the connection's reader thread, after the results are read.
         /// </summary>
-        internal static void Release( IDisposable searcher ) {
+        internal static T Search<T>( DirectorySearcher searcher, Func<DirectorySearcher, T> search ) {
             try {
-                searcher.Dispose();
+                return search( searcher );
             }
-            catch ( NullReferenceException ) {
+            finally {
+                try {
+                    searcher.Dispose();
+                }
+                catch ( NullReferenceException ) {
+                }
             }
         }
 
+        /// <summary>Maps an LDAP failure to the COMException (HRESULT) that ADSI raises for it.</summary>
         internal static Exception ToComException( Exception e ) {
             if ( e is COMException ) {
                 return e;

@@ -32,13 +32,7 @@ namespace Interop.ActiveDs {
         public void EnsureBound() {
             SearchResult found;
             try {
-                var searcher = new DirectorySearcher( Entry, "(objectClass=*)", new[] { "objectClass" }, SearchScope.Base );
-                try {
-                    found = searcher.FindOne();
-                }
-                finally {
-                    AdsMarshal.Release( searcher );
-                }
+                found = AdsMarshal.Search( new DirectorySearcher( Entry, "(objectClass=*)", new[] { "objectClass" }, SearchScope.Base ), s => s.FindOne() );
             }
             catch ( Exception e ) {
                 throw AdsMarshal.ToComException( e );
@@ -213,13 +207,8 @@ namespace Interop.ActiveDs {
             try {
                 var path = Path;
                 List<string> dns;
-                var searcher = new DirectorySearcher( Entry, "(objectClass=*)", new[] { "1.1" }, SearchScope.Subtree );
-                try {
-                    dns = searcher.FindAll().Cast<SearchResult>().Select( r => AdsPath.Parse( r.Path ).Dn ).ToList();
-                }
-                finally {
-                    AdsMarshal.Release( searcher );
-                }
+                dns = AdsMarshal.Search( new DirectorySearcher( Entry, "(objectClass=*)", new[] { "1.1" }, SearchScope.Subtree ),
+                    s => s.FindAll().Cast<SearchResult>().Select( r => AdsPath.Parse( r.Path ).Dn ).ToList() );
                 foreach ( var dn in dns.OrderByDescending( d => DnParts( d ).Count ) ) {
                     using ( var entry = new DirectoryEntry( path.WithDn( dn ).LdapPath, Entry.Username, AdsMarshal.PasswordOf( Entry ), Entry.AuthenticationType ) ) {
                         entry.DeleteTree();
@@ -261,16 +250,12 @@ namespace Interop.ActiveDs {
             var root = new AdsObject( new DirectoryEntry( path.WithDn( "RootDSE" ).LdapPath, user, password, auth ) );
             foreach ( var context in root.ReadFromServer( "namingContexts" ) ) {
                 using ( var entry = new DirectoryEntry( path.WithDn( context.ToString() ).LdapPath, user, password, auth ) ) {
-                    var searcher = new DirectorySearcher( entry, "(entryUUID=" + guid.ToString( "D" ) + ")", new[] { "entryUUID" }, SearchScope.Subtree );
                     SearchResult found;
                     try {
-                        found = searcher.FindOne();
+                        found = AdsMarshal.Search( new DirectorySearcher( entry, "(entryUUID=" + guid.ToString( "D" ) + ")", new[] { "entryUUID" }, SearchScope.Subtree ), s => s.FindOne() );
                     }
                     catch ( Exception e ) {
                         throw AdsMarshal.ToComException( e );
-                    }
-                    finally {
-                        AdsMarshal.Release( searcher );
                     }
                     if ( found != null ) {
                         return AdsPath.Parse( found.Path ).Dn;
@@ -300,20 +285,14 @@ namespace Interop.ActiveDs {
         /// <summary>Reads one attribute (operational ones included) without touching the property cache.</summary>
         internal object[] ReadFromServer( string name ) {
             try {
-                var searcher = new DirectorySearcher( Entry, "(objectClass=*)", new[] { name }, SearchScope.Base );
-                try {
-                    var found = searcher.FindOne();
-                    if ( found == null || !found.Properties.Contains( name ) ) {
-                        return new object[0];
-                    }
-                    var values = found.Properties[name];
-                    var result = new object[values.Count];
-                    values.CopyTo( result, 0 );
-                    return result;
+                var found = AdsMarshal.Search( new DirectorySearcher( Entry, "(objectClass=*)", new[] { name }, SearchScope.Base ), s => s.FindOne() );
+                if ( found == null || !found.Properties.Contains( name ) ) {
+                    return new object[0];
                 }
-                finally {
-                    AdsMarshal.Release( searcher );
-                }
+                var values = found.Properties[name];
+                var result = new object[values.Count];
+                values.CopyTo( result, 0 );
+                return result;
             }
             catch ( Exception e ) {
                 throw AdsMarshal.ToComException( e );

@@ -57,14 +57,7 @@ namespace Interop.ActiveDs {
                     var root = new AdsObject( new DirectoryEntry( path.WithDn( "RootDSE" ).LdapPath, user, password, auth ) );
                     var subschema = root.ReadFromServer( "subschemaSubentry" ).FirstOrDefault() as string ?? "cn=Subschema";
                     using ( var entry = new DirectoryEntry( path.WithDn( subschema ).LdapPath, user, password, auth ) ) {
-                        var searcher = new DirectorySearcher( entry, "(objectClass=subschema)", new[] { "objectClasses", "attributeTypes" }, SearchScope.Base );
-                        SearchResult found;
-                        try {
-                            found = searcher.FindOne();
-                        }
-                        finally {
-                            AdsMarshal.Release( searcher );
-                        }
+                        var found = AdsMarshal.Search( new DirectorySearcher( entry, "(objectClass=subschema)", new[] { "objectClasses", "attributeTypes" }, SearchScope.Base ), s => s.FindOne() );
                         data = new SchemaData();
                         foreach ( var text in found.Properties["objectClasses"].Cast<object>() ) {
                             data.Add( data.Classes, Description.Parse( text.ToString() ) );

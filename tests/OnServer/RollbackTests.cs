@@ -67,6 +67,34 @@ namespace Torritix.QuickConnect.Tests.OnServer
         private string Description() => ServerRunsTests.Ldap("ldapsearch", "-LLL -s base -b \"cn=Alpha,ou=dst," + ou + "\" description")
             .Split('\n').FirstOrDefault(l => l.StartsWith("description: "))?.Substring(13);
 
+        /// <summary>
+        /// A step of the AD workflow from ads to adt, named by its type and number; a provisioning step creates the objects
+        /// by cn in adt's scope and fills the rule's attribute.
+        /// </summary>
+        private static WorkflowStep AdStep(Workflow workflow, LinkedConnectionsPair pair, Connection ads, Connection adt, string type, SyncSettings settings, AttributeGenerationRule rule)
+        {
+            var step = new WorkflowStep
+            {
+                Name = type + workflow.Steps.Count, SourceConnectionId = ads.Id, TargetConnectionId = adt.Id, SourceObjectType = type, TargetObjectType = type, LinkedConnectionsPairId = pair.Id,
+                LinkedObjectTypesPairId = pair.LinkedObjectTypePairs.GetExistingOrCreateNewItem(ads.Id, adt.Id, type, type, out _).Id, StepSyncSettings = settings,
+            };
+            if (settings.Type == SyncSettingsType.Provision)
+            {
+                settings.AsProvisionSyncSettings.TargetContainer = new ContainerRule(new ContainerNode(adt.Scope.Single().Container.ContainerId));
+                settings.AsProvisionSyncSettings.NameGenerationRules.Add(SyncHistoryViewsTests.Attribute("cn"));
+                settings.AsProvisionSyncSettings.InitialPopulationRules.Add(rule);
+            }
+            return step;
+        }
+
+        /// <summary>
+        /// What a domain controller gives the objects G, U1 and U2 that it creates in the container (the AD connector imports
+        /// users and groups by them), and G's manager U1.
+        /// </summary>
+        private static string AsADomainControllerMadeThem(string dst) =>
+            "dn: cn=G," + dst + "\nchangetype: modify\nadd: objectClass\nobjectClass: adObject\n-\nadd: objectCategory\nobjectCategory: group\n-\nadd: groupType\ngroupType: -2147483646\n-\nadd: managedBy\nmanagedBy: cn=U1," + dst + "\n\n"
+            + string.Concat(new[] { "U1", "U2" }.Select(u => "dn: cn=" + u + "," + dst + "\nchangetype: modify\nadd: objectClass\nobjectClass: adObject\n-\nadd: objectCategory\nobjectCategory: person\n-\nadd: objectSid\nobjectSid:: AQUAAAAAAAUVAAAAAQAAAAIAAAADAAAAUwQAAA==\n\n"));
+
         [Fact]
         public void AnAppliedUpdateAndProvisionAreRolledBack_TheObjectIsAsBefore_AndTheSyncHistoryRecordsTheRollbacks()
         {
@@ -105,19 +133,15 @@ namespace Torritix.QuickConnect.Tests.OnServer
             var groups = new Workflow { Name = "rollback refs " + ou };
             foreach (var (type, attribute) in new[] { ("user", "sn"), ("group", "member"), ("group", "member") })
             {
-                var step = new WorkflowStep
-                {
-                    Name = type + groups.Steps.Count, SourceConnectionId = ads.Id, TargetConnectionId = adt.Id, SourceObjectType = type, TargetObjectType = type, LinkedConnectionsPairId = pair.Id,
-                    LinkedObjectTypesPairId = pair.LinkedObjectTypePairs.GetExistingOrCreateNewItem(ads.Id, adt.Id, type, type, out _).Id, StepSyncSettings = SyncSettingsFactory.CreateProvisionSyncSettings(),
-                };
                 var rule = new AttributeGenerationRule(SyncHistoryViewsTests.Attribute(attribute), attribute);
+                var step = AdStep(groups, pair, ads, adt, type, groups.Steps.Count < 2 ? SyncSettingsFactory.CreateProvisionSyncSettings()
+                    : deprovisioning ? SyncSettingsFactory.CreateDeprovisionSyncSettings() : SyncSettingsFactory.CreateUpdateSyncSettings(), rule);
                 if (groups.Steps.Count == 2)
                 {
                     // the update copies the members, writes the group's name to its members' description (nested
                     // operations), and the new group's name and manager back to G (back-sync)
                     var membersOf = ObjectRule.CreateReferencedObjectRule();
                     (membersOf.AsReferencedObjectRule.ReferenceAttribute, membersOf.AsReferencedObjectRule.ReferencedObjectType) = ("member", "user");
-                    step.StepSyncSettings = deprovisioning ? SyncSettingsFactory.CreateDeprovisionSyncSettings() : SyncSettingsFactory.CreateUpdateSyncSettings();
                     var rules = deprovisioning ? step.StepSyncSettings.AsDeprovisionSyncSettings.DeprovisionRules : step.StepSyncSettings.AsUpdateSyncSettings.UpdateRules;
                     rules.Add(rule);
                     rules.Add(new AttributeGenerationRule(SyncHistoryViewsTests.Attribute("cn"), membersOf, "description"));
@@ -128,12 +152,6 @@ namespace Torritix.QuickConnect.Tests.OnServer
                         rules.Add(new AttributeGenerationRule(SyncHistoryViewsTests.Attribute("cn"), "description") { IsReverseSyncRule = true });
                         rules.Add(new AttributeGenerationRule(SyncHistoryViewsTests.Attribute("managedBy"), "managedBy") { IsReverseSyncRule = true });
                     }
-                }
-                else
-                {
-                    step.StepSyncSettings.AsProvisionSyncSettings.TargetContainer = new ContainerRule(new ContainerNode(adt.Scope.Single().Container.ContainerId));
-                    step.StepSyncSettings.AsProvisionSyncSettings.NameGenerationRules.Add(SyncHistoryViewsTests.Attribute("cn"));
-                    step.StepSyncSettings.AsProvisionSyncSettings.InitialPopulationRules.Add(rule);
                 }
                 groups.Steps.Add(step);
             }
@@ -148,10 +166,7 @@ namespace Torritix.QuickConnect.Tests.OnServer
             {
                 Run(groups, 0);
                 Run(groups, 1);
-                // what a domain controller gives the objects that it creates (the AD connector imports users and groups by
-                // them), and the new group's manager
-                ServerRunsTests.Ldap("ldapmodify", "", "dn: cn=G," + dst + "\nchangetype: modify\nadd: objectClass\nobjectClass: adObject\n-\nadd: objectCategory\nobjectCategory: group\n-\nadd: groupType\ngroupType: -2147483646\n-\nadd: managedBy\nmanagedBy: cn=U1," + dst + "\n\n"
-                    + string.Concat(new[] { "U1", "U2" }.Select(u => "dn: cn=" + u + "," + dst + "\nchangetype: modify\nadd: objectClass\nobjectClass: adObject\n-\nadd: objectCategory\nobjectCategory: person\n-\nadd: objectSid\nobjectSid:: AQUAAAAAAAUVAAAAAQAAAAIAAAADAAAAUwQAAA==\n\n")));
+                ServerRunsTests.Ldap("ldapmodify", "", AsADomainControllerMadeThem(dst));
                 ServerRunsTests.Ldap("ldapmodify", "", "dn: cn=G," + src + "\nchangetype: modify\nadd: member\nmember: " + u2 + "\n\n");
                 var update = Run(groups, 2).Single();
                 Assert.Equal(new[] { "cn=u1," + dst, "cn=u2," + dst }.Select(v => v.ToLowerInvariant()), members());
@@ -192,21 +207,10 @@ namespace Torritix.QuickConnect.Tests.OnServer
             var groups = new Workflow { Name = "rollback manager " + ou };
             foreach (var (type, attribute) in new[] { ("user", "sn"), ("group", "member"), ("group", "managedBy") })
             {
-                var step = new WorkflowStep
-                {
-                    Name = type + groups.Steps.Count, SourceConnectionId = ads.Id, TargetConnectionId = adt.Id, SourceObjectType = type, TargetObjectType = type, LinkedConnectionsPairId = pair.Id,
-                    LinkedObjectTypesPairId = pair.LinkedObjectTypePairs.GetExistingOrCreateNewItem(ads.Id, adt.Id, type, type, out _).Id,
-                    StepSyncSettings = groups.Steps.Count == 2 ? SyncSettingsFactory.CreateUpdateSyncSettings() : SyncSettingsFactory.CreateProvisionSyncSettings(),
-                };
                 var rule = new AttributeGenerationRule(SyncHistoryViewsTests.Attribute(attribute), attribute);
+                var step = AdStep(groups, pair, ads, adt, type, groups.Steps.Count == 2 ? SyncSettingsFactory.CreateUpdateSyncSettings() : SyncSettingsFactory.CreateProvisionSyncSettings(), rule);
                 if (groups.Steps.Count == 2)
                     step.StepSyncSettings.AsUpdateSyncSettings.UpdateRules.Add(rule);
-                else
-                {
-                    step.StepSyncSettings.AsProvisionSyncSettings.TargetContainer = new ContainerRule(new ContainerNode(adt.Scope.Single().Container.ContainerId));
-                    step.StepSyncSettings.AsProvisionSyncSettings.NameGenerationRules.Add(SyncHistoryViewsTests.Attribute("cn"));
-                    step.StepSyncSettings.AsProvisionSyncSettings.InitialPopulationRules.Add(rule);
-                }
                 groups.Steps.Add(step);
             }
             ServerCalls.Qc(server, c => { c.SaveConnection(ads); c.SaveConnection(adt); c.SaveLinkedConnectionsPair(pair); c.SaveWorkflow(groups); return 0; });
@@ -216,8 +220,7 @@ namespace Torritix.QuickConnect.Tests.OnServer
             {
                 Run(groups, 0);
                 Run(groups, 1);
-                ServerRunsTests.Ldap("ldapmodify", "", "dn: cn=G," + dst + "\nchangetype: modify\nadd: objectClass\nobjectClass: adObject\n-\nadd: objectCategory\nobjectCategory: group\n-\nadd: groupType\ngroupType: -2147483646\n-\nadd: managedBy\nmanagedBy: cn=U1," + dst + "\n\n"
-                    + string.Concat(new[] { "U1", "U2" }.Select(u => "dn: cn=" + u + "," + dst + "\nchangetype: modify\nadd: objectClass\nobjectClass: adObject\n-\nadd: objectCategory\nobjectCategory: person\n-\nadd: objectSid\nobjectSid:: AQUAAAAAAAUVAAAAAQAAAAIAAAADAAAAUwQAAA==\n\n"))
+                ServerRunsTests.Ldap("ldapmodify", "", AsADomainControllerMadeThem(dst)
                     + "dn: cn=G," + src + "\nchangetype: modify\nadd: managedBy\nmanagedBy: " + u2 + "\n\n");
                 ServerCalls.Qc(server, c => c.RunWorkflowStepWithObject(groups.Id, groups.Steps[2].Id, new SystemEntry { Path = "cn=G," + src, ObjectType = "group" }));
                 Assert.Equal(("cn=U2," + dst).ToLowerInvariant(), manager());
