@@ -206,8 +206,7 @@ namespace Interop.ActiveDs {
         public void DeleteObject( int lnFlags ) {
             try {
                 var path = Path;
-                List<string> dns;
-                dns = AdsMarshal.Search( new DirectorySearcher( Entry, "(objectClass=*)", new[] { "1.1" }, SearchScope.Subtree ),
+                var dns = AdsMarshal.Search( new DirectorySearcher( Entry, "(objectClass=*)", new[] { "1.1" }, SearchScope.Subtree ),
                     s => s.FindAll().Cast<SearchResult>().Select( r => AdsPath.Parse( r.Path ).Dn ).ToList() );
                 foreach ( var dn in dns.OrderByDescending( d => DnParts( d ).Count ) ) {
                     using ( var entry = new DirectoryEntry( path.WithDn( dn ).LdapPath, Entry.Username, AdsMarshal.PasswordOf( Entry ), Entry.AuthenticationType ) ) {
